@@ -1,0 +1,10 @@
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Localization;
+
+/// <summary>
+/// Has no members.
+/// </summary>
+public class AICommanderMission_RegroupMaster
+{
+
+}

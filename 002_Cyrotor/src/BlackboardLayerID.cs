@@ -1,0 +1,5 @@
+public enum BlackboardLayerID
+{
+    City,
+    Empire
+}

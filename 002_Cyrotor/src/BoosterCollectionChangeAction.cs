@@ -1,0 +1,7 @@
+public enum BoosterCollectionChangeAction
+{
+    Add,
+    Remove,
+    Clear,
+    Undefined
+}

@@ -1,0 +1,5 @@
+public enum ButtonAlignmentMode
+{
+    RIGHT,
+    CENTER
+}

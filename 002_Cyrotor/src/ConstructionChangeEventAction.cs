@@ -1,0 +1,6 @@
+public enum ConstructionChangeEventAction
+{
+    Cancelled,
+    Completed,
+    Started
+}

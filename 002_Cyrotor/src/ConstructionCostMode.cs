@@ -1,0 +1,6 @@
+public enum ConstructionCostMode
+{
+    Normal,
+    Instant,
+    AtEnd
+}

@@ -1,0 +1,7 @@
+public enum ContenderCollectionChangeAction
+{
+    Add,
+    Remove,
+    Clear,
+    Undefined
+}

@@ -1,0 +1,6 @@
+public enum ContenderEncounterOptionChoice
+{
+    Simulated,
+    Manual,
+    Retreat
+}

@@ -1,0 +1,7 @@
+public enum DiplomaticContractRepositoryChangeAction
+{
+    Add,
+    Remove,
+    Clear,
+    Undefined
+}

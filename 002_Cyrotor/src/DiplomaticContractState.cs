@@ -1,0 +1,8 @@
+public enum DiplomaticContractState
+{
+    Negotiation,
+    Proposed,
+    Signed,
+    Refused,
+    Ignored
+}

@@ -1,0 +1,7 @@
+public enum DistrictSeparationType
+{
+    None,
+    Fence,
+    Battlement,
+    OutsideSiege
+}

@@ -1,0 +1,6 @@
+public enum DistrictType
+{
+    Center,
+    Exploitation,
+    Extension
+}

@@ -1,0 +1,7 @@
+public enum EncounterRepositoryChangeAction
+{
+    Add,
+    Remove,
+    Clear,
+    Undefined
+}

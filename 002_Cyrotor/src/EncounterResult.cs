@@ -1,0 +1,7 @@
+public enum EncounterResult
+{
+    BattleIsStillInProgress,
+    Defeat,
+    Draw,
+    Victory
+}

@@ -1,0 +1,10 @@
+public enum EncounterState
+{
+    Invalid,
+    Setup,
+    Deployment,
+    BattleIsPending,
+    BattleIsInProgress,
+    BattleIsReporting,
+    BattleHasEnded
+}

@@ -1,0 +1,10 @@
+#region Using Directives
+using Cyrotor.Unity.Messaging;
+#endregion
+
+public class GameClientChatMessage : GameClientMessage {
+    public GameClientChatMessage()
+        : base(GameClientMessageID.Chat) {
+
+    }
+}

@@ -1,0 +1,6 @@
+public class GameClientInitiateConnectionMessage : GameClientMessage
+{
+	public GameClientInitiateConnectionMessage() : base(GameClientMessageID.InitiateConnection)
+	{
+	}
+}

@@ -1,0 +1,26 @@
+#region Using Directives
+using Cyrotor.Unity.Messaging;
+#endregion
+
+public class GameClientPostOrderResponseMessage : GameClientMessage {
+    public GameClientPostOrderResponseMessage()
+        : base(GameClientMessageID.PostOrderResponse) {
+
+    }
+    public GameClientPostOrderResponseMessage(ulong orderSerial)
+        : base(GameClientMessageID.PostOrderResponse) {
+        this.OrderSerial = orderSerial;
+    }
+
+    public ulong OrderSerial { get; private set; }
+
+    protected override void Pack(BinaryWriter writer) {
+        base.Pack(writer);
+        writer.Write(this.OrderSerial);
+    }
+
+    protected override void Unpack(BinaryReader reader) {
+        base.Unpack(reader);
+        this.OrderSerial = reader.ReadUInt64();
+    }
+}

@@ -1,0 +1,7 @@
+public enum GameEntityRepositoryChangeAction
+{
+    Add,
+    Remove,
+    Clear,
+    Undefined
+}

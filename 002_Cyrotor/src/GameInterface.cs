@@ -1,0 +1,374 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Interop.Steamworks;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Messaging;
+using Cyrotor.Unity.Session;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Xml;
+
+public abstract class GameInterface : IDisposable, IPlayerControllerRepositoryControl, IGameInterface
+{
+	private bool disposed;
+
+	private bool disposing;
+
+	private Dictionary<ulong, List<Ticket>> ticketsByOrderID = new Dictionary<ulong, List<Ticket>>();
+
+	public event EventHandler<FiniteStateChangeEventArgs> StateChange;
+
+	public FiniteState CurrentState
+	{
+		get
+		{
+			return this.FiniteStateMachine.CurrentState;
+		}
+	}
+
+	public Game Game { get; private set; }
+
+	public MessageBox MessageBox { get; protected set; }
+
+	public SteamID SteamIDUser { get; private set; }
+
+	internal Session Session { get; private set; }
+
+	protected IGameService GameService { get; private set; }
+
+	protected FiniteStateMachine FiniteStateMachine { get; private set; }
+
+	protected Dictionary<Type, OrderProcessorInfo> orderProcessorInfoByType = new Dictionary<Type, OrderProcessorInfo>();
+
+	public GameInterface(Session session)
+	{
+		this.Session = session;
+		this.Session.SessionChange += this.Session_SessionChange;
+		this.SteamIDUser = SteamID.Zero;
+		if (SteamAPI.IsSteamRunning)
+		{
+			this.SteamIDUser = SteamAPI.SteamUser.SteamID;
+		}
+		this.FiniteStateMachine = new FiniteStateMachine();
+		this.FiniteStateMachine.StateChange += this.FiniteStateMachine_StateChange;
+		this.GameService = Services.GetService<IGameService>();
+		if (this.GameService != null)
+		{
+			this.GameService.GameChange += this.GameService_GameChange;
+			this.GameService.CreateGameComplete += this.GameService_CreateGameComplete;
+		}
+		foreach (OrderProcessorAttribute customAttribute in base.GetType().GetCustomAttributes(typeof(OrderProcessorAttribute), true) as OrderProcessorAttribute[])
+		{
+			OrderProcessorInfo orderProcessorInfo = new OrderProcessorInfo();
+			orderProcessorInfo.Initialize(this, customAttribute);
+			this.orderProcessorInfoByType.Add(customAttribute.OrderType, orderProcessorInfo);
+		}
+	}
+
+	~GameInterface()
+	{
+		this.Dispose(false);
+		this.Session = null;
+	}
+
+	public void Dispose()
+	{
+		this.Dispose(true);
+	}
+
+	public PlayerController GetPlayerControllerById(StaticString id)
+	{
+		if (this.Game == null)
+		{
+			throw new InvalidOperationException();
+		}
+		IPlayerControllerRepositoryControl playerControllerRepositoryControl = this.Game.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
+		if (playerControllerRepositoryControl != null)
+		{
+			return playerControllerRepositoryControl.GetPlayerControllerById(id);
+		}
+		return null;
+	}
+
+	public void PostStateChange(Type type, params object[] parameters)
+	{
+		this.FiniteStateMachine.PostStateChange(type, parameters);
+	}
+
+	public void SendMessage(ref Message message, params SteamID[] steamIDRemotes)
+	{
+		if (this.MessageBox != null)
+		{
+			this.MessageBox.SendMessage(ref message, steamIDRemotes);
+		}
+	}
+
+	public abstract void SendMessageToServer(ref Message message);
+
+	public void TakeSnapshot()
+	{
+		if (this.Game == null)
+		{
+			return;
+		}
+		IGameStatisticsManagementService service = Services.GetService<IGameStatisticsManagementService>();
+		if (service == null)
+		{
+			return;
+		}
+		IDatabase<GameStatisticDefinition> database = Databases.GetDatabase<GameStatisticDefinition>(false);
+		IDatabase<GameScoreDefinition> database2 = Databases.GetDatabase<GameScoreDefinition>(false);
+		if (database != null)
+		{
+			string name = string.Format("Turn #{0}", this.Game.Turn);
+			Snapshot snapshot = service.TakeSnapshot(name);
+			if (snapshot != null)
+			{
+				snapshot.Write("Turn", this.Game.Turn, Snapshot.WriteMode.Overwrite);
+				StaticString tagEmpire = new StaticString("Empire");
+				List<GameStatisticDefinition> list = Enumerable.ToList<GameStatisticDefinition>(Enumerable.Where<GameStatisticDefinition>(database, (GameStatisticDefinition iterator) => iterator.Tags.Contains(tagEmpire)));
+				if (list.Count > 0)
+				{
+					foreach (Empire empire in this.Game.Empires)
+					{
+						MajorEmpire majorEmpire = empire as MajorEmpire;
+						if (majorEmpire == null)
+						{
+							break;
+						}
+						name = (string)majorEmpire.Name;
+						Snapshot snapshot2 = snapshot.TakeSnapshot(name);
+						if (snapshot2 != null)
+						{
+							for (int i = 0; i < list.Count; i++)
+							{
+								GameStatisticDefinition gameStatisticDefinition = list[i];
+								float value;
+								if (gameStatisticDefinition.TryGetValue(this.Game, majorEmpire, out value))
+								{
+									Snapshot.WriteMode writeMode = Snapshot.WriteMode.Overwrite;
+									snapshot2.Write((string)gameStatisticDefinition.Name, value, writeMode);
+								}
+							}
+						}
+					}
+				}
+				if (database2 != null)
+				{
+					StaticString tagRanked = new StaticString("Ranked");
+					List<GameScoreComparer> list2 = new List<GameScoreComparer>();
+					foreach (Empire empire2 in this.Game.Empires)
+					{
+						MajorEmpire majorEmpire2 = empire2 as MajorEmpire;
+						if (majorEmpire2 == null)
+						{
+							break;
+						}
+						name = (string)majorEmpire2.Name;
+						Snapshot snapshot3 = snapshot.TakeSnapshot(name);
+						if (snapshot3 != null)
+						{
+							list2.Add(new GameScoreComparer(majorEmpire2, snapshot3));
+							foreach (GameScoreDefinition gameScoreDefinition in database2)
+							{
+								float num = 0f;
+								if (gameScoreDefinition.WeighedGameStatisticReferences != null)
+								{
+									for (int i = 0; i < gameScoreDefinition.WeighedGameStatisticReferences.Length; i++)
+									{
+										name = (string)gameScoreDefinition.WeighedGameStatisticReferences[i];
+										float num2;
+										if (snapshot3.TryRead(name, out num2))
+										{
+											num += num2 * gameScoreDefinition.WeighedGameStatisticReferences[i].Weight;
+										}
+									}
+								}
+								Snapshot.WriteMode writeMode2 = Snapshot.WriteMode.Overwrite;
+								snapshot3.Write((string)gameScoreDefinition.Name, num, writeMode2);
+								float num3 = 0f;
+								name = "Highest" + (string)gameScoreDefinition.Name;
+								snapshot.TryRead(name, out num3);
+								if (num > num3)
+								{
+									num3 = num;
+									snapshot.Write(name, num3, Snapshot.WriteMode.Overwrite);
+								}
+							}
+						}
+					}
+					if (list2.Count > 0)
+					{
+						foreach (GameScoreDefinition gameScoreDefinition2 in database2)
+						{
+							if (gameScoreDefinition2.Tags.Contains(tagRanked))
+							{
+								for (int i = 0; i < list2.Count; i++)
+								{
+									list2[i].Reset(gameScoreDefinition2.Name);
+								}
+								list2.Sort((GameScoreComparer left, GameScoreComparer right) => left.Score.CompareTo(right.Score));
+								for (int i = 0; i < list2.Count; i++)
+								{
+									int num4 = i;
+									while (num4 > 0)
+									{
+										if (list2[i].Score != list2[num4 - 1].Score)
+										{
+											break;
+										}
+										num4--;
+									}
+									list2[i].MajorEmpire.GameScores.Set(gameScoreDefinition2.Name, list2[i].Score, num4);
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+	}
+
+	public void Trace(Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> eventHandler)
+	{
+		if (order == null)
+		{
+			throw new ArgumentNullException("order");
+		}
+		ticket = new Ticket(order, eventHandler);
+		List<Ticket> list = null;
+		if (!this.ticketsByOrderID.TryGetValue(order.TicketNumber, out list))
+		{
+			list = new List<Ticket>();
+			this.ticketsByOrderID.Add(order.TicketNumber, list);
+		}
+		list.Add(ticket);
+	}
+
+	public virtual void Update()
+	{
+		this.FiniteStateMachine.Update();
+		this.UpdateMessageBoxAndProcessOrders();
+	}
+
+	public virtual void UpdateMessageBoxAndProcessOrders()
+	{
+		IMessage message = null;
+		SteamID steamIDRemote = default(SteamID);
+		if (this.MessageBox != null)
+		{
+			while (this.MessageBox.TryReceiveMessage(ref message, ref steamIDRemote))
+			{
+				this.ProcessMessage(ref message, ref steamIDRemote);
+			}
+		}
+		this.ProcessOrders();
+	}
+
+	public virtual void UpdateSession()
+	{
+		IMessage message = null;
+		SteamID steamIDRemote = default(SteamID);
+		if (this.MessageBox != null)
+		{
+			while (this.MessageBox.TryReceiveMessage(ref message, ref steamIDRemote))
+			{
+				this.ProcessMessage(ref message, ref steamIDRemote);
+			}
+		}
+	}
+
+	protected virtual void Dispose(bool disposing)
+	{
+		if (!this.disposed)
+		{
+			if (!this.disposing && disposing)
+			{
+				this.disposing = disposing;
+				this.FiniteStateMachine.Abort();
+				this.FiniteStateMachine.Clear();
+				if (this.GameService != null)
+				{
+					this.GameService.GameChange -= this.GameService_GameChange;
+					this.GameService.CreateGameComplete -= this.GameService_CreateGameComplete;
+				}
+				if (this.MessageBox != null)
+				{
+					this.MessageBox.Dispose();
+					this.MessageBox = null;
+				}
+			}
+			this.ticketsByOrderID.Clear();
+			this.orderProcessorInfoByType.Clear();
+			this.FiniteStateMachine = null;
+			this.GameService = null;
+			this.MessageBox = null;
+			this.Session = null;
+			this.Game = null;
+			this.disposed = true;
+		}
+	}
+
+	protected virtual void FiniteStateMachine_StateChange(object sender, FiniteStateChangeEventArgs e)
+	{
+		if (this.StateChange != null)
+		{
+			this.StateChange(sender, e);
+		}
+	}
+
+	protected virtual void GameService_GameChange(object sender, GameChangeEventArgs e)
+	{
+		switch (e.Action)
+		{
+		case GameChangeAction.Set:
+			this.Game = (e.Game as Game);
+			return;
+		case GameChangeAction.Unset:
+		case GameChangeAction.Release:
+			this.Game = null;
+			return;
+		default:
+			return;
+		}
+	}
+
+	protected virtual void ProcessMessage(ref IMessage message, ref SteamID steamIDRemote)
+	{
+	}
+
+	protected virtual void ProcessOrders()
+	{
+	}
+
+	protected virtual void Session_SessionChange(object sender, SessionChangeEventArgs e)
+	{
+		SessionChangeAction action = e.Action;
+		if (action != SessionChangeAction.Release)
+		{
+			return;
+		}
+		this.Session.SessionChange -= this.Session_SessionChange;
+	}
+
+	protected void OnTicketRaised(ulong ticketNumber, PostOrderResponse action, Order order)
+	{
+		List<Ticket> list = null;
+		if (this.ticketsByOrderID.TryGetValue(ticketNumber, out list))
+		{
+			for (int i = 0; i < list.Count; i++)
+			{
+				list[i].Order = order;
+				list[i].Raise(action);
+			}
+			this.ticketsByOrderID.Remove(ticketNumber);
+		}
+	}
+
+	private void GameService_CreateGameComplete(object sender, CreateGameCompleteEventArgs e)
+	{
+	}
+}

@@ -1,0 +1,12 @@
+public enum GameScreenType
+{
+    Empire,
+    CityList,
+    Research,
+    Academy,
+    Quest,
+    Military,
+    Diplomacy,
+    Marketplace,
+    Menu
+}

@@ -1,0 +1,5 @@
+public enum GameStatisticsRecordingAction
+{
+    Start,
+    Stop
+}

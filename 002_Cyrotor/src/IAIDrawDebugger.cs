@@ -1,0 +1,4 @@
+public interface IAIDrawDebugger
+{
+    void DrawDebug(bool activate);
+}

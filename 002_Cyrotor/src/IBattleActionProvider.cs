@@ -1,0 +1,6 @@
+using Cyrotor.Unity.Xml;
+
+public interface IBattleActionProvider
+{
+    XmlNamedReference BattleActionName { get; }
+}

@@ -1,0 +1,4 @@
+public interface IContenderReportInstruction : IReportInstruction
+{
+    GameEntityGUID ContenderGUID { get; }
+}

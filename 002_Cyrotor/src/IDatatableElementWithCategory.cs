@@ -1,0 +1,4 @@
+public interface IDatatableElementWithCategory
+{
+    Cyrotor.StaticString Category { get; }
+}

@@ -1,0 +1,4 @@
+public interface IDescriptionFeatureProvider
+{
+    string Description { get; }
+}

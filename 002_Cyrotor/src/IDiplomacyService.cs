@@ -1,0 +1,6 @@
+using Cyrotor.Unity.Framework;
+
+public interface IDiplomacyService : IService
+{
+    bool TryGetActiveDiplomaticContract(Empire empireWhichProposes, Empire empireWhichReceives, out DiplomaticContract diplomaticContract);
+}

@@ -1,0 +1,6 @@
+public interface IDiplomaticContractManagement
+{
+    void ApplyDiplomaticTermChange(DiplomaticTermChange diplomaticTermChange);
+
+    void SetDiplomaticState(DiplomaticContractState destinationState);
+}

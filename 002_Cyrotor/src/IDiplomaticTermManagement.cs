@@ -1,0 +1,4 @@
+public interface IDiplomaticTermManagement
+{
+    void ApplyEffects();
+}

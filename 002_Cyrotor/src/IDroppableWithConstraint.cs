@@ -1,0 +1,6 @@
+public interface IDroppableWithConstraint
+{
+    bool Constrained { get; }
+
+    bool CheckAvailability(Empire empire, params object[] parameters);
+}

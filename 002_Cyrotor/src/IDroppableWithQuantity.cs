@@ -1,0 +1,4 @@
+public interface IDroppableWithQuantity
+{
+    int Quantity { get; }
+}

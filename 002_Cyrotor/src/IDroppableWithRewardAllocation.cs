@@ -1,0 +1,4 @@
+public interface IDroppableWithRewardAllocation
+{
+    void AllocateRewardTo(Empire empire, params object[] parameters);
+}

@@ -1,0 +1,8 @@
+public interface IEndTurnControl
+{
+    GameClientState LastGameClientState { get; }
+
+    void NotifyOnGameClientStateChange(GameClientState gameClientState);
+
+    bool EndTurn();
+}

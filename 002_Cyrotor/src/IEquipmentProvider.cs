@@ -1,0 +1,4 @@
+public interface IEquipmentProvider
+{
+    UnitEquipmentSet UnitEquipmentSet { get; }
+}

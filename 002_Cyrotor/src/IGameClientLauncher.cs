@@ -1,0 +1,6 @@
+public interface IGameClientLauncher
+{
+    IGameClient GameClient { get; }
+
+    void Launch();
+}

@@ -1,0 +1,4 @@
+public interface IGameEntity
+{
+    GameEntityGUID GUID { get; }
+}

@@ -1,0 +1,6 @@
+using System;
+
+public interface IGameServer : IDisposable, IGameInterface
+{
+    void SendMessageToClients(ref Cyrotor.Unity.Messaging.Message message);
+}

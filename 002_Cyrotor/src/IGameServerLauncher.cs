@@ -1,0 +1,6 @@
+public interface IGameServerLauncher
+{
+    IGameServer GameServer { get; }
+
+    void Launch();
+}

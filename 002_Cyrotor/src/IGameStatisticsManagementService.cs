@@ -1,0 +1,8 @@
+using Cyrotor.Unity.Framework;
+
+public interface IGameStatisticsManagementService : IService
+{
+    Snapshot Snapshot { get; }
+
+    Snapshot TakeSnapshot(string name);
+}

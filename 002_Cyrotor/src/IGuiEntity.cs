@@ -1,0 +1,6 @@
+using Cyrotor.Unity.Gui;
+
+public interface IGuiEntity
+{
+    GuiElement Gui { get; }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Object carrying a readable and writable Tag.
+/// </summary>
+public interface ITag
+{
+    Tag Tag { get; set; }
+}

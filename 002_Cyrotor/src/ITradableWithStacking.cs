@@ -1,0 +1,7 @@
+/// <summary>
+/// Tries to stack another stackable tradable and returns whether it did.
+/// </summary>
+public interface ITradableWithStacking
+{
+    bool TryStack(ITradableWithStacking tradable);
+}

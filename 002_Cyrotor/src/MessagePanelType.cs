@@ -1,0 +1,9 @@
+/// <summary>
+/// Severity of a message panel.
+/// </summary>
+public enum MessagePanelType
+{
+	WARNING,
+	IMPORTANT,
+	INFORMATIVE
+}

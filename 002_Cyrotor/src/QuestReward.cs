@@ -1,0 +1,117 @@
+/*
+ * Holds one quest reward: a localization key, a step number, a hidden flag and a list of
+ * droppables, with binary save/load and a display string. Serialize writes the key, the step, a
+ * count, then for each droppable its full type name followed by its own data. Deserialize reads
+ * the same sequence and rebuilds each droppable from its type name. Hidden is neither written nor
+ * read.
+ */
+using System;
+using System.IO;
+using System.Runtime.Serialization;
+using Cyrotor;
+using Cyrotor.IO;
+
+public class QuestReward : IBinarySerializable
+{
+    public static StaticString HidenRewardsLocalizationKey = "%HiddenRewards";
+
+    public QuestReward()
+    {
+        this.LocalizationKey = string.Empty;
+    }
+
+    public int StepNumber { get; set; }
+    public bool Hidden { get; set; }
+
+    public IDroppable[] Droppables { get; set; }
+
+    public string LocalizationKey { get; set; }
+
+    public void Deserialize(BinaryReader reader)
+    {
+        this.LocalizationKey = reader.ReadString();
+        this.StepNumber = reader.ReadInt32();
+        // The count is followed by one type-name string and one data block per droppable, matching
+        // the loop in Serialize.
+        int num = reader.ReadInt32();
+        this.Droppables = new IDroppable[num];
+        for (int i = 0; i < num; i++)
+        {
+            string typeName = reader.ReadString();
+            try
+            {
+                Type type = Type.GetType(typeName);
+                // A type name that does not resolve, or that resolves to something that is not an
+                // IDroppable, leaves its slot in the array null.
+                if (type != null)
+                {
+                    // No constructor runs here, so field initializers are skipped and the
+                    // droppable's own Deserialize must set all of its state.
+                    object uninitializedObject = FormatterServices.GetUninitializedObject(type);
+                    IDroppable droppable = uninitializedObject as IDroppable;
+                    if (droppable != null)
+                    {
+                        ((IBinarySerializable)droppable).Deserialize(reader);
+                        this.Droppables[i] = droppable;
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+    }
+
+    public void Serialize(BinaryWriter writer)
+    {
+        writer.Write(this.LocalizationKey ?? string.Empty);
+        writer.Write(this.StepNumber);
+        if (this.Droppables != null)
+        {
+            writer.Write(this.Droppables.Length);
+            for (int i = 0; i < this.Droppables.Length; i++)
+            {
+                writer.Write(this.Droppables[i].GetType().FullName);
+                ((IBinarySerializable)this.Droppables[i]).Serialize(writer);
+            }
+        }
+        else
+        {
+            // A null array is written as a count of zero, so it loads back as an empty array
+            // rather than null.
+            writer.Write(0);
+        }
+    }
+
+    public string ToGuiString(string separator = "\n")
+    {
+        // A non-empty key replaces the droppable text entirely.
+        if (!string.IsNullOrEmpty(this.LocalizationKey))
+        {
+            return AgeLocalizer.Instance.LocalizeString(this.LocalizationKey);
+        }
+        if (this.Droppables == null)
+        {
+            return string.Empty;
+        }
+        string text = string.Empty;
+        int num = 0;
+        while (num < this.Droppables.Length)
+        {
+            IDroppable droppable = this.Droppables[num];
+            if (droppable != null)
+            {
+                // The separator goes only between non-null entries: droppables that render as A,
+                // null, B give "A\nB".
+                if (!string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(separator))
+                {
+                    text += separator;
+                }
+                text += droppable.ToGuiString();
+            }
+            num += 1;
+        }
+        return text;
+    }
+}

@@ -1,0 +1,28 @@
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.View;
+using UnityEngine;
+
+
+/// <summary>
+/// Runtime state that asks the view service to switch to the out-of-game view when it begins.
+/// </summary>
+public class RuntimeState_OutGame : RuntimeState
+{
+	private IViewService viewService;
+
+	public override void Begin(params object[] parameters)
+	{
+		base.Begin(parameters);
+		this.viewService = Services.GetService<IViewService>();
+		// Without a view service the state still begins but no view change is posted.
+		if (this.viewService != null)
+		{
+			this.viewService.PostViewChange(typeof(OutGameView), parameters);
+		}
+	}
+
+	public override void End(bool abort)
+	{
+		base.End(abort);
+	}
+}

@@ -1,0 +1,15 @@
+using Cyrotor.Unity.Framework;
+
+/// <summary>
+/// Marks that the client is connected.
+/// </summary>
+public class SessionState_ClientConnected : SessionState
+{
+    #region Constructors and Destructors
+
+    public SessionState_ClientConnected(Session session) : base(session)
+    {
+    }
+
+    #endregion
+}

@@ -1,0 +1,17 @@
+/*
+ * Logging entry points that register a diagnostics flag but discard every message.
+ */
+using Cyrotor;
+
+public static class Stdout
+{
+	public static int Flag = Diagnostics.ToFlag("[Stdout]");
+
+	public static void Log(object message)
+	{
+	}
+
+	public static void Log(string format, params object[] args)
+	{
+	}
+}

@@ -1,0 +1,162 @@
+using Cyrotor;
+using Cyrotor.Diagnostics;
+using Cyrotor.Unity.Animation;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.View;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+[Tag("View"), Serializable]
+public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IViewService, IService, IViewService
+{
+	/// <summary>
+	/// Centres the camera on the first contender's army and opens the encounter cursor on the
+	/// encounter's cursor target.
+	/// </summary>
+	void IViewService.SelectAndCenter(Encounter encounter)
+	{
+		Cyrotor.Unity.View.IViewService service = Services.GetService<Cyrotor.Unity.View.IViewService>();
+		if (service != null)
+		{
+			WorldView worldView2;
+			WorldView worldView = (worldView2 = (service.FindByType(typeof(WorldView)) as WorldView));
+			if (worldView2 != null)
+			{
+				IWorldEntityFactoryService service2 = worldView.CurrentWorldViewTechnique.Services.GetService<IWorldEntityFactoryService>();
+				if (service2 != null)
+				{
+					GameObject gameObject = null;
+					if (service2.TryGetValue(encounter.GUID, out gameObject))
+					{
+						CursorTarget component = gameObject.GetComponentInChildren<CursorTarget>();
+						if (component != null)
+						{
+							// Assumes the first contender's garrison is an army; otherwise army is
+							// null when its position is read.
+							Army army = (encounter.Contenders[0].Garrison as Army);
+							IWorldViewCameraController worldViewCameraController = (this.CurrentView.CameraController as IWorldViewCameraController);
+							worldViewCameraController.FocusCameraAt(army.WorldPosition, true, false);
+							this.CursorTargetService.Select(component);
+							this.CursorService.ChangeCursor(typeof(EncounterWorldCursor), new object[]
+							{
+								component,
+								encounter
+							});
+						}
+					}
+				}
+			}
+		}
+	}
+
+	void IViewService.SelectAndCenter(WorldPosition position)
+	{
+		Cyrotor.Unity.View.IViewService service = Services.GetService<Cyrotor.Unity.View.IViewService>();
+		if (service != null)
+		{
+			WorldView worldView2;
+			WorldView worldView = (worldView2 = (service.FindByType(typeof(WorldView)) as WorldView));
+			if (worldView2 != null)
+			{
+				if (worldView.CurrentWorldViewTechnique.Services.GetService<IWorldEntityFactoryService>() != null)
+				{
+					// The cursor target is searched under this manager's own object, not at the
+					// given position.
+					CursorTarget componentInChildren = base.gameObject.GetComponentInChildren<CursorTarget>();
+					if (componentInChildren != null)
+					{
+						IWorldViewCameraController worldViewCameraController = (this.CurrentView.CameraController as IWorldViewCameraController);
+						worldViewCameraController.FocusCameraAt(position, true, false);
+						this.CursorTargetService.Select(componentInChildren);
+						this.CursorService.ChangeCursor(typeof(WorldCursor), new object[0]);
+					}
+				}
+			}
+		}
+	}
+
+	[Service]
+	private ICursorService CursorService
+	{
+		get;
+		set;
+	}
+
+	[Service]
+	private ICursorTargetService CursorTargetService
+	{
+		get;
+		set;
+	}
+
+	public ViewManager()
+	{
+	}
+
+	public void SelectAndCenter(City city, bool preserveZoom = true)
+	{
+		if (city != null && this.CurrentView != null)
+		{
+			IWorldViewCameraController worldViewCameraController = this.CurrentView.CameraController as IWorldViewCameraController;
+			// With preserveZoom false the camera also resets zoom; the cursor switches to the
+			// city's district cursor.
+			worldViewCameraController.FocusCameraAt(city.WorldPosition, true, !preserveZoom);
+			this.CursorTargetService.Select(null);
+			this.CursorService.ChangeCursor(typeof(DistrictWorldCursor), new object[]
+			{
+				city
+			});
+			return;
+		}
+	}
+
+	public void SelectAndCenter(Army army, bool preserveZoom = true)
+	{
+		if (army != null)
+		{
+			WorldView worldView2;
+			WorldView worldView = (worldView2 = (FindByType(typeof(WorldView)) as WorldView));
+			if (worldView2 != null && worldView.CurrentWorldViewTechnique != null)
+			{
+				IWorldEntityFactoryService service = worldView.CurrentWorldViewTechnique.Services.GetService<IWorldEntityFactoryService>();
+				if (service != null)
+				{
+					GameObject gameObject = null;
+					if (service.TryGetValue(army.GUID, out gameObject))
+					{
+						CursorTarget component = gameObject.GetComponent<CursorTarget>();
+						if (component != null)
+						{
+							// The camera is focused even if the army's object has no cursor
+							// target.
+							this.CursorTargetService.Select(component);
+						}
+						IWorldViewCameraController worldViewCameraController = this.CurrentView.CameraController as IWorldViewCameraController;
+						worldViewCameraController.FocusCameraAt(army.WorldPosition, true, !preserveZoom);
+					}
+				}
+			}
+		}
+	}
+
+	public override IEnumerator BindServices()
+	{
+		yield return base.BindServices();
+		yield return base.BindService<ICursorService>(delegate(ICursorService service)
+		{
+			this.CursorService = service;
+		});
+		yield return base.BindService<ICursorTargetService>(delegate(ICursorTargetService service)
+		{
+			this.CursorTargetService = service;
+		});
+		// Registered only after both cursor services are bound, so callers never see it with them
+		// unset.
+		Services.AddService<IViewService>(this);
+	}
+}

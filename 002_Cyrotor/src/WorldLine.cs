@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Xml.Serialize;
+using Cyrotor.Unity.Localization;
+
+/// <summary>
+/// Straight row of hexes starting at a position and running in one direction for a fixed number of
+/// cells.
+/// </summary>
+public class WorldLine : IPathfindingArea, IWorldArea
+{
+	public WorldLine(WorldPosition startPosition, int lenght, WorldOrientation direction) {
+		if (startPosition.IsValid == false)
+		{
+			throw new System.ArgumentException("The center position must be a valid position.", "center");
+		}
+		if (direction == WorldOrientation.Undefined)
+		{
+			throw new System.ArgumentException("The orientation must be defined.", "orientation");
+		}
+
+		this.direction = direction;
+		// The length is not checked; a negative value makes the list capacity below throw.
+		this.lenght = lenght;
+		this.startPosition = startPosition;
+		this.transform = new WorldTransform(this.startPosition, this.direction);
+	}
+
+	/// <summary>
+	/// Determines whether the area contains the specified position.
+	/// </summary>
+	public bool Contains(WorldPosition positionInWorldReference, WorldParameters worldParameters)
+	{
+		// Get the valid position into the new reference
+		return this.transform.WorldToLocal(positionInWorldReference).Row < lenght;
+	}
+
+	/// <summary>
+	/// Gets the coordinates of all the WorldPosition 
+	/// </summary>
+	public WorldPosition[] GetWorldPositions(WorldParameters worldParameters)
+	{
+		var result = new List<WorldPosition>(lenght);
+		for (int row = 0; row < lenght; ++row)
+		{
+			// Cells that fall off the map are wrapped or rejected by GetValidPosition, so the
+			// result can be shorter than the length.
+			WorldPosition wp = WorldPosition.GetValidPosition(this.transform.LocalToWorld(new WorldPosition(0, row)), worldParameters);
+			if (wp.IsValid)
+				result.Add(wp);
+		}
+		return result.ToArray();
+	}
+
+	private readonly WorldPosition startPosition;
+	private readonly WorldOrientation direction;
+	private readonly int lenght;
+	private WorldTransform transform;
+}

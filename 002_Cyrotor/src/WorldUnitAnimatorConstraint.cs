@@ -1,0 +1,132 @@
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.View;
+using System;
+using System.Collections;
+using UnityEngine;
+
+/// <summary>
+/// Plays an occasional alternative idle on one pawn at a time, using per-pawn penalties so the same
+/// pawn rarely repeats.
+/// </summary>
+public class WorldUnitAnimatorConstraint : MonoBehaviour
+{
+	public float IntervalInSecond = 3f;
+
+	public float[] AlternativeIdleWeight = new float[]
+	{
+		0.1f
+	};
+
+	public float RandomPenaltyWhenPlayed = 2f;
+
+	public float RandomPenaltyWhenAnotherPlayed = 0.75f;
+
+	public float RandomPenaltyRegainEachTurn = 0.05f;
+
+	public float MaxPenaltyModifier = 2f;
+
+	private float timer;
+
+	private float[] randomPenalty;
+
+	private bool canDeactivateAnimator;
+
+	private WorldPawnAnimatorConstraint[] PawnAnimators
+	{
+		get;
+		set;
+	}
+
+	public IEnumerator Ignite(bool deactivateAnimator = true)
+	{
+		this.PawnAnimators = base.GetComponentsInChildren<WorldPawnAnimatorConstraint>();
+		if (this.PawnAnimators == null || this.PawnAnimators.Length == 0)
+		{
+			base.enabled = false;
+		}
+		else
+		{
+			// Start penalties are random in [0, RandomPenaltyWhenPlayed) so pawns do not act in
+			// step.
+			this.randomPenalty = new float[this.PawnAnimators.Length];
+			for (int i = 0; i < this.PawnAnimators.Length; i++)
+			{
+				this.randomPenalty[i] = UnityEngine.Random.Range(0f, this.RandomPenaltyWhenPlayed);
+			}
+		}
+		this.canDeactivateAnimator = deactivateAnimator;
+		yield break;
+	}
+
+	protected virtual void Update()
+	{
+		if (this.PawnAnimators == null)
+		{
+			return;
+		}
+		if (this.canDeactivateAnimator)
+		{
+			ICameraService service = Services.GetService<ICameraService>();
+			if (service != null)
+			{
+				Vector3 position = base.transform.position;
+				Vector3 vector = service.Camera.WorldToViewportPoint(position);
+				bool flag = true;
+				// Outside the viewport or behind the camera (z below 0) the animators are disabled
+				// and the timer is left frozen.
+				if (vector.z < 0f || vector.x < 0f || vector.x > 1f || vector.y < 0f || vector.y > 1f)
+				{
+					flag = false;
+				}
+				for (int i = 0; i < this.PawnAnimators.Length; i++)
+				{
+					this.PawnAnimators[i].Animator.enabled = flag;
+					this.PawnAnimators[i].enabled = flag;
+				}
+				if (!flag)
+				{
+					return;
+				}
+			}
+		}
+		this.timer += Time.deltaTime;
+		if (this.timer > this.IntervalInSecond)
+		{
+			this.timer = 0f;
+			int num = UnityEngine.Random.Range(0, this.PawnAnimators.Length);
+			int num2 = 0;
+			// Only index 0 of the weights is used; with weight 0.1 a pawn with no penalty plays
+			// with chance 0.1, and any penalty of 0.1 or more blocks it.
+			bool flag2 = UnityEngine.Random.Range(0f, 1f) + this.randomPenalty[num] < this.AlternativeIdleWeight[num2];
+			for (int j = 0; j < this.PawnAnimators.Length; j++)
+			{
+				if (this.PawnAnimators[j].enabled)
+				{
+					if (this.PawnAnimators[j].Animator.gameObject.activeSelf)
+					{
+						if (j == num && flag2)
+						{
+							this.PawnAnimators[j].Animator.SetInteger("RandomIdle", num2);
+							// With the defaults the player gains 2 to 4 penalty and others 0.75 to
+							// 1.5; a quiet tick returns 0.05 each, floored at 0.
+							this.randomPenalty[j] += UnityEngine.Random.Range(this.RandomPenaltyWhenPlayed, this.RandomPenaltyWhenPlayed * this.MaxPenaltyModifier);
+						}
+						else
+						{
+							// -1 puts the animator back on its usual idle.
+							this.PawnAnimators[j].Animator.SetInteger("RandomIdle", -1);
+							if (flag2)
+							{
+								this.randomPenalty[j] += UnityEngine.Random.Range(this.RandomPenaltyWhenAnotherPlayed, this.RandomPenaltyWhenAnotherPlayed * this.MaxPenaltyModifier);
+							}
+							else
+							{
+								this.randomPenalty[j] = Mathf.Max(0f, this.randomPenalty[j] - this.RandomPenaltyRegainEachTurn);
+							}
+						}
+					}
+				}
+			}
+		}
+	}
+}
