@@ -143,7 +143,7 @@ public class GameStatisticsManager : Manager, IGameStatisticsManagementService
 					{
 						// Only a game loaded from an existing save file gets its recording
 						// restored; a new game keeps the fresh one.
-						using (Archive archive = Archive.Open(serializationService.GameSaveDescriptor.SourceFileName, ArchiveMode.ReadOnly))
+						using (Archive archive = Archive.Open(serializationService.GameSaveDescriptor.SourceFileName, ArchiveMode.Open))
 						{
 							MemoryStream stream;
 							// Archive entry paths use forward slashes, so backslashes from
