@@ -1,4 +1,5 @@
 // Stands in for the engine's UnityEngine.Vector2: a two-component float vector.
+using System;
 using System.Globalization;
 
 namespace UnityEngine
@@ -25,6 +26,15 @@ namespace UnityEngine
         public static Vector2 one
         {
             get { return new Vector2(1f, 1f); }
+        }
+
+        public Vector2 normalized
+        {
+            get
+            {
+                float magnitude = (float)Math.Sqrt(this.x * this.x + this.y * this.y);
+                return magnitude > Vector3.kEpsilon ? this / magnitude : Vector2.zero;
+            }
         }
 
         public void Set(float newX, float newY)

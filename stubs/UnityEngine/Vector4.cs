@@ -1,4 +1,5 @@
 // Stands in for the engine's UnityEngine.Vector4: a four-component float vector (shader parameters, matrix columns).
+using System;
 using System.Globalization;
 
 namespace UnityEngine
@@ -24,6 +25,20 @@ namespace UnityEngine
         public static Vector4 zero
         {
             get { return new Vector4(0f, 0f, 0f, 0f); }
+        }
+
+        public float magnitude
+        {
+            get { return (float)Math.Sqrt(this.x * this.x + this.y * this.y + this.z * this.z + this.w * this.w); }
+        }
+
+        public Vector4 normalized
+        {
+            get
+            {
+                float magnitude = this.magnitude;
+                return magnitude > Vector3.kEpsilon ? this * (1f / magnitude) : Vector4.zero;
+            }
         }
 
         public static Vector4 Lerp(Vector4 from, Vector4 to, float t)
@@ -53,6 +68,11 @@ namespace UnityEngine
         }
 
         public static Vector4 operator *(Vector4 a, float d)
+        {
+            return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
+        }
+
+        public static Vector4 operator *(float d, Vector4 a)
         {
             return new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
         }
