@@ -1,4 +1,5 @@
-// Stands in for the engine's UnityEngine.Behaviour: a component that can be enabled or disabled (skeleton).
+// Stands in for the engine's UnityEngine.Behaviour: a component that can be enabled or disabled; enabling or
+// disabling a MonoBehaviour sends it OnEnable or OnDisable.
 namespace UnityEngine
 {
     /// <summary>
@@ -6,6 +7,27 @@ namespace UnityEngine
     /// </summary>
     public class Behaviour : Component
     {
-        public bool enabled { get; set; } = true;
+        internal bool isEnabled = true;
+
+        public bool enabled
+        {
+            get
+            {
+                return this.isEnabled;
+            }
+
+            set
+            {
+                if (value != this.isEnabled)
+                {
+                    this.isEnabled = value;
+                    MonoBehaviour behaviour = this as MonoBehaviour;
+                    if (behaviour != null)
+                    {
+                        behaviour.OnEnabledChanged();
+                    }
+                }
+            }
+        }
     }
 }

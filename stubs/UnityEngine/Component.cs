@@ -1,4 +1,4 @@
-// Stands in for the engine's UnityEngine.Component: a part attached to a GameObject (skeleton).
+// Stands in for the engine's UnityEngine.Component: a part attached to a GameObject.
 using System;
 
 namespace UnityEngine
@@ -13,6 +13,11 @@ namespace UnityEngine
         public Transform transform
         {
             get { return this.gameObject.transform; }
+        }
+
+        internal override void TearDown()
+        {
+            this.gameObject.Components.Remove(this);
         }
 
         public T GetComponent<T>() where T : Component

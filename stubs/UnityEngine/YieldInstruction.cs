@@ -1,4 +1,4 @@
-// Stands in for the engine's UnityEngine.YieldInstruction: base of what a coroutine yields to wait.
+// Stands in for the engine's UnityEngine.YieldInstruction: the base of what a coroutine yields to wait.
 namespace UnityEngine
 {
     /// <summary>

@@ -1,0 +1,101 @@
+// Stands in for the engine's player loop, which the engine runs itself and the game never calls: the player (and
+// the tests) call it to run frames. A frame advances Time by its fixed step, sends Start (once, before the first
+// Update of a behaviour, in the frame after it was added), Update, resumes the coroutines, sends LateUpdate,
+// resumes the coroutines waiting for the end of the frame, then runs the destroys that Destroy deferred.
+// An exception thrown by a message or a coroutine propagates out of Update.
+namespace UnityEngine
+{
+    /// <summary>
+    /// Runs frames of the engine.
+    /// </summary>
+    public static class EngineLoop
+    {
+        private static bool quitSent;
+
+        /// <summary>
+        /// Whether Application.Quit was called.
+        /// </summary>
+        public static bool IsQuitting { get; internal set; }
+
+        /// <summary>
+        /// Runs one frame; after the frame in which Application.Quit was called, sends OnApplicationQuit.
+        /// </summary>
+        public static void Update()
+        {
+            Time.Advance();
+            foreach (MonoBehaviour behaviour in MonoBehaviour.Live.ToArray())
+            {
+                if (behaviour && behaviour.awoken && !behaviour.started && behaviour.isEnabled && behaviour.gameObject.activeInHierarchy)
+                {
+                    behaviour.started = true;
+                    behaviour.Send("Start");
+                }
+            }
+
+            EngineLoop.SendToStarted("Update");
+            Coroutine.ResumeAll(false);
+            EngineLoop.SendToStarted("LateUpdate");
+            Coroutine.ResumeAll(true);
+            Object.DestroyPending();
+            if (EngineLoop.IsQuitting && !EngineLoop.quitSent)
+            {
+                EngineLoop.quitSent = true;
+                foreach (MonoBehaviour behaviour in MonoBehaviour.Live.ToArray())
+                {
+                    behaviour.Send("OnApplicationQuit");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Runs frames until Application.Quit was called or maxFrames frames ran; answers the frames run.
+        /// </summary>
+        public static int Run(int maxFrames)
+        {
+            int frames = 0;
+            while (frames < maxFrames && !EngineLoop.IsQuitting)
+            {
+                EngineLoop.Update();
+                frames++;
+            }
+
+            return frames;
+        }
+
+        /// <summary>
+        /// Destroys every GameObject at once (with OnDisable and OnDestroy), drops the coroutines and the pending
+        /// destroys, and resets Time and the quit flag, for a new run.
+        /// </summary>
+        public static void Reset()
+        {
+            try
+            {
+                foreach (GameObject gameObject in GameObject.All.ToArray())
+                {
+                    Object.DestroyImmediate(gameObject);
+                }
+            }
+            finally
+            {
+                GameObject.All.Clear();
+                MonoBehaviour.Live.Clear();
+                Coroutine.Running.Clear();
+                Object.ClearPending();
+                Time.Reset();
+                EngineLoop.IsQuitting = false;
+                EngineLoop.quitSent = false;
+            }
+        }
+
+        private static void SendToStarted(string message)
+        {
+            foreach (MonoBehaviour behaviour in MonoBehaviour.Live.ToArray())
+            {
+                if (behaviour && behaviour.started && behaviour.isEnabled && behaviour.gameObject.activeInHierarchy)
+                {
+                    behaviour.Send(message);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,45 @@
+// Stands in for the engine's UnityEngine.Input: no input device is attached to this player, so no key or mouse
+// button is ever down, the mouse stays at the origin and every axis reads 0.
+namespace UnityEngine
+{
+    /// <summary>
+    /// The state of the keyboard and mouse; none is attached.
+    /// </summary>
+    public static class Input
+    {
+        public static Vector3 mousePosition
+        {
+            get { return Vector3.zero; }
+        }
+
+        public static bool GetKey(KeyCode key)
+        {
+            return false;
+        }
+
+        public static bool GetKeyUp(KeyCode key)
+        {
+            return false;
+        }
+
+        public static bool GetMouseButton(int button)
+        {
+            return false;
+        }
+
+        public static bool GetMouseButtonDown(int button)
+        {
+            return false;
+        }
+
+        public static bool GetMouseButtonUp(int button)
+        {
+            return false;
+        }
+
+        public static float GetAxis(string axisName)
+        {
+            return 0f;
+        }
+    }
+}
