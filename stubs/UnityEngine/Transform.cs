@@ -1,4 +1,7 @@
-// Stands in for the engine's UnityEngine.Transform: position, rotation, scale and the hierarchy (skeleton).
+// Stands in for the engine's UnityEngine.Transform: the local position, rotation and scale of a GameObject and its
+// place in the hierarchy; the world values compose the local ones through the parents.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     /// <summary>
@@ -6,16 +9,216 @@ namespace UnityEngine
     /// </summary>
     public class Transform : Component
     {
-        public Transform parent { get; set; }
+        private readonly List<Transform> children = new List<Transform>();
+
+        private Transform parentTransform;
+
+        private Vector3 localPositionValue = Vector3.zero;
+
+        private Quaternion localRotationValue = Quaternion.identity;
+
+        private Vector3 localScaleValue = Vector3.one;
+
+        internal Transform()
+        {
+        }
+
+        /// <summary>
+        /// The parent; setting it keeps the world position, rotation and scale, and sends OnEnable/OnDisable when
+        /// the GameObject becomes active or inactive in the hierarchy.
+        /// </summary>
+        public Transform parent
+        {
+            get
+            {
+                return this.parentTransform;
+            }
+
+            set
+            {
+                if ((object)value == this.parentTransform)
+                {
+                    return;
+                }
+
+                Vector3 worldPosition = this.position;
+                Quaternion worldRotation = this.rotation;
+                Vector3 worldScale = this.lossyScale;
+                bool wasActive = this.gameObject.activeInHierarchy;
+                this.Detach();
+                if (value != null)
+                {
+                    this.Attach(value);
+                }
+
+                this.position = worldPosition;
+                this.rotation = worldRotation;
+                Vector3 parentScale = value != null ? value.lossyScale : Vector3.one;
+                this.localScaleValue = new Vector3(worldScale.x / parentScale.x, worldScale.y / parentScale.y, worldScale.z / parentScale.z);
+                if (wasActive != this.gameObject.activeInHierarchy)
+                {
+                    this.gameObject.OnActiveInHierarchyChanged(!wasActive);
+                }
+            }
+        }
 
         public int childCount
         {
-            get { return 0; }
+            get { return this.children.Count; }
+        }
+
+        public Vector3 localPosition
+        {
+            get { return this.localPositionValue; }
+            set { this.localPositionValue = value; }
+        }
+
+        public Quaternion localRotation
+        {
+            get { return this.localRotationValue; }
+            set { this.localRotationValue = value; }
+        }
+
+        public Vector3 localScale
+        {
+            get { return this.localScaleValue; }
+            set { this.localScaleValue = value; }
+        }
+
+        public Vector3 localEulerAngles
+        {
+            get { return this.localRotationValue.eulerAngles; }
+            set { this.localRotationValue = Quaternion.Euler(value); }
+        }
+
+        public Vector3 position
+        {
+            get
+            {
+                return this.parentTransform != null ? this.parentTransform.localToWorldMatrix.MultiplyPoint(this.localPositionValue) : this.localPositionValue;
+            }
+
+            set
+            {
+                this.localPositionValue = this.parentTransform != null ? this.parentTransform.InverseTransformPoint(value) : value;
+            }
+        }
+
+        public Quaternion rotation
+        {
+            get
+            {
+                return this.parentTransform != null ? this.parentTransform.rotation * this.localRotationValue : this.localRotationValue;
+            }
+
+            set
+            {
+                this.localRotationValue = this.parentTransform != null ? Quaternion.Inverse(this.parentTransform.rotation) * value : value;
+            }
+        }
+
+        public Vector3 eulerAngles
+        {
+            get { return this.rotation.eulerAngles; }
+            set { this.rotation = Quaternion.Euler(value); }
+        }
+
+        /// <summary>
+        /// The world scale, each axis multiplied by the parents' (exact while no parent is rotated and skewed).
+        /// </summary>
+        public Vector3 lossyScale
+        {
+            get
+            {
+                Vector3 scale = this.localScaleValue;
+                for (Transform ancestor = this.parentTransform; ancestor != null; ancestor = ancestor.parentTransform)
+                {
+                    scale = new Vector3(scale.x * ancestor.localScaleValue.x, scale.y * ancestor.localScaleValue.y, scale.z * ancestor.localScaleValue.z);
+                }
+
+                return scale;
+            }
+        }
+
+        /// <summary>
+        /// The blue axis in world space; setting it turns the transform to look that way.
+        /// </summary>
+        public Vector3 forward
+        {
+            get { return this.rotation * Vector3.forward; }
+            set { this.rotation = Quaternion.LookRotation(value); }
+        }
+
+        public Vector3 right
+        {
+            get { return this.rotation * new Vector3(1f, 0f, 0f); }
+        }
+
+        public Vector3 up
+        {
+            get { return this.rotation * Vector3.up; }
+        }
+
+        public Matrix4x4 localToWorldMatrix
+        {
+            get
+            {
+                Matrix4x4 local = Matrix4x4.TRS(this.localPositionValue, this.localRotationValue, this.localScaleValue);
+                return this.parentTransform != null ? this.parentTransform.localToWorldMatrix * local : local;
+            }
+        }
+
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get { return this.localToWorldMatrix.inverse; }
         }
 
         public Transform GetChild(int index)
         {
-            return null;
+            return this.children[index];
+        }
+
+        /// <summary>
+        /// Turns the transform by the angle in degrees about the axis, in its own space.
+        /// </summary>
+        public void Rotate(Vector3 axis, float angle)
+        {
+            this.localRotationValue = this.localRotationValue * Quaternion.AngleAxis(angle, axis);
+        }
+
+        public Vector3 InverseTransformPoint(Vector3 position)
+        {
+            return this.worldToLocalMatrix.MultiplyPoint(position);
+        }
+
+        /// <summary>
+        /// A world direction in local space; the scale does not change it.
+        /// </summary>
+        public Vector3 InverseTransformDirection(Vector3 direction)
+        {
+            return Quaternion.Inverse(this.rotation) * direction;
+        }
+
+        internal void Attach(Transform parent)
+        {
+            this.parentTransform = parent;
+            parent.children.Add(this);
+        }
+
+        internal void Detach()
+        {
+            if (this.parentTransform != null)
+            {
+                this.parentTransform.children.Remove(this);
+                this.parentTransform = null;
+            }
+        }
+
+        internal void CopyLocal(Transform source)
+        {
+            this.localPositionValue = source.localPositionValue;
+            this.localRotationValue = source.localRotationValue;
+            this.localScaleValue = source.localScaleValue;
         }
     }
 }
