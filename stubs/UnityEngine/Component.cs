@@ -15,11 +15,6 @@ namespace UnityEngine
             get { return this.gameObject.transform; }
         }
 
-        internal override void TearDown()
-        {
-            this.gameObject.Components.Remove(this);
-        }
-
         public T GetComponent<T>() where T : Component
         {
             return this.gameObject.GetComponent<T>();
@@ -73,6 +68,11 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             this.gameObject.SendMessage(methodName, value, options);
+        }
+
+        internal override void TearDown()
+        {
+            this.gameObject.Components.Remove(this);
         }
     }
 }
