@@ -118,6 +118,30 @@ namespace UnityEngine
             return Mathf.Clamp(value, 0f, 1f);
         }
 
+        /// <summary>
+        /// Moves current towards target like a critically damped spring that takes about smoothTime to get there,
+        /// over this frame's Time.deltaTime; currentVelocity carries the speed from call to call.
+        /// </summary>
+        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
+        {
+            float deltaTime = Time.deltaTime;
+            smoothTime = Mathf.Max(0.0001f, smoothTime);
+            float omega = 2f / smoothTime;
+            float x = omega * deltaTime;
+            float decay = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+            float change = current - target;
+            float step = (currentVelocity + omega * change) * deltaTime;
+            currentVelocity = (currentVelocity - omega * step) * decay;
+            float result = target + (change + step) * decay;
+            if (target - current > 0f == result > target)
+            {
+                result = target;
+                currentVelocity = 0f;
+            }
+
+            return result;
+        }
+
         public static float MoveTowards(float current, float target, float maxDelta)
         {
             if (Mathf.Abs(target - current) <= maxDelta)

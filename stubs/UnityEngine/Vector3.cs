@@ -152,6 +152,17 @@ namespace UnityEngine
             return direction * Mathf.MoveTowards(currentMagnitude, targetMagnitude, maxMagnitudeDelta);
         }
 
+        /// <summary>
+        /// Mathf.SmoothDamp on each component.
+        /// </summary>
+        public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
+        {
+            current.x = Mathf.SmoothDamp(current.x, target.x, ref currentVelocity.x, smoothTime);
+            current.y = Mathf.SmoothDamp(current.y, target.y, ref currentVelocity.y, smoothTime);
+            current.z = Mathf.SmoothDamp(current.z, target.z, ref currentVelocity.z, smoothTime);
+            return current;
+        }
+
         public static Vector3 operator +(Vector3 a, Vector3 b)
         {
             return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
