@@ -1,0 +1,103 @@
+using System;
+using System.IO;
+using Cyrotor.Unity.Runtime;
+
+namespace Cyrotor.Unity.Framework
+{
+    /// <summary>
+    /// The application: its name, version, folders (made on first use, under this machine's temporary
+    /// and user folders), focus, settings registry and preferences.
+    /// </summary>
+    public static class Application
+    {
+        public const string Name = "Cyrotor";
+
+        private static Registry registry;
+
+        private static Version version;
+
+        /// <summary>
+        /// The settings, with the values of Data/Registry.xml when there is one; values set while
+        /// running are kept for the run.
+        /// </summary>
+        public static Registry Registry
+        {
+            get
+            {
+                if (Application.registry == null)
+                {
+                    Application.registry = new Registry(Path.Combine(UnityEngine.Application.dataPath, "Registry.xml"));
+                }
+
+                return Application.registry;
+            }
+        }
+
+        /// <summary>
+        /// The version of the framework's assembly; a public build.
+        /// </summary>
+        public static Version Version
+        {
+            get
+            {
+                if (Application.version == null)
+                {
+                    Application.version = new Version(typeof(Application).Assembly.GetName().Version, Accessibility.Public);
+                }
+
+                return Application.version;
+            }
+        }
+
+        /// <summary>
+        /// Whether the application window has the focus; the bootloader follows the engine's focus messages.
+        /// </summary>
+        public static bool HasFocus { get; internal set; } = true;
+
+        public static string TempDirectory
+        {
+            get
+            {
+                return Application.MakeDirectory(Path.Combine(Path.GetTempPath(), Application.Name));
+            }
+        }
+
+        public static string GameSaveDirectory
+        {
+            get
+            {
+                string userDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify);
+                return Application.MakeDirectory(Path.Combine(userDirectory, Application.Name, "Save Games"));
+            }
+        }
+
+        public static void Quit()
+        {
+            Diagnostics.Diagnostics.Log("[Application] Quit.");
+            UnityEngine.Application.Quit();
+        }
+
+        private static string MakeDirectory(string path)
+        {
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        /// <summary>
+        /// Preferences kept in the settings registry.
+        /// </summary>
+        public static class FantasyPreferences
+        {
+            /// <summary>
+            /// Lets the AI play the first empire too (e.g. to watch a game of AIs).
+            /// </summary>
+            public static bool EnableAIOnEmpire0
+            {
+                get
+                {
+                    return Application.Registry.GetValue<bool>("Preferences/EnableAIOnEmpire0", false);
+                }
+            }
+        }
+    }
+}

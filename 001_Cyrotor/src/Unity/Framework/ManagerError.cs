@@ -1,0 +1,11 @@
+namespace Cyrotor.Unity.Framework
+{
+    /// <summary>
+    /// The state a manager reports with its last message.
+    /// </summary>
+    public enum ManagerError
+    {
+        None,
+        Exception,
+    }
+}

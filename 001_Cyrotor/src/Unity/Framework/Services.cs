@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+
+namespace Cyrotor.Unity.Framework
+{
+    /// <summary>
+    /// The application's service registry: each service is registered once under the type it is
+    /// given for, and found under that exact type.
+    /// </summary>
+    public static class Services
+    {
+        private static readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
+
+        public static void AddService<T>(T service) where T : class
+        {
+            Services.services.Add(typeof(T), service);
+            Diagnostics.Diagnostics.Log("[Services] {0} is given by {1}.", typeof(T).FullName, service.GetType().Name);
+        }
+
+        public static T GetService<T>() where T : class
+        {
+            object service;
+            Services.services.TryGetValue(typeof(T), out service);
+            return service as T;
+        }
+
+        public static IService GetService(Type type)
+        {
+            object service;
+            Services.services.TryGetValue(type, out service);
+            return service as IService;
+        }
+
+        /// <summary>
+        /// Forgets every service; the bootloader starts each boot with an empty registry.
+        /// </summary>
+        internal static void Clear()
+        {
+            Services.services.Clear();
+        }
+    }
+}

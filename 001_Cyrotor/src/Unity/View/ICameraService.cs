@@ -1,0 +1,11 @@
+using Cyrotor.Unity.Framework;
+
+namespace Cyrotor.Unity.View
+{
+    /// <summary>
+    /// The camera service (given by the CameraManager).
+    /// </summary>
+    public interface ICameraService : IService
+    {
+    }
+}

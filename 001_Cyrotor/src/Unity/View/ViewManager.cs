@@ -1,0 +1,57 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Cyrotor.Unity.Framework;
+using UnityEngine;
+
+namespace Cyrotor.Unity.View
+{
+    /// <summary>
+    /// Gives the view service. Each view lives on an engine object of its own under the manager; it is
+    /// made and loaded the first time its type is posted.
+    /// </summary>
+    public class ViewManager : Manager, IViewService
+    {
+        private readonly List<View> views = new List<View>();
+
+        public View CurrentView { get; private set; }
+
+        public override IEnumerator BindServices()
+        {
+            yield return base.BindServices();
+            Services.AddService<IViewService>(this);
+        }
+
+        public void PostViewChange(Type type, params object[] parameters)
+        {
+            base.StartCoroutine(this.ChangeView(type, parameters));
+        }
+
+        public View FindByType(Type type)
+        {
+            return this.views.Find(view => type.IsInstanceOfType(view));
+        }
+
+        private IEnumerator ChangeView(Type type, object[] parameters)
+        {
+            View view = this.FindByType(type);
+            if (view == null)
+            {
+                GameObject gameObject = new GameObject(type.Name);
+                gameObject.transform.parent = base.transform;
+                view = (View)gameObject.AddComponent(type);
+                this.views.Add(view);
+                yield return view.Load();
+            }
+
+            if (this.CurrentView != null && this.CurrentView != view)
+            {
+                this.CurrentView.Activate(false);
+            }
+
+            this.CurrentView = view;
+            view.Activate(true, parameters);
+            Diagnostics.Diagnostics.Log("[View] {0} is the current view.", type.Name);
+        }
+    }
+}
