@@ -1,7 +1,5 @@
 using System.Runtime.CompilerServices;
 using Cyrotor;
-using Cyrotor.Runtime;
-using Cyrotor.Unity.App;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 

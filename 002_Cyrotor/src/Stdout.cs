@@ -2,6 +2,7 @@
  * Logging entry points that register a diagnostics flag but discard every message.
  */
 using Cyrotor;
+using Cyrotor.Diagnostics;
 
 public static class Stdout
 {

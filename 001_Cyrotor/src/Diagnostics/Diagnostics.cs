@@ -35,13 +35,6 @@ namespace Cyrotor.Diagnostics
             Diagnostics.OnMessageLogged(message);
         }
 
-        public static void LogWarning(string format, params object[] args)
-        {
-            string message = Diagnostics.Format(format, args);
-            UnityEngine.Debug.LogWarning(message);
-            Diagnostics.OnMessageLogged(message);
-        }
-
         public static void LogError(string format, params object[] args)
         {
             string message = Diagnostics.Format(format, args);

@@ -1,12 +1,10 @@
-using System;
 using System.IO;
 using Cyrotor.Unity.Runtime;
 
 namespace Cyrotor.Unity.Framework
 {
     /// <summary>
-    /// The application: its name, version, folders (made on first use, under this machine's temporary
-    /// and user folders), focus, settings registry and preferences.
+    /// The application: its name, version, folders, focus, settings registry and preferences.
     /// </summary>
     public static class Application
     {
@@ -54,20 +52,27 @@ namespace Cyrotor.Unity.Framework
         /// </summary>
         public static bool HasFocus { get; internal set; } = true;
 
+        /// <summary>
+        /// The engine's cache folder.
+        /// </summary>
         public static string TempDirectory
         {
             get
             {
-                return Application.MakeDirectory(Path.Combine(Path.GetTempPath(), Application.Name));
+                return UnityEngine.Application.temporaryCachePath;
             }
         }
 
+        /// <summary>
+        /// "Save Games" in the engine's folder for the files kept between runs; made on first use.
+        /// </summary>
         public static string GameSaveDirectory
         {
             get
             {
-                string userDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify);
-                return Application.MakeDirectory(Path.Combine(userDirectory, Application.Name, "Save Games"));
+                string path = Path.Combine(UnityEngine.Application.persistentDataPath, "Save Games");
+                Directory.CreateDirectory(path);
+                return path;
             }
         }
 
@@ -75,12 +80,6 @@ namespace Cyrotor.Unity.Framework
         {
             Diagnostics.Diagnostics.Log("[Application] Quit.");
             UnityEngine.Application.Quit();
-        }
-
-        private static string MakeDirectory(string path)
-        {
-            Directory.CreateDirectory(path);
-            return path;
         }
 
         /// <summary>
