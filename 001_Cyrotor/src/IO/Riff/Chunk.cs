@@ -79,7 +79,7 @@ namespace Cyrotor.IO.Riff
 				}
 				else
 				{
-					this.DataSize = (value.Length % 2 == 0 ? value.Length : value.Length + 1);
+					this.DataSize = value.Length;
 					chunkData = new byte[this.DataSize];
 					if (this.DataSize > 0)
 						chunkData[this.DataSize - 1] = (byte)'\0';
@@ -104,7 +104,7 @@ namespace Cyrotor.IO.Riff
 			protected set
 			{
 				if (this.Parent != null)
-					this.Parent.DataSize = this.Parent.DataSize + value - chunkSize;
+					this.Parent.DataSize = this.Parent.DataSize + (value + value % 2) - (chunkSize + chunkSize % 2);
 				chunkSize = value;
 			}
 		}
@@ -133,7 +133,7 @@ namespace Cyrotor.IO.Riff
 		{
 			get
 			{
-				return (8 + this.DataSize);
+				return (8 + this.DataSize + this.DataSize % 2);
 			}
 		}
 
@@ -182,7 +182,7 @@ namespace Cyrotor.IO.Riff
 			if (sourceChunkSize < 0 || sourceChunkSize > reader.BaseStream.Length - reader.BaseStream.Position)
 				throw new RiffStreamReaderException("The deserialized chunk size is out of the bounds of the stream.");
 			chunkSize = sourceChunkSize;
-			reader.BaseStream.Seek(chunkSize, SeekOrigin.Current);
+			reader.BaseStream.Seek(chunkSize + chunkSize % 2, SeekOrigin.Current);
 		}
 
 		/// <summary>
@@ -203,6 +203,7 @@ namespace Cyrotor.IO.Riff
 			reader.BaseStream.Seek(8, SeekOrigin.Current);
 			if (chunkSize > 0)
 				chunkData = reader.ReadBytes(chunkSize);
+			reader.BaseStream.Seek(chunkSize % 2, SeekOrigin.Current);
 		}
 
 		/// <summary>
@@ -222,6 +223,8 @@ namespace Cyrotor.IO.Riff
 		public virtual string GetDataHasString()
 		{
 			UTF8Encoding stringDataChunkEncoder = new UTF8Encoding();
+			if (this.Data == null || this.Data.Length == 0)
+				return string.Empty;
 			int byteCount = (this.Data[this.Data.Length - 1] == 0 ? this.Data.Length - 1 : this.Data.Length);
 			return stringDataChunkEncoder.GetString(this.Data, 0, byteCount);
 		}
@@ -237,6 +240,8 @@ namespace Cyrotor.IO.Riff
 			writer.Write(chunkSize);
 			if (chunkData != null)
 				writer.Write(chunkData);
+			if (chunkSize % 2 != 0)
+				writer.Write((byte)0);
 		}
 
 		#endregion

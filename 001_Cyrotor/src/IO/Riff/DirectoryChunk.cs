@@ -105,7 +105,8 @@ namespace Cyrotor.IO.Riff
 			{
 				Chunk child = RiffHelper.DeserializeChunk(reader, this);
 				child.DeserializeHeader(reader);
-				AddSubChunk(child);
+				this.children.Add(child);
+				this.chunkSize += child.Size;
 				i += child.Size;
 			}
 		}

@@ -146,7 +146,7 @@ namespace Cyrotor.IO.Riff
 
 			for (int i = 0; i < count; i++)
 			{
-				if (readingChunkIndex + i >= chunks.Length)
+				if (readingChunkIndex >= chunks.Length)
 				{
 					return i;
 				}
@@ -257,7 +257,7 @@ namespace Cyrotor.IO.Riff
 
 			long seekingPosition = 0;
 			for (int i = 0; i < pos; ++i)
-				seekingPosition += chunks[i].Size;
+				seekingPosition += (chunks[i] is DirectoryChunk ? 12 : chunks[i].Size);
 
 			readingChunkIndex = pos;
 			binaryStream.BaseStream.Seek(seekingPosition, SeekOrigin.Begin);
