@@ -31,10 +31,5 @@ namespace UnityEngine
         {
             get { return this.center + this.extents; }
         }
-
-        public override string ToString()
-        {
-            return string.Format("Center: {0}, Extents: {1}", this.center, this.extents);
-        }
     }
 }

@@ -1,6 +1,5 @@
 // Stands in for the engine's UnityEngine.Matrix4x4: a 4x4 float matrix for transforms and projections.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -217,17 +216,6 @@ namespace UnityEngine
                 lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
                 lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
                 lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
-        }
-
-        public override string ToString()
-        {
-            string result = string.Empty;
-            for (int row = 0; row < 4; row++)
-            {
-                result += string.Format(CultureInfo.InvariantCulture, "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n", this[row, 0], this[row, 1], this[row, 2], this[row, 3]);
-            }
-
-            return result;
         }
     }
 }

@@ -181,30 +181,8 @@ namespace UnityEngine
             return point + t * rotation.w + Vector3.Cross(axis, t);
         }
 
-        /// <summary>
-        /// Equal when the two rotations are within the engine's tolerance of each other.
-        /// </summary>
-        public static bool operator ==(Quaternion lhs, Quaternion rhs)
-        {
-            return Quaternion.Dot(lhs, rhs) > 0.999999f;
-        }
-
-        public static bool operator !=(Quaternion lhs, Quaternion rhs)
-        {
-            return !(lhs == rhs);
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Quaternion && this.x.Equals(((Quaternion)other).x) && this.y.Equals(((Quaternion)other).y) && this.z.Equals(((Quaternion)other).z) && this.w.Equals(((Quaternion)other).w);
-        }
-
-        public override int GetHashCode()
-        {
-            return this.x.GetHashCode() ^ this.y.GetHashCode() << 2 ^ this.z.GetHashCode() >> 2 ^ this.w.GetHashCode() >> 1;
-        }
-
         public override string ToString()
+
         {
             return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", this.x, this.y, this.z, this.w);
         }

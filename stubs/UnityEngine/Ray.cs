@@ -21,10 +21,5 @@ namespace UnityEngine
         {
             return this.origin + this.direction * distance;
         }
-
-        public override string ToString()
-        {
-            return string.Format("Origin: {0}, Dir: {1}", this.origin, this.direction);
-        }
     }
 }

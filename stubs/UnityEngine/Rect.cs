@@ -1,6 +1,4 @@
 // Stands in for the engine's UnityEngine.Rect: an axis-aligned 2D rectangle (screen, GUI and texture areas).
-using System.Globalization;
-
 namespace UnityEngine
 {
     /// <summary>
@@ -56,11 +54,6 @@ namespace UnityEngine
         public bool Contains(Vector3 point)
         {
             return this.Contains(new Vector2(point.x, point.y));
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", this.x, this.y, this.width, this.height);
         }
     }
 }
