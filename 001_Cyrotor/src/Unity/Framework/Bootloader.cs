@@ -10,7 +10,8 @@ namespace Cyrotor.Unity.Framework
 {
     /// <summary>
     /// Starts the application from the first scene's one object: makes the managers, runs their
-    /// BindServices until all are done, then posts the first runtime state.
+    /// BindServices until all are done, then posts the first runtime state. The services registry
+    /// starts empty with the bootloader and is emptied when it goes.
     /// The managers are the concrete Manager classes of the framework and of the game's assembly (the
     /// one of the bootloader in use); where the game subclasses a framework manager, only the subclass
     /// is made. Each gets an engine object of its own that lives for the whole run.
@@ -58,6 +59,11 @@ namespace Cyrotor.Unity.Framework
 
             IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
             runtimeService.Runtime.FiniteStateMachine.PostStateChange(Type.GetType(Bootloader.FirstRuntimeStateTypeName, true));
+        }
+
+        private void OnDestroy()
+        {
+            Services.Clear();
         }
 
         private void OnApplicationFocus(bool focus)

@@ -32,7 +32,7 @@ namespace Cyrotor.Unity.Framework
         }
 
         /// <summary>
-        /// Forgets every service; the bootloader starts each boot with an empty registry.
+        /// Forgets every service; the registry lives as long as the bootloader.
         /// </summary>
         internal static void Clear()
         {
