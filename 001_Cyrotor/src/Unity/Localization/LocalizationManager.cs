@@ -27,7 +27,7 @@ namespace Cyrotor.Unity.Localization
             }
             else
             {
-                UnityEngine.Debug.LogWarning("No localization file at " + path + "; keys read back as keys.");
+                Diagnostics.Diagnostics.LogWarning("[LocalizationManager] No localization file at {0}; keys read back as keys.", path);
             }
 
             Services.AddService<ILocalizationService>(this);

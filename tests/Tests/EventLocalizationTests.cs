@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Localization;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Jobs of the event and localization services, found as the game finds them.
+    /// </summary>
+    [Collection("Services")]
+    public class EventLocalizationTests
+    {
+        [Fact]
+        public void Localize_KeyGivesItsTextThroughServiceAndAgeLocalizer()
+        {
+            ILocalizationService service = Service<LocalizationManager, ILocalizationService>();
+
+            Assert.Equal("The game launches in 5...", service.Localize("%LobbyCountdownUpdate").ToString().Replace("$Seconds", "5"));
+            Assert.Equal("Launch aborted.", AgeLocalizer.Instance.LocalizeString("%LobbyCountdownAborted"));
+        }
+
+        [Fact]
+        public void Localize_UnknownKeyGivesTheKeyOrFallbackAndPlainTextStays()
+        {
+            ILocalizationService service = Service<LocalizationManager, ILocalizationService>();
+
+            Assert.Equal("%NoSuchKey", AgeLocalizer.Instance.LocalizeString("%NoSuchKey"));
+            Assert.Equal("Quicksave", service.Localize("%NoSuchKey", "Quicksave"));
+            Assert.Equal("Region_1", service.Localize("Region_1", "Region_1"));
+            Assert.Equal("Launch aborted.", service.Localize("%LobbyCountdownAborted", "Aborted"));
+        }
+
+        [Fact]
+        public void Notify_EventReachesEveryListenerInOrderBeforeItReturns()
+        {
+            IEventService service = Service<EventManager, IEventService>();
+            List<string> heard = new List<string>();
+            EventHandler<EventRaiseEventArgs> first = (sender, e) => heard.Add("first " + ((EventBeginTurn)e.RaisedEvent).Turn);
+            EventHandler<EventRaiseEventArgs> second = (sender, e) => heard.Add("second " + e.RaisedEvent.EventName);
+            service.EventRaise += first;
+            service.EventRaise += second;
+
+            service.Notify(new EventBeginTurn(3));
+            service.EventRaise -= first;
+            service.EventRaise -= second;
+
+            Assert.Equal(new[] { "first 3", "second EventBeginTurn" }, heard);
+        }
+
+        /// <summary>
+        /// The service as the game gets it; when no start has registered it, its manager is made and bound as the
+        /// bootloader does.
+        /// </summary>
+        private static TService Service<TManager, TService>() where TManager : Manager where TService : class
+        {
+            if (Services.GetService<TService>() == null)
+            {
+                TManager manager = new GameObject(typeof(TManager).Name).AddComponent<TManager>();
+                new Cyrotor.Coroutine(manager.BindServices()).RunUntilIsFinished();
+            }
+
+            return Services.GetService<TService>();
+        }
+    }
+}
