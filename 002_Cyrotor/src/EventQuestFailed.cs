@@ -7,7 +7,7 @@ public class EventQuestFailed : GameEvent
 	/// <summary>
 	/// failedStepRank identifies which step failed.
 	/// </summary>
-	public EventQuestFailed(Empire empire, Quest quest, int failedStepRank) : base(empire, EventQuestComplete.Name)
+	public EventQuestFailed(Empire empire, Quest quest, int failedStepRank) : base(empire, Name)
 	{
 		this.Quest = quest;
 		this.FailedStepRank = failedStepRank;
