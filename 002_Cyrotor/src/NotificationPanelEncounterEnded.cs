@@ -25,13 +25,13 @@ public class NotificationPanelEncounterEnded : NotificationPanelEncounterBase
 		switch (encounterResultForEmpire)
 		{
 		case EncounterResult.Defeat:
-			AgeLocalizer.Instance.LocalizeString("%BattleReportDefeatDescription", out value);
+			AgeLocalizer.Instance.LocalizeString("%BattleReportDefeatDescription", ref value);
 			break;
 		case EncounterResult.Draw:
-			AgeLocalizer.Instance.LocalizeString("%BattleReportDrawDescription", out value);
+			AgeLocalizer.Instance.LocalizeString("%BattleReportDrawDescription", ref value);
 			break;
 		case EncounterResult.Victory:
-			AgeLocalizer.Instance.LocalizeString("%BattleReportVictoryDescription", out value);
+			AgeLocalizer.Instance.LocalizeString("%BattleReportVictoryDescription", ref value);
 			break;
 		}
 		// An unmatched result leaves the text empty.
