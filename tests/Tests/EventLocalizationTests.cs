@@ -9,15 +9,16 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs of the event and localization services, found as the game finds them.
+    /// Jobs of the event and localization services, found as the game finds them after the start. The start and the
+    /// engine are static: tests that drive them share one collection, so none runs beside another.
     /// </summary>
-    [Collection("Services")]
+    [Collection("Engine")]
     public class EventLocalizationTests
     {
         [Fact]
         public void Localize_KeyGivesItsTextThroughServiceAndAgeLocalizer()
         {
-            ILocalizationService service = Service<LocalizationManager, ILocalizationService>();
+            ILocalizationService service = Start<ILocalizationService>();
 
             Assert.Equal("The game launches in 5...", service.Localize("%LobbyCountdownUpdate").ToString().Replace("$Seconds", "5"));
             Assert.Equal("Launch aborted.", AgeLocalizer.Instance.LocalizeString("%LobbyCountdownAborted"));
@@ -26,7 +27,7 @@ namespace Tests
         [Fact]
         public void Localize_UnknownKeyGivesTheKeyOrFallbackAndPlainTextStays()
         {
-            ILocalizationService service = Service<LocalizationManager, ILocalizationService>();
+            ILocalizationService service = Start<ILocalizationService>();
 
             Assert.Equal("%NoSuchKey", AgeLocalizer.Instance.LocalizeString("%NoSuchKey"));
             Assert.Equal("Quicksave", service.Localize("%NoSuchKey", "Quicksave"));
@@ -37,7 +38,7 @@ namespace Tests
         [Fact]
         public void Notify_EventReachesEveryListenerInOrderBeforeItReturns()
         {
-            IEventService service = Service<EventManager, IEventService>();
+            IEventService service = Start<IEventService>();
             List<string> heard = new List<string>();
             EventHandler<EventRaiseEventArgs> first = (sender, e) => heard.Add("first " + ((EventBeginTurn)e.RaisedEvent).Turn);
             EventHandler<EventRaiseEventArgs> second = (sender, e) => heard.Add("second " + e.RaisedEvent.EventName);
@@ -52,17 +53,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// The service as the game gets it; when no start has registered it, its manager is made and bound as the
-        /// bootloader does.
+        /// Runs the start as the player does, then finds the service as the game does.
         /// </summary>
-        private static TService Service<TManager, TService>() where TManager : Manager where TService : class
+        private static TService Start<TService>() where TService : class
         {
-            if (Services.GetService<TService>() == null)
-            {
-                TManager manager = new GameObject(typeof(TManager).Name).AddComponent<TManager>();
-                new Cyrotor.Coroutine(manager.BindServices()).RunUntilIsFinished();
-            }
-
+            EngineLoop.Reset();
+            new GameObject("Bootloader").AddComponent<global::Bootloader>();
+            EngineLoop.Run(10);
             return Services.GetService<TService>();
         }
     }

@@ -27,7 +27,7 @@ namespace Cyrotor.Unity.Localization
             }
             else
             {
-                Diagnostics.Diagnostics.LogWarning("[LocalizationManager] No localization file at {0}; keys read back as keys.", path);
+                Diagnostics.Diagnostics.LogError("[LocalizationManager] No localization file at {0}; keys read back as keys.", path);
             }
 
             Services.AddService<ILocalizationService>(this);
