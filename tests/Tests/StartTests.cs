@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    [Collection("Services")]
+    [Collection("Engine")]
     public class StartTests
     {
         [Fact]
