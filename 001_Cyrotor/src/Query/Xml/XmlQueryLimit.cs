@@ -1,0 +1,9 @@
+namespace Cyrotor.Query.Xml
+{
+    /// <summary>
+    /// The query of the Limit element.
+    /// </summary>
+    public class XmlQueryLimit : XmlQuery
+    {
+    }
+}
