@@ -9,7 +9,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using System.Collections.Generic;
 using UnityEngine;
-using Cyrotor.Unity.Communication.Messaging;
 
 /// <summary>
 /// Provides debug for the behavior tree.

@@ -10,7 +10,6 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Message;
 
     public class ArmyAction_AutoExplore : ToggleArmyAction
     {

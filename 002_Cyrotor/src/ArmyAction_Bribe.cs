@@ -16,7 +16,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.AI;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Message;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml.Overloads;
 using UnityEngine;

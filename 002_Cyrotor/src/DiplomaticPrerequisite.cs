@@ -51,7 +51,7 @@ public abstract class DiplomaticPrerequisite
                 sb.Append(this.Flags[i]);
                 if (i < this.Flags.Length - 1)
                 {
-                    sb.Append(Cyrotor.String.Separators[0]);
+                    sb.Append(Cyrotor.StringHelper.Separators[0]);
                 }
             }
 
@@ -61,7 +61,7 @@ public abstract class DiplomaticPrerequisite
         set
         {
             // Splitting on every separator also accepts XML written with any one of them.
-            this.Flags = string.IsNullOrEmpty(value) ? new string[0] : value.Split(Cyrotor.String.Separators);
+            this.Flags = string.IsNullOrEmpty(value) ? new string[0] : value.Split(Cyrotor.StringHelper.Separators);
         }
     }
 

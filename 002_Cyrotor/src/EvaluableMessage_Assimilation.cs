@@ -2,7 +2,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Message;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml;
 using Cyrotor.Xml;

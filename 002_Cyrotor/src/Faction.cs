@@ -196,7 +196,7 @@ public class Faction : IDisposable, IDatatableElement, ICloneable, IDescriptorEf
 			// choice.
 			faction.IsHidden = true;
 			faction.IsStandard = false;
-			string[] array = value.Split(Cyrotor.String.Separators, StringSplitOptions.None);
+			string[] array = value.Split(Cyrotor.StringHelper.Separators, StringSplitOptions.None);
 			faction.Name = array[0];
 			faction.LocalizedName = array[1];
 			faction.Affinity = new XmlNamedReference(array[2]);
@@ -216,7 +216,7 @@ public class Faction : IDisposable, IDatatableElement, ICloneable, IDescriptorEf
 		return result;
 	}
 	/// <summary>
-	/// Joins with a comma; Decode splits on Cyrotor.String.Separators, which must include the
+	/// Joins with a comma; Decode splits on Cyrotor.StringHelper.Separators, which must include the
 	/// comma for the round trip to hold. Throws if Affinity or AffinityMapping is null.
 	/// </summary>
 	public static string Encode(Faction faction)

@@ -44,7 +44,7 @@ public class FactionTrait : IDatatableElement, ICategoryProvider, IDescriptorEff
                         stringBuilder.Append(this.Arguments[i]);
                         if (i < this.Arguments.Length - 1)
                         {
-                            stringBuilder.Append(Cyrotor.String.Separators[0]);
+                            stringBuilder.Append(Cyrotor.StringHelper.Separators[0]);
                         }
                     }
                     return stringBuilder.ToString();
@@ -54,7 +54,7 @@ public class FactionTrait : IDatatableElement, ICategoryProvider, IDescriptorEff
             set
             {
                 // A null attribute value would throw here; this setter expects a non-null string.
-                this.Arguments = value.Split(Cyrotor.String.Separators, StringSplitOptions.RemoveEmptyEntries);
+                this.Arguments = value.Split(Cyrotor.StringHelper.Separators, StringSplitOptions.RemoveEmptyEntries);
             }
         }
     }

@@ -116,7 +116,7 @@ public class ItemDefinition : ConstructibleElement, IUnitAbilityController
 
         /// <summary>
         /// Written as the slot types joined with semicolons, and read back by splitting on
-        /// Cyrotor.String.Separators into one StaticString per part.
+        /// Cyrotor.StringHelper.Separators into one StaticString per part.
         /// </summary>
         [XmlAttribute("Name")]
         public string XmlSerializableName
@@ -127,7 +127,7 @@ public class ItemDefinition : ConstructibleElement, IUnitAbilityController
             }
             set
             {
-                string[] array = value.Split(Cyrotor.String.Separators);
+                string[] array = value.Split(Cyrotor.StringHelper.Separators);
                 this.SlotTypes = new StaticString[array.Length];
                 if (array.Length > 0)
                 {

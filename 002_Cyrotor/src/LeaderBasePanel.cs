@@ -4,7 +4,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Message;
 using Cyrotor.Unity.Simulation;
 using System;
 using System.Collections;

@@ -6,7 +6,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Message;
 using Cyrotor.Unity.Simulation;
 
     public class OrderBribeVillage : Order

@@ -247,7 +247,7 @@ public class QuestStepItem : MonoBehaviour
       updatedText = string.Empty;
       bool replaced = false;
       // Separators are kept, so the rebuilt text keeps its original punctuation and spacing.
-      IEnumerable<string> words = Cyrotor.String.SplitAndKeep(text, QuestSeparators);
+      IEnumerable<string> words = Cyrotor.StringHelper.SplitAndKeep(text, QuestSeparators);
       foreach (string word in words)
       {
          string updatedWord = word;
@@ -360,7 +360,7 @@ public class QuestStepItem : MonoBehaviour
                updatedText = questReward.ToGuiString("\n");
 
                string contextText = null;
-               Cyrotor.String.Replace(updatedText, this.Quest.LocalizationVariables, ref contextText);
+               Cyrotor.StringHelper.Replace(updatedText, this.Quest.LocalizationVariables, ref contextText);
                AgeTransform ageTransform = this.RewardTable.GetChildren()[index];
                ageTransform.Visible = true;
 
@@ -386,7 +386,7 @@ public class QuestStepItem : MonoBehaviour
                   updatedText = questReward.Droppables[i].ToGuiString();
 
                   string contextText = null;
-                  Cyrotor.String.Replace(updatedText, this.Quest.LocalizationVariables, ref contextText);
+                  Cyrotor.StringHelper.Replace(updatedText, this.Quest.LocalizationVariables, ref contextText);
                   AgeTransform ageTransform = this.RewardTable.GetChildren()[index];
                   ageTransform.Visible = true;
 
