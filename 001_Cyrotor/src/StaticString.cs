@@ -10,12 +10,12 @@ namespace Cyrotor
     [Serializable]
     public sealed class StaticString : IComparable<StaticString>, IEquatable<StaticString>
     {
+        private static readonly HashSet<string> known = new HashSet<string>(StringComparer.Ordinal);
+
         /// <summary>
         /// The empty name.
         /// </summary>
         public static readonly StaticString Empty = new StaticString(string.Empty);
-
-        private static readonly HashSet<string> known = new HashSet<string>(StringComparer.Ordinal);
 
         private readonly string value;
 
