@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Cyrotor;
 using Cyrotor.Extensions;
 
 /// <summary>

@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 using UnityEngine;
 
 using Cyrotor.Diagnostics;
+using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.View;
 using Cyrotor.Unity.Audio;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.View;
 using Cyrotor.Unity.Framework;
