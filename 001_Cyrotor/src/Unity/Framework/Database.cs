@@ -1,0 +1,160 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using Cyrotor.Xml.Serialization;
+
+namespace Cyrotor.Unity.Framework
+{
+    /// <summary>
+    /// The rows of one type, by name; <see cref="Load"/> fills it from a datatable file.
+    /// </summary>
+    /// <remarks>
+    /// A datatable file holds one root element whose children are the rows. Each row element is read with
+    /// System.Xml.Serialization.XmlSerializer into T, or into the type derived from T that the element names: the
+    /// name of a type is its XmlRoot element name, else its XmlType name, else its class name.
+    /// </remarks>
+    public class Database<T> : IDatabase<T>
+    {
+        #region Fields
+
+        private readonly Dictionary<StaticString, T> rows = new Dictionary<StaticString, T>();
+
+        /// <summary>
+        /// The serializers of the row types, by element name, each made when a row first needs it; filled on the first
+        /// <see cref="Load"/>.
+        /// </summary>
+        private Dictionary<string, Lazy<XmlSerializer>> serializers;
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// Gets or sets the XML attribute overrides that serializers of this database's member trees apply (none by
+        /// default).
+        /// </summary>
+        public XmlAttributeOverride[] Overrides { get; set; }
+
+        #endregion
+
+        #region Public Methods
+
+        /// <summary>
+        /// Adds a row, or replaces the row that has the same name.
+        /// </summary>
+        public void Add(StaticString name, T value)
+        {
+            this.rows[name] = value;
+        }
+
+        public bool ContainsKey(StaticString name)
+        {
+            return !object.ReferenceEquals(name, null) && this.rows.ContainsKey(name);
+        }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            return this.rows.Values.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return this.GetEnumerator();
+        }
+
+        public T GetValue(StaticString name)
+        {
+            T value;
+            this.TryGetValue(name, out value);
+            return value;
+        }
+
+        public T[] GetValues()
+        {
+            return this.rows.Values.ToArray();
+        }
+
+        /// <summary>
+        /// Reads the rows of a datatable file and adds them by their <see cref="IDatatableElement.Name"/>.
+        /// </summary>
+        public void Load(string fileName)
+        {
+            if (this.serializers == null)
+            {
+                this.serializers = Database<T>.CreateSerializers();
+            }
+
+            using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(fileName, new System.Xml.XmlReaderSettings { IgnoreWhitespace = true, IgnoreComments = true }))
+            {
+                reader.MoveToContent();
+                if (reader.IsEmptyElement)
+                {
+                    return;
+                }
+
+                reader.ReadStartElement();
+                while (reader.IsStartElement())
+                {
+                    Lazy<XmlSerializer> serializer;
+                    if (!this.serializers.TryGetValue(reader.Name, out serializer))
+                    {
+                        throw new InvalidDataException(string.Format("{0}: '{1}' is no row type of the {2} database.", fileName, reader.Name, typeof(T).Name));
+                    }
+
+                    IDatatableElement row = serializer.Value.Deserialize(reader) as IDatatableElement;
+                    if (row == null || StaticString.IsNullOrEmpty(row.Name))
+                    {
+                        throw new InvalidDataException(string.Format("{0}: a row of the {1} database has no name.", fileName, typeof(T).Name));
+                    }
+
+                    this.Add(row.Name, (T)row);
+                }
+            }
+        }
+
+        public bool TryGetValue(StaticString name, out T value)
+        {
+            if (object.ReferenceEquals(name, null))
+            {
+                value = default(T);
+                return false;
+            }
+
+            return this.rows.TryGetValue(name, out value);
+        }
+
+        #endregion
+
+        #region Private Methods
+
+        /// <summary>
+        /// Names the serializers of T and of every public type derived from T in the assemblies loaded so far.
+        /// </summary>
+        private static Dictionary<string, Lazy<XmlSerializer>> CreateSerializers()
+        {
+            Dictionary<string, Lazy<XmlSerializer>> serializers = new Dictionary<string, Lazy<XmlSerializer>>();
+            string assemblyName = typeof(T).Assembly.GetName().Name;
+            IEnumerable<Type> types = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(assembly => assembly == typeof(T).Assembly || assembly.GetReferencedAssemblies().Any(reference => reference.Name == assemblyName))
+                .SelectMany(assembly => assembly.GetExportedTypes())
+                .Where(type => type != typeof(T) && typeof(T).IsAssignableFrom(type));
+            foreach (Type type in new[] { typeof(T) }.Concat(types).Where(type => !type.IsAbstract))
+            {
+                XmlRootAttribute root = (XmlRootAttribute)Attribute.GetCustomAttribute(type, typeof(XmlRootAttribute));
+                XmlTypeAttribute xmlType = (XmlTypeAttribute)Attribute.GetCustomAttribute(type, typeof(XmlTypeAttribute));
+                string elementName = root != null && !string.IsNullOrEmpty(root.ElementName) ? root.ElementName : (xmlType != null && !string.IsNullOrEmpty(xmlType.TypeName) ? xmlType.TypeName : type.Name);
+                if (!serializers.ContainsKey(elementName))
+                {
+                    serializers.Add(elementName, new Lazy<XmlSerializer>(() => new XmlSerializer(type, new XmlRootAttribute(elementName))));
+                }
+            }
+
+            return serializers;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+namespace Cyrotor.Unity.Xml
+{
+    /// <summary>
+    /// The base of the colour palettes read from XML.
+    /// </summary>
+    public class XmlColorPalette
+    {
+    }
+}
