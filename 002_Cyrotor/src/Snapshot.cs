@@ -258,7 +258,7 @@ public class Snapshot : IXmlSerializable
                     KeyValuePair<string, float> current = enumerator.Current;
                     writer.WriteStartElement("Property");
                     writer.WriteAttributeString("Key", current.Key);
-                    writer.WriteAttributeString("Value", current.Value.ToString());
+                    writer.WriteAttributeString("Value", current.Value);
                     writer.WriteEndElement();
                 }
             }

@@ -74,6 +74,11 @@ namespace Cyrotor.Unity.Xml
             return reference == null ? null : reference.Name;
         }
 
+        public static explicit operator string(XmlNamedReference reference)
+        {
+            return reference == null ? null : (string)reference.Name;
+        }
+
         public override string ToString()
         {
             return this.Name;
