@@ -141,7 +141,7 @@ namespace Tests
             {
                 reader.ReadStartElement("Steps");
                 AIMinorEmpireDeploymentStep read = reader.ReadElementSerializable<AIMinorEmpireDeploymentStep>();
-                Assert.Equal(new object[] { 3, 7, step.Duration, null }, new object[] { read.MaxRoamingArmySize, read.StartTurn, read.Duration, read.Name });
+                Assert.Equal(new object[] { 3, 7, step.Duration, step.Name }, new object[] { read.MaxRoamingArmySize, read.StartTurn, read.Duration, read.Name });
                 Assert.Equal(1.5f, reader.ReadElementString<float>("Next"));
                 reader.ReadEndElement("Steps");
             }

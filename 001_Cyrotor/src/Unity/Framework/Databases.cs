@@ -44,16 +44,19 @@ namespace Cyrotor.Unity.Framework
         {
             string directory = System.IO.Path.Combine(dataDirectory, "Databases");
             MethodInfo load = typeof(Databases).GetMethod("LoadFile", BindingFlags.NonPublic | BindingFlags.Static);
-            foreach (string fileName in Directory.GetFiles(directory, "*.xml").OrderBy(fileName => fileName, StringComparer.Ordinal))
+            lock (Databases.databases)
             {
-                string typeName = System.IO.Path.GetFileNameWithoutExtension(fileName);
-                Type rowType = Type.GetType(typeName) ?? Type.GetType(typeName + ", Assembly-CSharp");
-                if (rowType == null)
+                foreach (string fileName in Directory.GetFiles(directory, "*.xml").OrderBy(fileName => fileName, StringComparer.Ordinal))
                 {
-                    throw new InvalidDataException(string.Format("{0}: no row type is named {1}.", fileName, typeName));
-                }
+                    string typeName = System.IO.Path.GetFileNameWithoutExtension(fileName);
+                    Type rowType = Type.GetType(typeName) ?? Type.GetType(typeName + ", Assembly-CSharp");
+                    if (rowType == null)
+                    {
+                        throw new InvalidDataException(string.Format("{0}: no row type is named {1}.", fileName, typeName));
+                    }
 
-                load.MakeGenericMethod(rowType).Invoke(null, BindingFlags.DoNotWrapExceptions, null, new object[] { fileName }, null);
+                    load.MakeGenericMethod(rowType).Invoke(null, BindingFlags.DoNotWrapExceptions, null, new object[] { fileName }, null);
+                }
             }
         }
 
