@@ -19,6 +19,7 @@ namespace Tests
     /// <summary>
     /// Jobs of the data layer: databases filled from the Data folder, and objects saved and loaded through Cyrotor.Xml.
     /// </summary>
+    [Collection("Engine")]
     public class DataTests
     {
         /// <summary>
@@ -27,9 +28,11 @@ namespace Tests
         private static readonly string DataDirectory = Path.Combine(AppContext.BaseDirectory, "Data");
 
         [Fact]
-        public void Databases_LoadFillsTheDatabaseOfEachFileAndFindsRowsByName()
+        public void Databases_TheStartFillsTheDatabaseOfEachFileAndFindsRowsByName()
         {
-            Databases.Load(DataTests.DataDirectory);
+            UnityEngine.EngineLoop.Reset();
+            new UnityEngine.GameObject("Bootloader").AddComponent<global::Bootloader>();
+            UnityEngine.EngineLoop.Run(3);
 
             IDatabase<GameScoreDefinition> database = Databases.GetDatabase<GameScoreDefinition>();
             Assert.True(database.TryGetValue(GameScores.Names.GlobalScore, out GameScoreDefinition globalScore));
@@ -38,6 +41,7 @@ namespace Tests
             Assert.Null(database.GetValue("NoSuchScore"));
             Assert.Null(Databases.GetDatabase<TerrainTypeMapping>(false));
             Assert.Empty(Databases.GetDatabase<TerrainTypeMapping>(true).GetValues());
+            UnityEngine.EngineLoop.Reset();
         }
 
         [Fact]

@@ -34,6 +34,7 @@ namespace Cyrotor.Unity.Framework
         {
             yield return base.Start();
             Diagnostics.Diagnostics.Log("[Bootloader] Starting {0} {1}.", Application.Name, Application.Version);
+            Databases.Load(UnityEngine.Application.dataPath);
 
             List<Manager> managers = this.CreateManagers();
             List<Coroutine> coroutines = managers.Select(manager => new Coroutine(manager.BindServices(), (sender, e) => manager.SetLastError(ManagerError.Exception, e.Exception.ToString()))).ToList();
@@ -54,8 +55,6 @@ namespace Cyrotor.Unity.Framework
 
                 yield return null;
             }
-
-            // The databases are loaded here, from UnityEngine.Application.dataPath, before the first runtime state.
 
             IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
             runtimeService.Runtime.FiniteStateMachine.PostStateChange(Type.GetType(Bootloader.FirstRuntimeStateTypeName, true));

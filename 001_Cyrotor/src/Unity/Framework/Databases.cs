@@ -63,6 +63,7 @@ namespace Cyrotor.Unity.Framework
         private static void LoadFile<T>(string fileName)
         {
             ((Database<T>)Databases.GetDatabase<T>(true)).Load(fileName);
+            Diagnostics.Diagnostics.Log("[Databases] {0} holds {1} rows.", typeof(T).Name, Databases.GetDatabase<T>().GetValues().Length);
         }
     }
 }
