@@ -4,7 +4,6 @@
  */
 using System.Xml.Serialization;
 
-using UnityEngine.Serialization;
 
 using Cyrotor;
 using Cyrotor.Unity.Attributes;

@@ -11,7 +11,6 @@ using Cyrotor.Unity.Simulation;
 using UnityEngine;
 
 
-using UnityEngineInternal;
 
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 /// <summary>
 /// Wraps an offscreen camera and render texture, with a simple lock so that only one instigator

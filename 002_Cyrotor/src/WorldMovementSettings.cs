@@ -5,7 +5,6 @@
 using System;
 
 using UnityEngine;
-using UnityEngine.Rendering;
 
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.View;
