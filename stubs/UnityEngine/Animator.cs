@@ -1,6 +1,6 @@
 // Stands in for the engine's UnityEngine.Animator (Mecanim). No animation plays: the state machine assets do not ship,
 // so no layer is ever in a named state. The parameters the code sets, the layer weights and the forced state time are
-// held.
+// held; a clone starts from none, as the engine's does.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,17 +10,7 @@ namespace UnityEngine
     /// </summary>
     public sealed class Animator : Behaviour
     {
-        private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-
-        private readonly Dictionary<string, int> integers = new Dictionary<string, int>();
-
-        private readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
-
-        private readonly HashSet<string> triggers = new HashSet<string>();
-
-        private readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
-
-        private float normalizedTime;
+        private Parameters parameters;
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
@@ -32,37 +22,53 @@ namespace UnityEngine
             get { return this.runtimeAnimatorController != null ? 1 : 0; }
         }
 
+        /// <summary>
+        /// The parameters of this animator; Instantiate copies the field, so a clone makes its own.
+        /// </summary>
+        private Parameters Values
+        {
+            get
+            {
+                if (this.parameters == null || this.parameters.Owner != this)
+                {
+                    this.parameters = new Parameters(this);
+                }
+
+                return this.parameters;
+            }
+        }
+
         public void SetFloat(string name, float value)
         {
-            this.floats[name] = value;
+            this.Values.Floats[name] = value;
         }
 
         public float GetFloat(string name)
         {
             float value;
-            return this.floats.TryGetValue(name, out value) ? value : 0f;
+            return this.Values.Floats.TryGetValue(name, out value) ? value : 0f;
         }
 
         public void SetInteger(string name, int value)
         {
-            this.integers[name] = value;
+            this.Values.Integers[name] = value;
         }
 
         public int GetInteger(string name)
         {
             int value;
-            return this.integers.TryGetValue(name, out value) ? value : 0;
+            return this.Values.Integers.TryGetValue(name, out value) ? value : 0;
         }
 
         public void SetBool(string name, bool value)
         {
-            this.bools[name] = value;
+            this.Values.Bools[name] = value;
         }
 
         public bool GetBool(string name)
         {
             bool value;
-            return this.bools.TryGetValue(name, out value) && value;
+            return this.Values.Bools.TryGetValue(name, out value) && value;
         }
 
         /// <summary>
@@ -70,12 +76,12 @@ namespace UnityEngine
         /// </summary>
         public void SetTrigger(string name)
         {
-            this.triggers.Add(name);
+            this.Values.Triggers.Add(name);
         }
 
         public void SetLayerWeight(int layerIndex, float weight)
         {
-            this.layerWeights[layerIndex] = weight;
+            this.Values.LayerWeights[layerIndex] = weight;
         }
 
         /// <summary>
@@ -83,7 +89,7 @@ namespace UnityEngine
         /// </summary>
         public void ForceStateNormalizedTime(float normalizedTime)
         {
-            this.normalizedTime = normalizedTime;
+            this.Values.NormalizedTime = normalizedTime;
         }
 
         /// <summary>
@@ -91,7 +97,7 @@ namespace UnityEngine
         /// </summary>
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            return new AnimatorStateInfo(null, this.normalizedTime);
+            return new AnimatorStateInfo(null, this.Values.NormalizedTime);
         }
 
         /// <summary>
@@ -100,6 +106,31 @@ namespace UnityEngine
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
         {
             return new AnimatorStateInfo(null, 0f);
+        }
+
+        /// <summary>
+        /// The values that the code sets on an animator.
+        /// </summary>
+        private sealed class Parameters
+        {
+            public readonly Animator Owner;
+
+            public readonly Dictionary<string, float> Floats = new Dictionary<string, float>();
+
+            public readonly Dictionary<string, int> Integers = new Dictionary<string, int>();
+
+            public readonly Dictionary<string, bool> Bools = new Dictionary<string, bool>();
+
+            public readonly HashSet<string> Triggers = new HashSet<string>();
+
+            public readonly Dictionary<int, float> LayerWeights = new Dictionary<int, float>();
+
+            public float NormalizedTime;
+
+            public Parameters(Animator owner)
+            {
+                this.Owner = owner;
+            }
         }
     }
 }

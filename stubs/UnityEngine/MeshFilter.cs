@@ -1,5 +1,5 @@
 // Stands in for the engine's UnityEngine.MeshFilter: holds the mesh that the GameObject's MeshRenderer draws. As in
-// the engine, reading mesh gives the filter its own copy of a shared mesh.
+// the engine, reading mesh gives the filter its own copy of a mesh it shares (a clone shares its original's mesh).
 namespace UnityEngine
 {
     /// <summary>
@@ -7,30 +7,35 @@ namespace UnityEngine
     /// </summary>
     public sealed class MeshFilter : Component
     {
-        private Mesh ownMesh;
+        /// <summary>
+        /// The filter whose own the shared mesh is; Instantiate copies the field, so a clone is not that one.
+        /// </summary>
+        private MeshFilter meshOwner;
 
         public Mesh sharedMesh { get; private set; }
 
         /// <summary>
-        /// The filter's own mesh: a copy of the shared mesh on first use, or a new empty mesh when there is none.
+        /// The filter's own mesh: on first use a copy of the mesh it shares, or a new empty mesh when there is none.
         /// </summary>
         public Mesh mesh
         {
             get
             {
-                if (this.sharedMesh == null || this.sharedMesh != this.ownMesh)
+                if (this.sharedMesh == null || this.meshOwner != this)
                 {
                     Mesh copy = this.sharedMesh == null ? new Mesh() : (Mesh)Object.Instantiate(this.sharedMesh);
                     copy.name = this.sharedMesh == null ? string.Empty : this.sharedMesh.name + " Instance";
-                    this.sharedMesh = this.ownMesh = copy;
+                    this.sharedMesh = copy;
+                    this.meshOwner = this;
                 }
 
-                return this.ownMesh;
+                return this.sharedMesh;
             }
 
             set
             {
-                this.sharedMesh = this.ownMesh = value;
+                this.sharedMesh = value;
+                this.meshOwner = this;
             }
         }
     }

@@ -1,6 +1,6 @@
 // Stands in for the engine's UnityEngine.Renderer: the component that draws its GameObject with materials. It draws
 // nothing; it holds its materials and settings. As in the engine, reading material(s) first gives the renderer its
-// own copies of the shared materials, so changing them touches no other renderer.
+// own copies of the shared materials, so changing them touches no other renderer (a clone makes its own copies too).
 namespace UnityEngine
 {
     /// <summary>
@@ -10,7 +10,10 @@ namespace UnityEngine
     {
         private Material[] shared = new Material[0];
 
-        private bool ownsMaterials;
+        /// <summary>
+        /// The renderer whose own copies the materials are; Instantiate copies the field, so a clone is not that one.
+        /// </summary>
+        private Renderer materialsOwner;
 
         public bool enabled { get; set; } = true;
 
@@ -52,19 +55,20 @@ namespace UnityEngine
         {
             get
             {
-                if (!this.ownsMaterials)
+                if (this.materialsOwner != this)
                 {
-                    for (int index = 0; index < this.shared.Length; index++)
+                    Material[] copies = new Material[this.shared.Length];
+                    for (int index = 0; index < copies.Length; index++)
                     {
                         if (this.shared[index] != null)
                         {
-                            Material copy = new Material(this.shared[index]);
-                            copy.name = this.shared[index].name + " (Instance)";
-                            this.shared[index] = copy;
+                            copies[index] = new Material(this.shared[index]);
+                            copies[index].name = this.shared[index].name + " (Instance)";
                         }
                     }
 
-                    this.ownsMaterials = true;
+                    this.shared = copies;
+                    this.materialsOwner = this;
                 }
 
                 return (Material[])this.shared.Clone();
@@ -73,7 +77,7 @@ namespace UnityEngine
             set
             {
                 this.shared = value == null ? new Material[0] : (Material[])value.Clone();
-                this.ownsMaterials = true;
+                this.materialsOwner = this;
             }
         }
     }
