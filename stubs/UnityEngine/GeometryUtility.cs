@@ -7,6 +7,14 @@ namespace UnityEngine
     public static class GeometryUtility
     {
         /// <summary>
+        /// The six planes of what the camera sees.
+        /// </summary>
+        public static Plane[] CalculateFrustumPlanes(Camera camera)
+        {
+            return GeometryUtility.CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix);
+        }
+
+        /// <summary>
         /// The six planes of the frustum that the world-to-projection matrix maps to clip space, in the engine's order
         /// (left, right, bottom, top, near, far), their normals pointing inwards.
         /// </summary>
