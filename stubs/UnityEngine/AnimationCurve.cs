@@ -18,6 +18,9 @@ namespace UnityEngine
             this.keys = keys;
         }
 
+        /// <summary>
+        /// A curve with no key; XmlSerializer builds curves through it.
+        /// </summary>
         public AnimationCurve()
             : this(new Keyframe[0])
         {
