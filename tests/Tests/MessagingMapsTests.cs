@@ -132,7 +132,7 @@ namespace Tests
                 for (int facing = 0; facing < 6; facing++)
                 {
                     Vector2 step = Hexagon.GetGeometryPosition(row + offsets[row % 2][facing, 0], 4 + offsets[row % 2][facing, 1]) - center;
-                    Assert.Equal(Hexagon.One.Width, ((Vector3)step).magnitude, 3);
+                    Assert.Equal(Hexagon.One.Width, (float)Math.Sqrt(step.x * step.x + step.y * step.y), 3);
                     Assert.Equal(facing * 60f, step.PositiveAngle() * Mathf.Rad2Deg, 2);
                 }
             }
