@@ -88,7 +88,7 @@ namespace Cyrotor.Unity.Messaging
                     string name = typeof(Message).Assembly.GetName().Name;
                     foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
                     {
-                        if (assembly != typeof(Message).Assembly && !assembly.GetReferencedAssemblies().Any(reference => reference.Name == name))
+                        if (assembly.IsDynamic || assembly != typeof(Message).Assembly && !assembly.GetReferencedAssemblies().Any(reference => reference.Name == name))
                         {
                             continue;
                         }
