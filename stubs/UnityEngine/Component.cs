@@ -15,6 +15,30 @@ namespace UnityEngine
             get { return this.gameObject.transform; }
         }
 
+        /// <summary>
+        /// The pre-5 shortcut for GetComponent of a Renderer.
+        /// </summary>
+        public Renderer renderer
+        {
+            get { return this.GetComponent<Renderer>(); }
+        }
+
+        /// <summary>
+        /// The pre-5 shortcut for GetComponent of a Collider.
+        /// </summary>
+        public Collider collider
+        {
+            get { return this.GetComponent<Collider>(); }
+        }
+
+        /// <summary>
+        /// The pre-5 shortcut for GetComponent of a ParticleSystem.
+        /// </summary>
+        public ParticleSystem particleSystem
+        {
+            get { return this.GetComponent<ParticleSystem>(); }
+        }
+
         public T GetComponent<T>() where T : Component
         {
             return this.gameObject.GetComponent<T>();

@@ -58,6 +58,30 @@ namespace UnityEngine
         public int layer { get; set; }
 
         /// <summary>
+        /// The GameObject itself, as for a component.
+        /// </summary>
+        public GameObject gameObject
+        {
+            get { return this; }
+        }
+
+        /// <summary>
+        /// The pre-5 shortcut for GetComponent of a Renderer.
+        /// </summary>
+        public Renderer renderer
+        {
+            get { return this.GetComponent<Renderer>(); }
+        }
+
+        /// <summary>
+        /// The pre-5 shortcut for GetComponent of a Collider.
+        /// </summary>
+        public Collider collider
+        {
+            get { return this.GetComponent<Collider>(); }
+        }
+
+        /// <summary>
         /// The first active GameObject with that name, or null.
         /// </summary>
         public static GameObject Find(string name)

@@ -186,6 +186,16 @@ namespace UnityEngine
             this.localRotationValue = this.localRotationValue * Quaternion.AngleAxis(angle, axis);
         }
 
+        /// <summary>
+        /// Turns the transform by the angle in degrees about the world axis through the point, moving its position.
+        /// </summary>
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            Quaternion turn = Quaternion.AngleAxis(angle, axis);
+            this.position = point + turn * (this.position - point);
+            this.rotation = turn * this.rotation;
+        }
+
         public Vector3 InverseTransformPoint(Vector3 position)
         {
             return this.worldToLocalMatrix.MultiplyPoint(position);
