@@ -24,7 +24,7 @@ namespace Cyrotor.Unity.Framework
             {
                 if (Application.registry == null)
                 {
-                    Application.registry = new Registry(Path.Combine(UnityEngine.Application.dataPath, "Registry.xml"));
+                    Application.registry = new Registry(System.IO.Path.Combine(UnityEngine.Application.dataPath, "Registry.xml"));
                 }
 
                 return Application.registry;
@@ -70,7 +70,7 @@ namespace Cyrotor.Unity.Framework
         {
             get
             {
-                string path = Path.Combine(UnityEngine.Application.persistentDataPath, "Save Games");
+                string path = System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "Save Games");
                 Directory.CreateDirectory(path);
                 return path;
             }

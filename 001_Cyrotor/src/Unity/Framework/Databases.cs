@@ -42,11 +42,11 @@ namespace Cyrotor.Unity.Framework
         /// </summary>
         public static void Load(string dataDirectory)
         {
-            string directory = Path.Combine(dataDirectory, "Databases");
+            string directory = System.IO.Path.Combine(dataDirectory, "Databases");
             MethodInfo load = typeof(Databases).GetMethod("LoadFile", BindingFlags.NonPublic | BindingFlags.Static);
             foreach (string fileName in Directory.GetFiles(directory, "*.xml").OrderBy(fileName => fileName, StringComparer.Ordinal))
             {
-                string typeName = Path.GetFileNameWithoutExtension(fileName);
+                string typeName = System.IO.Path.GetFileNameWithoutExtension(fileName);
                 Type rowType = Type.GetType(typeName) ?? Type.GetType(typeName + ", Assembly-CSharp");
                 if (rowType == null)
                 {

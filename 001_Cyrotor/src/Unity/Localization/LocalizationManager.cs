@@ -17,7 +17,7 @@ namespace Cyrotor.Unity.Localization
         public override IEnumerator BindServices()
         {
             yield return base.BindServices();
-            string path = Path.Combine(UnityEngine.Application.dataPath, "Localization", "english.xml");
+            string path = System.IO.Path.Combine(UnityEngine.Application.dataPath, "Localization", "english.xml");
             if (File.Exists(path))
             {
                 foreach (XElement element in XDocument.Load(path).Root.Elements("String"))

@@ -22,7 +22,7 @@ namespace Cyrotor.Unity.Runtime
             {
                 if (Runtime.registry == null)
                 {
-                    Runtime.registry = new Registry(Path.Combine(UnityEngine.Application.dataPath, "Runtime.xml"));
+                    Runtime.registry = new Registry(System.IO.Path.Combine(UnityEngine.Application.dataPath, "Runtime.xml"));
                 }
 
                 return Runtime.registry;
