@@ -161,9 +161,9 @@ namespace Cyrotor.Unity.Simulation
                 case SimulationModifierDescriptor.ModifierOperation.Force:
                     return operand;
                 case SimulationModifierDescriptor.ModifierOperation.Minimum:
-                    return Math.Max(value, operand);
+                    return System.Math.Max(value, operand);
                 case SimulationModifierDescriptor.ModifierOperation.Maximum:
-                    return Math.Min(value, operand);
+                    return System.Math.Min(value, operand);
                 default:
                     return value;
             }
@@ -263,7 +263,7 @@ namespace Cyrotor.Unity.Simulation
                 }
             }
 
-            return Math.Min(Math.Max(value, propertyDescriptor.MinValue), propertyDescriptor.MaxValue);
+            return System.Math.Min(System.Math.Max(value, propertyDescriptor.MinValue), propertyDescriptor.MaxValue);
         }
 
         /// <summary>
@@ -298,7 +298,7 @@ namespace Cyrotor.Unity.Simulation
                                     byProperty.Add(modifier.TargetPropertyName, list);
                                 }
 
-                                list.Add(new SimulationModifierProvider(modifier, holder, Math.Max(0, modifier.Path.Length - 1)));
+                                list.Add(new SimulationModifierProvider(modifier, holder, System.Math.Max(0, modifier.Path.Length - 1)));
                             }
                         }
                     }

@@ -41,12 +41,12 @@ namespace Cyrotor.Unity.Simulation.Advanced
 
         private static readonly Dictionary<string, Operator> Functions = new Dictionary<string, Operator>
         {
-            { "min", new Operator(0, 2, values => Math.Min(Interpreter.ToFloat(values[0]), Interpreter.ToFloat(values[1]))) },
-            { "max", new Operator(0, 2, values => Math.Max(Interpreter.ToFloat(values[0]), Interpreter.ToFloat(values[1]))) },
-            { "floor", new Operator(0, 1, values => (float)Math.Floor(Interpreter.ToFloat(values[0]))) },
-            { "ceil", new Operator(0, 1, values => (float)Math.Ceiling(Interpreter.ToFloat(values[0]))) },
-            { "round", new Operator(0, 1, values => (float)Math.Round(Interpreter.ToFloat(values[0]))) },
-            { "abs", new Operator(0, 1, values => Math.Abs(Interpreter.ToFloat(values[0]))) }
+            { "min", new Operator(0, 2, values => System.Math.Min(Interpreter.ToFloat(values[0]), Interpreter.ToFloat(values[1]))) },
+            { "max", new Operator(0, 2, values => System.Math.Max(Interpreter.ToFloat(values[0]), Interpreter.ToFloat(values[1]))) },
+            { "floor", new Operator(0, 1, values => (float)System.Math.Floor(Interpreter.ToFloat(values[0]))) },
+            { "ceil", new Operator(0, 1, values => (float)System.Math.Ceiling(Interpreter.ToFloat(values[0]))) },
+            { "round", new Operator(0, 1, values => (float)System.Math.Round(Interpreter.ToFloat(values[0]))) },
+            { "abs", new Operator(0, 1, values => System.Math.Abs(Interpreter.ToFloat(values[0]))) }
         };
 
         /// <summary>
