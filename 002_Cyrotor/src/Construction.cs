@@ -149,7 +149,7 @@ public class Construction : SimulationObjectWrapper, IXmlSerializable, IGameEnti
 		Construction construction = new Construction(constructibleElement, guid, affinityMappingName);
 		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
 		SimulationDescriptor descriptor;
-		if (database != null && database.TryGetValue("ClassContruction", out descriptor))
+		if (database != null && database.TryGetValue("ClassConstruction", out descriptor))
 		{
 			construction.AddDescriptor(descriptor, false);
 		}

@@ -20,11 +20,8 @@ namespace Cyrotor.Unity.Simulation
     /// </remarks>
     public class SimulationDescriptor : IDatatableElement
     {
-        public SimulationDescriptor()
-        {
-            this.SimulationPropertyDescriptors = new SimulationPropertyDescriptor[0];
-            this.SimulationModifierDescriptors = new SimulationModifierDescriptor[0];
-        }
+        private SimulationPropertyDescriptor[] simulationPropertyDescriptors = new SimulationPropertyDescriptor[0];
+        private SimulationModifierDescriptor[] simulationModifierDescriptors = new SimulationModifierDescriptor[0];
 
         [XmlIgnore]
         public StaticString Name { get; set; }
@@ -37,11 +34,19 @@ namespace Cyrotor.Unity.Simulation
         public StaticString Type { get; set; }
 
         [XmlElement("SimulationPropertyDescriptor")]
-        public SimulationPropertyDescriptor[] SimulationPropertyDescriptors { get; set; }
+        public SimulationPropertyDescriptor[] SimulationPropertyDescriptors
+        {
+            get { return this.simulationPropertyDescriptors; }
+            set { this.simulationPropertyDescriptors = value ?? new SimulationPropertyDescriptor[0]; }
+        }
 
         [XmlElement(typeof(SingleSimulationModifierDescriptor), ElementName = "SingleSimulationModifierDescriptor")]
         [XmlElement(typeof(BinarySimulationModifierDescriptor), ElementName = "BinarySimulationModifierDescriptor")]
-        public SimulationModifierDescriptor[] SimulationModifierDescriptors { get; set; }
+        public SimulationModifierDescriptor[] SimulationModifierDescriptors
+        {
+            get { return this.simulationModifierDescriptors; }
+            set { this.simulationModifierDescriptors = value ?? new SimulationModifierDescriptor[0]; }
+        }
 
         [XmlAttribute("Name")]
         public string XmlSerializableName
