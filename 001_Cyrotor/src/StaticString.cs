@@ -59,16 +59,9 @@ namespace Cyrotor
             return object.ReferenceEquals(staticString, null) ? null : staticString.value;
         }
 
-        public static bool operator ==(StaticString left, StaticString right)
-        {
-            return (string)left == (string)right;
-        }
-
-        public static bool operator !=(StaticString left, StaticString right)
-        {
-            return !(left == right);
-        }
-
+        /// <summary>
+        /// Compares by text. One mixed operator serves name == name, name == "text" and name == null alike.
+        /// </summary>
         public static bool operator ==(StaticString left, string right)
         {
             return (string)left == right;
@@ -77,16 +70,6 @@ namespace Cyrotor
         public static bool operator !=(StaticString left, string right)
         {
             return (string)left != right;
-        }
-
-        public static bool operator ==(string left, StaticString right)
-        {
-            return left == (string)right;
-        }
-
-        public static bool operator !=(string left, StaticString right)
-        {
-            return left != (string)right;
         }
 
         public int CompareTo(StaticString other)
