@@ -10,14 +10,6 @@ namespace UnityEngine
     public static class Application
     {
         /// <summary>
-        /// True: this is the player, never the editor.
-        /// </summary>
-        public static bool isPlaying
-        {
-            get { return true; }
-        }
-
-        /// <summary>
         /// The game's data folder, Data beside the program.
         /// </summary>
         public static string dataPath

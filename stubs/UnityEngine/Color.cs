@@ -1,6 +1,4 @@
 // Stands in for the engine's UnityEngine.Color: an RGBA colour with float components, 0 to 1.
-using System.Globalization;
-
 namespace UnityEngine
 {
     /// <summary>
@@ -123,11 +121,6 @@ namespace UnityEngine
         public override int GetHashCode()
         {
             return ((Vector4)this).GetHashCode();
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", this.r, this.g, this.b, this.a);
         }
     }
 }

@@ -1,5 +1,4 @@
 // Stands in for the engine's UnityEngine.Component: a part attached to a GameObject.
-using System;
 
 namespace UnityEngine
 {
@@ -42,11 +41,6 @@ namespace UnityEngine
         public T GetComponent<T>() where T : Component
         {
             return this.gameObject.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return this.gameObject.GetComponent(type);
         }
 
         public Component GetComponent(string type)

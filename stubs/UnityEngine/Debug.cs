@@ -23,10 +23,5 @@ namespace UnityEngine
         {
             Console.Error.WriteLine("Error: " + message);
         }
-
-        public static void LogException(Exception exception)
-        {
-            Console.Error.WriteLine("Exception: " + exception);
-        }
     }
 }

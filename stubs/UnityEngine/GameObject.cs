@@ -2,7 +2,6 @@
 // Activation sends Awake/OnEnable/OnDisable to its MonoBehaviours as the engine does; Instantiate clones it with its
 // components (their serialized fields) and children.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -33,14 +32,6 @@ namespace UnityEngine
             this.transform.gameObject = this;
             this.Components.Add(this.transform);
             GameObject.All.Add(this);
-        }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type type in components)
-            {
-                this.AddComponent(type);
-            }
         }
 
         public Transform transform { get; private set; }
@@ -79,14 +70,6 @@ namespace UnityEngine
         public Collider collider
         {
             get { return this.GetComponent<Collider>(); }
-        }
-
-        /// <summary>
-        /// The first active GameObject with that name, or null.
-        /// </summary>
-        public static GameObject Find(string name)
-        {
-            return GameObject.All.Find(gameObject => gameObject.name == name && gameObject.activeInHierarchy);
         }
 
         public void SetActive(bool value)
@@ -352,7 +335,9 @@ namespace UnityEngine
             GameObject clone = new GameObject(this.name);
             clone.active = this.active;
             clone.layer = this.layer;
-            clone.transform.CopyLocal(this.transform);
+            clone.transform.localPosition = this.transform.localPosition;
+            clone.transform.localRotation = this.transform.localRotation;
+            clone.transform.localScale = this.transform.localScale;
             clones[this] = clone;
             clones[this.transform] = clone.transform;
             foreach (Component component in this.Components)

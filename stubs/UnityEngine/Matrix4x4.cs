@@ -1,5 +1,6 @@
 // Stands in for the engine's UnityEngine.Matrix4x4: a 4x4 float matrix for transforms and projections.
 using System;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -35,55 +36,13 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// The element at row, column: the fields lie column by column, so it is the field row + 4 * column after m00.
+        /// </summary>
         public float this[int row, int column]
         {
-            get
-            {
-                switch (row + column * 4)
-                {
-                    case 0: return this.m00;
-                    case 1: return this.m10;
-                    case 2: return this.m20;
-                    case 3: return this.m30;
-                    case 4: return this.m01;
-                    case 5: return this.m11;
-                    case 6: return this.m21;
-                    case 7: return this.m31;
-                    case 8: return this.m02;
-                    case 9: return this.m12;
-                    case 10: return this.m22;
-                    case 11: return this.m32;
-                    case 12: return this.m03;
-                    case 13: return this.m13;
-                    case 14: return this.m23;
-                    case 15: return this.m33;
-                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
-                }
-            }
-
-            set
-            {
-                switch (row + column * 4)
-                {
-                    case 0: this.m00 = value; break;
-                    case 1: this.m10 = value; break;
-                    case 2: this.m20 = value; break;
-                    case 3: this.m30 = value; break;
-                    case 4: this.m01 = value; break;
-                    case 5: this.m11 = value; break;
-                    case 6: this.m21 = value; break;
-                    case 7: this.m31 = value; break;
-                    case 8: this.m02 = value; break;
-                    case 9: this.m12 = value; break;
-                    case 10: this.m22 = value; break;
-                    case 11: this.m32 = value; break;
-                    case 12: this.m03 = value; break;
-                    case 13: this.m13 = value; break;
-                    case 14: this.m23 = value; break;
-                    case 15: this.m33 = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid matrix index!");
-                }
-            }
+            get { return Unsafe.Add(ref this.m00, Matrix4x4.Index(row, column)); }
+            set { Unsafe.Add(ref this.m00, Matrix4x4.Index(row, column)) = value; }
         }
 
         /// <summary>
@@ -216,6 +175,16 @@ namespace UnityEngine
                 lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
                 lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
                 lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
+        }
+
+        private static int Index(int row, int column)
+        {
+            if ((uint)row > 3 || (uint)column > 3)
+            {
+                throw new IndexOutOfRangeException("Invalid matrix index!");
+            }
+
+            return row + column * 4;
         }
     }
 }

@@ -137,40 +137,20 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The first active GameObject or component of the type, or null.
+        /// The first component of the type on an active GameObject, or null.
         /// </summary>
         public static Object FindObjectOfType(Type type)
         {
-            Object[] found = Object.FindObjectsOfType(type);
-            return found.Length > 0 ? found[0] : null;
-        }
-
-        /// <summary>
-        /// Every active GameObject or component of the type.
-        /// </summary>
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            List<Object> found = new List<Object>();
             foreach (GameObject gameObject in GameObject.All)
             {
-                if (!gameObject.destroyed && gameObject.activeInHierarchy)
+                Component found = gameObject.activeInHierarchy ? gameObject.GetComponent(type) : null;
+                if (found != null)
                 {
-                    if (type.IsInstanceOfType(gameObject))
-                    {
-                        found.Add(gameObject);
-                    }
-
-                    foreach (Component component in gameObject.Components)
-                    {
-                        if (type.IsInstanceOfType(component))
-                        {
-                            found.Add(component);
-                        }
-                    }
+                    return found;
                 }
             }
 
-            return found.ToArray();
+            return null;
         }
 
         public int GetInstanceID()

@@ -1,6 +1,5 @@
 // Stands in for the engine's UnityEngine.Quaternion: a rotation as a unit quaternion, angles in degrees.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -179,12 +178,6 @@ namespace UnityEngine
             Vector3 axis = new Vector3(rotation.x, rotation.y, rotation.z);
             Vector3 t = Vector3.Cross(axis, point) * 2f;
             return point + t * rotation.w + Vector3.Cross(axis, t);
-        }
-
-        public override string ToString()
-
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", this.x, this.y, this.z, this.w);
         }
 
         private static float Dot(Quaternion a, Quaternion b)

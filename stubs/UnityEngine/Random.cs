@@ -1,5 +1,5 @@
 // Stands in for the engine's UnityEngine.Random: the engine's shared random generator. It starts from seed 0, so
-// every run draws the same sequence; setting seed restarts it.
+// every run draws the same sequence.
 namespace UnityEngine
 {
     /// <summary>
@@ -7,23 +7,7 @@ namespace UnityEngine
     /// </summary>
     public static class Random
     {
-        private static int currentSeed;
-
-        private static System.Random generator = new System.Random(0);
-
-        public static int seed
-        {
-            get
-            {
-                return Random.currentSeed;
-            }
-
-            set
-            {
-                Random.currentSeed = value;
-                Random.generator = new System.Random(value);
-            }
-        }
+        private static readonly System.Random generator = new System.Random(0);
 
         /// <summary>
         /// A float from min to max, both included.

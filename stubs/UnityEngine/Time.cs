@@ -1,7 +1,5 @@
 // Stands in for the engine's UnityEngine.Time. EngineLoop advances it by a fixed step of 1/30 s a frame, so runs
-// and tests are deterministic; realtimeSinceStartup is the real clock.
-using System.Diagnostics;
-
+// and tests are deterministic.
 namespace UnityEngine
 {
     /// <summary>
@@ -10,8 +8,6 @@ namespace UnityEngine
     public static class Time
     {
         internal const double Step = 1.0 / 30.0;
-
-        private static readonly Stopwatch clock = Stopwatch.StartNew();
 
         /// <summary>
         /// The time at the start of this frame, in seconds since the first frame began.
@@ -38,11 +34,6 @@ namespace UnityEngine
         }
 
         public static int frameCount { get; private set; }
-
-        public static float realtimeSinceStartup
-        {
-            get { return (float)Time.clock.Elapsed.TotalSeconds; }
-        }
 
         internal static double Elapsed
         {

@@ -13,12 +13,6 @@ namespace UnityEngine
 
         private Transform parentTransform;
 
-        private Vector3 localPositionValue = Vector3.zero;
-
-        private Quaternion localRotationValue = Quaternion.identity;
-
-        private Vector3 localScaleValue = Vector3.one;
-
         internal Transform()
         {
         }
@@ -54,7 +48,7 @@ namespace UnityEngine
                 this.position = worldPosition;
                 this.rotation = worldRotation;
                 Vector3 parentScale = value != null ? value.lossyScale : Vector3.one;
-                this.localScaleValue = new Vector3(worldScale.x / parentScale.x, worldScale.y / parentScale.y, worldScale.z / parentScale.z);
+                this.localScale = new Vector3(worldScale.x / parentScale.x, worldScale.y / parentScale.y, worldScale.z / parentScale.z);
                 if (wasActive != this.gameObject.activeInHierarchy)
                 {
                     this.gameObject.OnActiveInHierarchyChanged(!wasActive);
@@ -67,40 +61,28 @@ namespace UnityEngine
             get { return this.children.Count; }
         }
 
-        public Vector3 localPosition
-        {
-            get { return this.localPositionValue; }
-            set { this.localPositionValue = value; }
-        }
+        public Vector3 localPosition { get; set; } = Vector3.zero;
 
-        public Quaternion localRotation
-        {
-            get { return this.localRotationValue; }
-            set { this.localRotationValue = value; }
-        }
+        public Quaternion localRotation { get; set; } = Quaternion.identity;
 
-        public Vector3 localScale
-        {
-            get { return this.localScaleValue; }
-            set { this.localScaleValue = value; }
-        }
+        public Vector3 localScale { get; set; } = Vector3.one;
 
         public Vector3 localEulerAngles
         {
-            get { return this.localRotationValue.eulerAngles; }
-            set { this.localRotationValue = Quaternion.Euler(value); }
+            get { return this.localRotation.eulerAngles; }
+            set { this.localRotation = Quaternion.Euler(value); }
         }
 
         public Vector3 position
         {
             get
             {
-                return this.parentTransform != null ? this.parentTransform.localToWorldMatrix.MultiplyPoint(this.localPositionValue) : this.localPositionValue;
+                return this.parentTransform != null ? this.parentTransform.localToWorldMatrix.MultiplyPoint(this.localPosition) : this.localPosition;
             }
 
             set
             {
-                this.localPositionValue = this.parentTransform != null ? this.parentTransform.InverseTransformPoint(value) : value;
+                this.localPosition = this.parentTransform != null ? this.parentTransform.InverseTransformPoint(value) : value;
             }
         }
 
@@ -108,12 +90,12 @@ namespace UnityEngine
         {
             get
             {
-                return this.parentTransform != null ? this.parentTransform.rotation * this.localRotationValue : this.localRotationValue;
+                return this.parentTransform != null ? this.parentTransform.rotation * this.localRotation : this.localRotation;
             }
 
             set
             {
-                this.localRotationValue = this.parentTransform != null ? Quaternion.Inverse(this.parentTransform.rotation) * value : value;
+                this.localRotation = this.parentTransform != null ? Quaternion.Inverse(this.parentTransform.rotation) * value : value;
             }
         }
 
@@ -130,10 +112,10 @@ namespace UnityEngine
         {
             get
             {
-                Vector3 scale = this.localScaleValue;
+                Vector3 scale = this.localScale;
                 for (Transform ancestor = this.parentTransform; ancestor != null; ancestor = ancestor.parentTransform)
                 {
-                    scale = new Vector3(scale.x * ancestor.localScaleValue.x, scale.y * ancestor.localScaleValue.y, scale.z * ancestor.localScaleValue.z);
+                    scale = new Vector3(scale.x * ancestor.localScale.x, scale.y * ancestor.localScale.y, scale.z * ancestor.localScale.z);
                 }
 
                 return scale;
@@ -163,7 +145,7 @@ namespace UnityEngine
         {
             get
             {
-                Matrix4x4 local = Matrix4x4.TRS(this.localPositionValue, this.localRotationValue, this.localScaleValue);
+                Matrix4x4 local = Matrix4x4.TRS(this.localPosition, this.localRotation, this.localScale);
                 return this.parentTransform != null ? this.parentTransform.localToWorldMatrix * local : local;
             }
         }
@@ -183,7 +165,7 @@ namespace UnityEngine
         /// </summary>
         public void Rotate(Vector3 axis, float angle)
         {
-            this.localRotationValue = this.localRotationValue * Quaternion.AngleAxis(angle, axis);
+            this.localRotation = this.localRotation * Quaternion.AngleAxis(angle, axis);
         }
 
         /// <summary>
@@ -222,13 +204,6 @@ namespace UnityEngine
                 this.parentTransform.children.Remove(this);
                 this.parentTransform = null;
             }
-        }
-
-        internal void CopyLocal(Transform source)
-        {
-            this.localPositionValue = source.localPositionValue;
-            this.localRotationValue = source.localRotationValue;
-            this.localScaleValue = source.localScaleValue;
         }
     }
 }

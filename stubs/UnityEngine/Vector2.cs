@@ -1,6 +1,5 @@
 // Stands in for the engine's UnityEngine.Vector2: a two-component float vector.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -66,11 +65,6 @@ namespace UnityEngine
         public static Vector2 operator /(Vector2 a, float d)
         {
             return new Vector2(a.x / d, a.y / d);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", this.x, this.y);
         }
     }
 }

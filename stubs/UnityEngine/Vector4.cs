@@ -1,6 +1,5 @@
 // Stands in for the engine's UnityEngine.Vector4: a four-component float vector (shader parameters, matrix columns).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -99,11 +98,6 @@ namespace UnityEngine
         public override int GetHashCode()
         {
             return this.x.GetHashCode() ^ this.y.GetHashCode() << 2 ^ this.z.GetHashCode() >> 2 ^ this.w.GetHashCode() >> 1;
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", this.x, this.y, this.z, this.w);
         }
     }
 }
