@@ -1,6 +1,7 @@
 // Stands in for the engine's UnityEngine.Animator (Mecanim). No animation plays: the state machine assets do not ship,
 // so no layer is ever in a named state. The parameters the code sets, the layer weights and the forced state time are
 // held; a clone starts from none, as the engine's does.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,7 +11,23 @@ namespace UnityEngine
     /// </summary>
     public sealed class Animator : Behaviour
     {
-        private Parameters parameters;
+        [NonSerialized]
+        private Dictionary<string, float> floats = new Dictionary<string, float>();
+
+        [NonSerialized]
+        private Dictionary<string, int> integers = new Dictionary<string, int>();
+
+        [NonSerialized]
+        private Dictionary<string, bool> bools = new Dictionary<string, bool>();
+
+        [NonSerialized]
+        private HashSet<string> triggers = new HashSet<string>();
+
+        [NonSerialized]
+        private Dictionary<int, float> layerWeights = new Dictionary<int, float>();
+
+        [NonSerialized]
+        private float normalizedTime;
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
@@ -22,53 +39,37 @@ namespace UnityEngine
             get { return this.runtimeAnimatorController != null ? 1 : 0; }
         }
 
-        /// <summary>
-        /// The parameters of this animator; Instantiate copies the field, so a clone makes its own.
-        /// </summary>
-        private Parameters Values
-        {
-            get
-            {
-                if (this.parameters == null || this.parameters.Owner != this)
-                {
-                    this.parameters = new Parameters(this);
-                }
-
-                return this.parameters;
-            }
-        }
-
         public void SetFloat(string name, float value)
         {
-            this.Values.Floats[name] = value;
+            this.floats[name] = value;
         }
 
         public float GetFloat(string name)
         {
             float value;
-            return this.Values.Floats.TryGetValue(name, out value) ? value : 0f;
+            return this.floats.TryGetValue(name, out value) ? value : 0f;
         }
 
         public void SetInteger(string name, int value)
         {
-            this.Values.Integers[name] = value;
+            this.integers[name] = value;
         }
 
         public int GetInteger(string name)
         {
             int value;
-            return this.Values.Integers.TryGetValue(name, out value) ? value : 0;
+            return this.integers.TryGetValue(name, out value) ? value : 0;
         }
 
         public void SetBool(string name, bool value)
         {
-            this.Values.Bools[name] = value;
+            this.bools[name] = value;
         }
 
         public bool GetBool(string name)
         {
             bool value;
-            return this.Values.Bools.TryGetValue(name, out value) && value;
+            return this.bools.TryGetValue(name, out value) && value;
         }
 
         /// <summary>
@@ -76,12 +77,12 @@ namespace UnityEngine
         /// </summary>
         public void SetTrigger(string name)
         {
-            this.Values.Triggers.Add(name);
+            this.triggers.Add(name);
         }
 
         public void SetLayerWeight(int layerIndex, float weight)
         {
-            this.Values.LayerWeights[layerIndex] = weight;
+            this.layerWeights[layerIndex] = weight;
         }
 
         /// <summary>
@@ -89,7 +90,7 @@ namespace UnityEngine
         /// </summary>
         public void ForceStateNormalizedTime(float normalizedTime)
         {
-            this.Values.NormalizedTime = normalizedTime;
+            this.normalizedTime = normalizedTime;
         }
 
         /// <summary>
@@ -97,7 +98,7 @@ namespace UnityEngine
         /// </summary>
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            return new AnimatorStateInfo(null, this.Values.NormalizedTime);
+            return new AnimatorStateInfo(this.normalizedTime);
         }
 
         /// <summary>
@@ -105,32 +106,7 @@ namespace UnityEngine
         /// </summary>
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
         {
-            return new AnimatorStateInfo(null, 0f);
-        }
-
-        /// <summary>
-        /// The values that the code sets on an animator.
-        /// </summary>
-        private sealed class Parameters
-        {
-            public readonly Animator Owner;
-
-            public readonly Dictionary<string, float> Floats = new Dictionary<string, float>();
-
-            public readonly Dictionary<string, int> Integers = new Dictionary<string, int>();
-
-            public readonly Dictionary<string, bool> Bools = new Dictionary<string, bool>();
-
-            public readonly HashSet<string> Triggers = new HashSet<string>();
-
-            public readonly Dictionary<int, float> LayerWeights = new Dictionary<int, float>();
-
-            public float NormalizedTime;
-
-            public Parameters(Animator owner)
-            {
-                this.Owner = owner;
-            }
+            return new AnimatorStateInfo(0f);
         }
     }
 }

@@ -6,11 +6,8 @@ namespace UnityEngine
     /// </summary>
     public struct AnimatorStateInfo
     {
-        private readonly string stateName;
-
-        internal AnimatorStateInfo(string stateName, float normalizedTime)
+        internal AnimatorStateInfo(float normalizedTime)
         {
-            this.stateName = stateName;
             this.normalizedTime = normalizedTime;
         }
 
@@ -20,11 +17,11 @@ namespace UnityEngine
         public float normalizedTime { get; private set; }
 
         /// <summary>
-        /// True when the state has that name ("Layer.State"); no state is nameless.
+        /// True when the state has that name ("Layer.State"): never, as no state machine runs and no state has a name.
         /// </summary>
         public bool IsName(string name)
         {
-            return this.stateName != null && this.stateName == name;
+            return false;
         }
     }
 }

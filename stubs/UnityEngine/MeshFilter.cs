@@ -1,5 +1,7 @@
 // Stands in for the engine's UnityEngine.MeshFilter: holds the mesh that the GameObject's MeshRenderer draws. As in
 // the engine, reading mesh gives the filter its own copy of a mesh it shares (a clone shares its original's mesh).
+using System;
+
 namespace UnityEngine
 {
     /// <summary>
@@ -8,9 +10,10 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         /// <summary>
-        /// The filter whose own the shared mesh is; Instantiate copies the field, so a clone is not that one.
+        /// Whether the shared mesh is this filter's own; a clone starts without.
         /// </summary>
-        private MeshFilter meshOwner;
+        [NonSerialized]
+        private bool ownMesh;
 
         public Mesh sharedMesh { get; private set; }
 
@@ -21,12 +24,12 @@ namespace UnityEngine
         {
             get
             {
-                if (this.sharedMesh == null || this.meshOwner != this)
+                if (this.sharedMesh == null || !this.ownMesh)
                 {
                     Mesh copy = this.sharedMesh == null ? new Mesh() : (Mesh)Object.Instantiate(this.sharedMesh);
                     copy.name = this.sharedMesh == null ? string.Empty : this.sharedMesh.name + " Instance";
                     this.sharedMesh = copy;
-                    this.meshOwner = this;
+                    this.ownMesh = true;
                 }
 
                 return this.sharedMesh;
@@ -35,7 +38,7 @@ namespace UnityEngine
             set
             {
                 this.sharedMesh = value;
-                this.meshOwner = this;
+                this.ownMesh = true;
             }
         }
     }

@@ -21,10 +21,13 @@ namespace UnityEngine
 
         private static readonly Dictionary<Type, Dictionary<string, MethodInfo[]>> methodsByType = new Dictionary<Type, Dictionary<string, MethodInfo[]>>();
 
+        [NonSerialized]
         internal bool awoken;
 
+        [NonSerialized]
         internal bool started;
 
+        [NonSerialized]
         private bool enableSent;
 
         public Coroutine StartCoroutine(IEnumerator routine)

@@ -1,6 +1,8 @@
 // Stands in for the engine's UnityEngine.Renderer: the component that draws its GameObject with materials. It draws
 // nothing; it holds its materials and settings. As in the engine, reading material(s) first gives the renderer its
 // own copies of the shared materials, so changing them touches no other renderer (a clone makes its own copies too).
+using System;
+
 namespace UnityEngine
 {
     /// <summary>
@@ -11,9 +13,10 @@ namespace UnityEngine
         private Material[] shared = new Material[0];
 
         /// <summary>
-        /// The renderer whose own copies the materials are; Instantiate copies the field, so a clone is not that one.
+        /// Whether the materials are this renderer's own copies; a clone starts without.
         /// </summary>
-        private Renderer materialsOwner;
+        [NonSerialized]
+        private bool ownMaterials;
 
         public bool enabled { get; set; } = true;
 
@@ -55,7 +58,7 @@ namespace UnityEngine
         {
             get
             {
-                if (this.materialsOwner != this)
+                if (!this.ownMaterials)
                 {
                     Material[] copies = new Material[this.shared.Length];
                     for (int index = 0; index < copies.Length; index++)
@@ -68,7 +71,7 @@ namespace UnityEngine
                     }
 
                     this.shared = copies;
-                    this.materialsOwner = this;
+                    this.ownMaterials = true;
                 }
 
                 return (Material[])this.shared.Clone();
@@ -77,7 +80,7 @@ namespace UnityEngine
             set
             {
                 this.shared = value == null ? new Material[0] : (Material[])value.Clone();
-                this.materialsOwner = this;
+                this.ownMaterials = true;
             }
         }
     }

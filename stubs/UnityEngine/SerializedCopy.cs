@@ -1,7 +1,8 @@
 // Part of the engine stand-in: copies a component's fields into its clone when Instantiate clones a GameObject, as
 // the engine's serialization does: for the game's classes the public and [SerializeField] fields of serializable
 // types (Objects, values, strings, arrays and lists of them, [Serializable] classes, deep), for the engine's own
-// components every field. References to objects of the cloned hierarchy are pointed at their clones.
+// components every field but the [NonSerialized] ones. References to objects of the cloned hierarchy are pointed at
+// their clones.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,27 +22,15 @@ namespace UnityEngine
 
         internal static void CopyFields(Object source, Object target, Dictionary<Object, Object> clones)
         {
-            Behaviour behaviour = source as Behaviour;
-            if (behaviour != null)
-            {
-                ((Behaviour)target).isEnabled = behaviour.isEnabled;
-            }
-
-            for (Type type = source.GetType(); type != typeof(MonoBehaviour) && type != typeof(Behaviour) && type != typeof(Component); type = type.BaseType)
+            for (Type type = source.GetType(); type != typeof(Component); type = type.BaseType)
             {
                 bool engineType = type.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo field in type.GetFields(SerializedCopy.Fields))
                 {
-                    object value = field.GetValue(source);
-                    if (engineType)
+                    if (engineType ? !field.IsNotSerialized : SerializedCopy.IsSerialized(field))
                     {
-                        Object reference = value as Object;
-                        Object clone;
-                        field.SetValue(target, (object)reference != null && clones.TryGetValue(reference, out clone) ? clone : value);
-                    }
-                    else if (SerializedCopy.IsSerialized(field))
-                    {
-                        field.SetValue(target, SerializedCopy.Copy(value, clones, 0));
+                        object value = field.GetValue(source);
+                        field.SetValue(target, engineType && !(value is Object) ? value : SerializedCopy.Copy(value, clones, 0));
                     }
                 }
             }
