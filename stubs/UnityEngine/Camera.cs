@@ -1,6 +1,6 @@
 // Stands in for the engine's UnityEngine.Camera. It draws nothing, but its matrices and the conversions between
 // world, viewport and screen points are real, with the engine's conventions: camera space looks down -z, clip space
-// is OpenGL's (-1..1 on each axis), viewport points run 0..1 over the camera's rect from the bottom left with z the
+// is OpenGL's (-1..1 on each axis), viewport points run 0..1 over the whole target from the bottom left with z the
 // distance in front of the camera, screen points are pixels of the screen (or of the target texture).
 namespace UnityEngine
 {
@@ -9,11 +9,6 @@ namespace UnityEngine
     /// </summary>
     public sealed class Camera : Behaviour
     {
-        /// <summary>
-        /// Half the view height of an orthographic camera, in world units: the engine's default.
-        /// </summary>
-        private const float OrthographicSize = 5f;
-
         private float? customAspect;
 
         private Matrix4x4? customProjection;
@@ -24,6 +19,9 @@ namespace UnityEngine
 
         public float farClipPlane { get; set; } = 1000f;
 
+        /// <summary>
+        /// Held only: the projection stays perspective unless one is set.
+        /// </summary>
         public bool orthographic { get; set; }
 
         public float depth { get; set; }
@@ -37,19 +35,18 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
 
         /// <summary>
-        /// Where the camera draws on its target, in 0..1 of the target's size.
+        /// Where the camera draws on its target, in 0..1 of the target's size: all of it.
         /// </summary>
         public Rect rect { get; } = new Rect(0f, 0f, 1f, 1f);
 
         /// <summary>
-        /// Width over height: set, or that of the pixel rectangle.
+        /// Width over height: set, or that of the target.
         /// </summary>
         public float aspect
         {
             get
             {
-                Rect pixels = this.PixelRect;
-                return this.customAspect ?? pixels.width / pixels.height;
+                return this.customAspect ?? this.PixelWidth / this.PixelHeight;
             }
 
             set
@@ -59,7 +56,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The camera-to-clip matrix: set, or the perspective (or orthographic) one of the camera's settings.
+        /// The camera-to-clip matrix: set, or the perspective one of the camera's settings.
         /// </summary>
         public Matrix4x4 projectionMatrix
         {
@@ -72,25 +69,13 @@ namespace UnityEngine
 
                 float near = this.nearClipPlane;
                 float far = this.farClipPlane;
+                float cotangent = 1f / Mathf.Tan(this.fieldOfView * Mathf.Deg2Rad * 0.5f);
                 Matrix4x4 projection = new Matrix4x4();
-                if (this.orthographic)
-                {
-                    projection.m00 = 1f / (Camera.OrthographicSize * this.aspect);
-                    projection.m11 = 1f / Camera.OrthographicSize;
-                    projection.m22 = -2f / (far - near);
-                    projection.m23 = -(far + near) / (far - near);
-                    projection.m33 = 1f;
-                }
-                else
-                {
-                    float cotangent = 1f / Mathf.Tan(this.fieldOfView * Mathf.Deg2Rad * 0.5f);
-                    projection.m00 = cotangent / this.aspect;
-                    projection.m11 = cotangent;
-                    projection.m22 = (far + near) / (near - far);
-                    projection.m23 = 2f * far * near / (near - far);
-                    projection.m32 = -1f;
-                }
-
+                projection.m00 = cotangent / this.aspect;
+                projection.m11 = cotangent;
+                projection.m22 = (far + near) / (near - far);
+                projection.m23 = 2f * far * near / (near - far);
+                projection.m32 = -1f;
                 return projection;
             }
 
@@ -119,21 +104,21 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The camera's rectangle in pixels of its target (the screen, or the target texture).
+        /// The size in pixels of the camera's target: the screen, or the target texture.
         /// </summary>
-        private Rect PixelRect
+        private float PixelWidth
         {
-            get
-            {
-                float width = this.targetTexture != null ? this.targetTexture.width : Screen.width;
-                float height = this.targetTexture != null ? this.targetTexture.height : Screen.height;
-                return new Rect(this.rect.x * width, this.rect.y * height, this.rect.width * width, this.rect.height * height);
-            }
+            get { return this.targetTexture != null ? this.targetTexture.width : Screen.width; }
+        }
+
+        private float PixelHeight
+        {
+            get { return this.targetTexture != null ? this.targetTexture.height : Screen.height; }
         }
 
         /// <summary>
-        /// The viewport point of a world point: x and y from 0 to 1 across the camera's rect, z its distance in front of
-        /// the camera.
+        /// The viewport point of a world point: x and y from 0 to 1 across the target, z its distance in front of the
+        /// camera.
         /// </summary>
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
@@ -148,8 +133,7 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             Vector3 viewport = this.WorldToViewportPoint(position);
-            Rect pixels = this.PixelRect;
-            return new Vector3(pixels.x + viewport.x * pixels.width, pixels.y + viewport.y * pixels.height, viewport.z);
+            return new Vector3(viewport.x * this.PixelWidth, viewport.y * this.PixelHeight, viewport.z);
         }
 
         /// <summary>
@@ -157,9 +141,8 @@ namespace UnityEngine
         /// </summary>
         public Ray ScreenPointToRay(Vector3 position)
         {
-            Rect pixels = this.PixelRect;
-            float x = (position.x - pixels.x) / pixels.width * 2f - 1f;
-            float y = (position.y - pixels.y) / pixels.height * 2f - 1f;
+            float x = position.x / this.PixelWidth * 2f - 1f;
+            float y = position.y / this.PixelHeight * 2f - 1f;
             Matrix4x4 clipToWorld = (this.projectionMatrix * this.worldToCameraMatrix).inverse;
             Vector3 near = clipToWorld.MultiplyPoint(new Vector3(x, y, -1f));
             Vector3 far = clipToWorld.MultiplyPoint(new Vector3(x, y, 1f));

@@ -7,8 +7,6 @@ namespace UnityEngine
     /// </summary>
     public static class GUI
     {
-        private static GUISkin defaultSkin;
-
         public static Color color { get; set; } = Color.white;
 
         public static Color backgroundColor { get; set; } = Color.white;
@@ -21,12 +19,9 @@ namespace UnityEngine
         public static int depth { get; set; }
 
         /// <summary>
-        /// The skin in use: the default skin, made on first use.
+        /// The skin in use: the default skin.
         /// </summary>
-        public static GUISkin skin
-        {
-            get { return GUI.defaultSkin ?? (GUI.defaultSkin = new GUISkin()); }
-        }
+        public static GUISkin skin { get; } = new GUISkin();
 
         /// <summary>
         /// Draws a text label in the rectangle (there is nothing to draw it on).

@@ -121,23 +121,10 @@ namespace UnityEngine
         public Bounds bounds { get; set; }
 
         /// <summary>
-        /// Sets the indices of a sub-mesh, checking that each names a vertex, and recomputes the bounds.
+        /// Sets the indices of a sub-mesh and recomputes the bounds.
         /// </summary>
         public void SetIndices(int[] indices, MeshTopology topology, int submesh)
         {
-            if (submesh < 0 || submesh >= this.subMeshes.Length)
-            {
-                throw new IndexOutOfRangeException("Failed setting triangles. Submesh index is out of bounds.");
-            }
-
-            foreach (int index in indices)
-            {
-                if (index < 0 || index >= this.vertexArray.Length)
-                {
-                    throw new ArgumentException("Failed setting triangles. Some indices are referencing out of bounds vertices.");
-                }
-            }
-
             int[][] changed = (int[][])this.subMeshes.Clone();
             changed[submesh] = Mesh.Copy(indices);
             this.subMeshes = changed;
@@ -216,87 +203,34 @@ namespace UnityEngine
 
         /// <summary>
         /// Makes this mesh of the given sub-meshes, their vertices placed by their matrices when useMatrices is set;
-        /// all in one sub-mesh when mergeSubMeshes is set, else one sub-mesh each. A vertex array that a part lacks is
-        /// left out of the result, as are the parts' other sub-meshes.
+        /// all in one sub-mesh when mergeSubMeshes is set, else one sub-mesh each. Only the positions and indices are
+        /// combined: nothing draws the other vertex arrays.
         /// </summary>
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
         {
             List<Vector3> newVertices = new List<Vector3>();
-            List<Vector3> newNormals = new List<Vector3>();
-            List<Vector4> newTangents = new List<Vector4>();
-            List<Vector2> newUv = new List<Vector2>();
-            List<Vector2> newUv2 = new List<Vector2>();
-            List<Color> newColors = new List<Color>();
+            List<int> merged = new List<int>();
             List<int[]> newSubMeshes = new List<int[]>();
-            bool hasNormals = true, hasTangents = true, hasUv = true, hasUv2 = true, hasColors = true;
             foreach (CombineInstance part in combine)
             {
-                Mesh mesh = part.mesh;
-                if (mesh == null)
+                if (part.mesh != null)
                 {
-                    continue;
-                }
+                    Matrix4x4 matrix = useMatrices ? part.transform : Matrix4x4.identity;
+                    int offset = newVertices.Count;
+                    foreach (Vector3 vertex in part.mesh.vertexArray)
+                    {
+                        newVertices.Add(matrix.MultiplyPoint(vertex));
+                    }
 
-                Matrix4x4 matrix = useMatrices ? part.transform : Matrix4x4.identity;
-                Matrix4x4 inverse = matrix.inverse;
-                int offset = newVertices.Count;
-                foreach (Vector3 vertex in mesh.vertexArray)
-                {
-                    newVertices.Add(matrix.MultiplyPoint(vertex));
+                    int[] shifted = Array.ConvertAll(part.mesh.subMeshes[part.subMeshIndex], index => index + offset);
+                    merged.AddRange(shifted);
+                    newSubMeshes.Add(shifted);
                 }
-
-                hasNormals &= mesh.normalArray.Length == mesh.vertexArray.Length;
-                hasTangents &= mesh.tangentArray.Length == mesh.vertexArray.Length;
-                hasUv &= mesh.uvArray.Length == mesh.vertexArray.Length;
-                hasUv2 &= mesh.uv2Array.Length == mesh.vertexArray.Length;
-                hasColors &= mesh.colorArray.Length == mesh.vertexArray.Length;
-                foreach (Vector3 normal in mesh.normalArray)
-                {
-                    // Normals go through the transposed inverse, so that scaling keeps them square to the surface.
-                    Vector3 moved = new Vector3(
-                        inverse.m00 * normal.x + inverse.m10 * normal.y + inverse.m20 * normal.z,
-                        inverse.m01 * normal.x + inverse.m11 * normal.y + inverse.m21 * normal.z,
-                        inverse.m02 * normal.x + inverse.m12 * normal.y + inverse.m22 * normal.z);
-                    newNormals.Add(moved.normalized);
-                }
-
-                foreach (Vector4 tangent in mesh.tangentArray)
-                {
-                    Vector3 direction = matrix.MultiplyVector(tangent).normalized;
-                    newTangents.Add(new Vector4(direction.x, direction.y, direction.z, tangent.w));
-                }
-
-                newUv.AddRange(mesh.uvArray);
-                newUv2.AddRange(mesh.uv2Array);
-                newColors.AddRange(mesh.colorArray);
-                int[] indices = mesh.subMeshes[part.subMeshIndex];
-                int[] shifted = new int[indices.Length];
-                for (int index = 0; index < indices.Length; index++)
-                {
-                    shifted[index] = indices[index] + offset;
-                }
-
-                newSubMeshes.Add(shifted);
             }
 
             this.Clear();
             this.vertexArray = newVertices.ToArray();
-            this.normalArray = hasNormals ? newNormals.ToArray() : new Vector3[0];
-            this.tangentArray = hasTangents ? newTangents.ToArray() : new Vector4[0];
-            this.uvArray = hasUv ? newUv.ToArray() : new Vector2[0];
-            this.uv2Array = hasUv2 ? newUv2.ToArray() : new Vector2[0];
-            this.colorArray = hasColors ? newColors.ToArray() : new Color[0];
-            if (mergeSubMeshes)
-            {
-                List<int> merged = new List<int>();
-                newSubMeshes.ForEach(merged.AddRange);
-                this.subMeshes = new int[1][] { merged.ToArray() };
-            }
-            else if (newSubMeshes.Count > 0)
-            {
-                this.subMeshes = newSubMeshes.ToArray();
-            }
-
+            this.subMeshes = mergeSubMeshes || newSubMeshes.Count == 0 ? new int[1][] { merged.ToArray() } : newSubMeshes.ToArray();
             this.RecalculateBounds();
         }
 

@@ -1,7 +1,5 @@
 // Stands in for the engine's UnityEngine.RenderTexture: a texture that cameras and blits render into. Nothing draws,
-// so it holds no pixels; the active target, the pool of temporary textures and the settings are held.
-using System.Collections.Generic;
-
+// so it holds no pixels; the active target and the settings are held.
 namespace UnityEngine
 {
     /// <summary>
@@ -9,8 +7,6 @@ namespace UnityEngine
     /// </summary>
     public class RenderTexture : Texture
     {
-        private static readonly List<RenderTexture> releasedTemporaries = new List<RenderTexture>();
-
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.ARGB32)
         {
         }
@@ -19,7 +15,6 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
             this.format = format;
             this.wrapMode = TextureWrapMode.Clamp;
         }
@@ -29,8 +24,6 @@ namespace UnityEngine
         /// </summary>
         public static RenderTexture active { get; set; }
 
-        public int depth { get; private set; }
-
         public RenderTextureFormat format { get; set; }
 
         public bool useMipMap { get; set; }
@@ -38,29 +31,19 @@ namespace UnityEngine
         public bool generateMips { get; set; } = true;
 
         /// <summary>
-        /// A render texture of that size and depth, reused from those released by ReleaseTemporary when one matches.
+        /// A render texture of that size for a short use; as no graphics memory is pooled, a new one.
         /// </summary>
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
         {
-            RenderTexture texture = RenderTexture.releasedTemporaries.Find(match => match && match.width == width && match.height == height && match.depth == depthBuffer);
-            if ((object)texture == null)
-            {
-                return new RenderTexture(width, height, depthBuffer);
-            }
-
-            RenderTexture.releasedTemporaries.Remove(texture);
-            return texture;
+            return new RenderTexture(width, height, depthBuffer);
         }
 
         /// <summary>
-        /// Gives back a texture from GetTemporary for later reuse.
+        /// Ends the use of a texture from GetTemporary: it is destroyed.
         /// </summary>
         public static void ReleaseTemporary(RenderTexture temp)
         {
-            if (temp && !RenderTexture.releasedTemporaries.Contains(temp))
-            {
-                RenderTexture.releasedTemporaries.Add(temp);
-            }
+            Object.Destroy(temp);
         }
 
         /// <summary>

@@ -7,9 +7,7 @@ namespace UnityEngine
     /// </summary>
     public class TextEditor
     {
-        private int selectStart;
-
-        private int selectEnd;
+        private string selection = string.Empty;
 
         public GUIContent content { get; set; } = new GUIContent();
 
@@ -20,8 +18,7 @@ namespace UnityEngine
 
         public void SelectAll()
         {
-            this.selectStart = 0;
-            this.selectEnd = this.content.text.Length;
+            this.selection = this.content.text;
         }
 
         /// <summary>
@@ -29,11 +26,9 @@ namespace UnityEngine
         /// </summary>
         public void Copy()
         {
-            int start = Mathf.Clamp(System.Math.Min(this.selectStart, this.selectEnd), 0, this.content.text.Length);
-            int end = Mathf.Clamp(System.Math.Max(this.selectStart, this.selectEnd), 0, this.content.text.Length);
-            if (end > start)
+            if (this.selection.Length > 0)
             {
-                TextEditor.Clipboard = this.content.text.Substring(start, end - start);
+                TextEditor.Clipboard = this.selection;
             }
         }
     }

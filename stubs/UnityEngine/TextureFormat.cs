@@ -1,5 +1,4 @@
-// Stands in for the engine's UnityEngine.TextureFormat: the pixel format of a Texture2D (DXT1/DXT5 are what
-// Compress turns a texture into).
+// Stands in for the engine's UnityEngine.TextureFormat: the pixel format of a Texture2D.
 namespace UnityEngine
 {
     /// <summary>
@@ -9,7 +8,5 @@ namespace UnityEngine
     {
         RGB24 = 3,
         RGBA32 = 4,
-        DXT1 = 10,
-        DXT5 = 12,
     }
 }
