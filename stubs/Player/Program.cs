@@ -24,8 +24,7 @@ namespace Player
 
             try
             {
-                GameObject scene = new GameObject("Bootloader");
-                scene.AddComponent(Type.GetType("Bootloader, Assembly-CSharp", true));
+                new GameObject("Bootloader").AddComponent<global::Bootloader>();
                 int run = EngineLoop.Run(frames);
                 Console.WriteLine("Player: {0} frames run{1}.", run, EngineLoop.IsQuitting ? ", quit" : string.Empty);
                 return 0;
