@@ -1,30 +1,23 @@
-// Stands in for the engine's UnityEngine.GeometryUtility: view frustum planes and box tests for culling.
+// Stands in for the engine's UnityEngine.GeometryUtility: a camera's frustum planes and box tests for culling.
 namespace UnityEngine
 {
     /// <summary>
-    /// Frustum planes from a world-to-clip matrix, and the test of a box against them.
+    /// Frustum planes of a camera, and the test of a box against them.
     /// </summary>
     public static class GeometryUtility
     {
         /// <summary>
-        /// The six planes of what the camera sees.
+        /// The six planes of what the camera sees, from its world-to-clip matrix, in the engine's order (left, right,
+        /// bottom, top, near, far), their normals pointing inwards.
         /// </summary>
         public static Plane[] CalculateFrustumPlanes(Camera camera)
         {
-            return GeometryUtility.CalculateFrustumPlanes(camera.projectionMatrix * camera.worldToCameraMatrix);
-        }
-
-        /// <summary>
-        /// The six planes of the frustum that the world-to-projection matrix maps to clip space, in the engine's order
-        /// (left, right, bottom, top, near, far), their normals pointing inwards.
-        /// </summary>
-        public static Plane[] CalculateFrustumPlanes(Matrix4x4 worldToProjectionMatrix)
-        {
-            Vector4 row3 = GeometryUtility.Row(worldToProjectionMatrix, 3);
+            Matrix4x4 worldToClip = camera.projectionMatrix * camera.worldToCameraMatrix;
+            Vector4 row3 = GeometryUtility.Row(worldToClip, 3);
             Plane[] planes = new Plane[6];
             for (int i = 0; i < 6; i++)
             {
-                Vector4 row = GeometryUtility.Row(worldToProjectionMatrix, i / 2);
+                Vector4 row = GeometryUtility.Row(worldToClip, i / 2);
                 Vector4 plane = i % 2 == 0 ? row3 + row : row3 - row;
                 float length = ((Vector3)plane).magnitude;
                 planes[i] = new Plane(plane, plane.w / length);
