@@ -42,14 +42,6 @@ namespace Cyrotor.Unity.Framework
 
         #region Public Methods
 
-        /// <summary>
-        /// Adds a row, or replaces the row that has the same name.
-        /// </summary>
-        public void Add(StaticString name, T value)
-        {
-            this.rows[name] = value;
-        }
-
         public bool ContainsKey(StaticString name)
         {
             return !object.ReferenceEquals(name, null) && this.rows.ContainsKey(name);
@@ -78,7 +70,8 @@ namespace Cyrotor.Unity.Framework
         }
 
         /// <summary>
-        /// Reads the rows of a datatable file and adds them by their <see cref="IDatatableElement.Name"/>.
+        /// Reads the rows of a datatable file and adds them by their <see cref="IDatatableElement.Name"/>; a row replaces
+        /// the earlier row of the same name.
         /// </summary>
         public void Load(string fileName)
         {
@@ -110,7 +103,7 @@ namespace Cyrotor.Unity.Framework
                         throw new InvalidDataException(string.Format("{0}: a row of the {1} database has no name.", fileName, typeof(T).Name));
                     }
 
-                    this.Add(row.Name, (T)row);
+                    this.rows[row.Name] = (T)row;
                 }
             }
         }
