@@ -22,7 +22,7 @@ namespace Tests
     public class MessagingMapsTests
     {
         [Fact]
-        public void Message_PackedThenUnpackedByItsIdGivesTheSameMessage()
+        public void Message_PackedThenUnpackedByItsIdGivesTheSameMessageAndUnknownIdsAreRefused()
         {
             byte[] ticket = new byte[] { 7, 0, 255, 42 };
             byte[] bytes = new GameClientAuthTicketMessage(ticket, (uint)ticket.Length).ToBytes();
@@ -31,11 +31,6 @@ namespace Tests
             Assert.Equal((short)GameClientMessageID.AuthTicket, message.ID);
             Assert.Equal(4u, message.Length);
             Assert.Equal(ticket, message.Ticket);
-        }
-
-        [Fact]
-        public void Message_UnknownIdIsRefused()
-        {
             Assert.Throws<InvalidDataException>(() => Message.FromBytes(BitConverter.GetBytes((short)9999)));
         }
 
