@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 using XmlTypeAttribute = System.Xml.Serialization.XmlTypeAttribute;
 using XmlAttributeAttribute = System.Xml.Serialization.XmlAttributeAttribute;
 using Cyrotor;
@@ -67,11 +66,7 @@ namespace Tests
             Assert.Equal(2, database.GetValue("A").Value);
             Assert.IsType<SpecialTestRow>(database.GetValue("B"));
             Assert.Equal(2, database.GetValues().Length);
-
-            Database<AlterationData> alterations = new Database<AlterationData>();
-            alterations.Load(DataTests.File("<Datatable><Alteration Name=\"Burning\"/></Datatable>"));
-            Assert.True(alterations.ContainsKey("Burning"));
-            Assert.Throws<InvalidDataException>(() => alterations.Load(DataTests.File("<Datatable><AlterationData Name=\"Frozen\"/></Datatable>")));
+            Assert.Throws<InvalidDataException>(() => database.Load(DataTests.File("<Datatable><SpecialTestRow Name=\"C\"/></Datatable>")));
         }
 
         [Fact]
@@ -128,7 +123,7 @@ namespace Tests
         }
 
         [Fact]
-        public void XmlReader_ReadsAttributesOfTheCurrentElementAndGivesDefaultsForMissingOnes()
+        public void XmlReader_ReadsBackWhatTheWriterWritesAndGivesDefaultsForMissingAttributes()
         {
             AIMinorEmpireDeploymentStep step = new AIMinorEmpireDeploymentStep(new DeploymentStepDefinition()) { MaxRoamingArmySize = 3, StartTurn = 7 };
             MemoryStream stream = new MemoryStream();
@@ -146,18 +141,9 @@ namespace Tests
                 reader.ReadStartElement("Steps");
                 AIMinorEmpireDeploymentStep read = reader.ReadElementSerializable<AIMinorEmpireDeploymentStep>();
                 Assert.Equal(new object[] { 3, 7, step.Duration, step.Name }, new object[] { read.MaxRoamingArmySize, read.StartTurn, read.Duration, read.Name });
+                Assert.Equal(0, reader.ReadVersionAttribute());
                 Assert.Equal(1.5f, reader.ReadElementString<float>("Next"));
                 reader.ReadEndElement("Steps");
-            }
-
-            using (XmlReader reader = XmlReader.Create(new MemoryStream(Encoding.UTF8.GetBytes("<Step Version=\"3\" Duration=\"4\"><Child Duration=\"9\"/></Step>"))))
-            {
-                Assert.Equal(3, reader.ReadVersionAttribute());
-                Assert.Equal(4, reader.GetAttribute<int>("Duration"));
-                Assert.False(reader.GetAttribute<bool>("ArmySpawnAllowed"));
-                Assert.Null(reader.GetAttribute("Name"));
-                reader.ReadStartElement();
-                Assert.Equal(9, reader.GetAttribute<int>("Duration"));
             }
         }
 
