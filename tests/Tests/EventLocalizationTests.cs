@@ -31,7 +31,7 @@ namespace Tests
 
             Assert.Equal("%NoSuchKey", AgeLocalizer.Instance.LocalizeString("%NoSuchKey"));
             Assert.Equal("Quicksave", service.Localize("%NoSuchKey", "Quicksave"));
-            Assert.Equal("Region_1", service.Localize("Region_1", "Region_1"));
+            Assert.Equal("A plain text", service.Localize("A plain text", string.Empty));
             Assert.Equal("Launch aborted.", service.Localize("%LobbyCountdownAborted", "Aborted"));
         }
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Runtime;
 using Xunit;
 
 namespace Tests
@@ -49,13 +48,12 @@ namespace Tests
         public void RegistryReadsTheFileValuesByPathAndDefaultsTheOthers()
         {
             string path = Path.GetTempFileName();
-            File.WriteAllText(path, "<Registry><Settings><Audio><Volume>0.5</Volume><Muted>true</Muted></Audio><Level>Beta</Level></Settings></Registry>");
+            File.WriteAllText(path, "<Registry><Settings><Audio><Volume>0.5</Volume><Muted>true</Muted></Audio></Settings></Registry>");
             Registry registry = new Registry(path);
             File.Delete(path);
 
             Assert.Equal(0.5f, registry.GetValue<float>("Settings/Audio/Volume", 1f));
             Assert.True(registry.GetValue<bool>("Settings/Audio/Muted", false));
-            Assert.Equal(Accessibility.Beta, registry.GetValue("Settings/Level", Accessibility.Public));
             Assert.Equal(7, registry.GetValue("Settings/Audio/Missing", 7));
             registry.SetValue("Settings/Audio/Missing", 3);
             Assert.Equal(3, registry.GetValue("Settings/Audio/Missing", 7));

@@ -12,8 +12,6 @@ namespace Cyrotor.Unity.Framework
 
         private static Registry registry;
 
-        private static Version version;
-
         /// <summary>
         /// The settings, with the values of Data/Registry.xml when there is one; values set while
         /// running are kept for the run.
@@ -22,30 +20,14 @@ namespace Cyrotor.Unity.Framework
         {
             get
             {
-                if (Application.registry == null)
-                {
-                    Application.registry = new Registry(System.IO.Path.Combine(UnityEngine.Application.dataPath, "Registry.xml"));
-                }
-
-                return Application.registry;
+                return Application.registry ?? (Application.registry = new Registry(System.IO.Path.Combine(UnityEngine.Application.dataPath, "Registry.xml")));
             }
         }
 
         /// <summary>
         /// The version of the framework's assembly; a public build.
         /// </summary>
-        public static Version Version
-        {
-            get
-            {
-                if (Application.version == null)
-                {
-                    Application.version = new Version(typeof(Application).Assembly.GetName().Version, Accessibility.Public);
-                }
-
-                return Application.version;
-            }
-        }
+        public static readonly Version Version = new Version(typeof(Application).Assembly.GetName().Version, Accessibility.Public);
 
         /// <summary>
         /// Whether the application window has the focus; the bootloader follows the engine's focus messages.

@@ -1,21 +1,9 @@
-using Cyrotor.Unity.View;
-using UnityEngine;
-
 namespace Cyrotor.Unity.Framework
 {
     /// <summary>
-    /// Stays on screen while the application boots, and leaves once the view service shows its first
-    /// view.
+    /// The background shown while the application boots. No scene places it and no art ships, so it shows nothing.
     /// </summary>
     public class BackgroundImageBootstrapper : Behaviour
     {
-        private void Update()
-        {
-            IViewService viewService = Services.GetService<IViewService>();
-            if (viewService != null && viewService.CurrentView != null)
-            {
-                UnityEngine.Object.Destroy(base.gameObject);
-            }
-        }
     }
 }

@@ -50,7 +50,7 @@ namespace Cyrotor.Unity.Framework
         public void PostStateChange(Type type, params object[] parameters)
         {
             this.postedStateType = type;
-            this.postedParameters = parameters ?? new object[0];
+            this.postedParameters = parameters;
         }
 
         public void Update()

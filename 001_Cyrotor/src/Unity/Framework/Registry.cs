@@ -40,17 +40,12 @@ namespace Cyrotor.Unity.Framework
             return this.GetValue(key, default(T));
         }
 
-        public T GetValue<T>(string key, T defaultValue)
+        public T GetValue<T>(string key, T initialValue)
         {
             string text;
             if (!this.values.TryGetValue(key, out text))
             {
-                return defaultValue;
-            }
-
-            if (typeof(T).IsEnum)
-            {
-                return (T)Enum.Parse(typeof(T), text);
+                return initialValue;
             }
 
             return (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);

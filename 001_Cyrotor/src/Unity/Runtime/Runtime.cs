@@ -1,4 +1,3 @@
-using System.IO;
 using Cyrotor.Unity.Framework;
 
 namespace Cyrotor.Unity.Runtime
@@ -20,12 +19,7 @@ namespace Cyrotor.Unity.Runtime
         {
             get
             {
-                if (Runtime.registry == null)
-                {
-                    Runtime.registry = new Registry(System.IO.Path.Combine(UnityEngine.Application.dataPath, "Runtime.xml"));
-                }
-
-                return Runtime.registry;
+                return Runtime.registry ?? (Runtime.registry = new Registry(System.IO.Path.Combine(UnityEngine.Application.dataPath, "Runtime.xml")));
             }
         }
 
