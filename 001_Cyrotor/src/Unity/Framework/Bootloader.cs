@@ -74,7 +74,7 @@ namespace Cyrotor.Unity.Framework
         {
             Assembly[] assemblies = new[] { typeof(Manager).Assembly, base.GetType().Assembly }.Distinct().ToArray();
             Type[] types = assemblies.SelectMany(assembly => assembly.GetTypes())
-                .Where(type => type.IsSubclassOf(typeof(Manager)) && !type.IsAbstract && !type.ContainsGenericParameters)
+                .Where(type => type.IsSubclassOf(typeof(Manager)) && !type.IsAbstract)
                 .ToArray();
             List<Manager> managers = new List<Manager>();
             foreach (Type type in types.Where(type => !types.Any(other => other.IsSubclassOf(type))).OrderBy(type => type.Name))

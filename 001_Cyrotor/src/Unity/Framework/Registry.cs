@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Xml;
+using System.Linq;
+using System.Xml.Linq;
 
 namespace Cyrotor.Unity.Framework
 {
@@ -21,11 +22,9 @@ namespace Cyrotor.Unity.Framework
         {
             if (File.Exists(path))
             {
-                XmlDocument document = new XmlDocument();
-                document.Load(path);
-                foreach (XmlNode node in document.DocumentElement.ChildNodes)
+                foreach (XElement leaf in XDocument.Load(path).Root.Descendants().Where(element => !element.HasElements))
                 {
-                    this.Read(node, node.Name);
+                    this.values[string.Join("/", leaf.AncestorsAndSelf().Reverse().Skip(1).Select(element => element.Name.LocalName))] = leaf.Value;
                 }
             }
         }
@@ -54,29 +53,6 @@ namespace Cyrotor.Unity.Framework
         public void SetValue<T>(string key, T value)
         {
             this.values[key] = Convert.ToString(value, CultureInfo.InvariantCulture);
-        }
-
-        private void Read(XmlNode node, string key)
-        {
-            if (node.NodeType != XmlNodeType.Element)
-            {
-                return;
-            }
-
-            bool leaf = true;
-            foreach (XmlNode child in node.ChildNodes)
-            {
-                if (child.NodeType == XmlNodeType.Element)
-                {
-                    leaf = false;
-                    this.Read(child, key + "/" + child.Name);
-                }
-            }
-
-            if (leaf)
-            {
-                this.values[key] = node.InnerText;
-            }
         }
     }
 }
