@@ -155,16 +155,15 @@ namespace Tests
             empire.AddDescriptor(SimulationTests.Descriptor(
                 "Bonuses",
                 fromHolder,
-                SimulationTests.Modifier("Value", Operation.Flat, "Bonus", "ClassEmpire/ClassCity"),
+                SimulationTests.Modifier("Value", Operation.Flat, "4", "ClassEmpire/ClassCity"),
                 SimulationTests.Modifier("Value", Operation.Flat, "2", "ClassEmpire/ClassArmy"),
                 SimulationTests.Modifier("Value", Operation.Flat, "1", "ClassEmpire/ClassHero"),
                 SimulationTests.Modifier("Value", Operation.Flat, "100", "ClassCity")));
             empire.SetPropertyBaseValue("Bonus", 3f);
-            city.SetPropertyBaseValue("Bonus", 4f);
 
             empire.Refresh();
 
-            Assert.Equal(new[] { 0f, 4f, 3f, 0f, 0f, 2f, 1f, 1f }, new[] { empire, city, land, sea, army, unit, hero, item }.Select(node => node.GetPropertyValue("Value")));
+            Assert.Equal(new[] { 0f, 4f, 7f, 4f, 0f, 2f, 1f, 1f }, new[] { empire, city, land, sea, army, unit, hero, item }.Select(node => node.GetPropertyValue("Value")));
             Assert.Equal(new[] { army }, new SimulationPath(".../ClassEmpire/ClassArmy").GetValidatedObjects(land));
             Assert.False(new SimulationPath("../ClassCity").IsSimulationObjectValid(unit));
             Assert.False(new SimulationPath("ClassCity,Winter").IsSimulationObjectValid(city));

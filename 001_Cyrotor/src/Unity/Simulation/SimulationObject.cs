@@ -48,8 +48,7 @@ namespace Cyrotor.Unity.Simulation
 
         /// <summary>
         /// Gets or sets what the modifiers whose paths end on this object change: TargetAndChildren (the default) this
-        /// object, through which paths go on to its children; ChildrenOnly its children instead; All this object and all
-        /// its descendants.
+        /// object and its children; ChildrenOnly its children alone; All this object and all its descendants.
         /// </summary>
         public ModifierForwardType ModifierForward { get; set; }
 

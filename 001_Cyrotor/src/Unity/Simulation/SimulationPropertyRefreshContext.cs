@@ -209,8 +209,7 @@ namespace Cyrotor.Unity.Simulation
                 return chain[0].ModifierForward != ModifierForwardType.ChildrenOnly;
             }
 
-            ModifierForwardType forward = chain[pathEnd].ModifierForward;
-            return forward == ModifierForwardType.All || (forward == ModifierForwardType.ChildrenOnly && pathEnd == 1);
+            return pathEnd == 1 || chain[pathEnd].ModifierForward == ModifierForwardType.All;
         }
 
         private float GetValue(SimulationObject simulationObject, SimulationProperty property)
