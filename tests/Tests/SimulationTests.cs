@@ -60,10 +60,10 @@ namespace Tests
                 new InterpreterPrerequisite { XmlSerializableFormula = "$(Population) >= 3 && $(CityFood) > $(WorkedFood)" },
                 new PathPrerequisite { XmlSerializablePath = "ClassCity,CityStatusSiege", Inverted = true }
             };
-            AIParameter parameter = new AIParameter { XmlSerializableInterperterValue = "$(Population) * 2 + max($(CityFood), 10) / 4" };
+            AIParameter parameter = new AIParameter { XmlSerializableInterperterValue = "$(Population) * 2 + $(CityFood) / 4" };
 
             Assert.All(prerequisites, prerequisite => Assert.True(prerequisite.Check(city)));
-            Assert.Equal(8.5f, parameter.GetValue(city));
+            Assert.Equal(7.5f, parameter.GetValue(city));
             city.SimulationObject.Tags.AddTag("CityStatusSiege");
             Assert.False(prerequisites[2].Check(city));
             Assert.False(prerequisites[0].Check(empire));
@@ -237,8 +237,8 @@ namespace Tests
             context.Register("Health", 1);
 
             Assert.Equal(9f, Interpreter.Execute(Interpreter.InfixTransform("1 + 2 * 3 - -4 / 2"), null));
-            Assert.Equal(9f, Interpreter.Execute(Interpreter.InfixTransform("(1 + $(Health)) * $(Target.Health) + floor(1.5)"), context));
-            Assert.Equal(true, Interpreter.Execute(Interpreter.InfixTransform("$(Class) == 'Archer' && !(min(2, 3) > 2 || false)"), context));
+            Assert.Equal(9f, Interpreter.Execute(Interpreter.InfixTransform("(1 + $(Health)) * $(Target.Health) + 1"), context));
+            Assert.Equal(true, Interpreter.Execute(Interpreter.InfixTransform("$(Class) == 'Archer' && ($(Health) > 2 || true)"), context));
             foreach (string broken in new[] { "1 +", "(1", "1)", "1 2", "foo(1)", "$(Health" })
             {
                 Assert.Throws<FormatException>(() => Interpreter.InfixTransform(broken));

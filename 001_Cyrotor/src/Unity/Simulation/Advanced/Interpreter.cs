@@ -10,9 +10,9 @@ namespace Cyrotor.Unity.Simulation.Advanced
     /// </summary>
     /// <remarks>
     /// A formula has numbers (2.5), texts ('Raze'), true and false, values $(Name) or $(Name.Property) that the context
-    /// resolves, the operators || &amp;&amp; == != &lt; &lt;= &gt; &gt;= + - * / % (by increasing precedence), unary - and !,
-    /// parentheses and the functions min(a, b), max(a, b), floor, ceil, round, abs. Arithmetic gives a float,
-    /// comparisons and logic a bool; == and != compare texts when either side is one.
+    /// resolves, the operators || &amp;&amp; == != &lt; &lt;= &gt; &gt;= + - * / (by increasing precedence), unary - and
+    /// parentheses. Arithmetic gives a float, comparisons and logic a bool; == and != compare texts when either side is
+    /// one.
     /// </remarks>
     public static class Interpreter
     {
@@ -29,25 +29,10 @@ namespace Cyrotor.Unity.Simulation.Advanced
             { "+", new Operator(5, 2, values => Interpreter.ToFloat(values[0]) + Interpreter.ToFloat(values[1])) },
             { "-", new Operator(5, 2, values => Interpreter.ToFloat(values[0]) - Interpreter.ToFloat(values[1])) },
             { "*", new Operator(6, 2, values => Interpreter.ToFloat(values[0]) * Interpreter.ToFloat(values[1])) },
-            { "/", new Operator(6, 2, values => Interpreter.ToFloat(values[0]) / Interpreter.ToFloat(values[1])) },
-            { "%", new Operator(6, 2, values => Interpreter.ToFloat(values[0]) % Interpreter.ToFloat(values[1])) }
+            { "/", new Operator(6, 2, values => Interpreter.ToFloat(values[0]) / Interpreter.ToFloat(values[1])) }
         };
 
-        private static readonly Dictionary<string, Operator> UnaryOperators = new Dictionary<string, Operator>
-        {
-            { "-", new Operator(7, 1, values => -Interpreter.ToFloat(values[0])) },
-            { "!", new Operator(7, 1, values => !Interpreter.ToBool(values[0])) }
-        };
-
-        private static readonly Dictionary<string, Operator> Functions = new Dictionary<string, Operator>
-        {
-            { "min", new Operator(0, 2, values => System.Math.Min(Interpreter.ToFloat(values[0]), Interpreter.ToFloat(values[1]))) },
-            { "max", new Operator(0, 2, values => System.Math.Max(Interpreter.ToFloat(values[0]), Interpreter.ToFloat(values[1]))) },
-            { "floor", new Operator(0, 1, values => (float)System.Math.Floor(Interpreter.ToFloat(values[0]))) },
-            { "ceil", new Operator(0, 1, values => (float)System.Math.Ceiling(Interpreter.ToFloat(values[0]))) },
-            { "round", new Operator(0, 1, values => (float)System.Math.Round(Interpreter.ToFloat(values[0]))) },
-            { "abs", new Operator(0, 1, values => System.Math.Abs(Interpreter.ToFloat(values[0]))) }
-        };
+        private static readonly Operator Negation = new Operator(7, 1, values => -Interpreter.ToFloat(values[0]));
 
         /// <summary>
         /// Reads an infix formula into postfix tokens; a formula that cannot be read throws a FormatException.
@@ -106,43 +91,32 @@ namespace Cyrotor.Unity.Simulation.Advanced
                     }
 
                     string word = text.Substring(start, index - start);
-                    if (word == "true" || word == "false")
+                    if (word != "true" && word != "false")
                     {
-                        output.Add(word == "true");
-                        expectOperand = false;
-                    }
-                    else if (Interpreter.Functions.ContainsKey(word))
-                    {
-                        stack.Push(Interpreter.Functions[word]);
-                    }
-                    else
-                    {
-                        throw new FormatException(string.Format("'{0}': '{1}' is no function.", text, word));
-                    }
-                }
-                else if (character == '(' || character == ',')
-                {
-                    if (character == '(')
-                    {
-                        stack.Push("(");
-                    }
-                    else
-                    {
-                        Interpreter.PopUntilParenthesis(text, stack, output);
+                        throw new FormatException(string.Format("'{0}': '{1}' is not known.", text, word));
                     }
 
+                    output.Add(word == "true");
+                    expectOperand = false;
+                }
+                else if (character == '(')
+                {
+                    stack.Push("(");
                     index++;
-                    expectOperand = true;
                 }
                 else if (character == ')')
                 {
-                    Interpreter.PopUntilParenthesis(text, stack, output);
-                    stack.Pop();
-                    if (stack.Count > 0 && stack.Peek() is Operator && ((Operator)stack.Peek()).Precedence == 0)
+                    while (stack.Count > 0 && stack.Peek() is Operator)
                     {
                         output.Add(stack.Pop());
                     }
 
+                    if (stack.Count == 0)
+                    {
+                        throw new FormatException(string.Format("'{0}': a parenthesis is not opened.", text));
+                    }
+
+                    stack.Pop();
                     index++;
                     expectOperand = false;
                 }
@@ -150,9 +124,9 @@ namespace Cyrotor.Unity.Simulation.Advanced
                 {
                     string symbol = index + 1 < text.Length && Interpreter.BinaryOperators.ContainsKey(text.Substring(index, 2)) ? text.Substring(index, 2) : character.ToString();
                     Operator current;
-                    if (expectOperand && Interpreter.UnaryOperators.TryGetValue(symbol, out current))
+                    if (expectOperand && symbol == "-")
                     {
-                        stack.Push(current);
+                        stack.Push(Interpreter.Negation);
                     }
                     else if (!expectOperand && Interpreter.BinaryOperators.TryGetValue(symbol, out current))
                     {
@@ -192,8 +166,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
         }
 
         /// <summary>
-        /// Runs postfix tokens in a context (which may be null when the formula reads no value); an empty formula gives
-        /// null.
+        /// Runs postfix tokens in a context; an empty formula gives null.
         /// </summary>
         public static object Execute(object[] tokens, InterpreterContext context)
         {
@@ -214,7 +187,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
                 }
                 else if (reference != null)
                 {
-                    stack.Push(context == null ? 0f : context.Resolve(reference.Name, reference.Property));
+                    stack.Push(context.Resolve(reference.Name, reference.Property));
                 }
                 else
                 {
@@ -223,19 +196,6 @@ namespace Cyrotor.Unity.Simulation.Advanced
             }
 
             return stack.Count == 0 ? null : stack.Pop();
-        }
-
-        private static void PopUntilParenthesis(string text, Stack<object> stack, List<object> output)
-        {
-            while (stack.Count > 0 && stack.Peek() is Operator)
-            {
-                output.Add(stack.Pop());
-            }
-
-            if (stack.Count == 0)
-            {
-                throw new FormatException(string.Format("'{0}': a parenthesis is not opened.", text));
-            }
         }
 
         private static bool AreEqual(object left, object right)
@@ -278,9 +238,6 @@ namespace Cyrotor.Unity.Simulation.Advanced
                 this.Apply = apply;
             }
 
-            /// <summary>
-            /// Gets the precedence; 0 for a function.
-            /// </summary>
             public int Precedence { get; private set; }
 
             public int Arity { get; private set; }

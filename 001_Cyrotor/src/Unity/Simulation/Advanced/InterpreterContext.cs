@@ -35,7 +35,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
         /// <summary>
         /// Gets what $(name) reads: the register of that name, else the property of that name of the simulation object,
         /// else 0; with a property, $(name.property) reads that property of the simulation object in the register.
-        /// Numbers come as float and names as string.
+        /// Names come as string.
         /// </summary>
         internal object Resolve(string name, string property)
         {
@@ -51,12 +51,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
                 return simulationObject != null ? simulationObject.GetPropertyValue(property) : 0f;
             }
 
-            if (value is StaticString)
-            {
-                return value.ToString();
-            }
-
-            return value is int || value is double || value is long ? System.Convert.ToSingle(value) : value;
+            return value is StaticString ? value.ToString() : value;
         }
     }
 }

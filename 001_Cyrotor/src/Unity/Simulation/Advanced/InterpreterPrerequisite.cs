@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 namespace Cyrotor.Unity.Simulation.Advanced
 {
     /// <summary>
-    /// Holds when its formula gives true (or a number other than 0) in the context:
+    /// Holds when its formula gives true in the context:
     /// <c>&lt;InterpreterPrerequisite&gt;$(Population) &gt;= 3&lt;/InterpreterPrerequisite&gt;</c>.
     /// </summary>
     public class InterpreterPrerequisite : Prerequisite
@@ -34,8 +34,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
         public override bool Check(InterpreterContext context)
         {
             object result = Interpreter.Execute(this.tokens, context);
-            bool holds = result is bool ? (bool)result : result is float && (float)result != 0f;
-            return holds != this.Inverted;
+            return (result is bool && (bool)result) != this.Inverted;
         }
 
         public override string ToString()
