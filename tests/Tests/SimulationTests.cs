@@ -71,11 +71,12 @@ namespace Tests
         }
 
         [Fact]
-        public void M3_TheEffectParserWritesATooltipLineForEachModifier()
+        public void M3_TheEffectParserWritesALineForEachModifierAndBreaksPropertiesDown()
         {
             SimulationObjectWrapper empire, city, district;
             SimulationTests.MakeEmpireCityDistrict(out empire, out city, out district);
-            IGuiSimulationParser parser = new SimulationEffectParser();
+            empire.Refresh();
+            SimulationEffectParser parser = new SimulationEffectParser { GuiService = new NoGuiElements() };
             List<EffectDescription> lines = new List<EffectDescription>();
             SimulationDescriptor bonus = SimulationTests.Descriptor("Harvest", SimulationTests.Modifier("DistrictFood", Operation.Percent, "0.5", "ClassEmpire/ClassCity/ClassDistrict"), SimulationTests.Modifier("CityFood", Operation.Flat, "-1"));
             SimulationObjectWrapper timedBonus = new SimulationObjectWrapper("Booster");
@@ -85,23 +86,12 @@ namespace Tests
 
             parser.ParseSimulationDescriptor("ClassCity", lines, "ClassCity", null);
             parser.ParseSimulationDescriptor(bonus, lines, "ClassCity", false, timedBonus, true);
-
-            Assert.Equal(new[] { "+FoodPopulation x BaseFoodPerPopulation WorkedFood", "+WorkedFood CityFood", "+DistrictFood CityFood", "+50% DistrictFood on ClassDistrict (3 turns)", "-1 CityFood (3 turns)" }, lines.Select(line => line.ToString()));
-        }
-
-        [Fact]
-        public void M3_ThePropertyBreakdownGroupsChildrenByClassAndModifiersBySource()
-        {
-            SimulationObjectWrapper empire, city, district;
-            SimulationTests.MakeEmpireCityDistrict(out empire, out city, out district);
-            empire.Refresh();
-            SimulationEffectParser parser = new SimulationEffectParser { GuiService = new NoGuiElements() };
-            List<EffectDescription> lines = new List<EffectDescription>();
-
             parser.ParseSimulationPropertyModifiers(city, SimulationProperties.DistrictFood, lines);
             parser.ParseSimulationPropertyModifiers(city, SimulationProperties.CityFood, lines, true);
 
-            Assert.Equal(new[] { "+4 DistrictFood from ClassDistrict", "-2 CityFood from WorkedFood", "-4 CityFood from DistrictFood" }, lines.Select(line => line.ToString()));
+            Assert.Equal(
+                new[] { "+FoodPopulation x BaseFoodPerPopulation WorkedFood", "+WorkedFood CityFood", "+DistrictFood CityFood", "+50% DistrictFood on ClassDistrict (3 turns)", "-1 CityFood (3 turns)", "+4 DistrictFood from ClassDistrict", "-2 CityFood from WorkedFood", "-4 CityFood from DistrictFood" },
+                lines.Select(line => line.ToString()));
         }
 
         [Fact]

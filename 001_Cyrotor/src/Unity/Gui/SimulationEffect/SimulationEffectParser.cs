@@ -51,7 +51,7 @@ namespace Cyrotor.Unity.Gui.SimulationEffect
         /// </summary>
         public void GetScope(SimulationPath path, out string to)
         {
-            to = path == null ? string.Empty : this.ComputeReadableString(path.GetScope(), true);
+            to = this.ComputeReadableString(path.GetScope(), true);
         }
 
         /// <summary>
@@ -68,14 +68,15 @@ namespace Cyrotor.Unity.Gui.SimulationEffect
         protected virtual void ParseModifier(SimulationModifierDescriptor modifierDescriptor, StaticString defaultClass, SimulationObject source, bool isContextSource, out EffectDescription effectMapperElementDescription)
         {
             effectMapperElementDescription = null;
-            string operatorToken = string.Empty;
-            string formatProvider = string.Empty;
-            bool isPercent = false;
-            float factor = this.ComputeOperationTypeToken(modifierDescriptor.Operation, ref operatorToken, ref formatProvider, ref isPercent);
             if (modifierDescriptor.Operation == SimulationModifierDescriptor.ModifierOperation.Ignore)
             {
                 return;
             }
+
+            string operatorToken = string.Empty;
+            string formatProvider = string.Empty;
+            bool isPercent = false;
+            float factor = this.ComputeOperationTypeToken(modifierDescriptor.Operation, ref operatorToken, ref formatProvider, ref isPercent);
 
             string value;
             bool negative = false;
@@ -119,46 +120,19 @@ namespace Cyrotor.Unity.Gui.SimulationEffect
         {
             isPercent = operation == SimulationModifierDescriptor.ModifierOperation.Percent;
             formatProvider = isPercent ? "#####0.#'%'" : "#####0.##";
-            switch (operation)
-            {
-                case SimulationModifierDescriptor.ModifierOperation.Flat:
-                case SimulationModifierDescriptor.ModifierOperation.Percent:
-                    operatorToken = "+";
-                    break;
-                case SimulationModifierDescriptor.ModifierOperation.Multiplication:
-                    operatorToken = "x";
-                    break;
-                case SimulationModifierDescriptor.ModifierOperation.Force:
-                    operatorToken = "=";
-                    break;
-                case SimulationModifierDescriptor.ModifierOperation.Minimum:
-                    operatorToken = ">=";
-                    break;
-                case SimulationModifierDescriptor.ModifierOperation.Maximum:
-                    operatorToken = "<=";
-                    break;
-                default:
-                    operatorToken = string.Empty;
-                    return 0f;
-            }
-
+            operatorToken = new[] { "+", "+", "x", "=", ">=", "<=", string.Empty }[(int)operation];
             return isPercent ? 100f : 1f;
         }
 
         /// <summary>
-        /// Formats value times factor (a factor of 0 leaves it as it is) with the format, or by default as a whole
-        /// percentage or a number; a value that shows as 0 gives an empty text.
+        /// Formats value times factor (a factor of 0 leaves it as it is) with the format; a value that shows as 0 gives an
+        /// empty text.
         /// </summary>
         protected string ComputeReadableFloat(float value, bool isPercent, string formatProvider, float factor)
         {
             if (factor != 0f)
             {
                 value *= factor;
-            }
-
-            if (string.IsNullOrEmpty(formatProvider))
-            {
-                formatProvider = isPercent ? "#####0'%'" : "#####0.##";
             }
 
             string text = value.ToString(formatProvider, CultureInfo.InvariantCulture);
