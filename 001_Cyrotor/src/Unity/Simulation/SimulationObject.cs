@@ -120,14 +120,14 @@ namespace Cyrotor.Unity.Simulation
 
         /// <summary>
         /// Removes one holding of the descriptor of that name, and the tag and the declared properties that no other
-        /// descriptor still gives.
+        /// descriptor still gives; false if the object holds none.
         /// </summary>
-        public void RemoveDescriptor(SimulationDescriptor descriptor)
+        public bool RemoveDescriptor(SimulationDescriptor descriptor)
         {
             int index = this.DescriptorHolders.FindIndex(holder => holder.Descriptor.Name == descriptor.Name);
             if (index < 0)
             {
-                return;
+                return false;
             }
 
             this.DescriptorHolders.RemoveAt(index);
@@ -143,6 +143,8 @@ namespace Cyrotor.Unity.Simulation
                     this.Properties.Remove(propertyDescriptor.Name);
                 }
             }
+
+            return true;
         }
 
         public void RemoveAllDescriptors()

@@ -75,9 +75,8 @@ namespace Cyrotor.Unity.Simulation
 
         public void RemoveDescriptor(SimulationDescriptor descriptor, bool silent = false)
         {
-            if (this.SimulationObject.DescriptorHolders.Exists(holder => holder.Descriptor.Name == descriptor.Name))
+            if (this.SimulationObject.RemoveDescriptor(descriptor))
             {
-                this.SimulationObject.RemoveDescriptor(descriptor);
                 this.OnDescriptorCollectionChanged(CollectionChangeAction.Remove, descriptor, silent);
             }
         }

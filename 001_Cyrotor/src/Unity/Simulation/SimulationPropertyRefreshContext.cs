@@ -98,7 +98,30 @@ namespace Cyrotor.Unity.Simulation
         /// </summary>
         public float Process(SimulationProperty property, SimulationObject source, bool store, Action<SimulationModifierProvider, float> onModifier)
         {
-            float value = this.Compute(property, source, onModifier);
+            SimulationPropertyDescriptor propertyDescriptor = property.PropertyDescriptor;
+            float value = property.BaseValue;
+            if (!propertyDescriptor.IsSealed)
+            {
+                value += this.CompositionProcess(property, source, null);
+                float percentBase = value;
+                foreach (SimulationModifierProvider provider in this.GetProviders(source, property.Name))
+                {
+                    SimulationModifierDescriptor modifier = provider.ModifierDescriptor;
+                    float next = SimulationPropertyRefreshContext.Apply(modifier.Operation, value, modifier.ComputeValue(source, provider.DescriptorHolder.Context, this), percentBase);
+                    if (onModifier != null)
+                    {
+                        onModifier(provider, next - value);
+                    }
+
+                    value = next;
+                    if (modifier.Operation != SimulationModifierDescriptor.ModifierOperation.Percent)
+                    {
+                        percentBase = value;
+                    }
+                }
+            }
+
+            value = System.Math.Min(System.Math.Max(value, propertyDescriptor.MinValue), propertyDescriptor.MaxValue);
             if (store)
             {
                 property.Value = value;
@@ -222,7 +245,7 @@ namespace Cyrotor.Unity.Simulation
             property.IsComputing = true;
             try
             {
-                property.Value = this.Compute(property, simulationObject, null);
+                this.Process(property, simulationObject, true, null);
             }
             finally
             {
@@ -231,38 +254,6 @@ namespace Cyrotor.Unity.Simulation
 
             property.ComputedPass = this.pass;
             return property.Value;
-        }
-
-        private float Compute(SimulationProperty property, SimulationObject target, Action<SimulationModifierProvider, float> onModifier)
-        {
-            SimulationPropertyDescriptor propertyDescriptor = property.PropertyDescriptor;
-            float value = property.BaseValue;
-            if (!propertyDescriptor.IsSealed)
-            {
-                value += this.CompositionProcess(property, target, null);
-                float percentBase = value;
-                SimulationModifierDescriptor.ModifierOperation lastOperation = SimulationModifierDescriptor.ModifierOperation.Flat;
-                foreach (SimulationModifierProvider provider in this.GetProviders(target, property.Name))
-                {
-                    SimulationModifierDescriptor modifier = provider.ModifierDescriptor;
-                    if (modifier.Operation == SimulationModifierDescriptor.ModifierOperation.Percent && lastOperation != modifier.Operation)
-                    {
-                        percentBase = value;
-                    }
-
-                    lastOperation = modifier.Operation;
-                    float operand = modifier.Operation == SimulationModifierDescriptor.ModifierOperation.Ignore ? 0f : modifier.ComputeValue(target, provider.DescriptorHolder.Context, this);
-                    float next = SimulationPropertyRefreshContext.Apply(modifier.Operation, value, operand, percentBase);
-                    if (onModifier != null)
-                    {
-                        onModifier(provider, next - value);
-                    }
-
-                    value = next;
-                }
-            }
-
-            return System.Math.Min(System.Math.Max(value, propertyDescriptor.MinValue), propertyDescriptor.MaxValue);
         }
 
         /// <summary>
