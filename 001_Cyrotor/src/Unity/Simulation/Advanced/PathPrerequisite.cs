@@ -8,29 +8,23 @@ namespace Cyrotor.Unity.Simulation.Advanced
     /// </summary>
     public class PathPrerequisite : Prerequisite
     {
-        public PathPrerequisite()
-        {
-            this.SimulationPath = new SimulationPath(string.Empty);
-        }
-
-        [XmlIgnore]
-        public SimulationPath SimulationPath { get; private set; }
+        private SimulationPath simulationPath = new SimulationPath(string.Empty);
 
         [XmlText]
         public string XmlSerializablePath
         {
-            get { return this.SimulationPath.ToString(); }
-            set { this.SimulationPath = new SimulationPath(value); }
+            get { return this.simulationPath.ToString(); }
+            set { this.simulationPath = new SimulationPath(value); }
         }
 
         public override bool Check(SimulationObject simulationObject)
         {
-            return this.SimulationPath.IsSimulationObjectValid(simulationObject) != this.Inverted;
+            return this.simulationPath.IsSimulationObjectValid(simulationObject) != this.Inverted;
         }
 
         public override string ToString()
         {
-            return this.SimulationPath.ToString();
+            return this.simulationPath.ToString();
         }
     }
 }
