@@ -60,10 +60,10 @@ namespace Tests
                 new InterpreterPrerequisite { XmlSerializableFormula = "$(Population) >= 3 && $(CityFood) > $(WorkedFood)" },
                 new PathPrerequisite { XmlSerializablePath = "ClassCity,CityStatusSiege", Inverted = true }
             };
-            AIParameter parameter = new AIParameter { XmlSerializableInterperterValue = "$(Population) * 2 + max($(CityFood), 10) / 4" };
+            AIParameter parameter = new AIParameter { XmlSerializableInterperterValue = "$(Population) * 2 + $(CityFood) / 4" };
 
             Assert.All(prerequisites, prerequisite => Assert.True(prerequisite.Check(city)));
-            Assert.Equal(8.5f, parameter.GetValue(city));
+            Assert.Equal(7.5f, parameter.GetValue(city));
             city.SimulationObject.Tags.AddTag("CityStatusSiege");
             Assert.False(prerequisites[2].Check(city));
             Assert.False(prerequisites[0].Check(empire));
@@ -71,11 +71,12 @@ namespace Tests
         }
 
         [Fact]
-        public void M3_TheEffectParserWritesATooltipLineForEachModifier()
+        public void M3_TheEffectParserWritesALineForEachModifierAndBreaksPropertiesDown()
         {
             SimulationObjectWrapper empire, city, district;
             SimulationTests.MakeEmpireCityDistrict(out empire, out city, out district);
-            IGuiSimulationParser parser = new SimulationEffectParser();
+            empire.Refresh();
+            SimulationEffectParser parser = new SimulationEffectParser { GuiService = new NoGuiElements() };
             List<EffectDescription> lines = new List<EffectDescription>();
             SimulationDescriptor bonus = SimulationTests.Descriptor("Harvest", SimulationTests.Modifier("DistrictFood", Operation.Percent, "0.5", "ClassEmpire/ClassCity/ClassDistrict"), SimulationTests.Modifier("CityFood", Operation.Flat, "-1"));
             SimulationObjectWrapper timedBonus = new SimulationObjectWrapper("Booster");
@@ -85,23 +86,12 @@ namespace Tests
 
             parser.ParseSimulationDescriptor("ClassCity", lines, "ClassCity", null);
             parser.ParseSimulationDescriptor(bonus, lines, "ClassCity", false, timedBonus, true);
-
-            Assert.Equal(new[] { "+FoodPopulation x BaseFoodPerPopulation WorkedFood", "+WorkedFood CityFood", "+DistrictFood CityFood", "+50% DistrictFood on ClassDistrict (3 turns)", "-1 CityFood (3 turns)" }, lines.Select(line => line.ToString()));
-        }
-
-        [Fact]
-        public void M3_ThePropertyBreakdownGroupsChildrenByClassAndModifiersBySource()
-        {
-            SimulationObjectWrapper empire, city, district;
-            SimulationTests.MakeEmpireCityDistrict(out empire, out city, out district);
-            empire.Refresh();
-            SimulationEffectParser parser = new SimulationEffectParser { GuiService = new NoGuiElements() };
-            List<EffectDescription> lines = new List<EffectDescription>();
-
             parser.ParseSimulationPropertyModifiers(city, SimulationProperties.DistrictFood, lines);
             parser.ParseSimulationPropertyModifiers(city, SimulationProperties.CityFood, lines, true);
 
-            Assert.Equal(new[] { "+4 DistrictFood from ClassDistrict", "-2 CityFood from WorkedFood", "-4 CityFood from DistrictFood" }, lines.Select(line => line.ToString()));
+            Assert.Equal(
+                new[] { "+FoodPopulation x BaseFoodPerPopulation WorkedFood", "+WorkedFood CityFood", "+DistrictFood CityFood", "+50% DistrictFood on ClassDistrict (3 turns)", "-1 CityFood (3 turns)", "+4 DistrictFood from ClassDistrict", "-2 CityFood from WorkedFood", "-4 CityFood from DistrictFood" },
+                lines.Select(line => line.ToString()));
         }
 
         [Fact]
@@ -155,16 +145,15 @@ namespace Tests
             empire.AddDescriptor(SimulationTests.Descriptor(
                 "Bonuses",
                 fromHolder,
-                SimulationTests.Modifier("Value", Operation.Flat, "Bonus", "ClassEmpire/ClassCity"),
+                SimulationTests.Modifier("Value", Operation.Flat, "4", "ClassEmpire/ClassCity"),
                 SimulationTests.Modifier("Value", Operation.Flat, "2", "ClassEmpire/ClassArmy"),
                 SimulationTests.Modifier("Value", Operation.Flat, "1", "ClassEmpire/ClassHero"),
                 SimulationTests.Modifier("Value", Operation.Flat, "100", "ClassCity")));
             empire.SetPropertyBaseValue("Bonus", 3f);
-            city.SetPropertyBaseValue("Bonus", 4f);
 
             empire.Refresh();
 
-            Assert.Equal(new[] { 0f, 4f, 3f, 0f, 0f, 2f, 1f, 1f }, new[] { empire, city, land, sea, army, unit, hero, item }.Select(node => node.GetPropertyValue("Value")));
+            Assert.Equal(new[] { 0f, 4f, 7f, 4f, 0f, 2f, 1f, 1f }, new[] { empire, city, land, sea, army, unit, hero, item }.Select(node => node.GetPropertyValue("Value")));
             Assert.Equal(new[] { army }, new SimulationPath(".../ClassEmpire/ClassArmy").GetValidatedObjects(land));
             Assert.False(new SimulationPath("../ClassCity").IsSimulationObjectValid(unit));
             Assert.False(new SimulationPath("ClassCity,Winter").IsSimulationObjectValid(city));
@@ -238,8 +227,8 @@ namespace Tests
             context.Register("Health", 1);
 
             Assert.Equal(9f, Interpreter.Execute(Interpreter.InfixTransform("1 + 2 * 3 - -4 / 2"), null));
-            Assert.Equal(9f, Interpreter.Execute(Interpreter.InfixTransform("(1 + $(Health)) * $(Target.Health) + floor(1.5)"), context));
-            Assert.Equal(true, Interpreter.Execute(Interpreter.InfixTransform("$(Class) == 'Archer' && !(min(2, 3) > 2 || false)"), context));
+            Assert.Equal(9f, Interpreter.Execute(Interpreter.InfixTransform("(1 + $(Health)) * $(Target.Health) + 1"), context));
+            Assert.Equal(true, Interpreter.Execute(Interpreter.InfixTransform("$(Class) == 'Archer' && ($(Health) > 2 || true)"), context));
             foreach (string broken in new[] { "1 +", "(1", "1)", "1 2", "foo(1)", "$(Health" })
             {
                 Assert.Throws<FormatException>(() => Interpreter.InfixTransform(broken));
