@@ -532,17 +532,14 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IAudioLayeredMusic
 
     private void GameService_GameChange(object sender, GameChangeEventArgs eventHandler)
 	{
-		// Update actions are ignored. Only Started and Ended rebind services.
-		if (eventHandler.Action == GameChangeAction.Update)
-			return;
-
+		// Set binds the game's services, Releasing drops them.
 		var viewService = Services.GetService<IViewService>();
 		var worldView = viewService.FindByType(typeof (WorldView)) as WorldView;
 
 		if (worldView == null)
 			return;
 
-		if (eventHandler.Action == GameChangeAction.Started)
+		if (eventHandler.Action == GameChangeAction.Set)
 		{
 			this.worldViewCameraController = worldView.CameraController as IWorldViewCameraController;
 
@@ -566,7 +563,7 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IAudioLayeredMusic
 
             seasonService.SeasonChange += this.SeasonService_SeasonChange;
 		}
-		else if (eventHandler.Action == GameChangeAction.Ended)
+		else if (eventHandler.Action == GameChangeAction.Releasing)
 		{
 			// A synthetic Released event stops every ambiance and drops the statistics service
 			// before unsubscribing.

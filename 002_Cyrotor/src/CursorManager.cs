@@ -39,7 +39,7 @@ public class CursorManager : global::Cyrotor.Unity.View.CursorManager
         {
             // On both game creation and release the cursor is reset and every hover, highlight and
             // selection list is cleared, so no target from another game stays referenced.
-            case GameChangeAction.Created:
+            case GameChangeAction.Set:
             case GameChangeAction.Releasing:
                 {
                     this.ChangeCursor();

@@ -327,8 +327,7 @@ public abstract class GameInterface : IDisposable, IPlayerControllerRepositoryCo
 		case GameChangeAction.Set:
 			this.Game = (e.Game as Game);
 			return;
-		case GameChangeAction.Unset:
-		case GameChangeAction.Release:
+		case GameChangeAction.Releasing:
 			this.Game = null;
 			return;
 		default:

@@ -101,15 +101,14 @@ public class GameStatisticsManager : Manager, IGameStatisticsManagementService
 
 	void GameService_GameChange(object sender, GameChangeEventArgs e)
 	{
-		// Both close actions stop recording; any other action is ignored.
+		// Set starts recording, Releasing stops it.
 		switch (e.Action)
 		{
-			case GameChangeAction.Loaded:
+			case GameChangeAction.Set:
 				this.Record(e.Game, GameStatisticsRecordingAction.Start);
 				break;
 
-			case GameChangeAction.Closed:
-			case GameChangeAction.Close:
+			case GameChangeAction.Releasing:
 				this.Record(e.Game, GameStatisticsRecordingAction.Stop);
 				break;
 		}

@@ -512,10 +512,10 @@ public class GuiNotificationManager : Cyrotor.Unity.Gui.GuiNotificationManager, 
 		base.GameService_GameChange(sender, e);
 		switch (e.Action)
 		{
-		case GameChangeAction.GameLoaded:
+		case GameChangeAction.Set:
 			playerControllerRepositoryService = e.Game.Services.GetService<IPlayerControllerRepositoryService>();
 			break;
-		case GameChangeAction.GameUnloaded:
+		case GameChangeAction.Releasing:
 			playerControllerRepositoryService = null;
 			break;
 		}

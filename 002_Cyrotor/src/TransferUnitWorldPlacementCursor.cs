@@ -101,7 +101,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
         if (game != null)
         {
             this.WorldPositionningService = GameService.Game.Services.GetService<IWorldPositionningService>();
-            this.GameEntityRepositoryService = Cyrotor.Unity.Game.GameService.Game.Services.GetService<IGameEntityRepositoryService>();
+            this.GameEntityRepositoryService = GameService.Game.Services.GetService<IGameEntityRepositoryService>();
             this.PathfindingService = GameService.Game.Services.GetService<IPathfindingService>();
         }
         else

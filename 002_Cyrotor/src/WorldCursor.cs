@@ -619,7 +619,7 @@ public class WorldCursor : Cyrotor.Unity.View.Cursor
 
     private void GameService_GameChange(object sender, Cyrotor.Unity.Game.GameChangeEventArgs e)
     {
-        if (e.Action == Cyrotor.Unity.Game.GameChangeAction.Entering)
+        if (e.Action == Cyrotor.Unity.Game.GameChangeAction.Set)
         {
             this.GameChange(e.Game);
         }

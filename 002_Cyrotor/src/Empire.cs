@@ -1,0 +1,74 @@
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Simulation;
+
+/// <summary>
+/// An empire of the game: the root of its simulation tree (empire, then its cities, then their districts), marked
+/// with the empire class descriptor, of a faction, with the player controllers that post its orders.
+/// </summary>
+public class Empire : Cyrotor.Unity.Game.Empire
+{
+	public static readonly StaticString ClassEmpireDescriptorName = "ClassEmpire";
+
+	public Empire(StaticString name, Faction faction, int color) : base(name, color)
+	{
+		this.Faction = faction;
+		this.PlayerControllers = new Empire.EmpirePlayerControllers();
+		IDatabase<SimulationDescriptor> descriptors = Databases.GetDatabase<SimulationDescriptor>(false);
+		SimulationDescriptor classEmpire;
+		if (descriptors != null && descriptors.TryGetValue(Empire.ClassEmpireDescriptorName, out classEmpire))
+		{
+			base.AddDescriptor(classEmpire, false);
+		}
+	}
+
+	protected Empire()
+	{
+		this.PlayerControllers = new Empire.EmpirePlayerControllers();
+	}
+
+	public Faction Faction { get; protected set; }
+
+	public override string LocalizedName
+	{
+		get
+		{
+			return this.Faction != null ? this.Faction.LocalizedName : base.LocalizedName;
+		}
+	}
+
+	/// <summary>
+	/// True when the lobby gave the empire's slot to the AI.
+	/// </summary>
+	public bool IsControlledByAI { get; set; }
+
+	public Empire.EmpirePlayerControllers PlayerControllers { get; private set; }
+
+	/// <summary>
+	/// Lets each agency that updates itself in the game state of type T do so.
+	/// </summary>
+	public void Update<T>(GameInterface gameInterface, T state) where T : GameState
+	{
+		for (int index = 0; index < base.Agencies.Count; index++)
+		{
+			IGameStateUpdatable<T> updatable = base.Agencies[index] as IGameStateUpdatable<T>;
+			if (updatable != null)
+			{
+				updatable.Update(gameInterface);
+			}
+		}
+	}
+
+	/// <summary>
+	/// The controllers through which the empire's orders are posted: by the server's own logic, by the client of
+	/// the player who owns the empire, and by the AI.
+	/// </summary>
+	public class EmpirePlayerControllers
+	{
+		public PlayerController Server { get; set; }
+
+		public PlayerController Client { get; set; }
+
+		public PlayerController AI { get; set; }
+	}
+}

@@ -1,0 +1,191 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Session;
+using UnityEngine;
+
+/// <summary>
+/// The running game: its empires (the majors of the lobby slots first, then the minors of the world's villages),
+/// the turn, the world, and the service container of the game ancillaries.
+/// </summary>
+public class Game : Cyrotor.Unity.Game.Game
+{
+	private readonly List<GameAncillary> ancillaries = new List<GameAncillary>();
+
+	private GameObject gameObject;
+
+	public Game()
+	{
+		this.Empires = new Empire[0];
+	}
+
+	public Empire[] Empires { get; private set; }
+
+	public int Turn { get; set; }
+
+	public World World { get; private set; }
+
+	/// <summary>
+	/// Makes a new game from the session's lobby data: ignites the game ancillaries with this game as their
+	/// service container, loads the world, then makes the empires with their agencies.
+	/// </summary>
+	public IEnumerator Create(Session session, Action<float, string> progress)
+	{
+		progress(0.1f, "Igniting the game ancillaries.");
+		yield return this.IgniteAncillaries();
+		progress(0.3f, "Loading the world.");
+		this.World = new World();
+		yield return this.World.Load(session);
+		for (int index = 0; index < this.ancillaries.Count; index++)
+		{
+			yield return this.ancillaries[index].OnWorldLoaded(this.World);
+		}
+
+		progress(0.6f, "Making the empires.");
+		this.Empires = this.CreateEmpires(session).ToArray();
+		for (int index = 0; index < this.Empires.Length; index++)
+		{
+			this.Empires[index].Index = index;
+			yield return this.Empires[index].Initialize();
+		}
+
+		progress(0.8f, "Loading the game.");
+		for (int index = 0; index < this.ancillaries.Count; index++)
+		{
+			yield return this.ancillaries[index].LoadGame(this);
+		}
+
+		for (int index = 0; index < this.Empires.Length; index++)
+		{
+			yield return this.Empires[index].LoadGame(this);
+			this.Empires[index].Refresh(true);
+		}
+
+		this.Turn = 0;
+	}
+
+	/// <summary>
+	/// Releases the empires and the ancillaries.
+	/// </summary>
+	public void Release()
+	{
+		for (int index = this.Empires.Length - 1; index >= 0; index--)
+		{
+			this.Empires[index].Release();
+		}
+
+		this.Empires = new Empire[0];
+		for (int index = this.ancillaries.Count - 1; index >= 0; index--)
+		{
+			this.ancillaries[index].Release();
+		}
+
+		this.ancillaries.Clear();
+		if (this.gameObject != null)
+		{
+			UnityEngine.Object.Destroy(this.gameObject);
+			this.gameObject = null;
+		}
+
+		base.ClearServices();
+	}
+
+	/// <summary>
+	/// One major empire a lobby slot "Empire{i}" (its faction from "Faction{i}"), then one minor empire a region of
+	/// the world that holds a minor faction.
+	/// </summary>
+	private IEnumerable<Empire> CreateEmpires(Session session)
+	{
+		IDatabase<Faction> factions = Databases.GetDatabase<Faction>(false);
+		for (int slot = 0; ; slot++)
+		{
+			string player = session.GetLobbyData<string>(string.Format("Empire{0}", slot), null);
+			if (string.IsNullOrEmpty(player))
+			{
+				break;
+			}
+
+			Faction faction = Faction.Decode(session.GetLobbyData<string>(string.Format("Faction{0}", slot), null));
+			MajorEmpire majorEmpire = new MajorEmpire("Empire#" + slot, faction, Game.EmpireColor(slot));
+			majorEmpire.IsControlledByAI = player.StartsWith("AI");
+			yield return majorEmpire;
+		}
+
+		IDatabase<MinorFaction> minorFactions = Databases.GetDatabase<MinorFaction>(false);
+		int minor = 0;
+		foreach (Region region in this.World.Regions)
+		{
+			MinorFaction minorFaction;
+			if (StaticString.IsNullOrEmpty(region.MinorEmpireFactionName) || minorFactions == null || !minorFactions.TryGetValue(region.MinorEmpireFactionName, out minorFaction))
+			{
+				continue;
+			}
+
+			MinorEmpire minorEmpire = new MinorEmpire("MinorEmpire#" + minor++, minorFaction, region);
+			region.MinorEmpire = minorEmpire;
+			yield return minorEmpire;
+		}
+	}
+
+	/// <summary>
+	/// A colour a slot, spread around the hue circle.
+	/// </summary>
+	private static int EmpireColor(int slot)
+	{
+		Color color = Game.HsvToColor((slot * 0.38197f) % 1f);
+		return ((int)(color.r * 255f) << 16) | ((int)(color.g * 255f) << 8) | (int)(color.b * 255f);
+	}
+
+	private static Color HsvToColor(float hue)
+	{
+		float h = hue * 6f;
+		float x = 1f - Mathf.Abs(h % 2f - 1f);
+		switch ((int)h)
+		{
+		case 0: return new Color(1f, x, 0f);
+		case 1: return new Color(x, 1f, 0f);
+		case 2: return new Color(0f, 1f, x);
+		case 3: return new Color(0f, x, 1f);
+		case 4: return new Color(x, 0f, 1f);
+		default: return new Color(1f, 0f, x);
+		}
+	}
+
+	/// <summary>
+	/// Makes every game ancillary of the game's assembly on one object and ignites them side by side, this game
+	/// being their service container (an ancillary may wait for another's service).
+	/// </summary>
+	private IEnumerator IgniteAncillaries()
+	{
+		this.gameObject = new GameObject("Game");
+		foreach (Type type in typeof(GameAncillary).Assembly.GetTypes().Where(type => typeof(GameAncillary).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(GameAncillary)).OrderBy(type => type.Name))
+		{
+			this.ancillaries.Add((GameAncillary)this.gameObject.AddComponent(type));
+		}
+
+		List<Cyrotor.Coroutine> ignitions = this.ancillaries.Select(ancillary => Cyrotor.Coroutine.StartCoroutine(ancillary.Ignite(this))).ToList();
+		while (ignitions.Any(ignition => !ignition.IsFinished))
+		{
+			foreach (Cyrotor.Coroutine ignition in ignitions)
+			{
+				if (!ignition.IsFinished)
+				{
+					ignition.Run();
+				}
+			}
+
+			if (ignitions.Any(ignition => !ignition.IsFinished))
+			{
+				yield return null;
+			}
+		}
+
+		foreach (GameAncillary ancillary in this.ancillaries.Where(ancillary => !ancillary.HasBeenIgnited))
+		{
+			throw new InvalidOperationException(string.Format("The game ancillary {0} could not be ignited.", ancillary.GetType().Name));
+		}
+	}
+}
