@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Session;
 using UnityEngine;
 
 /// <summary>
@@ -32,13 +31,13 @@ public class Game : Cyrotor.Unity.Game.Game
 	/// Makes a new game from the session's lobby data: ignites the game ancillaries with this game as their
 	/// service container, loads the world, then makes the empires with their agencies.
 	/// </summary>
-	public IEnumerator Create(Session session, Action<float, string> progress)
+	public IEnumerator Create(Cyrotor.Unity.Session.Session session, Action<float, string> progress)
 	{
 		progress(0.1f, "Igniting the game ancillaries.");
 		yield return this.IgniteAncillaries();
-		progress(0.3f, "Loading the world.");
-		this.World = new World();
-		yield return this.World.Load(session);
+		progress(0.3f, "Generating the world.");
+		yield return null;
+		this.World = World.Generate(new WorldGeneratorConfiguration());
 		for (int index = 0; index < this.ancillaries.Count; index++)
 		{
 			yield return this.ancillaries[index].OnWorldLoaded(this.World);
@@ -97,7 +96,7 @@ public class Game : Cyrotor.Unity.Game.Game
 	/// One major empire a lobby slot "Empire{i}" (its faction from "Faction{i}"), then one minor empire a region of
 	/// the world that holds a minor faction.
 	/// </summary>
-	private IEnumerable<Empire> CreateEmpires(Session session)
+	private IEnumerable<Empire> CreateEmpires(Cyrotor.Unity.Session.Session session)
 	{
 		IDatabase<Faction> factions = Databases.GetDatabase<Faction>(false);
 		for (int slot = 0; ; slot++)

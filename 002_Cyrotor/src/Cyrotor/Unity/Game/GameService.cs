@@ -46,7 +46,7 @@ namespace Cyrotor.Unity.Game
 
 			global::Game game = new global::Game();
 			this.Game = game;
-			this.creation = new Cyrotor.Coroutine(this.CreateGameAsync(game, sessionService.Session as global::Session), this.Creation_Exception);
+			this.creation = new Cyrotor.Coroutine(this.CreateGameAsync(game, sessionService.Session), this.Creation_Exception);
 		}
 
 		protected virtual void Update()
@@ -63,7 +63,7 @@ namespace Cyrotor.Unity.Game
 			base.Releasing();
 		}
 
-		private IEnumerator CreateGameAsync(global::Game game, global::Session session)
+		private IEnumerator CreateGameAsync(global::Game game, Cyrotor.Unity.Session.Session session)
 		{
 			yield return game.Create(session, this.OnCreateGameProgressChange);
 			this.OnCreateGameProgressChange(1f, "The game is ready.");
@@ -84,7 +84,7 @@ namespace Cyrotor.Unity.Game
 			this.ReleaseGame();
 			if (this.CreateGameComplete != null)
 			{
-				this.CreateGameComplete(this, new CreateGameCompleteEventArgs(null, e.Exception, false));
+				this.CreateGameComplete(this, new CreateGameCompleteEventArgs(null, new Exception("The game creation has failed.", e.Exception), false));
 			}
 		}
 
