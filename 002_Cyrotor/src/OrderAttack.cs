@@ -4,6 +4,7 @@
  * order's data: attacker, defender and encounter as 64-bit values, then the instant flag.
  */
 using Cyrotor;
+using Cyrotor.Unity.Game.Orders;
 using System;
 using System.IO;
 

@@ -5,6 +5,7 @@
  * always change together.
  */
 using Cyrotor;
+using Cyrotor.Unity.Game.Orders;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,6 +3,7 @@
  * Unpack carry after the base data.
  */
 using Cyrotor;
+using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Session;
 using Cyrotor.Xml.Serialization;
 using System;
