@@ -1,0 +1,30 @@
+using System.Xml.Serialization;
+
+/// <summary>
+/// A rank of unit bodies: the abilities every unit of the rank has, and those it gains from a level on.
+/// </summary>
+public class UnitRank : DatatableElement
+{
+	[XmlElement("UnitAbilityReference")]
+	public UnitAbilityReference[] UnitAbilities { get; set; }
+
+	[XmlElement("UnitLevelBonus")]
+	public UnitRank.UnitLevelBonus[] UnitLevelBonuses { get; set; }
+
+	/// <summary>
+	/// The abilities gained at a level.
+	/// </summary>
+	public class UnitLevelBonus
+	{
+		public UnitLevelBonus()
+		{
+			this.UnitAbilityReferences = new UnitAbilityReference[0];
+		}
+
+		[XmlAttribute("Level")]
+		public int Level { get; set; }
+
+		[XmlElement("UnitAbilityReference")]
+		public UnitAbilityReference[] UnitAbilityReferences { get; set; }
+	}
+}
