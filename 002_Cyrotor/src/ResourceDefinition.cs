@@ -23,10 +23,10 @@ public class ResourceDefinition : DatatableElement
     public ResourceLocationDefinition[] ResourceLocationDefinitions { get; set; }
 
     [XmlAttribute("Type")]
-    public Type ResourceType { get; private set; }
+    public Type ResourceType { get; set; }
 
     [XmlElement(Type = typeof(SimulationEffect), ElementName = "SimulationEffect")]
-    public SimulationEffect[] SimulationEffects { get; private set; }
+    public SimulationEffect[] SimulationEffects { get; set; }
 
     public StaticString GetName(SimulationObject context)
     {

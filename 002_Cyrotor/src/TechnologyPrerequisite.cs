@@ -9,6 +9,7 @@ public class TechnologyPrerequisite : Prerequisite
 {
 	private SimulationPath simulationPath;
 
+	[XmlIgnore]
 	public StaticString SimulationDescriptorReference
 	{
 		get;

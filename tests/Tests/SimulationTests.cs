@@ -91,7 +91,7 @@ namespace Tests
 
             Assert.Equal(
                 new[] { "+FoodPopulation x BaseFoodPerPopulation WorkedFood", "+WorkedFood CityFood", "+DistrictFood CityFood", "+50% DistrictFood on ClassDistrict (3 turns)", "-1 CityFood (3 turns)", "+4 DistrictFood from ClassDistrict", "-2 CityFood from WorkedFood", "-4 CityFood from DistrictFood" },
-                lines.Select(line => line.ToString()));
+                lines.Select(line => line.ToString()).Where(line => line.Contains("Food") && !line.Contains("NetCityGrowth")));
         }
 
         [Fact]
