@@ -229,7 +229,7 @@ public class Faction : IDisposable, IDatatableElement, ICloneable, IDescriptorEf
 		if (faction.TraitReferences != null)
 		{
 			list.AddRange((from iterator in faction.TraitReferences
-			select iterator.Name).ToArray<string>());
+			select (string)iterator.Name).ToArray<string>());
 		}
 		return string.Join(",", list.ToArray());
 	}

@@ -141,11 +141,52 @@ namespace Cyrotor.Unity.Framework
                 string elementName = root != null && !string.IsNullOrEmpty(root.ElementName) ? root.ElementName : (xmlType != null && !string.IsNullOrEmpty(xmlType.TypeName) ? xmlType.TypeName : type.Name);
                 if (!serializers.ContainsKey(elementName))
                 {
-                    serializers.Add(elementName, new Lazy<XmlSerializer>(() => new XmlSerializer(type, new XmlRootAttribute(elementName))));
+                    serializers.Add(elementName, new Lazy<XmlSerializer>(() => new XmlSerializer(type, Database<T>.CreateSingleElementOverrides(type), new Type[0], new XmlRootAttribute(elementName), null)));
                 }
             }
 
             return serializers;
+        }
+
+        /// <summary>
+        /// Names the overrides that a member tree needs: a member holding one value (not an array) that reads the same
+        /// type under several element names keeps the first name (XmlSerializer would need a choice identifier).
+        /// </summary>
+        private static XmlAttributeOverrides CreateSingleElementOverrides(Type rootType)
+        {
+            XmlAttributeOverrides overrides = new XmlAttributeOverrides();
+            HashSet<Type> visited = new HashSet<Type>();
+            Stack<Type> types = new Stack<Type>();
+            types.Push(rootType);
+            while (types.Count > 0)
+            {
+                Type type = types.Pop();
+                if (type == null || type.IsPrimitive || type == typeof(string) || !visited.Add(type))
+                {
+                    continue;
+                }
+
+                foreach (System.Reflection.PropertyInfo property in type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly))
+                {
+                    XmlElementAttribute[] elements = (XmlElementAttribute[])Attribute.GetCustomAttributes(property, typeof(XmlElementAttribute));
+                    if (!property.PropertyType.IsArray && elements.Length > 1 && elements.All(element => (element.Type ?? property.PropertyType) == (elements[0].Type ?? property.PropertyType)))
+                    {
+                        XmlAttributes attributes = new XmlAttributes();
+                        attributes.XmlElements.Add(elements[0]);
+                        overrides.Add(property.DeclaringType, property.Name, attributes);
+                    }
+
+                    types.Push(property.PropertyType.IsArray ? property.PropertyType.GetElementType() : property.PropertyType);
+                    foreach (XmlElementAttribute element in elements.Where(element => element.Type != null))
+                    {
+                        types.Push(element.Type);
+                    }
+                }
+
+                types.Push(type.BaseType);
+            }
+
+            return overrides;
         }
 
         #endregion

@@ -17,5 +17,17 @@ namespace Cyrotor.Unity.Gui
             get { return this.Name; }
             set { this.Name = value; }
         }
+
+        /// <summary>
+        /// Gets or sets the localization key of the shown name.
+        /// </summary>
+        [XmlElement("Title")]
+        public string Title { get; set; }
+
+        /// <summary>
+        /// Gets or sets the localization key of the shown description.
+        /// </summary>
+        [XmlElement("Description")]
+        public string Description { get; set; }
     }
 }
