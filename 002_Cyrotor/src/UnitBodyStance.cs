@@ -2,8 +2,8 @@ using System.Xml.Serialization;
 using Cyrotor.Unity.Simulation;
 
 /// <summary>
-/// A stance of a unit body: the items shown attached to the unit's slots while its prerequisites (simulation paths
-/// on the unit) hold.
+/// A look of a unit body (data of the unit body definition): it applies while its path prerequisites hold, and sets
+/// the item models (mappings) attached to the unit's slots.
 /// </summary>
 public class UnitBodyStance
 {
@@ -14,22 +14,17 @@ public class UnitBodyStance
 	public UnitBodyStance.Attachment[] Attachments { get; set; }
 
 	/// <summary>
-	/// What is shown on the unit's child object tagged with the slot name: a world entity mapping, at a scale.
+	/// The mapping of the model shown on the unit's item slot, with its scale (0 keeps the model's own).
 	/// </summary>
 	public class Attachment
 	{
-		public Attachment()
-		{
-			this.Scale = 1f;
-		}
-
-		[XmlAttribute("Slot")]
+		[XmlAttribute]
 		public string Slot { get; set; }
 
-		[XmlAttribute("Mapping")]
+		[XmlAttribute]
 		public string Mapping { get; set; }
 
-		[XmlAttribute("Scale")]
+		[XmlAttribute]
 		public float Scale { get; set; }
 	}
 }

@@ -1,7 +1,8 @@
 using System;
 
 /// <summary>
-/// Names, on a constructible or an army action, the world cursor that places it.
+/// Marks a constructible or an army action that is placed on the world map with a placement cursor, and names that
+/// cursor's type; a construction of a marked constructible takes the construction mapping on the map.
 /// </summary>
 [AttributeUsage(AttributeTargets.Class, Inherited = true)]
 public abstract class WorldPlacementCursorAttribute : Attribute
