@@ -60,7 +60,7 @@ public class PointOfInterestTemplate : IDatatableElement
 		}
 		// Adds to the existing entries without clearing them, so a property name repeated in the
 		// XML, or already present, throws from Add.
-		private set
+		set
 		{
 			for (int j = 0; j < value.Length; j++)
 			{

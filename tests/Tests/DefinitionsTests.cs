@@ -36,6 +36,10 @@ namespace Tests
             DefinitionsTests.AssertRows<UnitAbility>(UnitAbility.ReadonlyColonize, UnitAbility.UnitAbilityHealableWithDust);
             DefinitionsTests.AssertRows<UnitRank>("UnitRankStandard");
             DefinitionsTests.AssertRows<SeasonDefinition>("Summer");
+            DefinitionsTests.AssertRows<PointOfInterestTemplate>("Village");
+            DefinitionsTests.AssertRows<TerrainTypeMapping>("TerrainTypeOcean", "TerrainTypePrairie", "TerrainTypeForest", "TerrainTypeMountain");
+            DefinitionsTests.AssertRows<BiomeTypeMapping>("BiomeTemperate", "BiomeCold");
+            DefinitionsTests.AssertRows<AnomalyTypeMapping>("AnomalyTypeRuins");
             Assert.Contains(Databases.GetDatabase<Faction>().GetValues(), faction => faction is MinorFaction);
             Assert.True(Databases.GetDatabase<Faction>().GetValues().Count(faction => faction.IsStandard && !(faction is MinorFaction)) >= 2);
 
