@@ -28,7 +28,7 @@ namespace Tests
             System.Reflection.MethodInfo rowCount = typeof(DefinitionsTests).GetMethod("RowCount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
             Assert.All(files, file => Assert.True((int)rowCount.MakeGenericMethod(Type.GetType(Path.GetFileNameWithoutExtension(file) + ", Assembly-CSharp") ?? Type.GetType(Path.GetFileNameWithoutExtension(file) + ", Cyrotor")).Invoke(null, null) > 0, file));
             DefinitionsTests.AssertRows<SimulationDescriptor>(
-                "ClassEmpire", "ClassCity", "ClassDistrict", "ClassImprovement", "ClassConstruction", "ClassPointOfInterest", "ClassArmy", "ClassUnit",
+                "ClassEmpire", "ClassCity", "ClassDistrict", "ClassImprovement", "ClassConstruction", "ClassPointOfInterest", "ClassArmy", "ClassUnit", "ClassResearch", "EmpireTypeMajor",
                 "ClassTimed", "ClassTimedBonus", "ClassSeason", "DistrictLevel0", "DistrictLevel1", "DistrictLevel2", "DistrictType" + DistrictType.Center,
                 "DistrictType" + DistrictType.Exploitation, "DistrictType" + DistrictType.Extension, "CityStatusSiege", "CityStatusRazed",
                 DepartmentOfTheInteriorNames.Besieger, DepartmentOfTheInteriorNames.Defender, "MainCity", "TerrainTagPointOfInterest", "FactionTraitBuyOutPopulation");
@@ -42,6 +42,12 @@ namespace Tests
             DefinitionsTests.AssertRows<AnomalyTypeMapping>("AnomalyTypeRuins");
             Assert.Contains(Databases.GetDatabase<Faction>().GetValues(), faction => faction is MinorFaction);
             Assert.True(Databases.GetDatabase<Faction>().GetValues().Count(faction => faction.IsStandard && !(faction is MinorFaction)) >= 2);
+
+            // A major faction's traits are its affinity, its affinity mapping (which makes the empire a major one) and its own.
+            Assert.Equal(
+                new[] { "AffinityHighlanders", "AffinityMappingHighlanders", "FactionTraitBuyOutPopulation" },
+                Faction.EnumerableTraits(Databases.GetDatabase<Faction>().GetValue("FactionHighlanders")).Select(trait => (string)trait.Name));
+            Assert.Contains(Databases.GetDatabase<FactionTrait>().GetValue("AffinityMappingHighlanders").SimulationDescriptorReferences, reference => reference.Name == "EmpireTypeMajor");
 
             // Each descriptor that a mapping, trait, minor faction or season names is a row.
             IDatabase<SimulationDescriptor> descriptors = Databases.GetDatabase<SimulationDescriptor>();
