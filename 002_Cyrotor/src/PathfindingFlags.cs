@@ -7,6 +7,7 @@ using System;
 [Flags]
 public enum PathfindingFlags
 {
+	None = 0,
 	IgnoreArmies = 1,
 	IgnoreCities = 2,
 	IgnoreClosedBorders = 4,

@@ -80,6 +80,14 @@ public partial class Region : IXmlSerializable, IBinarySerializable
         this.MaximumRadiusFromBarycenter = reader.ReadInt32();
     }
 
+    /// <summary>
+    /// Regions are written by the world generator only, as the other tables of the world's atlas.
+    /// </summary>
+    void IBinarySerializable.Serialize(BinaryWriter writer)
+    {
+        throw new NotSupportedException();
+    }
+
     public virtual void ReadXml(XmlReader reader)
     {
         IGameService instance = Services.GetService<IGameService>();
@@ -285,6 +293,11 @@ public partial class Region : IXmlSerializable, IBinarySerializable
             }
         }
 
+        void IBinarySerializable.Serialize(BinaryWriter writer)
+        {
+            throw new NotSupportedException();
+        }
+
         public int NeighbourRegionIndex { get; private set; }
 
         public WorldPosition[] WorldPositions { get; private set; }
@@ -311,6 +324,11 @@ public partial class Region : IXmlSerializable, IBinarySerializable
                 float z = reader.ReadSingle();
                 this.Vertices[i] = new Vector3(x, y, z);
             }
+        }
+
+        void IBinarySerializable.Serialize(BinaryWriter writer)
+        {
+            throw new NotSupportedException();
         }
 
         public int NeighbourRegionIndex { get; private set; }

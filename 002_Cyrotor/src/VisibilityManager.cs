@@ -1,0 +1,188 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Utilities.Maps;
+
+/// <summary>
+/// The game's visibility service: which tiles each empire sees now (the tiles within the vision range of its
+/// line-of-sight entities) and has explored (the world's Exploration map,
+/// one bit an empire). The entities with a line of sight come from the game entity repository.
+/// </summary>
+public class VisibilityManager : GameAncillary, IVisibilityService
+{
+	private readonly List<IGameEntityWithLineOfSight> lineOfSightEntities = new List<IGameEntityWithLineOfSight>();
+
+	private readonly Dictionary<ulong, IGameEntityWithLineOfSight> lineOfSightEntitiesByGuid = new Dictionary<ulong, IGameEntityWithLineOfSight>();
+
+	private IGameEntityRepositoryService gameEntityRepositoryService;
+
+	private int[] visibleBits;
+
+	private World world;
+
+	public event VisibilityRefreshedEventHandler VisibilityRefreshed;
+
+	public ReadOnlyCollection<IGameEntityWithLineOfSight> LineOfSightEntities
+	{
+		get
+		{
+			return this.lineOfSightEntities.AsReadOnly();
+		}
+	}
+
+	public override IEnumerator BindServices(IServiceContainer serviceContainer)
+	{
+		yield return base.BindServices(serviceContainer);
+		yield return base.BindService<IGameEntityRepositoryService>(serviceContainer, delegate(IGameEntityRepositoryService service)
+		{
+			this.gameEntityRepositoryService = service;
+			this.gameEntityRepositoryService.GameEntityRepositoryChange += this.GameEntityRepositoryService_GameEntityRepositoryChange;
+		});
+		serviceContainer.AddService<IVisibilityService>(this);
+	}
+
+	public override IEnumerator OnWorldLoaded(World world)
+	{
+		yield return base.OnWorldLoaded(world);
+		this.Load(world);
+	}
+
+	public void Load(World world)
+	{
+		this.world = world;
+		this.visibleBits = new int[world.WorldParameters.Rows * world.WorldParameters.Columns];
+	}
+
+	public bool IsWorldPositionExploredFor(WorldPosition worldPosition, Empire empire)
+	{
+		return (this.GetExplorationMap().GetValue(worldPosition.Row, worldPosition.Column) & empire.Bits) != 0;
+	}
+
+	/// <summary>
+	/// A tile hides what lies beyond it when a ridge stands on it or it rises above the observer's eyes (the
+	/// observer's relief and height).
+	/// </summary>
+	public bool IsWorldPositionObstructingVision(WorldPosition observerPosition, WorldPosition tilePosition, int observerHeight)
+	{
+		if (this.world.HasRidge(tilePosition))
+		{
+			return true;
+		}
+
+		GridMap<sbyte> relief = this.world.GetMap<GridMap<sbyte>>(WorldAtlas.Maps.Relief);
+		if (relief == null)
+		{
+			return false;
+		}
+
+		return relief.GetValue(tilePosition.Row, tilePosition.Column) > relief.GetValue(observerPosition.Row, observerPosition.Column) + observerHeight;
+	}
+
+	public bool IsWorldPositionVisible(WorldPosition worldPosition, int bits)
+	{
+		return (this.visibleBits[this.GetIndex(worldPosition)] & bits) != 0;
+	}
+
+	public bool IsWorldPositionVisibleFor(WorldPosition worldPosition, Empire empire)
+	{
+		return this.IsWorldPositionVisible(worldPosition, empire.Bits);
+	}
+
+	public void SetWorldPositionAsExplored(WorldPosition worldPosition, Empire empire)
+	{
+		GridMap<short> exploration = this.GetExplorationMap();
+		exploration.SetValue(worldPosition.Row, worldPosition.Column, (short)(exploration.GetValue(worldPosition.Row, worldPosition.Column) | empire.Bits));
+	}
+
+	public void SetWorldPositionAsVisible(WorldPosition worldPosition, Empire empire)
+	{
+		this.visibleBits[this.GetIndex(worldPosition)] |= empire.Bits;
+		this.SetWorldPositionAsExplored(worldPosition, empire);
+	}
+
+	/// <summary>
+	/// Computes again what the empire sees from its active line-of-sight entities, and raises VisibilityRefreshed.
+	/// </summary>
+	public void NotifyVisibilityHasChanged(Empire empire)
+	{
+		for (int index = 0; index < this.visibleBits.Length; index++)
+		{
+			this.visibleBits[index] &= ~empire.Bits;
+		}
+
+		foreach (IGameEntityWithLineOfSight entity in this.lineOfSightEntities)
+		{
+			if (entity.Empire != empire || !entity.LineOfSightActive || !entity.WorldPosition.IsValid)
+			{
+				continue;
+			}
+
+			foreach (WorldPosition position in WorldPosition.GetTilesInRange(entity.WorldPosition, entity.LineOfSightVisionRange, this.world.WorldParameters))
+			{
+				this.SetWorldPositionAsVisible(position, empire);
+			}
+
+			entity.LineOfSightDirty = false;
+		}
+
+		if (this.VisibilityRefreshed != null)
+		{
+			this.VisibilityRefreshed(this, new VisibilityRefreshedEventArgs(empire));
+		}
+	}
+
+	protected override void Releasing()
+	{
+		base.Releasing();
+		if (this.gameEntityRepositoryService != null)
+		{
+			this.gameEntityRepositoryService.GameEntityRepositoryChange -= this.GameEntityRepositoryService_GameEntityRepositoryChange;
+			this.gameEntityRepositoryService = null;
+		}
+
+		this.lineOfSightEntities.Clear();
+		this.lineOfSightEntitiesByGuid.Clear();
+		this.world = null;
+	}
+
+	private GridMap<short> GetExplorationMap()
+	{
+		return this.world.GetMap<GridMap<short>>(WorldAtlas.Maps.Exploration);
+	}
+
+	private int GetIndex(WorldPosition worldPosition)
+	{
+		return worldPosition.Row * this.world.WorldParameters.Columns + worldPosition.Column;
+	}
+
+	private void GameEntityRepositoryService_GameEntityRepositoryChange(object sender, GameEntityRepositoryChangeEventArgs e)
+	{
+		IGameEntity gameEntity;
+		IGameEntityWithLineOfSight entity;
+		switch (e.Action)
+		{
+		case GameEntityRepositoryChangeAction.Add:
+			if (this.gameEntityRepositoryService.TryGetValue(e.GameEntityGuid, out gameEntity) && (entity = gameEntity as IGameEntityWithLineOfSight) != null && !this.lineOfSightEntitiesByGuid.ContainsKey(e.GameEntityGuid))
+			{
+				this.lineOfSightEntitiesByGuid.Add(e.GameEntityGuid, entity);
+				this.lineOfSightEntities.Add(entity);
+			}
+
+			break;
+		case GameEntityRepositoryChangeAction.Remove:
+			if (this.lineOfSightEntitiesByGuid.TryGetValue(e.GameEntityGuid, out entity))
+			{
+				this.lineOfSightEntitiesByGuid.Remove(e.GameEntityGuid);
+				this.lineOfSightEntities.Remove(entity);
+			}
+
+			break;
+		case GameEntityRepositoryChangeAction.Clear:
+			this.lineOfSightEntitiesByGuid.Clear();
+			this.lineOfSightEntities.Clear();
+			break;
+		}
+	}
+}
