@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Diagnostics;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Gameplay;
 using Cyrotor.Unity.Game;
 using System.Collections;
 using System.Linq;

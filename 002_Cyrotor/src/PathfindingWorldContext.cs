@@ -5,7 +5,6 @@
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Diagnostics;
-using Cyrotor.Graphics.Map;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Xml.Serialization;

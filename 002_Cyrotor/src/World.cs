@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -35,19 +36,12 @@ public class World
 
 	private HashSet<WorldPosition> ridges = new HashSet<WorldPosition>();
 
-	public World(WorldAtlas atlas, WorldParameters worldParameters)
+	public World()
 	{
-		if (atlas == null)
-		{
-			throw new ArgumentNullException("atlas");
-		}
-
-		this.Atlas = atlas;
-		this.WorldParameters = worldParameters;
+		this.Atlas = new WorldAtlas();
 		this.Regions = new Region[0];
 		this.SpawnLocations = new WorldPosition[0];
 		this.PointOfInterestDefinitions = new PointOfInterestDefinition[0];
-		this.Index();
 	}
 
 	public WorldAtlas Atlas { get; private set; }
@@ -68,10 +62,73 @@ public class World
 	public PointOfInterestDefinition[] PointOfInterestDefinitions { get; private set; }
 
 	/// <summary>
-	/// Writes the configuration beside its output, runs the generator on it and loads the world it wrote. A generator
-	/// that cannot start, fails, times out or writes no world raises a WorldGeneratorException.
+	/// Makes the world of a new game: the generator's configuration from the session (CreateConfiguration), the
+	/// generator run on it, its output loaded. A generator that fails raises a WorldGeneratorException.
 	/// </summary>
-	public static World Generate(WorldGeneratorConfiguration configuration)
+	public IEnumerator Load(Session session)
+	{
+		WorldGeneratorConfiguration configuration = World.CreateConfiguration(session);
+		yield return null;
+		this.Generate(configuration);
+	}
+
+	/// <summary>
+	/// The configuration of the world generator: for each WorldGeneratorOptionDefinition, the item that the session's
+	/// lobby data names (by the option's name), else the registry (Settings/WorldGenerator/name), else its default;
+	/// the item's name goes into the properties under the option's name, and its key/value pairs as they are. A
+	/// "Seed" that no option gives comes from the lobby data, else it is drawn.
+	/// </summary>
+	public static WorldGeneratorConfiguration CreateConfiguration(Session session)
+	{
+		WorldGeneratorConfiguration configuration = new WorldGeneratorConfiguration();
+		IDatabase<WorldGeneratorOptionDefinition> options = Databases.GetDatabase<WorldGeneratorOptionDefinition>(false);
+		if (options != null)
+		{
+			foreach (WorldGeneratorOptionDefinition option in options)
+			{
+				string itemName = (session != null) ? session.GetLobbyData<string>(option.Name) : null;
+				if (string.IsNullOrEmpty(itemName))
+				{
+					itemName = Cyrotor.Unity.Framework.Application.Registry.GetValue<string>(option.RegistryPath, null);
+				}
+
+				OptionDefinition.ItemDefinition item = null;
+				foreach (OptionDefinition.ItemDefinition candidate in option.ItemDefinitions ?? new OptionDefinition.ItemDefinition[0])
+				{
+					if (candidate.Name == itemName)
+					{
+						item = candidate;
+					}
+				}
+
+				item = item ?? option.Default;
+				if (item == null)
+				{
+					continue;
+				}
+
+				configuration.Properties[option.Name] = item.Name;
+				foreach (OptionDefinition.ItemDefinition.KeyValuePair pair in item.KeyValuePairs ?? new OptionDefinition.ItemDefinition.KeyValuePair[0])
+				{
+					configuration.Properties[pair.Key] = pair.Value;
+				}
+			}
+		}
+
+		if (!configuration.Properties.ContainsKey("Seed"))
+		{
+			string seed = (session != null) ? session.GetLobbyData<string>("Seed") : null;
+			configuration.Properties["Seed"] = string.IsNullOrEmpty(seed) ? new System.Random().Next().ToString() : seed;
+		}
+
+		return configuration;
+	}
+
+	/// <summary>
+	/// Writes the configuration beside its output, runs the generator on it and loads the world it wrote. A generator
+	/// that cannot start, fails, times out or writes no world that loads raises a WorldGeneratorException.
+	/// </summary>
+	public void Generate(WorldGeneratorConfiguration configuration)
 	{
 		if (configuration == null)
 		{
@@ -106,7 +163,7 @@ public class World
 
 		try
 		{
-			return World.Load(configuration.OutputPath);
+			this.Load(configuration.OutputPath);
 		}
 		catch (Exception exception)
 		{
@@ -176,7 +233,7 @@ public class World
 	/// <summary>
 	/// Loads a world from the generator's output archive.
 	/// </summary>
-	public static World Load(string outputPath)
+	public void Load(string outputPath)
 	{
 		using (Archive archive = Archive.Open(outputPath, ArchiveMode.Open))
 		{
@@ -205,7 +262,9 @@ public class World
 				atlas.Deserialize(reader);
 			}
 
-			return new World(atlas, worldParameters);
+			this.Atlas = atlas;
+			this.WorldParameters = worldParameters;
+			this.Index();
 		}
 	}
 
