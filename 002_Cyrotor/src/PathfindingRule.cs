@@ -16,16 +16,16 @@ public class PathfindingRule : IDatatableElement
 	}
 
 	[XmlElement(Type = typeof(PathfindingRuleOverride), ElementName = "RuleOverride")]
-	public PathfindingRuleOverride[] RuleOverrides { get; private set; }
+	public PathfindingRuleOverride[] RuleOverrides { get; set; }
 
 	[XmlIgnore]
 	public StaticString Name { get; private set; }
 
 	[XmlAttribute("DefaultCost")]
-	public float DefaultCost { get; private set; }
+	public float DefaultCost { get; set; }
 
 	[XmlAttribute("IsTileUnstopable")]
-	public bool IsTileUnstopable { get; private set; }
+	public bool IsTileUnstopable { get; set; }
 
 	[XmlAttribute("Name")]
 	public string XmlSerializableName
@@ -34,7 +34,7 @@ public class PathfindingRule : IDatatableElement
 		{
 			return this.Name.ToString();
 		}
-		private set
+		set
 		{
 			this.Name = new StaticString(value);
 		}

@@ -1,16 +1,16 @@
 // Stand-in for the world generator, the separate program that the shipped game runs to make a new world. It reads the
-// WorldGeneratorConfiguration XML that the game writes (World.Generate) and writes WorldGeneratorOutput.zip in the form
-// the game's World loads: "World/WorldParameters.xml" (the size) and "World/Atlas.bin" (the maps and tables that
-// WorldAtlas registers, in the layout of Atlas.Serialize and of each table row's Deserialize). The world is small and
-// plain, made from the configuration's Width, Height and Seed properties: ocean on the edges, prairie, forest and
-// mountains inside, land regions around seed tiles, one spawn location an empire (Empires/Empire), one village a
-// region without a spawn, a river and a ridge. A failure exits with code 1 and its message on the error output.
+// WorldGeneratorConfiguration XML that the game writes (World.Generate) and writes WorldGeneratorOutput.zip (a zip, as
+// the game's Cyrotor.IO.Archive reads it) in the form the game's World loads: "World/WorldParameters.xml" (the size)
+// and "World/Atlas.bin" (the maps and tables that WorldAtlas registers, in the layout of Atlas.Serialize and of each
+// table row's Deserialize). The world is small and plain, made from the configuration's Width, Height and Seed
+// properties: ocean on the edges, prairie, forest and mountains inside, land regions around seed tiles, one spawn
+// location an empire (Empires/Empire), one village a region without a spawn, a river and a ridge. A failure exits
+// with code 1 and its message on the error output.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using Cyrotor.IO;
 
 namespace WorldGenerator
 {

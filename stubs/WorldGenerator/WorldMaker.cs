@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Cyrotor.IO;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace WorldGenerator
 {
@@ -161,10 +161,14 @@ namespace WorldGenerator
                 File.Delete(outputPath);
             }
 
-            using (Archive archive = Archive.Create(outputPath))
+            using (ZipOutputStream zip = new ZipOutputStream(File.Create(outputPath)))
             {
-                archive.Add("World/WorldParameters.xml", new MemoryStream(Encoding.UTF8.GetBytes(parameters)));
-                archive.Add("World/Atlas.bin", atlas);
+                zip.PutNextEntry(new ZipEntry("World/WorldParameters.xml"));
+                byte[] bytes = Encoding.UTF8.GetBytes(parameters);
+                zip.Write(bytes, 0, bytes.Length);
+                zip.PutNextEntry(new ZipEntry("World/Atlas.bin"));
+                atlas.WriteTo(zip);
+                zip.CloseEntry();
             }
         }
 
