@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -7,6 +6,7 @@ using System.Xml;
 using Cyrotor;
 using Cyrotor.IO;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Session;
 using Cyrotor.Utilities.Maps;
 
 /// <summary>
@@ -62,53 +62,49 @@ public class World
 	public PointOfInterestDefinition[] PointOfInterestDefinitions { get; private set; }
 
 	/// <summary>
-	/// Makes the world of a new game: the generator's configuration from the session (CreateConfiguration), the
-	/// generator run on it, its output loaded. A generator that fails raises a WorldGeneratorException.
+	/// Completes the generator's properties from the WorldGeneratorOptionDefinitions: for each option that the
+	/// configuration does not set, the item that the session's lobby data names (by the option's name), else the
+	/// registry (Settings/WorldGenerator/name), else its default; the item's name goes into the properties under the
+	/// option's name, and its key/value pairs as they are. A "Seed" that nothing gives comes from the lobby data, else
+	/// it is drawn.
 	/// </summary>
-	public IEnumerator Load(Session session)
+	public static void CompleteConfiguration(WorldGeneratorConfiguration configuration)
 	{
-		WorldGeneratorConfiguration configuration = World.CreateConfiguration(session);
-		yield return null;
-		this.Generate(configuration);
-	}
-
-	/// <summary>
-	/// The configuration of the world generator: for each WorldGeneratorOptionDefinition, the item that the session's
-	/// lobby data names (by the option's name), else the registry (Settings/WorldGenerator/name), else its default;
-	/// the item's name goes into the properties under the option's name, and its key/value pairs as they are. A
-	/// "Seed" that no option gives comes from the lobby data, else it is drawn.
-	/// </summary>
-	public static WorldGeneratorConfiguration CreateConfiguration(Session session)
-	{
-		WorldGeneratorConfiguration configuration = new WorldGeneratorConfiguration();
+		ISessionService sessionService = Services.GetService<ISessionService>();
+		Cyrotor.Unity.Session.Session session = (sessionService != null) ? sessionService.Session : null;
 		IDatabase<WorldGeneratorOptionDefinition> options = Databases.GetDatabase<WorldGeneratorOptionDefinition>(false);
-		if (options != null)
+		foreach (WorldGeneratorOptionDefinition option in (IEnumerable<WorldGeneratorOptionDefinition>)options ?? new WorldGeneratorOptionDefinition[0])
 		{
-			foreach (WorldGeneratorOptionDefinition option in options)
+			if (configuration.Properties.ContainsKey(option.Name))
 			{
-				string itemName = (session != null) ? session.GetLobbyData<string>(option.Name) : null;
-				if (string.IsNullOrEmpty(itemName))
-				{
-					itemName = Cyrotor.Unity.Framework.Application.Registry.GetValue<string>(option.RegistryPath, null);
-				}
+				continue;
+			}
 
-				OptionDefinition.ItemDefinition item = null;
-				foreach (OptionDefinition.ItemDefinition candidate in option.ItemDefinitions ?? new OptionDefinition.ItemDefinition[0])
-				{
-					if (candidate.Name == itemName)
-					{
-						item = candidate;
-					}
-				}
+			string itemName = (session != null) ? session.GetLobbyData<string>(option.Name) : null;
+			if (string.IsNullOrEmpty(itemName))
+			{
+				itemName = Cyrotor.Unity.Framework.Application.Registry.GetValue<string>(option.RegistryPath, null);
+			}
 
-				item = item ?? option.Default;
-				if (item == null)
+			OptionDefinition.ItemDefinition item = null;
+			foreach (OptionDefinition.ItemDefinition candidate in option.ItemDefinitions ?? new OptionDefinition.ItemDefinition[0])
+			{
+				if (candidate.Name == itemName)
 				{
-					continue;
+					item = candidate;
 				}
+			}
 
-				configuration.Properties[option.Name] = item.Name;
-				foreach (OptionDefinition.ItemDefinition.KeyValuePair pair in item.KeyValuePairs ?? new OptionDefinition.ItemDefinition.KeyValuePair[0])
+			item = item ?? option.Default;
+			if (item == null)
+			{
+				continue;
+			}
+
+			configuration.Properties[option.Name] = item.Name;
+			foreach (OptionDefinition.ItemDefinition.KeyValuePair pair in item.KeyValuePairs ?? new OptionDefinition.ItemDefinition.KeyValuePair[0])
+			{
+				if (!configuration.Properties.ContainsKey(pair.Key))
 				{
 					configuration.Properties[pair.Key] = pair.Value;
 				}
@@ -120,21 +116,21 @@ public class World
 			string seed = (session != null) ? session.GetLobbyData<string>("Seed") : null;
 			configuration.Properties["Seed"] = string.IsNullOrEmpty(seed) ? new System.Random().Next().ToString() : seed;
 		}
-
-		return configuration;
 	}
 
 	/// <summary>
-	/// Writes the configuration beside its output, runs the generator on it and loads the world it wrote. A generator
-	/// that cannot start, fails, times out or writes no world that loads raises a WorldGeneratorException.
+	/// Makes the world of a new game: completes the configuration (CompleteConfiguration), writes it beside its
+	/// output, runs the generator on it and loads the world it wrote. A generator that cannot start, fails, times out
+	/// or writes no world that loads raises a WorldGeneratorException.
 	/// </summary>
-	public void Generate(WorldGeneratorConfiguration configuration)
+	public static World Generate(WorldGeneratorConfiguration configuration)
 	{
 		if (configuration == null)
 		{
 			throw new ArgumentNullException("configuration");
 		}
 
+		World.CompleteConfiguration(configuration);
 		string configurationPath = System.IO.Path.Combine(configuration.OutputDirectory, "WorldGeneratorConfiguration.xml");
 		try
 		{
@@ -163,7 +159,9 @@ public class World
 
 		try
 		{
-			this.Load(configuration.OutputPath);
+			World world = new World();
+			world.Load(configuration.OutputPath);
+			return world;
 		}
 		catch (Exception exception)
 		{
