@@ -113,8 +113,8 @@ public class WorldPositionning : GameAncillary, IWorldPositionningService
 	/// </summary>
 	public WorldPosition GetNeighbourTile(WorldPosition worldPosition, WorldOrientation direction, int distance = 1)
 	{
-		WorldPosition neighbour = WorldPosition.GetNeighbourTile(worldPosition, direction, distance);
-		return neighbour.IsValid || neighbour.Row >= 0 ? WorldPosition.GetValidPosition(neighbour, this.World.WorldParameters) : WorldPosition.Invalid;
+		WorldPosition neighbour = WorldPosition.GetValidPosition(WorldPosition.GetNeighbourTile(worldPosition, direction, distance), this.World.WorldParameters);
+		return neighbour.IsValid ? neighbour : WorldPosition.Invalid;
 	}
 
 	public WorldOrientation GetOrientation(WorldPosition worldPosition, WorldPosition lookAtWorldPosition)
