@@ -16,6 +16,10 @@ public class GameClientState : GameState {
 
     protected GameClient GameClient { get; private set; }
 
+    protected Session Session {
+        get { return this.GameClient.Session; }
+    }
+
     public override void Begin(params object[] parameters) {
         base.Begin(parameters);
         Message message = new GameClientStateMessage(this.GetType());

@@ -46,7 +46,7 @@ public class GameClientState_LaunchGame : GameClientState
 		{
 			if (this.GameClient.Game != null)
 			{
-				this.GameClient.PostStateChange(typeof(GameClientState_GameLaunched), new object[0]);
+				this.GameClient.PostStateChange(typeof(GameClientState_GameLaunchedAndReady), new object[0]);
 				return;
 			}
 		}
@@ -79,7 +79,7 @@ public class GameClientState_LaunchGame : GameClientState
 		}
 		if (e.Game != null)
 		{
-			this.GameClient.PostStateChange(typeof(GameClientState_GameLaunched), new object[0]);
+			this.GameClient.PostStateChange(typeof(GameClientState_GameLaunchedAndReady), new object[0]);
 			return;
 		}
 		throw new NotImplementedException("The game creation process has failed unexpectedly.");

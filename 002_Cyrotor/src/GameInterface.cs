@@ -354,6 +354,40 @@ public abstract class GameInterface : IDisposable, IPlayerControllerRepositoryCo
 		this.Session.SessionChange -= this.Session_SessionChange;
 	}
 
+	/// <summary>
+	/// Registers one state of each concrete subclass of the base state type, made with the game interface.
+	/// </summary>
+	protected static void RegisterStates(GameInterface gameInterface, Type baseStateType)
+	{
+		foreach (Type type in baseStateType.Assembly.GetTypes())
+		{
+			if (!type.IsAbstract && !type.ContainsGenericParameters && baseStateType.IsAssignableFrom(type))
+			{
+				System.Reflection.ConstructorInfo constructor = type.GetConstructor(new Type[] { gameInterface.GetType() });
+				if (constructor != null)
+				{
+					gameInterface.FiniteStateMachine.RegisterState(type, (FiniteState)constructor.Invoke(new object[] { gameInterface }));
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Finds the processor of an order: the game interface's own, else the one an agency of the order's empire holds.
+	/// </summary>
+	protected bool TryGetOrderProcessorInfo(Order order, out OrderProcessorInfo orderProcessorInfo)
+	{
+		if (this.orderProcessorInfoByType.TryGetValue(order.GetType(), out orderProcessorInfo))
+		{
+			return true;
+		}
+		if (this.Game != null && order.EmpireIndex >= 0 && order.EmpireIndex < this.Game.Empires.Length)
+		{
+			return this.Game.Empires[order.EmpireIndex].TryGetOrderProcessorInfo(order.GetType(), out orderProcessorInfo);
+		}
+		return false;
+	}
+
 	protected void OnTicketRaised(ulong ticketNumber, PostOrderResponse action, Order order)
 	{
 		List<Ticket> list = null;

@@ -68,7 +68,7 @@ public class GameServerState : GameState
             {
                 case GameClientConnectionState.AuthenticatedToServer:
                 {
-                    if ((gameClientConnection.GameClientConnectionFlags & GameClientConnectionFlags.DownloadGameRequestReceived) != GameClientConnectionFlags.Unset && (gameClientConnection.GameClientConnectionFlags & GameClientConnectionFlags.DownloadGameRequestResponded) == GameClientConnectionFlags.Unset)
+                    if ((gameClientConnection.GameClientConnectionFlags & GameClientConnectionFlags.DownloadGameRequestReceived) != GameClientConnectionFlags.Zero && (gameClientConnection.GameClientConnectionFlags & GameClientConnectionFlags.DownloadGameRequestResponded) == GameClientConnectionFlags.Zero)
                     {
                         // The flag is set before sending, so a failed send is not retried.
                         gameClientConnection.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestResponded;

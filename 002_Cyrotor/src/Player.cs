@@ -53,7 +53,7 @@ public class Player
 			this.Type,
 			this.Location,
 			(string.IsNullOrEmpty(this.GameClientState) ? "#FFA000#NoStateInfo#REVERT#" : this.GameClientState),
-			(this.SynchronizationState == SynchronizationState.None ? "#FFA000#NoSyncInfo#REVERT#" : this.SynchronizationState.ToString()),
+			(this.SynchronizationState == SynchronizationState.Unset ? "#FFA000#NoSyncInfo#REVERT#" : this.SynchronizationState.ToString()),
 			(this.SteamID != null ? this.SteamID.ToString() : string.Empty),
 			this.State);
 	}

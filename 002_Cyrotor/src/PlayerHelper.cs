@@ -25,7 +25,7 @@ public abstract class PlayerHelper
             player.State = global::PlayerState.InEncounter;
             return;
         }
-        if (player.Type == Cyrotor.Unity.Session.PlayerType.Human)
+        if (player.Type == global::PlayerType.Human)
         {
             string gameClientState = player.GameClientState;
             // Any client state string not listed here leaves the human player Unset.
@@ -45,7 +45,7 @@ public abstract class PlayerHelper
             player.State = global::PlayerState.Unset;
             return;
         }
-        if (player.Type == Cyrotor.Unity.Session.PlayerType.AI)
+        if (player.Type == global::PlayerType.AI)
         {
             ISessionService service3 = Services.GetService<ISessionService>();
             Session session = service3.Session as Session;

@@ -1,0 +1,254 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Cyrotor;
+using Cyrotor.Diagnostics;
+using Cyrotor.Interop.Steamworks;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Messaging;
+using Cyrotor.Unity.Session;
+
+/// <summary>
+/// The game client: runs the client states, connects and authenticates to the game server, processes the orders the
+/// server sends in their serial order (acknowledging each serial), and raises the tickets of its own orders when the
+/// server's response comes in behind them.
+/// </summary>
+public class GameClient : GameInterface, IGameClient
+{
+	private readonly Queue<IMessage> orderMessages = new Queue<IMessage>();
+
+	private Cyrotor.Coroutine orderCoroutine;
+
+	private ulong orderSerial;
+
+	private ulong processingOrderSerial;
+
+	public GameClient(Session session) : base(session)
+	{
+		this.GameClientConnectionState = GameClientConnectionState.DisconnectedFromServer;
+		this.SteamIDServer = SteamID.Zero;
+		GameInterface.RegisterStates(this, typeof(GameClientState));
+		this.FiniteStateMachine.PostStateChange(typeof(GameClientState_WaitingForServer), new object[0]);
+	}
+
+	public event EventHandler<GameClientConnectionStateChangeEventArgs> GameClientConnectionStateChange;
+
+	public GameClientConnectionState GameClientConnectionState { get; private set; }
+
+	public SteamID SteamIDServer { get; private set; }
+
+	/// <summary>
+	/// The serial of the last order this client has processed.
+	/// </summary>
+	public ulong LastProcessedOrderSerial
+	{
+		get
+		{
+			return (this.orderCoroutine == null) ? this.orderSerial : (this.processingOrderSerial - 1UL);
+		}
+	}
+
+	/// <summary>
+	/// Sends the user's auth ticket to the server; the state is AuthenticatingToServer until the server answers.
+	/// </summary>
+	public void Authentify()
+	{
+		this.ChangeGameClientConnectionState(GameClientConnectionState.AuthenticatingToServer);
+		byte[] ticket = new byte[1024];
+		uint length = 0u;
+		if (SteamAPI.SteamUser != null)
+		{
+			SteamAPI.SteamUser.GetAuthSessionTicket(ticket, ticket.Length, out length);
+		}
+		Diagnostics.Log("[Net] Authentication ticket {0}.", GameClientState_Authentication.TicketToString(ticket, length));
+		Message message = new GameClientAuthTicketMessage(ticket, length);
+		this.SendMessageToServer(ref message);
+	}
+
+	public void Connect()
+	{
+		this.ChangeGameClientConnectionState(GameClientConnectionState.ConnectingToServer);
+		Message message = new GameClientInitiateConnectionMessage();
+		this.SendMessageToServer(ref message);
+	}
+
+	public void Disconnect(GameDisconnectionReason reason = GameDisconnectionReason.Default, int errorCode = 0)
+	{
+		GameClientConnectionState gameClientConnectionState = this.GameClientConnectionState;
+		if (gameClientConnectionState == GameClientConnectionState.DisconnectedFromServer)
+		{
+			return;
+		}
+		if (reason == GameDisconnectionReason.ClientLeft || reason == GameDisconnectionReason.Default)
+		{
+			Message message = new GameClientLeaveMessage();
+			this.SendMessageToServer(ref message);
+		}
+		this.ChangeGameClientConnectionState(GameClientConnectionState.DisconnectedFromServer);
+		this.PostStateChange(typeof(GameClientState_DisconnectedFromServer), new object[]
+		{
+			(int)gameClientConnectionState,
+			(int)reason,
+			errorCode
+		});
+	}
+
+	/// <summary>
+	/// Opens the client's message box towards the game server the session names (in single-player, this process).
+	/// </summary>
+	public void OnSteamGameServerReady()
+	{
+		this.SteamIDServer = (this.Session.SessionMode == SessionMode.SinglePlayer || this.Session.SteamIDServer == null) ? this.SteamIDUser : this.Session.SteamIDServer;
+		if (this.MessageBox == null)
+		{
+			this.MessageBox = new MessageBox(SteamAPI.SteamNetworking);
+		}
+	}
+
+	public override void SendMessageToServer(ref Message message)
+	{
+		this.SendMessage(ref message, this.SteamIDServer);
+	}
+
+	protected override void GameService_GameChange(object sender, GameChangeEventArgs e)
+	{
+		base.GameService_GameChange(sender, e);
+		if (e.Action == GameChangeAction.Set && this.Game != null)
+		{
+			PlayerControllerRepository playerControllerRepository = PlayerControllerRepository.GetOrCreate(this.Game);
+			int localEmpireIndex = PlayerRepository.GetLocalEmpireIndex(this.Game, this.Session, this.SteamIDUser);
+			for (int i = 0; i < this.Game.Empires.Length; i++)
+			{
+				PlayerController playerController = new PlayerController(this);
+				playerController.PlayerID = string.Format("player#{0}", i);
+				playerController.Empire = this.Game.Empires[i];
+				this.Game.Empires[i].PlayerControllers.Client = playerController;
+				playerControllerRepository.Register(playerController);
+				if (i == localEmpireIndex)
+				{
+					playerControllerRepository.SetActivePlayerController(playerController);
+				}
+			}
+		}
+	}
+
+	protected override void ProcessMessage(ref IMessage message, ref SteamID steamIDRemote)
+	{
+		switch ((GameServerMessageID)message.ID)
+		{
+		case GameServerMessageID.InitiateConnectionResponse:
+			if (this.GameClientConnectionState == GameClientConnectionState.ConnectingToServer)
+			{
+				this.ChangeGameClientConnectionState(GameClientConnectionState.ConnectedToServer);
+			}
+			break;
+		case GameServerMessageID.LeaveGame:
+			this.Disconnect(GameDisconnectionReason.HostLeft, 0);
+			break;
+		case GameServerMessageID.AuthTicketResponse:
+			this.ChangeGameClientConnectionState(((message as GameServerAuthTicketResponseMessage).Response == EAuthSessionResponse.k_EAuthSessionResponseOK) ? GameClientConnectionState.AuthenticatedToServer : GameClientConnectionState.AuthenticationHasFailed);
+			break;
+		case GameServerMessageID.PostOrder:
+		case GameServerMessageID.PostOrderResponse:
+			this.orderMessages.Enqueue(message);
+			break;
+		case GameServerMessageID.PostStateChange:
+		{
+			Type type = Type.GetType((message as GameServerPostStateChangeMessage).AssemblyQualifiedName);
+			if (type != null)
+			{
+				this.PostStateChange(type, new object[0]);
+			}
+			break;
+		}
+		case GameServerMessageID.PlayerUpdate:
+		{
+			GameServerPlayerUpdateMessage update = message as GameServerPlayerUpdateMessage;
+			PlayerRepository playerRepository = (this.Game == null) ? null : (this.Game.GetService<IPlayerRepositoryService>() as PlayerRepository);
+			if (playerRepository != null && update.Action == GameServerPlayerUpdateMessage.PlayerAction.StateUpdate)
+			{
+				playerRepository.UpdateGameClientState(update.SteamIDUser, update.AssemblyQualifiedName);
+			}
+			break;
+		}
+		case GameServerMessageID.DownloadDumpRequest:
+		{
+			GameServerDownloadDumpRequestMessage request = message as GameServerDownloadDumpRequestMessage;
+			IGameDiagnosticsService gameDiagnosticsService = Services.GetService<IGameDiagnosticsService>();
+			if (gameDiagnosticsService != null)
+			{
+				byte[] buffer = System.Text.Encoding.UTF8.GetBytes(gameDiagnosticsService.Dump(request.Tag));
+				Message response = new GameClientDownloadDumpResponseMessage(string.Format("Dump-Turn{0}-{1}.json", request.Turn, request.Tag), buffer.LongLength, buffer);
+				this.SendMessageToServer(ref response);
+			}
+			break;
+		}
+		}
+	}
+
+	/// <summary>
+	/// Processes the server's orders one after another: each processor coroutine runs to its end (over frames if it
+	/// must) before the next order; each serial is acknowledged; a response raises the ticket of the order it names.
+	/// </summary>
+	protected override void ProcessOrders()
+	{
+		if (this.orderCoroutine != null)
+		{
+			this.orderCoroutine.Run();
+			if (!this.orderCoroutine.IsFinished)
+			{
+				return;
+			}
+			this.orderCoroutine = null;
+			this.AcknowledgeOrder();
+		}
+		while (this.orderMessages.Count > 0)
+		{
+			IMessage message = this.orderMessages.Dequeue();
+			GameServerPostOrderResponseMessage response = message as GameServerPostOrderResponseMessage;
+			if (response != null)
+			{
+				if (response.Order != null)
+				{
+					this.OnTicketRaised(response.Order.TicketNumber, response.Response, response.Order);
+				}
+				continue;
+			}
+			Order order = (message as GameServerPostOrderMessage).Order;
+			this.processingOrderSerial = this.orderSerial + 1UL;
+			OrderProcessorInfo orderProcessorInfo;
+			if (order != null && this.TryGetOrderProcessorInfo(order, out orderProcessorInfo))
+			{
+				this.orderCoroutine = Cyrotor.Coroutine.StartCoroutine(orderProcessorInfo.Process(order), null);
+				this.orderCoroutine.Run();
+				if (!this.orderCoroutine.IsFinished)
+				{
+					return;
+				}
+				this.orderCoroutine = null;
+			}
+			this.AcknowledgeOrder();
+		}
+	}
+
+	private void AcknowledgeOrder()
+	{
+		this.orderSerial = this.processingOrderSerial;
+		Message message = new GameClientPostOrderResponseMessage(this.orderSerial);
+		this.SendMessageToServer(ref message);
+	}
+
+	private void ChangeGameClientConnectionState(GameClientConnectionState gameClientConnectionState)
+	{
+		if (this.GameClientConnectionState != gameClientConnectionState)
+		{
+			this.GameClientConnectionState = gameClientConnectionState;
+			if (this.GameClientConnectionStateChange != null)
+			{
+				this.GameClientConnectionStateChange(this, new GameClientConnectionStateChangeEventArgs(gameClientConnectionState));
+			}
+		}
+	}
+}

@@ -1,0 +1,448 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Cyrotor;
+using Cyrotor.Diagnostics;
+using Cyrotor.Interop.Steamworks;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Messaging;
+using Cyrotor.Unity.Session;
+using Cyrotor.Unity.Simulation;
+
+/// <summary>
+/// The game server: runs the server states, keeps one connection per client, and queues the orders that the clients
+/// (and its own "server" player controller) post. Each order is preprocessed here, then sent to every client in serial
+/// order for processing, and its poster's ticket is answered. It also holds the game's battle encounters.
+/// </summary>
+[OrderProcessor(typeof(OrderDebugInfo), "DebugInfo")]
+public class GameServer : GameInterface, IGameServer, IBattleEncounterRepositoryService
+{
+	private readonly Queue<GameServer.PendingOrder> pendingOrders = new Queue<GameServer.PendingOrder>();
+
+	private readonly List<GameServer.PendingOrder> tracedOrders = new List<GameServer.PendingOrder>();
+
+	private readonly List<BattleEncounter> battleEncounters = new List<BattleEncounter>();
+
+	private Cyrotor.Coroutine orderCoroutine;
+
+	private ulong orderSerial;
+
+	public GameServer(Session session) : base(session)
+	{
+		this.GameClientConnections = new Dictionary<ulong, GameClientConnection>();
+		GameInterface.RegisterStates(this, typeof(GameServerState));
+		this.FiniteStateMachine.PostStateChange(typeof(GameServerState_InitializeServer), new object[0]);
+	}
+
+	/// <summary>
+	/// The AI scheduler of the server's AI players; null until the AI is loaded.
+	/// </summary>
+	public AIScheduler AIScheduler { get; set; }
+
+	public Dictionary<ulong, GameClientConnection> GameClientConnections { get; private set; }
+
+	/// <summary>
+	/// True while an order waits to be preprocessed or processed, or a connected client has not acknowledged every
+	/// order sent so far.
+	/// </summary>
+	public bool HasPendingOrders
+	{
+		get
+		{
+			if (this.pendingOrders.Count > 0 || this.orderCoroutine != null)
+			{
+				return true;
+			}
+			foreach (GameClientConnection gameClientConnection in this.GameClientConnections.Values)
+			{
+				if (gameClientConnection.GameClientConnectionState == GameClientConnectionState.AuthenticatedToServer && gameClientConnection.LastAcknowledgedOrderSerial < this.orderSerial)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+	}
+
+	public bool IsPublic
+	{
+		get
+		{
+			return this.Session != null && this.Session.SessionMode == SessionMode.Public;
+		}
+	}
+
+	/// <summary>
+	/// The serial of the last order sent to the clients.
+	/// </summary>
+	public ulong OrderSerial
+	{
+		get
+		{
+			return this.orderSerial;
+		}
+	}
+
+	/// <summary>
+	/// Tells the clients that the server leaves, and shuts the Steam game server down.
+	/// </summary>
+	public void Disconnect()
+	{
+		if (this.MessageBox != null)
+		{
+			Message message = new GameServerLeaveMessage();
+			this.SendMessageToClients(ref message);
+		}
+		if (SteamAPI.SteamGameServer != null)
+		{
+			SteamGameServer.Shutdown();
+		}
+	}
+
+	/// <summary>
+	/// Opens the server's message box once its Steam game server (or, in single-player, the process itself) is there.
+	/// </summary>
+	public void OnSteamGameServerCreated()
+	{
+		if (this.MessageBox == null)
+		{
+			this.MessageBox = new MessageBox(SteamAPI.SteamGameServerNetworking);
+		}
+	}
+
+	public void SendMessageToClients(ref Message message)
+	{
+		List<SteamID> steamIDs = new List<SteamID>();
+		foreach (GameClientConnection gameClientConnection in this.GameClientConnections.Values)
+		{
+			if (gameClientConnection.GameClientConnectionState != GameClientConnectionState.DisconnectedFromServer)
+			{
+				steamIDs.Add(gameClientConnection.SteamIDRemote);
+			}
+		}
+		if (steamIDs.Count > 0)
+		{
+			this.SendMessage(ref message, steamIDs.ToArray());
+		}
+	}
+
+	/// <summary>
+	/// The server's own messages (its player controller's orders) go straight into its order queue.
+	/// </summary>
+	public override void SendMessageToServer(ref Message message)
+	{
+		GameClientPostOrderMessage gameClientPostOrderMessage = message as GameClientPostOrderMessage;
+		if (gameClientPostOrderMessage != null && gameClientPostOrderMessage.Order != null)
+		{
+			this.pendingOrders.Enqueue(new GameServer.PendingOrder(gameClientPostOrderMessage.Order, this.SteamIDUser, true));
+		}
+	}
+
+	protected override void Dispose(bool disposing)
+	{
+		this.pendingOrders.Clear();
+		this.tracedOrders.Clear();
+		this.orderCoroutine = null;
+		base.Dispose(disposing);
+	}
+
+	protected override void GameService_GameChange(object sender, GameChangeEventArgs e)
+	{
+		base.GameService_GameChange(sender, e);
+		if (e.Action == GameChangeAction.Set && this.Game != null)
+		{
+			PlayerControllerRepository playerControllerRepository = PlayerControllerRepository.GetOrCreate(this.Game);
+			PlayerController serverPlayerController = new PlayerController(this);
+			serverPlayerController.PlayerID = "server";
+			playerControllerRepository.Register(serverPlayerController);
+			for (int i = 0; i < this.Game.Empires.Length; i++)
+			{
+				PlayerController playerController = new PlayerController(this);
+				playerController.PlayerID = "server";
+				playerController.Empire = this.Game.Empires[i];
+				this.Game.Empires[i].PlayerControllers.Server = playerController;
+			}
+			PlayerRepository.GetOrCreate(this.Game, this.Session);
+		}
+	}
+
+	protected override void ProcessMessage(ref IMessage message, ref SteamID steamIDRemote)
+	{
+		GameClientConnection gameClientConnection;
+		this.GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection);
+		switch ((GameClientMessageID)message.ID)
+		{
+		case GameClientMessageID.InitiateConnection:
+		{
+			gameClientConnection = new GameClientConnection();
+			gameClientConnection.SteamIDRemote = steamIDRemote;
+			gameClientConnection.GameClientConnectionFlags = GameClientConnectionFlags.Zero;
+			gameClientConnection.GameClientConnectionState = ((this.Session.SessionMode == SessionMode.SinglePlayer) ? GameClientConnectionState.AuthenticatedToServer : GameClientConnectionState.ConnectedToServer);
+			gameClientConnection.LastAcknowledgedOrderSerial = this.orderSerial;
+			this.GameClientConnections[(ulong)steamIDRemote] = gameClientConnection;
+			Message response = new GameServerInitiateConnectionResponseMessage();
+			this.SendMessage(ref response, steamIDRemote);
+			Message update = new GameServerPlayerUpdateMessage(steamIDRemote, GameServerPlayerUpdateMessage.PlayerAction.Joined);
+			this.SendMessageToClients(ref update);
+			break;
+		}
+		case GameClientMessageID.LeaveGame:
+			if (gameClientConnection != null)
+			{
+				gameClientConnection.GameClientConnectionState = GameClientConnectionState.DisconnectedFromServer;
+				Message update = new GameServerPlayerUpdateMessage(steamIDRemote, GameServerPlayerUpdateMessage.PlayerAction.Left);
+				this.SendMessageToClients(ref update);
+			}
+			break;
+		case GameClientMessageID.AuthTicket:
+			if (gameClientConnection != null)
+			{
+				GameClientAuthTicketMessage gameClientAuthTicketMessage = message as GameClientAuthTicketMessage;
+				EAuthSessionResponse authSessionResponse = EAuthSessionResponse.k_EAuthSessionResponseAuthTicketInvalid;
+				if (gameClientAuthTicketMessage.Ticket != null && SteamAPI.SteamGameServer != null)
+				{
+					authSessionResponse = SteamAPI.SteamGameServer.BeginAuthSession(gameClientAuthTicketMessage.Ticket, gameClientAuthTicketMessage.Length, steamIDRemote);
+				}
+				Diagnostics.Log("[Net] Authentication of {0}: {1} ({2}).", steamIDRemote, authSessionResponse, GameClientState_Authentication.TicketToString(gameClientAuthTicketMessage.Ticket ?? new byte[0], (gameClientAuthTicketMessage.Ticket == null) ? 0u : System.Math.Min(gameClientAuthTicketMessage.Length, (uint)gameClientAuthTicketMessage.Ticket.Length)));
+				gameClientConnection.GameClientConnectionState = ((authSessionResponse == EAuthSessionResponse.k_EAuthSessionResponseOK) ? GameClientConnectionState.AuthenticatedToServer : GameClientConnectionState.AuthenticationHasFailed);
+				gameClientConnection.LastAcknowledgedOrderSerial = this.orderSerial;
+				Message response = new GameServerAuthTicketResponseMessage(authSessionResponse);
+				this.SendMessage(ref response, steamIDRemote);
+			}
+			break;
+		case GameClientMessageID.PostOrder:
+		{
+			GameClientPostOrderMessage gameClientPostOrderMessage = message as GameClientPostOrderMessage;
+			if (gameClientConnection != null && gameClientPostOrderMessage.Order != null)
+			{
+				this.pendingOrders.Enqueue(new GameServer.PendingOrder(gameClientPostOrderMessage.Order, steamIDRemote, false));
+			}
+			break;
+		}
+		case GameClientMessageID.PostOrderResponse:
+			if (gameClientConnection != null)
+			{
+				gameClientConnection.LastAcknowledgedOrderSerial = (message as GameClientPostOrderResponseMessage).OrderSerial;
+			}
+			break;
+		case GameClientMessageID.State:
+			if (gameClientConnection != null)
+			{
+				string assemblyQualifiedName = (message as GameClientStateMessage).AssemblyQualifiedName;
+				gameClientConnection.GameClientState = assemblyQualifiedName;
+				PlayerRepository playerRepository = (this.Game == null) ? null : (this.Game.GetService<IPlayerRepositoryService>() as PlayerRepository);
+				if (playerRepository != null)
+				{
+					playerRepository.UpdateGameClientState(steamIDRemote, assemblyQualifiedName);
+				}
+				Message update = new GameServerPlayerUpdateMessage(steamIDRemote, assemblyQualifiedName, GameServerPlayerUpdateMessage.PlayerAction.StateUpdate);
+				this.SendMessageToClients(ref update);
+			}
+			break;
+		case GameClientMessageID.Chat:
+		{
+			Message chat = new GameServerChatMessage();
+			this.SendMessageToClients(ref chat);
+			break;
+		}
+		case GameClientMessageID.DownloadGame:
+			if (gameClientConnection != null)
+			{
+				gameClientConnection.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestReceived;
+			}
+			break;
+		case GameClientMessageID.GameDiagnosticsInfo:
+			this.OnGameDiagnosticsInfo(message as GameClientDiagnosticsInfoMessage, steamIDRemote);
+			break;
+		case GameClientMessageID.DumpDownloadResponse:
+		{
+			GameClientDownloadDumpResponseMessage dump = message as GameClientDownloadDumpResponseMessage;
+			if (dump.Buffer != null && !string.IsNullOrEmpty(dump.Filename))
+			{
+				string fileName = System.IO.Path.Combine(Cyrotor.Unity.Framework.Application.TempDirectory, string.Format("{0}-{1}", steamIDRemote, System.IO.Path.GetFileName(dump.Filename)));
+				File.WriteAllBytes(fileName, dump.Buffer);
+			}
+			break;
+		}
+		}
+	}
+
+	/// <summary>
+	/// Takes the orders one at a time: the preprocessor decides; a refused order only answers its ticket; an accepted
+	/// one gets the next serial and is sent to every client, which processes it and acknowledges the serial. An order
+	/// processed by the server itself runs here to its end before the next order is taken.
+	/// </summary>
+	protected override void ProcessOrders()
+	{
+		if (this.orderCoroutine != null)
+		{
+			this.orderCoroutine.Run();
+			if (!this.orderCoroutine.IsFinished)
+			{
+				this.RaiseTracedOrders();
+				return;
+			}
+			this.orderCoroutine = null;
+		}
+		while (this.pendingOrders.Count > 0 && this.orderCoroutine == null)
+		{
+			GameServer.PendingOrder pendingOrder = this.pendingOrders.Dequeue();
+			Order order = pendingOrder.Order;
+			OrderProcessorInfo orderProcessorInfo;
+			if (!this.TryGetOrderProcessorInfo(order, out orderProcessorInfo))
+			{
+				Diagnostics.Log("[Net] No processor for order {0}.", order.GetType().Name);
+				this.Respond(pendingOrder, PostOrderResponse.NotProcessed);
+				continue;
+			}
+			if (!orderProcessorInfo.Preprocess(order))
+			{
+				this.Respond(pendingOrder, PostOrderResponse.PreprocessHasFailed);
+				continue;
+			}
+			this.orderSerial += 1UL;
+			pendingOrder.Serial = this.orderSerial;
+			Message message = new GameServerPostOrderMessage(order);
+			this.SendMessageToClients(ref message);
+			if (pendingOrder.Local)
+			{
+				this.tracedOrders.Add(pendingOrder);
+			}
+			else
+			{
+				this.Respond(pendingOrder, PostOrderResponse.Processed);
+			}
+			if (this.orderProcessorInfoByType.ContainsKey(order.GetType()))
+			{
+				this.orderCoroutine = Cyrotor.Coroutine.StartCoroutine(orderProcessorInfo.Process(order), null);
+				this.orderCoroutine.Run();
+				if (this.orderCoroutine.IsFinished)
+				{
+					this.orderCoroutine = null;
+				}
+			}
+		}
+		this.RaiseTracedOrders();
+	}
+
+	private bool DebugInfoPreprocessor(OrderDebugInfo order)
+	{
+		return !string.IsNullOrEmpty(order.Type);
+	}
+
+	private IEnumerator DebugInfoProcessor(OrderDebugInfo order)
+	{
+		Diagnostics.Log("[Order] {0} {1} (turn {2}).", order.Type, string.Join(" ", order.Args ?? new string[0]), (this.Game == null) ? -1 : this.Game.Turn);
+		yield break;
+	}
+
+	private void OnGameDiagnosticsInfo(GameClientDiagnosticsInfoMessage message, SteamID steamIDRemote)
+	{
+		PlayerRepository playerRepository = (this.Game == null) ? null : (this.Game.GetService<IPlayerRepositoryService>() as PlayerRepository);
+		if (playerRepository != null)
+		{
+			playerRepository.UpdateGameDiagnosticsInfo(steamIDRemote, this.SteamIDUser, new GameDiagnosticsInfo(message.Turn, message.Checksum, message.DumpingMethod));
+		}
+	}
+
+	/// <summary>
+	/// Raises the tickets of the server's own orders once every client has acknowledged them.
+	/// </summary>
+	private void RaiseTracedOrders()
+	{
+		while (this.tracedOrders.Count > 0)
+		{
+			GameServer.PendingOrder pendingOrder = this.tracedOrders[0];
+			foreach (GameClientConnection gameClientConnection in this.GameClientConnections.Values)
+			{
+				if (gameClientConnection.GameClientConnectionState == GameClientConnectionState.AuthenticatedToServer && gameClientConnection.LastAcknowledgedOrderSerial < pendingOrder.Serial)
+				{
+					return;
+				}
+			}
+			if (this.orderCoroutine != null && pendingOrder.Serial == this.orderSerial)
+			{
+				return;
+			}
+			this.tracedOrders.RemoveAt(0);
+			this.OnTicketRaised(pendingOrder.Order.TicketNumber, PostOrderResponse.Processed, pendingOrder.Order);
+		}
+	}
+
+	private void Respond(GameServer.PendingOrder pendingOrder, PostOrderResponse postOrderResponse)
+	{
+		if (pendingOrder.Local)
+		{
+			if (postOrderResponse != PostOrderResponse.Processed)
+			{
+				this.OnTicketRaised(pendingOrder.Order.TicketNumber, postOrderResponse, pendingOrder.Order);
+			}
+			return;
+		}
+		Message message = new GameServerPostOrderResponseMessage(pendingOrder.Order, postOrderResponse);
+		this.SendMessage(ref message, pendingOrder.SteamIDRemote);
+	}
+
+	#region IBattleEncounterRepositoryService
+
+	public void Clear()
+	{
+		this.battleEncounters.Clear();
+	}
+
+	public IEnumerator<BattleEncounter> GetEnumerator()
+	{
+		return this.battleEncounters.GetEnumerator();
+	}
+
+	IEnumerator IEnumerable.GetEnumerator()
+	{
+		return this.battleEncounters.GetEnumerator();
+	}
+
+	public void Register(BattleEncounter battleEncounter)
+	{
+		if (!this.battleEncounters.Contains(battleEncounter))
+		{
+			this.battleEncounters.Add(battleEncounter);
+		}
+	}
+
+	public bool TryGetValue(GameEntityGUID guid, out BattleEncounter battleEncounter)
+	{
+		battleEncounter = this.battleEncounters.Find((BattleEncounter match) => match.EncounterGUID == guid);
+		return battleEncounter != null;
+	}
+
+	public void Unregister(BattleEncounter battleEncounter)
+	{
+		this.battleEncounters.Remove(battleEncounter);
+	}
+
+	#endregion
+
+	/// <summary>
+	/// An order in the server's queue with its poster; Local for the server's own orders.
+	/// </summary>
+	private class PendingOrder
+	{
+		public PendingOrder(Order order, SteamID steamIDRemote, bool local)
+		{
+			this.Order = order;
+			this.SteamIDRemote = steamIDRemote;
+			this.Local = local;
+		}
+
+		public bool Local { get; private set; }
+
+		public Order Order { get; private set; }
+
+		public ulong Serial { get; set; }
+
+		public SteamID SteamIDRemote { get; private set; }
+	}
+}
