@@ -9,6 +9,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Session;
+using Cyrotor.Unity.Steam;
 
 /// <summary>
 /// The game client: runs the client states, connects and authenticates to the game server, processes the orders the
@@ -17,6 +18,11 @@ using Cyrotor.Unity.Session;
 /// </summary>
 public class GameClient : GameInterface, IGameClient
 {
+	/// <summary>
+	/// The networking channel that the clients receive on.
+	/// </summary>
+	public const int Channel = 0;
+
 	private readonly Queue<IMessage> orderMessages = new Queue<IMessage>();
 
 	private Cyrotor.Coroutine orderCoroutine;
@@ -24,6 +30,8 @@ public class GameClient : GameInterface, IGameClient
 	private ulong orderSerial;
 
 	private ulong processingOrderSerial;
+
+	private float timeWhenConnectionWasRequested;
 
 	public GameClient(Session session) : base(session)
 	{
@@ -56,19 +64,15 @@ public class GameClient : GameInterface, IGameClient
 	public void Authentify()
 	{
 		this.ChangeGameClientConnectionState(GameClientConnectionState.AuthenticatingToServer);
-		byte[] ticket = new byte[1024];
-		uint length = 0u;
-		if (SteamAPI.SteamUser != null)
-		{
-			SteamAPI.SteamUser.GetAuthSessionTicket(ticket, ticket.Length, out length);
-		}
-		Diagnostics.Log("[Net] Authentication ticket {0}.", GameClientState_Authentication.TicketToString(ticket, length));
-		Message message = new GameClientAuthTicketMessage(ticket, length);
+		byte[] ticket = (SteamAPI.SteamUser == null) ? new byte[0] : SteamAPI.SteamUser.GetAuthSessionTicket();
+		Diagnostics.Log("[Net] Authentication ticket {0}.", GameClientState_Authentication.TicketToString(ticket, (uint)ticket.Length));
+		Message message = new GameClientAuthTicketMessage(ticket, (uint)ticket.Length);
 		this.SendMessageToServer(ref message);
 	}
 
 	public void Connect()
 	{
+		this.timeWhenConnectionWasRequested = UnityEngine.Time.time;
 		this.ChangeGameClientConnectionState(GameClientConnectionState.ConnectingToServer);
 		Message message = new GameClientInitiateConnectionMessage();
 		this.SendMessageToServer(ref message);
@@ -100,11 +104,23 @@ public class GameClient : GameInterface, IGameClient
 	/// </summary>
 	public void OnSteamGameServerReady()
 	{
-		this.SteamIDServer = (this.Session.SessionMode == SessionMode.SinglePlayer || this.Session.SteamIDServer == null) ? this.SteamIDUser : this.Session.SteamIDServer;
+		this.SteamIDServer = (this.Session.SessionMode == SessionMode.SinglePlayer || !this.Session.SteamIDServer.IsValid) ? this.SteamIDUser : this.Session.SteamIDServer;
 		if (this.MessageBox == null)
 		{
-			this.MessageBox = new MessageBox(SteamAPI.SteamNetworking);
+			this.MessageBox = new MessageBox(Services.GetService<ISteamNetworkingService>(), GameClient.Channel, GameServer.Channel);
 		}
+	}
+
+	/// <summary>
+	/// While connecting, asks the server again every second (the server may open its message box after the client).
+	/// </summary>
+	public override void Update()
+	{
+		if (this.GameClientConnectionState == GameClientConnectionState.ConnectingToServer && UnityEngine.Time.time - this.timeWhenConnectionWasRequested >= 1f)
+		{
+			this.Connect();
+		}
+		base.Update();
 	}
 
 	public override void SendMessageToServer(ref Message message)
@@ -148,7 +164,7 @@ public class GameClient : GameInterface, IGameClient
 			this.Disconnect(GameDisconnectionReason.HostLeft, 0);
 			break;
 		case GameServerMessageID.AuthTicketResponse:
-			this.ChangeGameClientConnectionState(((message as GameServerAuthTicketResponseMessage).Response == EAuthSessionResponse.k_EAuthSessionResponseOK) ? GameClientConnectionState.AuthenticatedToServer : GameClientConnectionState.AuthenticationHasFailed);
+			this.ChangeGameClientConnectionState(((message as GameServerAuthTicketResponseMessage).Response == EAuthSessionResponse.OK) ? GameClientConnectionState.AuthenticatedToServer : GameClientConnectionState.AuthenticationHasFailed);
 			break;
 		case GameServerMessageID.PostOrder:
 		case GameServerMessageID.PostOrderResponse:

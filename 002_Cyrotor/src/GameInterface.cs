@@ -43,6 +43,8 @@ public abstract class GameInterface : IDisposable, IPlayerControllerRepositoryCo
 
 	protected Dictionary<Type, OrderProcessorInfo> orderProcessorInfoByType = new Dictionary<Type, OrderProcessorInfo>();
 
+	private Dictionary<Agency, Dictionary<Type, OrderProcessorInfo>> orderProcessorInfoByAgency = new Dictionary<Agency, Dictionary<Type, OrderProcessorInfo>>();
+
 	public GameInterface(Session session)
 	{
 		this.Session = session;
@@ -383,7 +385,25 @@ public abstract class GameInterface : IDisposable, IPlayerControllerRepositoryCo
 		}
 		if (this.Game != null && order.EmpireIndex >= 0 && order.EmpireIndex < this.Game.Empires.Length)
 		{
-			return this.Game.Empires[order.EmpireIndex].TryGetOrderProcessorInfo(order.GetType(), out orderProcessorInfo);
+			foreach (Agency agency in this.Game.Empires[order.EmpireIndex].Agencies)
+			{
+				Dictionary<Type, OrderProcessorInfo> agencyOrderProcessorInfoByType;
+				if (!this.orderProcessorInfoByAgency.TryGetValue(agency, out agencyOrderProcessorInfoByType))
+				{
+					agencyOrderProcessorInfoByType = new Dictionary<Type, OrderProcessorInfo>();
+					foreach (OrderProcessorAttribute customAttribute in agency.GetType().GetCustomAttributes(typeof(OrderProcessorAttribute), true))
+					{
+						OrderProcessorInfo agencyOrderProcessorInfo = new OrderProcessorInfo();
+						agencyOrderProcessorInfo.Initialize(agency, customAttribute);
+						agencyOrderProcessorInfoByType[customAttribute.OrderType] = agencyOrderProcessorInfo;
+					}
+					this.orderProcessorInfoByAgency.Add(agency, agencyOrderProcessorInfoByType);
+				}
+				if (agencyOrderProcessorInfoByType.TryGetValue(order.GetType(), out orderProcessorInfo))
+				{
+					return true;
+				}
+			}
 		}
 		return false;
 	}

@@ -12,6 +12,7 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Steam;
 
 /// <summary>
 /// The game server: runs the server states, keeps one connection per client, and queues the orders that the clients
@@ -21,6 +22,11 @@ using Cyrotor.Unity.Simulation;
 [OrderProcessor(typeof(OrderDebugInfo), "DebugInfo")]
 public class GameServer : GameInterface, IGameServer, IBattleEncounterRepositoryService
 {
+	/// <summary>
+	/// The networking channel that the server receives on.
+	/// </summary>
+	public const int Channel = 1;
+
 	private readonly Queue<GameServer.PendingOrder> pendingOrders = new Queue<GameServer.PendingOrder>();
 
 	private readonly List<GameServer.PendingOrder> tracedOrders = new List<GameServer.PendingOrder>();
@@ -110,7 +116,7 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 	{
 		if (this.MessageBox == null)
 		{
-			this.MessageBox = new MessageBox(SteamAPI.SteamGameServerNetworking);
+			this.MessageBox = new MessageBox(Services.GetService<ISteamNetworkingService>(), GameServer.Channel, GameClient.Channel);
 		}
 	}
 
@@ -178,6 +184,12 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 		{
 		case GameClientMessageID.InitiateConnection:
 		{
+			if (gameClientConnection != null && gameClientConnection.GameClientConnectionState != GameClientConnectionState.DisconnectedFromServer)
+			{
+				Message again = new GameServerInitiateConnectionResponseMessage();
+				this.SendMessage(ref again, steamIDRemote);
+				break;
+			}
 			gameClientConnection = new GameClientConnection();
 			gameClientConnection.SteamIDRemote = steamIDRemote;
 			gameClientConnection.GameClientConnectionFlags = GameClientConnectionFlags.Zero;
@@ -202,13 +214,13 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 			if (gameClientConnection != null)
 			{
 				GameClientAuthTicketMessage gameClientAuthTicketMessage = message as GameClientAuthTicketMessage;
-				EAuthSessionResponse authSessionResponse = EAuthSessionResponse.k_EAuthSessionResponseAuthTicketInvalid;
+				EAuthSessionResponse authSessionResponse = EAuthSessionResponse.AuthTicketInvalid;
 				if (gameClientAuthTicketMessage.Ticket != null && SteamAPI.SteamGameServer != null)
 				{
-					authSessionResponse = SteamAPI.SteamGameServer.BeginAuthSession(gameClientAuthTicketMessage.Ticket, gameClientAuthTicketMessage.Length, steamIDRemote);
+					authSessionResponse = SteamAPI.SteamGameServer.BeginAuthSession(gameClientAuthTicketMessage.Ticket, (int)gameClientAuthTicketMessage.Length, steamIDRemote);
 				}
 				Diagnostics.Log("[Net] Authentication of {0}: {1} ({2}).", steamIDRemote, authSessionResponse, GameClientState_Authentication.TicketToString(gameClientAuthTicketMessage.Ticket ?? new byte[0], (gameClientAuthTicketMessage.Ticket == null) ? 0u : System.Math.Min(gameClientAuthTicketMessage.Length, (uint)gameClientAuthTicketMessage.Ticket.Length)));
-				gameClientConnection.GameClientConnectionState = ((authSessionResponse == EAuthSessionResponse.k_EAuthSessionResponseOK) ? GameClientConnectionState.AuthenticatedToServer : GameClientConnectionState.AuthenticationHasFailed);
+				gameClientConnection.GameClientConnectionState = ((authSessionResponse == EAuthSessionResponse.OK) ? GameClientConnectionState.AuthenticatedToServer : GameClientConnectionState.AuthenticationHasFailed);
 				gameClientConnection.LastAcknowledgedOrderSerial = this.orderSerial;
 				Message response = new GameServerAuthTicketResponseMessage(authSessionResponse);
 				this.SendMessage(ref response, steamIDRemote);

@@ -42,6 +42,19 @@ public class GameServerState : GameState
 
     #endregion
 
+    #region Public Methods and Operators
+
+    /// <summary>
+    /// Answers, in every server state, the joining clients that asked for the game.
+    /// </summary>
+    public override void Run()
+    {
+        base.Run();
+        this.RespondToDownloadGameRequests();
+    }
+
+    #endregion
+
     #region Methods
 
     /// <summary>
