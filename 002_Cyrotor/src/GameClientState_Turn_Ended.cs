@@ -8,6 +8,7 @@ using Cyrotor.Diagnostics;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Messaging;
+using Cyrotor.Unity.Session;
 
 public class GameClientState_Turn_Ended : GameClientState
 {

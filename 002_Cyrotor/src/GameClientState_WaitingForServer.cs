@@ -7,6 +7,7 @@
 using System;
 using Cyrotor;
 using Cyrotor.Diagnostics;
+using Cyrotor.Unity.Session;
 
 public class GameClientState_WaitingForServer : GameClientState
 {

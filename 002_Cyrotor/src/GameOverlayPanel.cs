@@ -21,7 +21,7 @@ public class GameOverlayPanel : GuiPanel
 		base.GuiService.Show(typeof(NotificationListPanel), new object[0]);
 		ISessionService sessionService = Services.GetService<ISessionService>();
 		// The session is checked for null first, so a missing session skips the sync panel.
-		if (sessionService.Session != null && sessionService.Session.IsHosting && sessionService.Session.SessionMode != SessionMode.Single)
+		if (sessionService.Session != null && sessionService.Session.IsHosting && sessionService.Session.SessionMode != SessionMode.SinglePlayer)
 		{
 			base.GuiService.Show(typeof(PlayersSyncStatusPanel), new object[0]);
 		}

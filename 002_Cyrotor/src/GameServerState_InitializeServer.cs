@@ -3,6 +3,8 @@ using Cyrotor;
 using Cyrotor.Interop.Steamworks;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Messaging;
+using Cyrotor.Unity.Runtime;
+using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Steam;
 
 public class GameServerState_InitializeServer : GameServerState
@@ -23,7 +25,7 @@ public class GameServerState_InitializeServer : GameServerState
 	{
 		base.Begin(parameters);
 		this.connected = false;
-		if (base.GameServer.Session.SessionMode == SessionMode.Singleton)
+		if (base.GameServer.Session.SessionMode == SessionMode.SinglePlayer)
 		{
 			base.GameServer.OnSteamGameServerCreated();
 			base.GameServer.PostStateChange(typeof(GameServerState_LaunchGame), new object[0]);

@@ -5,6 +5,7 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Session;
 
 public class GameServerState_Turn_Begin : GameServerState
 {
@@ -134,7 +135,7 @@ public class GameServerState_Turn_Begin : GameServerState
 		}
 		switch (base.GameServer.Session.SessionMode)
 		{
-		case SessionMode.Singleton:
+		case SessionMode.SinglePlayer:
 			break;
 		case SessionMode.Private:
 		case SessionMode.Protected:

@@ -46,7 +46,7 @@ public class SessionState : FiniteState
     {
         switch (e.Action)
         {
-            case SessionChangeAction.Destroying:
+            case SessionChangeAction.Release:
             {
                 this.Session.SessionChange -= Session_SessionChange;
                 break;

@@ -62,12 +62,15 @@ public class SessionState_OpenedAndCounting : SessionState
     {
         switch (this.Session.SessionMode)
         {
-            case SessionMode.Local:
+            case SessionMode.SinglePlayer:
             {
                 this.Session.PostStateChange(typeof(SessionState_OpenedAndLaunching));
                 break;
             }
 
+            case SessionMode.Private:
+            case SessionMode.Protected:
+            case SessionMode.Public:
             case SessionMode.Host:
             case SessionMode.Client:
             case SessionMode.Reconnecting:

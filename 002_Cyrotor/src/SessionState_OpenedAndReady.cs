@@ -52,13 +52,16 @@ public class SessionState_OpenedAndReady : SessionState
     {
         switch (this.Session.SessionMode)
         {
-            case SessionMode.Local:
+            case SessionMode.SinglePlayer:
             {
                 // A local session has no other members, so the countdown starts at once.
                 this.Session.PostStateChange(typeof(SessionState_OpenedAndCounting));
                 break;
             }
 
+            case SessionMode.Private:
+            case SessionMode.Protected:
+            case SessionMode.Public:
             case SessionMode.Host:
             case SessionMode.Client:
             case SessionMode.Reconnecting:
