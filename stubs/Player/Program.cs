@@ -2,29 +2,49 @@
 // carrying the game's Bootloader component) and runs frames until Application.Quit, the frame limit, or
 // an unhandled exception.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Player
 {
     /// <summary>
-    /// The program's start: dotnet run --project stubs/Player -- [--frames N]
+    /// The program's start: dotnet run --project stubs/Player -- [--frames N] [--new-game [--ai]] [--host] [--join]
+    /// [--port N]. --host opens a network session (with --new-game implied) that a --join Player of this machine
+    /// joins on the loopback port: --port, else the runtime setting Runtime/GamePort.
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
             int frames = int.MaxValue;
+            List<string> options = new List<string>();
             for (int index = 0; index < args.Length; index++)
             {
                 if (args[index] == "--frames" && index + 1 < args.Length)
                 {
                     frames = int.Parse(args[++index]);
                 }
+                else if (args[index] == "--port" && index + 1 < args.Length)
+                {
+                    Cyrotor.Unity.Runtime.Runtime.Registry.SetValue("Runtime/GamePort", ushort.Parse(args[++index]));
+                }
+                else
+                {
+                    options.Add(args[index]);
+                }
             }
 
             try
             {
                 new GameObject("Bootloader").AddComponent<global::Bootloader>();
+                if (options.Contains("--new-game") || options.Contains("--host") || options.Contains("--join"))
+                {
+                    LobbyOptions lobby = new GameObject("Lobby").AddComponent<LobbyOptions>();
+                    lobby.AllAI = options.Contains("--ai");
+                    lobby.Host = options.Contains("--host");
+                    lobby.Join = options.Contains("--join");
+                }
+
                 int run = EngineLoop.Run(frames);
                 Console.WriteLine("Player: {0} frames run{1}.", run, EngineLoop.IsQuitting ? ", quit" : string.Empty);
                 return 0;
