@@ -9,20 +9,25 @@ namespace Player
 {
     /// <summary>
     /// The program's start: dotnet run --project stubs/Player -- [--frames N] [--new-game [--ai]] [--host] [--join]
-    /// [--port N]. --host opens a network session (with --new-game implied) that a --join Player of this machine
-    /// joins on the loopback port: --port, else the runtime setting Runtime/GamePort.
+    /// [--port N] [--turns N]. --host opens a network session (with --new-game implied) that a --join Player of this machine
+    /// joins on the loopback port: --port, else the runtime setting Runtime/GamePort. --turns N quits once N turns have ended.
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
             int frames = int.MaxValue;
+            int turns = -1;
             List<string> options = new List<string>();
             for (int index = 0; index < args.Length; index++)
             {
                 if (args[index] == "--frames" && index + 1 < args.Length)
                 {
                     frames = int.Parse(args[++index]);
+                }
+                else if (args[index] == "--turns" && index + 1 < args.Length)
+                {
+                    turns = int.Parse(args[++index]);
                 }
                 else if (args[index] == "--port" && index + 1 < args.Length)
                 {
@@ -43,6 +48,11 @@ namespace Player
                     lobby.AllAI = options.Contains("--ai");
                     lobby.Host = options.Contains("--host");
                     lobby.Join = options.Contains("--join");
+                }
+
+                if (turns >= 0)
+                {
+                    new GameObject("TurnLimit").AddComponent<TurnLimit>().Turns = turns;
                 }
 
                 int run = EngineLoop.Run(frames);
