@@ -9,7 +9,6 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Session;
-using Cyrotor.Unity.Steam;
 
 /// <summary>
 /// The game client: runs the client states, connects and authenticates to the game server, processes the orders the
@@ -18,11 +17,6 @@ using Cyrotor.Unity.Steam;
 /// </summary>
 public class GameClient : GameInterface, IGameClient
 {
-	/// <summary>
-	/// The networking channel that the clients receive on.
-	/// </summary>
-	public const int Channel = 0;
-
 	private readonly Queue<IMessage> orderMessages = new Queue<IMessage>();
 
 	private Cyrotor.Coroutine orderCoroutine;
@@ -64,9 +58,14 @@ public class GameClient : GameInterface, IGameClient
 	public void Authentify()
 	{
 		this.ChangeGameClientConnectionState(GameClientConnectionState.AuthenticatingToServer);
-		byte[] ticket = (SteamAPI.SteamUser == null) ? new byte[0] : SteamAPI.SteamUser.GetAuthSessionTicket();
-		Diagnostics.Log("[Net] Authentication ticket {0}.", GameClientState_Authentication.TicketToString(ticket, (uint)ticket.Length));
-		Message message = new GameClientAuthTicketMessage(ticket, (uint)ticket.Length);
+		byte[] ticket = new byte[1024];
+		uint length = 0u;
+		if (SteamAPI.SteamUser != null)
+		{
+			SteamAPI.SteamUser.GetAuthSessionTicket(ticket, ticket.Length, out length);
+		}
+		Diagnostics.Log("[Net] Authentication ticket {0}.", GameClientState_Authentication.TicketToString(ticket, length));
+		Message message = new GameClientAuthTicketMessage(ticket, length);
 		this.SendMessageToServer(ref message);
 	}
 
@@ -107,7 +106,7 @@ public class GameClient : GameInterface, IGameClient
 		this.SteamIDServer = (this.Session.SessionMode == SessionMode.SinglePlayer || !this.Session.SteamIDServer.IsValid) ? this.SteamIDUser : this.Session.SteamIDServer;
 		if (this.MessageBox == null)
 		{
-			this.MessageBox = new MessageBox(Services.GetService<ISteamNetworkingService>(), GameClient.Channel, GameServer.Channel);
+			this.MessageBox = new MessageBox(SteamAPI.SteamNetworking);
 		}
 	}
 
@@ -164,7 +163,7 @@ public class GameClient : GameInterface, IGameClient
 			this.Disconnect(GameDisconnectionReason.HostLeft, 0);
 			break;
 		case GameServerMessageID.AuthTicketResponse:
-			this.ChangeGameClientConnectionState(((message as GameServerAuthTicketResponseMessage).Response == EAuthSessionResponse.OK) ? GameClientConnectionState.AuthenticatedToServer : GameClientConnectionState.AuthenticationHasFailed);
+			this.ChangeGameClientConnectionState(((message as GameServerAuthTicketResponseMessage).Response == EAuthSessionResponse.k_EAuthSessionResponseOK) ? GameClientConnectionState.AuthenticatedToServer : GameClientConnectionState.AuthenticationHasFailed);
 			break;
 		case GameServerMessageID.PostOrder:
 		case GameServerMessageID.PostOrderResponse:

@@ -12,7 +12,6 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Steam;
 
 /// <summary>
 /// The game server: runs the server states, keeps one connection per client, and queues the orders that the clients
@@ -22,11 +21,6 @@ using Cyrotor.Unity.Steam;
 [OrderProcessor(typeof(OrderDebugInfo), "DebugInfo")]
 public class GameServer : GameInterface, IGameServer, IBattleEncounterRepositoryService
 {
-	/// <summary>
-	/// The networking channel that the server receives on.
-	/// </summary>
-	public const int Channel = 1;
-
 	private readonly Queue<GameServer.PendingOrder> pendingOrders = new Queue<GameServer.PendingOrder>();
 
 	private readonly List<GameServer.PendingOrder> tracedOrders = new List<GameServer.PendingOrder>();
@@ -116,7 +110,7 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 	{
 		if (this.MessageBox == null)
 		{
-			this.MessageBox = new MessageBox(Services.GetService<ISteamNetworkingService>(), GameServer.Channel, GameClient.Channel);
+			this.MessageBox = new MessageBox(SteamAPI.SteamGameServerNetworking);
 		}
 	}
 
@@ -214,13 +208,13 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 			if (gameClientConnection != null)
 			{
 				GameClientAuthTicketMessage gameClientAuthTicketMessage = message as GameClientAuthTicketMessage;
-				EAuthSessionResponse authSessionResponse = EAuthSessionResponse.AuthTicketInvalid;
+				EAuthSessionResponse authSessionResponse = EAuthSessionResponse.k_EAuthSessionResponseAuthTicketInvalid;
 				if (gameClientAuthTicketMessage.Ticket != null && SteamAPI.SteamGameServer != null)
 				{
-					authSessionResponse = SteamAPI.SteamGameServer.BeginAuthSession(gameClientAuthTicketMessage.Ticket, (int)gameClientAuthTicketMessage.Length, steamIDRemote);
+					authSessionResponse = SteamAPI.SteamGameServer.BeginAuthSession(gameClientAuthTicketMessage.Ticket, gameClientAuthTicketMessage.Length, steamIDRemote);
 				}
 				Diagnostics.Log("[Net] Authentication of {0}: {1} ({2}).", steamIDRemote, authSessionResponse, GameClientState_Authentication.TicketToString(gameClientAuthTicketMessage.Ticket ?? new byte[0], (gameClientAuthTicketMessage.Ticket == null) ? 0u : System.Math.Min(gameClientAuthTicketMessage.Length, (uint)gameClientAuthTicketMessage.Ticket.Length)));
-				gameClientConnection.GameClientConnectionState = ((authSessionResponse == EAuthSessionResponse.OK) ? GameClientConnectionState.AuthenticatedToServer : GameClientConnectionState.AuthenticationHasFailed);
+				gameClientConnection.GameClientConnectionState = ((authSessionResponse == EAuthSessionResponse.k_EAuthSessionResponseOK) ? GameClientConnectionState.AuthenticatedToServer : GameClientConnectionState.AuthenticationHasFailed);
 				gameClientConnection.LastAcknowledgedOrderSerial = this.orderSerial;
 				Message response = new GameServerAuthTicketResponseMessage(authSessionResponse);
 				this.SendMessage(ref response, steamIDRemote);
