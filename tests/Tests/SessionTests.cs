@@ -42,6 +42,37 @@ namespace Tests
         }
 
         [Fact]
+        public void TheClientsMessageBoxReachesTheGameServersInTheProcessAndBack()
+        {
+            EngineLoop.Reset();
+            new GameObject("Bootloader").AddComponent<global::Bootloader>();
+            EngineLoop.Run(5);
+            MessageBox client = new MessageBox(SteamAPI.SteamNetworking);
+            MessageBox server = new MessageBox(SteamAPI.SteamGameServerNetworking);
+            SteamID user = SteamAPI.SteamUser.SteamID;
+            Message message = new GameClientAuthTicketMessage(new byte[] { 1, 2, 3 }, 3u);
+            client.SendMessage(ref message, user);
+            EngineLoop.Run(1);
+
+            IMessage received = null;
+            SteamID from = SteamID.Zero;
+            Assert.False(client.TryReceiveMessage(ref received, ref from));
+            Assert.True(server.TryReceiveMessage(ref received, ref from));
+            Assert.Equal(user, from);
+            Assert.Equal(new byte[] { 1, 2, 3 }, ((GameClientAuthTicketMessage)received).Ticket);
+
+            message = new GameServerAuthTicketResponseMessage(EAuthSessionResponse.k_EAuthSessionResponseOK);
+            server.SendMessage(ref message, from);
+            EngineLoop.Run(1);
+            Assert.False(server.TryReceiveMessage(ref received, ref from));
+            Assert.True(client.TryReceiveMessage(ref received, ref from));
+            Assert.IsType<GameServerAuthTicketResponseMessage>(received);
+            client.Dispose();
+            server.Dispose();
+            EngineLoop.Reset();
+        }
+
+        [Fact]
         public void TwoSteamUsersShareALobbyAndAP2PMessageOverTheLoopbackSocket()
         {
             using (SteamClient host = new SteamClient())
