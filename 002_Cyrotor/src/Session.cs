@@ -5,8 +5,9 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Session;
 
 /// <summary>
-/// The game's session: it runs the lobby states (opening, synchronizing the clock, ready, countdown, launch),
-/// then launches the game server (on the host) and the game client, and updates them each frame.
+/// The game's session: it runs the lobby states (opening until the lobby is entered, synchronizing the clock,
+/// opened, ready, countdown, launch), then launches the game server (on the host) and the game client, and
+/// updates them each frame.
 /// </summary>
 public class Session : Cyrotor.Unity.Session.Session, IGameClientLauncher, IGameServerLauncher
 {
@@ -100,6 +101,10 @@ public class Session : Cyrotor.Unity.Session.Session, IGameClientLauncher, IGame
 			this.LocalPlayerReady = false;
 			this.PostStateChange(typeof(SessionState_Opened));
 		}
+		if (this.IsOpened && this.CurrentState is SessionState_Opening)
+		{
+			this.PostStateChange(typeof(SessionState_Synchronizing));
+		}
 		this.finiteStateMachine.Update();
 		if (this.gameServer != null)
 		{
@@ -114,14 +119,9 @@ public class Session : Cyrotor.Unity.Session.Session, IGameClientLauncher, IGame
 	protected override void OnSessionChange(SessionChangeEventArgs e)
 	{
 		base.OnSessionChange(e);
-		switch (e.Action)
+		if (e.Action == SessionChangeAction.Opening)
 		{
-		case SessionChangeAction.Opening:
 			this.PostStateChange(typeof(SessionState_Opening));
-			break;
-		case SessionChangeAction.Opened:
-			this.PostStateChange(typeof(SessionState_Synchronizing));
-			break;
 		}
 	}
 

@@ -21,7 +21,7 @@ namespace Player
     {
         public const int NumberOfMajorFactions = 2;
 
-        private Session session;
+        private Cyrotor.Unity.Session.Session session;
 
         private bool ready;
 
