@@ -42,6 +42,19 @@ public class GameServerState : GameState
 
     #endregion
 
+    #region Public Methods and Operators
+
+    /// <summary>
+    /// Answers, in every server state, the joining clients that asked for the game.
+    /// </summary>
+    public override void Run()
+    {
+        base.Run();
+        this.RespondToDownloadGameRequests();
+    }
+
+    #endregion
+
     #region Methods
 
     /// <summary>
@@ -68,7 +81,7 @@ public class GameServerState : GameState
             {
                 case GameClientConnectionState.AuthenticatedToServer:
                 {
-                    if ((gameClientConnection.GameClientConnectionFlags & GameClientConnectionFlags.DownloadGameRequestReceived) != GameClientConnectionFlags.Unset && (gameClientConnection.GameClientConnectionFlags & GameClientConnectionFlags.DownloadGameRequestResponded) == GameClientConnectionFlags.Unset)
+                    if ((gameClientConnection.GameClientConnectionFlags & GameClientConnectionFlags.DownloadGameRequestReceived) != GameClientConnectionFlags.Zero && (gameClientConnection.GameClientConnectionFlags & GameClientConnectionFlags.DownloadGameRequestResponded) == GameClientConnectionFlags.Zero)
                     {
                         // The flag is set before sending, so a failed send is not retried.
                         gameClientConnection.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestResponded;
