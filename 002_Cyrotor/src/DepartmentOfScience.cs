@@ -8,6 +8,8 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
+using Cyrotor.Xml;
+using Cyrotor.Xml.Serialization;
 
 /// <summary>
 /// The empire's research: a queue of technologies researched with the empire's research stock each turn; a researched
@@ -187,6 +189,52 @@ public class DepartmentOfScience : Agency
 		{
 			eventService.Notify(new EventTechnologyEnded(base.Empire, constructibleElement));
 		}
+	}
+
+	/// <summary>
+	/// Reads the researched technologies (tagging the research object again) and the research queue.
+	/// </summary>
+	public override void ReadXml(XmlReader reader)
+	{
+		base.ReadXml(reader);
+		int count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("ResearchedTechnologies");
+		this.researchedTechnologies.Clear();
+		for (int index = 0; index < count; index++)
+		{
+			StaticString technologyName = reader.ReadElementString("Technology");
+			this.researchedTechnologies.Add(technologyName);
+			this.ResearchSimulationObjectWrapper.SimulationObject.Tags.AddTag(technologyName);
+		}
+		reader.ReadEndElement("ResearchedTechnologies");
+		this.ResearchQueue.Dispose();
+		this.ResearchQueue.ReadXml(reader);
+		reader.ReadEndElement("ResearchQueue");
+		IDatabase<DepartmentOfScience.ConstructibleElement> database = Databases.GetDatabase<DepartmentOfScience.ConstructibleElement>(false);
+		for (int index = 0; index < this.ResearchQueue.Length; index++)
+		{
+			Construction construction = this.ResearchQueue.PeekAt(index);
+			DepartmentOfScience.ConstructibleElement technology;
+			if (construction.ConstructibleElement == null && database != null && database.TryGetValue(construction.ConstructibleElementName, out technology))
+			{
+				construction.ConstructibleElement = technology;
+			}
+		}
+	}
+
+	public override void WriteXml(XmlWriter writer)
+	{
+		base.WriteXml(writer);
+		writer.WriteStartElement("ResearchedTechnologies");
+		writer.WriteAttributeString<int>("Count", this.researchedTechnologies.Count);
+		for (int index = 0; index < this.researchedTechnologies.Count; index++)
+		{
+			writer.WriteElementString<StaticString>("Technology", this.researchedTechnologies[index]);
+		}
+		writer.WriteEndElement();
+		writer.WriteStartElement("ResearchQueue");
+		this.ResearchQueue.WriteXml(writer);
+		writer.WriteEndElement();
 	}
 
 	protected override IEnumerator OnInitialize()
