@@ -53,16 +53,11 @@ public class DepartmentOfScience : Agency
 		get
 		{
 			int era = 1;
-			IDatabase<DepartmentOfScience.ConstructibleElement> database = Databases.GetDatabase<DepartmentOfScience.ConstructibleElement>(false);
-			if (database == null)
-			{
-				return era;
-			}
 			for (int index = 0; index < this.researchedTechnologies.Count; index++)
 			{
 				DepartmentOfScience.ConstructibleElement element;
 				TechnologyEraDefinition eraDefinition;
-				if (database.TryGetValue(this.researchedTechnologies[index], out element) && (eraDefinition = element as TechnologyEraDefinition) != null)
+				if (DepartmentOfScience.TryGetTechnology(this.researchedTechnologies[index], out element) && (eraDefinition = element as TechnologyEraDefinition) != null)
 				{
 					era = Math.Max(era, eraDefinition.TechnologyEraNumber);
 				}
@@ -84,20 +79,33 @@ public class DepartmentOfScience : Agency
 	public static int GetMaxEraNumber()
 	{
 		int era = 0;
-		IDatabase<DepartmentOfScience.ConstructibleElement> database = Databases.GetDatabase<DepartmentOfScience.ConstructibleElement>(false);
-		if (database != null)
+		IDatabase<global::ConstructibleElement> database = Databases.GetDatabase<global::ConstructibleElement>(false);
+		global::ConstructibleElement[] elements = database == null ? new global::ConstructibleElement[0] : database.GetValues();
+		for (int index = 0; index < elements.Length; index++)
 		{
-			DepartmentOfScience.ConstructibleElement[] elements = database.GetValues();
-			for (int index = 0; index < elements.Length; index++)
+			TechnologyEraDefinition eraDefinition = elements[index] as TechnologyEraDefinition;
+			if (eraDefinition != null)
 			{
-				TechnologyEraDefinition eraDefinition = elements[index] as TechnologyEraDefinition;
-				if (eraDefinition != null)
-				{
-					era = Math.Max(era, eraDefinition.TechnologyEraNumber);
-				}
+				era = Math.Max(era, eraDefinition.TechnologyEraNumber);
 			}
 		}
 		return era;
+	}
+
+	/// <summary>
+	/// A technology (or era) by name, among the constructibles of the game (the ConstructibleElement database, where
+	/// the department of industry finds its own).
+	/// </summary>
+	public static bool TryGetTechnology(StaticString technologyName, out DepartmentOfScience.ConstructibleElement technology)
+	{
+		IDatabase<global::ConstructibleElement> database = Databases.GetDatabase<global::ConstructibleElement>(false);
+		global::ConstructibleElement element;
+		technology = null;
+		if (database != null && database.TryGetValue(technologyName, out element))
+		{
+			technology = element as DepartmentOfScience.ConstructibleElement;
+		}
+		return technology != null;
 	}
 
 	/// <summary>
@@ -210,12 +218,11 @@ public class DepartmentOfScience : Agency
 		this.ResearchQueue.Dispose();
 		this.ResearchQueue.ReadXml(reader);
 		reader.ReadEndElement("ResearchQueue");
-		IDatabase<DepartmentOfScience.ConstructibleElement> database = Databases.GetDatabase<DepartmentOfScience.ConstructibleElement>(false);
 		for (int index = 0; index < this.ResearchQueue.Length; index++)
 		{
 			Construction construction = this.ResearchQueue.PeekAt(index);
 			DepartmentOfScience.ConstructibleElement technology;
-			if (construction.ConstructibleElement == null && database != null && database.TryGetValue(construction.ConstructibleElementName, out technology))
+			if (construction.ConstructibleElement == null && DepartmentOfScience.TryGetTechnology(construction.ConstructibleElementName, out technology))
 			{
 				construction.ConstructibleElement = technology;
 			}
@@ -321,9 +328,8 @@ public class DepartmentOfScience : Agency
 	/// </summary>
 	private bool QueueResearchPreprocessor(OrderQueueResearch order)
 	{
-		IDatabase<DepartmentOfScience.ConstructibleElement> database = Databases.GetDatabase<DepartmentOfScience.ConstructibleElement>(false);
 		DepartmentOfScience.ConstructibleElement technology;
-		if (database == null || !database.TryGetValue(order.ConstructibleElementName, out technology))
+		if (!DepartmentOfScience.TryGetTechnology(order.ConstructibleElementName, out technology))
 		{
 			return false;
 		}
@@ -347,9 +353,8 @@ public class DepartmentOfScience : Agency
 
 	private IEnumerator QueueResearchProcessor(OrderQueueResearch order)
 	{
-		IDatabase<DepartmentOfScience.ConstructibleElement> database = Databases.GetDatabase<DepartmentOfScience.ConstructibleElement>(false);
 		DepartmentOfScience.ConstructibleElement technology;
-		if (!database.TryGetValue(order.ConstructibleElementName, out technology))
+		if (!DepartmentOfScience.TryGetTechnology(order.ConstructibleElementName, out technology))
 		{
 			yield break;
 		}
@@ -401,15 +406,17 @@ public class DepartmentOfScience : Agency
 		public List<global::ConstructibleElement> GetUnlocksByTechnology()
 		{
 			List<global::ConstructibleElement> unlocks = new List<global::ConstructibleElement>();
-			foreach (global::ConstructibleElement element in ConstructibleElementDatabase.GetAllConstructibleElements())
+			IDatabase<global::ConstructibleElement> database = Databases.GetDatabase<global::ConstructibleElement>(false);
+			global::ConstructibleElement[] elements = database == null ? new global::ConstructibleElement[0] : database.GetValues();
+			for (int elementIndex = 0; elementIndex < elements.Length; elementIndex++)
 			{
-				Cyrotor.Unity.Simulation.Advanced.Prerequisite[] prerequisites = element.Prerequisites;
+				Cyrotor.Unity.Simulation.Advanced.Prerequisite[] prerequisites = elements[elementIndex].Prerequisites;
 				for (int index = 0; prerequisites != null && index < prerequisites.Length; index++)
 				{
 					TechnologyPrerequisite technologyPrerequisite = prerequisites[index] as TechnologyPrerequisite;
 					if (technologyPrerequisite != null && !technologyPrerequisite.Inverted && technologyPrerequisite.SimulationDescriptorReference == this.Name)
 					{
-						unlocks.Add(element);
+						unlocks.Add(elements[elementIndex]);
 						break;
 					}
 				}
