@@ -289,7 +289,7 @@ public class DepartmentOfScience : Agency
 			}
 			yield break;
 		}
-		SimulationObject empireObject = ((global::Empire)base.Empire).SimulationObject;
+		SimulationObject empireObject = base.Empire.SimulationObject;
 		IConstructionCost[] costs = construction.ConstructibleElement.Costs;
 		bool complete = true;
 		for (int index = 0; costs != null && index < costs.Length; index++)
@@ -358,7 +358,7 @@ public class DepartmentOfScience : Agency
 		{
 			yield break;
 		}
-		SimulationObject empireObject = ((global::Empire)base.Empire).SimulationObject;
+		SimulationObject empireObject = base.Empire.SimulationObject;
 		IConstructionCost[] costs = technology.Costs;
 		for (int index = 0; costs != null && index < costs.Length; index++)
 		{

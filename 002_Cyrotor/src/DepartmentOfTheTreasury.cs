@@ -184,7 +184,7 @@ public class DepartmentOfTheTreasury : Agency
 	public static float ComputeCostWithReduction(Cyrotor.Unity.Game.Empire empire, float cost, StaticString costName, CostReduction.ReductionType reductionType)
 	{
 		IDatabase<CostReduction> database = Databases.GetDatabase<CostReduction>(false);
-		SimulationObject simulationObject = ((global::Empire)empire).SimulationObject;
+		SimulationObject simulationObject = empire.SimulationObject;
 		CostReduction reduction;
 		if (database != null && database.TryGetValue(costName + reductionType.ToString(), out reduction))
 		{
@@ -218,7 +218,7 @@ public class DepartmentOfTheTreasury : Agency
 		{
 			return true;
 		}
-		SimulationObject empireObject = ((global::Empire)base.Empire).SimulationObject;
+		SimulationObject empireObject = base.Empire.SimulationObject;
 		for (int index = 0; index < costs.Length; index++)
 		{
 			float amount = -costs[index].GetValue(empireObject);
@@ -260,7 +260,7 @@ public class DepartmentOfTheTreasury : Agency
 	/// </summary>
 	public ResourceDefinition GetAffinityStrategicResource()
 	{
-		SimulationObject empireObject = ((global::Empire)base.Empire).SimulationObject;
+		SimulationObject empireObject = base.Empire.SimulationObject;
 		foreach (ResourceDefinition resourceDefinition in this.ResourceDefinitions.GetValues())
 		{
 			if (resourceDefinition.ResourceType == ResourceDefinition.Type.Strategic && empireObject.Tags.Contains("Affinity" + resourceDefinition.Name))
@@ -358,7 +358,7 @@ public class DepartmentOfTheTreasury : Agency
 	/// </summary>
 	private IEnumerator GameClientState_Turn_End_CollectResources(string context, string name)
 	{
-		SimulationObject empireObject = ((global::Empire)base.Empire).SimulationObject;
+		SimulationObject empireObject = base.Empire.SimulationObject;
 		empireObject.Refresh(true);
 		this.CollectResources(empireObject);
 		for (int index = 0; index < empireObject.Children.Count; index++)
@@ -469,12 +469,12 @@ public class DepartmentOfTheTreasury : Agency
 	private bool TransferResourcesPreprocessor(OrderTransferResources order)
 	{
 		float amount = order.Amount;
-		return this.IsTransferOfResourcePossible(((global::Empire)base.Empire).SimulationObject, order.ResourceName, ref amount);
+		return this.IsTransferOfResourcePossible(base.Empire.SimulationObject, order.ResourceName, ref amount);
 	}
 
 	private IEnumerator TransferResourcesProcessor(OrderTransferResources order)
 	{
-		this.TryTransferResources(((global::Empire)base.Empire).SimulationObject, order.ResourceName, order.Amount);
+		this.TryTransferResources(base.Empire.SimulationObject, order.ResourceName, order.Amount);
 		yield break;
 	}
 
