@@ -138,6 +138,14 @@ public class DepartmentOfScience : Agency
 		return this.GetTechnologyState(DepartmentOfScience.TechnologyDefinitionMarketplaceResources) == DepartmentOfScience.ConstructibleElement.State.Researched;
 	}
 
+	/// <summary>
+	/// A property of the research object (e.g. the counts that the era prerequisites read).
+	/// </summary>
+	public float GetResearchPropertyValue(StaticString propertyName)
+	{
+		return this.ResearchSimulationObjectWrapper.GetPropertyValue(propertyName);
+	}
+
 	public DepartmentOfScience.ConstructibleElement.State GetTechnologyState(global::ConstructibleElement constructibleElement)
 	{
 		if (constructibleElement == null)

@@ -353,7 +353,7 @@ public class DepartmentOfTheTreasury : Agency
 	}
 
 	/// <summary>
-	/// Each turn, every stock of the empire and of its cities changes by its net value (the output less the upkeep,
+	/// Each turn, every stock of the empire and of its cities (its children) changes by its net value (the output less the upkeep,
 	/// as the simulation computes it); a stock does not fall below its minimum.
 	/// </summary>
 	private IEnumerator GameClientState_Turn_End_CollectResources(string context, string name)
@@ -363,7 +363,11 @@ public class DepartmentOfTheTreasury : Agency
 		this.CollectResources(empireObject);
 		for (int index = 0; index < empireObject.Children.Count; index++)
 		{
-			this.CollectResources(empireObject.Children[index]);
+			// An assimilated minor empire, a child too, collects its own stocks.
+			if (!empireObject.Children[index].Tags.Contains(global::Empire.ClassEmpireDescriptorName))
+			{
+				this.CollectResources(empireObject.Children[index]);
+			}
 		}
 		empireObject.Refresh(true);
 		yield break;
