@@ -406,6 +406,7 @@ public class DepartmentOfScience : Agency
 	/// <summary>
 	/// A constructible of the science department: a technology or a technology era.
 	/// </summary>
+	[System.Xml.Serialization.XmlType("DepartmentOfScience.ConstructibleElement")]
 	public abstract class ConstructibleElement : global::ConstructibleElement
 	{
 		/// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Reflection;
-using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
@@ -101,10 +100,17 @@ namespace Tests
             return empire;
         }
 
+        /// <summary>
+        /// A technology row with its XML-read members set (XmlSerializer cannot read the interface-typed costs of
+        /// ConstructibleElement yet).
+        /// </summary>
         private static TechnologyDefinition Technology(string name, float cost)
         {
-            string row = string.Format("<TechnologyDefinition Name=\"{0}\"><Cost ResourceName=\"EmpireResearch\">{1}</Cost><SimulationDescriptorReference Name=\"ClassTimed\" /></TechnologyDefinition>", name, cost);
-            return (TechnologyDefinition)new XmlSerializer(typeof(TechnologyDefinition)).Deserialize(new StringReader(row));
+            TechnologyDefinition technology = new TechnologyDefinition();
+            typeof(DatatableElement).GetProperty("Name").SetValue(technology, (StaticString)name);
+            typeof(ConstructibleElement).GetProperty("XmlSerializableCosts").SetValue(technology, new IConstructionCost[] { new ConstructionCost(DepartmentOfTheTreasury.Resources.EmpireResearch, cost, false) });
+            typeof(ConstructibleElement).GetProperty("XmlSerializableSimulationDescriptorReferences").SetValue(technology, new[] { new SimulationDescriptorReference("ClassTimed") });
+            return technology;
         }
 
         private static float Stock(DepartmentOfTheTreasury treasury, SimulationObject location, StaticString resourceName)
