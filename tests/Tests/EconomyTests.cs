@@ -107,7 +107,7 @@ namespace Tests
         private static TechnologyDefinition Technology(string name, float cost)
         {
             TechnologyDefinition technology = new TechnologyDefinition();
-            typeof(DatatableElement).GetProperty("Name").SetValue(technology, (StaticString)name);
+            technology.XmlSerializableName = name;
             typeof(ConstructibleElement).GetProperty("XmlSerializableCosts").SetValue(technology, new IConstructionCost[] { new ConstructionCost(DepartmentOfTheTreasury.Resources.EmpireResearch, cost, false) });
             typeof(ConstructibleElement).GetProperty("XmlSerializableSimulationDescriptorReferences").SetValue(technology, new[] { new SimulationDescriptorReference("ClassTimed") });
             return technology;
