@@ -1,0 +1,707 @@
+#region Header
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Simulation;
+using UnityEngine;
+#endregion
+
+/// <summary>
+/// The empire's armies and unit designs: armies made from a garrison, units moved between garrisons, disbanded,
+/// retrofitted and healed, and the catalogue of unit designs (those of the database that the empire unlocked, and the
+/// user-defined ones with their revisions).
+/// </summary>
+[OrderProcessor(typeof(OrderTransferGarrisonToNewArmy), "TransferGarrisonToNewArmy")]
+[OrderProcessor(typeof(OrderTransferUnits), "TransferUnits")]
+[OrderProcessor(typeof(OrderDisbandUnits), "DisbandUnits")]
+[OrderProcessor(typeof(OrderCreateUnitDesign), "CreateUnitDesign")]
+[OrderProcessor(typeof(OrderEditUnitDesign), "EditUnitDesign")]
+[OrderProcessor(typeof(OrderRemoveUnitDesign), "RemoveUnitDesign")]
+[OrderProcessor(typeof(OrderRetrofitUnit), "RetrofitUnit")]
+[OrderProcessor(typeof(OrderHealUnits), "HealUnits")]
+public class DepartmentOfDefense : Agency, IUnitDesignDatabase
+{
+	public static readonly char[] ItemSeparators = new char[] { '#' };
+
+	public DepartmentOfDefense(global::Empire empire) : base(empire)
+	{
+	}
+
+	/// <summary>
+	/// How a design is registered: Available is shown and buildable, Hidden is buildable but not listed (designs of
+	/// bought units).
+	/// </summary>
+	public enum UnitDesignState
+	{
+		Available,
+		Hidden
+	}
+
+	/// <summary>
+	/// A unit to make: its GUID and the name of its design.
+	/// </summary>
+	public class UnitDescriptor
+	{
+		public GameEntityGUID GameEntityGUID { get; set; }
+
+		public StaticString UnitDesignName { get; set; }
+	}
+
+	public event CollectionChangeEventHandler ArmiesCollectionChange;
+
+	public event EventHandler<ArmyObjectiveUpdatedEventArgs> ObjectiveUpdateChange;
+
+	public ReadOnlyCollection<Army> Armies
+	{
+		get
+		{
+			return this.armies.AsReadOnly();
+		}
+	}
+
+	public IUnitDesignDatabase UnitDesignDatabase
+	{
+		get
+		{
+			return this;
+		}
+	}
+
+	public ReadOnlyCollection<UnitDesign> DatabaseCompatibleUnitDesigns
+	{
+		get
+		{
+			return Databases.GetDatabase<UnitDesign>(false).GetValues().Where(design => !(design is UnitProfile) || !((UnitProfile)design).IsHero).ToList().AsReadOnly();
+		}
+	}
+
+	public ReadOnlyCollection<UnitDesign> UserDefinedUnitDesigns
+	{
+		get
+		{
+			return this.availableUnitDesigns.Where(design => !string.IsNullOrEmpty(design.UserDefinedName)).ToList().AsReadOnly();
+		}
+	}
+
+	public ReadOnlyCollection<UnitBodyDefinition> AvailableUnitBodyDefinitions
+	{
+		get
+		{
+			return this.GetAvailableUnitBodyDefinitionsAsEnumerable().ToList().AsReadOnly();
+		}
+	}
+
+	#region Static rules
+
+	/// <summary>
+	/// A unit of the design, with the given GUID, its health full.
+	/// </summary>
+	public static Unit CreateUnitByDesign(GameEntityGUID guid, UnitDesign unitDesign)
+	{
+		Unit unit = new Unit(guid);
+		unit.UnitDesign = unitDesign;
+		unit.SetPropertyBaseValue(SimulationProperties.Health, unit.GetPropertyValue(SimulationProperties.MaximumHealth));
+		unit.SetPropertyBaseValue(SimulationProperties.Movement, unit.GetPropertyValue(SimulationProperties.MaximumMovement));
+		unit.Refresh(false);
+		return unit;
+	}
+
+	/// <summary>
+	/// A unit in a city regains a tenth of its maximum health each turn, more with the city's regeneration modifier and
+	/// one more tenth for each rebuilt pacified village.
+	/// </summary>
+	public static void RegenUnit(Unit unit, float regenModifier, int pacifiedVillageCount)
+	{
+		float maximumHealth = unit.GetPropertyValue(SimulationProperties.MaximumHealth);
+		float health = unit.GetPropertyValue(SimulationProperties.Health);
+		float regen = maximumHealth * 0.1f * (1f + regenModifier + pacifiedVillageCount);
+		unit.SetPropertyBaseValue(SimulationProperties.Health, Mathf.Min(maximumHealth, health + regen));
+		unit.Refresh(false);
+	}
+
+	/// <summary>
+	/// A tile where a new army may stand: on the map, passable for the capacity, and with no army on it.
+	/// </summary>
+	public static bool CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(WorldPosition worldPosition, PathfindingMovementCapacity movementCapacity)
+	{
+		if (!worldPosition.IsValid)
+		{
+			return false;
+		}
+		global::Game game = Services.GetService<IGameService>().Game as global::Game;
+		IPathfindingService pathfindingService = game.Services.GetService<IPathfindingService>();
+		if (pathfindingService != null && !pathfindingService.IsTilePassable(worldPosition, movementCapacity, PathfindingFlags.IgnoreArmies))
+		{
+			return false;
+		}
+		Cyrotor.Utilities.Maps.GridMap<Army> armiesMap = game.World.Atlas.GetMap(WorldAtlas.Maps.Armies) as Cyrotor.Utilities.Maps.GridMap<Army>;
+		return armiesMap == null || armiesMap.GetValue(worldPosition) == null;
+	}
+
+	#endregion
+
+	#region Armies
+
+	public Army GetArmy(GameEntityGUID guid)
+	{
+		for (int index = 0; index < this.armies.Count; index++)
+		{
+			if (this.armies[index].GUID == guid)
+			{
+				return this.armies[index];
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// An army of this empire or another garrison (a city) found in the game entity repository.
+	/// </summary>
+	public Garrison GetGarrison(GameEntityGUID guid)
+	{
+		Army army = this.GetArmy(guid);
+		if (army != null)
+		{
+			return army;
+		}
+		IGameEntity gameEntity;
+		if (this.GameEntityRepositoryService.TryGetValue(guid, out gameEntity))
+		{
+			return gameEntity as Garrison;
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Makes an army of the empire at the position: a simulation child of the empire, registered in the repository
+	/// and placed on the Armies map.
+	/// </summary>
+	public Army CreateArmy(GameEntityGUID guid, WorldPosition worldPosition)
+	{
+		Army army = new Army(guid);
+		army.Empire = this.OwnerEmpire;
+		this.OwnerEmpire.AddChild(army.SimulationObject);
+		this.armies.Add(army);
+		this.GameEntityRepositoryService.Register(army);
+		army.SetWorldPositionAndTeleport(worldPosition);
+		army.Refresh(false);
+		this.OnArmiesCollectionChange(CollectionChangeAction.Add, army);
+		return army;
+	}
+
+	public void RemoveArmy(Army army)
+	{
+		if (army == null || !this.armies.Remove(army))
+		{
+			return;
+		}
+		foreach (Unit unit in army.Units.ToList())
+		{
+			army.RemoveUnit(unit);
+			this.GameEntityRepositoryService.Unregister(unit.GUID);
+			unit.Dispose();
+		}
+		this.OwnerEmpire.RemoveChild(army.SimulationObject);
+		this.GameEntityRepositoryService.Unregister(army.GUID);
+		this.OnArmiesCollectionChange(CollectionChangeAction.Remove, army);
+		army.Dispose();
+	}
+
+	public void UpdateLifeAfterEncounter(Garrison garrison)
+	{
+		foreach (Unit unit in garrison.Units.ToList())
+		{
+			unit.Refresh(false);
+			if (unit.GetPropertyValue(SimulationProperties.Health) <= 0f)
+			{
+				garrison.RemoveUnit(unit);
+				this.GameEntityRepositoryService.Unregister(unit.GUID);
+				unit.Dispose();
+			}
+		}
+	}
+
+	public void CleanGarrisonAfterEncounter(Garrison garrison)
+	{
+		Army army = garrison as Army;
+		if (army != null && army.IsEmpty)
+		{
+			this.RemoveArmy(army);
+		}
+	}
+
+	public bool CanBeHealedAtWorldPosition(WorldPosition worldPosition)
+	{
+		global::Game game = Services.GetService<IGameService>().Game as global::Game;
+		IWorldPositionningService worldPositionningService = game.Services.GetService<IWorldPositionningService>();
+		Region region = worldPositionningService.GetRegion(worldPosition);
+		return region != null && region.City != null && region.City.Empire == this.OwnerEmpire;
+	}
+
+	#endregion
+
+	#region Unit designs
+
+	public bool CheckWhetherUnitBodyDefinitionIsValid(UnitBodyDefinition unitBodyDefinition)
+	{
+		return unitBodyDefinition != null && this.GetAvailableUnitBodyDefinitionsAsEnumerable().Contains(unitBodyDefinition);
+	}
+
+	public bool CheckWhetherUnitDesignIsValid(UnitDesign unitDesign)
+	{
+		return unitDesign != null && this.CheckWhetherUnitBodyDefinitionIsValid(unitDesign.UnitBodyDefinition);
+	}
+
+	/// <summary>
+	/// The bodies of the registered designs.
+	/// </summary>
+	public IEnumerable<UnitBodyDefinition> GetAvailableUnitBodyDefinitionsAsEnumerable()
+	{
+		return this.availableUnitDesigns.Concat(this.hiddenUnitDesigns).Select(design => design.UnitBodyDefinition).Where(body => body != null).Distinct();
+	}
+
+	public IEnumerable<UnitDesign> GetAvailableUnitDesignsAsEnumerable()
+	{
+		return this.availableUnitDesigns;
+	}
+
+	public IEnumerable<UnitDesign> GetDatabaseCompatibleUnitDesignsAsEnumerable()
+	{
+		return this.DatabaseCompatibleUnitDesigns;
+	}
+
+	public IEnumerable<UnitDesign> GetUserDefinedUnitDesignsAsEnumerable()
+	{
+		return this.UserDefinedUnitDesigns;
+	}
+
+	public IEnumerable<UnitDesign> GetOutdatedUnitDesignsAsEnumerable()
+	{
+		return this.outdatedUnitDesigns;
+	}
+
+	public IEnumerable<UnitDesign> GetRegisteredUnitDesignsAsEnumerable()
+	{
+		return this.availableUnitDesigns.Concat(this.hiddenUnitDesigns);
+	}
+
+	public bool TryGetValue(uint model, out UnitDesign unitDesign, bool searchAlsoInOutdated = false)
+	{
+		unitDesign = this.Designs(searchAlsoInOutdated).FirstOrDefault(design => design.Model == model);
+		return unitDesign != null;
+	}
+
+	public bool TryGetValue(uint model, uint modelRevision, out UnitDesign unitDesign, bool searchAlsoInOutdated = false)
+	{
+		unitDesign = this.Designs(searchAlsoInOutdated).FirstOrDefault(design => design.Model == model && design.ModelRevision == modelRevision);
+		return unitDesign != null;
+	}
+
+	public bool TryGetValue(StaticString unitDesignName, out UnitDesign unitDesign, bool searchAlsoInOutdated = false)
+	{
+		unitDesign = this.Designs(searchAlsoInOutdated).FirstOrDefault(design => design.Name == unitDesignName);
+		return unitDesign != null;
+	}
+
+	/// <summary>
+	/// Registers a copy of the design under a new model number (revision 0).
+	/// </summary>
+	public UnitDesign RegisterUnitDesign(UnitDesign unitDesign, UnitDesignState state = UnitDesignState.Available)
+	{
+		UnitDesign registered = (UnitDesign)unitDesign.Clone();
+		registered.Model = ++this.lastModel;
+		registered.ModelRevision = 0u;
+		if (state == UnitDesignState.Hidden)
+		{
+			this.hiddenUnitDesigns.Add(registered);
+		}
+		else
+		{
+			this.availableUnitDesigns.Add(registered);
+		}
+		return registered;
+	}
+
+	public UnitDesign RegisterHeroUnitDesign(UnitDesign unitDesign)
+	{
+		return this.RegisterUnitDesign(unitDesign, UnitDesignState.Hidden);
+	}
+
+	/// <summary>
+	/// Registers each design of the database (heroes' profiles aside) whose prerequisites the empire meets and that is
+	/// not registered yet.
+	/// </summary>
+	public void UnlockUnitDesign()
+	{
+		foreach (UnitDesign unitDesign in this.DatabaseCompatibleUnitDesigns)
+		{
+			if (this.GetRegisteredUnitDesignsAsEnumerable().Any(design => design.Name == unitDesign.Name))
+			{
+				continue;
+			}
+			bool prerequisitesMet = true;
+			if (unitDesign.Prerequisites != null)
+			{
+				for (int index = 0; index < unitDesign.Prerequisites.Length; index++)
+				{
+					if (!unitDesign.Prerequisites[index].Check(this.OwnerEmpire))
+					{
+						prerequisitesMet = false;
+						break;
+					}
+				}
+			}
+			if (prerequisitesMet && !unitDesign.Hidden)
+			{
+				this.RegisterUnitDesign(unitDesign, UnitDesignState.Available);
+			}
+		}
+	}
+
+	private IEnumerable<UnitDesign> Designs(bool searchAlsoInOutdated)
+	{
+		IEnumerable<UnitDesign> designs = this.GetRegisteredUnitDesignsAsEnumerable();
+		return searchAlsoInOutdated ? designs.Concat(this.outdatedUnitDesigns) : designs;
+	}
+
+	#endregion
+
+	#region Agency
+
+	protected override IEnumerator OnInitialize()
+	{
+		yield return base.OnInitialize();
+		this.GameEntityRepositoryService = Services.GetService<IGameService>().Game.Services.GetService<IGameEntityRepositoryService>();
+		this.UnlockUnitDesign();
+	}
+
+	protected override void OnRelease()
+	{
+		foreach (Army army in this.armies.ToList())
+		{
+			this.RemoveArmy(army);
+		}
+		base.OnRelease();
+	}
+
+	#endregion
+
+	#region Orders
+
+	private bool TransferGarrisonToNewArmyPreprocessor(OrderTransferGarrisonToNewArmy order)
+	{
+		Garrison garrison = this.GetGarrison(order.GarrisonGuid);
+		if (garrison == null || garrison.Empire != this.OwnerEmpire || order.TransferedUnitGUIDs == null || order.TransferedUnitGUIDs.Length == 0)
+		{
+			return false;
+		}
+		for (int index = 0; index < order.TransferedUnitGUIDs.Length; index++)
+		{
+			if (!garrison.Units.Any(unit => unit.GUID == order.TransferedUnitGUIDs[index]))
+			{
+				return false;
+			}
+		}
+		if (!DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(order.ArmyWorldPosition, PathfindingMovementCapacity.Ground))
+		{
+			return false;
+		}
+		order.ArmyGuid = this.GameEntityRepositoryService.GenerateGUID();
+		return true;
+	}
+
+	private IEnumerator TransferGarrisonToNewArmyProcessor(OrderTransferGarrisonToNewArmy order)
+	{
+		Garrison garrison = this.GetGarrison(order.GarrisonGuid);
+		Army army = this.CreateArmy(order.ArmyGuid, order.ArmyWorldPosition);
+		if (!StaticString.IsNullOrEmpty(order.Tag))
+		{
+			army.SimulationObject.Tags.AddTag(order.Tag);
+		}
+		this.MoveUnits(garrison, army, order.TransferedUnitGUIDs);
+		army.SetPropertyBaseValue(SimulationProperties.Movement, army.GetPropertyValue(SimulationProperties.MaximumMovement));
+		army.Refresh(false);
+		yield break;
+	}
+
+	private bool TransferUnitsPreprocessor(OrderTransferUnits order)
+	{
+		Garrison source = this.GetGarrison(order.SourceGuid);
+		Garrison destination = this.GetGarrison(order.DestinationGuid);
+		if (source == null || destination == null || source == destination || source.Empire != this.OwnerEmpire || destination.Empire != this.OwnerEmpire)
+		{
+			return false;
+		}
+		if (order.TransferedUnitGuids == null || !order.TransferedUnitGuids.All(guid => source.StandardUnits.Any(unit => unit.GUID == guid)))
+		{
+			return false;
+		}
+		return destination.CurrentUnitSlot + order.TransferedUnitGuids.Length <= destination.MaximumUnitSlot;
+	}
+
+	private IEnumerator TransferUnitsProcessor(OrderTransferUnits order)
+	{
+		Garrison source = this.GetGarrison(order.SourceGuid);
+		this.MoveUnits(source, this.GetGarrison(order.DestinationGuid), order.TransferedUnitGuids);
+		this.CleanGarrisonAfterEncounter(source);
+		yield break;
+	}
+
+	private bool DisbandUnitsPreprocessor(OrderDisbandUnits order)
+	{
+		return order.DisbandedUnitGuids != null && order.DisbandedUnitGuids.Length > 0 && order.DisbandedUnitGuids.All(guid => this.FindUnit(guid) != null);
+	}
+
+	private IEnumerator DisbandUnitsProcessor(OrderDisbandUnits order)
+	{
+		for (int index = 0; index < order.DisbandedUnitGuids.Length; index++)
+		{
+			Unit unit = this.FindUnit(order.DisbandedUnitGuids[index]);
+			if (unit == null)
+			{
+				continue;
+			}
+			Garrison garrison = unit.Garrison;
+			garrison.RemoveUnit(unit);
+			this.GameEntityRepositoryService.Unregister(unit.GUID);
+			unit.Dispose();
+			this.CleanGarrisonAfterEncounter(garrison);
+		}
+		yield break;
+	}
+
+	private bool CreateUnitDesignPreprocessor(OrderCreateUnitDesign order)
+	{
+		UnitBodyDefinition unitBodyDefinition;
+		if (!Databases.GetDatabase<UnitBodyDefinition>(false).TryGetValue(order.UnitBodyDefinitionReference, out unitBodyDefinition))
+		{
+			return false;
+		}
+		if (!this.CheckWhetherUnitBodyDefinitionIsValid(unitBodyDefinition))
+		{
+			return false;
+		}
+		order.UnitDesignModel = this.lastModel + 1u;
+		return true;
+	}
+
+	private IEnumerator CreateUnitDesignProcessor(OrderCreateUnitDesign order)
+	{
+		UnitDesign unitDesign = new UnitDesign(order.UnitBodyDefinitionReference.ToString() + "#" + order.UnitDesignModel);
+		unitDesign.UnitBodyDefinitionReference = new Cyrotor.Xml.XmlNamedReference(order.UnitBodyDefinitionReference);
+		unitDesign.UnitEquipmentSet = order.UnitEquipmentSet;
+		unitDesign.UserDefinedName = order.UserDefinedName;
+		unitDesign.Model = order.UnitDesignModel;
+		unitDesign.ModelRevision = 0u;
+		this.lastModel = Math.Max(this.lastModel, order.UnitDesignModel);
+		this.availableUnitDesigns.Add(unitDesign);
+		yield break;
+	}
+
+	private bool EditUnitDesignPreprocessor(OrderEditUnitDesign order)
+	{
+		UnitDesign unitDesign;
+		if (!this.TryGetValue(order.UnitDesignModel, out unitDesign, false) || !this.availableUnitDesigns.Contains(unitDesign))
+		{
+			return false;
+		}
+		order.UnitDesignModelRevision = unitDesign.ModelRevision + 1u;
+		return true;
+	}
+
+	/// <summary>
+	/// The edited design becomes a new revision; the former revision is outdated (its units may be retrofitted).
+	/// </summary>
+	private IEnumerator EditUnitDesignProcessor(OrderEditUnitDesign order)
+	{
+		UnitDesign unitDesign;
+		if (this.TryGetValue(order.UnitDesignModel, out unitDesign, false))
+		{
+			UnitDesign revision = (UnitDesign)unitDesign.Clone();
+			revision.UnitEquipmentSet = order.UnitEquipmentSet;
+			revision.ModelRevision = order.UnitDesignModelRevision;
+			revision.ResetCaches();
+			int index = this.availableUnitDesigns.IndexOf(unitDesign);
+			this.availableUnitDesigns[index] = revision;
+			this.outdatedUnitDesigns.Add(unitDesign);
+		}
+		yield break;
+	}
+
+	private bool RemoveUnitDesignPreprocessor(OrderRemoveUnitDesign order)
+	{
+		UnitDesign unitDesign;
+		return this.TryGetValue(order.UnitDesignModel, out unitDesign, false) && this.availableUnitDesigns.Contains(unitDesign);
+	}
+
+	private IEnumerator RemoveUnitDesignProcessor(OrderRemoveUnitDesign order)
+	{
+		UnitDesign unitDesign;
+		if (this.TryGetValue(order.UnitDesignModel, out unitDesign, false))
+		{
+			this.availableUnitDesigns.Remove(unitDesign);
+			this.outdatedUnitDesigns.Add(unitDesign);
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// Units whose design has a newer revision move to it.
+	/// </summary>
+	private bool RetrofitUnitPreprocessor(OrderRetrofitUnit order)
+	{
+		if (order.UnitGuids == null || order.UnitGuids.Length == 0)
+		{
+			return false;
+		}
+		for (int index = 0; index < order.UnitGuids.Length; index++)
+		{
+			Unit unit = this.FindUnit(order.UnitGuids[index]);
+			if (unit == null || this.GetLatestRevision(unit.UnitDesign) == unit.UnitDesign)
+			{
+				return false;
+			}
+		}
+		return true;
+	}
+
+	private IEnumerator RetrofitUnitProcessor(OrderRetrofitUnit order)
+	{
+		for (int index = 0; index < order.UnitGuids.Length; index++)
+		{
+			Unit unit = this.FindUnit(order.UnitGuids[index]);
+			if (unit != null)
+			{
+				unit.Retrofit(this.GetLatestRevision(unit.UnitDesign));
+			}
+		}
+		yield break;
+	}
+
+	private bool HealUnitsPreprocessor(OrderHealUnits order)
+	{
+		Unit[] units = this.FindUnits(order.UnitGUIDs);
+		if (units == null || !units.Any(unit => unit.IsWounded()))
+		{
+			return false;
+		}
+		DepartmentOfTheTreasury treasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+		return treasury.CanAfford(treasury.GetUnitHealCost(units));
+	}
+
+	/// <summary>
+	/// Pays the heal cost and gives each unit its maximum health.
+	/// </summary>
+	private IEnumerator HealUnitsProcessor(OrderHealUnits order)
+	{
+		Unit[] units = this.FindUnits(order.UnitGUIDs);
+		if (units == null)
+		{
+			yield break;
+		}
+		DepartmentOfTheTreasury treasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+		order.Costs = treasury.GetUnitHealCost(units);
+		for (int index = 0; index < order.Costs.Length; index++)
+		{
+			treasury.TryTransferResources(this.OwnerEmpire, order.Costs[index].ResourceName, -order.Costs[index].GetValue());
+		}
+		for (int index = 0; index < units.Length; index++)
+		{
+			units[index].SetPropertyBaseValue(SimulationProperties.Health, units[index].GetPropertyValue(SimulationProperties.MaximumHealth));
+			units[index].Refresh(false);
+		}
+	}
+
+	#endregion
+
+	private global::Empire OwnerEmpire
+	{
+		get
+		{
+			return base.Empire as global::Empire;
+		}
+	}
+
+	private IGameEntityRepositoryService GameEntityRepositoryService { get; set; }
+
+	private UnitDesign GetLatestRevision(UnitDesign unitDesign)
+	{
+		UnitDesign latest;
+		if (unitDesign != null && this.TryGetValue(unitDesign.Model, out latest, false))
+		{
+			return latest;
+		}
+		return unitDesign;
+	}
+
+	private Unit FindUnit(GameEntityGUID guid)
+	{
+		IGameEntity gameEntity;
+		if (this.GameEntityRepositoryService.TryGetValue(guid, out gameEntity))
+		{
+			Unit unit = gameEntity as Unit;
+			if (unit != null && unit.Garrison != null && unit.Garrison.Empire == this.OwnerEmpire)
+			{
+				return unit;
+			}
+		}
+		return null;
+	}
+
+	private Unit[] FindUnits(GameEntityGUID[] guids)
+	{
+		if (guids == null || guids.Length == 0)
+		{
+			return null;
+		}
+		Unit[] units = guids.Select(guid => this.FindUnit(guid)).ToArray();
+		return units.Contains(null) ? null : units;
+	}
+
+	private void MoveUnits(Garrison source, Garrison destination, GameEntityGUID[] unitGuids)
+	{
+		for (int index = 0; index < unitGuids.Length; index++)
+		{
+			Unit unit = source.Units.FirstOrDefault(candidate => candidate.GUID == unitGuids[index]);
+			if (unit == null)
+			{
+				continue;
+			}
+			bool isHero = unit == source.Hero;
+			source.RemoveUnit(unit);
+			if (isHero)
+			{
+				destination.SetHero(unit);
+			}
+			else
+			{
+				destination.AddUnit(unit);
+			}
+		}
+	}
+
+	private void OnArmiesCollectionChange(CollectionChangeAction action, Army army)
+	{
+		if (this.ArmiesCollectionChange != null)
+		{
+			this.ArmiesCollectionChange(this, new CollectionChangeEventArgs(action, army));
+		}
+	}
+
+	private readonly List<Army> armies = new List<Army>();
+
+	private readonly List<UnitDesign> availableUnitDesigns = new List<UnitDesign>();
+
+	private readonly List<UnitDesign> hiddenUnitDesigns = new List<UnitDesign>();
+
+	private readonly List<UnitDesign> outdatedUnitDesigns = new List<UnitDesign>();
+
+	private uint lastModel;
+}

@@ -1,0 +1,223 @@
+#region Header
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Simulation;
+#endregion
+
+/// <summary>
+/// The empire's heroes: generated from the hero profiles of the database, assigned to a city or an army (one hero a
+/// garrison), taken out, and their skill levels unlocked with their skill points.
+/// </summary>
+[OrderProcessor(typeof(OrderGenerateHero), "GenerateHero")]
+[OrderProcessor(typeof(OrderChangeHeroAssignment), "ChangeHeroAssignment")]
+[OrderProcessor(typeof(OrderUnlockUnitSkillLevel), "UnlockUnitSkillLevel")]
+public class DepartmentOfEducation : Agency
+{
+	public DepartmentOfEducation(global::Empire empire) : base(empire)
+	{
+	}
+
+	/// <summary>
+	/// Every hero of the empire, assigned or not.
+	/// </summary>
+	public List<Unit> Heroes
+	{
+		get
+		{
+			return this.heroes;
+		}
+	}
+
+	/// <summary>
+	/// A hero goes to a garrison of its own empire that has no hero yet.
+	/// </summary>
+	public static bool CanAssignHeroTo(Unit hero, Garrison garrison)
+	{
+		if (hero == null || garrison == null || garrison.Hero != null || garrison.IsInEncounter)
+		{
+			return false;
+		}
+		return hero.Garrison == null || hero.Garrison.Empire == garrison.Empire;
+	}
+
+	/// <summary>
+	/// The skills whose prerequisites the hero meets: each group of alternatives has one unlocked skill.
+	/// </summary>
+	public static IEnumerable<UnitSkill> GetAvailableUnitSkills(Unit hero)
+	{
+		foreach (UnitSkill unitSkill in Databases.GetDatabase<UnitSkill>(false).GetValues())
+		{
+			if (unitSkill.UnitSkillPrerequisites.All(group => group.Length == 0 || group.Any(name => hero.IsSkillUnlocked(name))))
+			{
+				yield return unitSkill;
+			}
+		}
+	}
+
+	/// <summary>
+	/// The next level of the skill exists, its prerequisites are met and the hero has the skill points for it.
+	/// </summary>
+	public static bool IsUnitSkillUnlockable(Unit hero, StaticString unitSkillName)
+	{
+		UnitSkill unitSkill;
+		if (!Databases.GetDatabase<UnitSkill>(false).TryGetValue(unitSkillName, out unitSkill) || !DepartmentOfEducation.GetAvailableUnitSkills(hero).Contains(unitSkill))
+		{
+			return false;
+		}
+		int nextLevel = hero.GetSkillLevel(unitSkillName) + 1;
+		if (unitSkill.UnitSkillLevels == null || nextLevel >= unitSkill.UnitSkillLevels.Length)
+		{
+			return false;
+		}
+		float pointsLeft = hero.GetPropertyValue(SimulationProperties.MaximumSkillPoints) - hero.GetPropertyValue(SimulationProperties.SkillPointsSpent);
+		return pointsLeft >= unitSkill.UnitSkillLevels[nextLevel].UnitSkillPointCost;
+	}
+
+	/// <summary>
+	/// Adds a hero to the empire's heroes (unassigned) and to the game entity repository.
+	/// </summary>
+	public void CreateHero(Unit hero)
+	{
+		if (!this.heroes.Contains(hero))
+		{
+			this.heroes.Add(hero);
+			this.GameEntityRepositoryService.Register(hero);
+		}
+	}
+
+	/// <summary>
+	/// Takes the hero out of the empire: out of its garrison, of the heroes and of the repository.
+	/// </summary>
+	public void InternalRemoveHero(Unit hero)
+	{
+		this.UnassignHero(hero);
+		this.heroes.Remove(hero);
+		this.GameEntityRepositoryService.Unregister(hero.GUID);
+	}
+
+	/// <summary>
+	/// Takes the hero out of its garrison; it stays one of the empire's heroes.
+	/// </summary>
+	public void UnassignHero(Unit hero)
+	{
+		if (hero != null && hero.Garrison != null)
+		{
+			hero.Garrison.SetHero(null);
+		}
+	}
+
+	/// <summary>
+	/// The garrisons of the empire: its cities and its armies.
+	/// </summary>
+	public IEnumerable<Garrison> GetGarrisons()
+	{
+		DepartmentOfTheInterior departmentOfTheInterior = base.Empire.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior != null)
+		{
+			foreach (City city in departmentOfTheInterior.Cities)
+			{
+				yield return city;
+			}
+		}
+		foreach (Army army in base.Empire.GetAgency<DepartmentOfDefense>().Armies)
+		{
+			yield return army;
+		}
+	}
+
+	protected override IEnumerator OnInitialize()
+	{
+		yield return base.OnInitialize();
+		this.GameEntityRepositoryService = Services.GetService<IGameService>().Game.Services.GetService<IGameEntityRepositoryService>();
+	}
+
+	private IGameEntityRepositoryService GameEntityRepositoryService { get; set; }
+
+	private Unit GetHero(GameEntityGUID guid)
+	{
+		return this.heroes.FirstOrDefault(hero => hero.GUID == guid);
+	}
+
+	/// <summary>
+	/// The server picks the profile (the order's, else one of the database's hero profiles) and the hero's GUID.
+	/// </summary>
+	private bool GenerateHeroPreprocessor(OrderGenerateHero order)
+	{
+		IDatabase<UnitDesign> database = Databases.GetDatabase<UnitDesign>(false);
+		UnitDesign unitDesign;
+		if (StaticString.IsNullOrEmpty(order.UnitProfileName))
+		{
+			List<UnitProfile> profiles = database.GetValues().OfType<UnitProfile>().Where(profile => profile.IsHero).ToList();
+			if (profiles.Count == 0)
+			{
+				return false;
+			}
+			order.UnitProfileName = profiles[UnityEngine.Random.Range(0, profiles.Count)].Name;
+		}
+		else if (!database.TryGetValue(order.UnitProfileName, out unitDesign) || !(unitDesign is UnitProfile))
+		{
+			return false;
+		}
+		order.HeroGUID = this.GameEntityRepositoryService.GenerateGUID();
+		return true;
+	}
+
+	private IEnumerator GenerateHeroProcessor(OrderGenerateHero order)
+	{
+		UnitDesign unitProfile = Databases.GetDatabase<UnitDesign>(false).GetValue(order.UnitProfileName);
+		UnitDesign unitDesign = base.Empire.GetAgency<DepartmentOfDefense>().RegisterHeroUnitDesign(unitProfile);
+		this.CreateHero(DepartmentOfDefense.CreateUnitByDesign(order.HeroGUID, unitDesign));
+		yield break;
+	}
+
+	private bool ChangeHeroAssignmentPreprocessor(OrderChangeHeroAssignment order)
+	{
+		Unit hero = this.GetHero(order.HeroGuid);
+		if (hero == null)
+		{
+			return false;
+		}
+		if (order.AssignmentGUID == GameEntityGUID.Zero)
+		{
+			return hero.Garrison != null;
+		}
+		return DepartmentOfEducation.CanAssignHeroTo(hero, base.Empire.GetAgency<DepartmentOfDefense>().GetGarrison(order.AssignmentGUID));
+	}
+
+	private IEnumerator ChangeHeroAssignmentProcessor(OrderChangeHeroAssignment order)
+	{
+		Unit hero = this.GetHero(order.HeroGuid);
+		this.UnassignHero(hero);
+		if (order.AssignmentGUID != GameEntityGUID.Zero)
+		{
+			base.Empire.GetAgency<DepartmentOfDefense>().GetGarrison(order.AssignmentGUID).SetHero(hero);
+		}
+		yield break;
+	}
+
+	private bool UnlockUnitSkillLevelPreprocessor(OrderUnlockUnitSkillLevel order)
+	{
+		Unit hero = this.GetHero(order.UnitGuid);
+		return hero != null && order.UnitSkillLevel == hero.GetSkillLevel(order.UnitSkillName) + 1 && DepartmentOfEducation.IsUnitSkillUnlockable(hero, order.UnitSkillName);
+	}
+
+	/// <summary>
+	/// Spends the level's skill points and unlocks it (its descriptors apply to the hero).
+	/// </summary>
+	private IEnumerator UnlockUnitSkillLevelProcessor(OrderUnlockUnitSkillLevel order)
+	{
+		Unit hero = this.GetHero(order.UnitGuid);
+		UnitSkill unitSkill = Databases.GetDatabase<UnitSkill>(false).GetValue(order.UnitSkillName);
+		float spent = hero.GetPropertyBaseValue(SimulationProperties.SkillPointsSpent) + unitSkill.UnitSkillLevels[order.UnitSkillLevel].UnitSkillPointCost;
+		hero.SetPropertyBaseValue(SimulationProperties.SkillPointsSpent, spent);
+		hero.UnlockSkill(unitSkill, order.UnitSkillLevel);
+		yield break;
+	}
+
+	private readonly List<Unit> heroes = new List<Unit>();
+}
