@@ -149,6 +149,15 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 
 	#region Armies
 
+	/// <summary>
+	/// A unit of the design that belongs to no garrison and is not registered (a preview).
+	/// </summary>
+	public Unit CreateTemporaryUnit(GameEntityGUID guid, UnitDesign unitDesign)
+	{
+		return DepartmentOfDefense.CreateUnitByDesign(guid, unitDesign);
+	}
+
+
 	public Army GetArmy(GameEntityGUID guid)
 	{
 		for (int index = 0; index < this.armies.Count; index++)
