@@ -22,7 +22,7 @@ public abstract class Garrison : SimulationObjectWrapper, IGameEntity
 	{
 	}
 
-	public event EventHandler<WorldPositionSimulationEvaluator.HeroChangeEventArgs> HeroChange;
+	public event EventHandler<HeroChangeEventArgs> HeroChange;
 
 	public event EventHandler<EventArgs> EncounterChange;
 
@@ -181,7 +181,7 @@ public abstract class Garrison : SimulationObjectWrapper, IGameEntity
 		base.Refresh(false);
 		if (this.HeroChange != null)
 		{
-			this.HeroChange(this, new WorldPositionSimulationEvaluator.HeroChangeEventArgs(lastHero, hero));
+			this.HeroChange(this, new HeroChangeEventArgs(lastHero, hero));
 		}
 	}
 

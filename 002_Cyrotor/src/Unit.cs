@@ -26,7 +26,7 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 
 	public event EventHandler UnitRetrofited;
 
-	public event EventHandler<WorldPositionSimulationEvaluator.UnitSkillChangeEventArgs> UnitSkillChange;
+	public event EventHandler<UnitSkillChangeEventArgs> UnitSkillChange;
 
 	public GameEntityGUID GUID
 	{
@@ -193,7 +193,7 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 		base.Refresh(false);
 		if (this.UnitSkillChange != null)
 		{
-			this.UnitSkillChange(this, new WorldPositionSimulationEvaluator.UnitSkillChangeEventArgs(unitSkill.Name, level));
+			this.UnitSkillChange(this, new UnitSkillChangeEventArgs(unitSkill.Name, level));
 		}
 	}
 
