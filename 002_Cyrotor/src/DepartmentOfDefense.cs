@@ -223,16 +223,18 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 		army.Dispose();
 	}
 
+	/// <summary>
+	/// The garrison's units with no health left die and leave the game entity repository.
+	/// </summary>
 	public void UpdateLifeAfterEncounter(Garrison garrison)
 	{
-		foreach (Unit unit in garrison.Units.ToList())
+		List<Unit> units = garrison.Units.ToList();
+		garrison.UpdateLifeAfterEncounter(garrison.Encounter);
+		foreach (Unit unit in units)
 		{
-			unit.Refresh(false);
-			if (unit.GetPropertyValue(SimulationProperties.Health) <= 0f)
+			if (unit.Garrison != garrison)
 			{
-				garrison.RemoveUnit(unit);
 				this.GameEntityRepositoryService.Unregister(unit.GUID);
-				unit.Dispose();
 			}
 		}
 	}

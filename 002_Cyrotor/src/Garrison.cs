@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
@@ -12,7 +13,7 @@ using Cyrotor.Xml;
 /// A group of units owned by an empire (the base of Army and MinorEmpireGarrison): its standard units, its hero, and
 /// its slot limit read from the MaximumUnitSlotCount property. The units are simulation children of the garrison.
 /// </summary>
-public abstract class Garrison : SimulationObjectWrapper, IGameEntity
+public abstract class Garrison : SimulationObjectWrapper, IGarrison
 {
 	protected Garrison()
 	{
@@ -33,6 +34,8 @@ public abstract class Garrison : SimulationObjectWrapper, IGameEntity
 	public Empire Empire { get; set; }
 
 	public Unit Hero { get; private set; }
+
+	public Encounter Encounter { get; private set; }
 
 	public bool IsInEncounter { get; private set; }
 
@@ -185,15 +188,42 @@ public abstract class Garrison : SimulationObjectWrapper, IGameEntity
 		}
 	}
 
-	public void SetInEncounter(bool inEncounter)
+	/// <summary>
+	/// The garrison takes part in the encounter until CleanAfterEncounter.
+	/// </summary>
+	public virtual void JoinEncounterAsContender(Encounter encounter)
 	{
-		if (this.IsInEncounter != inEncounter)
+		this.Encounter = encounter;
+		this.IsInEncounter = true;
+		if (this.EncounterChange != null)
 		{
-			this.IsInEncounter = inEncounter;
-			if (this.EncounterChange != null)
+			this.EncounterChange(this, EventArgs.Empty);
+		}
+	}
+
+	/// <summary>
+	/// Units with no health left die.
+	/// </summary>
+	public virtual void UpdateLifeAfterEncounter(Encounter encounter)
+	{
+		foreach (Unit unit in this.Units.ToList())
+		{
+			unit.Refresh(false);
+			if (unit.GetPropertyValue(SimulationProperties.Health) <= 0f)
 			{
-				this.EncounterChange(this, EventArgs.Empty);
+				this.RemoveUnit(unit);
+				unit.Dispose();
 			}
+		}
+	}
+
+	public virtual void CleanAfterEncounter(Encounter encounter)
+	{
+		this.Encounter = null;
+		this.IsInEncounter = false;
+		if (this.EncounterChange != null)
+		{
+			this.EncounterChange(this, EventArgs.Empty);
 		}
 	}
 
