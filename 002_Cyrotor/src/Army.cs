@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Cyrotor;
-using Cyrotor.StaticStringEmbedded;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;

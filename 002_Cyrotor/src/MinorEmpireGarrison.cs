@@ -3,7 +3,6 @@
  * ahead of the base data. Its slot limit comes from a public field that defaults to int.MaxValue.
  */
 using Cyrotor;
-using Cyrotor.Runtime;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.Simulation;
