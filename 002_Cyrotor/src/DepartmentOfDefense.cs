@@ -78,7 +78,9 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 	{
 		get
 		{
-			return Databases.GetDatabase<UnitDesign>(false).GetValues().Where(design => !(design is UnitProfile) || !((UnitProfile)design).IsHero).ToList().AsReadOnly();
+			IDatabase<UnitDesign> database = Databases.GetDatabase<UnitDesign>(false);
+			UnitDesign[] unitDesigns = (database != null) ? database.GetValues() : new UnitDesign[0];
+			return unitDesigns.Where(design => !(design is UnitProfile) || !((UnitProfile)design).IsHero).ToList().AsReadOnly();
 		}
 	}
 
@@ -506,7 +508,7 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 	private IEnumerator CreateUnitDesignProcessor(OrderCreateUnitDesign order)
 	{
 		UnitDesign unitDesign = new UnitDesign(order.UnitBodyDefinitionReference.ToString() + "#" + order.UnitDesignModel);
-		unitDesign.UnitBodyDefinitionReference = new Cyrotor.Xml.XmlNamedReference(order.UnitBodyDefinitionReference);
+		unitDesign.UnitBodyDefinitionReference = new Cyrotor.Unity.Xml.XmlNamedReference(order.UnitBodyDefinitionReference);
 		unitDesign.UnitEquipmentSet = order.UnitEquipmentSet;
 		unitDesign.UserDefinedName = order.UserDefinedName;
 		unitDesign.Model = order.UnitDesignModel;

@@ -50,7 +50,8 @@ public class DepartmentOfEducation : Agency
 	/// </summary>
 	public static IEnumerable<UnitSkill> GetAvailableUnitSkills(Unit hero)
 	{
-		foreach (UnitSkill unitSkill in Databases.GetDatabase<UnitSkill>(false).GetValues())
+		IDatabase<UnitSkill> database = Databases.GetDatabase<UnitSkill>(false);
+		foreach (UnitSkill unitSkill in (database != null) ? database.GetValues() : new UnitSkill[0])
 		{
 			if (unitSkill.UnitSkillPrerequisites.All(group => group.Length == 0 || group.Any(name => hero.IsSkillUnlocked(name))))
 			{
@@ -65,7 +66,8 @@ public class DepartmentOfEducation : Agency
 	public static bool IsUnitSkillUnlockable(Unit hero, StaticString unitSkillName)
 	{
 		UnitSkill unitSkill;
-		if (!Databases.GetDatabase<UnitSkill>(false).TryGetValue(unitSkillName, out unitSkill) || !DepartmentOfEducation.GetAvailableUnitSkills(hero).Contains(unitSkill))
+		IDatabase<UnitSkill> database = Databases.GetDatabase<UnitSkill>(false);
+		if (database == null || !database.TryGetValue(unitSkillName, out unitSkill) || !DepartmentOfEducation.GetAvailableUnitSkills(hero).Contains(unitSkill))
 		{
 			return false;
 		}
@@ -150,6 +152,10 @@ public class DepartmentOfEducation : Agency
 	{
 		IDatabase<UnitDesign> database = Databases.GetDatabase<UnitDesign>(false);
 		UnitDesign unitDesign;
+		if (database == null)
+		{
+			return false;
+		}
 		if (StaticString.IsNullOrEmpty(order.UnitProfileName))
 		{
 			List<UnitProfile> profiles = database.GetValues().OfType<UnitProfile>().Where(profile => profile.IsHero).ToList();

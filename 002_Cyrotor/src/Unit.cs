@@ -79,9 +79,9 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 			{
 				return null;
 			}
+			IDatabase<UnitRank> database = Databases.GetDatabase<UnitRank>(false);
 			UnitRank unitRank;
-			Databases.GetDatabase<UnitRank>(false).TryGetValue(this.unitDesign.UnitRankReference, out unitRank);
-			return unitRank;
+			return (database != null && database.TryGetValue(this.unitDesign.UnitRankReference, out unitRank)) ? unitRank : null;
 		}
 	}
 
