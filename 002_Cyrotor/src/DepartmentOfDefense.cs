@@ -250,6 +250,24 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 		}
 	}
 
+	/// <summary>
+	/// The army may lay siege to the city: a city of another empire, an army with units and out of any encounter; with
+	/// ignoreOtherSiege false, no other empire besieges the city; with checkPosition, the army stands on one of the
+	/// city's districts.
+	/// </summary>
+	public bool CanBesiegeCity(Army army, City city, bool ignoreOtherSiege, bool checkPosition)
+	{
+		if (army == null || city == null || city.Empire == army.Empire || army.IsInEncounter || army.StandardUnits.Count == 0)
+		{
+			return false;
+		}
+		if (!ignoreOtherSiege && city.BesiegingEmpire != null && city.BesiegingEmpire != army.Empire)
+		{
+			return false;
+		}
+		return !checkPosition || city.Districts.Any(district => district.WorldPosition == army.WorldPosition);
+	}
+
 	public bool CanBeHealedAtWorldPosition(WorldPosition worldPosition)
 	{
 		global::Game game = Services.GetService<IGameService>().Game as global::Game;
