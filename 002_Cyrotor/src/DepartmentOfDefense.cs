@@ -116,14 +116,14 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 	}
 
 	/// <summary>
-	/// A unit in a city regains a tenth of its maximum health each turn, more with the city's regeneration modifier and
-	/// one more tenth for each rebuilt pacified village.
+	/// A unit in a city regains each turn the share of its maximum health that the city's regeneration modifier gives,
+	/// once more for each rebuilt pacified village.
 	/// </summary>
 	public static void RegenUnit(Unit unit, float regenModifier, int pacifiedVillageCount)
 	{
 		float maximumHealth = unit.GetPropertyValue(SimulationProperties.MaximumHealth);
 		float health = unit.GetPropertyValue(SimulationProperties.Health);
-		float regen = maximumHealth * 0.1f * (1f + regenModifier + pacifiedVillageCount);
+		float regen = maximumHealth * regenModifier * (1f + pacifiedVillageCount);
 		unit.SetPropertyBaseValue(SimulationProperties.Health, Mathf.Min(maximumHealth, health + regen));
 		unit.Refresh(false);
 	}
