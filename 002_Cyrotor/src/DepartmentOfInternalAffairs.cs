@@ -11,6 +11,7 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Session;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
+using Diagnostics = Cyrotor.Diagnostics;
 
 [Diagnostics.Tag("Agency")]
 public class DepartmentOfInternalAffairs : Cyrotor.Unity.Game.Agency, IXmlSerializable

@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using Cyrotor;
+using Cyrotor.Endless.Fantasy;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
@@ -34,6 +35,7 @@ using UnityEngine;
 [OrderProcessor(typeof(OrderAssimilateFaction), "AssimilateFaction")]
 [OrderProcessor(typeof(OrderSacrificePopulation), "SacrificePopulation")]
 [OrderProcessor(typeof(OrderBuyOutPopulation), "BuyOutPopulation")]
+[OrderProcessor(typeof(OrderToggleSiege), "ToggleSiege")]
 public class DepartmentOfTheInterior : Agency, IXmlSerializable
 {
 
@@ -1867,7 +1869,7 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 						if (playerControllerRepository != null && playerControllerRepository.ActivePlayerController != null)
 						{
 							var boosterGeneratorDefinition = e.Construction.ConstructibleElement as BoosterGeneratorDefinition;
-							var orderBuyoutAndActivateBooster = new OrderBuyoutAndActivateBooster(playerControllerRepository.ActivePlayerController.Empire.Index, boosterGeneratorDefinition.BoosterDefinitionName, 0UL);
+							var orderBuyoutAndActivateBooster = new OrderBuyoutAndActivateBooster(base.Empire.Index, boosterGeneratorDefinition.BoosterDefinitionName, 0UL);
 							playerController.PostOrder(orderBuyoutAndActivateBooster);
 						}
 					}
@@ -2184,7 +2186,7 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 			if (left.PerPopulationValue == 0)
 			{
 				// left is irrelevant
-				return 1;
+				return (right.PerPopulationValue == 0) ? 0 : 1;
 			}
 
 			if (right.PerPopulationValue == 0)
@@ -2219,7 +2221,7 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 				if (left.PerPopulationValue == 0)
 				{
 					// left is irrelevant
-					return 1;
+					return (right.PerPopulationValue == 0) ? 0 : 1;
 				}
 
 				if (right.PerPopulationValue == 0)
@@ -2496,7 +2498,7 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 
 			if (!IsPointOfInterestVisible(this.Empire, pointOfInterest))
 			{
-				return;
+				continue;
 			}
 
 			if (pointOfInterest.PointOfInterestImprovement != null)
@@ -4047,6 +4049,52 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 		}
 
 		return true;
+	}
+
+	private IEnumerator SwapCityOwnerProcessor(OrderSwapCityOwner order)
+	{
+		City city = this.cities.Find(match => match.GUID == order.CityGuid);
+		if (city != null)
+		{
+			this.SwapCityOwner(city, (this.GameService.Game as Game).Empires[order.NewOwnerIndex] as Empire);
+		}
+
+		yield break;
+	}
+
+	private bool ToggleSiegePreprocessor(OrderToggleSiege order)
+	{
+		IGameEntity city;
+		IGameEntity army;
+		if (!this.GameEntityRepositoryService.TryGetValue(order.CityGuid, out city) || !(city is City) || !this.GameEntityRepositoryService.TryGetValue(order.ArmyGuid, out army) || !(army is Army))
+		{
+			return false;
+		}
+
+		return ((City)city).Empire != base.Empire && ((Army)army).Empire == base.Empire && ((City)city).BesiegingEmpireIndex == (order.State ? -1 : base.Empire.Index);
+	}
+
+	/// <summary>
+	/// The besieger's order: the city's owner starts or lifts the siege.
+	/// </summary>
+	private IEnumerator ToggleSiegeProcessor(OrderToggleSiege order)
+	{
+		IGameEntity gameEntity;
+		City city = this.GameEntityRepositoryService.TryGetValue(order.CityGuid, out gameEntity) ? gameEntity as City : null;
+		if (city == null)
+		{
+			yield break;
+		}
+
+		DepartmentOfTheInterior owner = city.Empire.GetAgency<DepartmentOfTheInterior>();
+		if (order.State)
+		{
+			owner.StartSiege(city, base.Empire as Empire);
+		}
+		else
+		{
+			owner.StopSiege(city);
+		}
 	}
 
 	public void StartSiege(City city, Empire besiegingEmpire)

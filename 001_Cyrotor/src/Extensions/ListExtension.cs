@@ -30,5 +30,35 @@ namespace Cyrotor.Extensions
 
             return result;
         }
+
+        /// <summary>
+        /// Searches a sorted list with a comparison of each item against the sought one (negative when the item comes
+        /// before it): the index of a match, else the bitwise complement of the index where it would be inserted.
+        /// </summary>
+        public static int BinarySearch<T>(this List<T> list, Func<T, int> comparison)
+        {
+            int low = 0;
+            int high = list.Count - 1;
+            while (low <= high)
+            {
+                int middle = low + ((high - low) / 2);
+                int order = comparison(list[middle]);
+                if (order == 0)
+                {
+                    return middle;
+                }
+
+                if (order < 0)
+                {
+                    low = middle + 1;
+                }
+                else
+                {
+                    high = middle - 1;
+                }
+            }
+
+            return ~low;
+        }
     }
 }
