@@ -1,7 +1,6 @@
 // Stand-in for the Steam interop (Cyrotor.Interop.Steamworks): the game server's Steam side. It has its own id,
 // which the process answers to on the loopback link, and it checks the users' auth tickets.
 using System;
-using System.Collections.Generic;
 using System.Security.Cryptography;
 
 namespace Cyrotor.Interop.Steamworks
@@ -12,8 +11,6 @@ namespace Cyrotor.Interop.Steamworks
     public class SteamGameServer
     {
         private readonly SteamClient client;
-
-        private readonly HashSet<ulong> authenticated = new HashSet<ulong>();
 
         internal SteamGameServer(SteamClient client, EServerMode serverMode, ushort gamePort, string version)
         {
@@ -121,13 +118,7 @@ namespace Cyrotor.Interop.Steamworks
                 return EAuthSessionResponse.k_EAuthSessionResponseAuthTicketInvalid;
             }
 
-            this.authenticated.Add((ulong)steamID);
             return EAuthSessionResponse.k_EAuthSessionResponseOK;
-        }
-
-        public void EndAuthSession(SteamID steamID)
-        {
-            this.authenticated.Remove((ulong)steamID);
         }
 
         private static void Raise(EventHandler handler, SteamGameServer server)
