@@ -1,0 +1,29 @@
+using UnityEngine;
+
+/// <summary>
+/// A drop list of ItemTable's entries (with their images and tooltips); choosing one sets SelectedItem and sends
+/// OnSelectionMethod to OnSelectionObject with the list's GameObject.
+/// </summary>
+public class AgeControlDropList : AgeControl
+{
+    public string[] ItemTable = new string[0];
+
+    public string[] TooltipTable;
+
+    public Texture2D[] ImageTable;
+
+    public int SelectedItem;
+
+    public string OnSelectionMethod;
+
+    public GameObject OnSelectionObject;
+
+    public void Select(int item)
+    {
+        if (this.IsEnabled() && item >= 0 && item < this.ItemTable.Length)
+        {
+            this.SelectedItem = item;
+            this.Send(this.OnSelectionObject, this.OnSelectionMethod);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// How an image fills its element.
+/// </summary>
+public enum AgeImageStretchMode
+{
+    Fill,
+    Dynamic,
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// Where a tooltip is placed about its anchor.
+/// </summary>
+public enum AgeTooltipAnchorMode
+{
+    BottomStretch,
+    BottomLeft,
+    LeftPointed,
+    Right,
+    ScreenRight,
+}
