@@ -12,7 +12,8 @@ public class AgeControl : MonoBehaviour
     /// </summary>
     public bool IsKeyExclusive;
 
-    protected readonly AgeControl.AgeControlInteractionState InteractionState = new AgeControl.AgeControlInteractionState();
+    [SerializeField]
+    protected AgeControl.AgeControlInteractionState InteractionState = new AgeControl.AgeControlInteractionState();
 
     public AgeTransform AgeTransform
     {
@@ -21,6 +22,11 @@ public class AgeControl : MonoBehaviour
 
     public virtual void MouseEnter(Vector2 cursor)
     {
+        if (this.AgeTransform != null && this.AgeTransform.NoOverroll)
+        {
+            return;
+        }
+
         AgeManager.Instance.ActiveControl = this;
         this.InteractionState.Hover = true;
         this.NotifyChange(this.InteractionState);
@@ -78,6 +84,7 @@ public class AgeControl : MonoBehaviour
     /// <summary>
     /// Whether the mouse is over the control and whether it is on (a toggle's state).
     /// </summary>
+    [System.Serializable]
     public class AgeControlInteractionState
     {
         public bool Hover;

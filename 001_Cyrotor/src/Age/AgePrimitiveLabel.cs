@@ -1,9 +1,10 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// A text. Text holds what the code gives (a "%Key" or a plain text); ComputeText makes the lines shown: the
 /// localized text (through AgeLocalizer), in capitals with ForceCaps, split at line breaks and, with WordWrap,
-/// wrapped to the element's width.
+/// wrapped to the element's width; the element grows to the height of the lines.
 /// </summary>
 public class AgePrimitiveLabel : AgePrimitive
 {
@@ -17,11 +18,11 @@ public class AgePrimitiveLabel : AgePrimitive
 
     public AgeTextAnchor Alignement = AgeTextAnchor.MiddleCenter;
 
+    [SerializeField]
     private string text = string.Empty;
 
+    [SerializeField]
     private List<string> textLines = new List<string>();
-
-    private bool dirty = true;
 
     public string Text
     {
@@ -33,38 +34,28 @@ public class AgePrimitiveLabel : AgePrimitive
         set
         {
             this.text = value ?? string.Empty;
-            this.dirty = true;
+            this.ComputeText();
         }
     }
 
     /// <summary>
-    /// The lines shown, computed from Text when it changed.
+    /// The lines shown.
     /// </summary>
     public List<string> TextLines
     {
-        get
-        {
-            if (this.dirty)
-            {
-                this.ComputeText();
-            }
-
-            return this.textLines;
-        }
+        get { return this.textLines; }
     }
 
     /// <summary>
-    /// Sets the text and computes its lines at once.
+    /// Sets the text (its lines are computed as when Text is set).
     /// </summary>
     public void ForceText(string value)
     {
         this.Text = value;
-        this.ComputeText();
     }
 
     public void ComputeText()
     {
-        this.dirty = false;
         this.textLines = new List<string>();
         string shown = AgeLocalizer.Instance.LocalizeString(this.text);
         if (this.ForceCaps)
@@ -98,6 +89,11 @@ public class AgePrimitiveLabel : AgePrimitive
             }
 
             this.textLines.Add(line);
+        }
+
+        if (ageTransform != null && shown.Length > 0)
+        {
+            ageTransform.Height = System.Math.Max(ageTransform.Height, this.textLines.Count * this.Font.LineHeight);
         }
     }
 }

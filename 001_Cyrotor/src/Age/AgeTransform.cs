@@ -75,6 +75,23 @@ public class AgeTransform : MonoBehaviour
     public AgePivotMode PivotMode;
 
     /// <summary>
+    /// The element takes no hover (roll-over) of the mouse.
+    /// </summary>
+    public bool NoOverroll;
+
+    /// <summary>
+    /// The element is drawn outside its parent's clip rectangle too.
+    /// </summary>
+    public bool OverrideClip;
+
+    /// <summary>
+    /// The element is drawn turned by TiltAngle (degrees) about its centre.
+    /// </summary>
+    public bool LocalMatrix;
+
+    public float TiltAngle;
+
+    /// <summary>
     /// The order in which Sort places the children after ChildrenComparer.
     /// </summary>
     public AgeTableSortOrder FirstOrder = AgeTableSortOrder.LeftToRight;
