@@ -59,7 +59,7 @@ namespace Tests
             {
                 Receiver receiver = new GameObject("Panel").AddComponent<Receiver>();
                 GameObject buttonObject = new GameObject("Button");
-                AgeTransform buttonTransform = buttonObject.AddComponent<AgeTransform>();
+                buttonObject.AddComponent<AgeTransform>();
                 AgeControlButton button = buttonObject.AddComponent<AgeControlButton>();
                 button.OnActivateMethod = "OnClickCB";
                 button.OnActivateObject = receiver.gameObject;
@@ -69,7 +69,9 @@ namespace Tests
                 Assert.Equal(new[] { "2" }, receiver.Received);
                 Assert.Same(button, AgeManager.Instance.FocusedControl);
 
-                buttonTransform.Enable = false;
+                AgeTransform panelTransform = receiver.gameObject.AddComponent<AgeTransform>();
+                buttonObject.transform.parent = receiver.transform;
+                panelTransform.Enable = false;
                 button.Click();
                 Assert.Single(receiver.Received);
             }

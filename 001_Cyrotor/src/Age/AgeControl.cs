@@ -67,10 +67,20 @@ public class AgeControl : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Whether the control takes clicks: its element and every parent element are enabled and visible.
+    /// </summary>
     protected bool IsEnabled()
     {
-        AgeTransform ageTransform = this.AgeTransform;
-        return ageTransform == null || (ageTransform.Enable && ageTransform.Visible);
+        for (AgeTransform ageTransform = this.AgeTransform; ageTransform != null; ageTransform = ageTransform.GetParent())
+        {
+            if (!ageTransform.Enable || !ageTransform.Visible)
+            {
+                return false;
+            }
+        }
+
+        return true;
     }
 
     protected void Send(GameObject target, string method)

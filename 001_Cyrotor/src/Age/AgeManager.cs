@@ -54,10 +54,15 @@ public class AgeManager : MonoBehaviour
 
     /// <summary>
     /// The texture at that resource path, loaded once and kept until released, named by its path; a blank
-    /// placeholder when the resource is missing.
+    /// placeholder when the resource is missing; none for no path.
     /// </summary>
     public Texture2D FindDynamicTexture(string path, bool keepLoaded = false)
     {
+        if (string.IsNullOrEmpty(path))
+        {
+            return null;
+        }
+
         Texture2D texture;
         if (!this.dynamicTextures.TryGetValue(path, out texture) || texture == null)
         {
@@ -76,7 +81,10 @@ public class AgeManager : MonoBehaviour
 
     public void ReleaseDynamicTexture(string path)
     {
-        this.dynamicTextures.Remove(path);
+        if (!string.IsNullOrEmpty(path))
+        {
+            this.dynamicTextures.Remove(path);
+        }
     }
 
     protected virtual void Awake()
