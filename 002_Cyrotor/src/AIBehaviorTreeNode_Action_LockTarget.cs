@@ -39,11 +39,11 @@ public class AIBehaviorTreeNode_Action_LockTarget : AIBehaviorTreeNode_Action
 					this.orderExecuted = false;
 					this.ticket = null;
 					aiBehaviorTree.ErrorCode = 1;
-					return State.Stopped;
+					return State.Failure;
 				}
 				this.orderExecuted = false;
 				this.ticket = null;
-				return State.Succeeded;
+				return State.Success;
 			}
 			else
 			{
@@ -55,7 +55,7 @@ public class AIBehaviorTreeNode_Action_LockTarget : AIBehaviorTreeNode_Action
 			if (!aiBehaviorTree.Variables.ContainsKey((StaticString)"$Army"))
 			{
 				aiBehaviorTree.LogError("$Army not set", new object[0]);
-				return State.Stopped;
+				return State.Failure;
 			}
 			Army army = aiBehaviorTree.Variables[(StaticString)"$Army"] as Army;
 			if (!aiBehaviorTree.Variables.ContainsKey((StaticString)this.TargetVarName))
@@ -64,14 +64,14 @@ public class AIBehaviorTreeNode_Action_LockTarget : AIBehaviorTreeNode_Action
 				{
 					this.TargetVarName
 				});
-				return State.Stopped;
+				return State.Failure;
 			}
 			IGameEntity gameEntity = aiBehaviorTree.Variables[(StaticString)this.TargetVarName] as IGameEntity;
 			// A target that is null or not world-positionable stops the node without logging or
 			// setting an error code.
 			if (gameEntity as IWorldPositionable == null)
 			{
-				return State.Stopped;
+				return State.Failure;
 			}
 			IGameService service = Services.GetService<IGameService>();
 			IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
@@ -82,7 +82,7 @@ public class AIBehaviorTreeNode_Action_LockTarget : AIBehaviorTreeNode_Action
 				{
 					this.TargetVarName
 				});
-				return State.Stopped;
+				return State.Failure;
 			}
 			this.orderExecuted = false;
 			GameEntityGUID targetGameEntityGUID = gameEntity.GUID;

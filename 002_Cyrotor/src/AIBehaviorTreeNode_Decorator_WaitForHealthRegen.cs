@@ -5,12 +5,11 @@
  */
 using Cyrotor.Unity.AI;
 using Cyrotor.Unity.AI.BehaviourTree;
-using Cyrotor.Unity.AI.Orders;
-using Cyrotor.Unity.AI.Player;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Xml.Serialization;
+using System.Xml.Serialization;
 
 /// <summary>
 /// Invokes the node wrapped only if the army has reached the maximum health points. 

@@ -7,10 +7,8 @@
  */
 using Cyrotor;
 using Cyrotor.Unity.AI.Amas.Simulation;
-using Cyrotor.Unity.AI.Amas.Behaviors.Simulation;
 using Cyrotor.Unity.Framework;
 using System.Xml.Serialization;
-using Cyrotor.Unity.AI.Amas.Behaviors;
 
     public class AICityState : IDatatableElement
     {

@@ -1,4 +1,3 @@
-using Cyrotor.Unity.AI.Scheduler;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Xml;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Cyrotor;
-using Cyrotor.Unity.AI.Scheduler;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;

@@ -10,7 +10,6 @@
  */
 using Cyrotor;
 using Cyrotor.Unity.AI.Amas;
-using Cyrotor.Unity.AI.Army;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;

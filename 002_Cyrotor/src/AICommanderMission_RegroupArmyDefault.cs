@@ -9,8 +9,6 @@
  * empty the mission succeeds, and Success hands the army and the hero to the request message on
  * the blackboard.
  */
-using Cyrotor.Unity.AI.Cyrotor;
-using Cyrotor.Unity.AI.kernel;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;

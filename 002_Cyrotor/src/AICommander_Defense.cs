@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.AI.Amas;
-using Cyrotor.Unity.AI.Simulation;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;

@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Unity.AI.Scheduler;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Xml;

@@ -4,7 +4,6 @@
  * according to the request type. It passes the units and the ID as parameters, and the mission
  * reads them back through its Commander. Both values are saved and restored with the commander.
  */
-using Cyrotor.Unity.AI.Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;

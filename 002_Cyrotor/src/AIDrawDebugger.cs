@@ -4,7 +4,6 @@
  * creates the list and sets the static Instance.
  */
 using Cyrotor.Unity.AI.BehaviourTree;
-using Cyrotor.Unity.AI.Player;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@
 using System;
 using Cyrotor;
 using Cyrotor.Unity.AI.Amas;
-using Cyrotor.Unity.AI.Amas.Behaviors;
 using Cyrotor.Unity.AI.Amas.Simulation;
 
 

@@ -7,7 +7,6 @@
  * descriptors. The slot's item name is replaced when the comparison approves.
  */
 using Cyrotor;
-using Cyrotor.Unity.AI.Framework;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using System;

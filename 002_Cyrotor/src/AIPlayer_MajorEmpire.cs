@@ -7,9 +7,6 @@
  * player to Dead once and releases all entities, while OnRelease undoes the subscription and the
  * registration.
  */
-using Cyrotor.Unity.AI.Agent;
-using Cyrotor.Unity.AI.Orders;
-using Cyrotor.Unity.AI.Squad;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Math;
 using Cyrotor.Unity.Session;

@@ -8,7 +8,6 @@ using Cyrotor;
 using Cyrotor.Unity.Xml;
 using Cyrotor.Unity.Xml.Serialize;
 using Cyrotor.Xml;
-using Cyrotor.Unity.AI.xml;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 

@@ -3,6 +3,7 @@
  * and loaded as an integer XML attribute named State next to the base class's data. A new message
  * has no controller and starts with status None.
  */
+using Cyrotor.Unity.AI;
 using Cyrotor.Xml;
 using System;
 using UnityEngine;

@@ -5,8 +5,6 @@
 using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.AI.Amas.Simulation;
-using Cyrotor.Unity.AI.Amas.Behaviors.Simulation;
-using Cyrotor.Unity.AI.Amas.Behaviors;
 
 public class ParameterModifierGroupDefinition
 {
