@@ -1,7 +1,6 @@
 using Cyrotor.Unity.AI.Amas;
 using Cyrotor.Unity.AI.Amas.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.Unity.Simulation.Error;
 using Cyrotor.Xml.Serialization;
 using System.Xml.Serialization;
 
