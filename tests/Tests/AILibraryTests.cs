@@ -62,6 +62,7 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(data, "Databases"));
             File.WriteAllText(Path.Combine(data, "Databases", "Cyrotor.Unity.AI.Amas.AgentDefinition.xml"), "<Datatable>"
                 + "<SimulationAgent Name=\"TestFood\" PropertyName=\"FoodPopulation\" MaximumPropertyName=\"Population\" CurveReference=\"TestFalling\"/>"
+                + "<PopulationReferenceTurnCountAgent Name=\"TestTurns\"><PopulationReference>$(Population)</PopulationReference></PopulationReferenceTurnCountAgent>"
                 + "<AgentDefinition Name=\"TestCitiesFood\" ValueMax=\"100\" AssemblyQualifiedName=\"" + typeof(CitiesFoodAgent).AssemblyQualifiedName + "\"/></Datatable>");
             File.WriteAllText(Path.Combine(data, "Databases", "Cyrotor.Unity.AI.Amas.AgentGroupDefinition.xml"), "<Datatable>"
                 + "<AmasDefinition Name=\"TestAmas\"><Agent>TestCitiesFood</Agent></AmasDefinition>"
@@ -69,6 +70,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(data, "Databases", "Cyrotor.Unity.AI.Amas.CriticityCurveDefinition.xml"), "<Datatable>"
                 + "<CriticityCurveDefinition Name=\"TestFalling\"><Key X=\"0\" Y=\"1\"/><Key X=\"1\" Y=\"0\"/></CriticityCurveDefinition></Datatable>");
             Databases.Load(data);
+            Assert.NotNull(((PopulationReferenceTurnCountAgentDefinition)Databases.GetDatabase<AgentDefinition>().GetValue("TestTurns")).InterpreterTokensValue);
             IDatabase<AgentGroupDefinition> groups = Databases.GetDatabase<AgentGroupDefinition>();
             SimulationObjectWrapper city1 = City(8f, 2f), city2 = City(4f, 4f);
 
