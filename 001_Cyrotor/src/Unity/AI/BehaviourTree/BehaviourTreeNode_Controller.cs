@@ -14,16 +14,17 @@ namespace Cyrotor.Unity.AI.BehaviourTree
         /// </summary>
         protected int currentChild;
 
-        protected BehaviourTreeNode_Controller()
-        {
-            this.Children = new BehaviourTreeNode[0];
-        }
+        private BehaviourTreeNode[] children = new BehaviourTreeNode[0];
 
         [XmlElement(Type = typeof(BehaviourTreeNode_Sequence), ElementName = "Controller_Sequence")]
         [XmlElement(Type = typeof(BehaviourTreeNode_Parallel), ElementName = "Controller_Parallel")]
         [XmlElement(Type = typeof(BehaviourTreeNode_Loop), ElementName = "Controller_Loop")]
         [XmlElement(Type = typeof(BehaviourTreeNode_Selector), ElementName = "Controller_Selector")]
-        public BehaviourTreeNode[] Children { get; set; }
+        public BehaviourTreeNode[] Children
+        {
+            get { return this.children; }
+            set { this.children = value ?? new BehaviourTreeNode[0]; }
+        }
 
         public override bool Initialize(BehaviourTree behaviourTree)
         {
