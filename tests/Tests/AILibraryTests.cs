@@ -111,6 +111,20 @@ namespace Tests
             Assert.Null(blackboard.GetMessage(id));
             Assert.False(blackboard.CancelMessage(message));
             Assert.Same(kept, blackboard.GetMessages<AmasEmpireDataMessage>(BlackboardLayerID.Empire).Single());
+
+            kept.ResearchWeights = new[] { 0.5f, 2f };
+            MemoryStream stream = new MemoryStream();
+            using (Cyrotor.Xml.XmlWriter writer = Cyrotor.Xml.XmlWriter.Create(stream))
+            {
+                writer.WriteElementSerializable("Message", ref kept);
+            }
+
+            stream.Position = 0;
+            AmasEmpireDataMessage read = Cyrotor.Xml.XmlReader.Create(stream).ReadElementSerializable<AmasEmpireDataMessage>("Message");
+            Blackboard loaded = new Blackboard();
+            Assert.Equal(kept.ID, loaded.AddMessage(read));
+            Assert.Equal(new[] { -1f, 0.5f, 2f }, new[] { (float)read.TimeOut }.Concat(read.ResearchWeights));
+            Assert.Equal(kept.ID + 1, loaded.AddMessage(new AmasEmpireDataMessage()));
         }
 
         private static SimulationObjectWrapper City(float population, float foodPopulation)

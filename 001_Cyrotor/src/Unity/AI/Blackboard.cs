@@ -14,7 +14,8 @@ namespace Cyrotor.Unity.AI
         private ulong nextID = 1;
 
         /// <summary>
-        /// Puts the message on the board (once) and returns its ID.
+        /// Puts the message on the board (once) and returns its ID: the one it has (a message read from a save) unless
+        /// it has none or another message holds it.
         /// </summary>
         public ulong AddMessage(TMessage message)
         {
@@ -25,7 +26,12 @@ namespace Cyrotor.Unity.AI
 
             if (!this.messages.Contains(message))
             {
-                message.ID = this.nextID++;
+                if (message.ID == 0 || this.GetMessage(message.ID) != null)
+                {
+                    message.ID = this.nextID;
+                }
+
+                this.nextID = System.Math.Max(this.nextID, message.ID + 1);
                 this.messages.Add(message);
             }
 
