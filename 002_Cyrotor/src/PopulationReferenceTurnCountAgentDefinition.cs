@@ -1,7 +1,6 @@
 using Cyrotor.Unity.AI.Amas;
 using Cyrotor.Unity.AI.Amas.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.Unity.Simulation.Error;
 using Cyrotor.Xml.Serialization;
 using System.Xml.Serialization;
 
@@ -24,7 +23,7 @@ public class PopulationReferenceTurnCountAgentDefinition : SimulationAgentDefini
         {
             return this.initialValue;
         }
-        private set
+        set
         {
             this.initialValue = value;
             // Empty text gives null tokens, and the agent then treats that as a reference of 0.
