@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Math;
 using Cyrotor.Unity.Simulation;
-using Hx;
 using Mivetro.Geometry;
 using UnityEngine;
 using Vector2 = Mivetro.Geometry.Vector2;
+using Vector3 = UnityEngine.Vector3;
 
 public class DefaultGlobalPositionning : WorldViewTechniqueAncillary, IService, IGlobalPositionningService
 {

@@ -15,7 +15,6 @@ using Cyrotor.Unity;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.UI;
 using Cyrotor.Unity.View;
 using System;
 using System.Collections;

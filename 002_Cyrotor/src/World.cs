@@ -46,6 +46,11 @@ public class World
 
 	public WorldAtlas Atlas { get; private set; }
 
+	/// <summary>
+	/// The generator's output that the world was loaded from (it also holds the world's geometry).
+	/// </summary>
+	public string ArchivePath { get; private set; }
+
 	public WorldParameters WorldParameters { get; private set; }
 
 	public Region[] Regions { get; private set; }
@@ -261,6 +266,7 @@ public class World
 			}
 
 			this.Atlas = atlas;
+			this.ArchivePath = outputPath;
 			this.WorldParameters = worldParameters;
 			this.Index();
 		}

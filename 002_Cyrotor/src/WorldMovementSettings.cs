@@ -10,7 +10,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.View;
 using Cyrotor.Unity.Graphics;
 
-using Cyrotor.Unity.Signal;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 

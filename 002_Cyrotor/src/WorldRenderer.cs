@@ -11,7 +11,6 @@ using System.Collections;
 using System;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
-using Cyrotor.Unity.Graphics.Culling;
 using System.Collections.Generic;
 using Cyrotor.Unity.View;
 using Cyrotor.Unity.Runtime;

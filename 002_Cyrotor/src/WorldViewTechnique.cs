@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Diagnostics;
 using Cyrotor.Unity;
-using Cyrotor.Unity.Diagnostics;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 

@@ -6,6 +6,7 @@
 // properties: ocean on the edges, prairie, forest and mountains inside, land regions around seed tiles, one spawn
 // location an empire (Empires/Empire), one village a region without a spawn, a river and a ridge. A failure exits
 // with code 1 and its message on the error output.
+// The archive also holds the world's geometry, "World/Geometry/WorldMeshes.bin" and "World/Geometry/WorldData.bin" (GeometryMaker.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;

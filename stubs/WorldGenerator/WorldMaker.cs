@@ -168,6 +168,13 @@ namespace WorldGenerator
                 zip.Write(bytes, 0, bytes.Length);
                 zip.PutNextEntry(new ZipEntry("World/Atlas.bin"));
                 atlas.WriteTo(zip);
+                byte[] meshes;
+                byte[] data;
+                GeometryMaker.Make(this.Columns, this.Rows, this.terrain, this.relief, Ocean, out meshes, out data);
+                zip.PutNextEntry(new ZipEntry("World/Geometry/WorldMeshes.bin"));
+                zip.Write(meshes, 0, meshes.Length);
+                zip.PutNextEntry(new ZipEntry("World/Geometry/WorldData.bin"));
+                zip.Write(data, 0, data.Length);
                 zip.CloseEntry();
             }
         }

@@ -44,13 +44,16 @@ namespace Cyrotor.Unity.View
                 yield return view.Load();
             }
 
+            yield return view.LoadCurrentGame();
             if (this.CurrentView != null && this.CurrentView != view)
             {
+                this.CurrentView.Focus(false);
                 this.CurrentView.Activate(false);
             }
 
             this.CurrentView = view;
             view.Activate(true, parameters);
+            view.Focus(true);
             Diagnostics.Diagnostics.Log("[View] {0} is the current view.", type.Name);
         }
     }

@@ -1,0 +1,176 @@
+// Stand-in world generator (see Program.cs): the world's geometry, written with the game's own Mivetro.Geometry
+// classes (linked from 002_Cyrotor/src/Mivetro/Geometry) in the formats of WorldMeshes.SaveToFile and
+// WorldData.SaveToFile. Each tile is a flat hexagon (radius 1, pointy top, the game's layout: centre x = 2a column + a,
+// plus a on odd rows, z = 1.5 row + 1) at the height of its relief times 0.3; one terrain mesh a patch of 10x10 tiles,
+// land and sea in two submeshes (ground and water picks), the vertex colour's X the tile's terrain index; the terrain
+// data holds the world's box, its width for the wrap and the grid (one cell a patch) of the mesh parts over each cell.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Mivetro.Geometry;
+
+namespace WorldGenerator
+{
+    public static class GeometryMaker
+    {
+        public const int PatchSize = 10;
+
+        public const float ElevationHeight = 0.3f;
+
+        private static readonly float Apothem = (float)Math.Cos(Math.PI / 6.0);
+
+        public static void Make(int columns, int rows, byte[] terrain, sbyte[] relief, byte ocean, out byte[] meshesFile, out byte[] dataFile)
+        {
+            int patchColumns = (columns + PatchSize - 1) / PatchSize;
+            int patchRows = (rows + PatchSize - 1) / PatchSize;
+            WorldMeshes worldMeshes = new WorldMeshes(patchColumns, patchRows);
+            worldMeshes.MeshList = new List<Mesh>();
+            for (int patchRow = 0; patchRow < patchRows; patchRow++)
+            {
+                for (int patchColumn = 0; patchColumn < patchColumns; patchColumn++)
+                {
+                    worldMeshes.MeshList.Add(MakePatchMesh(columns, rows, terrain, relief, ocean, patchRow, patchColumn));
+                }
+            }
+
+            Vector3 boxMin = Vector3.Zero;
+            Vector3 boxMax = Vector3.Zero;
+            worldMeshes.GetBoundingBox(ref boxMin, ref boxMax);
+            WorldData worldData = new WorldData();
+            worldData.CyclicMapSize = new Vector2(columns * Apothem * 2f, rows * 1.5f);
+            worldData.BBoxMin = boxMin;
+            worldData.BBoxMax = boxMax;
+            FillSubPartGrid(worldData, worldMeshes, patchColumns * PatchSize * Apothem * 2f, patchRows * PatchSize * 1.5f);
+
+            meshesFile = Write(writer => worldMeshes.SaveToFile(writer, boxMin, boxMax));
+            dataFile = Write(writer => worldData.SaveToFile(writer));
+        }
+
+        private static Mesh MakePatchMesh(int columns, int rows, byte[] terrain, sbyte[] relief, byte ocean, int patchRow, int patchColumn)
+        {
+            List<Vector3> vertices = new List<Vector3>();
+            List<Byte4> colors = new List<Byte4>();
+            List<int>[] indices = { new List<int>(), new List<int>() };
+            for (int row = patchRow * PatchSize; row < Math.Min(rows, (patchRow + 1) * PatchSize); row++)
+            {
+                for (int column = patchColumn * PatchSize; column < Math.Min(columns, (patchColumn + 1) * PatchSize); column++)
+                {
+                    int tile = row * columns + column;
+                    float x = column * Apothem * 2f + Apothem + ((row % 2 != 0) ? Apothem : 0f);
+                    float z = row * 1.5f + 1f;
+                    float y = relief[tile] * ElevationHeight;
+                    int centre = vertices.Count;
+                    vertices.Add(new Vector3(x, y, z));
+                    for (int corner = 0; corner < 6; corner++)
+                    {
+                        double angle = Math.PI / 6.0 + corner * Math.PI / 3.0;
+                        vertices.Add(new Vector3(x + (float)Math.Cos(angle), y, z + (float)Math.Sin(angle)));
+                    }
+
+                    for (int vertex = 0; vertex < 7; vertex++)
+                    {
+                        colors.Add(new Byte4(terrain[tile], 0, 0, 255));
+                    }
+
+                    List<int> target = indices[terrain[tile] == ocean ? 1 : 0];
+                    for (int corner = 0; corner < 6; corner++)
+                    {
+                        target.Add(centre);
+                        target.Add(centre + 1 + corner);
+                        target.Add(centre + 1 + (corner + 1) % 6);
+                    }
+                }
+            }
+
+            Mesh mesh = new Mesh();
+            mesh.Name = string.Format("Terrain_{0}_{1}", patchRow, patchColumn);
+            mesh.MeshType = WorldMeshes.EncodingValues.MeshTypeTerrain;
+            mesh.OptionMasks = WorldMeshes.EncodingValues.CollidableMeshOptionMask | WorldMeshes.EncodingValues.ColorContainTerrainIndexMeshOptionMask;
+            mesh.PatchX = patchColumn;
+            mesh.PatchY = patchRow;
+            mesh.Vertices = vertices.ToArray();
+            mesh.Normals = Array.ConvertAll(mesh.Vertices, vertex => new Vector3(0f, 1f, 0f));
+            mesh.Colors = colors.ToArray();
+            mesh.BBoxMin = mesh.Vertices[0];
+            mesh.BBoxMax = mesh.Vertices[0];
+            foreach (Vector3 vertex in mesh.Vertices)
+            {
+                mesh.BBoxMin = Vector3.Min(mesh.BBoxMin, vertex);
+                mesh.BBoxMax = Vector3.Max(mesh.BBoxMax, vertex);
+            }
+
+            List<Mesh.SubMesh> subMeshes = new List<Mesh.SubMesh>();
+            int[] materialTypes = { WorldMeshes.EncodingValues.NoTransitionPlannarMaterialType, WorldMeshes.EncodingValues.SeaMaterialType };
+            int[] pickMasks = { WorldMeshes.EncodingValues.PickMaskGround, WorldMeshes.EncodingValues.PickMaskWater };
+            for (int part = 0; part < 2; part++)
+            {
+                if (indices[part].Count == 0)
+                {
+                    continue;
+                }
+
+                Vector3 partMin = mesh.Vertices[indices[part][0]];
+                Vector3 partMax = partMin;
+                foreach (int index in indices[part])
+                {
+                    partMin = Vector3.Min(partMin, mesh.Vertices[index]);
+                    partMax = Vector3.Max(partMax, mesh.Vertices[index]);
+                }
+
+                subMeshes.Add(new Mesh.SubMesh(materialTypes[part], pickMasks[part], indices[part].ToArray(), new[] { partMin, partMax }, new[] { 0, indices[part].Count / 3 }));
+            }
+
+            mesh.SubMeshes = subMeshes.ToArray();
+            return mesh;
+        }
+
+        private static void FillSubPartGrid(WorldData worldData, WorldMeshes worldMeshes, float width, float height)
+        {
+            Vector2 cellSize = new Vector2(PatchSize * Apothem * 2f, PatchSize * 1.5f);
+            worldData.PosToSubPartBBoxMin = Vector2.Zero;
+            worldData.PosToSubPartCellSize = cellSize;
+            worldData.SubPartCountWidth = (int)Math.Ceiling(Math.Max(width, worldData.BBoxMax.X) / cellSize.X);
+            worldData.SubPartCountHeight = (int)Math.Ceiling(Math.Max(height, worldData.BBoxMax.Z) / cellSize.Y);
+            worldData.PosToSubPartBBoxMax = new Vector2(worldData.SubPartCountWidth * cellSize.X, worldData.SubPartCountHeight * cellSize.Y);
+            List<WorldData.SubPartData> datas = new List<WorldData.SubPartData>();
+            List<int> offsets = new List<int>();
+            for (int cellRow = 0; cellRow < worldData.SubPartCountHeight; cellRow++)
+            {
+                for (int cellColumn = 0; cellColumn < worldData.SubPartCountWidth; cellColumn++)
+                {
+                    offsets.Add(datas.Count);
+                    Vector2 cellMin = new Vector2(cellColumn * cellSize.X, cellRow * cellSize.Y);
+                    Vector2 cellMax = cellMin + cellSize;
+                    for (int meshIndex = 0; meshIndex < worldMeshes.MeshList.Count; meshIndex++)
+                    {
+                        Mesh.SubMesh[] subMeshes = worldMeshes.MeshList[meshIndex].SubMeshes;
+                        for (int subMeshIndex = 0; subMeshIndex < subMeshes.Length; subMeshIndex++)
+                        {
+                            if (Vector2.BBoxTouch(cellMin, cellMax, subMeshes[subMeshIndex].SubPartBBox[0].XZ(), subMeshes[subMeshIndex].SubPartBBox[1].XZ()))
+                            {
+                                datas.Add(new WorldData.SubPartData(meshIndex, subMeshIndex, 0));
+                            }
+                        }
+                    }
+                }
+            }
+
+            offsets.Add(datas.Count);
+            worldData.PosToSubPartDatas = datas.ToArray();
+            worldData.PosToSubPartDataIndex = offsets.ToArray();
+        }
+
+        private static byte[] Write(Action<BinaryWriter> write)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                using (BinaryWriter writer = new BinaryWriter(stream))
+                {
+                    write(writer);
+                }
+
+                return stream.ToArray();
+            }
+        }
+    }
+}
