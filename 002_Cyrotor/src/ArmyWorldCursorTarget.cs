@@ -5,7 +5,6 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
 using UnityEngine;
 using System.Xml.Serialization;
-using Cyrotor.Unity.Game.Diagnostics;
 
 
 /// <summary>

@@ -4,11 +4,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Localization.FunctionBinder;
-using Cyrotor.Unity.Localization.MetaText;
-using Cyrotor.Unity.Localization.Symbol;
 using Cyrotor.Unity.View;
-using Cyrotor.Unity.Xml.Serialize;
 using UnityEngine;
 
 /// <summary>
