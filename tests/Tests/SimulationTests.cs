@@ -76,7 +76,7 @@ namespace Tests
             SimulationObjectWrapper empire, city, district;
             SimulationTests.MakeEmpireCityDistrict(out empire, out city, out district);
             empire.Refresh();
-            SimulationEffectParser parser = new SimulationEffectParser { GuiService = new NoGuiElements() };
+            SimulationEffectParser parser = new SimulationEffectParser { GuiService = new UnityEngine.GameObject("GUI").AddComponent<GuiService>() };
             List<EffectDescription> lines = new List<EffectDescription>();
             SimulationDescriptor bonus = SimulationTests.Descriptor("Harvest", SimulationTests.Modifier("DistrictFood", Operation.Percent, "0.5", "ClassEmpire/ClassCity/ClassDistrict"), SimulationTests.Modifier("CityFood", Operation.Flat, "-1"));
             SimulationObjectWrapper timedBonus = new SimulationObjectWrapper("Booster");
@@ -277,23 +277,6 @@ namespace Tests
         private static SimulationModifierDescriptor Modifier(string property, Operation operation, string value, string path = "")
         {
             return new SingleSimulationModifierDescriptor { XmlSerializableTargetPropertyName = property, Operation = operation, XmlSerializableValue = value, XmlSerializablePath = path };
-        }
-
-        /// <summary>
-        /// A GUI service that has no GUI element, so tooltips show every property as numbers.
-        /// </summary>
-        private class NoGuiElements : Cyrotor.Unity.Gui.IGuiService, IGuiPanelHelper
-        {
-            public IGuiPanelHelper GuiPanelHelper
-            {
-                get { return this; }
-            }
-
-            public bool TryGetGuiElement(StaticString name, out GuiElement guiElement)
-            {
-                guiElement = null;
-                return false;
-            }
         }
     }
 }

@@ -17,6 +17,22 @@ namespace Cyrotor.Unity.Framework
             Diagnostics.Diagnostics.Log("[Services] {0} is given by {1}.", typeof(T).FullName, service.GetType().Name);
         }
 
+        /// <summary>
+        /// Registers the service under each interface of its type that is or derives from the given one
+        /// (a framework interface and the game's extension of it).
+        /// </summary>
+        public static void AddServices(object service, Type baseInterface)
+        {
+            foreach (Type type in service.GetType().GetInterfaces())
+            {
+                if (baseInterface.IsAssignableFrom(type) && !Services.services.ContainsKey(type))
+                {
+                    Services.services.Add(type, service);
+                    Diagnostics.Diagnostics.Log("[Services] {0} is given by {1}.", type.FullName, service.GetType().Name);
+                }
+            }
+        }
+
         public static T GetService<T>() where T : class
         {
             object service;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Xml.Serialization;
 using Cyrotor.Unity.Framework;
 
@@ -8,6 +9,8 @@ namespace Cyrotor.Unity.Gui
     /// </summary>
     public class GuiElement : IDatatableElement
     {
+        private Dictionary<string, string> icons;
+
         [XmlIgnore]
         public StaticString Name { get; private set; }
 
@@ -29,5 +32,32 @@ namespace Cyrotor.Unity.Gui
         /// </summary>
         [XmlElement("Description")]
         public string Description { get; set; }
+
+        /// <summary>
+        /// Gets or sets the icons as read: one texture path a size.
+        /// </summary>
+        [XmlElement("Icon")]
+        public GuiElementIcon[] XmlSerializableIcons { get; set; }
+
+        /// <summary>
+        /// Gets the texture path of each icon size (Large, Small...).
+        /// </summary>
+        [XmlIgnore]
+        public Dictionary<string, string> Icons
+        {
+            get
+            {
+                if (this.icons == null)
+                {
+                    this.icons = new Dictionary<string, string>();
+                    foreach (GuiElementIcon icon in this.XmlSerializableIcons ?? new GuiElementIcon[0])
+                    {
+                        this.icons[icon.Size] = icon.Path;
+                    }
+                }
+
+                return this.icons;
+            }
+        }
     }
 }

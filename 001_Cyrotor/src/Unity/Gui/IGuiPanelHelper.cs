@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace Cyrotor.Unity.Gui
 {
     /// <summary>
@@ -6,5 +8,7 @@ namespace Cyrotor.Unity.Gui
     public interface IGuiPanelHelper
     {
         bool TryGetGuiElement(StaticString name, out GuiElement guiElement);
+
+        bool TryGetTextureFromIcon(GuiElement guiElement, StaticString size, out Texture2D texture);
     }
 }

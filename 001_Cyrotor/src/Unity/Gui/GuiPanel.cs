@@ -1,0 +1,274 @@
+using System;
+using System.Collections;
+using System.Reflection;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using UnityEngine;
+
+namespace Cyrotor.Unity.Gui
+{
+    /// <summary>
+    /// A panel of the GUI scene. Its life cycle runs as coroutines: OnInitialize once, OnLoad when the GUI
+    /// loads, OnLoadGame when a game is set, OnShow/OnHide any number of times, then OnUnloadGame and
+    /// OnUnload. Members marked [Service] are filled from Services before OnLoad.
+    /// </summary>
+    public class GuiPanel : MonoBehaviour
+    {
+        public bool autoPlayModifiers = true;
+
+        private UnityEngine.Coroutine initializing;
+
+        public event EventHandler VisibleChange;
+
+        public AgeTransform AgeTransform
+        {
+            get { return this.GetComponent<AgeTransform>(); }
+        }
+
+        public IGuiService GuiService { get; set; }
+
+        public IGame Game { get; private set; }
+
+        public bool HasBeenInitialized { get; private set; }
+
+        public bool IsLoaded { get; private set; }
+
+        public bool IsVisible { get; private set; }
+
+        public bool IsHiding { get; private set; }
+
+        /// <summary>
+        /// Makes a sub-panel from a prefab under the parent; the parent panel drives its life cycle by hand.
+        /// </summary>
+        public static T Instanciate<T>(Transform parent, Transform prefab, string name = null) where T : GuiPanel
+        {
+            Transform instance = (Transform)UnityEngine.Object.Instantiate(prefab);
+            instance.parent = parent;
+            instance.name = string.IsNullOrEmpty(name) ? prefab.name : name;
+            T panel = instance.GetComponent<T>() ?? instance.gameObject.AddComponent<T>();
+            GuiPanel owner = null;
+            for (Transform ancestor = parent; ancestor != null && owner == null; ancestor = ancestor.parent)
+            {
+                owner = ancestor.GetComponent<GuiPanel>();
+            }
+
+            panel.GuiService = owner != null ? owner.GuiService : Services.GetService<IGuiService>();
+            return panel;
+        }
+
+        /// <summary>
+        /// Escape or right click: a panel that handles it returns true.
+        /// </summary>
+        public virtual bool HandleCancelRequest()
+        {
+            return false;
+        }
+
+        public virtual void Load()
+        {
+            if (!this.IsLoaded)
+            {
+                this.IsLoaded = true;
+                this.StartCoroutine(this.DoLoad());
+            }
+        }
+
+        public virtual void Unload()
+        {
+            if (this.IsLoaded)
+            {
+                if (this.IsVisible)
+                {
+                    this.Hide(true);
+                }
+
+                if (this.Game != null)
+                {
+                    this.UnloadGame(this.Game);
+                }
+
+                this.OnUnload();
+                this.IsLoaded = false;
+            }
+        }
+
+        public void LoadGame(IGame game)
+        {
+            this.Game = game;
+            this.StartCoroutine(this.DoLoadGame());
+        }
+
+        public void UnloadGame(IGame game)
+        {
+            if (this.IsVisible)
+            {
+                this.Hide(true);
+            }
+
+            this.OnUnloadGame(game);
+            this.Game = null;
+        }
+
+        public virtual void Show(params object[] parameters)
+        {
+            if (!this.IsLoaded)
+            {
+                this.Load();
+            }
+
+            this.IsHiding = false;
+            this.SetVisible(true);
+            this.StartCoroutine(this.OnShow(parameters ?? new object[0]));
+        }
+
+        public void Hide()
+        {
+            this.Hide(false);
+        }
+
+        public virtual void Hide(bool instant)
+        {
+            if (this.IsVisible)
+            {
+                this.IsHiding = true;
+                this.StartCoroutine(this.DoHide(instant));
+            }
+        }
+
+        /// <summary>
+        /// Runs OnShow again with new parameters on a shown panel.
+        /// </summary>
+        public void Refresh(params object[] parameters)
+        {
+            if (this.IsVisible)
+            {
+                this.StartCoroutine(this.OnShow(parameters ?? new object[0]));
+            }
+        }
+
+        protected virtual void Awake()
+        {
+        }
+
+        protected virtual IEnumerator Start()
+        {
+            yield return this.Initialize();
+        }
+
+        protected virtual IEnumerator OnInitialize()
+        {
+            yield break;
+        }
+
+        protected virtual IEnumerator OnLoad()
+        {
+            yield break;
+        }
+
+        protected virtual IEnumerator OnLoadGame()
+        {
+            yield break;
+        }
+
+        protected virtual IEnumerator OnShow(params object[] parameters)
+        {
+            if (this.autoPlayModifiers && this.AgeTransform != null && this.AgeTransform.HasModifiers)
+            {
+                this.AgeTransform.StartAllModifiers(true, false);
+            }
+
+            yield break;
+        }
+
+        protected virtual IEnumerator OnHide(bool instant)
+        {
+            yield break;
+        }
+
+        protected virtual void OnUnloadGame(IGame game)
+        {
+        }
+
+        protected virtual void OnUnload()
+        {
+        }
+
+        private IEnumerator Initialize()
+        {
+            if (this.initializing == null)
+            {
+                this.initializing = this.StartCoroutine(this.DoInitialize());
+            }
+
+            while (!this.HasBeenInitialized)
+            {
+                yield return null;
+            }
+        }
+
+        private IEnumerator DoInitialize()
+        {
+            yield return this.OnInitialize();
+            this.HasBeenInitialized = true;
+        }
+
+        private IEnumerator DoLoad()
+        {
+            yield return this.Initialize();
+            this.InjectServices();
+            yield return this.OnLoad();
+        }
+
+        private IEnumerator DoLoadGame()
+        {
+            yield return this.Initialize();
+            yield return this.OnLoadGame();
+        }
+
+        private IEnumerator DoHide(bool instant)
+        {
+            yield return this.OnHide(instant);
+            if (!instant && this.AgeTransform != null)
+            {
+                while (this.AgeTransform.ModifiersRunning)
+                {
+                    yield return null;
+                }
+            }
+
+            this.IsHiding = false;
+            this.SetVisible(false);
+        }
+
+        private void SetVisible(bool visible)
+        {
+            if (this.AgeTransform != null)
+            {
+                this.AgeTransform.Visible = visible;
+            }
+
+            if (this.IsVisible != visible)
+            {
+                this.IsVisible = visible;
+                if (this.VisibleChange != null)
+                {
+                    this.VisibleChange(this, EventArgs.Empty);
+                }
+            }
+        }
+
+        private void InjectServices()
+        {
+            for (Type type = this.GetType(); type != typeof(GuiPanel); type = type.BaseType)
+            {
+                foreach (PropertyInfo property in type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (property.IsDefined(typeof(ServiceAttribute), true) && property.CanWrite)
+                    {
+                        property.SetValue(this, typeof(Services).GetMethod("GetService", Type.EmptyTypes).MakeGenericMethod(property.PropertyType).Invoke(null, null), null);
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+namespace Cyrotor.Unity.Gui
+{
+    /// <summary>
+    /// Stands in for the GUI scene, which does not ship: one GameObject per panel class, whose references
+    /// that a scene sets (toolkit fields, other components, prefabs, textures, settings classes) are filled
+    /// with blank placeholders made in code, so every panel can load, show, refresh and hide.
+    /// </summary>
+    public static class GuiScene
+    {
+        private const int MaximumDepth = 3;
+
+        /// <summary>
+        /// Makes the panel's object under the root, hidden, with its references filled, then wakes it.
+        /// </summary>
+        public static GuiPanel CreatePanel(Type panelType, Transform root, Transform prefabs)
+        {
+            GameObject gameObject = new GameObject(panelType.Name);
+            gameObject.SetActive(false);
+            gameObject.transform.parent = root;
+            gameObject.AddComponent<AgeTransform>().Visible = false;
+            GuiPanel panel = (GuiPanel)gameObject.AddComponent(panelType);
+            GuiScene.Fill(panel, gameObject.transform, prefabs, 0);
+            gameObject.SetActive(true);
+            return panel;
+        }
+
+        /// <summary>
+        /// Fills the empty scene references of a component or of a settings object it holds.
+        /// </summary>
+        public static void Fill(object target, Transform parent, Transform prefabs, int depth)
+        {
+            for (Type type = target.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(object); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsInitOnly || field.IsLiteral || (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)))
+                    {
+                        continue;
+                    }
+
+                    object value = field.GetValue(target);
+                    object filled = GuiScene.Placeholder(field.FieldType, field.Name, value, parent, prefabs, depth);
+                    if (filled != value)
+                    {
+                        field.SetValue(target, filled);
+                    }
+                }
+            }
+        }
+
+        private static object Placeholder(Type type, string name, object value, Transform parent, Transform prefabs, int depth)
+        {
+            if (type.IsArray)
+            {
+                Type elementType = type.GetElementType();
+                Array array = (Array)value ?? Array.CreateInstance(elementType, 0);
+                for (int index = 0; index < array.Length; index++)
+                {
+                    array.SetValue(GuiScene.Placeholder(elementType, name + index, array.GetValue(index), parent, prefabs, depth), index);
+                }
+
+                return array;
+            }
+
+            if (value != null && !(value is UnityEngine.Object))
+            {
+                if (GuiScene.IsSettings(type) && depth < GuiScene.MaximumDepth)
+                {
+                    GuiScene.Fill(value, parent, prefabs, depth + 1);
+                }
+
+                return value;
+            }
+
+            if ((value as UnityEngine.Object) != null || depth >= GuiScene.MaximumDepth)
+            {
+                return value;
+            }
+
+            if (type == typeof(Texture2D) || type == typeof(Texture))
+            {
+                return new Texture2D(1, 1) { name = name };
+            }
+
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            {
+                bool prefab = name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase);
+                GameObject gameObject = new GameObject(name);
+                gameObject.transform.parent = prefab ? prefabs : parent;
+                if (type == typeof(GameObject) || type == typeof(Transform))
+                {
+                    gameObject.AddComponent<AgeTransform>();
+                    return type == typeof(GameObject) ? (object)gameObject : gameObject.transform;
+                }
+
+                if (type.IsAbstract || !typeof(MonoBehaviour).IsAssignableFrom(type))
+                {
+                    return null;
+                }
+
+                if (type != typeof(AgeTransform))
+                {
+                    gameObject.AddComponent<AgeTransform>();
+                }
+
+                Component component = gameObject.AddComponent(type);
+                if (!type.Name.StartsWith("Age", StringComparison.Ordinal))
+                {
+                    GuiScene.Fill(component, gameObject.transform, prefabs, depth + 1);
+                }
+
+                if (component is GuiPanel)
+                {
+                    ((AgeTransform)gameObject.GetComponent(typeof(AgeTransform))).Visible = false;
+                }
+
+                return component;
+            }
+
+            if (GuiScene.IsSettings(type) && type.GetConstructor(Type.EmptyTypes) != null)
+            {
+                object settings = Activator.CreateInstance(type);
+                GuiScene.Fill(settings, parent, prefabs, depth + 1);
+                return settings;
+            }
+
+            return value;
+        }
+
+        private static bool IsSettings(Type type)
+        {
+            return type.IsClass && type.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type.Assembly != typeof(object).Assembly && type != typeof(string);
+        }
+    }
+}

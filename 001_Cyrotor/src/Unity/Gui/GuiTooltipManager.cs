@@ -1,0 +1,47 @@
+using System;
+using System.Collections;
+using Cyrotor.Unity.Framework;
+
+namespace Cyrotor.Unity.Gui
+{
+    /// <summary>
+    /// The tooltip service's base: gives itself under each tooltip service interface it implements and
+    /// follows the loading of the GUI scene.
+    /// </summary>
+    public class GuiTooltipManager : Manager
+    {
+        protected IGuiService GuiService { get; private set; }
+
+        public override IEnumerator BindServices()
+        {
+            yield return base.BindServices();
+            Services.AddServices(this, typeof(IGuiTooltipService));
+            yield return this.BindService<IGuiService>(service => this.GuiService = service);
+            this.GuiService.GuiSceneStateChange += this.GuiService_GuiSceneStateChange;
+            if (this.GuiService.IsGuiSceneLoaded)
+            {
+                this.OnGuiSceneLoaded();
+            }
+        }
+
+        protected virtual void OnGuiSceneLoaded()
+        {
+        }
+
+        protected virtual void OnGuiSceneUnloaded()
+        {
+        }
+
+        private void GuiService_GuiSceneStateChange(object sender, EventArgs e)
+        {
+            if (this.GuiService.IsGuiSceneLoaded)
+            {
+                this.OnGuiSceneLoaded();
+            }
+            else
+            {
+                this.OnGuiSceneUnloaded();
+            }
+        }
+    }
+}

@@ -1,0 +1,188 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using UnityEngine;
+
+namespace Cyrotor.Unity.Gui
+{
+	/// <summary>
+	/// The GUI service: loads the GUI scene (made in code, see GuiScene), holds its one panel of each panel
+	/// class of the build, shows and hides them by type and hands them the game when one is set. It gives both
+	/// the framework's IGuiService and the game's.
+	/// </summary>
+	public class GuiService : Manager, global::IGuiService
+	{
+		private readonly Dictionary<Type, GuiPanel> panels = new Dictionary<Type, GuiPanel>();
+
+		private readonly GuiPanelHelper guiPanelHelper = new GuiPanelHelper();
+
+		private IGameService gameService;
+
+		public event EventHandler GuiSceneStateChange;
+
+		public IGuiPanelHelper GuiPanelHelper
+		{
+			get { return this.guiPanelHelper; }
+		}
+
+		public IGuiSimulationParser GuiSimulationParser { get; private set; }
+
+		public bool IsGuiSceneLoaded { get; private set; }
+
+		public override IEnumerator BindServices()
+		{
+			yield return base.BindServices();
+			this.GuiSimulationParser = new SimulationEffectParser();
+			Services.AddServices(this, typeof(Cyrotor.Unity.Gui.IGuiService));
+			yield return this.LoadGuiScene();
+			base.StartCoroutine(this.BindGameService());
+		}
+
+		/// <summary>
+		/// Gets the GUI cursor shown (the engine stand-in draws no cursor) and its image.
+		/// </summary>
+		public GuiCursor CurrentCursor { get; private set; }
+
+		public Texture2D CurrentCursorTexture { get; private set; }
+
+		/// <summary>
+		/// Shows the GUI cursor of that name from the GuiCursor database; an unknown name keeps the current one.
+		/// </summary>
+		public void ChangeCursor(StaticString cursorName)
+		{
+			IDatabase<GuiCursor> database = Databases.GetDatabase<GuiCursor>(false);
+			GuiCursor cursor;
+			if (database != null && database.TryGetValue(cursorName, out cursor))
+			{
+				this.CurrentCursor = cursor;
+				this.CurrentCursorTexture = AgeManager.Instance.FindDynamicTexture(cursor.Image.Path, false);
+			}
+		}
+
+		public T GetGuiPanel<T>() where T : GuiPanel
+		{
+			return this.GetGuiPanel(typeof(T)) as T;
+		}
+
+		public GuiPanel GetGuiPanel(Type type)
+		{
+			GuiPanel panel;
+			this.panels.TryGetValue(type, out panel);
+			return panel;
+		}
+
+		public void Show(Type type, params object[] parameters)
+		{
+			GuiPanel panel = this.GetGuiPanel(type);
+			if (panel != null)
+			{
+				panel.Show(parameters);
+			}
+		}
+
+		public void Hide(Type type)
+		{
+			GuiPanel panel = this.GetGuiPanel(type);
+			if (panel != null)
+			{
+				panel.Hide(false);
+			}
+		}
+
+		public bool HandleCancelRequest()
+		{
+			GuiModalManager modalManager = Services.GetService<GuiModalManager>();
+			if (modalManager != null && modalManager.CurrentModalPanel != null)
+			{
+				return modalManager.CurrentModalPanel.HandleCancelRequest();
+			}
+
+			return GuiScreen.CurrentScreen != null && GuiScreen.CurrentScreen.HandleCancelRequest();
+		}
+
+		protected override void Releasing()
+		{
+			if (this.IsGuiSceneLoaded)
+			{
+				foreach (GuiPanel panel in this.panels.Values)
+				{
+					panel.Unload();
+				}
+
+				this.IsGuiSceneLoaded = false;
+				this.OnGuiSceneStateChange();
+			}
+
+			base.Releasing();
+		}
+
+		/// <summary>
+		/// Makes one object per concrete panel class of the game's assembly, lets them initialize, then loads them.
+		/// </summary>
+		private IEnumerator LoadGuiScene()
+		{
+			Transform root = new GameObject("GUI").transform;
+			root.parent = this.transform;
+			Transform prefabs = new GameObject("Prefabs").transform;
+			prefabs.parent = root;
+			prefabs.gameObject.SetActive(false);
+			foreach (Type type in typeof(GuiService).Assembly.GetTypes())
+			{
+				if (typeof(GuiPanel).IsAssignableFrom(type) && !type.IsAbstract && !type.IsGenericTypeDefinition)
+				{
+					GuiPanel panel = GuiScene.CreatePanel(type, root, prefabs);
+					panel.GuiService = this;
+					this.panels.Add(type, panel);
+				}
+			}
+
+			foreach (GuiPanel panel in this.panels.Values)
+			{
+				while (!panel.HasBeenInitialized)
+				{
+					yield return null;
+				}
+			}
+
+			foreach (GuiPanel panel in this.panels.Values)
+			{
+				panel.Load();
+			}
+
+			this.IsGuiSceneLoaded = true;
+			this.SetLastError(ManagerError.None, string.Format("GUI scene loaded: {0} panels.", this.panels.Count));
+			this.OnGuiSceneStateChange();
+		}
+
+		private IEnumerator BindGameService()
+		{
+			yield return this.BindService<IGameService>(service => this.gameService = service);
+			this.gameService.GameChange += this.GameService_GameChange;
+		}
+
+		private void GameService_GameChange(object sender, GameChangeEventArgs e)
+		{
+			foreach (GuiPanel panel in this.panels.Values)
+			{
+				if (e.Action == GameChangeAction.Set)
+				{
+					panel.LoadGame(e.Game);
+				}
+				else
+				{
+					panel.UnloadGame(e.Game);
+				}
+			}
+		}
+
+		private void OnGuiSceneStateChange()
+		{
+			if (this.GuiSceneStateChange != null)
+			{
+				this.GuiSceneStateChange(this, EventArgs.Empty);
+			}
+		}
+	}
+}
