@@ -1,5 +1,6 @@
 public enum ButtonAlignmentMode
 {
     RIGHT,
-    CENTER
+    CENTER,
+    LEFT
 }

@@ -4,9 +4,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Runtime;
-using Cyrotor.Unity.Sound;
 using UnityEngine;
-using Cyrotor.Unity.Interop;
 
 
 public class GuiPanel : Cyrotor.Unity.Gui.GuiPanel

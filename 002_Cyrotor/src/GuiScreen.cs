@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 
-using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.View;

@@ -9,6 +9,14 @@ public class AgeFont
 {
     public float LineHeight = 16f;
 
+    /// <summary>
+    /// A font tests true when it is set, as the engine's assets do.
+    /// </summary>
+    public static implicit operator bool(AgeFont font)
+    {
+        return (object)font != null;
+    }
+
     public float CharWidth = 8f;
 
     public Material Material;

@@ -16,12 +16,7 @@ namespace Cyrotor.Unity.Gui
         {
             yield return base.BindServices();
             Services.AddServices(this, typeof(IGuiTooltipService));
-            yield return this.BindService<IGuiService>(service => this.GuiService = service);
-            this.GuiService.GuiSceneStateChange += this.GuiService_GuiSceneStateChange;
-            if (this.GuiService.IsGuiSceneLoaded)
-            {
-                this.OnGuiSceneLoaded();
-            }
+            this.StartCoroutine(this.BindGuiService());
         }
 
         protected virtual void OnGuiSceneLoaded()
@@ -30,6 +25,19 @@ namespace Cyrotor.Unity.Gui
 
         protected virtual void OnGuiSceneUnloaded()
         {
+        }
+
+        /// <summary>
+        /// Follows the GUI scene once the GUI service is there, without holding up the start.
+        /// </summary>
+        private IEnumerator BindGuiService()
+        {
+            yield return this.BindService<IGuiService>(service => this.GuiService = service);
+            this.GuiService.GuiSceneStateChange += this.GuiService_GuiSceneStateChange;
+            if (this.GuiService.IsGuiSceneLoaded)
+            {
+                this.OnGuiSceneLoaded();
+            }
         }
 
         private void GuiService_GuiSceneStateChange(object sender, EventArgs e)

@@ -1,0 +1,122 @@
+using System.Collections;
+using System.Collections.Generic;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Runtime;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    [Collection("Engine")]
+    public class GuiTests
+    {
+        [Fact]
+        public void APanelRunsItsLifeCycleInOrderAsItIsShownAndHidden()
+        {
+            Cyrotor.Unity.Gui.IGuiService guiService = GuiTests.StartGui();
+            RecordingPanel panel = (RecordingPanel)GuiScene.CreatePanel(typeof(RecordingPanel), null, null);
+            panel.GuiService = guiService;
+            EngineLoop.Run(3);
+            panel.Show("shown");
+            EngineLoop.Run(3);
+            Assert.True(panel.IsVisible && panel.AgeTransform.Visible);
+            panel.Hide(false);
+            EngineLoop.Run(3);
+            Assert.False(panel.IsVisible || panel.AgeTransform.Visible);
+            panel.Unload();
+
+            Assert.Equal(new[] { "OnInitialize", "OnLoad", "OnShow shown", "OnHide", "OnUnload" }, panel.Calls);
+            Assert.NotNull(guiService.GetGuiPanel<LoadingScreen>());
+            EngineLoop.Reset();
+        }
+
+        [Fact]
+        public void MessagePanelShowsItsTextAndItsButtonClosesItWithTheResult()
+        {
+            GuiTests.StartGui();
+            List<MessagePanelResult> results = new List<MessagePanelResult>();
+            MessagePanel.Instance.Show("Hello", string.Empty, MessagePanelButtons.YesNo, (sender, e) => results.Add(e.Result), MessagePanelType.INFORMATIVE);
+            EngineLoop.Run(2);
+            Assert.True(MessagePanel.Instance.IsVisible);
+            Assert.Equal("Hello", MessagePanel.Instance.TextProperties.Label.Text);
+
+            // The scene wires the second button to OnButton2CB of the panel; a click sends it.
+            AgeControlButton button = MessagePanel.Instance.ButtonsProperties.ButtonProperties[1].Button;
+            button.OnActivateMethod = "OnButton2CB";
+            button.OnActivateObject = MessagePanel.Instance.gameObject;
+            button.Click();
+            EngineLoop.Run(2);
+
+            Assert.Equal(new[] { MessagePanelResult.No }, results);
+            Assert.False(MessagePanel.Instance.IsVisible);
+            EngineLoop.Reset();
+        }
+
+        [Fact]
+        public void ACommandRunsOnlyWhereItIsOpenAndAnUnknownOneIsReported()
+        {
+            GuiTests.StartGui();
+            ICommandService commandService = Services.GetService<ICommandService>();
+            List<string> output = new List<string>();
+            commandService.Output += (sender, e) => output.Add(e.Output);
+
+            Cyrotor.Unity.Gui.CommandManager commandManager = (Cyrotor.Unity.Gui.CommandManager)commandService;
+            commandManager.RegisterCommand(new Command("/Echo", Accessibility.Public, arguments => string.Join(" ", arguments)));
+            commandManager.RegisterCommand(new Command("/Cheat", Accessibility.Dev, arguments => "cheated"));
+
+            Assert.False(commandService.Execute("hello"));
+            Assert.True(commandService.Execute("/echo a  b"));
+            Assert.True(commandService.Execute("/NoSuchCommand"));
+            Assert.True(commandService.Execute("/Cheat"));
+
+            Assert.Equal(new[] { "a b", "Unknown command '/NoSuchCommand'.", "The command '/Cheat' is not open in this build (Public)." }, output);
+            EngineLoop.Reset();
+        }
+
+        private static Cyrotor.Unity.Gui.IGuiService StartGui()
+        {
+            EngineLoop.Reset();
+            new GameObject("Bootloader").AddComponent<global::Bootloader>();
+            EngineLoop.Run(10);
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            Assert.True(guiService.IsGuiSceneLoaded);
+            return guiService;
+        }
+
+        private class RecordingPanel : Cyrotor.Unity.Gui.GuiPanel
+        {
+            public readonly List<string> Calls = new List<string>();
+
+            protected override IEnumerator OnInitialize()
+            {
+                this.Calls.Add("OnInitialize");
+                yield return base.OnInitialize();
+            }
+
+            protected override IEnumerator OnLoad()
+            {
+                this.Calls.Add("OnLoad");
+                yield return base.OnLoad();
+            }
+
+            protected override IEnumerator OnShow(params object[] parameters)
+            {
+                this.Calls.Add("OnShow " + parameters[0]);
+                yield return base.OnShow(parameters);
+            }
+
+            protected override IEnumerator OnHide(bool instant)
+            {
+                this.Calls.Add("OnHide");
+                yield return base.OnHide(instant);
+            }
+
+            protected override void OnUnload()
+            {
+                this.Calls.Add("OnUnload");
+                base.OnUnload();
+            }
+        }
+    }
+}
