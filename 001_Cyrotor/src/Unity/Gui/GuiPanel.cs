@@ -138,7 +138,7 @@ namespace Cyrotor.Unity.Gui
         /// <summary>
         /// Runs OnShow again with new parameters on a shown panel.
         /// </summary>
-        public void Refresh(params object[] parameters)
+        public virtual void Refresh(params object[] parameters)
         {
             if (this.IsVisible)
             {
