@@ -1,0 +1,90 @@
+extern alias generator;
+
+using System;
+using System.IO;
+using System.Linq;
+using Cyrotor.IO;
+using Mivetro.Geometry;
+using Xunit;
+
+namespace Tests
+{
+    public class WorldViewTests
+    {
+        private const string Configuration = "<WorldGeneratorConfiguration><OutputDirectory>{0}</OutputDirectory><OutputPath>{1}</OutputPath>"
+            + "<Properties><Width>20</Width><Height>16</Height><Seed>7</Seed></Properties>"
+            + "<Empires><Empire Name=\"FactionA\" /><Empire Name=\"FactionB\" /></Empires><PointOfInterestTemplates /></WorldGeneratorConfiguration>";
+
+        private static readonly float Apothem = (float)Math.Cos(Math.PI / 6.0);
+
+        [Fact]
+        public void TheWorldGeometryGivesTheGroundHeightOfEachTileAcrossTheWrap()
+        {
+            WorldMeshes meshes;
+            WorldData data;
+            WorldViewTests.ReadGeneratedGeometry(out meshes, out data);
+
+            // 20x16 tiles in patches of 10x10: 2x2 patches, one terrain mesh each.
+            Assert.Equal(2, meshes.PatchCountX);
+            Assert.Equal(2, meshes.PatchCountY);
+            Assert.Equal(4, meshes.MeshList.Count(mesh => mesh.MeshType == WorldMeshes.EncodingValues.MeshTypeTerrain));
+
+            // Tile (0, 0) is ocean on the world's edge (relief -1, 0.3 a level): water, not ground.
+            float height = 0f;
+            int pickMask = 0;
+            Assert.True(data.VerticalPick(meshes, WorldViewTests.Centre(0, 0), ref height));
+            Assert.Equal(-0.3f, height, 3);
+            Assert.False(data.VerticalPick(meshes, WorldViewTests.Centre(0, 0), WorldMeshes.EncodingValues.PickMaskGround, false, ref height, ref pickMask));
+
+            for (int row = 1; row < 15; row++)
+            {
+                for (int column = 1; column < 19; column++)
+                {
+                    float centre = 0f;
+                    float inside = 0f;
+                    float west = 0f;
+                    Vector2 point = WorldViewTests.Centre(row, column);
+                    Assert.True(data.VerticalPick(meshes, point, ref centre));
+                    Assert.True(data.VerticalPick(meshes, point + new Vector2(0.4f, -0.3f), ref inside));
+                    Assert.True(data.VerticalPick(meshes, point - new Vector2(data.CyclicMapSize.X, 0f), ref west));
+                    Assert.Equal(centre, inside, 3);
+                    Assert.Equal(centre, west, 3);
+                    Assert.Contains((int)Math.Round(centre / 0.3f), new[] { 0, 1, 3 });
+                }
+            }
+        }
+
+        /// <summary>
+        /// The centre of a hex in the world's layout (radius 1, odd rows shifted east).
+        /// </summary>
+        private static Vector2 Centre(int row, int column)
+        {
+            return new Vector2(column * WorldViewTests.Apothem * 2f + WorldViewTests.Apothem + (row % 2 != 0 ? WorldViewTests.Apothem : 0f), row * 1.5f + 1f);
+        }
+
+        private static void ReadGeneratedGeometry(out WorldMeshes meshes, out WorldData data)
+        {
+            string directory = Directory.CreateTempSubdirectory().FullName;
+            string outputPath = System.IO.Path.Combine(directory, "WorldGeneratorOutput.zip");
+            string configurationPath = System.IO.Path.Combine(directory, "WorldGeneratorConfiguration.xml");
+            File.WriteAllText(configurationPath, string.Format(WorldViewTests.Configuration, directory, outputPath));
+            Assert.Equal(0, generator::WorldGenerator.Program.Main(new[] { configurationPath }));
+            using (Archive archive = Archive.Open(outputPath, ArchiveMode.Open))
+            {
+                MemoryStream meshesStream;
+                MemoryStream dataStream;
+                Assert.True(archive.TryGet(DefaultWorldViewTechniqueEntries.Meshes, out meshesStream));
+                Assert.True(archive.TryGet(DefaultWorldViewTechniqueEntries.Data, out dataStream));
+                meshes = WorldMeshes.LoadFromFile(new BinaryReader(meshesStream));
+                data = WorldData.LoadFromFile(new BinaryReader(dataStream));
+            }
+        }
+
+        private static class DefaultWorldViewTechniqueEntries
+        {
+            public const string Meshes = "World/Geometry/WorldMeshes.bin";
+
+            public const string Data = "World/Geometry/WorldData.bin";
+        }
+    }
+}
