@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Diagnostics;
-using Cyrotor.Unity.Animation;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
