@@ -14,6 +14,16 @@ namespace Cyrotor.Unity.Gui
 
         bool IsGuiSceneLoaded { get; }
 
+        /// <summary>
+        /// The symbol shown after values of that name (its extended GUI element's SymbolString), else empty.
+        /// </summary>
+        string FormatSymbol(StaticString name);
+
+        /// <summary>
+        /// Sets the symbol of that name when it has one; a missing one is logged unless silent.
+        /// </summary>
+        bool TryFormatSymbol(StaticString name, ref string symbol, bool silent = false);
+
         T GetGuiPanel<T>() where T : GuiPanel;
 
         GuiPanel GetGuiPanel(Type type);

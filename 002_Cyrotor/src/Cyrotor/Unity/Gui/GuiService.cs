@@ -61,6 +61,31 @@ namespace Cyrotor.Unity.Gui
 			}
 		}
 
+		public string FormatSymbol(StaticString name)
+		{
+			string symbol = string.Empty;
+			this.TryFormatSymbol(name, ref symbol, true);
+			return symbol;
+		}
+
+		public bool TryFormatSymbol(StaticString name, ref string symbol, bool silent = false)
+		{
+			GuiElement guiElement;
+			ExtendedGuiElement extendedGuiElement = this.guiPanelHelper.TryGetGuiElement(name, out guiElement) ? guiElement as ExtendedGuiElement : null;
+			if (extendedGuiElement == null || string.IsNullOrEmpty(extendedGuiElement.SymbolString))
+			{
+				if (!silent)
+				{
+					Diagnostics.Diagnostics.Log("[GuiService] No symbol for '{0}'.", name);
+				}
+
+				return false;
+			}
+
+			symbol = extendedGuiElement.SymbolString;
+			return true;
+		}
+
 		public T GetGuiPanel<T>() where T : GuiPanel
 		{
 			return this.GetGuiPanel(typeof(T)) as T;
