@@ -28,7 +28,7 @@ public class LayeredAmbianceMusicDefinition : LayeredMusicDefinition
             return Array.ConvertAll(this.SeasonPrerequisites, element => element.ToString());
         }
 
-        private set
+        set
         {
             if (value == null)
             {

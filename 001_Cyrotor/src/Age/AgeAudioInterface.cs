@@ -1,9 +1,10 @@
-// The sound middleware of the GUI toolkit stands in here: the engine stand-in has no audio device, so a sound
-// played is only kept as the last one played (the audio framework is a later part).
+using Cyrotor.Unity.Audio;
+using Cyrotor.Unity.Framework;
+
 namespace AgeAudio
 {
     /// <summary>
-    /// Plays the GUI's sounds by name.
+    /// Plays the GUI's sounds by name, as 2D events of the audio event service (none plays before it is there).
     /// </summary>
     public static class AgeAudioInterface
     {
@@ -12,6 +13,11 @@ namespace AgeAudio
         public static void PlaySound(string sound)
         {
             AgeAudioInterface.LastSound = sound;
+            IAudioEventService audioEventService = Services.GetService<IAudioEventService>();
+            if (audioEventService != null)
+            {
+                audioEventService.Play2DEvent(sound);
+            }
         }
     }
 }

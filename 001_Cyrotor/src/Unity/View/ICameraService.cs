@@ -7,5 +7,6 @@ namespace Cyrotor.Unity.View
     /// </summary>
     public interface ICameraService : IService
     {
+        UnityEngine.Camera Camera { get; }
     }
 }
