@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 
 
 using Cyrotor;
-using Cyrotor.Unity.Attributes;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation.Advanced;
 

@@ -2,10 +2,7 @@ namespace Cyrotor.Endless.Battle
 {
     using System.Xml.Serialization;
 
-    using Cyrotor.Endless.Battle.Plugins;
-    using Cyrotor.Endless.Entities;
     using Cyrotor.Unity.Framework;
-    using Cyrotor.Unity.Pathfinding;
 
     /// <summary>
     /// Defines a part of a <see cref="BattleSequence"/>.

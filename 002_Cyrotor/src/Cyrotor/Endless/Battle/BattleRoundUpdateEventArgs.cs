@@ -1,6 +1,5 @@
 namespace Cyrotor.Endless.Battle
 {
-    using Cyrotor.Endless.Unity.Battle;
 
     /// <summary>
     /// Defines the arguments of the update round event.

@@ -2,7 +2,6 @@ namespace Cyrotor.Endless.Battle
 {
     using System.Collections.Generic;
 
-    using Cyrotor.Endless.Battle.Plugins;
 
     /// <summary>
     /// Defines a list of <see cref="UnitTargetingIntention"/> by unit for a specific <see cref="Contender"/>.

@@ -4,10 +4,8 @@ namespace Cyrotor.Endless.Battle
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
-    using Cyrotor.Endless.Units;
     using Cyrotor.Unity.Framework;
     using Cyrotor.Unity.Game;
-    using Cyrotor.Unity.Pathfinding;
     using UnityEngine;
 
     /// <summary>

@@ -5,7 +5,6 @@ namespace Cyrotor.Endless.Battle
     using System.Collections.ObjectModel;
     using System.IO;
 
-    using Cyrotor.Endless.Entities;
 
     /// <summary>
     /// Defines a report for a battle round.

@@ -3,8 +3,6 @@ namespace Cyrotor.Endless.Battle
     using System;
     using System.IO;
 
-    using Cyrotor.Endless.Battle.Targeting;
-    using Cyrotor.Endless.Plugins;
 
     /// <summary>
     /// Defines the targeting information for a single unit.

@@ -1,7 +1,6 @@
 namespace Cyrotor.Endless.Gameplay.Battle
 {
     using Cyrotor;
-    using Cyrotor.Endless.Unity.Gameplay.WorldView;
     using System;
     using System.Collections.Generic;
     using UnityEngine;
