@@ -12,7 +12,6 @@ using Cyrotor.Unity;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;

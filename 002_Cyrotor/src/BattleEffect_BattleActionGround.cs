@@ -6,7 +6,6 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Unity.Xml.Template;
 
 /// <summary>
 /// Effect that grants the target unit the ground battle actions named by its references while

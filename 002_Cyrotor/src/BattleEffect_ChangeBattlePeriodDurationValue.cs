@@ -6,7 +6,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Unity.Xml.Template;
 
 /// <summary>
 /// Changes the remaining rounds of every active period of the given type on the target by a formula

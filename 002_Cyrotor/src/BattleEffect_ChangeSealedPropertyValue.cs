@@ -6,7 +6,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Unity.Xml.Template;
 
 /// <summary>
 /// Changes the base value of a sealed property on the target unit by a formula result, and restores
