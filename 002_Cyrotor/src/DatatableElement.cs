@@ -8,7 +8,7 @@ using Cyrotor.Unity.Framework;
 public class DatatableElement : IDatatableElement
 {
 	[XmlIgnore]
-	public StaticString Name { get; private set; }
+	public StaticString Name { get; protected set; }
 
 	[XmlAttribute("Name")]
 	public string XmlSerializableName

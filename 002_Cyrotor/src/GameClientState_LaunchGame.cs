@@ -7,12 +7,10 @@
 using System;
 using Cyrotor;
 using Cyrotor.Diagnostics;
-using Cyrotor.Threading;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Sound;
 using Cyrotor.Unity.Framework;
 
 public class GameClientState_LaunchGame : GameClientState

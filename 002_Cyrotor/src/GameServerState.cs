@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Cyrotor.Endless.Game;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Messaging;

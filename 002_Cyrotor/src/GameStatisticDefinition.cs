@@ -4,7 +4,6 @@
  */
 using System.Xml.Serialization;
 using Cyrotor;
-using Cyrotor.Unity.Content;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using UnityEngine;
 using Cyrotor;
+using Cyrotor.Extensions;
 using Cyrotor.Path;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;

@@ -29,5 +29,11 @@ namespace Cyrotor.Unity.Gui
         /// </summary>
         [XmlElement("Description")]
         public string Description { get; set; }
+
+        /// <summary>
+        /// Gets or sets the icons' texture paths by size (GuiPanel.IconSize names).
+        /// </summary>
+        [XmlElement("Icons")]
+        public GuiElementIcons Icons { get; set; }
     }
 }
