@@ -14,8 +14,12 @@ using Cyrotor.Xml.Serialization;
 /// <summary>
 /// The empire's boosters: bought out with their costs and activated on the empire or one of its cities, they hold their
 /// effects' descriptors there for their duration, counted down at each turn's end.
+/// It also buys the market's tradables and sells its resources there.
 /// </summary>
 [OrderProcessor(typeof(OrderBuyoutAndActivateBooster), "BuyoutAndActivateBooster")]
+[OrderProcessor(typeof(OrderBuyoutTradable), "BuyoutTradable")]
+[OrderProcessor(typeof(OrderBuyoutTradableUnit), "BuyoutTradableUnit")]
+[OrderProcessor(typeof(OrderSelloutTradableResource), "SelloutTradableResource")]
 public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 {
 	private readonly List<Booster> boosters = new List<Booster>();
@@ -167,6 +171,16 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 			this.departmentOfTheTreasury.TryTransferResources(base.Empire, costs[index].ResourceName, cost);
 		}
 
+		this.ActivateBooster(boosterDefinition, target, order.BoosterGameEntityGUID);
+		yield break;
+	}
+
+	/// <summary>
+	/// Gives a booster's effects to its target: its transfers at once, then (unless instant) the booster active for its
+	/// duration, or the duration of the one already active on the target renewed.
+	/// </summary>
+	public void ActivateBooster(BoosterDefinition boosterDefinition, SimulationObjectWrapper target, GameEntityGUID boosterGameEntityGUID)
+	{
 		for (int index = 0; boosterDefinition.Effects != null && index < boosterDefinition.Effects.Length; index++)
 		{
 			BoosterEffect effect = boosterDefinition.Effects[index];
@@ -183,7 +197,7 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 
 		if (boosterDefinition.BoosterType == BoosterDefinition.Type.Instant)
 		{
-			yield break;
+			return;
 		}
 
 		Booster booster = this.GetActiveBooster(boosterDefinition.Name);
@@ -193,10 +207,10 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 			remainingTime = (boosterDefinition.BoosterType == BoosterDefinition.Type.DelayingTime) ? remainingTime + boosterDefinition.Duration : boosterDefinition.Duration;
 			booster.SetPropertyBaseValue(SimulationProperties.RemainingTime, remainingTime);
 			booster.Refresh(false);
-			yield break;
+			return;
 		}
 
-		booster = new Booster(boosterDefinition, order.BoosterGameEntityGUID, target, base.Empire as global::Empire);
+		booster = new Booster(boosterDefinition, boosterGameEntityGUID, target, base.Empire as global::Empire);
 		booster.Activate();
 		this.boosters.Add(booster);
 		this.gameEntityRepositoryService.Register(booster);
@@ -205,6 +219,108 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 			this.eventService.Notify(new EventBoosterStarted(base.Empire, booster));
 		}
 	}
+
+	#region Market
+
+	private ITradeManagementService TradeManagementService
+	{
+		get
+		{
+			IGameService gameService = Services.GetService<IGameService>();
+			return gameService.Game.Services.GetService<ITradeManagementService>();
+		}
+	}
+
+	/// <summary>
+	/// A tradable on sale and not kept from this empire is bought with money the empire has: the server sets the price
+	/// and the category's new tendency.
+	/// </summary>
+	private bool BuyoutTradablePreprocessor(OrderBuyoutTradable order)
+	{
+		ITradable tradable;
+		if (!this.TradeManagementService.TryReserveTradable(order.TradableUID, order.Quantity, out tradable) || (tradable.EmpireExclusionBits & (1 << base.Empire.Index)) != 0)
+		{
+			return false;
+		}
+		float price = tradable.GetPriceWithSalesTaxes(TradableTransactionType.Buyout, base.Empire as global::Empire, order.Quantity);
+		float amount = -price;
+		if (!this.departmentOfTheTreasury.IsTransferOfResourcePossible(base.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref amount))
+		{
+			return false;
+		}
+		order.Price = price;
+		order.UpdatedTradableCategoryTendency = this.TradeManagementService.UpdateTendency(tradable.TradableCategoryDefinition, order.Quantity);
+		return true;
+	}
+
+	private IEnumerator BuyoutTradableProcessor(OrderBuyoutTradable order)
+	{
+		return this.Buyout(order);
+	}
+
+	private bool BuyoutTradableUnitPreprocessor(OrderBuyoutTradableUnit order)
+	{
+		return this.BuyoutTradablePreprocessor(order);
+	}
+
+	/// <summary>
+	/// The bought unit goes to the destination city (the main city when none is named).
+	/// </summary>
+	private IEnumerator BuyoutTradableUnitProcessor(OrderBuyoutTradableUnit order)
+	{
+		IGameEntity destination;
+		if (this.gameEntityRepositoryService.TryGetValue(order.Destination, out destination) && destination is City)
+		{
+			return this.Buyout(order, destination);
+		}
+		return this.Buyout(order);
+	}
+
+	private IEnumerator Buyout(OrderBuyoutTradable order, params object[] parameters)
+	{
+		global::Empire empire = base.Empire as global::Empire;
+		ITradeManagementService tradeManagementService = this.TradeManagementService;
+		ITradable tradable;
+		if (tradeManagementService.TryGetTradableByUID(order.TradableUID, out tradable) && tradeManagementService.TryConsumeTradableAndAllocateTo(order.TradableUID, order.Quantity, empire, parameters))
+		{
+			this.departmentOfTheTreasury.TryTransferResources(base.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, -order.Price);
+			tradeManagementService.SetTendency(tradable.TradableCategoryDefinition.Name, order.UpdatedTradableCategoryTendency);
+			tradeManagementService.NotifyTradableTransactionComplete(TradableTransactionType.Buyout, empire, tradable, order.Quantity, order.Price);
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// A quantity of a resource that the empire has is sold: the server sets the price and the category's new tendency.
+	/// </summary>
+	private bool SelloutTradableResourcePreprocessor(OrderSelloutTradableResource order)
+	{
+		TradableCategoryDefinition tradableCategoryDefinition;
+		float amount = -order.Quantity;
+		if (order.Quantity <= 0f || !Databases.GetDatabase<TradableCategoryDefinition>(false).TryGetValue("TradableResource" + order.ResourceName, out tradableCategoryDefinition) || !this.departmentOfTheTreasury.IsTransferOfResourcePossible(base.Empire, order.ResourceName, ref amount))
+		{
+			return false;
+		}
+		order.Price = TradableResource.GetPriceWithSalesTaxes(order.ResourceName, TradableTransactionType.Sellout, base.Empire as global::Empire, order.Quantity);
+		order.UpdatedTradableCategoryTendency = this.TradeManagementService.UpdateTendency(tradableCategoryDefinition, -order.Quantity);
+		return true;
+	}
+
+	private IEnumerator SelloutTradableResourceProcessor(OrderSelloutTradableResource order)
+	{
+		global::Empire empire = base.Empire as global::Empire;
+		ITradeManagementService tradeManagementService = this.TradeManagementService;
+		if (this.departmentOfTheTreasury.TryTransferResources(base.Empire, order.ResourceName, -order.Quantity))
+		{
+			Tradable tradable = tradeManagementService.CreateNewTradableResources(order.ResourceName, order.Quantity);
+			this.departmentOfTheTreasury.TryTransferResources(base.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, order.Price);
+			tradeManagementService.SetTendency(tradable.TradableCategoryDefinition.Name, order.UpdatedTradableCategoryTendency);
+			tradeManagementService.NotifyTradableTransactionComplete(TradableTransactionType.Sellout, empire, tradable, order.Quantity, order.Price);
+		}
+		yield break;
+	}
+
+	#endregion
 
 	/// <summary>
 	/// A constructible of the planification (boosters, empire plans).

@@ -30,5 +30,6 @@ public class MajorEmpire : Empire
 		this.AddAgency(new DepartmentOfPlanificationAndDevelopment(this));
 		this.AddAgency(new DepartmentOfTheInterior(this));
 		this.AddAgency(new DepartmentOfInternalAffairs(this));
+		this.AddAgency(new DepartmentOfForeignAffairs(this));
 	}
 }

@@ -62,6 +62,7 @@ public class OrderChangeDiplomaticContractState : Cyrotor.Unity.Game.Orders.Orde
 		{
 			throw new ArgumentNullException("contract");
 		}
+		this.EmpireIndex = contract.EmpireWhichProposes.Index;
 		this.ContractGUID = contract.GUID;
 		this.DiplomaticContractNewState = newState;
 	}

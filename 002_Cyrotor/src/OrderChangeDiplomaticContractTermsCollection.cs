@@ -28,6 +28,7 @@ public class OrderChangeDiplomaticContractTermsCollection : Order
 		{
 			throw new ArgumentNullException("diplomaticTermChanges");
 		}
+		this.EmpireIndex = contract.EmpireWhichProposes.Index;
 		this.ContractGUID = contract.GUID;
 		this.DiplomaticTermChanges = diplomaticTermChanges;
 	}

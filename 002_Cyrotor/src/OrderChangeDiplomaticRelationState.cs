@@ -25,6 +25,7 @@ public class OrderChangeDiplomaticRelationState : Order
             throw new ArgumentNullException("newDiplomaticRelationState");
         }
 
+        this.EmpireIndex = initiatorEmpireIndex;
         this.InitiatorEmpireIndex = initiatorEmpireIndex;
         this.TargetEmpireIndex = targetEmpireIndex;
         this.NewDiplomaticRelationStateName = newDiplomaticRelationState.Name;
@@ -38,6 +39,7 @@ public class OrderChangeDiplomaticRelationState : Order
             throw new ArgumentNullException("newDiplomaticRelationStateName");
         }
 
+        this.EmpireIndex = initiatorEmpireIndex;
         this.InitiatorEmpireIndex = initiatorEmpireIndex;
         this.TargetEmpireIndex = targetEmpireIndex;
         this.NewDiplomaticRelationStateName = newDiplomaticRelationStateName;

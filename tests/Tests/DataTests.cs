@@ -38,8 +38,8 @@ namespace Tests
             Assert.True(globalScore.Tags.Contains("Ranked"));
             Assert.False(database.TryGetValue("NoSuchScore", out GameScoreDefinition missing));
             Assert.Null(database.GetValue("NoSuchScore"));
-            Assert.Null(Databases.GetDatabase<TradableCategoryDefinition>(false));
-            Assert.Empty(Databases.GetDatabase<TradableCategoryDefinition>(true).GetValues());
+            Assert.Null(Databases.GetDatabase<ResourceConverterDefinition>(false));
+            Assert.Empty(Databases.GetDatabase<ResourceConverterDefinition>(true).GetValues());
             UnityEngine.EngineLoop.Reset();
         }
 
