@@ -21,4 +21,22 @@ public partial class AuctionItem_Resource : IAuctionItem
     public float SalableAmount { get; set; }
 
     public ResourceDefinition ResourceDefinition { get; set; }
+
+    /// <summary>
+    /// A stack is sold whole in one sale.
+    /// </summary>
+    public bool NeedToBeRemoved
+    {
+        get
+        {
+            return true;
+        }
+    }
+
+    public float Score { get; private set; }
+
+    public int CompareTo(IAuctionItem item)
+    {
+        return this.Score.CompareTo(item.Score);
+    }
 }
