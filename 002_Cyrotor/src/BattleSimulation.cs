@@ -49,7 +49,7 @@ public class BattleSimulation : IDisposable
 			}
 			foreach (Unit unit in contender.Garrison.Units)
 			{
-				SimulationObject copy = unit.SimulationObject.DuplicateFlat("Battle" + unit.SimulationObject.Name);
+				SimulationObject copy = unit.SimulationObject.DuplicateFlat("Battle" + unit.Name);
 				BattleSimulationUnit battleUnit = new BattleSimulationUnit(copy, army, unit, world.Atlas, contender);
 				this.units.Add(battleUnit);
 				if (battleUnit.IsDead)
@@ -198,7 +198,7 @@ public class BattleSimulation : IDisposable
 		bool executed = false;
 		foreach (BattleSimulationUnit unit in army.Units)
 		{
-			if (unitBodyDefinition != null && unit.UnitBodyDefinitionReference != unitBodyDefinition.Name)
+			if (unitBodyDefinition != null && unit.UnitBodyDefinitionReference.Name != unitBodyDefinition.Name)
 			{
 				continue;
 			}
