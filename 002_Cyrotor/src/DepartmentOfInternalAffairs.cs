@@ -6,7 +6,9 @@
 using System.Collections;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Session;
 using Cyrotor.Xml;
@@ -14,6 +16,9 @@ using Cyrotor.Xml.Serialization;
 using Diagnostics = Cyrotor.Diagnostics;
 
 [Diagnostics.Tag("Agency")]
+[OrderProcessor(typeof(OrderBeginQuest), "BeginQuest")]
+[OrderProcessor(typeof(OrderUpdateQuest), "UpdateQuest")]
+[OrderProcessor(typeof(OrderCompleteQuest), "CompleteQuest")]
 public class DepartmentOfInternalAffairs : Cyrotor.Unity.Game.Agency, IXmlSerializable
 {
 	public DepartmentOfInternalAffairs(Empire empire) : base(empire)
@@ -71,6 +76,72 @@ public class DepartmentOfInternalAffairs : Cyrotor.Unity.Game.Agency, IXmlSerial
 				}
 			}
 		}
+	}
+
+	/// <summary>
+	/// Files the quest that the quest manager began for this empire (made from the order where the game does not hold
+	/// it yet) in the journal and the quest repository.
+	/// </summary>
+	private IEnumerator BeginQuestProcessor(OrderBeginQuest order)
+	{
+		IQuestRepositoryService questRepositoryService = this.GameService.Game.Services.GetService<IQuestRepositoryService>();
+		Quest quest;
+		if (!questRepositoryService.TryGetValue(order.QuestGUID, out quest))
+		{
+			quest = new Quest(order.QuestGUID, Databases.GetDatabase<QuestDefinition>(false).GetValue(order.QuestDefinition), order.QuestRewards);
+			quest.EmpireBits = 1 << this.Empire.Index;
+			quest.QuestState = QuestState.InProgress;
+			quest.TurnWhenStarted = (this.GameService.Game as Game).Turn;
+			questRepositoryService.Register(quest);
+		}
+
+		this.QuestJournal.Register(quest);
+		Services.GetService<IEventService>().Notify(new EventQuestBegun(this.Empire as Empire, quest));
+		yield break;
+	}
+
+	private bool UpdateQuestPreprocessor(OrderUpdateQuest order)
+	{
+		return this.GameService.Game.Services.GetService<IQuestRepositoryService>().Contains(order.QuestGUID);
+	}
+
+	/// <summary>
+	/// Runs on the quest the instructions that its behaviour pushed (steps, variables, markers, rewards).
+	/// </summary>
+	private IEnumerator UpdateQuestProcessor(OrderUpdateQuest order)
+	{
+		Quest quest;
+		if (this.GameService.Game.Services.GetService<IQuestRepositoryService>().TryGetValue(order.QuestGUID, out quest))
+		{
+			foreach (QuestInstruction questInstruction in order.QuestInstructions)
+			{
+				questInstruction.Execute(quest);
+			}
+
+			Services.GetService<IEventService>().Notify(new EventQuestUpdated(this.Empire as Empire, quest));
+		}
+
+		yield break;
+	}
+
+	/// <summary>
+	/// Ends the quest: the journal files it as completed or failed, the repository lets it go.
+	/// </summary>
+	private IEnumerator CompleteQuestProcessor(OrderCompleteQuest order)
+	{
+		IQuestRepositoryService questRepositoryService = this.GameService.Game.Services.GetService<IQuestRepositoryService>();
+		Quest quest;
+		if (questRepositoryService.TryGetValue(order.QuestGUID, out quest))
+		{
+			quest.QuestState = order.QuestState;
+			quest.TurnWhenCompleted = (this.GameService.Game as Game).Turn;
+			this.QuestJournal.Complete(quest);
+			questRepositoryService.Unregister(quest);
+			Event questEvent = (quest.QuestState == QuestState.Completed) ? (Event)new EventQuestComplete(this.Empire as Empire, quest) : new EventQuestFailed(this.Empire as Empire, quest, System.Array.IndexOf(quest.StepStates, QuestState.InProgress));
+			Services.GetService<IEventService>().Notify(questEvent);
+		}
+
+		yield break;
 	}
 
 	protected override void OnRelease()

@@ -4,7 +4,6 @@
  */
 using System.Linq;
 using System.Xml.Serialization;
-using Cyrotor.Unity.Content;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Session;

@@ -1,0 +1,343 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Simulation.Advanced;
+
+/// <summary>
+/// The quest manager (IQuestManagementService, IQuestRepositoryService): at the beginning of each turn (and when a
+/// quest it is triggered by ends) it begins, for each major empire, the quests whose prerequisites the empire meets;
+/// it executes each running quest's behaviour with every event raised, posts the instructions the behaviour pushed
+/// (OrderUpdateQuest) and, when the behaviour succeeds or fails, OrderCompleteQuest. The orders are processed by
+/// the initiator's DepartmentOfInternalAffairs. It holds the quests, their markers and the targets they lock.
+/// </summary>
+public class QuestManager : GameAncillary, IService, IQuestManagementService, IQuestRepositoryService
+{
+	private readonly Dictionary<ulong, Quest> quests = new Dictionary<ulong, Quest>();
+
+	private readonly Dictionary<ulong, QuestBehaviour> questBehaviours = new Dictionary<ulong, QuestBehaviour>();
+
+	private readonly List<QuestMarker> questMarkers = new List<QuestMarker>();
+
+	private readonly List<KeyValuePair<QuestTarget, Empire>> lockedQuestTargets = new List<KeyValuePair<QuestTarget, Empire>>();
+
+	private Game game;
+
+	private IEventService eventService;
+
+	public event EventHandler<QuestRepositoryChangeEventArgs> QuestRepositoryChange;
+
+	public int Count
+	{
+		get { return this.quests.Count; }
+	}
+
+	public IGameEntity this[GameEntityGUID guid]
+	{
+		get
+		{
+			Quest quest;
+			this.quests.TryGetValue(guid, out quest);
+			return quest;
+		}
+	}
+
+	public override IEnumerator BindServices(IServiceContainer serviceContainer)
+	{
+		yield return base.BindServices(serviceContainer);
+		serviceContainer.AddService<IQuestManagementService>(this);
+		serviceContainer.AddService<IQuestRepositoryService>(this);
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService != null)
+		{
+			this.game = gameService.Game as Game;
+		}
+
+		this.eventService = Services.GetService<IEventService>();
+		if (this.eventService != null)
+		{
+			this.eventService.EventRaise += this.EventService_EventRaise;
+		}
+	}
+
+	/// <summary>
+	/// Begins, for each major empire, the definitions without triggers that it meets (on the server).
+	/// </summary>
+	public void OnBeginTurn()
+	{
+		this.TriggerQuests(definition => definition.Triggers == null);
+	}
+
+	#region IQuestRepositoryService
+
+	public IEnumerable<Quest> AsEnumerable(int empireIndex)
+	{
+		return this.quests.Values.Where(quest => (quest.EmpireBits & (1 << empireIndex)) != 0);
+	}
+
+	public bool Contains(GameEntityGUID guid)
+	{
+		return this.quests.ContainsKey(guid);
+	}
+
+	public bool TryGetValue(GameEntityGUID guid, out Quest gameEntity)
+	{
+		return this.quests.TryGetValue(guid, out gameEntity);
+	}
+
+	public void Register(Quest quest)
+	{
+		if (quest == null)
+		{
+			throw new ArgumentNullException("quest");
+		}
+
+		this.quests[quest.GUID] = quest;
+		this.OnQuestRepositoryChange(QuestRepositoryChangeAction.Add, quest.GUID);
+	}
+
+	public void Unregister(Quest quest)
+	{
+		if (quest != null)
+		{
+			this.Unregister(quest.GUID);
+		}
+	}
+
+	public void Unregister(IGameEntity gameEntity)
+	{
+		if (gameEntity != null)
+		{
+			this.Unregister(gameEntity.GUID);
+		}
+	}
+
+	public void Unregister(GameEntityGUID guid)
+	{
+		if (this.quests.Remove(guid))
+		{
+			this.questBehaviours.Remove(guid);
+			this.OnQuestRepositoryChange(QuestRepositoryChangeAction.Remove, guid);
+		}
+	}
+
+	public IEnumerator<Quest> GetEnumerator()
+	{
+		return this.quests.Values.GetEnumerator();
+	}
+
+	IEnumerator<KeyValuePair<ulong, Quest>> IEnumerable<KeyValuePair<ulong, Quest>>.GetEnumerator()
+	{
+		return this.quests.GetEnumerator();
+	}
+
+	IEnumerator IEnumerable.GetEnumerator()
+	{
+		return this.GetEnumerator();
+	}
+
+	#endregion
+
+	#region IQuestManagementService
+
+	public bool IsQuestRunningForEmpire(string questDefinitionName, Empire empire)
+	{
+		return this.quests.Values.Any(quest => quest.QuestState == QuestState.InProgress && quest.QuestDefinition.Name == questDefinitionName && (quest.EmpireBits & (1 << empire.Index)) != 0);
+	}
+
+	public void LockQuestTarget(QuestTarget questTarget, Empire empire)
+	{
+		if (!this.lockedQuestTargets.Any(pair => pair.Key.Equals(questTarget) && pair.Value == empire))
+		{
+			this.lockedQuestTargets.Add(new KeyValuePair<QuestTarget, Empire>(questTarget, empire));
+		}
+	}
+
+	public void UnlockQuestTarget(QuestTarget questTarget, Empire empire)
+	{
+		this.lockedQuestTargets.RemoveAll(pair => pair.Key.Equals(questTarget) && pair.Value == empire);
+	}
+
+	public void Register(QuestMarker questMarker)
+	{
+		if (!this.questMarkers.Contains(questMarker))
+		{
+			this.questMarkers.Add(questMarker);
+		}
+	}
+
+	public void Unregister(QuestMarker questMarker)
+	{
+		this.questMarkers.Remove(questMarker);
+	}
+
+	public bool TryGetMarkerByBoundTargetGUID(GameEntityGUID boundTargetGUID, out QuestMarker questMarker)
+	{
+		questMarker = this.questMarkers.FirstOrDefault(marker => marker.BoundTargetGUID == boundTargetGUID);
+		return questMarker != null;
+	}
+
+	public IEnumerable<QuestMarker> GetMarkersByQuestGUID(GameEntityGUID questGUID)
+	{
+		return this.questMarkers.Where(marker => marker.QuestGUID == questGUID);
+	}
+
+	#endregion
+
+	/// <summary>
+	/// Tries to begin a quest of the definition for the empire: the quest's variables are what the definition's
+	/// queries select (from the initiator "Empire", the game's "Empires" and the variables before), and each group of
+	/// prerequisites must hold on its target ("$Empire" or none: the initiator; else the first simulation object of
+	/// the variable it names). An empire begins each definition once.
+	/// </summary>
+	public bool TryBeginQuest(QuestDefinition questDefinition, Empire empire)
+	{
+		DepartmentOfInternalAffairs internalAffairs = empire.GetAgency<DepartmentOfInternalAffairs>();
+		if (internalAffairs == null || empire.PlayerControllers.Server == null || this.quests.Values.Any(quest => quest.QuestDefinition == questDefinition && (quest.EmpireBits & (1 << empire.Index)) != 0))
+		{
+			return false;
+		}
+
+		if (internalAffairs.QuestJournal != null && new[] { QuestState.Completed, QuestState.Failed }.Any(state => internalAffairs.QuestJournal.Read(state).Any(quest => quest.QuestDefinition.Name == questDefinition.Name)))
+		{
+			return false;
+		}
+
+		Dictionary<string, object> variables = new Dictionary<string, object>();
+		variables["Empire"] = empire;
+		variables["Empires"] = this.game.Empires;
+		List<QuestVariable> questVariables = new List<QuestVariable>();
+		foreach (QuestVariableDefinition variableDefinition in questDefinition.Variables ?? new QuestVariableDefinition[0])
+		{
+			object value = (variableDefinition.Query != null) ? (object)variableDefinition.Query.Execute(variables).ToList() : new QuestRegisterVariable(variableDefinition.Value);
+			variables[variableDefinition.VarName] = value;
+			questVariables.Add(new QuestVariable(variableDefinition.VarName, value));
+		}
+
+		foreach (QuestPrerequisites prerequisites in questDefinition.Prerequisites ?? new QuestPrerequisites[0])
+		{
+			SimulationObjectWrapper target = empire;
+			if (!string.IsNullOrEmpty(prerequisites.XmlSerializableTarget) && prerequisites.XmlSerializableTarget != "$Empire")
+			{
+				object value;
+				variables.TryGetValue(prerequisites.XmlSerializableTarget, out value);
+				target = (value is IEnumerable<object>) ? (value as IEnumerable<object>).OfType<SimulationObjectWrapper>().FirstOrDefault() : value as SimulationObjectWrapper;
+			}
+
+			if (target == null || (prerequisites.Prerequisites ?? new Prerequisite[0]).Any(prerequisite => !prerequisite.Check(target.SimulationObject)))
+			{
+				return false;
+			}
+		}
+
+		IGameEntityRepositoryService gameEntityRepositoryService = this.game.Services.GetService<IGameEntityRepositoryService>();
+		Quest newQuest = new Quest(gameEntityRepositoryService.GenerateGUID(), questDefinition);
+		newQuest.EmpireBits = 1 << empire.Index;
+		newQuest.QuestState = QuestState.InProgress;
+		newQuest.TurnWhenStarted = this.game.Turn;
+		QuestBehaviour questBehaviour = new QuestBehaviour(newQuest, empire, questVariables.ToArray(), new QuestInstruction[0]);
+		this.Register(newQuest);
+		this.questBehaviours.Add(newQuest.GUID, questBehaviour);
+		OrderBeginQuest order = new OrderBeginQuest(empire.Index, newQuest);
+		((Cyrotor.Unity.Game.Orders.Order)order).EmpireIndex = empire.Index;
+		empire.PlayerControllers.Server.PostOrder(order);
+		return true;
+	}
+
+	/// <summary>
+	/// Executes a running quest's behaviour once with the parameters (the event heard); posts what it pushed, and
+	/// its end when it no longer runs.
+	/// </summary>
+	public Cyrotor.Unity.AI.BehaviourTree.State ExecuteQuest(QuestBehaviour questBehaviour, params object[] parameters)
+	{
+		Quest quest = questBehaviour.Quest;
+		Empire initiator = questBehaviour.Initiator;
+		Cyrotor.Unity.AI.BehaviourTree.State state = questBehaviour.Execute(parameters);
+		if (questBehaviour.PendingInstructions.Count > 0)
+		{
+			OrderUpdateQuest update = new OrderUpdateQuest(quest, questBehaviour.PendingInstructions);
+			update.EmpireIndex = initiator.Index;
+			initiator.PlayerControllers.Server.PostOrder(update);
+		}
+
+		if (state != Cyrotor.Unity.AI.BehaviourTree.State.Running)
+		{
+			this.questBehaviours.Remove(quest.GUID);
+			quest.QuestState = (state == Cyrotor.Unity.AI.BehaviourTree.State.Success) ? QuestState.Completed : QuestState.Failed;
+			OrderCompleteQuest complete = new OrderCompleteQuest(quest);
+			complete.EmpireIndex = initiator.Index;
+			initiator.PlayerControllers.Server.PostOrder(complete);
+			QuestDefinition questDefinition = quest.QuestDefinition;
+			bool completed = quest.QuestState == QuestState.Completed;
+			this.TriggerQuests(definition => definition.Triggers != null && QuestManager.IsTriggeredBy(completed ? definition.Triggers.OnQuestCompleted : definition.Triggers.OnQuestFailed, questDefinition));
+		}
+
+		return state;
+	}
+
+	protected override void Releasing()
+	{
+		if (this.eventService != null)
+		{
+			this.eventService.EventRaise -= this.EventService_EventRaise;
+			this.eventService = null;
+		}
+
+		foreach (QuestBehaviour questBehaviour in this.questBehaviours.Values)
+		{
+			questBehaviour.Release();
+		}
+
+		this.questBehaviours.Clear();
+		this.quests.Clear();
+		this.questMarkers.Clear();
+		this.lockedQuestTargets.Clear();
+		this.game = null;
+		base.Releasing();
+	}
+
+	/// <summary>
+	/// A trigger collection fires on the end of any quest when it names no tags, else of a quest tagged with one.
+	/// </summary>
+	private static bool IsTriggeredBy(QuestDefinitionTriggers.Collection collection, QuestDefinition endedQuestDefinition)
+	{
+		return collection != null && (collection.Tags == null || collection.Tags.IsNullOrEmpty || endedQuestDefinition.Tags.ToString().Split(',').Any(tag => collection.Tags.Contains(tag.Trim())));
+	}
+
+	private void TriggerQuests(Func<QuestDefinition, bool> match)
+	{
+		IDatabase<QuestDefinition> database = Databases.GetDatabase<QuestDefinition>(false);
+		if (database == null || this.game == null)
+		{
+			return;
+		}
+
+		foreach (QuestDefinition questDefinition in database.Where(match).ToList())
+		{
+			foreach (Empire empire in this.game.Empires.OfType<MajorEmpire>())
+			{
+				this.TryBeginQuest(questDefinition, empire);
+			}
+		}
+	}
+
+	private void EventService_EventRaise(object sender, EventRaiseEventArgs e)
+	{
+		foreach (QuestBehaviour questBehaviour in this.questBehaviours.Values.ToList())
+		{
+			this.ExecuteQuest(questBehaviour, e.RaisedEvent);
+		}
+	}
+
+	private void OnQuestRepositoryChange(QuestRepositoryChangeAction action, ulong questGUID)
+	{
+		if (this.QuestRepositoryChange != null)
+		{
+			this.QuestRepositoryChange(this, new QuestRepositoryChangeEventArgs(action, questGUID));
+		}
+	}
+}
