@@ -2,6 +2,7 @@ using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
+using AnimationCurve = UnityEngine.AnimationCurve;
 
 /// <summary>
 /// One row of the targeting datatable: the weight name saved as an XML attribute, plus its curve.

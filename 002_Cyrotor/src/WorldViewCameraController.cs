@@ -10,6 +10,7 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
 
 using UnityEngine;
+using AnimationCurve = UnityEngine.AnimationCurve;
 
 /// <summary>
 /// Camera controller for the world map. Wanted position and de-zoom are driven by input each frame,
