@@ -269,7 +269,7 @@ public class ArmyActionColonizationWorldPlacementCursor : WorldCursor, IWorldPla
         }
     }
 
-    protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+    protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         base.OnCursorClick(mouseButton, cursorTargets);
         MouseButton mouseButton2 = mouseButton;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,6 +30,13 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 	private IGameEntityRepositoryService gameEntityRepositoryService;
 
 	private IEventService eventService;
+
+	public event EventHandler<BoosterCollectionChangeEventArgs> BoosterCollectionChange;
+
+	/// <summary>
+	/// Raised when an empire plan is unlocked (the code holds no empire plans yet).
+	/// </summary>
+	public event EventHandler<ConstructibleElementEventArgs> EmpirePlanUnlocked;
 
 	public DepartmentOfPlanificationAndDevelopment(global::Empire empire)
 		: base(empire)
@@ -96,6 +104,11 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 
 			this.boosters.Remove(booster);
 			booster.Deactivate();
+			if (this.BoosterCollectionChange != null)
+			{
+				this.BoosterCollectionChange(this, new BoosterCollectionChangeEventArgs(BoosterCollectionChangeAction.Remove, booster));
+			}
+
 			this.gameEntityRepositoryService.Unregister(booster.GUID);
 			if (this.eventService != null)
 			{
@@ -214,6 +227,11 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 		booster.Activate();
 		this.boosters.Add(booster);
 		this.gameEntityRepositoryService.Register(booster);
+		if (this.BoosterCollectionChange != null)
+		{
+			this.BoosterCollectionChange(this, new BoosterCollectionChangeEventArgs(BoosterCollectionChangeAction.Add, booster));
+		}
+
 		if (this.eventService != null)
 		{
 			this.eventService.Notify(new EventBoosterStarted(base.Empire, booster));

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
-using Cyrotor.Graphics.Diagnostics;
 using Cyrotor.Unity;
-using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Audio.Utilities;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -14,8 +11,6 @@ using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.View;
 using UnityEngine;
-using Cyrotor.Unity.Game.Diagnostics;
-using Cyrotor.Unity.Graphics.Culling;
 
 
 	/// <summary>

@@ -49,7 +49,7 @@ public class WorldPawn : AlterableBehavior
 
     private float targetLean;
     private float currentLean = 0f;
-    private Coroutine tracking;
+    private UnityEngine.Coroutine tracking;
     private Transform myTransform;
 
     public WorldOrientation FinalWorldOrientation { get; set; }

@@ -52,7 +52,7 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IService, IWorldP
         this.playerControllerRepositoryService.ActivePlayerControllerChange += new EventHandler<ActivePlayerControllerChangeEventArgs>(this.PlayerControllerRepositoryService_ActivePlayerControllerChange);
         if (this.playerControllerRepositoryService.ActivePlayerController != null)
         {
-            this.OnActiveEmpireChange(this.playerControllerRepositoryService.ActivePlayerController.Empire);
+            this.OnActiveEmpireChange(this.playerControllerRepositoryService.ActivePlayerController.Empire as Empire);
         }
     }
     
@@ -412,7 +412,7 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IService, IWorldP
         if (e.ActivePlayerController == null)
             this.OnActiveEmpireChange((Empire) null);
         else
-            this.OnActiveEmpireChange(e.ActivePlayerController.Empire);
+            this.OnActiveEmpireChange(e.ActivePlayerController.Empire as Empire);
     }
     
     private void Science_TechnologyUnlocked(object sender, ConstructibleElementEventArgs e)
