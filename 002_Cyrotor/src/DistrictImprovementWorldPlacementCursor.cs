@@ -165,7 +165,7 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 
 	}
 
-	protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorClick(mouseButton, cursorTargets);
 		MouseButton mouseButton2 = mouseButton;
@@ -227,7 +227,7 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 	}
 
     //光标目标变化时候触发的
-	protected override void OnHighlightChanged(CursorTarget[] cursorTargets, List<CursorTarget> highlightedCursorTarget)
+	protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
 	{
 		base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
 		// All cursors are hidden and unparented first, so a highlight that finds no target leaves
