@@ -188,7 +188,7 @@ public class ArmyActionTargetSelectionWorldCursor : WorldCursor, IWorldPlacement
 		}
 	}
 
-	protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorClick(mouseButton, cursorTargets);
 		switch (mouseButton)
@@ -238,7 +238,7 @@ public class ArmyActionTargetSelectionWorldCursor : WorldCursor, IWorldPlacement
 		ArmyAction = null;
 	}
 
-	protected override void OnHighlightChanged(CursorTarget[] cursorTargets, List<CursorTarget> highlightedCursorTarget)
+	protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
 	{
 		base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
 		// The arrow is hidden first and shown again only if a target is hovered, so it never

@@ -201,7 +201,7 @@ public class ArmyActionTeleportWorldCursor : WorldCursor, IWorldPlacementCursorW
 		}
 	}
 
-	protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorClick(mouseButton, cursorTargets);
 		switch (mouseButton)
@@ -254,7 +254,7 @@ public class ArmyActionTeleportWorldCursor : WorldCursor, IWorldPlacementCursorW
 		ArmyAction = null;
 	}
 
-	protected override void OnHighlightChanged(CursorTarget[] cursorTargets, List<CursorTarget> highlightedCursorTarget)
+	protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
 	{
 		base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
 		HighlightedCursorTarget = null;

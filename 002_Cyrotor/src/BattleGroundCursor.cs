@@ -31,7 +31,7 @@ public class BattleGroundCursor : WorldCursor
 	private GameObject battleGround2GameObject;
 	private GameObject battleZoneGameObject;
 
-	protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorClick(mouseButton, cursorTargets);
 		if (mouseButton == MouseButton.Left)

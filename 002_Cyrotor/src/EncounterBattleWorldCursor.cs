@@ -44,7 +44,7 @@ public class EncounterBattleWorldCursor : EncounterWorldCursor
 		base.OnCursorDeactivate();
 	}
 
-	protected override void OnSelectionChanged(CursorTarget[] cursorTargets, List<CursorTarget> selectedCursorTarget)
+	protected override void OnSelectionChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> selectedCursorTarget)
 	{
 		base.OnSelectionChanged(cursorTargets, selectedCursorTarget);
 		if (this.unitSelectionGameObject != null)

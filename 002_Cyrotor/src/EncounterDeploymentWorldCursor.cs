@@ -110,7 +110,7 @@ public class EncounterDeploymentWorldCursor : EncounterWorldCursor
 		this.WorldPosition = WorldPosition.Invalid;
 	}
 
-	protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorClick(mouseButton, cursorTargets);
 	}
@@ -122,7 +122,7 @@ public class EncounterDeploymentWorldCursor : EncounterWorldCursor
 		base.CursorTargetService.Select(null);
 	}
 
-	protected override void OnCursorDown(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorDown(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorDown(mouseButton, cursorTargets);
 		MouseButton mouseButton2 = mouseButton;
@@ -145,7 +145,7 @@ public class EncounterDeploymentWorldCursor : EncounterWorldCursor
 		}
 	}
 
-	protected override void OnCursorDrag(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorDrag(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorDrag(mouseButton, cursorTargets);
 		MouseButton mouseButton2 = mouseButton;
@@ -168,7 +168,7 @@ public class EncounterDeploymentWorldCursor : EncounterWorldCursor
 		}
 	}
 
-	protected override void OnCursorUp(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorUp(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorUp(mouseButton, cursorTargets);
 		MouseButton mouseButton2 = mouseButton;
@@ -192,7 +192,7 @@ public class EncounterDeploymentWorldCursor : EncounterWorldCursor
 		}
 	}
 
-	protected override void OnHighlightChanged(CursorTarget[] cursorTargets, List<CursorTarget> highlightedCursorTarget)
+	protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
 	{
 		base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
 		for (int i = 0; i < highlightedCursorTarget.Count; i++)

@@ -125,7 +125,7 @@ public class EncounterTargetingPhaseWorldCursor : EncounterWorldCursor
 		}
 	}
 
-	protected override void OnCursorDown(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorDown(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorDown(mouseButton, cursorTargets);
 		switch (mouseButton)
@@ -146,7 +146,7 @@ public class EncounterTargetingPhaseWorldCursor : EncounterWorldCursor
 		}
 	}
 
-	protected override void OnCursorDrag(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorDrag(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorDrag(mouseButton, cursorTargets);
 		switch (mouseButton)
@@ -166,7 +166,7 @@ public class EncounterTargetingPhaseWorldCursor : EncounterWorldCursor
 		}
 	}
 
-	protected override void OnCursorUp(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorUp(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorUp(mouseButton, cursorTargets);
 		switch (mouseButton)
@@ -204,7 +204,7 @@ public class EncounterTargetingPhaseWorldCursor : EncounterWorldCursor
 		}
 	}
 
-	protected override void OnHighlightChanged(CursorTarget[] cursorTargets, List<CursorTarget> highlightedCursorTarget)
+	protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
 	{
 		base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
 		// Only the first battle unit among the highlighted targets counts; with none the highlight

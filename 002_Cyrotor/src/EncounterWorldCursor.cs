@@ -4,7 +4,6 @@ using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Attributes;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.View;
@@ -260,7 +259,7 @@ public class EncounterWorldCursor : WorldCursor
         }
     }
 
-    protected override void OnSelectionChanged(CursorTarget[] cursorTargets, List<CursorTarget> selectedCursorTarget)
+    protected override void OnSelectionChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> selectedCursorTarget)
     {
         base.OnSelectionChanged(cursorTargets, selectedCursorTarget);
 

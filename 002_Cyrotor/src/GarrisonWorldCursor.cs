@@ -177,7 +177,7 @@ public abstract class GarrisonWorldCursor : WorldCursor
 		this.SelectedUnits = null;
 	}
 
-	protected override void OnCursorDown(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorDown(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorDown(mouseButton, cursorTargets);
 		MouseButton mouseButton2 = mouseButton;
@@ -218,7 +218,7 @@ public abstract class GarrisonWorldCursor : WorldCursor
 		}
 	}
 
-	protected override void OnCursorDrag(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorDrag(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorDrag(mouseButton, cursorTargets);
 		MouseButton mouseButton2 = mouseButton;
@@ -255,7 +255,7 @@ public abstract class GarrisonWorldCursor : WorldCursor
 		}
 	}
 
-	protected override void OnCursorUp(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorUp(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorUp(mouseButton, cursorTargets);
 		// With nothing selected, release does nothing, not even hiding the markers.

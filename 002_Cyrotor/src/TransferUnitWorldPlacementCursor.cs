@@ -216,7 +216,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
     /// Only the left button acts; a click with no highlighted marker just backs out, and any click
     /// on a marker ends the cursor after posting.
     /// </summary>
-    protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+    protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         base.OnCursorClick(mouseButton, cursorTargets);
 		
@@ -283,7 +283,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
     /// The arrow is hidden first and reappears only if some target is highlighted; only the first
     /// highlighted target counts.
     /// </summary>
-    protected override void OnHighlightChanged(CursorTarget[] cursorTargets, List<CursorTarget> highlightedCursorTarget)
+    protected override void OnHighlightChanged(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<Cyrotor.Unity.View.CursorTarget> highlightedCursorTarget)
     {
         base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
         if (this.Cursor != null)

@@ -2,7 +2,6 @@ using UnityEngine;
 
 
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Scene;
 
 public class WorldBattleUnitActionsFinishedEventArgs : System.EventArgs
 {

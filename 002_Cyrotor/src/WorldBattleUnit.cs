@@ -6,7 +6,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.View;
 using UnityEngine;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Alteration;
 using Cyrotor;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Audio;

@@ -17,7 +17,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.Unity.VFX;
 using Cyrotor.Unity.View;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Graphics.Map;
 using Cyrotor.Xml;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
