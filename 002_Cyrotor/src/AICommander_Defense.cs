@@ -17,8 +17,6 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Math;
-using Cyrotor.Unity.Newsfeed;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;

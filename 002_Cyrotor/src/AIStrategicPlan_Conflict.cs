@@ -5,7 +5,6 @@
 using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Unity.Xml.Serialize;
 using Cyrotor.Xml;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;

@@ -7,10 +7,8 @@
 using Cyrotor;
 using Cyrotor.Unity;
 using Cyrotor.Unity.AI.Amas;
-using Cyrotor.Unity.Diagnostics;
 
 using Cyrotor.Unity.AI.Amas.Simulation;
-using Cyrotor.Unity.Game.Diplomacy;
 
 public class AllianceTermAgent : SimulationAgent
 {

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.AI;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;

@@ -9,17 +9,13 @@
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Graphics;
-using Cyrotor.Graphics.Scene;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.Unity.Sound;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Unity.Xml.Overloads;
 using Cyrotor.Xml;
 using UnityEngine;
 using UnityGameEvent = Cyrotor.Unity.Event.Event;

@@ -10,14 +10,11 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor;
-using Cyrotor.Graphics.Scene;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.AI;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Xml.Overloads;
 using UnityEngine;
 using UnityGameEvent = Cyrotor.Unity.Event.Event;
 

@@ -9,10 +9,8 @@
 using Cyrotor;
 using Cyrotor.Unity;
 using Cyrotor.Unity.AI.Amas;
-using Cyrotor.Unity.Diagnostics;
 using Cyrotor.Unity.Simulation;
 
-using Cyrotor.Unity.Game.Diplomacy;
 
 public class AttitudeScoreAgent : Agent
 {

@@ -2,7 +2,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Data;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Xml;
 using System;

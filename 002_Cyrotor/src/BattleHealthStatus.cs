@@ -1,11 +1,9 @@
 using UnityEngine;
 using System;
-using Cyrotor.Unity.Core;
 using System.Collections.Generic;
 using Cyrotor.Unity.View;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Endless.Unity.Gameplay.WorldView;
 
 
 /// <summary>

@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Data;
 using System;
 using System.Collections;
 using System.Collections.Generic;

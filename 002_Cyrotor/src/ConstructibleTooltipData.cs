@@ -7,13 +7,9 @@
  * so every query reads the current state of the element and context.
  */
 using Cyrotor;
-using Cyrotor.Unity.DataTableManagement;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Services;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.LinearBlueprintConverter;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.Xml;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using UnityEngine;
-using Cyrotor.Unity.Rendering;
 using Cyrotor.Xml;
 using Cyrotor.Unity.Framework;
 

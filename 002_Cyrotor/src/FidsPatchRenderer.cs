@@ -8,12 +8,9 @@
  * scratch buffers, which Initialize creates once.
  */
 using Cyrotor;
-using Cyrotor.Graphics.Tiles;
-using Cyrotor.Graphics.Rendering;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Graphics;
-using Cyrotor.Unity.Graphics.Texturing;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Utilities.Maps;
 using System;

@@ -4,7 +4,6 @@ using System.IO;
 using Cyrotor.Diagnostics;
 using Cyrotor.IO;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Modding;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;

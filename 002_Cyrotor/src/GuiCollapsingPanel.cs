@@ -1,7 +1,6 @@
 using System.Collections;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Presentation;
 using UnityEngine;
 
 

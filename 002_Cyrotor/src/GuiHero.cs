@@ -9,13 +9,10 @@ using UnityEngine;
 using System;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Unity.AssetDatabase;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Ages;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Unity;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 

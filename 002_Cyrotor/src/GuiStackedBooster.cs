@@ -9,6 +9,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
+using Cyrotor.Endless.Fantasy;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;

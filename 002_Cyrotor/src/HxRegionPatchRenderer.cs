@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Cyrotor.Utilities.Maps;
-using Cyrotor.Graphics;
-using Cyrotor.Graphics.Text;
 
 public class HxRegionPatchRenderer : PatchRenderer
 {

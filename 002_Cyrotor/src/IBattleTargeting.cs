@@ -1,11 +1,9 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Geo;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Unity.Xml.Template;
 using Cyrotor.Utilities.Maps;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;

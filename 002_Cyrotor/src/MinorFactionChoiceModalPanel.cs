@@ -9,7 +9,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.SimulationEffects;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 

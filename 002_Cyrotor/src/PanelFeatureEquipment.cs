@@ -2,7 +2,6 @@ using System.Collections;
 using System.Text;
 using Cyrotor;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Instantiable;
 
 /// <summary>
 /// Tooltip feature that shows a unit's equipped items as a comma-separated "slot:item" line.

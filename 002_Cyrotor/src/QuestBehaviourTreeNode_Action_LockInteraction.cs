@@ -9,7 +9,6 @@ using Cyrotor;
 using Cyrotor.Unity.AI.BehaviourTree;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Simulation;
 using System.Collections.Generic;
 using System;

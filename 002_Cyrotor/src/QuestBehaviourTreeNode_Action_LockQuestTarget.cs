@@ -15,7 +15,6 @@ using Cyrotor.Unity.Simulation;
 using UnityEngine;
 using System.Linq;
 using System;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Game.Orders;
 using System.Xml.Serialization;
 

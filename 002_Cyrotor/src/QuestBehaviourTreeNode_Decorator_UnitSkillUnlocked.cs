@@ -8,7 +8,6 @@
 using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.AI.BehaviourTree;
-using Cyrotor.Unity.Content;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation.Advanced;
 

@@ -16,7 +16,6 @@ using Cyrotor.Unity.Localization;
 using System.ComponentModel;
 using System.Collections;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Graphics.Input;
 using System.Collections.Generic;
 using Cyrotor.Utilities.Maps;
 using Cyrotor.Unity;

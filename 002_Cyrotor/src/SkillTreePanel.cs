@@ -7,8 +7,6 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Presentation;
-using Cyrotor.Unity.Game.Objects;
 using UnityEngine;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;

@@ -5,7 +5,6 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Xml;
 using UnityEngine;
 using System.Xml.Serialization;
-using Cyrotor.Xml.Context;
 
 
 	/// <summary>

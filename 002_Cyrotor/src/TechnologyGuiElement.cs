@@ -4,9 +4,7 @@ using Cyrotor.Unity.Xml;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using UnityEngine;
-using Cyrotor.Xml.Context;
 using Cyrotor.Unity.Game;
-using Cyrotor.Xml.Event;
 
 
 	/// <summary>

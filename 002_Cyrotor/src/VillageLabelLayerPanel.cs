@@ -8,11 +8,9 @@
  * removes the handlers and destroys the labels.
  */
 using Cyrotor;
-using Cyrotor.Unity.Attribute;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.View;
 using System;
 using System.Collections;

@@ -6,7 +6,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.Math;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Utilities.Maps;
 using Mivetro.Geometry;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Game.Objects;
 using UnityEngine;
 
 

@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Game.Objects;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;

@@ -2,7 +2,6 @@ using UnityEngine;
 
 
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Scene;
 
 /// <summary>
 /// Turns the unit's GameObject on or off as a queued step, so the change happens in order with the

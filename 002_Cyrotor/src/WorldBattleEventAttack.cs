@@ -2,7 +2,6 @@ using UnityEngine;
 
 
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Scene;
 
 /// <summary>
 /// Posts an attack state against the target and finishes right away; waiting on the animation is

@@ -3,7 +3,6 @@ using UnityEngine;
 
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Scene;
 
 /// <summary>
 /// Plays a battle action's start and end visuals; user actions may also queue an invoke animation

@@ -3,7 +3,6 @@ using UnityEngine;
 
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Scene;
 
 /// <summary>
 /// Plays a battle effect's start and end visuals and applies its damage to the target while it

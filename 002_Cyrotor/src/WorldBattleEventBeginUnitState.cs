@@ -3,7 +3,6 @@ using UnityEngine;
 
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Scene;
 
 /// <summary>
 /// Signals the start of a unit state through the director, optionally making the unit active first.

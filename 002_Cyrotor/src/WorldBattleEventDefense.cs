@@ -2,7 +2,6 @@ using UnityEngine;
 
 
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Scene;
 
 /// <summary>
 /// Posts a defense state reacting to the attacker and finishes at once.

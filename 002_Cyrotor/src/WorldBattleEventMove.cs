@@ -2,7 +2,6 @@ using UnityEngine;
 
 
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Scene;
 
 /// <summary>
 /// Moves the unit along a path, timed at one second per step by default.

@@ -2,7 +2,6 @@ using UnityEngine;
 
 
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Scene;
 
 /// <summary>
 /// Sets animator flags on a pawn, now or after a delay in seconds.

@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Scene;
 
 /// <summary>
 /// Blocks until the director reports every unit ready for the next round.

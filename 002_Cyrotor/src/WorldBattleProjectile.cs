@@ -11,6 +11,7 @@ using Cyrotor.Unity.Framework;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Behaviour = Cyrotor.Unity.Framework.Behaviour;
 
 public class WorldBattleProjectile : Behaviour
 {

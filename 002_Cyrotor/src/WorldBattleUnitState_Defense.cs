@@ -1,7 +1,5 @@
-using Cyrotor.Graphics.Effects;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Graphics.Modifiers;
 using Cyrotor.Unity.Graphics.Render;
 
 using UnityEngine;

@@ -6,7 +6,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Unity.Xml.Serialize;
 
 /// <summary>
 /// Hex area fanning out from a center up to a radius, spanning one orientation step on each side of

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Xml.Serialize;
 using Cyrotor.Unity.Localization;
 
 /// <summary>
