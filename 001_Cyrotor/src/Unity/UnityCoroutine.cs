@@ -5,30 +5,30 @@ using UnityEngine;
 namespace Cyrotor.Unity
 {
     /// <summary>
-    /// A coroutine that an engine behaviour steps once a frame: it runs at once to its first yield, then its owner
-    /// runs it on each frame until it is finished. An exception ends it and goes to the handler (or, without one, to
-    /// the engine loop).
+    /// A coroutine that a behaviour steps once a frame (StartCoroutine), or that its owner steps by hand
+    /// (Run); an exception goes to the handler and is kept in LastException.
     /// </summary>
     public class UnityCoroutine : Cyrotor.Coroutine
     {
-        public UnityCoroutine(IEnumerator enumerator, EventHandler<CoroutineExceptionEventArgs> exceptionHandler = null)
-            : base(enumerator, exceptionHandler)
+        public UnityCoroutine(IEnumerator enumerator, EventHandler<CoroutineExceptionEventArgs> exceptionHandler = null) : base(enumerator, exceptionHandler)
         {
         }
 
+        /// <summary>
+        /// Runs the coroutine to its first yield, then one step a frame on the behaviour until it ends.
+        /// </summary>
         public static UnityCoroutine StartCoroutine(MonoBehaviour owner, IEnumerator enumerator, EventHandler<CoroutineExceptionEventArgs> exceptionHandler = null)
         {
             UnityCoroutine coroutine = new UnityCoroutine(enumerator, exceptionHandler);
             coroutine.Run();
             if (!coroutine.IsFinished)
             {
-                owner.StartCoroutine(coroutine.RunEachFrame());
+                owner.StartCoroutine(coroutine.Step());
             }
-
             return coroutine;
         }
 
-        private IEnumerator RunEachFrame()
+        private IEnumerator Step()
         {
             while (!this.IsFinished)
             {

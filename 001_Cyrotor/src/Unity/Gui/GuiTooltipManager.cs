@@ -8,9 +8,24 @@ namespace Cyrotor.Unity.Gui
     /// The tooltip service's base: gives itself under each tooltip service interface it implements and
     /// follows the loading of the GUI scene.
     /// </summary>
-    public class GuiTooltipManager : Manager
+    public class GuiTooltipManager : Manager, IGuiTooltipService
     {
         protected IGuiService GuiService { get; private set; }
+
+        /// <summary>
+        /// The tooltip shown (class, content, context, anchor), or null when none is.
+        /// </summary>
+        public AgeTooltip CurrentTooltip { get; private set; }
+
+        public void ShowTooltip(StaticString tooltipClass, string content, object context, AgeTransform anchor, AgeTooltipAnchorMode anchorMode, float delay, bool instant)
+        {
+            this.CurrentTooltip = new AgeTooltip { Class = tooltipClass, Content = content, ClientData = context, Anchor = anchor, AnchorMode = anchorMode };
+        }
+
+        public void HideTooltip()
+        {
+            this.CurrentTooltip = null;
+        }
 
         public override IEnumerator BindServices()
         {

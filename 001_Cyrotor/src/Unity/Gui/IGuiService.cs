@@ -36,5 +36,12 @@ namespace Cyrotor.Unity.Gui
         /// Hands a cancel request (Escape, right click) to the current modal panel, else to the current screen.
         /// </summary>
         bool HandleCancelRequest();
+
+        /// <summary>
+        /// Shows the GUI cursor of that name; ChangeCursorToDefault goes back to the system's.
+        /// </summary>
+        void ChangeCursor(StaticString cursorName);
+
+        void ChangeCursorToDefault();
     }
 }

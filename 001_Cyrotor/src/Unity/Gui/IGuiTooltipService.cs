@@ -5,5 +5,11 @@ namespace Cyrotor.Unity.Gui
     /// </summary>
     public interface IGuiTooltipService
     {
+        /// <summary>
+        /// Shows the tooltip of a class (its content and the object it describes) at an anchor.
+        /// </summary>
+        void ShowTooltip(StaticString tooltipClass, string content, object context, AgeTransform anchor, AgeTooltipAnchorMode anchorMode, float delay, bool instant);
+
+        void HideTooltip();
     }
 }

@@ -61,6 +61,12 @@ namespace Cyrotor.Unity.Gui
 			}
 		}
 
+		public void ChangeCursorToDefault()
+		{
+			this.CurrentCursor = null;
+			this.CurrentCursorTexture = null;
+		}
+
 		public string FormatSymbol(StaticString name)
 		{
 			string symbol = string.Empty;
