@@ -5,6 +5,7 @@
  * finished once its army is null or no longer in the game entity repository. The army is saved as
  * its GUID, with zero for none, and the objective as a child element after the base data.
  */
+using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Xml;

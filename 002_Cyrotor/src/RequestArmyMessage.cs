@@ -14,7 +14,7 @@ public class RequestArmyMessage : RequestUnitListMessage
 	{
 	}
 
-	public RequestArmyMessage(int empireTarget, RequestArmyMessage.ArmyPattern pattern, int recruiterLevel) : base(empireTarget, pattern, recruiterLevel)
+	public RequestArmyMessage(int empireTarget, ArmyPattern pattern, int recruiterLevel) : base(empireTarget, pattern, recruiterLevel)
 	{
 		this.ArmyGUID = GameEntityGUID.Zero;
 	}
