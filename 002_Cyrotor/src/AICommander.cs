@@ -3,8 +3,8 @@
  * defend, a city to take, an army on a quest...) carried out by missions. The layer initializes,
  * loads and gives it its objective (CreateObjective, which posts its message on the blackboard),
  * refreshes the objective and the missions every AI turn, and drops it once IsMissionFinished. A
- * refresh populates the missions (each commander says which, by category tags matched against the
- * AICommanderMissionDefinition rows), evaluates them (the ended ones are released and dropped) and
+ * refresh populates the missions (each commander says which, by the category tags of an
+ * AICommanderMissionDefinition row), evaluates them (the ended ones are released and dropped) and
  * promotes the others (they are ticked again this turn). The missions are saved with the commander.
  */
 using System;
@@ -169,8 +169,8 @@ public abstract class AICommander : IXmlSerializable
 	}
 
 	/// <summary>
-	/// Creates, sets up and adds the mission of the first definition whose category holds every
-	/// tag; null when none does.
+	/// Creates, sets up and adds the mission of the first definition whose category is the set of
+	/// tags (in any order); null when none is.
 	/// </summary>
 	public AICommanderMission PopulationFirstMissionFromCategory(Tags tags, params object[] parameters)
 	{
@@ -182,7 +182,7 @@ public abstract class AICommander : IXmlSerializable
 		string[] wanted = tags.ToString().Split(StringHelper.Separators, StringSplitOptions.RemoveEmptyEntries);
 		foreach (AICommanderMissionDefinition definition in database)
 		{
-			if (!Array.TrueForAll(wanted, (string tag) => definition.Category.Contains(tag.Trim())))
+			if (definition.Category.ToString().Split(StringHelper.Separators, StringSplitOptions.RemoveEmptyEntries).Length != wanted.Length || !Array.TrueForAll(wanted, (string tag) => definition.Category.Contains(tag.Trim())))
 			{
 				continue;
 			}
