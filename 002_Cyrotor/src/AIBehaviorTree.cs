@@ -11,7 +11,7 @@ using Cyrotor.Xml.Serialization;
 /// Behaviour tree for a computer player whose node hierarchy is read and written as XML under a
 /// "Root" element, with a name attribute and per-run variables.
 /// </summary>
-public class AIBehaviorTree : BehaviourTree, IXmlSerializable, IDatatableElement
+public class AIBehaviorTree : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSerializable, IDatatableElement
 {
 	public AIBehaviorTree()
 	{

@@ -238,6 +238,20 @@ public class AILayer_Defcon : AILayer
 
 	#region Nested definition
 	/// <summary>
+	/// The threat level values that the other layers compare a level's Gravity with.
+	/// </summary>
+	public static class DefConFlags
+	{
+		public static class DefConGravity
+		{
+			/// <summary>
+			/// The gravity of a level that calls for no action.
+			/// </summary>
+			public const int NONE = 0;
+		}
+	}
+
+	/// <summary>
 	/// Holds the inputs that the threat conditions are checked against; the two counts are stored
 	/// as floats.
 	/// </summary>

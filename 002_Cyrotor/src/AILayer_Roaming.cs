@@ -115,7 +115,7 @@ public class AILayer_Roaming : AILayerCommanderController, IXmlSerializable
 	public override IEnumerator Initialize(AIEntity aiEntity)
 	{
 		yield return base.Initialize(aiEntity);
-		this.AIEntity.RegisterPass(AIEntity.Passes.CreateLocalNeeds.ToString(), "AILayer_Roaming_CreateLocalNeedsPass", new AIEntity.Pass(this.CreateLocalNeeds));
+		this.AIEntity.RegisterPass(AIEntity.Passes.CreateLocalNeeds.ToString(), "AILayer_Roaming_CreateLocalNeedsPass", new AIEntity.AIAction(this.CreateLocalNeeds));
 		this.aiEntityMinorEmpire = aiEntity as AIEntity_MinorEmpire;
 		
 		this.defense = aiEntity.Empire.GetAgency<DepartmentOfDefense>();

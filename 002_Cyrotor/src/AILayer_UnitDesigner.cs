@@ -28,8 +28,8 @@ public class AILayer_UnitDesigner : AILayer
         this.improvedUnitDesignList = new List<UnitDesign>();
         this.improveUnitDesignIndex = 0;
         // Both passes are registered under the ExecuteNeeds pass name.
-        base.AIEntity.RegisterPass(AIEntity.Passes.ExecuteNeeds.ToString(), "AILayer_UnitDesigner_CreateLocalNeedsPass", new AIEntity.PassExecutionDelegate(this.CreateLocalNeeds), new StaticString[0]);
-        base.AIEntity.RegisterPass(AIEntity.Passes.ExecuteNeeds.ToString(), "AILayer_UnitDesigner_ExecuteNeedsPass", new AIEntity.PassExecutionDelegate(this.ExecuteNeeds), new StaticString[0]);
+        base.AIEntity.RegisterPass(AIEntity.Passes.ExecuteNeeds.ToString(), "AILayer_UnitDesigner_CreateLocalNeedsPass", new AIEntity.AIAction(this.CreateLocalNeeds), new StaticString[0]);
+        base.AIEntity.RegisterPass(AIEntity.Passes.ExecuteNeeds.ToString(), "AILayer_UnitDesigner_ExecuteNeedsPass", new AIEntity.AIAction(this.ExecuteNeeds), new StaticString[0]);
 		yield break;
 	}
 	#pragma warning restore 219, 414, 168

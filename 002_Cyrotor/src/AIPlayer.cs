@@ -1,13 +1,154 @@
+using System.Collections;
+using System.Collections.Generic;
+using Cyrotor.Xml;
+using Cyrotor.Xml.Serialization;
+
 /// <summary>
-/// Declaration only, for the AI issue: the base of the AI players, with their states.
+/// The base of the AI players: one computer player (a major empire, the minor empires, a lesser empire) that holds
+/// its AI entities and the blackboard they talk through. Initialize runs OnInitialize (where the subclass makes
+/// its entities) and leaves the player Silent; Load loads every entity; Run has an Active player run its entities'
+/// passes (OnRun); Release releases them.
 /// </summary>
-public abstract class AIPlayer
+public abstract class AIPlayer : IXmlSerializable
 {
+	protected AIPlayer()
+	{
+		this.AIEntities = new List<AIEntity>();
+		this.Blackboard = new Blackboard();
+		this.AIState = AIPlayer.PlayerState.NotLoaded;
+	}
+
 	public enum PlayerState
 	{
 		NotLoaded,
 		Silent,
 		Active,
 		Dead
+	}
+
+	public List<AIEntity> AIEntities { get; private set; }
+
+	public Blackboard Blackboard { get; private set; }
+
+	public AIPlayer.PlayerState AIState { get; private set; }
+
+	/// <summary>
+	/// Changes the state of the player; its entities are active only while the player is Active.
+	/// </summary>
+	public void ChangeAIState(AIPlayer.PlayerState playerState)
+	{
+		this.AIState = playerState;
+		for (int index = 0; index < this.AIEntities.Count; index++)
+		{
+			this.AIEntities[index].Active = playerState == AIPlayer.PlayerState.Active;
+		}
+	}
+
+	/// <summary>
+	/// Gets the first entity of type T, or null when the player holds none.
+	/// </summary>
+	public T GetEntity<T>() where T : AIEntity
+	{
+		for (int index = 0; index < this.AIEntities.Count; index++)
+		{
+			T entity = this.AIEntities[index] as T;
+			if (entity != null)
+			{
+				return entity;
+			}
+		}
+		return null;
+	}
+
+	public IEnumerator Initialize()
+	{
+		yield return this.OnInitialize();
+		this.ChangeAIState(AIPlayer.PlayerState.Silent);
+	}
+
+	public IEnumerator Load()
+	{
+		for (int index = 0; index < this.AIEntities.Count; index++)
+		{
+			yield return this.AIEntities[index].Load();
+		}
+	}
+
+	public void Release()
+	{
+		this.OnRelease();
+	}
+
+	/// <summary>
+	/// Runs the player's turn; a player that is not Active does nothing.
+	/// </summary>
+	public void Run()
+	{
+		if (this.AIState == AIPlayer.PlayerState.Active)
+		{
+			this.OnRun();
+		}
+	}
+
+	/// <summary>
+	/// Reads the saved entities, in the order the player made them.
+	/// </summary>
+	public virtual void ReadXml(XmlReader reader)
+	{
+		reader.ReadVersionAttribute();
+		reader.ReadStartElement();
+		int index = 0;
+		while (reader.IsStartElement("Entity"))
+		{
+			if (index < this.AIEntities.Count)
+			{
+				AIEntity entity = this.AIEntities[index];
+				reader.ReadElementSerializable<AIEntity>("Entity", ref entity);
+			}
+			else
+			{
+				reader.Skip();
+			}
+			index++;
+		}
+	}
+
+	public virtual void WriteXml(XmlWriter writer)
+	{
+		writer.WriteVersionAttribute(1);
+		for (int index = 0; index < this.AIEntities.Count; index++)
+		{
+			AIEntity entity = this.AIEntities[index];
+			writer.WriteElementSerializable<AIEntity>("Entity", ref entity);
+		}
+	}
+
+	protected virtual IEnumerator OnInitialize()
+	{
+		this.AIEntities.Clear();
+		this.Blackboard.Clear();
+		yield break;
+	}
+
+	protected virtual void OnRelease()
+	{
+		for (int index = 0; index < this.AIEntities.Count; index++)
+		{
+			this.AIEntities[index].Release();
+		}
+		this.AIEntities.Clear();
+		this.Blackboard.Clear();
+		this.AIState = AIPlayer.PlayerState.NotLoaded;
+	}
+
+	/// <summary>
+	/// Runs the passes of every active entity, in the order the player made them.
+	/// </summary>
+	protected virtual void OnRun()
+	{
+		for (int index = 0; index < this.AIEntities.Count; index++)
+		{
+			this.AIEntities[index].RunAI();
+		}
 	}
 }

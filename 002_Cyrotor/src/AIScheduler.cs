@@ -25,4 +25,9 @@ public abstract class AIScheduler
 	public abstract void Start();
 
 	public abstract bool TryGetMajorEmpireAIState(MajorEmpire majorEmpire, out AIPlayer.PlayerState playerState);
+
+	/// <summary>
+	/// Gets the AI entity of the minor empire that lives in a region; false when the region holds none.
+	/// </summary>
+	public abstract bool TryGetMinorEmpireAIEntity(Region region, out AIEntity_MinorEmpire aiEntity);
 }
