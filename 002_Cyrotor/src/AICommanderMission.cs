@@ -68,6 +68,11 @@ public abstract class AICommanderMission : ITickable, IXmlSerializable
 	/// </summary>
 	public virtual void Load()
 	{
+		AIData_Army aiData;
+		if (this.AIDataArmyGUID.IsValid && this.aiDataRepository.TryGetAIData<AIData_Army>(this.AIDataArmyGUID, out aiData))
+		{
+			aiData.AssignCommanderMission(this);
+		}
 		if (this.Completion == AICommanderMission.AICommanderMissionCompletion.Running && !this.TryGetArmyData())
 		{
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Initializing;
@@ -81,11 +86,7 @@ public abstract class AICommanderMission : ITickable, IXmlSerializable
 		{
 			this.tickableRepository.Unregister(this);
 		}
-		AIData_Army aiData;
-		if (this.aiDataRepository != null && this.AIDataArmyGUID.IsValid && this.aiDataRepository.TryGetAIData<AIData_Army>(this.AIDataArmyGUID, out aiData) && aiData.ArmyMission != null)
-		{
-			aiData.ResetArmyMission();
-		}
+		this.FreeArmy();
 		this.ArmyMissionParameters.Clear();
 		this.AIDataArmyGUID = GameEntityGUID.Zero;
 		this.tickableRepository = null;
@@ -134,9 +135,18 @@ public abstract class AICommanderMission : ITickable, IXmlSerializable
 		this.SetArmy((army == null) ? GameEntityGUID.Zero : army.GUID);
 	}
 
+	/// <summary>
+	/// Takes the army for this mission (the army of the mission before is freed).
+	/// </summary>
 	public void SetArmy(GameEntityGUID armyGuid)
 	{
+		this.FreeArmy();
 		this.AIDataArmyGUID = armyGuid;
+		AIData_Army aiData;
+		if (armyGuid.IsValid && this.aiDataRepository.TryGetAIData<AIData_Army>(armyGuid, out aiData))
+		{
+			aiData.AssignCommanderMission(this);
+		}
 	}
 
 	public virtual void ReadXml(XmlReader reader)
@@ -285,11 +295,23 @@ public abstract class AICommanderMission : ITickable, IXmlSerializable
 	private void StopArmyMission()
 	{
 		AIData_Army aiData;
-		if (this.AIDataArmyGUID.IsValid && this.aiDataRepository.TryGetAIData<AIData_Army>(this.AIDataArmyGUID, out aiData) && aiData.ArmyMission != null)
+		if (this.AIDataArmyGUID.IsValid && this.aiDataRepository.TryGetAIData<AIData_Army>(this.AIDataArmyGUID, out aiData) && aiData.CommanderMission == this)
 		{
-			aiData.ResetArmyMission();
+			aiData.UnassignArmyMission();
 		}
 		this.State = TickableState.NoTick;
+	}
+
+	/// <summary>
+	/// Gives back the army that this mission holds.
+	/// </summary>
+	private void FreeArmy()
+	{
+		AIData_Army aiData;
+		if (this.aiDataRepository != null && this.AIDataArmyGUID.IsValid && this.aiDataRepository.TryGetAIData<AIData_Army>(this.AIDataArmyGUID, out aiData) && aiData.CommanderMission == this)
+		{
+			aiData.UnassignCommanderMisison();
+		}
 	}
 
 	public enum AICommanderMissionCompletion
