@@ -148,8 +148,13 @@ public abstract class AIEntity : IXmlSerializable
 	public virtual void ReadXml(XmlReader reader)
 	{
 		reader.ReadVersionAttribute();
+		bool empty = reader.IsEmptyElement();
 		reader.ReadStartElement();
-		while (reader.IsStartElement())
+		if (empty)
+		{
+			return;
+		}
+		while (reader.IsStartElement("Layer"))
 		{
 			string name = reader.GetAttribute("Name");
 			IXmlSerializable layer = this.layers.Find((AILayer match) => match.GetType().Name == name) as IXmlSerializable;

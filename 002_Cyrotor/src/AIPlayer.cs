@@ -96,7 +96,12 @@ public abstract class AIPlayer : IXmlSerializable
 	public virtual void ReadXml(XmlReader reader)
 	{
 		reader.ReadVersionAttribute();
+		bool empty = reader.IsEmptyElement();
 		reader.ReadStartElement();
+		if (empty)
+		{
+			return;
+		}
 		int index = 0;
 		while (reader.IsStartElement("Entity"))
 		{
