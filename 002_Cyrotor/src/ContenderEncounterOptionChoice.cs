@@ -2,5 +2,6 @@ public enum ContenderEncounterOptionChoice
 {
     Simulated,
     Manual,
-    Retreat
+    Retreat,
+    Abstaining
 }
