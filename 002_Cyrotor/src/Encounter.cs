@@ -347,8 +347,9 @@ public class Encounter : IGameEntity, IVisibilityProvider, IDisposable
 		if (report.PhaseIndex >= 0)
 		{
 			this.BattlePhaseIndex = report.PhaseIndex;
+			IDatabase<BattleSequence> battleSequences = Databases.GetDatabase<BattleSequence>(false);
 			BattleSequence battleSequence;
-			if (Databases.GetDatabase<BattleSequence>(false).TryGetValue(Encounter.DefaultBattleSequenceName, out battleSequence) && report.PhaseIndex < battleSequence.BattlePhases.Length)
+			if (battleSequences != null && battleSequences.TryGetValue(Encounter.DefaultBattleSequenceName, out battleSequence) && report.PhaseIndex < battleSequence.BattlePhases.Length)
 			{
 				this.BattlePhase = battleSequence.BattlePhases[report.PhaseIndex];
 			}
