@@ -31,9 +31,17 @@ public class GuiPanel : Cyrotor.Unity.Gui.GuiPanel
       }
 
       /// <summary>
+      /// The game's GUI service (the framework's, with the game's members).
+      /// </summary>
+      public new IGuiService GuiService
+      {
+          get { return base.GuiService as IGuiService; }
+      }
+
+      /// <summary>
       /// Overridable method, used instead of Show, when the panel is already shown, but needs to updated with new data
       /// </summary>
-      public virtual void RefreshContent() {}
+      public override void RefreshContent() {}
 
       /// <summary>
       /// Shows the panel with the given parameters when hidden; when already visible the parameters

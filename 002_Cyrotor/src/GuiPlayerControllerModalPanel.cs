@@ -46,7 +46,7 @@ public class GuiPlayerControllerModalPanel : GuiModalPanel
 		playerControllerRepository.ActivePlayerControllerChange += PlayerControllerRepository_ActivePlayerControllerChange;
 		// The handler has already bound this empire, so this call runs Unbind and Bind again for
 		// the same empire.
-		this.Bind(this.PlayerController.Empire);
+		this.Bind((Empire)this.PlayerController.Empire);
 		yield break;
 	}
 
@@ -64,6 +64,6 @@ public class GuiPlayerControllerModalPanel : GuiModalPanel
 	{
 		this.Unbind();
 		this.PlayerController = eventArgs.ActivePlayerController;
-		this.Bind(this.PlayerController.Empire);
+		this.Bind((Empire)this.PlayerController.Empire);
 	}
 }

@@ -51,7 +51,7 @@ public class GuiPlayerControllerPanel : GuiPanel
 		// skips binding.
 		if (this.Empire == null)
 		{
-			this.Bind(this.PlayerController.Empire);
+			this.Bind((Empire)this.PlayerController.Empire);
 		}
 		yield break;
 	}
@@ -78,7 +78,7 @@ public class GuiPlayerControllerPanel : GuiPanel
 		this.PlayerController = eventArgs.ActivePlayerController;
 		if (this.PlayerController != null)
 		{
-			this.Bind(this.PlayerController.Empire);
+			this.Bind((Empire)this.PlayerController.Empire);
 		}
 	}
 }

@@ -47,7 +47,7 @@ public class GuiPlayerControllerScreen : GuiScreen
 		}
 		if (!result)
 		{
-			((GuiPanel)base.GuiService.GetGuiPanel<GameWorldScreen>()).Show(new object[0]);
+			((Cyrotor.Unity.Gui.GuiPanel)base.GuiService.GetGuiPanel<GameWorldScreen>()).Show(new object[0]);
 			result = true;
 		}
 		return result;
@@ -71,7 +71,7 @@ public class GuiPlayerControllerScreen : GuiScreen
 		playerControllerRepository.ActivePlayerControllerChange += PlayerControllerRepository_ActivePlayerControllerChange;
 		if (this.Empire == null)
 		{
-			this.Bind(this.PlayerController.Empire);
+			this.Bind((Empire)this.PlayerController.Empire);
 		}
 		yield break;
 	}
@@ -107,7 +107,7 @@ public class GuiPlayerControllerScreen : GuiScreen
 		this.PlayerController = eventArgs.ActivePlayerController;
 		if (this.PlayerController != null)
 		{
-			this.Bind(this.PlayerController.Empire);
+			this.Bind((Empire)this.PlayerController.Empire);
 		}
 	}
 }

@@ -9,4 +9,6 @@ public interface IGuiService : IService, Cyrotor.Unity.Gui.IGuiService
     IGuiSimulationParser GuiSimulationParser { get; }
 
     void ChangeCursor(StaticString cursorName);
+
+    void ChangeCursorToDefault();
 }

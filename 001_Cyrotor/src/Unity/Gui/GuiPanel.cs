@@ -138,6 +138,13 @@ namespace Cyrotor.Unity.Gui
         /// <summary>
         /// Runs OnShow again with new parameters on a shown panel.
         /// </summary>
+        /// <summary>
+        /// Redraws the panel from its bound data; panels override it.
+        /// </summary>
+        public virtual void RefreshContent()
+        {
+        }
+
         public virtual void Refresh(params object[] parameters)
         {
             if (this.IsVisible)

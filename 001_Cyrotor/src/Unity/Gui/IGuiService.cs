@@ -36,12 +36,5 @@ namespace Cyrotor.Unity.Gui
         /// Hands a cancel request (Escape, right click) to the current modal panel, else to the current screen.
         /// </summary>
         bool HandleCancelRequest();
-
-        /// <summary>
-        /// Shows the GUI cursor of that name; ChangeCursorToDefault goes back to the system's.
-        /// </summary>
-        void ChangeCursor(StaticString cursorName);
-
-        void ChangeCursorToDefault();
     }
 }
