@@ -98,5 +98,35 @@ public class GameManager : Manager, IGameDiagnosticsService
 		public static bool EnableSkipBattleTargetingPhases { get; set; }
 
 		public static bool EnableStepByStepBattle { get; set; }
+
+		/// <summary>
+		/// How the world is drawn: the renderers read these switches.
+		/// </summary>
+		public static class GameGraphicSettings
+		{
+			public static bool DisableCombineMesh { get; set; }
+
+			public static bool DisableInstancing { get; set; }
+
+			public static bool DontDeactivateObjectInFOW { get; set; }
+
+			public static bool StartUnitVanishingImmediatly { get; set; }
+
+			public static bool UseCopyOfMaterialThatCouldBeChanged { get; set; }
+		}
+
+		/// <summary>
+		/// What the player chose to see on the map; the fog of war is on unless turned off.
+		/// </summary>
+		public static class GameplayGraphicOptions
+		{
+			public static bool DisplayFidsEverywhere { get; set; }
+
+			public static bool DisplayHexaGrid { get; set; }
+
+			public static bool EnableEnhanceVisibility { get; set; }
+
+			public static bool EnableFogOfWar { get; set; } = true;
+		}
 	}
 }
