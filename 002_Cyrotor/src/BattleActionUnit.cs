@@ -45,6 +45,7 @@ public class BattleActionUnit : BattleAction
 		/// Each value is one bit so types combine, e.g. Attack | Hit is 129. Type is not set by the
 		/// constructor, so it starts at 0 with no flag set.
 		/// </summary>
+		None		= 0,
 		Attack		= 1 << 0,
 		Move		= 1 << 1,
 		Wait		= 1 << 2,

@@ -75,7 +75,7 @@ public class BattleResolutionPanel : GuiPanel
     {
         // Needs at least two contenders; Contenders[0] and Contenders[1] are read without a count
         // check.
-        if (this.Encounter == null || this.Encounter.EncounterState == EncounterState.Undefined)
+        if (this.Encounter == null || this.Encounter.EncounterState == EncounterState.Invalid)
         {
             return;
         }

@@ -105,7 +105,7 @@ public class Contender : IDisposable, IVisibilityArea
                 yield break;
             }
             if (this.encounter.EncounterState == EncounterState.BattleHasEnded ||
-                this.encounter.EncounterState == EncounterState.None)
+                this.encounter.EncounterState == EncounterState.Invalid)
             {
                 yield break;
             }

@@ -100,7 +100,7 @@ public class DefaultWorldEntityFactory : WorldViewTechniqueAncillary, Cyrotor.Un
         gameService = null;
     }
     private void GameEntityRepository_GameEntityRepositoryChange(object sender, GameEntityRepositoryChangeEventArgs e) {
-        if (e.Action == GameEntityRepositoryChangeAction.Create) {
+        if (e.Action == GameEntityRepositoryChangeAction.Add) {
             // Creation runs as a coroutine, because Ignite can span several frames. Removal runs
             // at once.
             Cyrotor.Unity.UnityCoroutine.StartCoroutine((UnityEngine.MonoBehaviour)this, InstanciateWorldEntity(e.GameEntityGuid), new System.EventHandler<Cyrotor.CoroutineExceptionEventArgs>(InstanciateWorldEntity_ExceptionCallback));

@@ -2,5 +2,6 @@ public enum DistrictType
 {
     Center,
     Exploitation,
-    Extension
+    Extension,
+    Village
 }

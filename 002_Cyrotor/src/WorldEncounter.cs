@@ -413,7 +413,7 @@ public class WorldEncounter : WorldEntity
 				// orientation for the first unit, and otherwise facing toward the first deployed
 				// unit. This needs deployedWorldBattleUnits[0] to exist, which holds because slot
 				// 0 is always added first.
-				if (contender.Deployment.WorldOrientation != WorldOrientation.None)
+				if (contender.Deployment.WorldOrientation != WorldOrientation.Undefined)
 				{
 					current.WorldOrientation = contender.Deployment.WorldOrientation;
 				}
