@@ -8,6 +8,7 @@
  * scratch buffers, which Initialize creates once.
  */
 using Cyrotor;
+using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Graphics;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Mivetro.Geometry;
-using Mivetro.Geometry.WorldData;
+using static Mivetro.Geometry.WorldData;
 using Vector3 = UnityEngine.Vector3;
 
 public class HxCliffPatchRenderer : DefaultBatchedPrimitivePatchRenderer

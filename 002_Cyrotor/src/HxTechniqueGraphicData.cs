@@ -6,7 +6,7 @@ using UnityEngine;
 /// geometry (vertex colours) to the terrain mapping ids. The generator writes the index of the terrain in
 /// the world's terrain table, so the table starts as the identity.
 /// </summary>
-public class HxTechniqueGraphicData : MonoBehaviour
+public partial class HxTechniqueGraphicData : MonoBehaviour
 {
 	public byte[] TerrainIdInGeometryToTerrainMappingId;
 

@@ -233,9 +233,9 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 
 	private bool[] exploredPatch;
 
-	private Cyrotor.Unity.Graphics.Layer layer2DView;
+	private global::Layer layer2DView;
 
-	private Cyrotor.Unity.Graphics.Layer layer2DViewEmpire;
+	private global::Layer layer2DViewEmpire;
 
 	private bool[] patchVisibilityChanged;
 
@@ -309,8 +309,8 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 		}
 		lastPostDrawEnableFogOfWar = GameManager.Preferences.GameplayGraphicOptions.EnableFogOfWar;
 		ILayerService layerService = WorldViewTechnique.GetService<ILayerService>();
-		layer2DView = layerService.GetLayer<Cyrotor.Unity.Graphics.Layer>("View2D");
-		layer2DViewEmpire = layerService.GetLayer<Cyrotor.Unity.Graphics.Layer>("View2DEmpire");
+		layer2DView = layerService.GetLayer<global::Layer>("View2D");
+		layer2DViewEmpire = layerService.GetLayer<global::Layer>("View2DEmpire");
 		winterProtection = new int[worldRowCount * worldColumnCount];
 		for (int j = 0; j < winterProtection.Length; j++)
 		{

@@ -95,6 +95,44 @@ public class WorldCone : IPathfindingArea, IWorldArea
 		}
 		return result.ToArray();
 	}
+
+	/// <summary>
+	/// Gets the cells of the cone around its center as they lie before being wrapped onto the map.
+	/// </summary>
+	public WorldPosition[] GetVirtualWorldPositions()
+	{
+		List<WorldPosition> result = new List<WorldPosition>();
+		for (int row = this.center.Row - this.radius; row <= this.center.Row + this.radius; ++row)
+		{
+			for (int column = this.center.Column - this.radius; column <= this.center.Column + this.radius; ++column)
+			{
+				WorldPosition position = new WorldPosition(row, column);
+				if (WorldPosition.GetDistance(this.center, position, false, 0) <= this.radius && this.worldTransformMinAngle.WorldToLocal(position).Row >= 0 && this.worldTransformMaxAngle.WorldToLocal(position).Row <= 0)
+				{
+					result.Add(position);
+				}
+			}
+		}
+		return result.ToArray();
+	}
+
+	/// <summary>
+	/// Two areas intersect when they share at least one valid cell.
+	/// </summary>
+	public bool Intersects(IWorldArea otherArea, WorldParameters worldParameters)
+	{
+		return this.GetWorldPositions(worldParameters).Intersect(otherArea.GetWorldPositions(worldParameters)).Any();
+	}
+
+	/// <summary>
+	/// Two areas are adjacent when they share no cell and a cell of one neighbours a cell of the other.
+	/// </summary>
+	public bool IsAdjacent(IWorldArea otherArea, WorldParameters worldParameters)
+	{
+		WorldPosition[] others = otherArea.GetWorldPositions(worldParameters);
+		WorldPosition[] own = this.GetWorldPositions(worldParameters);
+		return !own.Intersect(others).Any() && own.Any((WorldPosition position) => position.GetNeighbours(worldParameters).Intersect(others).Any());
+	}
 	
 	private readonly WorldPosition center;
 	private readonly int radius;

@@ -55,6 +55,37 @@ public class WorldLine : IPathfindingArea, IWorldArea
 		return result.ToArray();
 	}
 
+	/// <summary>
+	/// Gets the cells of the line as laid out from the start, before they are wrapped onto the map.
+	/// </summary>
+	public WorldPosition[] GetVirtualWorldPositions()
+	{
+		WorldPosition[] result = new WorldPosition[this.lenght];
+		for (int row = 0; row < this.lenght; ++row)
+		{
+			result[row] = this.transform.LocalToWorld(new WorldPosition(0, row));
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Two areas intersect when they share at least one valid cell.
+	/// </summary>
+	public bool Intersects(IWorldArea otherArea, WorldParameters worldParameters)
+	{
+		return this.GetWorldPositions(worldParameters).Intersect(otherArea.GetWorldPositions(worldParameters)).Any();
+	}
+
+	/// <summary>
+	/// Two areas are adjacent when they share no cell and a cell of one neighbours a cell of the other.
+	/// </summary>
+	public bool IsAdjacent(IWorldArea otherArea, WorldParameters worldParameters)
+	{
+		WorldPosition[] others = otherArea.GetWorldPositions(worldParameters);
+		WorldPosition[] own = this.GetWorldPositions(worldParameters);
+		return !own.Intersect(others).Any() && own.Any((WorldPosition position) => position.GetNeighbours(worldParameters).Intersect(others).Any());
+	}
+
 	private readonly WorldPosition startPosition;
 	private readonly WorldOrientation direction;
 	private readonly int lenght;

@@ -10,8 +10,8 @@ namespace Cyrotor.Unity.Game
         public Empire Empire { get; set; }
 
         /// <summary>
-        /// True for a player who only watches: the empire's private views are not theirs.
+        /// Other than None for a player who only watches: the empire's private views are not theirs.
         /// </summary>
-        public bool SpectatorMode { get; set; }
+        public SpectatorMode SpectatorMode { get; set; }
     }
 }

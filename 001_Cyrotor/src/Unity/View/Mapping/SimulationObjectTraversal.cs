@@ -1,0 +1,90 @@
+using System;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Simulation.Advanced;
+using Cyrotor.Unity.View.Mapping.Xml;
+using UnityEngine;
+
+namespace Cyrotor.Unity.View.Mapping
+{
+    /// <summary>
+    /// Walks the nodes of a mapping for one simulation object: each node whose condition holds becomes an object
+    /// (its prefab instantiated, or a blank object named after it when the prefab does not load), placed under the
+    /// object of its parent node. The first object made is the result; other root objects go under it.
+    /// </summary>
+    public class SimulationObjectTraversal
+    {
+        public SimulationObject SimulationObject { get; set; }
+
+        public GameObject GameObject { get; private set; }
+
+        public void Traverse(XmlMapping.Node[] nodes, InterpreterContext context)
+        {
+            this.GameObject = null;
+            if (context == null)
+            {
+                context = new InterpreterContext(this.SimulationObject);
+            }
+            else if (this.SimulationObject != null)
+            {
+                context.SimulationObject = this.SimulationObject;
+            }
+            this.Visit(nodes, null, context);
+        }
+
+        private void Visit(XmlMapping.Node[] nodes, Transform parent, InterpreterContext context)
+        {
+            if (nodes == null)
+            {
+                return;
+            }
+            for (int index = 0; index < nodes.Length; index++)
+            {
+                XmlMapping.Node node = nodes[index];
+                if (!this.IsShown(node, context))
+                {
+                    continue;
+                }
+                GameObject gameObject = null;
+                if (!string.IsNullOrEmpty(node.Prefab))
+                {
+                    GameObject prefab = Resources.Load(node.Prefab) as GameObject;
+                    if (prefab != null)
+                    {
+                        gameObject = UnityEngine.Object.Instantiate(prefab) as GameObject;
+                    }
+                }
+                if (gameObject == null)
+                {
+                    gameObject = new GameObject(string.IsNullOrEmpty(node.Name) ? (node.Prefab ?? "Node") : node.Name);
+                }
+                else if (!string.IsNullOrEmpty(node.Name))
+                {
+                    gameObject.name = node.Name;
+                }
+                if (this.GameObject == null)
+                {
+                    this.GameObject = gameObject;
+                }
+                else
+                {
+                    gameObject.transform.parent = parent ?? this.GameObject.transform;
+                }
+                this.Visit(node.Children, gameObject.transform, context);
+            }
+        }
+
+        private bool IsShown(XmlMapping.Node node, InterpreterContext context)
+        {
+            if (string.IsNullOrEmpty(node.Condition))
+            {
+                return true;
+            }
+            object result = Interpreter.Execute(Interpreter.InfixTransform(node.Condition), context);
+            if (result is bool)
+            {
+                return (bool)result;
+            }
+            return result != null && Convert.ToSingle(result) != 0f;
+        }
+    }
+}
