@@ -1,4 +1,5 @@
 using Cyrotor;
+using Cyrotor.Endless.Fantasy;
 using UnityEngine;
 
 /// <summary>

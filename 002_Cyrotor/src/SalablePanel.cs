@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Text;
 using Cyrotor;
+using Cyrotor.Endless.Fantasy;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 using UnityEngine;

@@ -5,6 +5,7 @@
  * and tooltips. Unbind clears these references and the tooltip client data before the base
  * cleanup, so the same line can later be bound to another offer.
  */
+using Cyrotor.Endless.Fantasy;
 using System;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
