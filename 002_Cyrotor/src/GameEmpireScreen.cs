@@ -5,6 +5,7 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,11 +1,19 @@
 using Cyrotor.Unity.Gui;
 
 /// <summary>
-/// Game-side subclass of the framework notification with no added behaviour.
+/// Game-side subclass of the framework notification.
 /// </summary>
 public class GuiNotification : Cyrotor.Unity.Gui.GuiNotification
 {
 	public GuiNotification() : base()
 	{
+	}
+
+	/// <summary>
+	/// The description of the game's notifications, formatted with the game GUI service; by default the framework's.
+	/// </summary>
+	public virtual string FormatDescription(string baseFormat, IGuiService guiService)
+	{
+		return base.FormatDescription(baseFormat, guiService);
 	}
 }

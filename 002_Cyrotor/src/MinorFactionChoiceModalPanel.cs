@@ -10,6 +10,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 using UnityEngine;
 
 /// <summary>

@@ -22,7 +22,7 @@ public class NotificationPanelAlert : NotificationPanelBase
 			GuiNotificationAlert guiNotificationAlert = this.guiNotification as GuiNotificationAlert;
 			if (guiNotificationAlert != null)
 			{
-				this.Description.Text = (guiNotificationAlert.RaisedEvent as Cyrotor.Unity.Event.EventAlert).Message;
+				this.Description.Text = (guiNotificationAlert.RaisedEvent as EventAlert).Message;
 				// Scroll view is reset after the text changes so a new alert starts at the top.
 				this.DescriptionSW.ResetUp();
 			}

@@ -13,6 +13,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 using UnityEngine;
 
 public class PanelFeatureBoosterState : PanelFeatureEffects
