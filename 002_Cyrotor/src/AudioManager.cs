@@ -10,6 +10,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.View;
 
 using UnityEngine;
+using Application = Cyrotor.Unity.Framework.Application;
 using Events = Cyrotor.Unity.Event;
 using Diagnostics = Cyrotor.Diagnostics;
 using Audios = Cyrotor.Unity.Audio;

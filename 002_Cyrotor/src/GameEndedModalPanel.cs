@@ -6,6 +6,7 @@
 using System.Collections;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Runtime;
 using UnityEngine;
 

@@ -1,4 +1,5 @@
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
 
 /// <summary>
 /// The world cursor of the developers' god mode (G toggles it in builds of Casual accessibility or lower): a left
