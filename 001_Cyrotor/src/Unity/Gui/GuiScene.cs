@@ -53,6 +53,20 @@ namespace Cyrotor.Unity.Gui
             }
         }
 
+        private static Type FindBehaviour(string typeName)
+        {
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type type = assembly.GetType(typeName, false);
+                if (type != null && !type.IsAbstract && typeof(MonoBehaviour).IsAssignableFrom(type))
+                {
+                    return type;
+                }
+            }
+
+            return null;
+        }
+
         private static object Placeholder(Type type, string name, object value, Transform parent, Transform prefabs, int depth)
         {
             if (type.IsArray)
@@ -95,6 +109,13 @@ namespace Cyrotor.Unity.Gui
                 if (type == typeof(GameObject) || type == typeof(Transform))
                 {
                     gameObject.AddComponent<AgeTransform>();
+                    // A prefab named after a behaviour (OptionsTabTogglePrefab) carries that behaviour.
+                    Type prefabType = prefab ? GuiScene.FindBehaviour(name.Substring(0, name.Length - "Prefab".Length)) : null;
+                    if (prefabType != null)
+                    {
+                        GuiScene.Fill(gameObject.AddComponent(prefabType), gameObject.transform, prefabs, depth + 1);
+                    }
+
                     return type == typeof(GameObject) ? (object)gameObject : gameObject.transform;
                 }
 
