@@ -139,6 +139,14 @@ public class GameEntityRepository : GameAncillary, IEnumerable<IGameEntity>, IXm
 		return this.entities.TryGetValue(guid, out gameEntity);
 	}
 
+	public bool TryGetValue<T>(GameEntityGUID guid, out T gameEntity) where T : class, IGameEntity
+	{
+		IGameEntity entity;
+		this.entities.TryGetValue(guid, out entity);
+		gameEntity = entity as T;
+		return gameEntity != null;
+	}
+
 	public void Unregister(IGameEntity gameEntity)
 	{
 		if (gameEntity == null)

@@ -23,5 +23,7 @@ public interface IGameEntityRepositoryService : IEnumerable<IGameEntity>, IRepos
 
     bool TryGetValue(GameEntityGUID guid, out IGameEntity gameEntity);
 
+    bool TryGetValue<T>(GameEntityGUID guid, out T gameEntity) where T : class, IGameEntity;
+
     void Unregister(GameEntityGUID guid);
 }

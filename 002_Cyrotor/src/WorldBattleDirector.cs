@@ -357,7 +357,7 @@ public class WorldBattleDirector
 			List<WorldBattleUnit> worldBattleUnits = this.worldEncounter.WorldContenders[i].WorldBattleUnits;
 			for (int j = 0; j < worldBattleUnits.Count; j++)
 			{
-				WorldPawn[] worldPawns = worldBattleUnits[j].WorldPawns;
+				WorldBattlePawn[] worldPawns = worldBattleUnits[j].WorldPawns;
 				for (int k = 0; k < worldPawns.Length; k++)
 				{
 					worldPawns[k].Enqueue(new WorldBattleEventPawnFlags(worldPawns[k], WorldPawnAnimatorConstraint.PawnFlags.Idle, 0f));
