@@ -1,3 +1,4 @@
+using Cyrotor.Endless.Fantasy;
 using System.Collections.Generic;
 using Cyrotor.Unity.Game.Orders;
 

@@ -9,6 +9,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Endless.Fantasy;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;

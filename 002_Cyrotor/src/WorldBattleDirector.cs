@@ -6,6 +6,7 @@ using System.Linq;
 using UnityEngine;
 
 using Cyrotor;
+using Cyrotor.Endless.Fantasy;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Localization;
