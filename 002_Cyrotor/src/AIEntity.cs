@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Utilities;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 
@@ -206,31 +207,23 @@ public abstract class AIEntity : IXmlSerializable
 
 	private static List<AIEntity.PassWork> OrderByDependencies(List<AIEntity.PassWork> works)
 	{
-		List<AIEntity.PassWork> ordered = new List<AIEntity.PassWork>(works.Count);
-		HashSet<string> visiting = new HashSet<string>();
+		TopologicalSorter sorter = new TopologicalSorter(works.Count);
 		for (int index = 0; index < works.Count; index++)
 		{
-			AIEntity.Visit(works[index], works, ordered, visiting);
+			sorter.AddVertex(index);
 		}
-		return ordered;
-	}
-
-	private static void Visit(AIEntity.PassWork work, List<AIEntity.PassWork> works, List<AIEntity.PassWork> ordered, HashSet<string> visiting)
-	{
-		if (ordered.Contains(work) || !visiting.Add(work.Name))
+		for (int index = 0; index < works.Count; index++)
 		{
-			return;
-		}
-		for (int index = 0; index < work.Dependencies.Length; index++)
-		{
-			StaticString dependency = work.Dependencies[index];
-			AIEntity.PassWork before = works.Find((AIEntity.PassWork match) => match.Name == dependency);
-			if (before != null)
+			foreach (StaticString dependency in works[index].Dependencies)
 			{
-				AIEntity.Visit(before, works, ordered, visiting);
+				int before = works.FindIndex((AIEntity.PassWork match) => match.Name == dependency);
+				if (before >= 0)
+				{
+					sorter.AddEdge(before, index);
+				}
 			}
 		}
-		ordered.Add(work);
+		return new List<int>(sorter.Sort()).ConvertAll((int index) => works[index]);
 	}
 
 	private class PassWork

@@ -50,23 +50,11 @@ public class AILayer_Attitude : AILayer
 	}
 
 	/// <summary>
-	/// The modifiers of an attitude; a modifier set again under its name replaces its value.
+	/// The modifiers of an attitude.
 	/// </summary>
 	public class AttitudeScore
 	{
 		private readonly List<AILayer_Attitude.AttitudeModifier> modifiers = new List<AILayer_Attitude.AttitudeModifier>();
-
-		public void SetModifier(StaticString name, StaticString category, float value)
-		{
-			AILayer_Attitude.AttitudeModifier modifier = this.modifiers.Find((AILayer_Attitude.AttitudeModifier match) => match.Name == name);
-			if (modifier == null)
-			{
-				this.modifiers.Add(new AILayer_Attitude.AttitudeModifier(name, category, value));
-				return;
-			}
-			modifier.Category = category;
-			modifier.Value = value;
-		}
 
 		/// <summary>
 		/// Gets the sum of the modifiers of that name; 0 when there is none.

@@ -100,7 +100,7 @@ public class ConsolePanel : GuiPanel
 			this.commandList = new List<string>();
 			// Input is limited to the characters of a localized string.
 			this.InputTextfield.ValidChars = AgeLocalizer.Instance.LocalizeString("%ConsoleValidChars");
-			Cyrotor.Diagnostics.MessageLogged += new Cyrotor.Diagnostics.MessageLoggedEventHandler(this.Diagnostics_MessageLogged);
+			Cyrotor.Diagnostics.Diagnostics.MessageLogged += new Cyrotor.Diagnostics.MessageLoggedEventHandler(this.Diagnostics_MessageLogged);
 		}
 
 		protected override void OnUnload()
@@ -111,7 +111,7 @@ public class ConsolePanel : GuiPanel
 				this.CommandService.Output -= CommandService_Output;
 				this.CommandService = null;
 			}
-			Cyrotor.Diagnostics.MessageLogged -= new Cyrotor.Diagnostics.MessageLoggedEventHandler(this.Diagnostics_MessageLogged);
+			Cyrotor.Diagnostics.Diagnostics.MessageLogged -= new Cyrotor.Diagnostics.MessageLoggedEventHandler(this.Diagnostics_MessageLogged);
 			this.OutputContainer.DestroyAllChildren();
 			base.OnUnload();
 		}
