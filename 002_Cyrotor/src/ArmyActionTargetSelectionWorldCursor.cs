@@ -259,7 +259,7 @@ public class ArmyActionTargetSelectionWorldCursor : WorldCursor, IWorldPlacement
 					Vector3 normalized = (cursorTargets[i].transform.position - Cursor.transform.position).normalized;
 					Cursor.transform.forward = normalized;
 				}
-				HighlightedCursorTarget = cursorTargets[i];
+				HighlightedCursorTarget = cursorTargets[i] as CursorTarget;
 				break;
 			}
 		}

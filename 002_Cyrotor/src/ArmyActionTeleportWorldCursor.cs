@@ -283,7 +283,7 @@ public class ArmyActionTeleportWorldCursor : WorldCursor, IWorldPlacementCursorW
 					Cursor.transform.forward = normalized;
 				}
 				// Only the first highlighted target is used; any others are ignored.
-				HighlightedCursorTarget = cursorTargets[i];
+				HighlightedCursorTarget = cursorTargets[i] as CursorTarget;
 				break;
 			}
 		}

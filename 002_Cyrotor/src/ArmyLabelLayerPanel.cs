@@ -180,7 +180,7 @@ public class ArmyLabelLayerPanel : GuiPlayerControllerPanel
 			tableitem.Visible = true;
 			flag = true;
 		}
-		Vector3 anchorPosition = worldArmy.AnchorPosition;
+		Vector3 anchorPosition = ((IWorldEntityWithInterfaceConstraintCulling)worldArmy).AnchorPosition;
 		Vector3 vector = this.cameraController.Camera.WorldToScreenPoint(anchorPosition);
 		// Screen y grows upward while GUI y grows downward, hence the Screen.height flip.
 		// Subtracting half the width centres the label, and subtracting the full height puts it

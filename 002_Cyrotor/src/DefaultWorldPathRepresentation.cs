@@ -160,6 +160,24 @@ public partial class DefaultWorldPathRepresentation
 		return position;
 	}
 
+	/// <summary>
+	/// The place of a marker at the ratio of the way from the tile to the next (as an offset from the tile's marker
+	/// place, across the world's seam on a cyclic world) and its orientation, facing the next tile.
+	/// </summary>
+	private void ComputeOffset(WorldPosition worldPosition, WorldPosition nextPosition, float ratio, out Vector3 offset, out Vector3 orientation)
+	{
+		Vector3[] positions = new Vector3[]
+		{
+			this.GetPathPointPositionFromWorldPosition(worldPosition),
+			this.GetPathPointPositionFromWorldPosition(nextPosition)
+		};
+		this.globalPositionningService.FixCyclicInconsistencies(ref positions);
+		Vector3 direction = positions[1] - positions[0];
+		offset = direction * ratio;
+		direction.y = 0f;
+		orientation = (direction == Vector3.zero) ? Vector3.zero : Quaternion.LookRotation(direction).eulerAngles;
+	}
+
 	private void MoveAt(GameObject pointGameObject, WorldPosition worldPosition, Vector3 offset, Vector3 orientation)
 	{
 		if (pointGameObject == null)

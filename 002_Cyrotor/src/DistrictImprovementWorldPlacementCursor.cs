@@ -261,7 +261,7 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 					this.DistrictTypeCityExtensionCursor.transform.localPosition = Vector3.zero;
 				}
                 //光标目标赋值
-				this.HighlightedCursorTarget = cursorTargets[i];
+				this.HighlightedCursorTarget = cursorTargets[i] as CursorTarget;
                 //然后是获取点击位置世界位置值然后传入worldposition当中
 				WorldPosition worldPosition = base.GlobalPositionningService.GetWorldPosition(this.HighlightedCursorTarget.transform.position);
 				if (this.ResourceRendererService != null)

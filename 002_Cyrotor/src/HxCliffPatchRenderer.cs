@@ -5,6 +5,7 @@ using UnityEngine;
 using Mivetro.Geometry;
 using static Mivetro.Geometry.WorldData;
 using Vector3 = UnityEngine.Vector3;
+using Vector2 = UnityEngine.Vector2;
 
 public class HxCliffPatchRenderer : DefaultBatchedPrimitivePatchRenderer
 {

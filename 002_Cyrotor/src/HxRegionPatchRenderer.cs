@@ -281,7 +281,7 @@ public class HxRegionPatchRenderer : PatchRenderer
             {
                 char c = regionName[i];
 
-                font.GetCharInfo(c, ref charScale, ref charOffset, ref charUVRectangle, ref charAdvance);
+                font.GetCharInfo(c, out charScale, out charOffset, out charUVRectangle, out charAdvance);
 
                 minOffsetX = Math.Min(localOffset + charOffset.x, minOffsetX);
                 maxOffsetX = Math.Max(localOffset + charOffset.x + charScale.x, maxOffsetX);
@@ -306,7 +306,7 @@ public class HxRegionPatchRenderer : PatchRenderer
         {
             char c = regionName[i];
 
-            font.GetCharInfo(c, ref fScale, ref fOffset, ref fUVRectangle, ref fSize);
+            font.GetCharInfo(c, out fScale, out fOffset, out fUVRectangle, out fSize);
 
             if (fScale.x > 0.0f && fScale.y > 0.0f)
             {

@@ -1,10 +1,88 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The graphic data of the terrain types, anomaly types and region names (nested in HxTechniqueGraphicData).
+/// The graphic data of the terrain types, anomaly types, resource markers and region names (nested in
+/// HxTechniqueGraphicData). The decoration of the terrain types (by terrain mapping id), of the anomaly types (by
+/// name), of the resource markers (fids) and of the region names are set on the technique's object like its other
+/// fields; what is not set draws nothing.
 /// </summary>
 public partial class HxTechniqueGraphicData
 {
+	public OneTerrainTypeGraphicData[] TerrainTypeGraphicDatas;
+
+	public OneAnomalyTypeGraphicData[] AnomalyTypeGraphicDatas;
+
+	public AllResourceFidsGraphicData AllResourceFidsGraphicDatas = new AllResourceFidsGraphicData();
+
+	public RegionNameGraphicData RegionNameGraphicDatas = new RegionNameGraphicData();
+
+	private Dictionary<string, GameObject> prefabCopies = new Dictionary<string, GameObject>();
+
+	/// <summary>
+	/// The decoration of the terrain whose id the world's geometry holds (through the terrain mapping table);
+	/// null when the terrain has none.
+	/// </summary>
+	public OneTerrainTypeGraphicData GetOneTerrainTypeGraphicDataFromGeometryIndex(int geometryIndex)
+	{
+		if (this.TerrainTypeGraphicDatas == null || this.TerrainIdInGeometryToTerrainMappingId == null || geometryIndex < 0 || geometryIndex >= this.TerrainIdInGeometryToTerrainMappingId.Length)
+		{
+			return null;
+		}
+
+		int mappingId = this.TerrainIdInGeometryToTerrainMappingId[geometryIndex];
+		return (mappingId < this.TerrainTypeGraphicDatas.Length) ? this.TerrainTypeGraphicDatas[mappingId] : null;
+	}
+
+	/// <summary>
+	/// The decoration of the anomaly type of that name; null when it has none.
+	/// </summary>
+	public OneAnomalyTypeGraphicData GetAnomalyTypeGraphicData(string anomalyTypeName)
+	{
+		if (this.AnomalyTypeGraphicDatas != null)
+		{
+			for (int index = 0; index < this.AnomalyTypeGraphicDatas.Length; index++)
+			{
+				if (this.AnomalyTypeGraphicDatas[index] != null && this.AnomalyTypeGraphicDatas[index].AnomalyTypeName == anomalyTypeName)
+				{
+					return this.AnomalyTypeGraphicDatas[index];
+				}
+			}
+		}
+
+		return null;
+	}
+
+	/// <summary>
+	/// An inactive copy of the prefab at that resource path, made once and kept under the technique's object,
+	/// that the renderers instantiate and activate; null when the prefab does not load (logged when verbose).
+	/// </summary>
+	public GameObject GetOrCreatePrefabCopy(string prefabName, bool verbose)
+	{
+		GameObject prefabCopy;
+		if (this.prefabCopies.TryGetValue(prefabName, out prefabCopy) && prefabCopy != null)
+		{
+			return prefabCopy;
+		}
+
+		GameObject prefab = Resources.Load(prefabName) as GameObject;
+		if (prefab == null)
+		{
+			if (verbose)
+			{
+				UnityEngine.Debug.LogWarning(string.Format("The prefab '{0}' could not be loaded.", prefabName));
+			}
+
+			return null;
+		}
+
+		prefabCopy = UnityEngine.Object.Instantiate(prefab) as GameObject;
+		prefabCopy.transform.parent = base.transform;
+		prefabCopy.SetActive(false);
+		this.prefabCopies[prefabName] = prefabCopy;
+		return prefabCopy;
+	}
+
 	/// <summary>
 	/// Picks one of the prefab variants from a random value (the same value, the same variant); no variant gives an
 	/// empty prefab data, whose GameObject is null.
@@ -76,6 +154,38 @@ public partial class HxTechniqueGraphicData
 		public DecorationPrefabData GetPrefabData(int randomValue)
 		{
 			return HxTechniqueGraphicData.PickPrefabData(this.PrefabDatas, randomValue);
+		}
+	}
+
+	/// <summary>
+	/// The resource markers (fids) drawn on the tiles: one entry a resource, in the order of the values that the
+	/// world position evaluator gives (food, industry, dust, science, city point), and the marker of the tiles that a
+	/// city of the active empire exploits.
+	/// </summary>
+	[System.Serializable]
+	public class AllResourceFidsGraphicData
+	{
+		public DecorationPrefabData CityExploitationHexaData;
+
+		public OneResourceFidsGraphicData[] ResourceFidsGraphicData = new OneResourceFidsGraphicData[0];
+	}
+
+	/// <summary>
+	/// The markers of one resource: the prefab that shows a yield of 1, 2, 3... (a larger yield shows the last).
+	/// </summary>
+	[System.Serializable]
+	public class OneResourceFidsGraphicData
+	{
+		public DecorationPrefabData[] PrefabDatas;
+
+		public DecorationPrefabData GetPrefabData(int valueIndex)
+		{
+			if (this.PrefabDatas == null || this.PrefabDatas.Length == 0 || valueIndex <= 0)
+			{
+				return default(DecorationPrefabData);
+			}
+
+			return this.PrefabDatas[System.Math.Min(valueIndex, this.PrefabDatas.Length) - 1];
 		}
 	}
 

@@ -39,7 +39,7 @@ public class PointOfInterest : SimulationObjectWrapper, IXmlSerializable, IGameE
 	/// <summary>
 	/// The improvement built on the point, or null.
 	/// </summary>
-	public DepartmentOfIndustry.ConstructibleElement PointOfInterestImprovement { get; private set; }
+	public PointOfInterestImprovementDefinition PointOfInterestImprovement { get; private set; }
 
 	public Region Region { get; set; }
 
@@ -91,7 +91,7 @@ public class PointOfInterest : SimulationObjectWrapper, IXmlSerializable, IGameE
 	public void SwapPointOfInterestImprovement(ConstructibleElement constructibleElement)
 	{
 		this.RemovePointOfInterestImprovement();
-		this.PointOfInterestImprovement = constructibleElement as DepartmentOfIndustry.ConstructibleElement;
+		this.PointOfInterestImprovement = constructibleElement as PointOfInterestImprovementDefinition;
 		if (this.PointOfInterestImprovement != null && this.PointOfInterestImprovement.Descriptors != null)
 		{
 			for (int index = 0; index < this.PointOfInterestImprovement.Descriptors.Length; index++)
@@ -149,7 +149,7 @@ public class PointOfInterest : SimulationObjectWrapper, IXmlSerializable, IGameE
 		ConstructibleElement improvement;
 		if (!string.IsNullOrEmpty(improvementName) && constructibleElements != null && constructibleElements.TryGetValue(improvementName, out improvement))
 		{
-			this.PointOfInterestImprovement = improvement as DepartmentOfIndustry.ConstructibleElement;
+			this.PointOfInterestImprovement = improvement as PointOfInterestImprovementDefinition;
 		}
 	}
 

@@ -143,7 +143,7 @@ public class PointOfInterestImprovementWorldPlacementCursor : WorldPlacementCurs
 					{
 						break;
 					}
-					OrderQueueConstruction order = new OrderQueueConstruction(this.City.Empire.Index, this.City.GUID, base.ConstructibleElement, worldPosition, string.Empty);
+					OrderQueueConstruction order = new OrderQueueConstruction(this.City.Empire.Index, this.City.GUID, (DepartmentOfIndustry.ConstructibleElement)base.ConstructibleElement, worldPosition, string.Empty);
 					service.ActivePlayerController.PostOrder(order);
 				}
 				// Going back happens whether or not the order could be posted.
@@ -189,7 +189,7 @@ public class PointOfInterestImprovementWorldPlacementCursor : WorldPlacementCurs
 					this.Cursor.transform.parent = cursorTargets[i].transform;
 					this.Cursor.transform.localPosition = Vector3.zero;
 				}
-				this.HighlightedCursorTarget = cursorTargets[i];
+				this.HighlightedCursorTarget = cursorTargets[i] as CursorTarget;
 				break;
 			}
 		}

@@ -37,7 +37,7 @@ public enum PrimitiveLayerMask : ulong
 	Marker = 0x0000000001000000UL,
 	Icons = 0x0000000002000000UL,
 	Fids = 0x0000000004000000UL,
-	RegionName = 0x0000000008000000UL,
+	RegionText = 0x0000000008000000UL,
 	BattleArrow = 0x0000000010000000UL,
 	BattleHealth = 0x0000000020000000UL,
 	/// <summary>

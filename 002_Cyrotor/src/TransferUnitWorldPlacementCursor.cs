@@ -87,7 +87,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
         this.IsAbleToBackOnLeftClick = false;
         this.AllowSelection = false;
         // Keeps only the single layer named LayerName in the cursor's mask.
-        this.LayerMask = 1 << LayerMask.NameToLayer(LayerName);
+        this.LayerMask = 1 << UnityEngine.LayerMask.NameToLayer(LayerName);
     }
     #region WorldPlacementCursor Stuff
     /// <summary>
@@ -304,7 +304,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
                     forward.Normalize();
                     this.Cursor.transform.forward = forward;
                 }
-                this.HighlightedCursorTarget = cursorTargets[i];
+                this.HighlightedCursorTarget = cursorTargets[i] as CursorTarget;
                 break;
             }
         }
