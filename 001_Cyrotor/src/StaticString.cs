@@ -72,6 +72,11 @@ namespace Cyrotor
             return (string)left != right;
         }
 
+        public bool StartsWith(string prefix)
+        {
+            return this.value.StartsWith(prefix, StringComparison.Ordinal);
+        }
+
         public int CompareTo(StaticString other)
         {
             return string.CompareOrdinal(this.value, (string)other);

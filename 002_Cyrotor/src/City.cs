@@ -14,7 +14,7 @@ using Cyrotor.Xml.Serialization;
 /// A city of an empire: a garrison with districts, city improvements and a population, the empire's simulation child
 /// and the parent of its districts.
 /// </summary>
-public class City : Garrison, IXmlSerializable, IGameEntity, IWorldPositionable
+public class City : Garrison, IXmlSerializable, IGameEntity, IWorldPositionable, IPropertyEffectFeatureProvider
 {
 	public static readonly StaticString TagCityStatusRazed = "CityStatusRazed";
 
@@ -280,6 +280,11 @@ public class City : Garrison, IXmlSerializable, IGameEntity, IWorldPositionable
 		}
 
 		writer.WriteEndElement();
+	}
+
+	SimulationObject IPropertyEffectFeatureProvider.GetSimulationObject()
+	{
+		return base.SimulationObject;
 	}
 
 	protected override void Dispose(bool disposing)

@@ -6,7 +6,7 @@ using Cyrotor.Unity.Simulation;
 /// An empire of the game: the root of its simulation tree (empire, then its cities, then their districts), marked
 /// with the empire class descriptor, of a faction, with the player controllers that post its orders.
 /// </summary>
-public class Empire : Cyrotor.Unity.Game.Empire
+public class Empire : Cyrotor.Unity.Game.Empire, IPropertyEffectFeatureProvider
 {
 	public static readonly StaticString ClassEmpireDescriptorName = "ClassEmpire";
 
@@ -57,6 +57,11 @@ public class Empire : Cyrotor.Unity.Game.Empire
 				updatable.Update(gameInterface);
 			}
 		}
+	}
+
+	SimulationObject IPropertyEffectFeatureProvider.GetSimulationObject()
+	{
+		return base.SimulationObject;
 	}
 
 	/// <summary>

@@ -134,9 +134,9 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
     if ((UnityEngine.Object) this.ApprovalStatusGroup.AgeTooltip != (UnityEngine.Object) null)
       this.ApprovalStatusGroup.AgeTooltip.ClientData = (object) empire;
     if ((UnityEngine.Object) this.BankAccountValue.AgeTransform.AgeTooltip != (UnityEngine.Object) null && this.BankAccountValue.AgeTransform.AgeTooltip.ClientData is SimulationPropertyTooltipData)
-      (this.BankAccountValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData).Context = (object) empire;
+      (this.BankAccountValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData).Context = empire;
     if ((UnityEngine.Object) this.EmpirePointsValue.AgeTransform.AgeTooltip != (UnityEngine.Object) null && this.EmpirePointsValue.AgeTransform.AgeTooltip.ClientData is SimulationPropertyTooltipData)
-      (this.EmpirePointsValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData).Context = (object) empire;
+      (this.EmpirePointsValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData).Context = empire;
     // Both optional groups are resized on bind because whether they show depends on the bound
     // empire's faction tags.
     this.ShowHideAffinityStrategicResource();
@@ -259,9 +259,9 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
     if ((UnityEngine.Object) this.ApprovalStatusGroup.AgeTooltip != (UnityEngine.Object) null)
       this.ApprovalStatusGroup.AgeTooltip.ClientData = (object) null;
     if ((UnityEngine.Object) this.BankAccountValue.AgeTransform.AgeTooltip != (UnityEngine.Object) null && this.BankAccountValue.AgeTransform.AgeTooltip.ClientData is SimulationPropertyTooltipData)
-      (this.BankAccountValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData).Context = (object) null;
+      (this.BankAccountValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData).Context = null;
     if ((UnityEngine.Object) this.EmpirePointsValue.AgeTransform.AgeTooltip != (UnityEngine.Object) null && this.EmpirePointsValue.AgeTransform.AgeTooltip.ClientData is SimulationPropertyTooltipData)
-      (this.EmpirePointsValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData).Context = (object) null;
+      (this.EmpirePointsValue.AgeTransform.AgeTooltip.ClientData as SimulationPropertyTooltipData).Context = null;
     base.Unbind();
   }
 

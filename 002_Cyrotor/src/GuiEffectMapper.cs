@@ -23,13 +23,13 @@ public class GuiEffectMapper : MonoBehaviour
 
 	protected AgeTransform.RefreshTableItem<EffectDescription> refreshEffectMapperElementDelegate;
 
-	public IGuiService GuiService
+	public Cyrotor.Unity.Gui.IGuiService GuiService
 	{
 		get;
 		set;
 	}
 
-	public void Initialize(IGuiService guiService, bool allowLineFeedFlag = true)
+	public void Initialize(Cyrotor.Unity.Gui.IGuiService guiService, bool allowLineFeedFlag = true)
 	{
 		this.GuiService = guiService;
 		this.refreshEffectMapperElementDelegate = new AgeTransform.RefreshTableItem<EffectDescription>(this.RefreshEffectMapperElement);

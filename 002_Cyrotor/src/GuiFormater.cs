@@ -74,7 +74,7 @@ public static class GuiFormater
 	/// <summary>
 	/// The costs, each as value and symbol separated by spaces; unless plain, each that the empire cannot pay is red.
 	/// </summary>
-	public static string FormatCost(Empire empire, ConstructionCost[] costs, bool plain, int decimals)
+	public static string FormatCost(Cyrotor.Unity.Game.Empire empire, ConstructionCost[] costs, bool plain, int decimals)
 	{
 		StringBuilder stringBuilder = new StringBuilder();
 		DepartmentOfTheTreasury departmentOfTheTreasury = (empire == null) ? null : empire.GetAgency<DepartmentOfTheTreasury>();

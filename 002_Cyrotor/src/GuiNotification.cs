@@ -9,6 +9,11 @@ public class GuiNotification : Cyrotor.Unity.Gui.GuiNotification
 	{
 	}
 
+	protected IGuiNotificationService GuiNotificationService
+	{
+		get { return Cyrotor.Unity.Framework.Services.GetService<IGuiNotificationService>(); }
+	}
+
 	/// <summary>
 	/// The description of the game's notifications, formatted with the game GUI service; by default the framework's.
 	/// </summary>

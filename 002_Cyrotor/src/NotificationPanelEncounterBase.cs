@@ -56,8 +56,8 @@ public class NotificationPanelEncounterBase : NotificationPanelBase
 			// The enemy gauge takes the colour of the first enemy contender, so an empty enemy
 			// list throws here.
 			EnemyStrengthGauge.AgePrimitive.TintColor = enemiesContender.First().Empire.Color;
-			float contendersMilitaryPower = GetContendersMilitaryPower(base.Encounter.GetAlliedContendersFromEmpire(playerEmpire));
-			float contendersMilitaryPower2 = GetContendersMilitaryPower(base.Encounter.GetEnemiesContenderFromEmpire(playerEmpire));
+			float contendersMilitaryPower = GetContendersMilitaryPower(this.Encounter.GetAlliedContendersFromEmpire(playerEmpire));
+			float contendersMilitaryPower2 = GetContendersMilitaryPower(this.Encounter.GetEnemiesContenderFromEmpire(playerEmpire));
 			// The player's share of total power, rounded up: 30 against 70 gives 30, 1 against 2
 			// gives 34. If both sides are zero the division yields NaN.
 			PlayerStrengthGauge.PercentRight = Mathf.Ceil(100f * contendersMilitaryPower / (contendersMilitaryPower + contendersMilitaryPower2));

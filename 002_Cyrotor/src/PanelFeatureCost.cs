@@ -30,7 +30,7 @@ public class PanelFeatureCost : GuiPanelFeature
 	/// The constructible's costs with the empire's bonuses as text, and the turns the empire's net income
 	/// needs to gather what its stock lacks (0 when the stock pays it, int.MaxValue when nothing comes in).
 	/// </summary>
-	public static void ComputeCostAndTurn(Cyrotor.Unity.Gui.IGuiService guiService, ConstructibleElement constructible, DepartmentOfTheTreasury departmentOfTheTreasury, Empire empire, out string costString, out int turns)
+	public static void ComputeCostAndTurn(Cyrotor.Unity.Gui.IGuiService guiService, ConstructibleElement constructible, DepartmentOfTheTreasury departmentOfTheTreasury, Cyrotor.Unity.Game.Empire empire, out string costString, out int turns)
 	{
 		turns = 0;
 		List<ConstructionCost> costs = new List<ConstructionCost>();

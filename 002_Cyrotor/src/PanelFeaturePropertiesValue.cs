@@ -69,8 +69,8 @@ public class PanelFeaturePropertiesValue : GuiPanelFeature
 			for (int i = 0; i < this.properties.Count; i++)
 			{
 				float propertyValue = simulationObject.GetPropertyValue(this.properties[i]);
-				string arg;
-				if (this.GuiService.TryFormatSymbol(this.symbols[i], out arg, true))
+				string arg = null;
+				if (this.GuiService.TryFormatSymbol(this.symbols[i], ref arg, true))
 				{
 					// The two-space separator is keyed on the index, not on whether text was
 					// already appended, so a skipped first symbol leaves a leading gap.

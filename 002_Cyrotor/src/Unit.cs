@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
 #endregion
@@ -11,7 +12,7 @@ using Cyrotor.Xml;
 /// A unit: a simulation object made from its unit design (the design's descriptors and those of its body), with a rank,
 /// skill levels (heroes), health and experience held as properties, in at most one garrison.
 /// </summary>
-public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController, IUnitRankController
+public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController, IUnitRankController, IGuiEntity
 {
 	public static readonly string ReadOnlyCategory = "Unit";
 
@@ -68,6 +69,23 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 				}
 			}
 			base.Refresh(false);
+		}
+	}
+
+	/// <summary>
+	/// The GUI element of the unit's body (its icons and title), none without a design or a GUI.
+	/// </summary>
+	public GuiElement Gui
+	{
+		get
+		{
+			IGuiService guiService = Services.GetService<IGuiService>();
+			GuiElement guiElement;
+			if (this.unitDesign != null && guiService != null && guiService.GuiPanelHelper.TryGetGuiElement(this.unitDesign.UnitBodyDefinitionReference, out guiElement))
+			{
+				return guiElement;
+			}
+			return null;
 		}
 	}
 

@@ -17,6 +17,8 @@ public abstract class UnitListPanel : LeaderBasePanel
 
 	public Transform UnitPrefab;
 
+	public AgeModifierPosition PositionModifier;
+
 	protected List<Unit> selectedUnits = new List<Unit>();
 
 	private List<GuiUnit> guiUnits = new List<GuiUnit>();

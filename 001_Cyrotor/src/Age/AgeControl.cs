@@ -27,6 +27,14 @@ public class AgeControl : MonoBehaviour
             return;
         }
 
+        for (AgeTransform element = this.AgeTransform; element != null; element = element.GetParent())
+        {
+            if (!element.CoversMouse)
+            {
+                return;
+            }
+        }
+
         AgeManager.Instance.ActiveControl = this;
         this.InteractionState.Hover = true;
         this.NotifyChange(this.InteractionState);

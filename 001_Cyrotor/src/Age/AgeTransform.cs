@@ -80,6 +80,12 @@ public class AgeTransform : MonoBehaviour
     public bool NoOverroll;
 
     /// <summary>
+    /// The element and its children take the mouse from what lies below; when false (a panel dragged under the
+    /// cursor) their controls take no hover and the mouse stays on what is below.
+    /// </summary>
+    public bool CoversMouse = true;
+
+    /// <summary>
     /// The element is drawn outside its parent's clip rectangle too.
     /// </summary>
     public bool OverrideClip;
@@ -252,9 +258,10 @@ public class AgeTransform : MonoBehaviour
 
     /// <summary>
     /// Refreshes the first children from the items of the list, one child an item; with hideUnused the children
-    /// that show an item are made visible and the others hidden; with arrange the table is arranged afterwards.
+    /// that show an item are made visible and the others hidden (the default); with arrange the table is arranged
+    /// afterwards (by default the refresh or the caller places the children).
     /// </summary>
-    public void RefreshChildrenIList<T>(IList<T> items, AgeTransform.RefreshTableItem<T> refresh, bool hideUnused, bool arrange)
+    public void RefreshChildrenIList<T>(IList<T> items, AgeTransform.RefreshTableItem<T> refresh, bool hideUnused = true, bool arrange = false)
     {
         List<AgeTransform> children = this.GetChildren();
         for (int index = 0; index < children.Count; index++)

@@ -19,5 +19,13 @@ namespace Cyrotor.Extensions
                 transform.GetChild(index).gameObject.SetLayerRecursively(layer);
             }
         }
+
+        /// <summary>
+        /// Puts the game object and all the objects under it in the layer of that name.
+        /// </summary>
+        public static void SetLayerRecursively(this GameObject gameObject, string layerName)
+        {
+            gameObject.SetLayerRecursively(LayerMask.NameToLayer(layerName));
+        }
     }
 }

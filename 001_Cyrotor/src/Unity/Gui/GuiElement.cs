@@ -9,7 +9,7 @@ namespace Cyrotor.Unity.Gui
     /// </summary>
     public class GuiElement : IDatatableElement
     {
-        private Dictionary<string, string> icons;
+        private GuiElementIcons icons;
 
         [XmlIgnore]
         public StaticString Name { get; private set; }
@@ -43,16 +43,16 @@ namespace Cyrotor.Unity.Gui
         /// Gets the texture path of each icon size (Large, Small...).
         /// </summary>
         [XmlIgnore]
-        public Dictionary<string, string> Icons
+        public GuiElementIcons Icons
         {
             get
             {
                 if (this.icons == null)
                 {
-                    this.icons = new Dictionary<string, string>();
+                    this.icons = new GuiElementIcons();
                     foreach (GuiElementIcon icon in this.XmlSerializableIcons ?? new GuiElementIcon[0])
                     {
-                        this.icons[icon.Size] = icon.Path;
+                        this.icons.Add(icon);
                     }
                 }
 

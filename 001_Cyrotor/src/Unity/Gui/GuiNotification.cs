@@ -12,6 +12,7 @@ namespace Cyrotor.Unity.Gui
         public static readonly StaticString OnLoadEvent = "OnLoadEvent";
         public static readonly StaticString OnShow = "OnShow";
         public static readonly StaticString OnFirstShow = "OnFirstShow";
+        public static readonly StaticString OnHide = "OnHide";
 
         public bool autoshow;
 
@@ -100,11 +101,6 @@ namespace Cyrotor.Unity.Gui
             get { return Services.GetService<IGuiService>(); }
         }
 
-        protected IGuiNotificationService GuiNotificationService
-        {
-            get { return Services.GetService<IGuiNotificationService>(); }
-        }
-
         /// <summary>
         /// Takes the raised event; false when this notification does not show it.
         /// </summary>
@@ -112,6 +108,14 @@ namespace Cyrotor.Unity.Gui
         {
             this.RaisedEvent = raisedEvent;
             return true;
+        }
+
+        /// <summary>
+        /// Takes a later event of the same kind into this notification; only a stackable one does.
+        /// </summary>
+        public virtual bool AddEvent(Cyrotor.Unity.Event.Event raisedEvent)
+        {
+            return false;
         }
 
         public virtual void ReleaseEvent()

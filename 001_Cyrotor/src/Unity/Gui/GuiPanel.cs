@@ -38,16 +38,17 @@ namespace Cyrotor.Unity.Gui
         public bool IsHiding { get; private set; }
 
         /// <summary>
-        /// Makes a sub-panel from a prefab under the parent; the parent panel drives its life cycle by hand.
+        /// Makes a sub-panel from a prefab under the parent (a frame's AgeTransform or its Transform); the parent
+        /// panel drives its life cycle by hand.
         /// </summary>
-        public static T Instanciate<T>(Transform parent, Transform prefab, string name = null) where T : GuiPanel
+        public static T Instanciate<T>(Component parent, Transform prefab, string name = null) where T : GuiPanel
         {
             Transform instance = (Transform)UnityEngine.Object.Instantiate(prefab);
-            instance.parent = parent;
+            instance.parent = parent.transform;
             instance.name = string.IsNullOrEmpty(name) ? prefab.name : name;
             T panel = instance.GetComponent<T>() ?? instance.gameObject.AddComponent<T>();
             GuiPanel owner = null;
-            for (Transform ancestor = parent; ancestor != null && owner == null; ancestor = ancestor.parent)
+            for (Transform ancestor = parent.transform; ancestor != null && owner == null; ancestor = ancestor.parent)
             {
                 owner = ancestor.GetComponent<GuiPanel>();
             }

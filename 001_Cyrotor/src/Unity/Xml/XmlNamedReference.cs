@@ -74,7 +74,7 @@ namespace Cyrotor.Unity.Xml
             return reference == null ? null : reference.Name;
         }
 
-        public static explicit operator string(XmlNamedReference reference)
+        public static implicit operator string(XmlNamedReference reference)
         {
             return reference == null ? null : (string)reference.Name;
         }
