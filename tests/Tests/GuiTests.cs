@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Runtime;
@@ -71,6 +72,25 @@ namespace Tests
             Assert.True(commandService.Execute("/Cheat"));
 
             Assert.Equal(new[] { "a b", "Unknown command '/NoSuchCommand'.", "The command '/Cheat' is not open in this build (Public)." }, output);
+            EngineLoop.Reset();
+        }
+
+        [Fact]
+        public void RaisedEventsOfAStackableKindGatherInOneListedNotificationAndOthersEachMakeOne()
+        {
+            GuiTests.StartGui();
+            GuiNotificationManager manager = (GuiNotificationManager)Services.GetService<IGuiNotificationService>();
+            IEventService eventService = Services.GetService<IEventService>();
+
+            manager.GuiNotificationByEvent[EventBeginTurn.Name] = typeof(GuiStackableNotification);
+            eventService.Notify(new EventBeginTurn(1));
+            eventService.Notify(new EventBeginTurn(2));
+            Assert.IsType<GuiStackableNotification>(Assert.Single(manager.GuiNotifications));
+
+            manager.GuiNotificationByEvent[EventBeginTurn.Name] = typeof(global::GuiNotification);
+            eventService.Notify(new EventBeginTurn(3));
+            eventService.Notify(new EventBeginTurn(4));
+            Assert.Equal(3, manager.GuiNotifications.Count);
             EngineLoop.Reset();
         }
 
