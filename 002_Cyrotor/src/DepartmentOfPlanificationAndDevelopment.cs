@@ -15,14 +15,23 @@ using Cyrotor.Xml.Serialization;
 /// <summary>
 /// The empire's boosters: bought out with their costs and activated on the empire or one of its cities, they hold their
 /// effects' descriptors there for their duration, counted down at each turn's end.
-/// It also buys the market's tradables and sells its resources there.
+/// It also buys the market's tradables and sells its resources there, and holds the empire plan: one level of each
+/// plan class in force (level 0 at first), chosen again every EmpirePlanPeriod turns (the choice turn is the last of
+/// each period); a choice is paid when it is ordered and comes into force at the choice turn's end.
 /// </summary>
 [OrderProcessor(typeof(OrderBuyoutAndActivateBooster), "BuyoutAndActivateBooster")]
 [OrderProcessor(typeof(OrderBuyoutTradable), "BuyoutTradable")]
+[OrderProcessor(typeof(OrderChangeEmpirePlan), "ChangeEmpirePlan")]
 [OrderProcessor(typeof(OrderBuyoutTradableUnit), "BuyoutTradableUnit")]
 [OrderProcessor(typeof(OrderSelloutTradableResource), "SelloutTradableResource")]
-public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
+public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable, IEmpirePlanProvider
 {
+	public static readonly StaticString EmpirePlanPeriodPath = "Gameplay/Agencies/DepartmentOfPlanificationAndDevelopment/EmpirePlanPeriod";
+
+	private readonly Dictionary<StaticString, EmpirePlanDefinition> currentEmpirePlanDefinitionByClass = new Dictionary<StaticString, EmpirePlanDefinition>();
+
+	private readonly ConstructionQueue empirePlanQueue = new ConstructionQueue();
+
 	private readonly List<Booster> boosters = new List<Booster>();
 
 	private DepartmentOfTheTreasury departmentOfTheTreasury;
@@ -34,13 +43,159 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 	public event EventHandler<BoosterCollectionChangeEventArgs> BoosterCollectionChange;
 
 	/// <summary>
-	/// Raised when an empire plan is unlocked (the code holds no empire plans yet).
+	/// Raised when an empire plan comes into force (its effects apply to the empire).
 	/// </summary>
 	public event EventHandler<ConstructibleElementEventArgs> EmpirePlanUnlocked;
+
+	/// <summary>
+	/// Raised when a plan choice is queued (Started) or comes into force (Completed).
+	/// </summary>
+	public event EventHandler<ConstructionChangeEventArgs> EmpirePlanQueueChanged;
 
 	public DepartmentOfPlanificationAndDevelopment(global::Empire empire)
 		: base(empire)
 	{
+		this.EmpirePlanSimulationWrapper = new SimulationObjectWrapper("EmpirePlan");
+		this.EmpirePlanPeriod = 1;
+		this.IsEmpirePlanChoiced = true;
+	}
+
+	/// <summary>
+	/// The number of turns a plan lasts (the registry's EmpirePlanPeriod).
+	/// </summary>
+	public int EmpirePlanPeriod { get; private set; }
+
+	/// <summary>
+	/// The plans' object, a child of the empire's: it holds the descriptors of the plans in force.
+	/// </summary>
+	public SimulationObjectWrapper EmpirePlanSimulationWrapper { get; private set; }
+
+	/// <summary>
+	/// False from the start of a choice turn that needs a choice until a plan is ordered.
+	/// </summary>
+	public bool IsEmpirePlanChoiced { get; private set; }
+
+	/// <summary>
+	/// The last turn of each period (turns 9, 19... with a period of 10).
+	/// </summary>
+	public bool IsEmpirePlanChoiceTurn
+	{
+		get
+		{
+			return (this.CurrentTurn + 1) % this.EmpirePlanPeriod == 0;
+		}
+	}
+
+	/// <summary>
+	/// The turns left until the next choice turn (0 on a choice turn).
+	/// </summary>
+	public int EmpirePlanChoiceRemainingTurn
+	{
+		get
+		{
+			return this.EmpirePlanPeriod - 1 - (this.CurrentTurn % this.EmpirePlanPeriod);
+		}
+	}
+
+	private int CurrentTurn
+	{
+		get
+		{
+			IGameService gameService = Services.GetService<IGameService>();
+			global::Game game = (gameService == null) ? null : gameService.Game as global::Game;
+			return (game == null) ? 0 : Math.Max(0, game.Turn);
+		}
+	}
+
+	/// <summary>
+	/// The empire plan definitions of the game (the DepartmentOfPlanificationAndDevelopment+ConstructibleElement
+	/// database).
+	/// </summary>
+	public static EmpirePlanDefinition[] GetEmpirePlanDefinitions()
+	{
+		IDatabase<DepartmentOfPlanificationAndDevelopment.ConstructibleElement> database = Databases.GetDatabase<DepartmentOfPlanificationAndDevelopment.ConstructibleElement>(false);
+		return (database == null) ? new EmpirePlanDefinition[0] : database.GetValues().OfType<EmpirePlanDefinition>().ToArray();
+	}
+
+	/// <summary>
+	/// The plan classes, in the order of their first definition.
+	/// </summary>
+	public StaticString[] GetEmpirePlanClasses()
+	{
+		List<StaticString> empirePlanClasses = new List<StaticString>();
+		foreach (EmpirePlanDefinition definition in DepartmentOfPlanificationAndDevelopment.GetEmpirePlanDefinitions())
+		{
+			if (!empirePlanClasses.Contains(definition.EmpirePlanClass))
+			{
+				empirePlanClasses.Add(definition.EmpirePlanClass);
+			}
+		}
+		return empirePlanClasses.ToArray();
+	}
+
+	/// <summary>
+	/// The definitions of one class, by level.
+	/// </summary>
+	public EmpirePlanDefinition[] GetEmpirePlanDefinitionByClass(StaticString empirePlanClass)
+	{
+		return DepartmentOfPlanificationAndDevelopment.GetEmpirePlanDefinitions().Where(definition => definition.EmpirePlanClass == empirePlanClass).OrderBy(definition => definition.EmpirePlanLevel).ToArray();
+	}
+
+	public EmpirePlanDefinition GetEmpirePlanDefinition(StaticString empirePlanClass, int empirePlanLevel)
+	{
+		return this.GetEmpirePlanDefinitionByClass(empirePlanClass).FirstOrDefault(definition => definition.EmpirePlanLevel == empirePlanLevel);
+	}
+
+	/// <summary>
+	/// The highest level of a class (-1 for a class without definitions).
+	/// </summary>
+	public int ComputePlanDepth(StaticString empirePlanClass)
+	{
+		EmpirePlanDefinition[] definitions = this.GetEmpirePlanDefinitionByClass(empirePlanClass);
+		return (definitions.Length == 0) ? -1 : definitions.Max(definition => definition.EmpirePlanLevel);
+	}
+
+	/// <summary>
+	/// The definitions of a class whose prerequisites (the era they need) the empire meets.
+	/// </summary>
+	public EmpirePlanDefinition[] GetUnlockedEmpirePlanForEra(StaticString empirePlanClass)
+	{
+		return this.GetEmpirePlanDefinitionByClass(empirePlanClass).Where(definition => DepartmentOfTheTreasury.CheckConstructiblePrerequisites(base.Empire.SimulationObject, definition, new string[] { ConstructionFlags.Prerequisite })).ToArray();
+	}
+
+	/// <summary>
+	/// The highest level of a class that the empire may choose (0 when none is unlocked).
+	/// </summary>
+	public int GetEmpirePlanAvailableLevel(StaticString empirePlanClass)
+	{
+		EmpirePlanDefinition[] definitions = this.GetUnlockedEmpirePlanForEra(empirePlanClass);
+		return (definitions.Length == 0) ? 0 : definitions.Max(definition => definition.EmpirePlanLevel);
+	}
+
+	/// <summary>
+	/// The plan of a class in force (its level 0 until another comes into force).
+	/// </summary>
+	public EmpirePlanDefinition GetCurrentEmpirePlanDefinition(StaticString empirePlanClass)
+	{
+		EmpirePlanDefinition definition;
+		if (this.currentEmpirePlanDefinitionByClass.TryGetValue(empirePlanClass, out definition))
+		{
+			return definition;
+		}
+		return this.GetEmpirePlanDefinition(empirePlanClass, 0);
+	}
+
+	/// <summary>
+	/// Orders the change of the plan's class to the plan's level, through the empire's client controller.
+	/// </summary>
+	public void SubmitPlan(EmpirePlanDefinition empirePlanDefinition)
+	{
+		if (empirePlanDefinition == null)
+		{
+			throw new ArgumentNullException("empirePlanDefinition");
+		}
+		global::Empire empire = (global::Empire)base.Empire;
+		empire.PlayerControllers.Client.PostOrder(new OrderChangeEmpirePlan(empire.Index, empirePlanDefinition.EmpirePlanClass, empirePlanDefinition.EmpirePlanLevel));
 	}
 
 	public Booster[] GetActiveBoosters()
@@ -53,14 +208,56 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 		return this.boosters.FirstOrDefault(booster => booster.BoosterDefinition.Name == boosterDefinitionName);
 	}
 
+	/// <summary>
+	/// Reads the plans in force (applying them again), whether the choice is made, and the queued choices.
+	/// </summary>
 	public override void ReadXml(XmlReader reader)
 	{
 		base.ReadXml(reader);
+		this.IsEmpirePlanChoiced = reader.GetAttribute<bool>("IsEmpirePlanChoiced");
+		int count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("EmpirePlans");
+		this.currentEmpirePlanDefinitionByClass.Clear();
+		IDatabase<DepartmentOfPlanificationAndDevelopment.ConstructibleElement> database = Databases.GetDatabase<DepartmentOfPlanificationAndDevelopment.ConstructibleElement>(false);
+		for (int index = 0; index < count; index++)
+		{
+			StaticString empirePlanName = reader.ReadElementString("EmpirePlan");
+			DepartmentOfPlanificationAndDevelopment.ConstructibleElement element;
+			if (database != null && database.TryGetValue(empirePlanName, out element) && element is EmpirePlanDefinition)
+			{
+				this.currentEmpirePlanDefinitionByClass[((EmpirePlanDefinition)element).EmpirePlanClass] = (EmpirePlanDefinition)element;
+			}
+		}
+		reader.ReadEndElement("EmpirePlans");
+		this.empirePlanQueue.Dispose();
+		this.empirePlanQueue.ReadXml(reader);
+		reader.ReadEndElement("EmpirePlanQueue");
+		for (int index = 0; index < this.empirePlanQueue.Length; index++)
+		{
+			Construction construction = this.empirePlanQueue.PeekAt(index);
+			DepartmentOfPlanificationAndDevelopment.ConstructibleElement element;
+			if (construction.ConstructibleElement == null && database != null && database.TryGetValue(construction.ConstructibleElementName, out element))
+			{
+				construction.ConstructibleElement = element;
+			}
+		}
+		this.RefreshEmpirePlanDescriptors();
 	}
 
 	public override void WriteXml(XmlWriter writer)
 	{
 		base.WriteXml(writer);
+		writer.WriteStartElement("EmpirePlans");
+		writer.WriteAttributeString<bool>("IsEmpirePlanChoiced", this.IsEmpirePlanChoiced);
+		writer.WriteAttributeString<int>("Count", this.currentEmpirePlanDefinitionByClass.Count);
+		foreach (EmpirePlanDefinition definition in this.currentEmpirePlanDefinitionByClass.Values)
+		{
+			writer.WriteElementString<StaticString>("EmpirePlan", definition.Name);
+		}
+		writer.WriteEndElement();
+		writer.WriteStartElement("EmpirePlanQueue");
+		this.empirePlanQueue.WriteXml(writer);
+		writer.WriteEndElement();
 	}
 
 	protected override IEnumerator OnInitialize()
@@ -74,6 +271,13 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 		{
 			"ComputeCityPopulation"
 		});
+		this.EmpirePlanPeriod = Math.Max(1, Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<int>(DepartmentOfPlanificationAndDevelopment.EmpirePlanPeriodPath));
+		((global::Empire)base.Empire).AddChild(this.EmpirePlanSimulationWrapper);
+		base.Empire.RegisterPass("GameClientState_Turn_Begin", "EmpirePlanChoice", new Agency.Action(this.GameClientState_Turn_Begin_EmpirePlanChoice), new string[0]);
+		base.Empire.RegisterPass("GameClientState_Turn_End", "ApplyEmpirePlans", new Agency.Action(this.GameClientState_Turn_End_ApplyEmpirePlans), new string[]
+		{
+			"CollectResources"
+		});
 	}
 
 	protected override void OnRelease()
@@ -84,7 +288,160 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 		}
 
 		this.boosters.Clear();
+		this.empirePlanQueue.Dispose();
+		this.EmpirePlanSimulationWrapper.Dispose();
 		base.OnRelease();
+	}
+
+	/// <summary>
+	/// On a choice turn, a major empire with cities must choose its plan: EventEmpirePlanNeeded is raised.
+	/// </summary>
+	private IEnumerator GameClientState_Turn_Begin_EmpirePlanChoice(string context, string name)
+	{
+		DepartmentOfTheInterior departmentOfTheInterior = base.Empire.GetAgency<DepartmentOfTheInterior>();
+		if (this.IsEmpirePlanChoiceTurn && base.Empire is MajorEmpire && departmentOfTheInterior != null && departmentOfTheInterior.Cities.Count > 0)
+		{
+			this.IsEmpirePlanChoiced = false;
+			if (this.eventService != null)
+			{
+				this.eventService.Notify(new EventEmpirePlanNeeded(base.Empire));
+			}
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// The plans chosen this turn come into force.
+	/// </summary>
+	private IEnumerator GameClientState_Turn_End_ApplyEmpirePlans(string context, string name)
+	{
+		while (this.empirePlanQueue.Length > 0)
+		{
+			Construction construction = this.empirePlanQueue.Dequeue();
+			EmpirePlanDefinition definition = (EmpirePlanDefinition)construction.ConstructibleElement;
+			this.currentEmpirePlanDefinitionByClass[definition.EmpirePlanClass] = definition;
+			this.RefreshEmpirePlanDescriptors();
+			if (this.EmpirePlanUnlocked != null)
+			{
+				this.EmpirePlanUnlocked(this, new ConstructibleElementEventArgs(definition));
+			}
+			if (this.EmpirePlanQueueChanged != null)
+			{
+				this.EmpirePlanQueueChanged(this, new ConstructionChangeEventArgs(ConstructionChangeEventAction.Completed, base.Empire, construction));
+			}
+			construction.Dispose();
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// The plans' object holds the descriptors of each plan in force and of the levels it unlocks.
+	/// </summary>
+	private void RefreshEmpirePlanDescriptors()
+	{
+		foreach (SimulationDescriptor descriptor in this.EmpirePlanSimulationWrapper.SimulationObject.DescriptorHolders.Select(holder => holder.Descriptor).ToArray())
+		{
+			this.EmpirePlanSimulationWrapper.RemoveDescriptor(descriptor, true);
+		}
+		foreach (EmpirePlanDefinition definition in this.currentEmpirePlanDefinitionByClass.Values)
+		{
+			this.AddEmpirePlanDescriptors(definition);
+		}
+		this.EmpirePlanSimulationWrapper.Refresh(false);
+		base.Empire.Refresh(false);
+	}
+
+	private void AddEmpirePlanDescriptors(EmpirePlanDefinition definition)
+	{
+		for (int index = 0; definition.Descriptors != null && index < definition.Descriptors.Length; index++)
+		{
+			if (!this.EmpirePlanSimulationWrapper.SimulationObject.DescriptorHolders.Any(holder => holder.Descriptor.Name == definition.Descriptors[index].Name))
+			{
+				this.EmpirePlanSimulationWrapper.AddDescriptor(definition.Descriptors[index], true);
+			}
+		}
+		foreach (EmpirePlanDefinition unlock in definition.EmpirePlanDefinitionUnlocks)
+		{
+			this.AddEmpirePlanDescriptors(unlock);
+		}
+	}
+
+	private Construction GetQueuedEmpirePlan(StaticString empirePlanClass)
+	{
+		for (int index = 0; index < this.empirePlanQueue.Length; index++)
+		{
+			if (((EmpirePlanDefinition)this.empirePlanQueue.PeekAt(index).ConstructibleElement).EmpirePlanClass == empirePlanClass)
+			{
+				return this.empirePlanQueue.PeekAt(index);
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Server side: on a choice turn, a level of the class that the empire has unlocked, whose costs the empire can pay
+	/// (with what the class's choice already queued this turn gives back); the order takes the plan's name, the
+	/// construction's GUID and the amounts to pay.
+	/// </summary>
+	private bool ChangeEmpirePlanPreprocessor(OrderChangeEmpirePlan order)
+	{
+		EmpirePlanDefinition definition = this.GetEmpirePlanDefinition(order.EmpirePlanClass, order.EmpirePlanLevel);
+		if (!this.IsEmpirePlanChoiceTurn || definition == null || order.EmpirePlanLevel > this.GetEmpirePlanAvailableLevel(order.EmpirePlanClass))
+		{
+			return false;
+		}
+		Construction queued = this.GetQueuedEmpirePlan(order.EmpirePlanClass);
+		IConstructionCost[] costs = definition.Costs ?? new IConstructionCost[0];
+		ConstructionResourceStock[] stocks = new ConstructionResourceStock[costs.Length];
+		for (int index = 0; index < costs.Length; index++)
+		{
+			stocks[index] = new ConstructionResourceStock(costs[index].ResourceName);
+			stocks[index].Stock = DepartmentOfTheTreasury.GetProductionCostWithBonus(base.Empire.SimulationObject, definition, costs[index]);
+			float refund = (queued == null) ? 0f : queued.CurrentConstructionStock.Where(stock => stock.PropertyName == costs[index].ResourceName).Sum(stock => stock.Stock);
+			float amount = refund - stocks[index].Stock;
+			if (!this.departmentOfTheTreasury.IsTransferOfResourcePossible(base.Empire.SimulationObject, costs[index].ResourceName, ref amount))
+			{
+				return false;
+			}
+		}
+		order.ConstructibleElementName = definition.Name;
+		order.ConstructionGameEntityGUID = this.gameEntityRepositoryService.GenerateGUID();
+		order.ResourceStocks = stocks;
+		return true;
+	}
+
+	/// <summary>
+	/// The class's choice queued earlier this turn is given back, the new one is paid and queued.
+	/// </summary>
+	private IEnumerator ChangeEmpirePlanProcessor(OrderChangeEmpirePlan order)
+	{
+		EmpirePlanDefinition definition = this.GetEmpirePlanDefinition(order.EmpirePlanClass, order.EmpirePlanLevel);
+		if (definition == null)
+		{
+			yield break;
+		}
+		Construction queued = this.GetQueuedEmpirePlan(order.EmpirePlanClass);
+		if (queued != null)
+		{
+			foreach (ConstructionResourceStock stock in queued.CurrentConstructionStock)
+			{
+				this.departmentOfTheTreasury.TryTransferResources(base.Empire.SimulationObject, stock.PropertyName, stock.Stock);
+			}
+			this.empirePlanQueue.Remove(queued);
+			queued.Dispose();
+		}
+		Construction construction = new Construction(definition, order.ConstructionGameEntityGUID, StaticString.Empty);
+		for (int index = 0; index < order.ResourceStocks.Length; index++)
+		{
+			this.departmentOfTheTreasury.TryTransferResources(base.Empire.SimulationObject, order.ResourceStocks[index].PropertyName, -order.ResourceStocks[index].Stock);
+			construction.CurrentConstructionStock[index].Stock = order.ResourceStocks[index].Stock;
+		}
+		this.empirePlanQueue.Enqueue(construction);
+		this.IsEmpirePlanChoiced = true;
+		if (this.EmpirePlanQueueChanged != null)
+		{
+			this.EmpirePlanQueueChanged(this, new ConstructionChangeEventArgs(ConstructionChangeEventAction.Started, base.Empire, construction));
+		}
 	}
 
 	/// <summary>
@@ -343,6 +700,7 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable
 	/// <summary>
 	/// A constructible of the planification (boosters, empire plans).
 	/// </summary>
+	[System.Xml.Serialization.XmlType("DepartmentOfPlanificationAndDevelopment.ConstructibleElement")]
 	public abstract class ConstructibleElement : global::ConstructibleElement
 	{
 	}
