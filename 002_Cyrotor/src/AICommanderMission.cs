@@ -130,6 +130,15 @@ public abstract class AICommanderMission : ITickable, IXmlSerializable
 		}
 	}
 
+	/// <summary>
+	/// Another commander takes the mission's army: the mission stops its army mission at its next tick.
+	/// </summary>
+	public void Interrupt()
+	{
+		this.Completion = AICommanderMission.AICommanderMissionCompletion.Interrupted;
+		this.State = TickableState.NeedTick;
+	}
+
 	public void SetArmy(Army army)
 	{
 		this.SetArmy((army == null) ? GameEntityGUID.Zero : army.GUID);

@@ -251,7 +251,7 @@ public class Alteration_Projectile : Alteration
 		Vector3[] array = null;
 		// Linear trajectories use only the two endpoints; any other trajectory adds one control
 		// point between them.
-		if (projectileData.Trajectory == BattleActionData_Projectile.EProjectileTrajectory.Linear)
+		if (projectileData.Trajectory == BattleActionData_Projectile.TrajectoryType.linear)
 		{
 			array = new Vector3[2] { startingPosition, targetPosition };
 		}

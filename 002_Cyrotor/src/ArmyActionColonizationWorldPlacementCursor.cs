@@ -608,7 +608,7 @@ public class ArmyActionColonizationWorldPlacementCursor : WorldCursor, IWorldPla
                 break;
             }
         }
-        this.TemporaryWorldPath.Build(this.Army, pathfindingResult);
+        this.TemporaryWorldPath.Build(this.Army, pathfindingResult, pathfindingResult.CompletPathLength + 1);
         this.PathRendererService.RenderPath(this.TemporaryWorldPath, this.Army.WorldPosition);
     }
 

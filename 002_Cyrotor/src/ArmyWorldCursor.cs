@@ -117,7 +117,7 @@ public class ArmyWorldCursor : GarrisonWorldCursor
 		PathfindingResult pathfindingResult = this.PathfindingService.FindPath(this.Army, this.Army.WorldPosition, e.WorldPosition);
 		if (pathfindingResult != null && this.PathRendererService != null)
 		{
-			this.TemporaryWorldPath.Build(this.Army, pathfindingResult);
+			this.TemporaryWorldPath.Build(this.Army, pathfindingResult, pathfindingResult.CompletPathLength + 1);
 			this.PathRendererService.RenderPath(this.TemporaryWorldPath, this.Army.WorldPosition);
 		}
 	}

@@ -212,7 +212,7 @@ public class BaseWorldUnit<T> : AlterableBehavior where T : WorldPawn
     {
       for (int j = 0; j < formation.WorldFormationPositions.Length; j++)
       {
-        float distance = Vector3.SqrMagnitude(formation.WorldFormationPositions[i] - formation.WorldFormationPositions[j]);
+        float distance = Vector3.SqrMagnitude((Vector3)formation.WorldFormationPositions[i] - formation.WorldFormationPositions[j]);
         if (distance > maxPlaceDistance)
         {
           maxPlaceDistance = distance;

@@ -379,7 +379,7 @@ public class BattleSimulation : IDisposable
 			{
 				continue;
 			}
-			int distance = WorldPosition.GetDistance(unit.Position, other.Position, unit.WorldParameters != null && unit.WorldParameters.IsCyclicWorld, (unit.WorldParameters != null) ? unit.WorldParameters.Columns : (short)0);
+			int distance = WorldPosition.GetDistance(unit.Position, other.Position, unit.WorldParameters.IsCyclicWorld, unit.WorldParameters.Columns);
 			if (distance < nearestDistance)
 			{
 				nearest = other;

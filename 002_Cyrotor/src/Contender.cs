@@ -73,6 +73,13 @@ public class Contender : IDisposable, IVisibilityArea
     /// </summary>
     public bool IsInARound { get { return ContenderState == ContenderState.RoundInProgress || ContenderState == ContenderState.ReadyForNextRound; } }
 
+    /// <summary>
+    /// An abstaining contender stands in the encounter but deploys and fights nothing.
+    /// </summary>
+    public bool IsParticipating { get { return this.ContenderEncounterOptionChoice != ContenderEncounterOptionChoice.Abstaining; } }
+
+    public bool IsRetreating { get { return this.ContenderEncounterOptionChoice == ContenderEncounterOptionChoice.Retreat; } }
+
     public List<EncounterUnit> EncounterUnits { get; private set; }
 
     public IGarrison Garrison { get; private set; }

@@ -63,6 +63,7 @@ public class EncounterUnit: IDisposable, ILineOfSightEntity, IWorldPositionable
         // Starts dirty, the same flag that moves, teleports and spawns set later.
         this.LineOfSightDirty = true;
         this.LineOfSightActive = true;
+        this.InitialPosition = WorldPosition.Invalid;
         this.SimulationDescriptorDatabase = Databases.GetDatabase<SimulationDescriptor>(false);
 
         this.InitAvailableTargets();
@@ -109,6 +110,17 @@ public class EncounterUnit: IDisposable, ILineOfSightEntity, IWorldPositionable
     }
 
     public bool IsOnBattlefield { get; set; }
+
+    /// <summary>
+    /// Where the unit already stands on the battlefield when its battle unit is built; Invalid when it has to walk
+    /// to its deployment slot.
+    /// </summary>
+    public WorldPosition InitialPosition { get; set; }
+
+    /// <summary>
+    /// True for a unit that comes back to the battlefield after retreating.
+    /// </summary>
+    public bool WasRetreating { get; set; }
 
     public ReadOnlyCollection<ActiveBattleAction> LastActiveBattleActions
     {

@@ -11,7 +11,7 @@ using Cyrotor.Xml;
 /// A unit: a simulation object made from its unit design (the design's descriptors and those of its body), with a rank,
 /// skill levels (heroes), health and experience held as properties, in at most one garrison.
 /// </summary>
-public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController, IUnitRankController
+public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController, IUnitRankController, IPathfindingContextProvider
 {
 	public static readonly string ReadOnlyCategory = "Unit";
 
@@ -37,6 +37,28 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 	}
 
 	public Garrison Garrison { get; set; }
+
+	/// <summary>
+	/// A unit is pathed alone only on an encounter's battlefield (the army paths on the world map), so the context
+	/// carries its battle movement; it is reused and refreshed on every read.
+	/// </summary>
+	public PathfindingContext Context
+	{
+		get
+		{
+			if (this.pathfindingContext == null)
+			{
+				this.pathfindingContext = new PathfindingContext(this.guid, (this.Garrison != null) ? this.Garrison.Empire : null, this, base.GetPropertyValue(SimulationProperties.BattleMovement), base.GetPropertyValue(SimulationProperties.BattleMaximumMovement));
+			}
+			else
+			{
+				this.pathfindingContext.RefreshMovementCapacity(this);
+			}
+			this.pathfindingContext.RefreshMovementPoint(base.GetPropertyValue(SimulationProperties.BattleMovement), base.GetPropertyValue(SimulationProperties.BattleMaximumMovement));
+			this.pathfindingContext.Goal = WorldPosition.Invalid;
+			return this.pathfindingContext;
+		}
+	}
 
 	/// <summary>
 	/// Setting the design swaps the descriptors of the former design for those of the new one.
@@ -246,6 +268,8 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 	private readonly Dictionary<StaticString, int> skillLevels = new Dictionary<StaticString, int>();
 
 	private GameEntityGUID guid;
+
+	private PathfindingContext pathfindingContext;
 
 	private UnitDesign unitDesign;
 }

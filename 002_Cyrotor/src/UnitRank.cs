@@ -1,3 +1,4 @@
+using Cyrotor;
 using System.Xml.Serialization;
 
 /// <summary>
@@ -5,6 +6,24 @@ using System.Xml.Serialization;
 /// </summary>
 public class UnitRank : DatatableElement
 {
+	public UnitRank()
+	{
+		this.LevelPropertyName = SimulationProperties.Level;
+	}
+
+	/// <summary>
+	/// The unit property that holds the level of a unit of this rank (Level unless the row names another).
+	/// </summary>
+	[XmlIgnore]
+	public StaticString LevelPropertyName { get; private set; }
+
+	[XmlAttribute("LevelProperty")]
+	public string XmlSerializableLevelPropertyName
+	{
+		get { return this.LevelPropertyName; }
+		set { this.LevelPropertyName = value; }
+	}
+
 	[XmlElement("UnitAbilityReference")]
 	public UnitAbilityReference[] UnitAbilities { get; set; }
 

@@ -18,6 +18,14 @@ public class WorldArea : IWorldArea, IEnumerable<WorldPosition>
 
 	public List<WorldPosition> WorldPositions { get; private set; }
 
+	public int Size
+	{
+		get
+		{
+			return this.WorldPositions.Count;
+		}
+	}
+
 	public bool Contains(WorldPosition worldPosition)
 	{
 		return this.WorldPositions.Contains(worldPosition);

@@ -643,7 +643,7 @@ public class WorldBattleDirector
 
 public class WorldContender
 {
-	public WorldContender(Contender contender, List<WorldBattleUnit> worldBattleUnits)
+	public WorldContender(Contender contender, List<WorldBattleUnit> worldBattleUnits = null)
 	{
 		this.Contender = contender;
 		this.WorldBattleUnits = worldBattleUnits;
@@ -657,6 +657,14 @@ public class WorldContender
 	public Contender Contender { get; private set;}
 
 	public List<WorldBattleUnit> WorldBattleUnits { get; set;}
+
+	/// <summary>
+	/// Hands the contender the battle units deployed for it, once they are all built.
+	/// </summary>
+	public void Bind(List<WorldBattleUnit> worldBattleUnits)
+	{
+		this.WorldBattleUnits = worldBattleUnits;
+	}
 }
 
 public class BoosterEnumerator : GuiPlayerControllerPanel

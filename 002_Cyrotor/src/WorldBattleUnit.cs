@@ -219,7 +219,16 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 
     public float HealthCurrent { get; private set; }
 
-    public EncounterUnit EncounterUnit { get; private set; }
+    public EncounterUnit EncounterUnit { get; set; }
+
+    public Encounter Encounter { get; set; }
+
+    public WorldContender WorldContender { get; set; }
+
+    /// <summary>
+    /// The stage the unit was deployed in: on the ground, back from a retreat or flying.
+    /// </summary>
+    public WorldBattleUnitState.Stage UnitState { get; set; }
 
     public bool CheckNewBattleEvents { get; set; }
 

@@ -14,6 +14,22 @@ public class WorldBattleUnitState : FiniteState, IDisposable
     }
     #endregion
 
+    #region Stages
+    /// <summary>
+    /// The stage in which a battle unit enters the battlefield.
+    /// </summary>
+    public enum Stage
+    {
+        Ground,
+        Returning,
+        Flying
+    }
+
+    public const Stage StageReturning = Stage.Returning;
+
+    public const Stage StageFlying = Stage.Flying;
+    #endregion
+
     #region Properties
     protected WorldBattleUnit BattleUnit { get; private set; }
     #endregion

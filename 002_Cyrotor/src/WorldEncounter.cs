@@ -1,4 +1,5 @@
 using Cyrotor;
+using Cyrotor.Diagnostics;
 using Cyrotor.Extensions;
 using Cyrotor.Xml;
 using Cyrotor.Unity.Audio;
@@ -346,7 +347,7 @@ public class WorldEncounter : WorldEntity
 				{
 					this,
 					contender.GetType().Name,
-					contender.Name
+					contender.GUID
 				});
 				yield break;
 			}
@@ -355,8 +356,8 @@ public class WorldEncounter : WorldEntity
 		else
 		{
 			WorldContender worldContender = new WorldContender(contender);
-			Diagnostics.Assert(contender.Units.Count != 0);
-			if (contender.Units.Count == 0)
+			Diagnostics.Assert(contender.EncounterUnits.Count != 0);
+			if (contender.EncounterUnits.Count == 0)
 			{
 				Diagnostics.LogError("[{0}] Contender '{1}' doesn't have a single unit to deploy on the battle report ! Deployment is wrong", new object[]
 				{
@@ -367,7 +368,7 @@ public class WorldEncounter : WorldEntity
 			bool isLocalPlayer = contender.Empire == this.playerControllerRepositoryService.ActivePlayerController.Empire;
 			bool isSpectator = this.playerControllerRepositoryService.ActivePlayerController.SpectatorMode == SpectatorMode.Smart;
 			List<WorldBattleUnit> deployedWorldBattleUnits = new List<WorldBattleUnit>();
-			IEnumerable<EncounterUnit> allUnits = contender.Units;
+			IEnumerable<EncounterUnit> allUnits = contender.EncounterUnits;
 			// Builds one battle unit per deployment slot. The unit pool starts as all contender
 			// units and shrinks by one per slot, so no unit is placed twice. The unit picked is
 			// the first remaining unit in Units order whose GUID appears anywhere in the
@@ -395,7 +396,7 @@ public class WorldEncounter : WorldEntity
 				worldBattleUnit.transform.parent = this.transform;
 				WorldBattleUnit current = worldBattleUnit.GetComponent<WorldBattleUnit>();
 				UnitDeployment unitDeployment = contender.Deployment.UnitDeployment[i];
-				EncounterUnit encounterUnit = contender.Units.FirstOrDefault((EncounterUnit match) => match.Unit.GUID == selectedUnit.GUID);
+				EncounterUnit encounterUnit = contender.EncounterUnits.FirstOrDefault((EncounterUnit match) => match.Unit.GUID == selectedUnit.GUID);
 				current.WorldEncounter = this;
 				current.WorldContender = worldContender;
 				current.Encounter = this.Encounter;
@@ -424,7 +425,7 @@ public class WorldEncounter : WorldEntity
 				else
 				{
 					WorldPosition positionNeighbourhood = unitDeployment.WorldPosition;
-					current.WorldOrientation = this.worldPositionningService.GetWorldOrientation(deployedWorldBattleUnits[0].transform.localPosition, this.worldPositionningService.GetRotationAngle(positionNeighbourhood, deployedWorldBattleUnits[0].WorldPosition));
+					current.WorldOrientation = this.worldPositionningService.GetOrientation(positionNeighbourhood, deployedWorldBattleUnits[0].WorldPosition);
 				}
 				deployedWorldBattleUnits.Add(current);
 				// Movement toward deployment slots is only staged for the local player or a smart
@@ -530,7 +531,7 @@ public class WorldEncounter : WorldEntity
 				{
 					// The cursor switches to the encounter only when the local player has this
 					// contender's army selected.
-					CursorTarget cursorTarget = System.Linq.Enumerable.FirstOrDefault<CursorTarget>(service.SelectedCursorTargets, (CursorTarget iterator) => iterator is ArmyWorldCursorTarget && (iterator as ArmyWorldCursorTarget).WorldArmy.Army.GUID == e.Contender.Garrison.GUID);
+					CursorTarget cursorTarget = System.Linq.Enumerable.FirstOrDefault<CursorTarget>(service.SelectedCursorTargets.OfType<CursorTarget>(), (CursorTarget iterator) => iterator is ArmyWorldCursorTarget && (iterator as ArmyWorldCursorTarget).WorldArmy.Army.GUID == e.Contender.Garrison.GUID);
 					if (cursorTarget != null)
 					{
 						ICursorService service2 = Services.GetService<ICursorService>();

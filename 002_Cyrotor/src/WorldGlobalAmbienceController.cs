@@ -287,7 +287,7 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
     }
     // Debug keys: keypad plus and minus step MaterialIndex within the array bounds. inputDown
     // keeps a held key from repeating every frame.
-    if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= Release.Beta && this.AllowDebugRunTimeModification)
+    if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= Accessibility.Beta && this.AllowDebugRunTimeModification)
     {
       bool inputUp = Input.GetKey(KeyCode.KeypadPlus);
       bool inputDown = Input.GetKey(KeyCode.KeypadMinus);

@@ -17,6 +17,22 @@ namespace UnityEngine
         public float normalizedTime { get; private set; }
 
         /// <summary>
+        /// The hash of the state's name: 0, as no state machine runs and no state has a name.
+        /// </summary>
+        public int nameHash
+        {
+            get { return 0; }
+        }
+
+        /// <summary>
+        /// The hash of the state's tag: 0, as no state has a tag.
+        /// </summary>
+        public int tagHash
+        {
+            get { return 0; }
+        }
+
+        /// <summary>
         /// True when the state has that name ("Layer.State"): never, as no state machine runs and no state has a name.
         /// </summary>
         public bool IsName(string name)

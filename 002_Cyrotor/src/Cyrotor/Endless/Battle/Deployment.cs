@@ -26,6 +26,7 @@ namespace Cyrotor.Endless.Battle
 
             this.pathFindingService = gameService.Game.Services.GetService<IPathfindingService>();
             this.gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+            this.WorldOrientation = WorldOrientation.Undefined;
         }
 
         #endregion
@@ -51,6 +52,11 @@ namespace Cyrotor.Endless.Battle
         /// Gets or sets reinforcement points.
         /// </summary>
         public WorldPosition[] ReinforcementPoints { get; set; }
+
+        /// <summary>
+        /// Gets or sets the orientation every deployed unit faces; Undefined lets each unit face its own way.
+        /// </summary>
+        public WorldOrientation WorldOrientation { get; set; }
 
         #endregion
 
