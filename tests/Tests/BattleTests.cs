@@ -40,4 +40,52 @@ namespace Tests
             Assert.Equal(new WorldPosition(5, 6), intentions.GetTargetingIntentionByUnit(new GameEntityGUID(13ul)).TargetPosition);
         }
     }
+
+    /// <summary>
+    /// Battle pawns: the animation events of a state are handed to the emitter when the state's time reaches them, once a loop.
+    /// </summary>
+    [Collection("Engine")]
+    public class AnimationEventTests
+    {
+        [Fact]
+        public void EventIsDueOnceEachTimeTheStatePassesItsTime()
+        {
+            UnityEngine.EngineLoop.Reset();
+            try
+            {
+                UnityEngine.RuntimeAnimatorController controller = new UnityEngine.RuntimeAnimatorController();
+                MecanimEventData data = new UnityEngine.GameObject("Data").AddComponent<MecanimEventData>();
+                MecanimEvent hit = new MecanimEvent();
+                hit.NormalizedTime = 0.5f;
+                data.Data = new MecanimEventData.MecanimEventDataEntry[] { new MecanimEventData.MecanimEventDataEntry() };
+                data.Data[0].AnimatorController = controller;
+                data.Data[0].Events = new MecanimEvent[] { hit };
+                MecanimEventManager.SetEventDataSource(new MecanimEventData[] { data });
+
+                UnityEngine.Animator animator = new UnityEngine.GameObject("Pawn").AddComponent<UnityEngine.Animator>();
+                animator.runtimeAnimatorController = controller;
+                System.Collections.Generic.List<MecanimEvent> due = new System.Collections.Generic.List<MecanimEvent>();
+                int[] counts = new int[4];
+                MecanimEvent raised = null;
+                float[] times = { 0.2f, 0.6f, 0.9f, 1.7f };
+                for (int index = 0; index < times.Length; index++)
+                {
+                    animator.ForceStateNormalizedTime(times[index]);
+                    MecanimEventManager.GetEvents(due, controller.GetInstanceID(), animator);
+                    counts[index] = due.Count;
+                    raised = (due.Count > 0) ? due[0] : raised;
+                    due.Clear();
+                }
+
+                Assert.Equal(new int[] { 0, 1, 0, 1 }, counts);
+                MecanimEvent.SetCurrentContext(raised);
+                Assert.Equal(controller.GetInstanceID(), MecanimEvent.Context.ControllerId);
+                Assert.Same(raised, MecanimEvent.Context.Current);
+            }
+            finally
+            {
+                UnityEngine.EngineLoop.Reset();
+            }
+        }
+    }
 }
