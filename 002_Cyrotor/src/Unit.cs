@@ -39,8 +39,8 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 	public Garrison Garrison { get; set; }
 
 	/// <summary>
-	/// A unit is pathed alone only on an encounter's battlefield (the army paths on the world map), so the context
-	/// carries its battle movement; it is reused and refreshed on every read.
+	/// A unit is pathed alone on an encounter's battlefield and for its pawns' routing (the army paths on the world
+	/// map), so the context carries its movement capacities and battle movement; it is reused and refreshed on every read.
 	/// </summary>
 	public PathfindingContext Context
 	{
