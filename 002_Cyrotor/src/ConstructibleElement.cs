@@ -48,7 +48,7 @@ public abstract class ConstructibleElement : DatatableElement, IDatatableElement
         ExperienceReward = -1f;
     }
 
-    IEnumerable<SimulationDescriptor> IDescriptorEffectProvider.GetDescriptors()
+    public IEnumerable<SimulationDescriptor> GetDescriptors()
     {
         return this.Descriptors;
     }

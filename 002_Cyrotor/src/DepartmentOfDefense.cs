@@ -109,10 +109,81 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 	{
 		Unit unit = new Unit(guid);
 		unit.UnitDesign = unitDesign;
+		DepartmentOfDefense.ApplyEquipmentSet(unit);
 		unit.SetPropertyBaseValue(SimulationProperties.Health, unit.GetPropertyValue(SimulationProperties.MaximumHealth));
 		unit.SetPropertyBaseValue(SimulationProperties.Movement, unit.GetPropertyValue(SimulationProperties.MaximumMovement));
 		unit.Refresh(false);
 		return unit;
+	}
+
+	/// <summary>
+	/// Gives the unit the effects of the items of its design's equipment set (RemoveEquipmentSet takes them back).
+	/// </summary>
+	public static void ApplyEquipmentSet(Unit unit)
+	{
+		foreach (SimulationDescriptor descriptor in DepartmentOfDefense.GetEquipmentDescriptors(unit.UnitDesign))
+		{
+			unit.AddDescriptor(descriptor, true);
+		}
+		unit.Refresh(false);
+	}
+
+	/// <summary>
+	/// Gives the design's equipment set as many accessory slots as its unit (the design's context) has room for;
+	/// the slots already there stay.
+	/// </summary>
+	public static void ForceUnitEquipmentAccessoriesSlots(UnitDesign unitDesign)
+	{
+		if (unitDesign.Context == null)
+		{
+			return;
+		}
+		int count = (int)unitDesign.Context.GetPropertyValue(SimulationProperties.AccessoriesSlotCount);
+		List<UnitEquipmentSet.Slot> slots = new List<UnitEquipmentSet.Slot>(unitDesign.UnitEquipmentSet.Slots ?? new UnitEquipmentSet.Slot[0]);
+		for (int index = slots.Count(slot => slot.SlotType == UnitEquipmentSet.AccessoryType); index < count; index++)
+		{
+			UnitEquipmentSet.Slot slot = new UnitEquipmentSet.Slot();
+			slot.Name = UnitEquipmentSet.AccessoryType + index;
+			slot.SlotType = UnitEquipmentSet.AccessoryType;
+			slot.ItemName = StaticString.Empty;
+			slots.Add(slot);
+		}
+		unitDesign.UnitEquipmentSet.Slots = slots.ToArray();
+	}
+
+	/// <summary>
+	/// The descriptors of the equipped items (each item once, however many slots it takes): the item's own and those
+	/// of its slot of the slot type where it stands.
+	/// </summary>
+	private static List<SimulationDescriptor> GetEquipmentDescriptors(UnitDesign unitDesign)
+	{
+		List<SimulationDescriptor> descriptors = new List<SimulationDescriptor>();
+		IDatabase<ItemDefinition> database = Databases.GetDatabase<ItemDefinition>(false);
+		if (unitDesign == null || database == null || unitDesign.UnitEquipmentSet == null || unitDesign.UnitEquipmentSet.Slots == null)
+		{
+			return descriptors;
+		}
+		List<StaticString> equipped = new List<StaticString>();
+		foreach (UnitEquipmentSet.Slot slot in unitDesign.UnitEquipmentSet.Slots)
+		{
+			ItemDefinition itemDefinition;
+			if (StaticString.IsNullOrEmpty(slot.ItemName) || equipped.Contains(slot.ItemName) || !database.TryGetValue(slot.ItemName.ToString().Split(DepartmentOfDefense.ItemSeparators)[0], out itemDefinition))
+			{
+				continue;
+			}
+			equipped.Add(slot.ItemName);
+			descriptors.AddRange(itemDefinition.Descriptors ?? new SimulationDescriptor[0]);
+			foreach (ItemDefinition.Slot itemSlot in itemDefinition.Slots ?? new ItemDefinition.Slot[0])
+			{
+				if (itemSlot.SlotType == slot.SlotType && itemSlot.SimulationDescriptorReferences != null)
+				{
+					SimulationDescriptor[] slotDescriptors = null;
+					descriptors.AddRange(SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(itemSlot.SimulationDescriptorReferences, ref slotDescriptors));
+				}
+			}
+		}
+		descriptors.RemoveAll(descriptor => descriptor == null);
+		return descriptors;
 	}
 
 	/// <summary>
@@ -159,6 +230,109 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 		return DepartmentOfDefense.CreateUnitByDesign(guid, unitDesign);
 	}
 
+
+	/// <summary>
+	/// A preview copy of the unit: a copy of its design (editing it leaves the unit's alone), its properties' base
+	/// values and its skill levels, in no garrison.
+	/// </summary>
+	public Unit GenerateClone(Unit unit, GameEntityGUID guid)
+	{
+		Unit clone = DepartmentOfDefense.CreateUnitByDesign(guid, (UnitDesign)unit.UnitDesign.Clone());
+		for (int index = 0; index < unit.SimulationObject.Properties.Count; index++)
+		{
+			StaticString propertyName = unit.SimulationObject.Properties.Data[index].Name;
+			clone.SetPropertyBaseValue(propertyName, unit.GetPropertyBaseValue(propertyName));
+		}
+		IDatabase<UnitSkill> database = Databases.GetDatabase<UnitSkill>(false);
+		UnitSkill unitSkill;
+		foreach (UnitSkill skill in (database != null) ? database.GetValues() : new UnitSkill[0])
+		{
+			if (unit.IsSkillUnlocked(skill.Name) && database.TryGetValue(skill.Name, out unitSkill))
+			{
+				clone.UnlockSkill(unitSkill, unit.GetSkillLevel(skill.Name));
+			}
+		}
+		clone.Refresh(true);
+		return clone;
+	}
+
+	/// <summary>
+	/// Takes back from the unit the effects of its design's equipment set.
+	/// </summary>
+	public void RemoveEquipmentSet(Unit unit)
+	{
+		foreach (SimulationDescriptor descriptor in DepartmentOfDefense.GetEquipmentDescriptors(unit.UnitDesign))
+		{
+			unit.RemoveDescriptor(descriptor, true);
+		}
+		unit.Refresh(false);
+	}
+
+	/// <summary>
+	/// Puts back in each empty slot of the set the item that the default set has there.
+	/// </summary>
+	public void GenerateUnitEquipmentDefault(UnitEquipmentSet defaultUnitEquipmentSet, UnitEquipmentSet unitEquipmentSet)
+	{
+		if (defaultUnitEquipmentSet == null || defaultUnitEquipmentSet.Slots == null || unitEquipmentSet.Slots == null)
+		{
+			return;
+		}
+		for (int index = 0; index < unitEquipmentSet.Slots.Length; index++)
+		{
+			if (!StaticString.IsNullOrEmpty(unitEquipmentSet.Slots[index].ItemName))
+			{
+				continue;
+			}
+			foreach (UnitEquipmentSet.Slot defaultSlot in defaultUnitEquipmentSet.Slots)
+			{
+				if (defaultSlot.Name == unitEquipmentSet.Slots[index].Name && !StaticString.IsNullOrEmpty(defaultSlot.ItemName))
+				{
+					unitEquipmentSet.Slots[index].ItemName = defaultSlot.ItemName;
+					break;
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// What putting the unit (a hero) on the new design costs: the costs of the items of the new design that the
+	/// unit's design does not hold, summed by resource (valued for the empire).
+	/// </summary>
+	public ConstructionCost[] GetRetrofitCosts(Unit unit, UnitDesign newUnitDesign)
+	{
+		List<ConstructionCost> costs = new List<ConstructionCost>();
+		IDatabase<ItemDefinition> database = Databases.GetDatabase<ItemDefinition>(false);
+		if (database == null || newUnitDesign == null || newUnitDesign.UnitEquipmentSet == null || newUnitDesign.UnitEquipmentSet.Slots == null)
+		{
+			return costs.ToArray();
+		}
+		List<StaticString> held = new List<StaticString>();
+		if (unit.UnitDesign != null && unit.UnitDesign.UnitEquipmentSet != null && unit.UnitDesign.UnitEquipmentSet.Slots != null)
+		{
+			held.AddRange(unit.UnitDesign.UnitEquipmentSet.Slots.Select(slot => slot.ItemName));
+		}
+		List<StaticString> counted = new List<StaticString>();
+		foreach (UnitEquipmentSet.Slot slot in newUnitDesign.UnitEquipmentSet.Slots)
+		{
+			ItemDefinition itemDefinition;
+			if (StaticString.IsNullOrEmpty(slot.ItemName) || held.Contains(slot.ItemName) || counted.Contains(slot.ItemName) || !database.TryGetValue(slot.ItemName.ToString().Split(DepartmentOfDefense.ItemSeparators)[0], out itemDefinition) || itemDefinition.Costs == null)
+			{
+				continue;
+			}
+			counted.Add(slot.ItemName);
+			foreach (IConstructionCost itemCost in itemDefinition.Costs)
+			{
+				ConstructionCost cost = costs.Find(match => match.ResourceName == itemCost.ResourceName);
+				if (cost == null)
+				{
+					cost = new ConstructionCost(itemCost.ResourceName, 0f, true);
+					costs.Add(cost);
+				}
+				cost.Value += itemCost.GetValue(base.Empire.SimulationObject);
+			}
+		}
+		return costs.ToArray();
+	}
 
 	public Army GetArmy(GameEntityGUID guid)
 	{
@@ -610,7 +784,9 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 			Unit unit = this.FindUnit(order.UnitGuids[index]);
 			if (unit != null)
 			{
+				this.RemoveEquipmentSet(unit);
 				unit.Retrofit(this.GetLatestRevision(unit.UnitDesign));
+				DepartmentOfDefense.ApplyEquipmentSet(unit);
 			}
 		}
 		yield break;

@@ -1,4 +1,5 @@
 #region Header
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +12,9 @@ using Cyrotor.Unity.Simulation;
 
 /// <summary>
 /// The empire's heroes: generated from the hero profiles of the database, assigned to a city or an army (one hero a
-/// garrison), taken out, and their skill levels unlocked with their skill points.
+/// garrison), taken out, and their skill levels unlocked with their skill points. A hero whose assignment changed is
+/// locked to it for the turns of its MaximumHeroAssignmentCooldown. The vault holds the empire's items kept for
+/// later (boosters), which diplomacy hands to other empires.
 /// </summary>
 [OrderProcessor(typeof(OrderGenerateHero), "GenerateHero")]
 [OrderProcessor(typeof(OrderChangeHeroAssignment), "ChangeHeroAssignment")]
@@ -21,6 +24,8 @@ public class DepartmentOfEducation : Agency
 	public DepartmentOfEducation(global::Empire empire) : base(empire)
 	{
 	}
+
+	public event System.ComponentModel.CollectionChangeEventHandler VaultItemsCollectionChange;
 
 	/// <summary>
 	/// Every hero of the empire, assigned or not.
@@ -43,6 +48,19 @@ public class DepartmentOfEducation : Agency
 			return false;
 		}
 		return hero.Garrison == null || hero.Garrison.Empire == garrison.Empire;
+	}
+
+	/// <summary>
+	/// The turns the hero stays locked to its assignment (0 when it is free).
+	/// </summary>
+	public static int LockedRemainingTurns(Unit hero)
+	{
+		return Math.Max(0, UnityEngine.Mathf.CeilToInt(hero.GetPropertyValue(SimulationProperties.HeroAssignmentCooldown)));
+	}
+
+	public static bool IsLocked(Unit hero)
+	{
+		return DepartmentOfEducation.LockedRemainingTurns(hero) > 0;
 	}
 
 	/// <summary>
@@ -114,6 +132,31 @@ public class DepartmentOfEducation : Agency
 	}
 
 	/// <summary>
+	/// The vault items whose constructible is a T (e.g. the boosters).
+	/// </summary>
+	public List<VaultItem> GetVaultItems<T>() where T : ConstructibleElement
+	{
+		return this.vaultItems.FindAll(item => item.Constructible is T);
+	}
+
+	/// <summary>
+	/// Moves the vault item to the vault of the receiving empire.
+	/// </summary>
+	public void SwapVaultItemOwner(GameEntityGUID vaultItemGUID, global::Empire empireWhichReceives)
+	{
+		VaultItem vaultItem = this.vaultItems.Find(item => item.GUID == vaultItemGUID);
+		DepartmentOfEducation receiver = empireWhichReceives.GetAgency<DepartmentOfEducation>();
+		if (vaultItem == null || receiver == null || receiver == this)
+		{
+			return;
+		}
+		this.vaultItems.Remove(vaultItem);
+		this.OnVaultItemsCollectionChange(System.ComponentModel.CollectionChangeAction.Remove, vaultItem);
+		receiver.vaultItems.Add(vaultItem);
+		receiver.OnVaultItemsCollectionChange(System.ComponentModel.CollectionChangeAction.Add, vaultItem);
+	}
+
+	/// <summary>
 	/// The garrisons of the empire: its cities and its armies.
 	/// </summary>
 	public IEnumerable<Garrison> GetGarrisons()
@@ -136,6 +179,32 @@ public class DepartmentOfEducation : Agency
 	{
 		yield return base.OnInitialize();
 		this.GameEntityRepositoryService = Services.GetService<IGameService>().Game.Services.GetService<IGameEntityRepositoryService>();
+		base.Empire.RegisterPass("GameClientState_Turn_End", "HeroAssignmentCooldown", new Agency.Action(this.GameClientState_Turn_End_HeroAssignmentCooldown), new string[0]);
+	}
+
+	/// <summary>
+	/// Each turn, the heroes' assignment locks count down.
+	/// </summary>
+	private IEnumerator GameClientState_Turn_End_HeroAssignmentCooldown(string context, string name)
+	{
+		foreach (Unit hero in this.heroes)
+		{
+			float cooldown = hero.GetPropertyValue(SimulationProperties.HeroAssignmentCooldown);
+			if (cooldown > 0f)
+			{
+				hero.SetPropertyBaseValue(SimulationProperties.HeroAssignmentCooldown, cooldown - 1f);
+				hero.Refresh(false);
+			}
+		}
+		yield break;
+	}
+
+	private void OnVaultItemsCollectionChange(System.ComponentModel.CollectionChangeAction action, VaultItem vaultItem)
+	{
+		if (this.VaultItemsCollectionChange != null)
+		{
+			this.VaultItemsCollectionChange(this, new System.ComponentModel.CollectionChangeEventArgs(action, vaultItem));
+		}
 	}
 
 	private IGameEntityRepositoryService GameEntityRepositoryService { get; set; }
@@ -184,7 +253,7 @@ public class DepartmentOfEducation : Agency
 	private bool ChangeHeroAssignmentPreprocessor(OrderChangeHeroAssignment order)
 	{
 		Unit hero = this.GetHero(order.HeroGuid);
-		if (hero == null)
+		if (hero == null || DepartmentOfEducation.IsLocked(hero))
 		{
 			return false;
 		}
@@ -203,6 +272,8 @@ public class DepartmentOfEducation : Agency
 		{
 			base.Empire.GetAgency<DepartmentOfDefense>().GetGarrison(order.AssignmentGUID).SetHero(hero);
 		}
+		hero.SetPropertyBaseValue(SimulationProperties.HeroAssignmentCooldown, hero.GetPropertyValue(SimulationProperties.MaximumHeroAssignmentCooldown));
+		hero.Refresh(false);
 		yield break;
 	}
 
@@ -226,4 +297,6 @@ public class DepartmentOfEducation : Agency
 	}
 
 	private readonly List<Unit> heroes = new List<Unit>();
+
+	private readonly List<VaultItem> vaultItems = new List<VaultItem>();
 }

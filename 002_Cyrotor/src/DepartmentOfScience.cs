@@ -6,6 +6,7 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
@@ -116,6 +117,35 @@ public class DepartmentOfScience : Agency
 		ILocalizationService localizationService = Services.GetService<ILocalizationService>();
 		string key = "%" + technologyDefinition.Name + "Title";
 		return localizationService != null ? localizationService.Localize(key, technologyDefinition.Name) : (string)technologyDefinition.Name;
+	}
+
+	/// <summary>
+	/// The technology's icon at the size, from its gui element; null (no image) when it has none.
+	/// </summary>
+	public static UnityEngine.Texture2D GetTechnologyImage(TechnologyDefinition technologyDefinition, StaticString size)
+	{
+		IGuiPanelHelper guiPanelHelper = Services.GetService<IGuiService>().GuiPanelHelper;
+		GuiElement guiElement;
+		UnityEngine.Texture2D image;
+		if (guiPanelHelper.TryGetGuiElement(technologyDefinition.Name, out guiElement) && guiPanelHelper.TryGetTextureFromIcon(guiElement, size, out image))
+		{
+			return image;
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Gives the tooltip the technology's tooltip class, its name and the empire's constructible data.
+	/// </summary>
+	public static void BuildTechnologyTooltip(TechnologyDefinition technologyDefinition, global::Empire empire, AgeTooltip tooltip)
+	{
+		if (technologyDefinition == null || tooltip == null)
+		{
+			return;
+		}
+		tooltip.Class = technologyDefinition.TooltipClass;
+		tooltip.Content = technologyDefinition.Name;
+		tooltip.ClientData = new ConstructibleTooltipData(empire, empire, technologyDefinition);
 	}
 
 	public bool CanBribe()
@@ -407,6 +437,14 @@ public class DepartmentOfScience : Agency
 	/// A constructible of the science department: a technology or a technology era.
 	/// </summary>
 	[System.Xml.Serialization.XmlType("DepartmentOfScience.ConstructibleElement")]
+	/// <summary>
+	/// Names of unit attributes that the game reads (a unit with a squadron type flies).
+	/// </summary>
+	public static class Attributes
+	{
+		public static readonly StaticString SquadronType = new StaticString("SquadronType");
+	}
+
 	public abstract class ConstructibleElement : global::ConstructibleElement
 	{
 		/// <summary>

@@ -64,7 +64,7 @@ public class GameResearchScreen : GuiPlayerControllerScreen
 			foreach (DepartmentOfScience.ConstructibleElement technology in database.GetValues())
 			{
 				TechnologyDefinition definition = technology as TechnologyDefinition;
-				if (definition != null && definition.Visibility != TechnologyDefinition.ConstructibleElementVisibility.Hidden && this.departmentOfScience.GetTechnologyState(technology) != DepartmentOfScience.ConstructibleElement.State.Researched)
+				if (definition != null && definition.Visibility != TechnologyDefinitionVisibility.Hidden && this.departmentOfScience.GetTechnologyState(technology) != DepartmentOfScience.ConstructibleElement.State.Researched)
 				{
 					this.technologies.Add(technology);
 				}

@@ -136,7 +136,7 @@ public class ResearchEraFrame : MonoBehaviour
 		foreach (DepartmentOfScience.ConstructibleElement constructibleElement in database.GetValues())
 		{
 			TechnologyDefinition technologyDefinition = constructibleElement as TechnologyDefinition;
-			if (technologyDefinition != null && technologyDefinition.Visibility != TechnologyDefinition.ConstructibleElementVisibility.Hidden && DepartmentOfTheTreasury.CheckConstructiblePrerequisites(this.Empire, constructibleElement, new string[]
+			if (technologyDefinition != null && technologyDefinition.Visibility != TechnologyDefinitionVisibility.Hidden && DepartmentOfTheTreasury.CheckConstructiblePrerequisites(this.Empire, constructibleElement, new string[]
 			{
 				"Prerequisite",
 				"Discard"

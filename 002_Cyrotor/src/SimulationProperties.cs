@@ -65,6 +65,7 @@ public static class SimulationProperties
 	public static readonly StaticString EraTechnologyCountPrerequisite = new StaticString("EraTechnologyCountPrerequisite");
 	public static readonly StaticString FoodPopulation = new StaticString("FoodPopulation");
 	public static readonly StaticString Health = new StaticString("Health");
+	public static readonly StaticString HeroAssignmentCooldown = new StaticString("HeroAssignmentCooldown");
 	public static readonly StaticString HeroUpkeep = new StaticString("HeroUpkeep");
 	public static readonly StaticString InGarrisonRegenModifier = new StaticString("InGarrisonRegenModifier");
 	public static readonly StaticString IndustryPopulation = new StaticString("IndustryPopulation");
@@ -74,6 +75,7 @@ public static class SimulationProperties
 	public static readonly StaticString LevelDisplayed = new StaticString("LevelDisplayed");
 	public static readonly StaticString MaximumCityDefensePoint = new StaticString("MaximumCityDefensePoint");
 	public static readonly StaticString MaximumDefense = new StaticString("MaximumDefense");
+	public static readonly StaticString MaximumHeroAssignmentCooldown = new StaticString("MaximumHeroAssignmentCooldown");
 	public static readonly StaticString MaximumHealth = new StaticString("MaximumHealth");
 	public static readonly StaticString MaximumMovement = new StaticString("MaximumMovement");
 	public static readonly StaticString MaximumPopulationBuyoutCooldown = new StaticString("MaximumPopulationBuyoutCooldown");

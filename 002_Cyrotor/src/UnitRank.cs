@@ -5,6 +5,30 @@ using System.Xml.Serialization;
 /// </summary>
 public class UnitRank : DatatableElement
 {
+	public UnitRank()
+	{
+		this.LevelPropertyName = SimulationProperties.Level;
+	}
+
+	/// <summary>
+	/// The unit property that holds the unit's level in this rank (Level unless the rank names another).
+	/// </summary>
+	[XmlIgnore]
+	public Cyrotor.StaticString LevelPropertyName { get; set; }
+
+	[XmlAttribute("LevelPropertyName")]
+	public string XmlSerializableLevelPropertyName
+	{
+		get
+		{
+			return this.LevelPropertyName;
+		}
+		set
+		{
+			this.LevelPropertyName = value;
+		}
+	}
+
 	[XmlElement("UnitAbilityReference")]
 	public UnitAbilityReference[] UnitAbilities { get; set; }
 
