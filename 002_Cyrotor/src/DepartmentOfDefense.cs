@@ -244,12 +244,11 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 			clone.SetPropertyBaseValue(propertyName, unit.GetPropertyBaseValue(propertyName));
 		}
 		IDatabase<UnitSkill> database = Databases.GetDatabase<UnitSkill>(false);
-		UnitSkill unitSkill;
-		foreach (UnitSkill skill in (database != null) ? database.GetValues() : new UnitSkill[0])
+		foreach (UnitSkill unitSkill in (database != null) ? database.GetValues() : new UnitSkill[0])
 		{
-			if (unit.IsSkillUnlocked(skill.Name) && database.TryGetValue(skill.Name, out unitSkill))
+			if (unit.IsSkillUnlocked(unitSkill.Name))
 			{
-				clone.UnlockSkill(unitSkill, unit.GetSkillLevel(skill.Name));
+				clone.UnlockSkill(unitSkill, unit.GetSkillLevel(unitSkill.Name));
 			}
 		}
 		clone.Refresh(true);

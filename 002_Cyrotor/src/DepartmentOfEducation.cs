@@ -12,7 +12,7 @@ using Cyrotor.Unity.Simulation;
 
 /// <summary>
 /// The empire's heroes: generated from the hero profiles of the database, assigned to a city or an army (one hero a
-/// garrison), taken out, and their skill levels unlocked with their skill points. A hero whose assignment changed is
+/// garrison), taken out, and their skill levels unlocked with their skill points. A hero assigned to a garrison is
 /// locked to it for the turns of its MaximumHeroAssignmentCooldown. The vault holds the empire's items kept for
 /// later (boosters), which diplomacy hands to other empires.
 /// </summary>
@@ -271,9 +271,9 @@ public class DepartmentOfEducation : Agency
 		if (order.AssignmentGUID != GameEntityGUID.Zero)
 		{
 			base.Empire.GetAgency<DepartmentOfDefense>().GetGarrison(order.AssignmentGUID).SetHero(hero);
+			hero.SetPropertyBaseValue(SimulationProperties.HeroAssignmentCooldown, hero.GetPropertyValue(SimulationProperties.MaximumHeroAssignmentCooldown));
+			hero.Refresh(false);
 		}
-		hero.SetPropertyBaseValue(SimulationProperties.HeroAssignmentCooldown, hero.GetPropertyValue(SimulationProperties.MaximumHeroAssignmentCooldown));
-		hero.Refresh(false);
 		yield break;
 	}
 

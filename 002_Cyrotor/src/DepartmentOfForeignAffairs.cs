@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
@@ -176,6 +177,121 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagment
 		{
 			this.GetDiplomaticRelation(thisGame.Empires[thisGame.Empires.Length - 1]);
 		}
+	}
+
+	/// <summary>
+	/// Appends to terms those of the definition that the provider can give the receiver in the contract: the change to
+	/// the definition's relation state, each technology the provider has and the receiver has not, each tradable
+	/// resource, each kind of booster of the provider's vault, each city of the provider. None when the provider does
+	/// not meet the definition's prerequisites.
+	/// </summary>
+	public static void GetDiplomaticTerms(DiplomaticTermDefinition definition, DiplomaticContract contract, global::Empire empireWhichProvides, global::Empire empireWhichReceives, ref List<DiplomaticTerm> terms)
+	{
+		if (!DepartmentOfTheTreasury.CheckConstructiblePrerequisites(empireWhichProvides, definition, "Prerequisite"))
+		{
+			return;
+		}
+		global::Empire empireWhichProposes = contract.EmpireWhichProposes;
+		if (definition is DiplomaticTermDiplomaticRelationStateDefinition)
+		{
+			DiplomaticTermDiplomaticRelationStateDefinition stateDefinition = (DiplomaticTermDiplomaticRelationStateDefinition)definition;
+			DiplomaticRelation relation = empireWhichProvides.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(empireWhichReceives);
+			if (relation == null || relation.State == null || relation.State.Name != stateDefinition.DiplomaticRelationStateReference)
+			{
+				terms.Add(new DiplomaticTermDiplomaticRelationState(stateDefinition, empireWhichProposes, empireWhichProvides, empireWhichReceives));
+			}
+		}
+		else if (definition is DiplomaticTermTechnologyExchangeDefinition)
+		{
+			DepartmentOfScience provider = empireWhichProvides.GetAgency<DepartmentOfScience>();
+			DepartmentOfScience receiver = empireWhichReceives.GetAgency<DepartmentOfScience>();
+			IDatabase<DepartmentOfScience.ConstructibleElement> database = Databases.GetDatabase<DepartmentOfScience.ConstructibleElement>(false);
+			foreach (DepartmentOfScience.ConstructibleElement technology in (database != null && provider != null && receiver != null) ? database.GetValues() : new DepartmentOfScience.ConstructibleElement[0])
+			{
+				TechnologyDefinition technologyDefinition = technology as TechnologyDefinition;
+				if (technologyDefinition != null && provider.GetTechnologyState(technology) == DepartmentOfScience.ConstructibleElement.State.Researched && receiver.GetTechnologyState(technology) != DepartmentOfScience.ConstructibleElement.State.Researched)
+				{
+					terms.Add(new DiplomaticTermTechnologyExchange((DiplomaticTermTechnologyExchangeDefinition)definition, empireWhichProposes, empireWhichProvides, empireWhichReceives, technologyDefinition));
+				}
+			}
+		}
+		else if (definition is DiplomaticTermResourceExchangeDefinition)
+		{
+			DiplomaticTermResourceExchangeDefinition resourceDefinition = (DiplomaticTermResourceExchangeDefinition)definition;
+			if (resourceDefinition.TradableResources != null && resourceDefinition.TradableResources.TradableResourceReferences != null)
+			{
+				foreach (Cyrotor.Unity.Xml.XmlNamedReference resource in resourceDefinition.TradableResources.TradableResourceReferences)
+				{
+					terms.Add(new DiplomaticTermResourceExchange(resourceDefinition, empireWhichProposes, empireWhichProvides, empireWhichReceives, resource.Name));
+				}
+			}
+		}
+		else if (definition is DiplomaticTermBoosterExchangeDefinition)
+		{
+			DepartmentOfEducation education = empireWhichProvides.GetAgency<DepartmentOfEducation>();
+			List<VaultItem> boosters = (education != null) ? education.GetVaultItems<Cyrotor.Endless.Fantasy.BoosterDefinition>() : new List<VaultItem>();
+			foreach (IGrouping<StaticString, VaultItem> group in boosters.GroupBy(item => item.Constructible.Name))
+			{
+				terms.Add(new DiplomaticTermBoosterExchange((DiplomaticTermBoosterExchangeDefinition)definition, empireWhichProposes, empireWhichProvides, empireWhichReceives, group.Select(item => item.GUID).ToArray(), group.Key));
+			}
+		}
+		else if (definition is DiplomaticTermCityExchangeDefinition)
+		{
+			DepartmentOfTheInterior interior = empireWhichProvides.GetAgency<DepartmentOfTheInterior>();
+			foreach (City city in (interior != null) ? (IEnumerable<City>)interior.Cities : new City[0])
+			{
+				terms.Add(new DiplomaticTermCityExchange((DiplomaticTermCityExchangeDefinition)definition, empireWhichProposes, empireWhichProvides, empireWhichReceives, city.GUID));
+			}
+		}
+	}
+
+	/// <summary>
+	/// Gets a contract in the making with the other empire (creates one when there is none) and puts in it the term that
+	/// sets the relation to the state; the callback gets the contract, or null when it could not be made.
+	/// </summary>
+	public void PreFillContract(global::Empire otherEmpire, Action<DiplomaticContract> callback, StaticString diplomaticRelationStateName)
+	{
+		IGameService gameService = Services.GetService<IGameService>();
+		IDiplomacyService diplomacyService = gameService.Game.Services.GetService<IDiplomacyService>();
+		PlayerController playerController = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+		global::Empire empire = (global::Empire)base.Empire;
+		DiplomaticContract contract;
+		if (diplomacyService.TryGetActiveDiplomaticContract(empire, otherEmpire, out contract) || diplomacyService.TryGetActiveDiplomaticContract(otherEmpire, empire, out contract))
+		{
+			this.FillContract(playerController, contract, otherEmpire, callback, diplomaticRelationStateName);
+			return;
+		}
+		Ticket ticket;
+		playerController.PostOrder(new OrderCreateDiplomaticContract(empire, otherEmpire), out ticket, (sender, e) =>
+		{
+			if (diplomacyService.TryGetActiveDiplomaticContract(empire, otherEmpire, out contract))
+			{
+				this.FillContract(playerController, contract, otherEmpire, callback, diplomaticRelationStateName);
+			}
+			else
+			{
+				callback(null);
+			}
+		});
+	}
+
+	private void FillContract(PlayerController playerController, DiplomaticContract contract, global::Empire otherEmpire, Action<DiplomaticContract> callback, StaticString diplomaticRelationStateName)
+	{
+		IDatabase<DepartmentOfForeignAffairs.ConstructibleElement> database = Databases.GetDatabase<DepartmentOfForeignAffairs.ConstructibleElement>(false);
+		DiplomaticTermDiplomaticRelationStateDefinition definition = (database != null) ? database.GetValues().OfType<DiplomaticTermDiplomaticRelationStateDefinition>().FirstOrDefault(match => match.DiplomaticRelationStateReference == diplomaticRelationStateName) : null;
+		if (definition == null || contract.State != DiplomaticContractState.Negotiation)
+		{
+			callback(contract);
+			return;
+		}
+		DiplomaticTerm term = new DiplomaticTermDiplomaticRelationState(definition, contract.EmpireWhichProposes, (global::Empire)base.Empire, otherEmpire);
+		if (contract.Terms.Any(match => match.Equals(term)))
+		{
+			callback(contract);
+			return;
+		}
+		Ticket ticket;
+		playerController.PostOrder(new OrderChangeDiplomaticContractTermsCollection(contract, new DiplomaticTermChange[] { DiplomaticTermChange.Add(term) }), out ticket, (sender, e) => callback(contract));
 	}
 
 	/// <summary>
