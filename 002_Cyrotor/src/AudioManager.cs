@@ -313,6 +313,7 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IAudioLayeredMusic
 
 	public override IEnumerator BindServices()
 	{
+		this.InitBattleMusicSystem();
 		yield return base.BindServices();
 
 		// Without FMOD no service is registered and no handlers are attached. Update and

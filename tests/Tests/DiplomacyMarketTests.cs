@@ -91,6 +91,7 @@ namespace Tests
         /// </summary>
         private static global::Game MakeGame()
         {
+            typeof(Services).GetMethod("Clear", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
             Databases.Load(Path.Combine(AppContext.BaseDirectory, "Data"));
             global::Game game = new global::Game();
             GameService gameService = new GameObject("GameService").AddComponent<GameService>();

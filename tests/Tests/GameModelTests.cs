@@ -69,7 +69,7 @@ namespace Tests
             Assert.Equal(new[] { "AssignPopulation 42" }, agency.Ran);
         }
 
-        private class TestEmpire : Empire
+        private class TestEmpire : Cyrotor.Unity.Game.Empire
         {
             public TestEmpire() : base("Empire#0", 0x3366CC)
             {
@@ -85,7 +85,7 @@ namespace Tests
         [OrderProcessor(typeof(OrderAssignPopulation), "AssignPopulation")]
         private class PassAgency : Agency
         {
-            public PassAgency(Empire empire) : base(empire)
+            public PassAgency(Cyrotor.Unity.Game.Empire empire) : base(empire)
             {
             }
 

@@ -115,6 +115,11 @@ namespace Cyrotor.Unity.Gui
                     {
                         GuiScene.Fill(gameObject.AddComponent(prefabType), gameObject.transform, prefabs, depth + 1);
                     }
+                    else if (prefab)
+                    {
+                        // Another prefab (a console or list line) is a blank label.
+                        gameObject.AddComponent<AgePrimitiveLabel>();
+                    }
 
                     return type == typeof(GameObject) ? (object)gameObject : gameObject.transform;
                 }

@@ -139,7 +139,14 @@ namespace Cyrotor.Unity.Gui
 			{
 				foreach (GuiPanel panel in this.panels.Values)
 				{
-					panel.Unload();
+					try
+					{
+						panel.Unload();
+					}
+					catch (Exception exception)
+					{
+						Cyrotor.Diagnostics.Diagnostics.LogError("[GuiService] {0} does not unload: {1}", panel.GetType().Name, exception);
+					}
 				}
 
 				this.IsGuiSceneLoaded = false;
@@ -177,9 +184,19 @@ namespace Cyrotor.Unity.Gui
 				}
 			}
 
-			foreach (GuiPanel panel in this.panels.Values)
+			// The scene is made in code: a panel that looks for an asset or a child that the real scene holds does not
+			// load, and leaves the scene.
+			foreach (GuiPanel panel in new List<GuiPanel>(this.panels.Values))
 			{
-				panel.Load();
+				try
+				{
+					panel.Load();
+				}
+				catch (Exception exception)
+				{
+					Cyrotor.Diagnostics.Diagnostics.LogError("[GuiService] {0} does not load: {1}", panel.GetType().Name, exception);
+					this.panels.Remove(panel.GetType());
+				}
 			}
 
 			this.IsGuiSceneLoaded = true;
