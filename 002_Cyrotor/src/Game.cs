@@ -160,6 +160,7 @@ public class Game : Cyrotor.Unity.Game.Game
 	private IEnumerator IgniteAncillaries()
 	{
 		this.gameObject = new GameObject("Game");
+		PlayerControllerRepository.GetOrCreate(this);
 		foreach (Type type in typeof(GameAncillary).Assembly.GetTypes().Where(type => typeof(GameAncillary).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(GameAncillary)).OrderBy(type => type.Name))
 		{
 			this.ancillaries.Add((GameAncillary)this.gameObject.AddComponent(type));

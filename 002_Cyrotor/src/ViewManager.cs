@@ -143,6 +143,32 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 		}
 	}
 
+	/// <summary>
+	/// No scene ships: the world view's object is made as the scene holds it, the view beside its camera controller,
+	/// world controller and renderer, with the Default technique as its one technique prefab.
+	/// </summary>
+	protected override Cyrotor.Unity.View.View CreateView(Type type)
+	{
+		if (type != typeof(WorldView))
+		{
+			return base.CreateView(type);
+		}
+		GameObject gameObject = new GameObject(type.Name);
+		gameObject.SetActive(false);
+		gameObject.transform.parent = base.transform;
+		gameObject.AddComponent<WorldViewCameraController>();
+		gameObject.AddComponent<WorldController>();
+		gameObject.AddComponent<WorldRenderer>();
+		GameObject technique = new GameObject("DefaultWorldViewTechnique");
+		technique.SetActive(false);
+		technique.transform.parent = gameObject.transform;
+		technique.AddComponent<DefaultWorldViewTechnique>().Name = "Default";
+		WorldView worldView = gameObject.AddComponent<WorldView>();
+		worldView.WorldViewTechniques = new GameObject[] { technique };
+		gameObject.SetActive(true);
+		return worldView;
+	}
+
 	public override IEnumerator BindServices()
 	{
 		yield return base.BindServices();

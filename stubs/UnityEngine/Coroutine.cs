@@ -2,6 +2,7 @@
 // first yield, then EngineLoop resumes it: null (or any other value) in the next frame after Update,
 // WaitForSeconds once Time.time has reached the delay, WaitForEndOfFrame after LateUpdate, a nested IEnumerator
 // (started as a coroutine of its own) or a Coroutine when that one ends. An exception in a coroutine propagates.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -75,7 +76,15 @@ namespace UnityEngine
                 {
                     if (!coroutine.done && coroutine.awaited == null && coroutine.atEndOfFrame == endOfFrame && Time.frameCount >= coroutine.resumeFrame && Time.Elapsed + 1e-9 >= coroutine.resumeTime)
                     {
-                        coroutine.Step();
+                        // As the engine does, a coroutine that throws is logged and stops; the frame goes on.
+                        try
+                        {
+                            coroutine.Step();
+                        }
+                        catch (Exception exception)
+                        {
+                            Debug.LogError(exception);
+                        }
                     }
                 }
             }

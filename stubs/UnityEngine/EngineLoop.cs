@@ -2,7 +2,7 @@
 // the tests) call it to run frames. A frame advances Time by its fixed step, sends Start (once, before the first
 // Update of a behaviour, in the frame after it was added), Update, resumes the coroutines, sends LateUpdate,
 // resumes the coroutines waiting for the end of the frame, then runs the destroys that Destroy deferred.
-// An exception thrown by a message or a coroutine propagates out of Update.
+// An exception thrown by a message or a coroutine is logged and the frame goes on, as in the engine.
 namespace UnityEngine
 {
     /// <summary>
@@ -28,7 +28,7 @@ namespace UnityEngine
                 if (behaviour && behaviour.awoken && !behaviour.started && behaviour.isEnabled && behaviour.gameObject.activeInHierarchy)
                 {
                     behaviour.started = true;
-                    behaviour.Send("Start");
+                    EngineLoop.SendLogged(behaviour, "Start");
                 }
             }
 
@@ -93,8 +93,23 @@ namespace UnityEngine
             {
                 if (behaviour && behaviour.started && behaviour.isEnabled && behaviour.gameObject.activeInHierarchy)
                 {
-                    behaviour.Send(message);
+                    EngineLoop.SendLogged(behaviour, message);
                 }
+            }
+        }
+
+        /// <summary>
+        /// As the engine does, an exception that a message throws is logged and the frame goes on.
+        /// </summary>
+        private static void SendLogged(MonoBehaviour behaviour, string message)
+        {
+            try
+            {
+                behaviour.Send(message);
+            }
+            catch (System.Exception exception)
+            {
+                Debug.LogError(exception);
             }
         }
     }

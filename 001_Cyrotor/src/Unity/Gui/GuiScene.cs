@@ -38,7 +38,9 @@ namespace Cyrotor.Unity.Gui
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsInitOnly || field.IsLiteral || (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)))
+                    // A panel finds the features it keeps privately among its children: the scene made in code puts them there.
+                    bool feature = typeof(GuiPanelFeature).IsAssignableFrom(field.FieldType);
+                    if (field.IsInitOnly || field.IsLiteral || (!field.IsPublic && !feature && !field.IsDefined(typeof(SerializeField), false)))
                     {
                         continue;
                     }

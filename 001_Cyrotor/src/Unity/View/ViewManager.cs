@@ -32,14 +32,22 @@ namespace Cyrotor.Unity.View
             return this.views.Find(view => type.IsInstanceOfType(view));
         }
 
+        /// <summary>
+        /// Makes the view's object under the manager; a game whose views hold other parts makes them here.
+        /// </summary>
+        protected virtual View CreateView(Type type)
+        {
+            GameObject gameObject = new GameObject(type.Name);
+            gameObject.transform.parent = base.transform;
+            return (View)gameObject.AddComponent(type);
+        }
+
         private IEnumerator ChangeView(Type type, object[] parameters)
         {
             View view = this.FindByType(type);
             if (view == null)
             {
-                GameObject gameObject = new GameObject(type.Name);
-                gameObject.transform.parent = base.transform;
-                view = (View)gameObject.AddComponent(type);
+                view = this.CreateView(type);
                 this.views.Add(view);
                 yield return view.Load();
             }

@@ -36,7 +36,7 @@ namespace Cyrotor.Unity.Gui
 			yield return base.BindServices();
 			this.GuiSimulationParser = new SimulationEffectParser();
 			Services.AddServices(this, typeof(Cyrotor.Unity.Gui.IGuiService));
-			yield return this.LoadGuiScene();
+			base.StartCoroutine(this.LoadGuiScene());
 			base.StartCoroutine(this.BindGameService());
 		}
 
@@ -184,6 +184,15 @@ namespace Cyrotor.Unity.Gui
 				}
 			}
 
+			// The panels read the current view as they load (the world screen its camera): they load once the runtime
+			// shows a view.
+			Cyrotor.Unity.View.IViewService viewService = null;
+			yield return this.BindService<Cyrotor.Unity.View.IViewService>(service => viewService = service);
+			while (viewService.CurrentView == null)
+			{
+				yield return null;
+			}
+
 			// The scene is made in code: a panel that looks for an asset or a child that the real scene holds does not
 			// load, and leaves the scene.
 			foreach (GuiPanel panel in new List<GuiPanel>(this.panels.Values))
@@ -212,15 +221,24 @@ namespace Cyrotor.Unity.Gui
 
 		private void GameService_GameChange(object sender, GameChangeEventArgs e)
 		{
-			foreach (GuiPanel panel in this.panels.Values)
+			foreach (GuiPanel panel in new List<GuiPanel>(this.panels.Values))
 			{
-				if (e.Action == GameChangeAction.Set)
+				try
 				{
-					panel.LoadGame(e.Game);
+					if (e.Action == GameChangeAction.Set)
+					{
+						panel.LoadGame(e.Game);
+					}
+					else
+					{
+						panel.UnloadGame(e.Game);
+					}
 				}
-				else
+				catch (Exception exception)
 				{
-					panel.UnloadGame(e.Game);
+					// As at the scene's load: a panel that reads a child of the real scene leaves the scene made in code.
+					Cyrotor.Diagnostics.Diagnostics.LogError("[GuiService] {0} does not take the game ({1}): {2}", panel.GetType().Name, e.Action, exception);
+					this.panels.Remove(panel.GetType());
 				}
 			}
 		}
