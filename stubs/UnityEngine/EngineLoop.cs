@@ -72,7 +72,14 @@ namespace UnityEngine
             {
                 foreach (GameObject gameObject in GameObject.All.ToArray())
                 {
-                    Object.DestroyImmediate(gameObject);
+                    try
+                    {
+                        Object.DestroyImmediate(gameObject);
+                    }
+                    catch (System.Exception exception)
+                    {
+                        Debug.LogError(exception);
+                    }
                 }
             }
             finally
