@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Cyrotor;
@@ -15,6 +16,7 @@ using Cyrotor.Unity.Session;
 /// server sends in their serial order (acknowledging each serial), and raises the tickets of its own orders when the
 /// server's response comes in behind them.
 /// </summary>
+[OrderProcessor(typeof(OrderChangeSeason), "ChangeSeason")]
 public class GameClient : GameInterface, IGameClient
 {
 	private readonly Queue<IMessage> orderMessages = new Queue<IMessage>();
@@ -253,6 +255,19 @@ public class GameClient : GameInterface, IGameClient
 		this.orderSerial = this.processingOrderSerial;
 		Message message = new GameClientPostOrderResponseMessage(this.orderSerial);
 		this.SendMessageToServer(ref message);
+	}
+
+	/// <summary>
+	/// Applies the server's season schedule and current season to this peer's season manager.
+	/// </summary>
+	private IEnumerator ChangeSeasonProcessor(OrderChangeSeason order)
+	{
+		SeasonManager seasonManager = (this.Game == null) ? null : this.Game.GetService<ISeasonService>() as SeasonManager;
+		if (seasonManager != null)
+		{
+			seasonManager.OverrideSeasonSettings(order.Seasons, order.NewSeasonName, order.OldSeasonName);
+		}
+		yield break;
 	}
 
 	private void ChangeGameClientConnectionState(GameClientConnectionState gameClientConnectionState)

@@ -19,6 +19,7 @@ using Cyrotor.Unity.Simulation;
 /// order for processing, and its poster's ticket is answered. It also holds the game's battle encounters.
 /// </summary>
 [OrderProcessor(typeof(OrderDebugInfo), "DebugInfo")]
+[OrderProcessor(typeof(OrderChangeSeason), "ChangeSeason")]
 public class GameServer : GameInterface, IGameServer, IBattleEncounterRepositoryService
 {
 	private readonly Queue<GameServer.PendingOrder> pendingOrders = new Queue<GameServer.PendingOrder>();
@@ -322,7 +323,7 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 			{
 				this.Respond(pendingOrder, PostOrderResponse.Processed);
 			}
-			if (this.orderProcessorInfoByType.ContainsKey(order.GetType()))
+			if (this.orderProcessorInfoByType.ContainsKey(order.GetType()) && orderProcessorInfo.HasProcessor)
 			{
 				this.orderCoroutine = Cyrotor.Coroutine.StartCoroutine(orderProcessorInfo.Process(order), null);
 				this.orderCoroutine.Run();
@@ -333,6 +334,16 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 			}
 		}
 		this.RaiseTracedOrders();
+	}
+
+	/// <summary>
+	/// The season manager posts the change; it passes when the game's season service knows the new season (every
+	/// peer's client applies it).
+	/// </summary>
+	private bool ChangeSeasonPreprocessor(OrderChangeSeason order)
+	{
+		ISeasonService seasonService = (this.Game == null) ? null : this.Game.GetService<ISeasonService>();
+		return seasonService != null && order.Seasons != null && seasonService.GetSeasonByName(order.NewSeasonName) != null;
 	}
 
 	private bool DebugInfoPreprocessor(OrderDebugInfo order)

@@ -21,6 +21,14 @@ namespace Cyrotor.Unity.Game.Orders
 
         public string Name { get; private set; }
 
+        /// <summary>
+        /// False where the owner only preprocesses the order (the server of an order that every peer's client processes).
+        /// </summary>
+        public bool HasProcessor
+        {
+            get { return this.processor != null; }
+        }
+
         public void Initialize(object owner, OrderProcessorAttribute attribute)
         {
             if (owner == null)
