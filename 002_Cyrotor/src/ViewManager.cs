@@ -145,7 +145,8 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 
 	/// <summary>
 	/// No scene ships: the world view's object is made as the scene holds it, the view beside its camera controller,
-	/// world controller and renderer, with the Default technique as its one technique prefab.
+	/// world controller and renderer, with the Default technique as its one technique prefab (its terrain patch
+	/// renderer and the default camera and movement settings).
 	/// </summary>
 	protected override Cyrotor.Unity.View.View CreateView(Type type)
 	{
@@ -162,7 +163,11 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 		GameObject technique = new GameObject("DefaultWorldViewTechnique");
 		technique.SetActive(false);
 		technique.transform.parent = gameObject.transform;
-		technique.AddComponent<DefaultWorldViewTechnique>().Name = "Default";
+		DefaultWorldViewTechnique defaultWorldViewTechnique = technique.AddComponent<DefaultWorldViewTechnique>();
+		defaultWorldViewTechnique.Name = "Default";
+		defaultWorldViewTechnique.PatchRenderers = new string[] { typeof(DefaultTerrainPatchRenderer).FullName };
+		defaultWorldViewTechnique.CameraSettings = new CameraSettings();
+		defaultWorldViewTechnique.WorldMovementSettings = new WorldMovementSettings();
 		WorldView worldView = gameObject.AddComponent<WorldView>();
 		worldView.WorldViewTechniques = new GameObject[] { technique };
 		gameObject.SetActive(true);

@@ -113,6 +113,7 @@ public class WorldController : Cyrotor.Unity.Framework.Behaviour
 			WorldController.AddBox(columnObject, new UnityEngine.Vector3(patchSize.x, height, rowCount * patchSize.z));
 			WorldColumn worldColumn = columnObject.AddComponent<WorldColumn>();
 			worldColumn.Index = column;
+			this.WorldColumns[column] = worldColumn;
 			worldColumn.WorldPatches = new WorldPatch[rowCount];
 			for (int row = 0; row < rowCount; row++)
 			{

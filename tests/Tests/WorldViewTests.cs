@@ -1,14 +1,17 @@
 extern alias generator;
 
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Cyrotor.IO;
+using Cyrotor.Unity.Framework;
 using Mivetro.Geometry;
 using Xunit;
 
 namespace Tests
 {
+    [Collection("Engine")]
     public class WorldViewTests
     {
         private const string Configuration = "<WorldGeneratorConfiguration><OutputDirectory>{0}</OutputDirectory><OutputPath>{1}</OutputPath>"
@@ -52,6 +55,43 @@ namespace Tests
                     Assert.Contains((int)Math.Round(centre / 0.3f), new[] { 0, 1, 3 });
                 }
             }
+        }
+
+        /// <summary>
+        /// S13: a new game started as the Player does reaches the world view: the client's first turn switches to it, it
+        /// loads its Default technique, makes a column of patches for each 10 hexes across the world (each patch
+        /// 10x10 hexes), and draws a first frame (Ready); no reload fails and sends the runtime back out of the game.
+        /// </summary>
+        [Fact]
+        public void ANewGameReachesTheWorldViewWithItsDefaultTechniqueAndPatches()
+        {
+            UnityEngine.EngineLoop.Reset();
+            List<string> logged = new List<string>();
+            Cyrotor.Diagnostics.MessageLoggedEventHandler log = (message) => logged.Add(message.Message);
+            Cyrotor.Diagnostics.Diagnostics.MessageLogged += log;
+            TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            for (int frame = 0; frame < 10; frame++)
+            {
+                UnityEngine.EngineLoop.Update();
+            }
+
+            Cyrotor.Diagnostics.Diagnostics.MessageLogged -= log;
+            WorldView worldView = Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView as WorldView;
+            Assert.NotNull(worldView);
+            Assert.True(worldView.CurrentWorldViewTechniqueName == "Default");
+            WorldController worldController = worldView.CurrentWorldViewTechnique.WorldController;
+            Assert.Equal((worldController.WorldMapWidth + 9) / 10, worldController.WorldColumns.Length);
+            foreach (WorldColumn worldColumn in worldController.WorldColumns)
+            {
+                Assert.Equal((worldController.WorldMapHeight + 9) / 10, worldColumn.WorldPatches.Length);
+                Assert.All(worldColumn.WorldPatches, worldPatch => Assert.NotNull(worldPatch));
+            }
+
+            Assert.Contains(logged, line => line.Contains("Render view technique initialization and loading complete."));
+            int shown = logged.IndexOf("[View] WorldView is the current view.");
+            Assert.True(shown >= 0);
+            Assert.DoesNotContain(logged.Skip(shown), line => line.Contains("RuntimeState_OutGame"));
+            UnityEngine.EngineLoop.Reset();
         }
 
         /// <summary>
