@@ -40,6 +40,12 @@ namespace Tests
             DefinitionsTests.AssertRows<TerrainTypeMapping>("TerrainTypeOcean", "TerrainTypePrairie", "TerrainTypeForest", "TerrainTypeMountain");
             DefinitionsTests.AssertRows<BiomeTypeMapping>("BiomeTemperate", "BiomeCold");
             DefinitionsTests.AssertRows<AnomalyTypeMapping>("AnomalyTypeRuins");
+            DefinitionsTests.AssertRows<Cyrotor.Endless.Fantasy.BoosterDefinition>("BoosterSacrificePopulation", "BoosterSacrificePopulationVariableDuration");
+            DefinitionsTests.AssertRows<global::ConstructibleElement>("TechnologyDefinitionMapActionParley", "TechnologyDefinitionPopulationSacrifice");
+            Assert.Equal(new[] { "EmpirePlanMilitary", "EmpirePlanKnowledge", "EmpirePlanForeignAffairs", "EmpirePlanEconomy" }, DepartmentOfPlanificationAndDevelopment.GetEmpirePlanDefinitions().Select(plan => (string)plan.EmpirePlanClass).Distinct());
+
+            // A member typed by an interface (or set by a protected setter) is read: the technology's Cost element.
+            Assert.Equal("EmpireResearch", (string)Databases.GetDatabase<global::ConstructibleElement>().GetValue("TechnologyDefinitionMapActionParley").Costs.Single().ResourceName);
             Assert.Contains(Databases.GetDatabase<Faction>().GetValues(), faction => faction is MinorFaction);
             Assert.True(Databases.GetDatabase<Faction>().GetValues().Count(faction => faction.IsStandard && !(faction is MinorFaction)) >= 2);
 

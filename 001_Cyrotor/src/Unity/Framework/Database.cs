@@ -28,6 +28,11 @@ namespace Cyrotor.Unity.Framework
         /// </summary>
         private Dictionary<string, Lazy<XmlSerializer>> serializers;
 
+        /// <summary>
+        /// The serializers of the elements of the members that XmlSerializer cannot set, by type and element name.
+        /// </summary>
+        private static readonly Dictionary<string, Lazy<XmlSerializer>> elementSerializers = new Dictionary<string, Lazy<XmlSerializer>>();
+
         #endregion
 
         #region Properties
@@ -136,12 +141,12 @@ namespace Cyrotor.Unity.Framework
                 .Where(type => type != typeof(T) && typeof(T).IsAssignableFrom(type));
             foreach (Type type in new[] { typeof(T) }.Concat(types).Where(type => !type.IsAbstract))
             {
-                XmlRootAttribute root = (XmlRootAttribute)Attribute.GetCustomAttribute(type, typeof(XmlRootAttribute));
-                XmlTypeAttribute xmlType = (XmlTypeAttribute)Attribute.GetCustomAttribute(type, typeof(XmlTypeAttribute));
+                XmlRootAttribute root = (XmlRootAttribute)Attribute.GetCustomAttribute(type, typeof(XmlRootAttribute), false);
+                XmlTypeAttribute xmlType = (XmlTypeAttribute)Attribute.GetCustomAttribute(type, typeof(XmlTypeAttribute), false);
                 string elementName = root != null && !string.IsNullOrEmpty(root.ElementName) ? root.ElementName : (xmlType != null && !string.IsNullOrEmpty(xmlType.TypeName) ? xmlType.TypeName : type.Name);
                 if (!serializers.ContainsKey(elementName))
                 {
-                    serializers.Add(elementName, new Lazy<XmlSerializer>(() => new XmlSerializer(type, Database<T>.CreateSingleElementOverrides(type), new Type[0], new XmlRootAttribute(elementName), null)));
+                    serializers.Add(elementName, new Lazy<XmlSerializer>(() => Database<T>.CreateSerializer(type, elementName)));
                 }
             }
 
@@ -149,8 +154,79 @@ namespace Cyrotor.Unity.Framework
         }
 
         /// <summary>
+        /// Makes the serializer of a type read from elements of the given name; it reads the elements of the members
+        /// that XmlSerializer cannot set through <see cref="ReadUnsettableElement"/>.
+        /// </summary>
+        private static XmlSerializer CreateSerializer(Type type, string elementName)
+        {
+            XmlSerializer serializer = new XmlSerializer(type, Database<T>.CreateSingleElementOverrides(type), new Type[0], new XmlRootAttribute(elementName), null);
+            serializer.UnknownElement += Database<T>.ReadUnsettableElement;
+            return serializer;
+        }
+
+        /// <summary>
+        /// Gets the elements of a member that XmlSerializer refuses to set (typed by an interface or an array of it, or
+        /// with a non-public setter): its XmlElement attributes, or one named after the member; null for another member.
+        /// </summary>
+        private static XmlElementAttribute[] GetUnsettableElements(System.Reflection.PropertyInfo property)
+        {
+            Type memberType = property.PropertyType.IsArray ? property.PropertyType.GetElementType() : property.PropertyType;
+            if (property.SetMethod == null || (property.SetMethod.IsPublic && !memberType.IsInterface) || Attribute.IsDefined(property, typeof(XmlIgnoreAttribute)) || Attribute.IsDefined(property, typeof(XmlAttributeAttribute)) || Attribute.IsDefined(property, typeof(XmlArrayAttribute)))
+            {
+                return null;
+            }
+
+            XmlElementAttribute[] elements = (XmlElementAttribute[])Attribute.GetCustomAttributes(property, typeof(XmlElementAttribute));
+            return elements.Length > 0 ? elements : new[] { new XmlElementAttribute() };
+        }
+
+        /// <summary>
+        /// Reads an element of a member that XmlSerializer cannot set into the type that the member's XmlElement
+        /// attribute of that name gives (else the member's type), and sets it (or adds it at the end of the array).
+        /// </summary>
+        private static void ReadUnsettableElement(object sender, XmlElementEventArgs e)
+        {
+            foreach (System.Reflection.PropertyInfo property in e.ObjectBeingDeserialized.GetType().GetProperties())
+            {
+                Type memberType = property.PropertyType.IsArray ? property.PropertyType.GetElementType() : property.PropertyType;
+                XmlElementAttribute element = (Database<T>.GetUnsettableElements(property) ?? new XmlElementAttribute[0]).FirstOrDefault(attribute => (string.IsNullOrEmpty(attribute.ElementName) ? property.Name : attribute.ElementName) == e.Element.Name);
+                if (element == null)
+                {
+                    continue;
+                }
+
+                Lazy<XmlSerializer> serializer;
+                lock (Database<T>.elementSerializers)
+                {
+                    string key = (element.Type ?? memberType).AssemblyQualifiedName + "/" + e.Element.Name;
+                    if (!Database<T>.elementSerializers.TryGetValue(key, out serializer))
+                    {
+                        serializer = new Lazy<XmlSerializer>(() => Database<T>.CreateSerializer(element.Type ?? memberType, e.Element.Name));
+                        Database<T>.elementSerializers.Add(key, serializer);
+                    }
+                }
+
+                object value = serializer.Value.Deserialize(new System.Xml.XmlNodeReader(e.Element));
+                if (property.PropertyType.IsArray)
+                {
+                    Array values = (Array)property.GetValue(e.ObjectBeingDeserialized) ?? Array.CreateInstance(memberType, 0);
+                    Array longer = Array.CreateInstance(memberType, values.Length + 1);
+                    values.CopyTo(longer, 0);
+                    longer.SetValue(value, values.Length);
+                    value = longer;
+                }
+
+                property.SetValue(e.ObjectBeingDeserialized, value);
+                return;
+            }
+        }
+
+        /// <summary>
         /// Names the overrides that a member tree needs: a member holding one value (not an array) that reads the same
-        /// type under several element names keeps the first name (XmlSerializer would need a choice identifier).
+        /// type under several element names keeps the first name (XmlSerializer would need a choice identifier); a
+        /// member that XmlSerializer cannot set is ignored (its elements are read by <see cref="ReadUnsettableElement"/>);
+        /// a nested type's XML type name is prefixed with its declaring type's (DepartmentOfScience.ConstructibleElement
+        /// and the global ConstructibleElement would both be named ConstructibleElement).
         /// </summary>
         private static XmlAttributeOverrides CreateSingleElementOverrides(Type rootType)
         {
@@ -166,10 +242,19 @@ namespace Cyrotor.Unity.Framework
                     continue;
                 }
 
+                if (type.IsNested && !Attribute.IsDefined(type, typeof(XmlTypeAttribute)) && !Attribute.IsDefined(type, typeof(XmlRootAttribute)))
+                {
+                    overrides.Add(type, new XmlAttributes { XmlType = new XmlTypeAttribute(type.DeclaringType.Name + "." + type.Name) });
+                }
+
                 foreach (System.Reflection.PropertyInfo property in type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly))
                 {
                     XmlElementAttribute[] elements = (XmlElementAttribute[])Attribute.GetCustomAttributes(property, typeof(XmlElementAttribute));
-                    if (!property.PropertyType.IsArray && elements.Length > 1 && elements.All(element => (element.Type ?? property.PropertyType) == (elements[0].Type ?? property.PropertyType)))
+                    if (Database<T>.GetUnsettableElements(property) != null)
+                    {
+                        overrides.Add(property.DeclaringType, property.Name, new XmlAttributes { XmlIgnore = true });
+                    }
+                    else if (!property.PropertyType.IsArray && elements.Length > 1 && elements.All(element => (element.Type ?? property.PropertyType) == (elements[0].Type ?? property.PropertyType)))
                     {
                         XmlAttributes attributes = new XmlAttributes();
                         attributes.XmlElements.Add(elements[0]);
