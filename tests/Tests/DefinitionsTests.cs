@@ -42,6 +42,9 @@ namespace Tests
             DefinitionsTests.AssertRows<AnomalyTypeMapping>("AnomalyTypeRuins");
             DefinitionsTests.AssertRows<Cyrotor.Endless.Fantasy.BoosterDefinition>("BoosterSacrificePopulation", "BoosterSacrificePopulationVariableDuration");
             DefinitionsTests.AssertRows<global::ConstructibleElement>("TechnologyDefinitionMapActionParley", "TechnologyDefinitionPopulationSacrifice");
+
+            // A row is in the database of each of its types (the research screen reads the technologies of ConstructibleElement.xml there).
+            DefinitionsTests.AssertRows<DepartmentOfScience.ConstructibleElement>("TechnologyDefinitionMapActionParley");
             Assert.Equal(new[] { "EmpirePlanMilitary", "EmpirePlanKnowledge", "EmpirePlanForeignAffairs", "EmpirePlanEconomy" }, DepartmentOfPlanificationAndDevelopment.GetEmpirePlanDefinitions().Select(plan => (string)plan.EmpirePlanClass).Distinct());
 
             // A member typed by an interface (or set by a protected setter) is read: the technology's Cost element.

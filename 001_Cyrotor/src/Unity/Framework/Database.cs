@@ -47,6 +47,14 @@ namespace Cyrotor.Unity.Framework
 
         #region Public Methods
 
+        /// <summary>
+        /// Adds a row by its <see cref="IDatatableElement.Name"/>, in place of the row of the same name.
+        /// </summary>
+        public void Add(T row)
+        {
+            this.rows[((IDatatableElement)row).Name] = row;
+        }
+
         public bool ContainsKey(StaticString name)
         {
             return !object.ReferenceEquals(name, null) && this.rows.ContainsKey(name);
@@ -108,7 +116,7 @@ namespace Cyrotor.Unity.Framework
                         throw new InvalidDataException(string.Format("{0}: a row of the {1} database has no name.", fileName, typeof(T).Name));
                     }
 
-                    this.rows[row.Name] = (T)row;
+                    this.Add((T)row);
                 }
             }
         }

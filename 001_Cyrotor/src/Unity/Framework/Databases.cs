@@ -60,9 +60,26 @@ namespace Cyrotor.Unity.Framework
             }
         }
 
+        private static void AddRow<T>(T row)
+        {
+            ((Database<T>)Databases.GetDatabase<T>(true)).Add(row);
+        }
+
         private static void LoadFile<T>(string fileName)
         {
             ((Database<T>)Databases.GetDatabase<T>(true)).Load(fileName);
+
+            // A row is also a row of the database of each of its types below T: a technology of ConstructibleElement.xml
+            // is found in the DepartmentOfScience.ConstructibleElement and TechnologyDefinition databases.
+            MethodInfo add = typeof(Databases).GetMethod("AddRow", BindingFlags.NonPublic | BindingFlags.Static);
+            foreach (T row in Databases.GetDatabase<T>().GetValues())
+            {
+                for (Type type = row.GetType(); type != typeof(T); type = type.BaseType)
+                {
+                    add.MakeGenericMethod(type).Invoke(null, new object[] { row });
+                }
+            }
+
             Diagnostics.Diagnostics.Log("[Databases] {0} holds {1} rows.", typeof(T).Name, Databases.GetDatabase<T>().GetValues().Length);
         }
     }
