@@ -1,5 +1,6 @@
 // Stands in for the engine's UnityEngine.Resources: the assets built into the player. No assets ship with this
-// program, so every load answers null, as the engine does for a path that holds nothing.
+// program, so a load answers null, as the engine does for a path that holds nothing, unless a scene made in code
+// stands in for the assets under that path (Placeholders: the GUI scene gives its prefabs).
 using System;
 
 namespace UnityEngine
@@ -9,6 +10,11 @@ namespace UnityEngine
     /// </summary>
     public static class Resources
     {
+        /// <summary>
+        /// Gives the blank placeholder of an asset that a scene made in code stands in for (null for the others).
+        /// </summary>
+        public static Func<string, Type, Object> Placeholders;
+
         public static Object Load(string path)
         {
             return Resources.Load(path, typeof(Object));
@@ -16,7 +22,7 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
-            return null;
+            return (Resources.Placeholders != null) ? Resources.Placeholders(path, systemTypeInstance) : null;
         }
     }
 }

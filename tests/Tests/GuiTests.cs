@@ -1,3 +1,4 @@
+extern alias player;
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor.Unity.Event;
@@ -91,6 +92,30 @@ namespace Tests
             eventService.Notify(new EventBeginTurn(3));
             eventService.Notify(new EventBeginTurn(4));
             Assert.Equal(3, manager.GuiNotifications.Count);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// In a game started as the Player starts it (--new-game), the world view shows the world screen once the game is
+        /// loaded.
+        /// </summary>
+        [Fact]
+        public void TheWorldScreenIsLoadedAndShownInAGame()
+        {
+            EngineLoop.Reset();
+            new GameObject("Bootloader").AddComponent<global::Bootloader>();
+            new GameObject("Lobby").AddComponent<player::Player.LobbyOptions>();
+            GameWorldScreen screen = null;
+            for (int frame = 0; frame < 20000 && (screen == null || !screen.IsVisible); frame++)
+            {
+                EngineLoop.Update();
+                Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+                screen = (guiService == null) ? null : guiService.GetGuiPanel<GameWorldScreen>();
+            }
+
+            Assert.NotNull(screen);
+            Assert.True(screen.IsLoaded && screen.IsVisible && screen.AgeTransform.Visible);
+            Assert.NotNull(screen.Game);
             EngineLoop.Reset();
         }
 

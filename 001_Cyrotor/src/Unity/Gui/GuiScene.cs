@@ -55,6 +55,31 @@ namespace Cyrotor.Unity.Gui
             }
         }
 
+        /// <summary>
+        /// Answers the engine's load of a GUI prefab by path ("Gui/.../DismissButtonPrefab"), which no asset holds here,
+        /// with a blank prefab under the prefabs root, made once a path, by the rule of the prefab fields.
+        /// </summary>
+        public static void LoadPrefabsUnder(Transform prefabs)
+        {
+            Dictionary<string, GameObject> loaded = new Dictionary<string, GameObject>();
+            Resources.Placeholders = (path, type) =>
+            {
+                GameObject prefab;
+                if (!path.StartsWith("Gui/", StringComparison.OrdinalIgnoreCase) || !type.IsAssignableFrom(typeof(GameObject)) || prefabs == null)
+                {
+                    return null;
+                }
+
+                if (!loaded.TryGetValue(path, out prefab) || prefab == null)
+                {
+                    prefab = GuiScene.MakePrefab(path.Substring(path.LastIndexOf('/') + 1), prefabs, 0);
+                    loaded[path] = prefab;
+                }
+
+                return prefab;
+            };
+        }
+
         private static Type FindBehaviour(string typeName)
         {
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
@@ -67,6 +92,55 @@ namespace Cyrotor.Unity.Gui
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// The behaviour a prefab's name names (OptionsTabToggle), else the toolkit control or primitive its name ends
+        /// with (DismissButton: AgeControlButton), else null.
+        /// </summary>
+        private static Type FindPrefabBehaviour(string name)
+        {
+            Type type = GuiScene.FindBehaviour(name);
+            for (int index = 1; type == null && index < name.Length; index++)
+            {
+                if (char.IsUpper(name[index]))
+                {
+                    type = GuiScene.FindBehaviour("AgeControl" + name.Substring(index)) ?? GuiScene.FindBehaviour("AgePrimitive" + name.Substring(index));
+                }
+            }
+
+            return type;
+        }
+
+        private static GameObject MakePrefab(string name, Transform prefabs, int depth)
+        {
+            GameObject gameObject = new GameObject(name);
+            gameObject.transform.parent = prefabs;
+            gameObject.AddComponent<AgeTransform>();
+            // A prefab named after a behaviour (OptionsTabTogglePrefab) or a toolkit control (DismissButtonPrefab)
+            // carries that behaviour.
+            string typeName = name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase) ? name.Substring(0, name.Length - "Prefab".Length) : name;
+            Type prefabType = GuiScene.FindPrefabBehaviour(typeName);
+            if (prefabType == typeof(AgeTransform))
+            {
+                return gameObject;
+            }
+
+            if (prefabType != null)
+            {
+                Component component = gameObject.AddComponent(prefabType);
+                if (!prefabType.Name.StartsWith("Age", StringComparison.Ordinal))
+                {
+                    GuiScene.Fill(component, gameObject.transform, prefabs, depth + 1);
+                }
+            }
+            else
+            {
+                // Another prefab (a console or list line) is a blank label.
+                gameObject.AddComponent<AgePrimitiveLabel>();
+            }
+
+            return gameObject;
         }
 
         private static object Placeholder(Type type, string name, object value, Transform parent, Transform prefabs, int depth)
@@ -106,23 +180,17 @@ namespace Cyrotor.Unity.Gui
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 bool prefab = name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase);
+                if (prefab && (type == typeof(GameObject) || type == typeof(Transform)))
+                {
+                    GameObject prefabObject = GuiScene.MakePrefab(name, prefabs, depth);
+                    return type == typeof(GameObject) ? (object)prefabObject : prefabObject.transform;
+                }
+
                 GameObject gameObject = new GameObject(name);
                 gameObject.transform.parent = prefab ? prefabs : parent;
                 if (type == typeof(GameObject) || type == typeof(Transform))
                 {
                     gameObject.AddComponent<AgeTransform>();
-                    // A prefab named after a behaviour (OptionsTabTogglePrefab) carries that behaviour.
-                    Type prefabType = prefab ? GuiScene.FindBehaviour(name.Substring(0, name.Length - "Prefab".Length)) : null;
-                    if (prefabType != null)
-                    {
-                        GuiScene.Fill(gameObject.AddComponent(prefabType), gameObject.transform, prefabs, depth + 1);
-                    }
-                    else if (prefab)
-                    {
-                        // Another prefab (a console or list line) is a blank label.
-                        gameObject.AddComponent<AgePrimitiveLabel>();
-                    }
-
                     return type == typeof(GameObject) ? (object)gameObject : gameObject.transform;
                 }
 

@@ -166,6 +166,7 @@ namespace Cyrotor.Unity.Gui
 			Transform prefabs = new GameObject("Prefabs").transform;
 			prefabs.parent = root;
 			prefabs.gameObject.SetActive(false);
+			GuiScene.LoadPrefabsUnder(prefabs);
 			foreach (Type type in typeof(GuiService).Assembly.GetTypes())
 			{
 				if (typeof(GuiPanel).IsAssignableFrom(type) && !type.IsAbstract && !type.IsGenericTypeDefinition)
