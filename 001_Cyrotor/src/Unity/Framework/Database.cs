@@ -150,7 +150,8 @@ namespace Cyrotor.Unity.Framework
 
         /// <summary>
         /// Names the overrides that a member tree needs: a member holding one value (not an array) that reads the same
-        /// type under several element names keeps the first name (XmlSerializer would need a choice identifier).
+        /// type under several element names keeps the first name (XmlSerializer would need a choice identifier); a
+        /// member of an interface type, or one with no public setter, is left out.
         /// </summary>
         private static XmlAttributeOverrides CreateSingleElementOverrides(Type rootType)
         {
@@ -169,6 +170,14 @@ namespace Cyrotor.Unity.Framework
                 foreach (System.Reflection.PropertyInfo property in type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly))
                 {
                     XmlElementAttribute[] elements = (XmlElementAttribute[])Attribute.GetCustomAttributes(property, typeof(XmlElementAttribute));
+                    Type memberType = property.PropertyType.IsArray ? property.PropertyType.GetElementType() : property.PropertyType;
+                    if (memberType.IsInterface || (property.SetMethod == null && !typeof(System.Collections.IEnumerable).IsAssignableFrom(property.PropertyType)) || (property.SetMethod != null && !property.SetMethod.IsPublic))
+                    {
+                        // XmlSerializer reads no member of an interface type nor one that it cannot set: the row is read without it.
+                        overrides.Add(property.DeclaringType, property.Name, new XmlAttributes { XmlIgnore = true });
+                        continue;
+                    }
+
                     if (!property.PropertyType.IsArray && elements.Length > 1 && elements.All(element => (element.Type ?? property.PropertyType) == (elements[0].Type ?? property.PropertyType)))
                     {
                         XmlAttributes attributes = new XmlAttributes();
