@@ -106,7 +106,7 @@ namespace Tests
             new GameObject("Bootloader").AddComponent<global::Bootloader>();
             new GameObject("Lobby").AddComponent<player::Player.LobbyOptions>();
             GameWorldScreen screen = null;
-            for (int frame = 0; frame < 20000 && (screen == null || !screen.IsVisible); frame++)
+            for (int frame = 0; frame < 2000 && (screen == null || !screen.IsVisible); frame++)
             {
                 EngineLoop.Update();
                 Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();

@@ -8,13 +8,11 @@ namespace Cyrotor.Unity.View
 {
     /// <summary>
     /// Gives the view service. Each view lives on an engine object of its own under the manager; it is
-    /// made the first time its type is looked up or posted, and loaded the first time it is posted.
+    /// made and loaded the first time its type is posted.
     /// </summary>
     public class ViewManager : Manager, IViewService
     {
         private readonly List<View> views = new List<View>();
-
-        private readonly List<View> loadedViews = new List<View>();
 
         public View CurrentView { get; private set; }
 
@@ -29,20 +27,9 @@ namespace Cyrotor.Unity.View
             base.StartCoroutine(this.ChangeView(type, parameters));
         }
 
-        /// <summary>
-        /// Finds the view of the type; the scene holds every view from the start, so a view class not made yet is made
-        /// (it loads when it is first posted).
-        /// </summary>
         public View FindByType(Type type)
         {
-            View view = this.views.Find(item => type.IsInstanceOfType(item));
-            if (view == null && !type.IsAbstract && typeof(View).IsAssignableFrom(type))
-            {
-                view = this.CreateView(type);
-                this.views.Add(view);
-            }
-
-            return view;
+            return this.views.Find(view => type.IsInstanceOfType(view));
         }
 
         /// <summary>
@@ -58,9 +45,10 @@ namespace Cyrotor.Unity.View
         private IEnumerator ChangeView(Type type, object[] parameters)
         {
             View view = this.FindByType(type);
-            if (!this.loadedViews.Contains(view))
+            if (view == null)
             {
-                this.loadedViews.Add(view);
+                view = this.CreateView(type);
+                this.views.Add(view);
                 yield return view.Load();
             }
 
