@@ -1,6 +1,7 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
+using Cyrotor.Xml;
 
 /// <summary>
 /// An empire of the game: the root of its simulation tree (empire, then its cities, then their districts), marked
@@ -57,6 +58,45 @@ public class Empire : Cyrotor.Unity.Game.Empire, IPropertyEffectFeatureProvider
 				updatable.Update(gameInterface);
 			}
 		}
+	}
+
+	/// <summary>
+	/// Reads a save of this empire (made of the same faction): the simulation object, then each agency from the
+	/// element named after its type.
+	/// </summary>
+	public override void ReadXml(XmlReader reader)
+	{
+		string faction = reader.GetAttribute("Faction");
+		if (this.Faction != null && this.Faction.Name != faction)
+		{
+			throw new System.IO.InvalidDataException(string.Format("The saved empire {0} is of the faction {1}, not {2}.", base.Name, faction, this.Faction.Name));
+		}
+
+		base.ReadXml(reader);
+		reader.ReadStartElement("Agencies");
+		for (int index = 0; index < base.Agencies.Count; index++)
+		{
+			reader.ReadStartElement(base.Agencies[index].GetType().Name);
+			base.Agencies[index].ReadXml(reader);
+			reader.ReadEndElement(base.Agencies[index].GetType().Name);
+		}
+
+		reader.ReadEndElement("Agencies");
+	}
+
+	public override void WriteXml(XmlWriter writer)
+	{
+		writer.WriteAttributeString<string>("Faction", (this.Faction != null) ? this.Faction.Name : null);
+		base.WriteXml(writer);
+		writer.WriteStartElement("Agencies");
+		for (int index = 0; index < base.Agencies.Count; index++)
+		{
+			writer.WriteStartElement(base.Agencies[index].GetType().Name);
+			base.Agencies[index].WriteXml(writer);
+			writer.WriteEndElement();
+		}
+
+		writer.WriteEndElement();
 	}
 
 	SimulationObject IPropertyEffectFeatureProvider.GetSimulationObject()

@@ -1,9 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Cyrotor;
+using Cyrotor.IO;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Xml;
 using UnityEngine;
 
 /// <summary>
@@ -29,15 +32,25 @@ public class Game : Cyrotor.Unity.Game.Game
 
 	/// <summary>
 	/// Makes a new game from the session's lobby data: ignites the game ancillaries with this game as their
-	/// service container, loads the world, then makes the empires with their agencies.
+	/// service container, loads the world, then makes the empires with their agencies. Given a save file, the world,
+	/// the turn and the empires' state (their simulation objects and agencies) come from the save.
 	/// </summary>
-	public IEnumerator Create(Cyrotor.Unity.Session.Session session, Action<float, string> progress)
+	public IEnumerator Create(Cyrotor.Unity.Session.Session session, Action<float, string> progress, string gameSaveFileName = null)
 	{
 		progress(0.1f, "Igniting the game ancillaries.");
 		yield return this.IgniteAncillaries();
-		progress(0.3f, "Generating the world.");
+		progress(0.3f, (gameSaveFileName != null) ? "Loading the world." : "Generating the world.");
 		yield return null;
-		this.World = World.Generate(new WorldGeneratorConfiguration());
+		if (gameSaveFileName != null)
+		{
+			this.World = new World();
+			this.World.Load(gameSaveFileName);
+		}
+		else
+		{
+			this.World = World.Generate(new WorldGeneratorConfiguration());
+		}
+
 		for (int index = 0; index < this.ancillaries.Count; index++)
 		{
 			yield return this.ancillaries[index].OnWorldLoaded(this.World);
@@ -51,6 +64,8 @@ public class Game : Cyrotor.Unity.Game.Game
 			yield return this.Empires[index].Initialize();
 		}
 
+		int turn = (gameSaveFileName != null) ? this.ReadGameSave(gameSaveFileName) : 0;
+
 		progress(0.8f, "Loading the game.");
 		for (int index = 0; index < this.ancillaries.Count; index++)
 		{
@@ -63,7 +78,60 @@ public class Game : Cyrotor.Unity.Game.Game
 			this.Empires[index].Refresh(true);
 		}
 
-		this.Turn = 0;
+		this.Turn = turn;
+	}
+
+	/// <summary>
+	/// Writes the turn, then each empire as an element named after its type.
+	/// </summary>
+	public void WriteXml(XmlWriter writer)
+	{
+		writer.WriteAttributeString("Turn", this.Turn);
+		writer.WriteStartElement("Empires");
+		writer.WriteAttributeString("Count", this.Empires.Length);
+		for (int index = 0; index < this.Empires.Length; index++)
+		{
+			Empire empire = this.Empires[index];
+			writer.WriteElementSerializable(ref empire);
+		}
+
+		writer.WriteEndElement();
+	}
+
+	/// <summary>
+	/// Reads the game entry of a save into the empires made for it (the same slots and world), and returns the turn.
+	/// </summary>
+	private int ReadGameSave(string gameSaveFileName)
+	{
+		using (Archive archive = Archive.Open(gameSaveFileName, ArchiveMode.Open))
+		{
+			MemoryStream stream;
+			if (archive == null || !archive.TryGet(GameSaveManager.GameEntryName, out stream))
+			{
+				throw new InvalidDataException("The save " + gameSaveFileName + " holds no game.");
+			}
+
+			using (XmlReader reader = XmlReader.Create(stream))
+			{
+				reader.Reader.MoveToContent();
+				int turn = reader.GetAttribute<int>("Turn");
+				reader.ReadStartElement("Game");
+				if (reader.GetAttribute<int>("Count") != this.Empires.Length)
+				{
+					throw new InvalidDataException(string.Format("The save holds {0} empires; the game has {1}.", reader.GetAttribute("Count"), this.Empires.Length));
+				}
+
+				reader.ReadStartElement("Empires");
+				for (int index = 0; index < this.Empires.Length; index++)
+				{
+					Empire empire = this.Empires[index];
+					reader.ReadElementSerializable(empire.GetType().Name, ref empire);
+				}
+
+				reader.ReadEndElement("Empires");
+				return turn;
+			}
+		}
 	}
 
 	/// <summary>

@@ -1,5 +1,5 @@
-// Stand-in for the menu screens that the code does not hold: the Player's --new-game, --ai, --host and --join options
-// open or join a session through the session service and write the lobby data that the code reads, as the lobby
+// Stand-in for the menu screens that the code does not hold: the Player's --new-game, --ai, --load, --host and --join
+// options open or join a session through the session service and write the lobby data that the code reads, as the lobby
 // screen would: "Empire{i}" slots (a user's Steam id, or "AI"), "Faction{i}" (an encoded faction of the database),
 // "NumberOfMajorFactions"; then the local player is made ready, and the code's own session states go on.
 using System;
@@ -30,6 +30,12 @@ namespace Player
         public bool Host { get; set; }
 
         public bool Join { get; set; }
+
+        /// <summary>
+        /// A save to start from (--load): it is made the current save through the game's serialization service before
+        /// the session opens, as the load screen would, so that the game is loaded from it.
+        /// </summary>
+        public string GameSaveFileName { get; set; }
 
         /// <summary>
         /// The slots' factions: the first standard factions of the Faction database, encoded as the lobby holds them
@@ -65,6 +71,21 @@ namespace Player
                 if (service == null)
                 {
                     return;
+                }
+
+                if (this.GameSaveFileName != null)
+                {
+                    IService serialization = Services.GetService(Type.GetType("IGameSerializationService, Assembly-CSharp", true));
+                    if (serialization == null)
+                    {
+                        return;
+                    }
+
+                    object[] arguments = { this.GameSaveFileName, null, true };
+                    if (!(bool)serialization.GetType().GetMethod("TryExtractGameSaveDescriptorFromFile").Invoke(serialization, arguments))
+                    {
+                        throw new InvalidOperationException(string.Format("{0} is no game save.", this.GameSaveFileName));
+                    }
                 }
 
                 if (this.Join)

@@ -8,8 +8,8 @@ using UnityEngine;
 namespace Player
 {
     /// <summary>
-    /// The program's start: dotnet run --project stubs/Player -- [--frames N] [--new-game [--ai]] [--host] [--join]
-    /// [--port N] [--turns N]. --host opens a network session (with --new-game implied) that a --join Player of this machine
+    /// The program's start: dotnet run --project stubs/Player -- [--frames N] [--new-game [--ai]] [--load FILE] [--host]
+    /// [--join] [--port N] [--turns N]. --load FILE starts the single-player game from a save. --host opens a network session (with --new-game implied) that a --join Player of this machine
     /// joins on the loopback port: --port, else the runtime setting Runtime/GamePort. --turns N quits once N turns have ended.
     /// </summary>
     public static class Program
@@ -18,6 +18,7 @@ namespace Player
         {
             int frames = int.MaxValue;
             int turns = -1;
+            string load = null;
             List<string> options = new List<string>();
             for (int index = 0; index < args.Length; index++)
             {
@@ -28,6 +29,10 @@ namespace Player
                 else if (args[index] == "--turns" && index + 1 < args.Length)
                 {
                     turns = int.Parse(args[++index]);
+                }
+                else if (args[index] == "--load" && index + 1 < args.Length)
+                {
+                    load = System.IO.Path.GetFullPath(args[++index]);
                 }
                 else if (args[index] == "--port" && index + 1 < args.Length)
                 {
@@ -42,9 +47,10 @@ namespace Player
             try
             {
                 new GameObject("Bootloader").AddComponent<global::Bootloader>();
-                if (options.Contains("--new-game") || options.Contains("--host") || options.Contains("--join"))
+                if (options.Contains("--new-game") || options.Contains("--host") || options.Contains("--join") || load != null)
                 {
                     LobbyOptions lobby = new GameObject("Lobby").AddComponent<LobbyOptions>();
+                    lobby.GameSaveFileName = load;
                     lobby.AllAI = options.Contains("--ai");
                     lobby.Host = options.Contains("--host");
                     lobby.Join = options.Contains("--join");

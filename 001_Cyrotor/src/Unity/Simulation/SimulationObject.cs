@@ -262,8 +262,8 @@ namespace Cyrotor.Unity.Simulation
         #region Serialization
 
         /// <summary>
-        /// Reads the name, the tags, the descriptors (found again in the SimulationDescriptor database) and the base
-        /// values that <see cref="WriteXml"/> wrote.
+        /// Reads the name, the tags, the descriptors (found again in the SimulationDescriptor database; one the object
+        /// already holds is not added twice) and the base values that <see cref="WriteXml"/> wrote.
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
@@ -275,7 +275,7 @@ namespace Cyrotor.Unity.Simulation
             {
                 SimulationDescriptor descriptor;
                 string descriptorName = reader.ReadElementString("Descriptor");
-                if (database != null && database.TryGetValue(descriptorName, out descriptor))
+                if (database != null && database.TryGetValue(descriptorName, out descriptor) && !this.DescriptorHolders.Exists(holder => holder.Descriptor.Name == descriptorName))
                 {
                     this.AddDescriptor(descriptor);
                 }

@@ -44,9 +44,13 @@ namespace Cyrotor.Unity.Game
 				throw new InvalidOperationException("A game is created in a session, and there is none.");
 			}
 
+			// A current save descriptor (a save chosen to load, or the game downloaded by a joining client) names the
+			// save that the game is loaded from.
+			IGameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>();
+			GameSaveDescriptor gameSaveDescriptor = (gameSerializationService != null) ? gameSerializationService.GameSaveDescriptor : null;
 			global::Game game = new global::Game();
 			this.Game = game;
-			this.creation = new Cyrotor.Coroutine(this.CreateGameAsync(game, sessionService.Session), this.Creation_Exception);
+			this.creation = new Cyrotor.Coroutine(this.CreateGameAsync(game, sessionService.Session, (gameSaveDescriptor != null) ? gameSaveDescriptor.SourceFileName : null), this.Creation_Exception);
 		}
 
 		protected virtual void Update()
@@ -63,9 +67,9 @@ namespace Cyrotor.Unity.Game
 			base.Releasing();
 		}
 
-		private IEnumerator CreateGameAsync(global::Game game, Cyrotor.Unity.Session.Session session)
+		private IEnumerator CreateGameAsync(global::Game game, Cyrotor.Unity.Session.Session session, string gameSaveFileName)
 		{
-			yield return game.Create(session, this.OnCreateGameProgressChange);
+			yield return game.Create(session, this.OnCreateGameProgressChange, gameSaveFileName);
 			this.OnCreateGameProgressChange(1f, "The game is ready.");
 			if (this.GameChange != null)
 			{
