@@ -7,6 +7,7 @@ using Cyrotor;
 using Cyrotor.IO;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Xml;
+using Cyrotor.Xml.Serialization;
 using UnityEngine;
 
 /// <summary>
@@ -82,11 +83,20 @@ public class Game : Cyrotor.Unity.Game.Game
 	}
 
 	/// <summary>
-	/// Writes the turn, then each empire as an element named after its type.
+	/// Writes the turn, the ancillaries that save what they hold, then each empire, each as an element named after its
+	/// type.
 	/// </summary>
 	public void WriteXml(XmlWriter writer)
 	{
 		writer.WriteAttributeString("Turn", this.Turn);
+		writer.WriteStartElement("Ancillaries");
+		foreach (IXmlSerializable ancillary in this.ancillaries.OfType<IXmlSerializable>())
+		{
+			IXmlSerializable serializable = ancillary;
+			writer.WriteElementSerializable(ref serializable);
+		}
+
+		writer.WriteEndElement();
 		writer.WriteStartElement("Empires");
 		writer.WriteAttributeString("Count", this.Empires.Length);
 		for (int index = 0; index < this.Empires.Length; index++)
@@ -99,7 +109,8 @@ public class Game : Cyrotor.Unity.Game.Game
 	}
 
 	/// <summary>
-	/// Reads the game entry of a save into the empires made for it (the same slots and world), and returns the turn.
+	/// Reads the game entry of a save into the ignited ancillaries and the empires made for it (the same slots and
+	/// world), and returns the turn.
 	/// </summary>
 	private int ReadGameSave(string gameSaveFileName)
 	{
@@ -116,6 +127,14 @@ public class Game : Cyrotor.Unity.Game.Game
 				reader.Reader.MoveToContent();
 				int turn = reader.GetAttribute<int>("Turn");
 				reader.ReadStartElement("Game");
+				reader.ReadStartElement("Ancillaries");
+				foreach (IXmlSerializable ancillary in this.ancillaries.OfType<IXmlSerializable>())
+				{
+					IXmlSerializable serializable = ancillary;
+					reader.ReadElementSerializable(ancillary.GetType().Name, ref serializable);
+				}
+
+				reader.ReadEndElement("Ancillaries");
 				if (reader.GetAttribute<int>("Count") != this.Empires.Length)
 				{
 					throw new InvalidDataException(string.Format("The save holds {0} empires; the game has {1}.", reader.GetAttribute("Count"), this.Empires.Length));
