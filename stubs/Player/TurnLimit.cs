@@ -1,6 +1,7 @@
 // Stand-in for the end-turn button that the code does not hold: the Player's --turns option. It ends the human
 // empire 0's turn through the game's end-turn service once the client is in Turn_Main, as the button would, and quits
-// once the given number of turns have ended. (The game's types are reached by name, as the code loads its own types.)
+// once the given number of turns have ended (on the host, once the last one is autosaved). (The game's types are
+// reached by name, as the code loads its own types.)
 using System;
 using System.Reflection;
 using Cyrotor.Unity.Framework;
@@ -28,7 +29,7 @@ namespace Player
             }
 
             int turn = (int)turnProperty.GetValue(game);
-            if (turn >= this.Turns)
+            if (turn >= this.Turns && TurnLimit.IsSaved(turn))
             {
                 UnityEngine.Debug.Log(string.Format("Player: {0} turn(s) have ended; quitting.", turn));
                 UnityEngine.Application.Quit();
@@ -41,6 +42,23 @@ namespace Player
             {
                 endTurnService.GetType().GetMethod("TryToEndTurn").Invoke(endTurnService, null);
             }
+        }
+
+        /// <summary>
+        /// True once the hosting server has autosaved the turn (a turn ends with its autosave); a joining Player has no
+        /// server.
+        /// </summary>
+        private static bool IsSaved(int turn)
+        {
+            ISessionService sessionService = Services.GetService<ISessionService>();
+            IService serialization = Services.GetService(Type.GetType("IGameSerializationService, Assembly-CSharp", true));
+            if (serialization == null || sessionService == null || sessionService.Session == null || !sessionService.Session.IsHosting)
+            {
+                return true;
+            }
+
+            object descriptor = serialization.GetType().GetProperty("GameSaveDescriptor").GetValue(serialization);
+            return descriptor != null && (int)descriptor.GetType().GetProperty("Turn").GetValue(descriptor) >= turn;
         }
 
         private static bool IsEmpire0Human()
