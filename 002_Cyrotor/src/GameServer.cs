@@ -39,7 +39,8 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 	}
 
 	/// <summary>
-	/// The AI scheduler of the server's AI players; null until the AI is loaded.
+	/// The AI scheduler of the server's AI players, made with the game's server player controllers; the AI turn
+	/// state loads it.
 	/// </summary>
 	public AIScheduler AIScheduler { get; set; }
 
@@ -147,6 +148,11 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 		this.pendingOrders.Clear();
 		this.tracedOrders.Clear();
 		this.orderCoroutine = null;
+		if (this.AIScheduler != null)
+		{
+			this.AIScheduler.Release();
+			this.AIScheduler = null;
+		}
 		base.Dispose(disposing);
 	}
 
@@ -165,8 +171,13 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 				playerController.PlayerID = "server";
 				playerController.Empire = this.Game.Empires[i];
 				this.Game.Empires[i].PlayerControllers.Server = playerController;
+				PlayerController aiPlayerController = new PlayerController(this);
+				aiPlayerController.PlayerID = "AI";
+				aiPlayerController.Empire = this.Game.Empires[i];
+				this.Game.Empires[i].PlayerControllers.AI = aiPlayerController;
 			}
 			PlayerRepository.GetOrCreate(this.Game, this.Session);
+			this.AIScheduler = new AIScheduler();
 		}
 	}
 
