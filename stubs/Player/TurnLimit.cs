@@ -1,17 +1,17 @@
-// Stand-in for the end-turn button that the code does not hold: the Player's --turns option. It ends the human
-// empire 0's turn through the game's end-turn service once the client is in Turn_Main, as the button would, and quits
+// Stand-in for the end-turn button that the code does not hold: the Player's --turns option. It ends the local
+// player's turn (with --ai, the watching player's) through the game's end-turn service once the client is in
+// Turn_Main, as the button would, and quits
 // once the given number of turns have ended. (The game's types are reached by name, as the code loads its own types.)
 using System;
 using System.Reflection;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Session;
 using UnityEngine;
 
 namespace Player
 {
     /// <summary>
-    /// Ends the human empire 0's turns and quits after <see cref="Turns"/> turns have ended (Game.Turn reached it).
+    /// Ends the local player's turns and quits after <see cref="Turns"/> turns have ended (Game.Turn reached it).
     /// </summary>
     public class TurnLimit : MonoBehaviour
     {
@@ -37,22 +37,10 @@ namespace Player
 
             IService endTurnService = Services.GetService(Type.GetType("IEndTurnService, Assembly-CSharp", true));
             object lastGameClientState = (endTurnService == null) ? null : endTurnService.GetType().GetProperty("LastGameClientState").GetValue(endTurnService);
-            if (lastGameClientState != null && lastGameClientState.GetType().Name == "GameClientState_Turn_Main" && TurnLimit.IsEmpire0Human())
+            if (lastGameClientState != null && lastGameClientState.GetType().Name == "GameClientState_Turn_Main")
             {
                 endTurnService.GetType().GetMethod("TryToEndTurn").Invoke(endTurnService, null);
             }
-        }
-
-        private static bool IsEmpire0Human()
-        {
-            ISessionService sessionService = Services.GetService<ISessionService>();
-            if (sessionService == null || sessionService.Session == null)
-            {
-                return false;
-            }
-
-            string slot = sessionService.Session.GetLobbyData<string>("Empire0", null);
-            return !string.IsNullOrEmpty(slot) && !slot.StartsWith("AI");
         }
     }
 }
