@@ -1,7 +1,7 @@
-// Stand-in for the end-turn button that the code does not hold: the Player's --turns option. It ends the human
-// empire 0's turn through the game's end-turn service once the client is in Turn_Main, as the button would, and quits
-// once the given number of turns have ended (on the host, once the last one is autosaved). (The game's types are
-// reached by name, as the code loads its own types.)
+// Stand-in for the end-turn button that the code does not hold: the Player's --turns option. It ends the local
+// player's turn (with --ai, the watching player's) through the game's end-turn service once the client is in
+// Turn_Main, as the button would, and quits once the given number of turns have ended (on the host, once the last one
+// is autosaved). (The game's types are reached by name, as the code loads its own types.)
 using System;
 using System.Reflection;
 using Cyrotor.Unity.Framework;
@@ -38,7 +38,7 @@ namespace Player
 
             IService endTurnService = Services.GetService(Type.GetType("IEndTurnService, Assembly-CSharp", true));
             object lastGameClientState = (endTurnService == null) ? null : endTurnService.GetType().GetProperty("LastGameClientState").GetValue(endTurnService);
-            if (lastGameClientState != null && lastGameClientState.GetType().Name == "GameClientState_Turn_Main" && TurnLimit.IsEmpire0Human())
+            if (lastGameClientState != null && lastGameClientState.GetType().Name == "GameClientState_Turn_Main")
             {
                 endTurnService.GetType().GetMethod("TryToEndTurn").Invoke(endTurnService, null);
             }
@@ -59,18 +59,6 @@ namespace Player
 
             object descriptor = serialization.GetType().GetProperty("GameSaveDescriptor").GetValue(serialization);
             return descriptor != null && (int)descriptor.GetType().GetProperty("Turn").GetValue(descriptor) >= turn;
-        }
-
-        private static bool IsEmpire0Human()
-        {
-            ISessionService sessionService = Services.GetService<ISessionService>();
-            if (sessionService == null || sessionService.Session == null)
-            {
-                return false;
-            }
-
-            string slot = sessionService.Session.GetLobbyData<string>("Empire0", null);
-            return !string.IsNullOrEmpty(slot) && !slot.StartsWith("AI");
         }
     }
 }
