@@ -26,6 +26,7 @@ using UnityEngine;
 [OrderProcessor(typeof(OrderRemoveUnitDesign), "RemoveUnitDesign")]
 [OrderProcessor(typeof(OrderRetrofitUnit), "RetrofitUnit")]
 [OrderProcessor(typeof(OrderHealUnits), "HealUnits")]
+[OrderProcessor(typeof(OrderSpawnArmy), "SpawnArmy")]
 public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 {
 	public static readonly char[] ItemSeparators = new char[] { '#' };
@@ -47,7 +48,7 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 	/// <summary>
 	/// A unit to make: its GUID and the name of its design.
 	/// </summary>
-	public class UnitDescriptor
+	public struct UnitDescriptor
 	{
 		public GameEntityGUID GameEntityGUID { get; set; }
 
@@ -364,12 +365,17 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 	}
 
 	/// <summary>
-	/// Makes an army of the empire at the position: a simulation child of the empire, registered in the repository
+	/// Makes an army of the empire (ClassArmy) at the position: a simulation child of the empire, registered in the repository
 	/// and placed on the Armies map.
 	/// </summary>
 	public Army CreateArmy(GameEntityGUID guid, WorldPosition worldPosition)
 	{
 		Army army = new Army(guid);
+		SimulationDescriptor classArmy;
+		if (Databases.GetDatabase<SimulationDescriptor>(false).TryGetValue("ClassArmy", out classArmy))
+		{
+			army.AddDescriptor(classArmy, false);
+		}
 		army.Empire = this.OwnerEmpire;
 		this.OwnerEmpire.AddChild(army.SimulationObject);
 		this.armies.Add(army);
@@ -633,6 +639,57 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 		army.SetPropertyBaseValue(SimulationProperties.Movement, army.GetPropertyValue(SimulationProperties.MaximumMovement));
 		army.Refresh(false);
 		yield break;
+	}
+
+	/// <summary>
+	/// The server checks the tile and the designs (the empire's, else the database's) and picks the GUIDs of the army
+	/// and of each unit.
+	/// </summary>
+	private bool SpawnArmyPreprocessor(OrderSpawnArmy order)
+	{
+		if (order.UnitDescriptors.Length == 0 || !DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(order.WorldPosition, PathfindingMovementCapacity.Ground))
+		{
+			return false;
+		}
+		for (int index = 0; index < order.UnitDescriptors.Length; index++)
+		{
+			if (this.FindUnitDesign(order.UnitDescriptors[index].UnitDesignName) == null)
+			{
+				return false;
+			}
+			order.UnitDescriptors[index].GameEntityGUID = this.GameEntityRepositoryService.GenerateGUID();
+		}
+		order.GameEntityGUID = this.GameEntityRepositoryService.GenerateGUID();
+		return true;
+	}
+
+	/// <summary>
+	/// Makes the army on the tile with a unit of each design, at the order's level, its movement points full.
+	/// </summary>
+	private IEnumerator SpawnArmyProcessor(OrderSpawnArmy order)
+	{
+		Army army = this.CreateArmy(order.GameEntityGUID, order.WorldPosition);
+		for (int index = 0; index < order.UnitDescriptors.Length; index++)
+		{
+			Unit unit = DepartmentOfDefense.CreateUnitByDesign(order.UnitDescriptors[index].GameEntityGUID, this.FindUnitDesign(order.UnitDescriptors[index].UnitDesignName));
+			unit.SetPropertyBaseValue(SimulationProperties.Level, (float)order.Level);
+			army.AddUnit(unit);
+			this.GameEntityRepositoryService.Register(unit);
+		}
+		army.SetPropertyBaseValue(SimulationProperties.Movement, army.GetPropertyValue(SimulationProperties.MaximumMovement));
+		army.Refresh(false);
+		yield break;
+	}
+
+	private UnitDesign FindUnitDesign(StaticString unitDesignName)
+	{
+		UnitDesign unitDesign;
+		if (this.TryGetValue(unitDesignName, out unitDesign, false))
+		{
+			return unitDesign;
+		}
+		IDatabase<UnitDesign> database = Databases.GetDatabase<UnitDesign>(false);
+		return (database != null && database.TryGetValue(unitDesignName, out unitDesign)) ? unitDesign : null;
 	}
 
 	private bool TransferUnitsPreprocessor(OrderTransferUnits order)

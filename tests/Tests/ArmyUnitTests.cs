@@ -1,0 +1,137 @@
+extern alias player;
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Utilities.Maps;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Jobs C6 (armies and movement) and C7 (units, designs and heroes) in a game started as the Player starts it, the
+    /// orders posted through the human empire's player controller.
+    /// </summary>
+    [Collection("Engine")]
+    public class ArmyUnitTests
+    {
+        /// <summary>
+        /// C6: an army spawned at the empire's spawn location splits off a new army (OrderTransferGarrisonToNewArmy),
+        /// takes its unit back (OrderTransferUnits: the emptied army goes), disbands a unit, and walks a path found by
+        /// pathfinding (OrderGoTo): its movement points are spent, the Armies map follows it, and the rest of the path
+        /// is walked at the turn's end.
+        /// </summary>
+        [Fact]
+        public void C6_AnArmySplitsMergesDisbandsAndMovesAlongItsPathOverTurns()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+            GridMap<Army> armiesMap = (GridMap<Army>)game.World.Atlas.GetMap(WorldAtlas.Maps.Armies);
+            WorldPosition spawn = game.World.SpawnLocations[empire.Index];
+
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, spawn, "UnitDesignSoldier", "UnitDesignSoldier", "UnitDesignSoldier")));
+            Army army = defense.Armies.Single();
+            Assert.Equal(3, army.StandardUnits.Count);
+            Assert.Same(army, armiesMap.GetValue(spawn));
+
+            IPathfindingService pathfinding = game.GetService<IPathfindingService>();
+            WorldPosition beside = ArmyUnitTests.FindReachable(game, army, 1, 2);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderTransferGarrisonToNewArmy(empire.Index, army.GUID, new[] { army.StandardUnits[0].GUID }, beside, StaticString.Empty)));
+            Army split = defense.Armies.Single(candidate => candidate != army);
+            Assert.Equal(2, army.StandardUnits.Count);
+            Assert.Same(split, armiesMap.GetValue(beside));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderTransferUnits(empire.Index, split.GUID, army.GUID, new[] { split.StandardUnits[0].GUID })));
+            Assert.Equal(new[] { army }, defense.Armies.ToArray());
+            Assert.Equal(3, army.StandardUnits.Count);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderDisbandUnits(empire.Index, new[] { army.StandardUnits[2].GUID })));
+            Assert.Equal(2, army.StandardUnits.Count);
+
+            float maximumMovement = army.GetPropertyValue(SimulationProperties.MaximumMovement);
+            WorldPosition destination = ArmyUnitTests.FindReachable(game, army, (int)maximumMovement + 1, (int)maximumMovement + 3);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderGoTo(empire.Index, army.GUID, destination)));
+            Assert.NotEqual(spawn, army.WorldPosition);
+            Assert.NotEqual(destination, army.WorldPosition);
+            Assert.True(army.GetPropertyValue(SimulationProperties.Movement) < maximumMovement);
+            Assert.Null(armiesMap.GetValue(spawn));
+            Assert.Same(army, armiesMap.GetValue(army.WorldPosition));
+
+            ArmyUnitTests.EndTurn(game);
+            Assert.Equal(destination, army.WorldPosition);
+            Assert.Same(army, armiesMap.GetValue(destination));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// Posts the order and runs frames until its ticket is raised; true when it was processed.
+        /// </summary>
+        internal static bool Post(PlayerController playerController, Order order)
+        {
+            Ticket ticket;
+            playerController.PostOrder(order, out ticket);
+            for (int frame = 0; frame < 200 && !ticket.Raised; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            return ticket.Raised && ticket.PostOrderResponse == PostOrderResponse.Processed;
+        }
+
+        /// <summary>
+        /// Ends the human empire's turn as the end-turn button does and runs until the next turn's Turn_Main.
+        /// </summary>
+        internal static void EndTurn(global::Game game)
+        {
+            int turn = game.Turn;
+            IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+            for (int frame = 0; frame < 5000; frame++)
+            {
+                EngineLoop.Update();
+                IEndTurnControl control = endTurnService as IEndTurnControl;
+                bool inMain = control.LastGameClientState != null && control.LastGameClientState.GetType().Name == "GameClientState_Turn_Main";
+                if (inMain && game.Turn > turn)
+                {
+                    return;
+                }
+
+                if (inMain)
+                {
+                    endTurnService.TryToEndTurn();
+                }
+            }
+        }
+
+        /// <summary>
+        /// A tile whose path from the army is between the given lengths.
+        /// </summary>
+        private static WorldPosition FindReachable(global::Game game, Army army, int minimum, int maximum)
+        {
+            IPathfindingService pathfinding = game.GetService<IPathfindingService>();
+            for (int row = army.WorldPosition.Row - maximum; row <= army.WorldPosition.Row + maximum; row++)
+            {
+                for (int column = army.WorldPosition.Column - maximum; column <= army.WorldPosition.Column + maximum; column++)
+                {
+                    WorldPosition candidate = new WorldPosition(row, column);
+                    if (!candidate.IsValid || row >= game.World.WorldParameters.Rows || column >= game.World.WorldParameters.Columns || candidate == army.WorldPosition)
+                    {
+                        continue;
+                    }
+
+                    PathfindingResult result = pathfinding.FindPath(army, army.WorldPosition, candidate, PathfindingManager.RequestMode.Default, null, PathfindingFlags.IgnoreArmies, null);
+                    if (result != null && result.CompletPathLength >= minimum && result.CompletPathLength <= maximum)
+                    {
+                        return candidate;
+                    }
+                }
+            }
+
+            Assert.Fail("No tile at " + minimum + ".." + maximum + " steps.");
+            return WorldPosition.Invalid;
+        }
+    }
+}
