@@ -68,6 +68,64 @@ namespace Tests
         }
 
         /// <summary>
+        /// C7: a user-defined design is created and removed; a design edited to a new revision leaves its units
+        /// outdated until they are retrofitted; wounded units are healed for money; a generated hero is assigned to an
+        /// army (OrderChangeHeroAssignment) and unlocks a skill level with its skill points.
+        /// </summary>
+        [Fact]
+        public void C7_DesignsAreCreatedEditedAndRemovedUnitsRetrofittedAndHealedAndAHeroAssignedAndSkilled()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, game.World.SpawnLocations[empire.Index], "UnitDesignSoldier", "UnitDesignSoldier")));
+            Army army = defense.Armies.Single();
+
+            UnitDesign soldier;
+            Assert.True(defense.TryGetValue("UnitDesignSoldier", out soldier, false));
+            UnitDesign userDefined = (UnitDesign)soldier.Clone();
+            userDefined.UserDefinedName = "Guard";
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderCreateUnitDesign(empire.Index, userDefined)));
+            UnitDesign created = defense.UserDefinedUnitDesigns.Single();
+            Assert.Equal("Guard", created.UserDefinedName);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderRemoveUnitDesign(empire.Index, created)));
+            Assert.Empty(defense.UserDefinedUnitDesigns);
+
+            Assert.False(ArmyUnitTests.Post(playerController, new OrderRetrofitUnit(empire.Index, army.StandardUnits[0].GUID)));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderEditUnitDesign(empire.Index, soldier)));
+            Assert.Equal(soldier.ModelRevision + 1u, defense.GetAvailableUnitDesignsAsEnumerable().Single(design => design.Model == soldier.Model).ModelRevision);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderRetrofitUnit(empire.Index, army.StandardUnits[0].GUID)));
+            Assert.Equal(soldier.ModelRevision + 1u, army.StandardUnits[0].UnitDesign.ModelRevision);
+            Assert.Same(soldier, army.StandardUnits[1].UnitDesign);
+
+            Unit wounded = army.StandardUnits[1];
+            float maximumHealth = wounded.GetPropertyValue(SimulationProperties.MaximumHealth);
+            wounded.SetPropertyBaseValue(SimulationProperties.Health, maximumHealth / 2f);
+            wounded.Refresh(false);
+            DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+            float money;
+            treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out money);
+            float cost = treasury.GetUnitHealCost(new[] { wounded })[0].GetValue();
+            treasury.TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, cost - money);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderHealUnits(empire.Index, new[] { wounded })));
+            Assert.Equal(maximumHealth, wounded.GetPropertyValue(SimulationProperties.Health));
+            treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out money);
+            Assert.Equal(0f, money);
+
+            DepartmentOfEducation education = empire.GetAgency<DepartmentOfEducation>();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderGenerateHero(empire.Index)));
+            Unit hero = education.Heroes.Single();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderChangeHeroAssignment(empire.Index, hero.GUID, army.GUID)));
+            Assert.Same(hero, army.Hero);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderUnlockUnitSkillLevel(empire.Index, hero.GUID, "UnitSkillCommander", 0)));
+            Assert.Equal(0, hero.GetSkillLevel("UnitSkillCommander"));
+            Assert.False(ArmyUnitTests.Post(playerController, new OrderUnlockUnitSkillLevel(empire.Index, hero.GUID, "UnitSkillCommander", 1)));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// Posts the order and runs frames until its ticket is raised; true when it was processed.
         /// </summary>
         internal static bool Post(PlayerController playerController, Order order)
