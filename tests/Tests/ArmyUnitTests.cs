@@ -19,13 +19,13 @@ namespace Tests
     public class ArmyUnitTests
     {
         /// <summary>
-        /// C6: an army spawned at the empire's spawn location splits off a new army (OrderTransferGarrisonToNewArmy),
-        /// takes its unit back (OrderTransferUnits: the emptied army goes), disbands a unit, and walks a path found by
-        /// pathfinding (OrderGoTo): its movement points are spent, the Armies map follows it, and the rest of the path
-        /// is walked at the turn's end.
+        /// C6: a settler army spawned at the empire's spawn location founds a city; its soldiers join the city's garrison
+        /// (OrderTransferUnits: the emptied army goes) and leave it as a new army (OrderTransferGarrisonToNewArmy), which
+        /// disbands a unit and walks a path found by pathfinding (OrderGoTo): its movement points are spent, the Armies
+        /// map follows it, and the rest of the path is walked at the turn's end.
         /// </summary>
         [Fact]
-        public void C6_AnArmySplitsMergesDisbandsAndMovesAlongItsPathOverTurns()
+        public void C6_AnArmyFromACityGarrisonDisbandsAUnitAndMovesAlongItsPathOverTurns()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -35,22 +35,26 @@ namespace Tests
             GridMap<Army> armiesMap = (GridMap<Army>)game.World.Atlas.GetMap(WorldAtlas.Maps.Armies);
             WorldPosition spawn = game.World.SpawnLocations[empire.Index];
 
-            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, spawn, "UnitDesignSoldier", "UnitDesignSoldier", "UnitDesignSoldier")));
-            Army army = defense.Armies.Single();
-            Assert.Equal(3, army.StandardUnits.Count);
-            Assert.Same(army, armiesMap.GetValue(spawn));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, spawn, "UnitDesignSettler", "UnitDesignSoldier", "UnitDesignSoldier", "UnitDesignSoldier")));
+            Army settlers = defense.Armies.Single();
+            Assert.Same(settlers, armiesMap.GetValue(spawn));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderColonize(empire.Index, settlers.GUID, "ArmyActionColonization")));
+            City city = empire.GetAgency<DepartmentOfTheInterior>().Cities.Single();
+            Assert.Equal(3, settlers.StandardUnits.Count);
 
-            IPathfindingService pathfinding = game.GetService<IPathfindingService>();
-            WorldPosition beside = ArmyUnitTests.FindReachable(game, army, 1, 2);
-            Assert.True(ArmyUnitTests.Post(playerController, new OrderTransferGarrisonToNewArmy(empire.Index, army.GUID, new[] { army.StandardUnits[0].GUID }, beside, StaticString.Empty)));
-            Army split = defense.Armies.Single(candidate => candidate != army);
-            Assert.Equal(2, army.StandardUnits.Count);
-            Assert.Same(split, armiesMap.GetValue(beside));
-            Assert.True(ArmyUnitTests.Post(playerController, new OrderTransferUnits(empire.Index, split.GUID, army.GUID, new[] { split.StandardUnits[0].GUID })));
-            Assert.Equal(new[] { army }, defense.Armies.ToArray());
+            WorldPosition beside = ArmyUnitTests.FindReachable(game, settlers, 1, 2);
+            // The soldiers join the city's garrison (the emptied army goes), then leave it as a new army beside.
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderTransferUnits(empire.Index, settlers.GUID, city.GUID, settlers.StandardUnits.Select(unit => unit.GUID).ToArray())));
+            Assert.Empty(defense.Armies);
+            Assert.Equal(3, city.StandardUnits.Count);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderTransferGarrisonToNewArmy(empire.Index, city.GUID, city.StandardUnits.Select(unit => unit.GUID).ToArray(), beside, StaticString.Empty)));
+            Army army = defense.Armies.Single();
+            Assert.Empty(city.StandardUnits);
             Assert.Equal(3, army.StandardUnits.Count);
+            Assert.Same(army, armiesMap.GetValue(beside));
             Assert.True(ArmyUnitTests.Post(playerController, new OrderDisbandUnits(empire.Index, new[] { army.StandardUnits[2].GUID })));
             Assert.Equal(2, army.StandardUnits.Count);
+            spawn = beside;
 
             float maximumMovement = army.GetPropertyValue(SimulationProperties.MaximumMovement);
             WorldPosition destination = ArmyUnitTests.FindReachable(game, army, (int)maximumMovement + 1, (int)maximumMovement + 3);
