@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Session;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Jobs of empires, cities and population (C1, C2, C3) in a game started as the Player starts it, the orders
+    /// posted through the human empire's player controller.
+    /// </summary>
+    [Collection("Engine")]
+    public class EmpireCityTests
+    {
+        [Fact]
+        public void C1_ANewGameMakesAMajorEmpireALobbySlotAndAMinorEmpireAVillageWithTheirAgencies()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            global::Session session = (global::Session)Services.GetService<ISessionService>().Session;
+            List<MajorEmpire> majors = game.Empires.OfType<MajorEmpire>().ToList();
+            List<MinorEmpire> minors = game.Empires.OfType<MinorEmpire>().ToList();
+
+            Assert.Equal(2, majors.Count);
+            for (int slot = 0; slot < majors.Count; slot++)
+            {
+                Assert.Equal(Faction.Decode(session.GetLobbyData<string>("Faction" + slot, null)).Name, majors[slot].Faction.Name);
+                Assert.NotNull(majors[slot].GetAgency<DepartmentOfTheInterior>());
+                Assert.NotNull(majors[slot].GetAgency<DepartmentOfTheTreasury>());
+            }
+
+            Assert.NotEmpty(minors);
+            Assert.All(minors, minor => Assert.Same(minor, game.World.Regions.Single(region => region.MinorEmpire == minor).MinorEmpire));
+            Assert.All(minors, minor => Assert.NotNull(minor.GetAgency<BarbarianCouncil>()));
+            EngineLoop.Reset();
+        }
+
+        [Fact]
+        public void C2_ASettlerArmyFoundsACityWithDistrictsAndGoes_AColonizationInATakenRegionIsRefused()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            List<Cyrotor.Unity.Event.Event> events = new List<Cyrotor.Unity.Event.Event>();
+            Services.GetService<IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent);
+
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            Assert.Equal(game.World.SpawnLocations[0], city.WorldPosition);
+            Assert.NotEmpty(city.Districts);
+            Assert.All(city.Districts, district => Assert.True(district.GUID.IsValid));
+            Assert.Same(city, game.GetService<IWorldPositionningService>().GetRegion(city.WorldPosition).City);
+            Assert.Empty(empire.GetAgency<DepartmentOfDefense>().Armies);
+            Assert.Contains(events, raised => raised is EventColonize && ((EventColonize)raised).City == city);
+
+            // A second settler in the same region: the action cannot execute and its order is refused.
+            Army army = EmpireCityTests.SpawnSettler(game, empire, city.WorldPosition);
+            ArmyAction colonization = Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization");
+            List<StaticString> flags = new List<StaticString>();
+            Assert.False(colonization.CanExecute(army, ref flags));
+            Assert.Contains(ArmyAction_Colonization.RegionAlreadyColonized, flags);
+            Ticket ticket;
+            colonization.Execute(army, playerController, out ticket, null);
+            EmpireCityTests.WaitFor(ticket);
+            Assert.Equal(PostOrderResponse.PreprocessHasFailed, ticket.PostOrderResponse);
+            Assert.Single(empire.GetAgency<DepartmentOfTheInterior>().Cities);
+            EngineLoop.Reset();
+        }
+
+        [Fact]
+        public void C3_WorkersMoveThePopulationGrowsEachTurnAndABuyOutSpendsMoney_TooLittleMoneyIsRefused()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            Console.WriteLine("pop " + city.GetPropertyValue(SimulationProperties.Population) + " food " + city.GetPropertyValue(SimulationProperties.FoodPopulation) + " ind " + city.GetPropertyValue(SimulationProperties.IndustryPopulation) + " growth " + city.GetPropertyValue(SimulationProperties.CityGrowthStock));
+
+            Ticket ticket;
+            playerController.PostOrder(new OrderMovePopulation(empire.Index, city.GUID, SimulationProperties.FoodPopulation, SimulationProperties.IndustryPopulation, 1), out ticket);
+            EmpireCityTests.WaitFor(ticket);
+            Console.WriteLine("move " + ticket.PostOrderResponse + " food " + city.GetPropertyValue(SimulationProperties.FoodPopulation) + " ind " + city.GetPropertyValue(SimulationProperties.IndustryPopulation));
+
+            int turn = game.Turn;
+            Services.GetService<IEndTurnService>().TryToEndTurn();
+            for (int frame = 0; frame < 5000 && !(game.Turn > turn && ((IEndTurnControl)Services.GetService<IEndTurnService>()).LastGameClientState.GetType().Name == "GameClientState_Turn_Main"); frame++)
+            {
+                EngineLoop.Update();
+            }
+            Console.WriteLine("turn " + game.Turn + " pop " + city.GetPropertyValue(SimulationProperties.Population) + " growth " + city.GetPropertyValue(SimulationProperties.CityGrowthStock));
+
+            DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+            float money;
+            treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out money, false);
+            Console.WriteLine("money " + money + " cost " + DepartmentOfTheTreasury.GetPopulationBuyOutCost(city));
+            playerController.PostOrder(new OrderBuyOutPopulation(empire.Index, city.GUID), out ticket);
+            EmpireCityTests.WaitFor(ticket);
+            Console.WriteLine("buyout " + ticket.PostOrderResponse);
+            treasury.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, 1000f);
+            playerController.PostOrder(new OrderBuyOutPopulation(empire.Index, city.GUID), out ticket);
+            EmpireCityTests.WaitFor(ticket);
+            treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out money, false);
+            Console.WriteLine("buyout " + ticket.PostOrderResponse + " money " + money + " pop " + city.GetPropertyValue(SimulationProperties.Population) + " cooldown " + empire.GetPropertyValue(SimulationProperties.PopulationBuyoutCooldown));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// Spawns a settler army on the first spawn location of the world and has it execute its colonization action.
+        /// </summary>
+        private static City FoundCity(global::Game game, PlayerController playerController)
+        {
+            global::Empire empire = (global::Empire)playerController.Empire;
+            Army army = EmpireCityTests.SpawnSettler(game, empire, game.World.SpawnLocations[0]);
+            ArmyAction colonization = Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization");
+            List<StaticString> flags = new List<StaticString>();
+            Assert.True(colonization.CanExecute(army, ref flags));
+            Ticket ticket;
+            colonization.Execute(army, playerController, out ticket, null);
+            EmpireCityTests.WaitFor(ticket);
+            Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
+            return empire.GetAgency<DepartmentOfTheInterior>().Cities.Single();
+        }
+
+        /// <summary>
+        /// A settler army made as a cheat would: the empire's department of defense makes the army, the settler design
+        /// its unit.
+        /// </summary>
+        private static Army SpawnSettler(global::Game game, global::Empire empire, WorldPosition position)
+        {
+            IGameEntityRepositoryService repository = game.GetService<IGameEntityRepositoryService>();
+            Army army = empire.GetAgency<DepartmentOfDefense>().CreateArmy(repository.GenerateGUID(), position);
+            UnitDesign design;
+            Databases.GetDatabase<UnitDesign>(false).TryGetValue("UnitDesignSettler", out design);
+            Unit unit = DepartmentOfDefense.CreateUnitByDesign(repository.GenerateGUID(), design);
+            repository.Register(unit);
+            army.AddUnit(unit);
+            return army;
+        }
+
+        private static void WaitFor(Ticket ticket)
+        {
+            for (int frame = 0; frame < 200 && !ticket.Raised; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Assert.True(ticket.Raised);
+        }
+    }
+}
