@@ -81,33 +81,44 @@ namespace Tests
             PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
             global::Empire empire = (global::Empire)playerController.Empire;
             City city = EmpireCityTests.FoundCity(game, playerController);
-            Console.WriteLine("pop " + city.GetPropertyValue(SimulationProperties.Population) + " food " + city.GetPropertyValue(SimulationProperties.FoodPopulation) + " ind " + city.GetPropertyValue(SimulationProperties.IndustryPopulation) + " growth " + city.GetPropertyValue(SimulationProperties.CityGrowthStock));
+            IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+            DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+            Assert.Equal(1f, city.GetPropertyValue(SimulationProperties.Population));
+            Assert.Equal(1f, city.GetPropertyValue(SimulationProperties.FoodPopulation));
 
             Ticket ticket;
             playerController.PostOrder(new OrderMovePopulation(empire.Index, city.GUID, SimulationProperties.FoodPopulation, SimulationProperties.IndustryPopulation, 1), out ticket);
             EmpireCityTests.WaitFor(ticket);
-            Console.WriteLine("move " + ticket.PostOrderResponse + " food " + city.GetPropertyValue(SimulationProperties.FoodPopulation) + " ind " + city.GetPropertyValue(SimulationProperties.IndustryPopulation));
+            Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
+            Assert.Equal(0f, city.GetPropertyValue(SimulationProperties.FoodPopulation));
+            Assert.Equal(1f, city.GetPropertyValue(SimulationProperties.IndustryPopulation));
 
+            // One turn: the growth stock takes the city's net growth.
+            float growth = city.GetPropertyValue(SimulationProperties.CityGrowthStock) + city.GetPropertyValue("NetCityGrowth");
             int turn = game.Turn;
-            Services.GetService<IEndTurnService>().TryToEndTurn();
-            for (int frame = 0; frame < 5000 && !(game.Turn > turn && ((IEndTurnControl)Services.GetService<IEndTurnService>()).LastGameClientState.GetType().Name == "GameClientState_Turn_Main"); frame++)
+            endTurnService.TryToEndTurn();
+            for (int frame = 0; frame < 5000 && !(game.Turn > turn && ((IEndTurnControl)endTurnService).LastGameClientState.GetType().Name == "GameClientState_Turn_Main"); frame++)
             {
                 EngineLoop.Update();
             }
-            Console.WriteLine("turn " + game.Turn + " pop " + city.GetPropertyValue(SimulationProperties.Population) + " growth " + city.GetPropertyValue(SimulationProperties.CityGrowthStock));
 
-            DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
-            float money;
-            treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out money, false);
-            Console.WriteLine("money " + money + " cost " + DepartmentOfTheTreasury.GetPopulationBuyOutCost(city));
+            Assert.Equal(turn + 1, game.Turn);
+            Assert.Equal(growth, city.GetPropertyValue(SimulationProperties.CityGrowthStock));
+
+            // No money: the buy-out is refused; with money it spends the cost, adds a worker and sets the cooldown.
+            Assert.Equal(0f, EmpireCityTests.Money(treasury, empire));
             playerController.PostOrder(new OrderBuyOutPopulation(empire.Index, city.GUID), out ticket);
             EmpireCityTests.WaitFor(ticket);
-            Console.WriteLine("buyout " + ticket.PostOrderResponse);
-            treasury.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, 1000f);
+            Assert.Equal(PostOrderResponse.PreprocessHasFailed, ticket.PostOrderResponse);
+            float cost = DepartmentOfTheTreasury.GetPopulationBuyOutCost(city);
+            Assert.True(cost > 0f);
+            treasury.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, 100f);
             playerController.PostOrder(new OrderBuyOutPopulation(empire.Index, city.GUID), out ticket);
             EmpireCityTests.WaitFor(ticket);
-            treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out money, false);
-            Console.WriteLine("buyout " + ticket.PostOrderResponse + " money " + money + " pop " + city.GetPropertyValue(SimulationProperties.Population) + " cooldown " + empire.GetPropertyValue(SimulationProperties.PopulationBuyoutCooldown));
+            Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
+            Assert.Equal(100f - cost, EmpireCityTests.Money(treasury, empire));
+            Assert.Equal(2f, city.GetPropertyValue(SimulationProperties.Population));
+            Assert.Equal(3f, empire.GetPropertyBaseValue(SimulationProperties.PopulationBuyoutCooldown));
             EngineLoop.Reset();
         }
 
@@ -142,6 +153,13 @@ namespace Tests
             repository.Register(unit);
             army.AddUnit(unit);
             return army;
+        }
+
+        private static float Money(DepartmentOfTheTreasury treasury, global::Empire empire)
+        {
+            float money;
+            Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out money, false));
+            return money;
         }
 
         private static void WaitFor(Ticket ticket)
