@@ -59,6 +59,11 @@ namespace Tests
             Assert.Empty(empire.GetAgency<DepartmentOfDefense>().Armies);
             Assert.Contains(events, raised => raised is EventColonize && ((EventColonize)raised).City == city);
 
+            // The simulation tree: the city sums its districts' output, the empire its cities' population.
+            Assert.Equal(city.Districts.Sum(district => district.GetPropertyValue("DistrictIndustry")), city.GetPropertyValue("DistrictIndustry"));
+            Assert.True(city.GetPropertyValue("DistrictIndustry") >= 1f);
+            Assert.Equal(city.GetPropertyValue(SimulationProperties.Population), empire.GetPropertyValue(SimulationProperties.Population));
+
             // A second settler in the same region: the action cannot execute and its order is refused.
             Army army = EmpireCityTests.SpawnSettler(game, empire, city.WorldPosition);
             ArmyAction colonization = Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization");
