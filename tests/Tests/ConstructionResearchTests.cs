@@ -9,43 +9,164 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>
+    /// Issue 8 C4, C5, C10 in a game started as the Player starts it, on a city that a settler army spawned for the
+    /// human empire founds, with orders posted through the empire's player controller.
+    /// </summary>
     [Collection("Engine")]
     public class ConstructionResearchTests
     {
+        /// <summary>
+        /// C4: constructions are queued, moved and cancelled; the city's industry advances the head of the queue; a
+        /// bought-out improvement is applied (it joins the city with its descriptors) and a bought-out unit joins
+        /// the city's garrison at the turn's end.
+        /// </summary>
         [Fact]
-        public void Explore()
+        public void C4_TheCityBuildsItsQueue()
         {
             EngineLoop.Reset();
-            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
-            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
-            global::Empire empire = (global::Empire)playerController.Empire;
-            City city = ConstructionResearchTests.Colonize(game, playerController, empire);
-            Console.WriteLine("CITY " + (city == null ? "null" : city.GUID.ToString()));
+            global::Game game;
+            PlayerController playerController;
+            global::Empire empire;
+            City city = ConstructionResearchTests.StartWithCity(out game, out playerController, out empire);
+            DepartmentOfIndustry industry = empire.GetAgency<DepartmentOfIndustry>();
+            ConstructionQueue queue = industry.GetConstructionQueue(city);
+            Ticket ticket;
+            foreach (string name in new[] { "CityImprovementWorkshop", "DistrictImprovementExtension", "UnitDesignSoldier", "UnitDesignSettler" })
+            {
+                DepartmentOfIndustry.ConstructibleElement element;
+                Assert.True(industry.TryGetValue(name, out element));
+                ConstructionResearchTests.Post(playerController, new OrderQueueConstruction(empire.Index, city.GUID, element, string.Empty), out ticket);
+                Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
+            }
+
+            Construction workshop = queue.PeekAt(0);
+            Construction soldier = queue.PeekAt(2);
+            Construction settler = queue.PeekAt(3);
+            ConstructionResearchTests.Post(playerController, new OrderMoveConstruction(empire.Index, city.GUID, settler.GUID, 0), out ticket);
+            ConstructionResearchTests.Post(playerController, new OrderCancelConstruction(empire.Index, city.GUID, queue.PeekAt(2).GUID), out ticket);
+            Assert.Equal(new[] { "UnitDesignSettler", "CityImprovementWorkshop", "UnitDesignSoldier" }, queue.PendingConstructions.Select(construction => construction.ConstructibleElement.Name.ToString()).ToArray());
+
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, 10000f);
+            ConstructionResearchTests.Post(playerController, new OrderBuyoutConstruction(empire.Index, city.GUID, workshop.GUID), out ticket);
+            Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
+            ConstructionResearchTests.Post(playerController, new OrderBuyoutConstruction(empire.Index, city.GUID, soldier.GUID), out ticket);
+            ConstructionResearchTests.EndTurn(game);
+
+            Assert.Equal(new[] { settler }, queue.PendingConstructions.ToArray());
+            Assert.True(settler.CurrentConstructionStock[0].Stock > 0f);
+            Assert.Contains(city.CityImprovements, improvement => improvement.CityImprovementDefinition.Name == "CityImprovementWorkshop" && improvement.SimulationObject.Tags.Contains("CityImprovementWorkshop"));
+            Assert.Contains(city.StandardUnits, unit => unit.UnitDesign.Name == "UnitDesignSoldier");
             EngineLoop.Reset();
         }
 
         /// <summary>
-        /// Spawns a settler army for the human empire on its spawn location and colonizes there, as the colonization
-        /// action does; returns the new city.
+        /// C5: a queued technology is researched with the empire's science at each turn's end (its research stock is
+        /// spent on the head of the queue) and unlocked once paid; a cancelled one leaves the queue.
         /// </summary>
-        internal static City Colonize(global::Game game, PlayerController playerController, global::Empire empire)
+        [Fact]
+        public void C5_AQueuedTechnologyIsResearchedAndUnlocked()
         {
-            WorldPosition position = game.World.SpawnLocations[empire.Index];
+            EngineLoop.Reset();
+            global::Game game;
+            PlayerController playerController;
+            global::Empire empire;
+            ConstructionResearchTests.StartWithCity(out game, out playerController, out empire);
+            DepartmentOfScience science = empire.GetAgency<DepartmentOfScience>();
             Ticket ticket;
-            ConstructionResearchTests.Post(playerController, new OrderSpawnArmy(empire.Index, position, "UnitDesignSettler"), out ticket);
-            Console.WriteLine("SPAWN " + ticket.PostOrderResponse);
-            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.First();
-            ConstructionResearchTests.Post(playerController, new OrderColonize(empire.Index, army.GUID, "ArmyActionColonization"), out ticket);
-            Console.WriteLine("COLONIZE " + ticket.PostOrderResponse);
-            return empire.GetAgency<DepartmentOfTheInterior>().Cities.FirstOrDefault();
+            foreach (string name in new[] { "TechnologyDefinitionMapActionParley", "TechnologyDefinitionPopulationSacrifice" })
+            {
+                DepartmentOfScience.ConstructibleElement technology;
+                Assert.True(DepartmentOfScience.TryGetTechnology(name, out technology));
+                ConstructionResearchTests.Post(playerController, new OrderQueueResearch(empire.Index, technology), out ticket);
+                Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
+            }
+
+            ConstructionResearchTests.Post(playerController, new OrderCancelResearch(empire.Index, science.ResearchQueue.PeekAt(1).GUID), out ticket);
+            Assert.Equal(1, science.ResearchQueue.Length);
+            Assert.False(science.CanParley());
+            Construction parley = science.ResearchQueue.Peek();
+            float net = empire.GetPropertyValue("NetEmpireResearch");
+            ConstructionResearchTests.EndTurn(game);
+            Assert.Equal(Math.Min(20f, net), parley.CurrentConstructionStock[0].Stock);
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireResearch, 20f);
+            ConstructionResearchTests.EndTurn(game);
+            Assert.True(science.CanParley());
+            Assert.Equal(0, science.ResearchQueue.Length);
+            Assert.False(science.CanSacrificePopulation());
+            EngineLoop.Reset();
         }
 
-        internal static void Post(PlayerController playerController, Order order, out Ticket ticket)
+        /// <summary>
+        /// C10: the empire's money changes at the turn's end by its net (the city's output less upkeep); a transfer
+        /// within the stock is made, one beyond it refused.
+        /// </summary>
+        [Fact]
+        public void C10_TheTreasuryCollectsAndRefusesATransferBeyondItsStock()
+        {
+            EngineLoop.Reset();
+            global::Game game;
+            PlayerController playerController;
+            global::Empire empire;
+            ConstructionResearchTests.StartWithCity(out game, out playerController, out empire);
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, 100f);
+            float stock = empire.GetPropertyValue("EmpireMoneyStock");
+            float net = empire.GetPropertyValue("NetEmpireMoney");
+            Assert.NotEqual(0f, net);
+            ConstructionResearchTests.EndTurn(game);
+            stock += net;
+            Assert.Equal(stock, empire.GetPropertyValue("EmpireMoneyStock"));
+
+            Ticket ticket;
+            ConstructionResearchTests.Post(playerController, new OrderTransferResources(empire.Index, "EmpireMoney", -(stock + 1f)), out ticket);
+            Assert.Equal(PostOrderResponse.PreprocessHasFailed, ticket.PostOrderResponse);
+            ConstructionResearchTests.Post(playerController, new OrderTransferResources(empire.Index, "EmpireMoney", -1f), out ticket);
+            Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
+            Assert.Equal(stock - 1f, empire.GetPropertyValue("EmpireMoneyStock"));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// Starts the smallest game, spawns a settler army for the human empire on its spawn location and founds a
+        /// city there with the colonization action; returns the city.
+        /// </summary>
+        private static City StartWithCity(out global::Game game, out PlayerController playerController, out global::Empire empire)
+        {
+            game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            empire = (global::Empire)playerController.Empire;
+            Ticket ticket;
+            ConstructionResearchTests.Post(playerController, new OrderSpawnArmy(empire.Index, game.World.SpawnLocations[empire.Index], "UnitDesignSettler"), out ticket);
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            ConstructionResearchTests.Post(playerController, new OrderColonize(empire.Index, army.GUID, "ArmyActionColonization"), out ticket);
+            return empire.GetAgency<DepartmentOfTheInterior>().Cities.Single();
+        }
+
+        private static void Post(PlayerController playerController, Order order, out Ticket ticket)
         {
             playerController.PostOrder(order, out ticket);
             for (int frame = 0; frame < 200 && !ticket.Raised; frame++)
             {
                 EngineLoop.Update();
+            }
+        }
+
+        /// <summary>
+        /// Ends the human empire's turn as the end-turn button does and runs until the next turn's main state.
+        /// </summary>
+        private static void EndTurn(global::Game game)
+        {
+            int turn = game.Turn;
+            IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+            IEndTurnControl endTurnControl = endTurnService as IEndTurnControl;
+            endTurnService.TryToEndTurn();
+            for (int frame = 0; frame < 5000; frame++)
+            {
+                EngineLoop.Update();
+                if (game.Turn > turn && endTurnControl.LastGameClientState != null && endTurnControl.LastGameClientState.GetType().Name == "GameClientState_Turn_Main")
+                {
+                    break;
+                }
             }
         }
     }
