@@ -18,7 +18,7 @@ namespace Tests
     {
         /// <summary>
         /// C4: constructions are queued, moved and cancelled; the city's industry advances the head of the queue; a
-        /// bought-out improvement is applied (it joins the city with its descriptors) and a bought-out unit joins
+        /// bought-out improvement is applied (its descriptor adds to the city's industry) and a bought-out unit joins
         /// the city's garrison at the turn's end.
         /// </summary>
         [Fact]
@@ -51,11 +51,13 @@ namespace Tests
             ConstructionResearchTests.Post(playerController, new OrderBuyoutConstruction(empire.Index, city.GUID, workshop.GUID), out ticket);
             Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
             ConstructionResearchTests.Post(playerController, new OrderBuyoutConstruction(empire.Index, city.GUID, soldier.GUID), out ticket);
+            float cityIndustry = city.GetPropertyValue(SimulationProperties.CityIndustry);
             ConstructionResearchTests.EndTurn(game);
 
             Assert.Equal(new[] { settler }, queue.PendingConstructions.ToArray());
             Assert.True(settler.CurrentConstructionStock[0].Stock > 0f);
             Assert.Contains(city.CityImprovements, improvement => improvement.CityImprovementDefinition.Name == "CityImprovementWorkshop" && improvement.SimulationObject.Tags.Contains("CityImprovementWorkshop"));
+            Assert.Equal(cityIndustry + 2f, city.GetPropertyValue(SimulationProperties.CityIndustry));
             Assert.Contains(city.StandardUnits, unit => unit.UnitDesign.Name == "UnitDesignSoldier");
             EngineLoop.Reset();
         }

@@ -28,6 +28,8 @@ namespace Cyrotor.Unity.Simulation
 
         private readonly Dictionary<SimulationObject, Dictionary<StaticString, List<SimulationModifierProvider>>> providers = new Dictionary<SimulationObject, Dictionary<StaticString, List<SimulationModifierProvider>>>();
 
+        private readonly Dictionary<SimulationObject, List<SimulationObject>> upwardHolders = new Dictionary<SimulationObject, List<SimulationObject>>();
+
         private int pass;
 
         private SimulationPropertyRefreshContext(int pass)
@@ -151,6 +153,7 @@ namespace Cyrotor.Unity.Simulation
             {
                 this.pass = previousPass;
                 this.providers.Clear();
+                this.upwardHolders.Clear();
             }
 
             if (!silent)
@@ -294,6 +297,30 @@ namespace Cyrotor.Unity.Simulation
                     }
                 }
 
+                // A holder off the chain (a child or a relative of target) reaches it through a path that goes up.
+                foreach (SimulationObject holderObject in this.GetUpwardHolders(chain[chain.Count - 1]).Where(holderObject => !chain.Contains(holderObject)))
+                {
+                    foreach (SimulationDescriptorHolder holder in holderObject.DescriptorHolders)
+                    {
+                        foreach (SimulationModifierDescriptor modifier in holder.Descriptor.SimulationModifierDescriptors.Where(modifier => modifier.Path.Length > 0 && !modifier.Path.IsDownward))
+                        {
+                            SimulationObject[] selected = modifier.Path.GetValidatedObjects(holderObject);
+                            int pathEnd = chain.FindIndex(simulationObject => Array.IndexOf(selected, simulationObject) >= 0);
+                            if (pathEnd >= 0 && SimulationPropertyRefreshContext.Reaches(chain, pathEnd))
+                            {
+                                List<SimulationModifierProvider> list;
+                                if (!byProperty.TryGetValue(modifier.TargetPropertyName, out list))
+                                {
+                                    list = new List<SimulationModifierProvider>();
+                                    byProperty.Add(modifier.TargetPropertyName, list);
+                                }
+
+                                list.Add(new SimulationModifierProvider(modifier, holder, System.Math.Max(0, modifier.Path.Length - 1)));
+                            }
+                        }
+                    }
+                }
+
                 foreach (StaticString name in byProperty.Keys.ToList())
                 {
                     byProperty[name] = byProperty[name].OrderBy(provider => (int)provider.ModifierDescriptor.Operation).ToList();
@@ -307,6 +334,26 @@ namespace Cyrotor.Unity.Simulation
 
             List<SimulationModifierProvider> result;
             return byProperty.TryGetValue(propertyName, out result) ? result : new List<SimulationModifierProvider>();
+        }
+
+        /// <summary>
+        /// Gets the objects under root that hold a modifier whose path goes up; kept for the rest of a refresh.
+        /// </summary>
+        private List<SimulationObject> GetUpwardHolders(SimulationObject root)
+        {
+            List<SimulationObject> holders;
+            if (!this.upwardHolders.TryGetValue(root, out holders))
+            {
+                List<SimulationObject> objects = new List<SimulationObject>();
+                SimulationPropertyRefreshContext.Collect(root, objects);
+                holders = objects.Where(simulationObject => simulationObject.DescriptorHolders.Any(holder => holder.Descriptor.SimulationModifierDescriptors.Any(modifier => modifier.Path.Length > 0 && !modifier.Path.IsDownward))).ToList();
+                if (this.pass != SimulationPropertyRefreshContext.Idle)
+                {
+                    this.upwardHolders.Add(root, holders);
+                }
+            }
+
+            return holders;
         }
     }
 }
