@@ -19,7 +19,7 @@ namespace Tests
         /// <summary>
         /// C4: constructions are queued, moved and cancelled; the city's industry advances the head of the queue; a
         /// bought-out improvement is applied (its descriptor adds to the city's industry) and a bought-out unit joins
-        /// the city's garrison at the turn's end.
+        /// the city's garrison and a bought-out district extension extends the city at the turn's end.
         /// </summary>
         [Fact]
         public void C4_TheCityBuildsItsQueue()
@@ -32,33 +32,38 @@ namespace Tests
             DepartmentOfIndustry industry = empire.GetAgency<DepartmentOfIndustry>();
             ConstructionQueue queue = industry.GetConstructionQueue(city);
             Ticket ticket;
-            foreach (string name in new[] { "CityImprovementWorkshop", "DistrictImprovementExtension", "UnitDesignSoldier", "UnitDesignSettler" })
+            WorldPosition exploitation = city.Districts.First(district => district.Type == DistrictType.Exploitation).WorldPosition;
+            foreach (string name in new[] { "CityImprovementWorkshop", "DistrictImprovementExtension", "UnitDesignSoldier", "UnitDesignSettler", "UnitDesignSoldier" })
             {
                 DepartmentOfIndustry.ConstructibleElement element;
                 Assert.True(industry.TryGetValue(name, out element));
-                ConstructionResearchTests.Post(playerController, new OrderQueueConstruction(empire.Index, city.GUID, element, string.Empty), out ticket);
+                ConstructionResearchTests.Post(playerController, new OrderQueueConstruction(empire.Index, city.GUID, element, exploitation, string.Empty), out ticket);
                 Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
             }
 
-            Construction workshop = queue.PeekAt(0);
-            Construction soldier = queue.PeekAt(2);
             Construction settler = queue.PeekAt(3);
             ConstructionResearchTests.Post(playerController, new OrderMoveConstruction(empire.Index, city.GUID, settler.GUID, 0), out ticket);
-            ConstructionResearchTests.Post(playerController, new OrderCancelConstruction(empire.Index, city.GUID, queue.PeekAt(2).GUID), out ticket);
-            Assert.Equal(new[] { "UnitDesignSettler", "CityImprovementWorkshop", "UnitDesignSoldier" }, queue.PendingConstructions.Select(construction => construction.ConstructibleElement.Name.ToString()).ToArray());
+            ConstructionResearchTests.Post(playerController, new OrderCancelConstruction(empire.Index, city.GUID, queue.PeekAt(4).GUID), out ticket);
+            Assert.Equal(new[] { "UnitDesignSettler", "CityImprovementWorkshop", "DistrictImprovementExtension", "UnitDesignSoldier" }, queue.PendingConstructions.Select(construction => construction.ConstructibleElement.Name.ToString()).ToArray());
 
             empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, 10000f);
-            ConstructionResearchTests.Post(playerController, new OrderBuyoutConstruction(empire.Index, city.GUID, workshop.GUID), out ticket);
-            Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
-            ConstructionResearchTests.Post(playerController, new OrderBuyoutConstruction(empire.Index, city.GUID, soldier.GUID), out ticket);
-            float cityIndustry = city.GetPropertyValue(SimulationProperties.CityIndustry);
+            foreach (Construction construction in queue.PendingConstructions.Skip(1).ToArray())
+            {
+                ConstructionResearchTests.Post(playerController, new OrderBuyoutConstruction(empire.Index, city.GUID, construction.GUID), out ticket);
+                Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
+            }
+
+            int districts = city.Districts.Count;
             ConstructionResearchTests.EndTurn(game);
 
             Assert.Equal(new[] { settler }, queue.PendingConstructions.ToArray());
             Assert.True(settler.CurrentConstructionStock[0].Stock > 0f);
             Assert.Contains(city.CityImprovements, improvement => improvement.CityImprovementDefinition.Name == "CityImprovementWorkshop" && improvement.SimulationObject.Tags.Contains("CityImprovementWorkshop"));
-            Assert.Equal(cityIndustry + 2f, city.GetPropertyValue(SimulationProperties.CityIndustry));
+            float workshopIndustry = 0f;
+            Cyrotor.Unity.Simulation.SimulationPropertyRefreshContext.GetContext().Process(city.SimulationObject.Properties.Find(SimulationProperties.CityIndustry), city.SimulationObject, false, (provider, change) => workshopIndustry += provider.DescriptorHolder.Descriptor.Name == "CityImprovementWorkshop" ? change : 0f);
+            Assert.Equal(2f, workshopIndustry);
             Assert.Contains(city.StandardUnits, unit => unit.UnitDesign.Name == "UnitDesignSoldier");
+            Assert.True(city.Districts.Count > districts);
             EngineLoop.Reset();
         }
 
