@@ -20,6 +20,15 @@ public class Empire : Cyrotor.Unity.Game.Empire, IPropertyEffectFeatureProvider
 		{
 			base.AddDescriptor(classEmpire, false);
 		}
+
+		// The faction's traits (its affinity mapping's among them, e.g. EmpireTypeMajor) describe the empire.
+		foreach (FactionTrait trait in (faction == null) ? new FactionTrait[0] : Faction.EnumerableTraits(faction))
+		{
+			foreach (SimulationDescriptor descriptor in trait.GetDescriptors())
+			{
+				base.AddDescriptor(descriptor, false);
+			}
+		}
 	}
 
 	protected Empire()

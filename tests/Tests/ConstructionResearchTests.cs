@@ -69,7 +69,7 @@ namespace Tests
 
         /// <summary>
         /// C5: a queued technology is researched with the empire's science at each turn's end (its research stock is
-        /// spent on the head of the queue) and unlocked once paid; a cancelled one leaves the queue.
+        /// spent on the head of the queue) and unlocked once paid (the granary it unlocks can be queued); a cancelled one leaves the queue.
         /// </summary>
         [Fact]
         public void C5_AQueuedTechnologyIsResearchedAndUnlocked()
@@ -78,10 +78,12 @@ namespace Tests
             global::Game game;
             PlayerController playerController;
             global::Empire empire;
-            ConstructionResearchTests.StartWithCity(out game, out playerController, out empire);
+            City city = ConstructionResearchTests.StartWithCity(out game, out playerController, out empire);
+            DepartmentOfIndustry.ConstructibleElement granary;
+            Assert.True(empire.GetAgency<DepartmentOfIndustry>().TryGetValue("CityImprovementGranary", out granary));
             DepartmentOfScience science = empire.GetAgency<DepartmentOfScience>();
             Ticket ticket;
-            foreach (string name in new[] { "TechnologyDefinitionMapActionParley", "TechnologyDefinitionPopulationSacrifice" })
+            foreach (string name in new[] { "TechnologyDefinitionGranary", "TechnologyDefinitionPopulationSacrifice" })
             {
                 DepartmentOfScience.ConstructibleElement technology;
                 Assert.True(DepartmentOfScience.TryGetTechnology(name, out technology));
@@ -91,14 +93,17 @@ namespace Tests
 
             ConstructionResearchTests.Post(playerController, new OrderCancelResearch(empire.Index, science.ResearchQueue.PeekAt(1).GUID), out ticket);
             Assert.Equal(1, science.ResearchQueue.Length);
-            Assert.False(science.CanParley());
-            Construction parley = science.ResearchQueue.Peek();
+            ConstructionResearchTests.Post(playerController, new OrderQueueConstruction(empire.Index, city.GUID, granary, string.Empty), out ticket);
+            Assert.Equal(PostOrderResponse.PreprocessHasFailed, ticket.PostOrderResponse);
+            Construction research = science.ResearchQueue.Peek();
             float net = empire.GetPropertyValue("NetEmpireResearch");
             ConstructionResearchTests.EndTurn(game);
-            Assert.Equal(Math.Min(20f, net), parley.CurrentConstructionStock[0].Stock);
+            Assert.Equal(Math.Min(20f, net), research.CurrentConstructionStock[0].Stock);
             empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireResearch, 20f);
             ConstructionResearchTests.EndTurn(game);
-            Assert.True(science.CanParley());
+            Assert.Equal(DepartmentOfScience.ConstructibleElement.State.Researched, science.GetTechnologyState("TechnologyDefinitionGranary"));
+            ConstructionResearchTests.Post(playerController, new OrderQueueConstruction(empire.Index, city.GUID, granary, string.Empty), out ticket);
+            Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
             Assert.Equal(0, science.ResearchQueue.Length);
             Assert.False(science.CanSacrificePopulation());
             EngineLoop.Reset();
