@@ -605,45 +605,6 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 
 	#region Orders
 
-	private bool SpawnArmyPreprocessor(OrderSpawnArmy order)
-	{
-		IDatabase<UnitDesign> unitDesigns = Databases.GetDatabase<UnitDesign>(false);
-		if (order.UnitDescriptors == null || order.UnitDescriptors.Length == 0 || !order.UnitDescriptors.All(descriptor => unitDesigns.ContainsKey(descriptor.UnitDesignName)))
-		{
-			return false;
-		}
-		if (!DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(order.WorldPosition, PathfindingMovementCapacity.Ground))
-		{
-			return false;
-		}
-		order.GameEntityGUID = this.GameEntityRepositoryService.GenerateGUID();
-		for (int index = 0; index < order.UnitDescriptors.Length; index++)
-		{
-			order.UnitDescriptors[index].GameEntityGUID = this.GameEntityRepositoryService.GenerateGUID();
-		}
-		return true;
-	}
-
-	/// <summary>
-	/// An army of new units of the named designs, raised to the order's level, at the order's position.
-	/// </summary>
-	private IEnumerator SpawnArmyProcessor(OrderSpawnArmy order)
-	{
-		IDatabase<UnitDesign> unitDesigns = Databases.GetDatabase<UnitDesign>(false);
-		Army army = this.CreateArmy(order.GameEntityGUID, order.WorldPosition);
-		foreach (DepartmentOfDefense.UnitDescriptor descriptor in order.UnitDescriptors)
-		{
-			Unit unit = DepartmentOfDefense.CreateUnitByDesign(descriptor.GameEntityGUID, unitDesigns.GetValue(descriptor.UnitDesignName));
-			unit.SetPropertyBaseValue(SimulationProperties.Level, unit.GetPropertyBaseValue(SimulationProperties.Level) + order.Level);
-			unit.Refresh(false);
-			army.AddUnit(unit);
-			this.GameEntityRepositoryService.Register(unit);
-		}
-		army.SetPropertyBaseValue(SimulationProperties.Movement, army.GetPropertyValue(SimulationProperties.MaximumMovement));
-		army.Refresh(false);
-		yield break;
-	}
-
 	private bool TransferGarrisonToNewArmyPreprocessor(OrderTransferGarrisonToNewArmy order)
 	{
 		Garrison garrison = this.GetGarrison(order.GarrisonGuid);
