@@ -4153,7 +4153,7 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 					continue;
 				}
 
-				cityDefenseLossPerTurn += army.GetPropertyValue(SimulationProperties.CityDefensePointLossPerTurn);
+				cityDefenseLossPerTurn += city.GetPropertyValue(SimulationProperties.CityDefensePointLossPerTurn);
 			}
 
 			float cityDefensePoint = city.GetPropertyValue(SimulationProperties.CityDefensePoint);
