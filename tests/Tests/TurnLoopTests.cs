@@ -98,6 +98,12 @@ namespace Tests
                 global::Session session = (sessionService == null) ? null : sessionService.Session as global::Session;
                 if (session != null)
                 {
+                    // One world for every test: the lobby's seed, as a lobby screen would give it.
+                    if (session.GameServer == null && string.IsNullOrEmpty(session.GetLobbyData<string>("Seed")))
+                    {
+                        session.SetLobbyData("Seed", "99");
+                    }
+
                     TurnLoopTests.Record(session.GameServer, recorded, states);
                     TurnLoopTests.Record(session.GameClient, recorded, states);
                 }
