@@ -50,6 +50,13 @@ public class Game : Cyrotor.Unity.Game.Game
 		else
 		{
 			this.World = World.Generate(new WorldGeneratorConfiguration());
+			IGameEntityRepositoryService repository = this.Services.GetService<IGameEntityRepositoryService>();
+			foreach (Region region in this.World.Regions)
+			{
+				// A new game makes the regions' points of interest (the villages) from the world's definitions.
+				region.PointOfInterests = (this.World.PointOfInterestDefinitions ?? new PointOfInterestDefinition[0]).Where(definition => Array.IndexOf(region.WorldPositions, definition.WorldPosition) >= 0).Select(definition => new PointOfInterest(definition, repository.GenerateGUID()) { Region = region }).ToArray();
+				Array.ForEach(region.PointOfInterests, pointOfInterest => repository.Register(pointOfInterest));
+			}
 		}
 
 		for (int index = 0; index < this.ancillaries.Count; index++)

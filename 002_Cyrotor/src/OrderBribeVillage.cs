@@ -22,7 +22,7 @@ using Cyrotor.Unity.Simulation;
         {
             get
             {
-                return OrderAssignPopulation.AuthenticationPath;
+                return OrderBribeVillage.AuthenticationPath;
             }
         }
 
@@ -35,6 +35,7 @@ using Cyrotor.Unity.Simulation;
         /// </summary>
         public override void Pack(System.IO.BinaryWriter writer)
         {
+            base.Pack(writer);
             writer.Write(VillageWorldPosition.Column);
             writer.Write(VillageWorldPosition.Row);
             writer.Write(BribeCost);
@@ -42,6 +43,7 @@ using Cyrotor.Unity.Simulation;
 
         public override void Unpack(System.IO.BinaryReader reader)
         {
+            base.Unpack(reader);
             short x = reader.ReadInt16();
             short y = reader.ReadInt16();
             // The first value read is the column, and it is passed as the second constructor

@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Villages and minor factions (C9) in a game started as the Player starts it: bribe a village, then assimilate
+    /// and de-assimilate its faction, the orders posted through the human empire's player controller.
+    /// </summary>
+    [Collection("Engine")]
+    public class VillageTests
+    {
+        [Fact]
+        public void C9_ABribePaysPacifiesAndBindsTheVillageToTheCity_ItsFactionIsAssimilatedThenDeassimilated()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+            DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
+
+            // A city founded, as a settler does, in a region with a minor empire's village.
+            ArmyAction colonization = Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization");
+            Region region = game.World.Regions.First(candidate => candidate.MinorEmpire != null && candidate.MinorEmpire.GetAgency<BarbarianCouncil>().Villages.Count > 0);
+            Assert.NotEmpty(region.WorldPositions);
+            IGameEntityRepositoryService repository = game.GetService<IGameEntityRepositoryService>();
+            UnitDesign design;
+            Databases.GetDatabase<UnitDesign>(false).TryGetValue("UnitDesignSettler", out design);
+            Army army = null;
+            foreach (WorldPosition position in region.WorldPositions)
+            {
+                army = empire.GetAgency<DepartmentOfDefense>().CreateArmy(repository.GenerateGUID(), position);
+                Unit unit = DepartmentOfDefense.CreateUnitByDesign(repository.GenerateGUID(), design);
+                repository.Register(unit);
+                army.AddUnit(unit);
+                List<StaticString> flags = new List<StaticString>();
+                if (colonization.CanExecute(army, ref flags))
+                {
+                    break;
+                }
+
+                empire.GetAgency<DepartmentOfDefense>().RemoveArmy(army);
+                army = null;
+            }
+
+            Assert.NotNull(army);
+            Ticket ticket;
+            colonization.Execute(army, playerController, out ticket, null);
+            VillageTests.WaitFor(ticket);
+            City city = interior.Cities.Single();
+            MinorEmpire minor = city.Region.MinorEmpire;
+            Village village = minor.GetAgency<BarbarianCouncil>().Villages[0];
+
+            // No money: the bribe is refused. With money it pays the price, pacifies the village and binds it to the city.
+            float cost = DepartmentOfTheTreasury.ConvertCostsTo(DepartmentOfTheTreasury.Resources.EmpireMoney, "Bribe", minor.GetPropertyValue(SimulationProperties.BribeCost), empire);
+            Assert.True(cost > 0f);
+            Assert.Equal(0f, VillageTests.Money(treasury, empire));
+            playerController.PostOrder(new OrderBribeVillage(empire.Index, village.WorldPosition), out ticket);
+            VillageTests.WaitFor(ticket);
+            Assert.Equal(PostOrderResponse.PreprocessHasFailed, ticket.PostOrderResponse);
+            treasury.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, cost + 10f);
+            playerController.PostOrder(new OrderBribeVillage(empire.Index, village.WorldPosition), out ticket);
+            VillageTests.WaitFor(ticket);
+            Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
+            Assert.True(village.HasBeenPacified);
+            Assert.Equal(10f, VillageTests.Money(treasury, empire));
+            Assert.Same(city.SimulationObject, village.PointOfInterest.SimulationObject.Parent);
+            Assert.Same(empire, village.PointOfInterest.Empire);
+
+            // The pacified village's faction is assimilated, then given up.
+            playerController.PostOrder(new OrderAssimilateFaction(empire.Index, minor.Faction.Name, true), out ticket);
+            VillageTests.WaitFor(ticket);
+            Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
+            Assert.Contains(interior.AssimilatedFactions, faction => faction.Name == minor.Faction.Name);
+            playerController.PostOrder(new OrderAssimilateFaction(empire.Index, minor.Faction.Name, false), out ticket);
+            VillageTests.WaitFor(ticket);
+            Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
+            Assert.DoesNotContain(interior.AssimilatedFactions, faction => faction.Name == minor.Faction.Name);
+            EngineLoop.Reset();
+        }
+
+        private static float Money(DepartmentOfTheTreasury treasury, global::Empire empire)
+        {
+            float money;
+            Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out money, false));
+            return money;
+        }
+
+        private static void WaitFor(Ticket ticket)
+        {
+            for (int frame = 0; frame < 200 && !ticket.Raised; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Assert.True(ticket.Raised);
+        }
+    }
+}
