@@ -75,11 +75,17 @@ namespace Tests
             Assert.Same(city.SimulationObject, village.PointOfInterest.SimulationObject.Parent);
             Assert.Same(empire, village.PointOfInterest.Empire);
 
-            // The pacified village's faction is assimilated, then given up.
+            // The pacified village's faction is assimilated for its cost in empire points, then given up.
+            float assimilationCost = DepartmentOfTheInterior.GetAssimilationCost(empire);
+            Assert.True(assimilationCost > 0f);
+            treasury.TryTransferResources(empire, SimulationProperties.EmpirePoint, assimilationCost);
             playerController.PostOrder(new OrderAssimilateFaction(empire.Index, minor.Faction.Name, true), out ticket);
             VillageTests.WaitFor(ticket);
             Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
             Assert.Contains(interior.AssimilatedFactions, faction => faction.Name == minor.Faction.Name);
+            float points;
+            Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, SimulationProperties.EmpirePoint, out points, false));
+            Assert.Equal(0f, points);
             playerController.PostOrder(new OrderAssimilateFaction(empire.Index, minor.Faction.Name, false), out ticket);
             VillageTests.WaitFor(ticket);
             Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
