@@ -71,11 +71,6 @@ public class GuiEffectMapper : MonoBehaviour
 	{
 		tableitem.Width = EffectsList.Width;
 		GuiEffectItem component = tableitem.GetComponent<GuiEffectItem>();
-		if (component == null || component.Value == null)
-		{
-			return;
-		}
-
 		component.Value.AgeTransform.X = HorizontalMargin;
 		component.Value.AgeTransform.Width = EffectsList.Width - 2 * HorizontalMargin;
 		component.Value.AgeTransform.Y = height;

@@ -46,7 +46,7 @@ namespace Cyrotor.Unity.Gui
                     }
 
                     object value = field.GetValue(target);
-                    object filled = GuiScene.Placeholder(field.FieldType, field.Name, value, parent, prefabs, depth);
+                    object filled = GuiScene.Placeholder(field.FieldType, field.Name, value, parent, prefabs, depth, type);
                     if (filled != value)
                     {
                         field.SetValue(target, filled);
@@ -112,7 +112,26 @@ namespace Cyrotor.Unity.Gui
             return type;
         }
 
-        private static GameObject MakePrefab(string name, Transform prefabs, int depth)
+        /// <summary>
+        /// The item behaviour of a list's owner, named after it (GuiEffectMapper: GuiEffectItem), or null.
+        /// </summary>
+        private static Type FindItemBehaviour(Type owner)
+        {
+            if (owner == null)
+            {
+                return null;
+            }
+
+            int last = owner.Name.Length - 1;
+            while (last > 0 && !char.IsUpper(owner.Name[last]))
+            {
+                last--;
+            }
+
+            return last > 0 ? GuiScene.FindBehaviour(owner.Name.Substring(0, last) + "Item") : null;
+        }
+
+        private static GameObject MakePrefab(string name, Transform prefabs, int depth, Type owner = null)
         {
             GameObject gameObject = new GameObject(name);
             gameObject.transform.parent = prefabs;
@@ -120,7 +139,7 @@ namespace Cyrotor.Unity.Gui
             // A prefab named after a behaviour (OptionsTabTogglePrefab) or a toolkit control (DismissButtonPrefab)
             // carries that behaviour.
             string typeName = name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase) ? name.Substring(0, name.Length - "Prefab".Length) : name;
-            Type prefabType = GuiScene.FindPrefabBehaviour(typeName);
+            Type prefabType = GuiScene.FindPrefabBehaviour(typeName) ?? GuiScene.FindItemBehaviour(owner);
             if (prefabType == typeof(AgeTransform))
             {
                 return gameObject;
@@ -143,7 +162,7 @@ namespace Cyrotor.Unity.Gui
             return gameObject;
         }
 
-        private static object Placeholder(Type type, string name, object value, Transform parent, Transform prefabs, int depth)
+        private static object Placeholder(Type type, string name, object value, Transform parent, Transform prefabs, int depth, Type owner = null)
         {
             if (type.IsArray)
             {
@@ -151,7 +170,7 @@ namespace Cyrotor.Unity.Gui
                 Array array = (Array)value ?? Array.CreateInstance(elementType, 0);
                 for (int index = 0; index < array.Length; index++)
                 {
-                    array.SetValue(GuiScene.Placeholder(elementType, name + index, array.GetValue(index), parent, prefabs, depth), index);
+                    array.SetValue(GuiScene.Placeholder(elementType, name + index, array.GetValue(index), parent, prefabs, depth, owner), index);
                 }
 
                 return array;
@@ -182,7 +201,7 @@ namespace Cyrotor.Unity.Gui
                 bool prefab = name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase);
                 if (prefab && (type == typeof(GameObject) || type == typeof(Transform)))
                 {
-                    GameObject prefabObject = GuiScene.MakePrefab(name, prefabs, depth);
+                    GameObject prefabObject = GuiScene.MakePrefab(name, prefabs, depth, owner);
                     return type == typeof(GameObject) ? (object)prefabObject : prefabObject.transform;
                 }
 
