@@ -160,14 +160,14 @@ namespace Tests
             return army;
         }
 
-        private static float Money(DepartmentOfTheTreasury treasury, global::Empire empire)
+        internal static float Money(DepartmentOfTheTreasury treasury, global::Empire empire)
         {
             float money;
             Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out money, false));
             return money;
         }
 
-        private static void WaitFor(Ticket ticket)
+        internal static void WaitFor(Ticket ticket)
         {
             for (int frame = 0; frame < 200 && !ticket.Raised; frame++)
             {

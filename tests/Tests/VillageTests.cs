@@ -54,7 +54,7 @@ namespace Tests
             Assert.NotNull(army);
             Ticket ticket;
             colonization.Execute(army, playerController, out ticket, null);
-            VillageTests.WaitFor(ticket);
+            EmpireCityTests.WaitFor(ticket);
             City city = interior.Cities.Single();
             MinorEmpire minor = city.Region.MinorEmpire;
             Village village = minor.GetAgency<BarbarianCouncil>().Villages[0];
@@ -62,16 +62,16 @@ namespace Tests
             // No money: the bribe is refused. With money it pays the price, pacifies the village and binds it to the city.
             float cost = DepartmentOfTheTreasury.ConvertCostsTo(DepartmentOfTheTreasury.Resources.EmpireMoney, "Bribe", minor.GetPropertyValue(SimulationProperties.BribeCost), empire);
             Assert.True(cost > 0f);
-            Assert.Equal(0f, VillageTests.Money(treasury, empire));
+            Assert.Equal(0f, EmpireCityTests.Money(treasury, empire));
             playerController.PostOrder(new OrderBribeVillage(empire.Index, village.WorldPosition), out ticket);
-            VillageTests.WaitFor(ticket);
+            EmpireCityTests.WaitFor(ticket);
             Assert.Equal(PostOrderResponse.PreprocessHasFailed, ticket.PostOrderResponse);
             treasury.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, cost + 10f);
             playerController.PostOrder(new OrderBribeVillage(empire.Index, village.WorldPosition), out ticket);
-            VillageTests.WaitFor(ticket);
+            EmpireCityTests.WaitFor(ticket);
             Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
             Assert.True(village.HasBeenPacified);
-            Assert.Equal(10f, VillageTests.Money(treasury, empire));
+            Assert.Equal(10f, EmpireCityTests.Money(treasury, empire));
             Assert.Same(city.SimulationObject, village.PointOfInterest.SimulationObject.Parent);
             Assert.Same(empire, village.PointOfInterest.Empire);
 
@@ -80,34 +80,17 @@ namespace Tests
             Assert.True(assimilationCost > 0f);
             treasury.TryTransferResources(empire, SimulationProperties.EmpirePoint, assimilationCost);
             playerController.PostOrder(new OrderAssimilateFaction(empire.Index, minor.Faction.Name, true), out ticket);
-            VillageTests.WaitFor(ticket);
+            EmpireCityTests.WaitFor(ticket);
             Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
             Assert.Contains(interior.AssimilatedFactions, faction => faction.Name == minor.Faction.Name);
             float points;
             Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, SimulationProperties.EmpirePoint, out points, false));
             Assert.Equal(0f, points);
             playerController.PostOrder(new OrderAssimilateFaction(empire.Index, minor.Faction.Name, false), out ticket);
-            VillageTests.WaitFor(ticket);
+            EmpireCityTests.WaitFor(ticket);
             Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
             Assert.DoesNotContain(interior.AssimilatedFactions, faction => faction.Name == minor.Faction.Name);
             EngineLoop.Reset();
-        }
-
-        private static float Money(DepartmentOfTheTreasury treasury, global::Empire empire)
-        {
-            float money;
-            Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out money, false));
-            return money;
-        }
-
-        private static void WaitFor(Ticket ticket)
-        {
-            for (int frame = 0; frame < 200 && !ticket.Raised; frame++)
-            {
-                EngineLoop.Update();
-            }
-
-            Assert.True(ticket.Raised);
         }
     }
 }
