@@ -41,67 +41,11 @@ public class AILayer_Attitude : AILayer
 		public Attitude(Empire empire)
 		{
 			this.Empire = empire;
-			this.Score = new AILayer_Attitude.AttitudeScore();
+			this.Score = new DiplomaticRelationScore();
 		}
 
 		public Empire Empire { get; private set; }
 
-		public AILayer_Attitude.AttitudeScore Score { get; private set; }
-	}
-
-	/// <summary>
-	/// The modifiers of an attitude.
-	/// </summary>
-	public class AttitudeScore
-	{
-		private readonly List<AILayer_Attitude.AttitudeModifier> modifiers = new List<AILayer_Attitude.AttitudeModifier>();
-
-		/// <summary>
-		/// Gets the sum of the modifiers of that name; 0 when there is none.
-		/// </summary>
-		public float GetScoreByName(StaticString name)
-		{
-			float score = 0f;
-			for (int index = 0; index < this.modifiers.Count; index++)
-			{
-				if (this.modifiers[index].Name == name)
-				{
-					score += this.modifiers[index].Value;
-				}
-			}
-			return score;
-		}
-
-		/// <summary>
-		/// Gets the sum of the modifiers of that category; 0 when there is none.
-		/// </summary>
-		public float GetScoreByCategory(StaticString category)
-		{
-			float score = 0f;
-			for (int index = 0; index < this.modifiers.Count; index++)
-			{
-				if (this.modifiers[index].Category == category)
-				{
-					score += this.modifiers[index].Value;
-				}
-			}
-			return score;
-		}
-	}
-
-	public class AttitudeModifier
-	{
-		public AttitudeModifier(StaticString name, StaticString category, float value)
-		{
-			this.Name = name;
-			this.Category = category;
-			this.Value = value;
-		}
-
-		public StaticString Name { get; private set; }
-
-		public StaticString Category { get; set; }
-
-		public float Value { get; set; }
+		public DiplomaticRelationScore Score { get; private set; }
 	}
 }
