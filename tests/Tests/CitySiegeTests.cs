@@ -64,9 +64,11 @@ namespace Tests
             Assert.True(ArmyUnitTests.Post(playerController, new OrderToggleSiege(empire.Index, city.GUID, army.GUID, false)));
             Assert.Equal(-1, city.BesiegingEmpireIndex);
 
-            // Razed as the Raze construction marks it: at the next turn's beginning the city is destroyed.
-            city.AddDescriptor(Databases.GetDatabase<SimulationDescriptor>(false).GetValue(City.TagCityStatusRazed), true);
-            city.TurnWhenToProceedWithRazing = game.Turn + 1;
+            // Its owner queues the Raze construction, as its AI does: done at the turn's end, it marks the city, which
+            // is destroyed at the next turn's beginning.
+            DepartmentOfIndustry.ConstructibleElement raze;
+            Assert.True(other.GetAgency<DepartmentOfIndustry>().TryGetValue("CityConstructibleActionRaze", out raze));
+            Assert.True(ArmyUnitTests.Post(other.PlayerControllers.AI, new OrderQueueConstruction(other.Index, city.GUID, raze, string.Empty)));
             ArmyUnitTests.EndTurn(game);
             Assert.Empty(other.GetAgency<DepartmentOfTheInterior>().Cities);
             Assert.Null(game.GetService<IWorldPositionningService>().GetRegion(district).City);
