@@ -17,6 +17,7 @@ using Cyrotor.Unity.Session;
 /// server's response comes in behind them.
 /// </summary>
 [OrderProcessor(typeof(OrderChangeSeason), "ChangeSeason")]
+[OrderProcessor(typeof(OrderInteractWith), "InteractWith")]
 public class GameClient : GameInterface, IGameClient
 {
 	private readonly Queue<IMessage> orderMessages = new Queue<IMessage>();
@@ -268,6 +269,40 @@ public class GameClient : GameInterface, IGameClient
 			seasonManager.OverrideSeasonSettings(order.Seasons, order.NewSeasonName, order.OldSeasonName);
 		}
 		yield break;
+	}
+
+	/// <summary>
+	/// An army's interaction with a point of interest: the point of interest is marked as met by the empire, and the
+	/// interaction is told (EventInteractWith with the quest marker bound to the target, then
+	/// EventInteractionSucceeded to the instigator).
+	/// </summary>
+	private IEnumerator InteractWithProcessor(OrderInteractWith order)
+	{
+		IGameEntityRepositoryService repository = this.Game.GetService<IGameEntityRepositoryService>();
+		IGameEntity instigator;
+		IGameEntity target;
+		if (!repository.TryGetValue(order.InstigatorGUID, out instigator) || !repository.TryGetValue(order.TargetGUID, out target))
+		{
+			yield break;
+		}
+
+		global::Empire empire = this.Game.Empires[order.EmpireIndex];
+		PointOfInterest pointOfInterest = target as PointOfInterest;
+		if (pointOfInterest != null)
+		{
+			pointOfInterest.Interaction.Bits |= empire.Bits;
+		}
+
+		QuestMarker questMarker;
+		IQuestManagementService questManagementService = this.Game.GetService<IQuestManagementService>();
+		if (questManagementService == null || !questManagementService.TryGetMarkerByBoundTargetGUID(order.TargetGUID, out questMarker))
+		{
+			questMarker = null;
+		}
+
+		Cyrotor.Unity.Event.IEventService eventService = Services.GetService<Cyrotor.Unity.Event.IEventService>();
+		eventService.Notify(new EventInteractWith(empire, instigator, target, questMarker));
+		eventService.Notify(new EventInteractionSucceeded(order.InstigatorGUID, new IDroppable[0]));
 	}
 
 	private void ChangeGameClientConnectionState(GameClientConnectionState gameClientConnectionState)

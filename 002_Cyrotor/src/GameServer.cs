@@ -20,6 +20,7 @@ using Cyrotor.Unity.Simulation;
 /// </summary>
 [OrderProcessor(typeof(OrderDebugInfo), "DebugInfo")]
 [OrderProcessor(typeof(OrderChangeSeason), "ChangeSeason")]
+[OrderProcessor(typeof(OrderInteractWith), "InteractWith")]
 public class GameServer : GameInterface, IGameServer, IBattleEncounterRepositoryService
 {
 	private readonly Queue<GameServer.PendingOrder> pendingOrders = new Queue<GameServer.PendingOrder>();
@@ -366,6 +367,26 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 	{
 		Diagnostics.Log("[Order] {0} {1} (turn {2}).", order.Type, string.Join(" ", order.Args ?? new string[0]), (this.Game == null) ? -1 : this.Game.Turn);
 		yield break;
+	}
+
+	/// <summary>
+	/// An army's interaction with a point of interest (the parley's "Talk"): it passes when the army is the order's
+	/// empire's and may run the army action that the order names on the target.
+	/// </summary>
+	private bool InteractWithPreprocessor(OrderInteractWith order)
+	{
+		IGameEntityRepositoryService repository = (this.Game == null) ? null : this.Game.GetService<IGameEntityRepositoryService>();
+		IGameEntity instigator;
+		IGameEntity target;
+		ArmyAction armyAction;
+		if (repository == null || !repository.TryGetValue(order.InstigatorGUID, out instigator) || !repository.TryGetValue(order.TargetGUID, out target) || !Databases.GetDatabase<ArmyAction>(false).TryGetValue(order.ArmyActionName, out armyAction))
+		{
+			return false;
+		}
+
+		Army army = instigator as Army;
+		List<StaticString> failureFlags = new List<StaticString>();
+		return army != null && army.Empire != null && army.Empire.Index == order.EmpireIndex && armyAction.CanExecute(army, ref failureFlags, target);
 	}
 
 	private void OnGameDiagnosticsInfo(GameClientDiagnosticsInfoMessage message, SteamID steamIDRemote)

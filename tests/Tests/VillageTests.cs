@@ -92,5 +92,48 @@ namespace Tests
             Assert.DoesNotContain(interior.AssimilatedFactions, faction => faction.Name == minor.Faction.Name);
             EngineLoop.Reset();
         }
+
+        /// <summary>
+        /// C9 parley: hidden until its technology is researched; then an army beside a village talks to it through
+        /// the army action (OrderInteractWith): the village is marked as met by the empire, the interaction is told,
+        /// and a second talk is refused.
+        /// </summary>
+        [Fact]
+        public void C9_AnArmyParleysWithAVillageOnceItsTechnologyIsResearched()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            List<Cyrotor.Unity.Event.Event> events = new List<Cyrotor.Unity.Event.Event>();
+            Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent);
+            Village village = game.World.Regions.Where(region => region.MinorEmpire != null).SelectMany(region => region.MinorEmpire.GetAgency<BarbarianCouncil>().Villages).First();
+            Assert.Contains(village.WorldPosition.GetNeighbours(game.World.WorldParameters), position => ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, position, "UnitDesignSoldier")));
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            ArmyAction_Parley parley = (ArmyAction_Parley)Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionParley");
+            List<StaticString> flags = new List<StaticString>();
+            Assert.False(parley.CanExecute(army, ref flags, village));
+
+            DepartmentOfScience.ConstructibleElement technology;
+            Assert.True(DepartmentOfScience.TryGetTechnology("TechnologyDefinitionMapActionParley", out technology));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderQueueResearch(empire.Index, technology)));
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireResearch, 20f);
+            ArmyUnitTests.EndTurn(game);
+            List<IGameEntity> targets = new List<IGameEntity>();
+            flags.Clear();
+            parley.FillTargets(army, targets, ref flags);
+            Assert.Same(village.PointOfInterest, targets.Single());
+            Ticket ticket;
+            parley.Execute(army, playerController, out ticket, null, targets[0]);
+            EmpireCityTests.WaitFor(ticket);
+            Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
+            Assert.NotEqual(0, village.PointOfInterest.Interaction.Bits & empire.Bits);
+            Assert.Contains(events, raised => raised is EventInteractWith && ((EventInteractWith)raised).Target == village.PointOfInterest);
+            Assert.Contains(events, raised => raised is EventInteractionSucceeded && ((EventInteractionSucceeded)raised).InstigatorGUID == army.GUID);
+            parley.Execute(army, playerController, out ticket, null, targets[0]);
+            EmpireCityTests.WaitFor(ticket);
+            Assert.Equal(PostOrderResponse.PreprocessHasFailed, ticket.PostOrderResponse);
+            EngineLoop.Reset();
+        }
     }
 }
