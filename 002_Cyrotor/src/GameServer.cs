@@ -252,6 +252,7 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 			{
 				string assemblyQualifiedName = (message as GameClientStateMessage).AssemblyQualifiedName;
 				gameClientConnection.GameClientState = assemblyQualifiedName;
+				Diagnostics.Log("[Net] {0}: {1}.", steamIDRemote, assemblyQualifiedName.Split(',')[0]);
 				PlayerRepository playerRepository = (this.Game == null) ? null : (this.Game.GetService<IPlayerRepositoryService>() as PlayerRepository);
 				if (playerRepository != null)
 				{
