@@ -2,7 +2,8 @@ using System;
 
 /// <summary>
 /// Server state that has the victory service check the victory and defeat conditions for this turn: a condition raised
-/// leads to dealing with the game's end, else the turn goes on with the AI.
+/// leads to dealing with the game's end, else the turn goes on with the AI. Each condition raised is published in the
+/// lobby, where the game-ended notification reads it (EmpireInfo's "VictoryConditions{i}", and "Victory").
 /// </summary>
 public class GameServerState_Turn_CheckForGameEndingConditions : GameServerState
 {
@@ -39,5 +40,11 @@ public class GameServerState_Turn_CheckForGameEndingConditions : GameServerState
 	private void VictoryManagementService_VictoryConditionRaised(object sender, VictoryConditionRaisedEventArgs e)
 	{
 		this.victoryConditionRaised = true;
+		Session session = base.GameServer.Session;
+		string key = string.Format(EmpireInfo.VictoryConditionsKeyFormat, e.Empire.Index);
+		string name = e.VictoryCondition.Name;
+		string names = session.GetLobbyData<string>(key, null);
+		session.SetLobbyData(key, string.IsNullOrEmpty(names) ? name : (names + ";" + name));
+		session.SetLobbyData(VictoryCondition.ReadOnlyVictory, name);
 	}
 }

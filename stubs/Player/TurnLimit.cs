@@ -1,7 +1,8 @@
 // Stand-in for the end-turn button that the code does not hold: the Player's --turns option. It ends the local
 // player's turn (with --ai, the watching player's) through the game's end-turn service once the client is in
-// Turn_Main, as the button would, and quits once the given number of turns have ended (on the host, once the last one
-// is autosaved). (The game's types are reached by name, as the code loads its own types.)
+// Turn_Main, as the button would, goes on past the game's end as the game-ended panel's Continue button would, and
+// quits once the given number of turns have ended (on the host, once the last one is autosaved). (The game's types
+// are reached by name, as the code loads its own types.)
 using System;
 using System.Reflection;
 using Cyrotor.Unity.Framework;
@@ -16,6 +17,8 @@ namespace Player
     /// </summary>
     public class TurnLimit : MonoBehaviour
     {
+        private object gameEnded;
+
         public int Turns { get; set; }
 
         private void Update()
@@ -41,6 +44,12 @@ namespace Player
             if (lastGameClientState != null && lastGameClientState.GetType().Name == "GameClientState_Turn_Main")
             {
                 endTurnService.GetType().GetMethod("TryToEndTurn").Invoke(endTurnService, null);
+            }
+            else if (lastGameClientState != null && lastGameClientState.GetType().Name == "GameClientState_DealWithGameEndingConditions" && lastGameClientState != this.gameEnded)
+            {
+                // The game-ended panel's Continue button: the game's end is dealt with, and play goes on.
+                this.gameEnded = lastGameClientState;
+                Services.GetService<Cyrotor.Unity.Event.IEventService>().Notify((Cyrotor.Unity.Event.Event)Activator.CreateInstance(Type.GetType("EventDealtWithGameEndingConditions, Assembly-CSharp", true)));
             }
         }
 

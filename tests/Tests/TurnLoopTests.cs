@@ -1,6 +1,7 @@
 extern alias player;
 using System;
 using System.Collections.Generic;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Session;
@@ -74,6 +75,41 @@ namespace Tests
             Assert.Contains(logged, line => line.Contains("TicketTest accepted"));
             Assert.DoesNotContain(logged, line => line.Contains("refused"));
             Cyrotor.Diagnostics.Diagnostics.MessageLogged -= log;
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// S7: the data's turn limit (VictoryConditionTurnLimit, $(Turn) &gt;= 100) met at the turn's begin: the server
+        /// deals with the game's end, the client raises EventGameEnded, and once the end is dealt with (as the game-ended
+        /// panel's Continue does, by the --turns player) play goes on to the next turn.
+        /// </summary>
+        [Fact]
+        public void AVictoryConditionMetEndsTheGameAndPlayGoesOn()
+        {
+            EngineLoop.Reset();
+            List<string> states = new List<string>();
+            global::Game game = TurnLoopTests.StartNewGame(-1, states, 20000, "GameClientState_Turn_Main");
+            List<string> events = new List<string>();
+            Services.GetService<IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent.GetType().Name);
+            game.Turn = 99;
+            new GameObject("TurnLimit").AddComponent<player::Player.TurnLimit>().Turns = 101;
+            for (int frame = 0; frame < 2000 && !EngineLoop.IsQuitting; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Assert.True(EngineLoop.IsQuitting);
+            Assert.Equal(101, game.Turn);
+            Assert.Contains("EventGameEnded", events);
+            int index = states.IndexOf("GameServerState_Turn_CheckForGameEndingConditions", states.IndexOf("GameClientState_Turn_Ended"));
+            foreach (string state in new[] { "GameServerState_Turn_DealWithGameEndingConditions", "GameClientState_DealWithGameEndingConditions", "GameClientState_DealtWithGameEndingConditions", "GameServerState_Turn_AI", "GameClientState_Turn_Ended" })
+            {
+                index = states.IndexOf(state, index + 1);
+                Assert.True(index >= 0, state + " is missing or out of order.");
+            }
+
+            global::Session session = (global::Session)Services.GetService<ISessionService>().Session;
+            Assert.Equal("VictoryConditionTurnLimit", session.GetLobbyData<string>("VictoryConditions0", null));
             EngineLoop.Reset();
         }
 
