@@ -10,6 +10,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
+using Cyrotor.Xml;
 using UnityEngine;
 #endregion
 
@@ -592,6 +593,55 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 		this.UnlockUnitDesign();
 	}
 
+	/// <summary>
+	/// Reads the armies that WriteXml wrote, each a simulation child of the empire on its saved tile (OnLoadGame
+	/// registers them).
+	/// </summary>
+	public override void ReadXml(XmlReader reader)
+	{
+		base.ReadXml(reader);
+		int count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("Armies");
+		for (int index = 0; index < count; index++)
+		{
+			Army army = new Army(reader.GetAttribute<ulong>("GUID")) { Empire = this.OwnerEmpire };
+			reader.ReadElementSerializable(ref army);
+			this.OwnerEmpire.AddChild(army.SimulationObject);
+			this.armies.Add(army);
+		}
+
+		reader.ReadEndElement("Armies");
+	}
+
+	public override void WriteXml(XmlWriter writer)
+	{
+		base.WriteXml(writer);
+		writer.WriteStartElement("Armies");
+		writer.WriteAttributeString("Count", this.armies.Count);
+		for (int index = 0; index < this.armies.Count; index++)
+		{
+			Army army = this.armies[index];
+			writer.WriteElementSerializable(ref army);
+		}
+
+		writer.WriteEndElement();
+	}
+
+	protected override IEnumerator OnLoadGame(Cyrotor.Unity.Game.Game game)
+	{
+		yield return base.OnLoadGame(game);
+		foreach (Army army in this.armies)
+		{
+			this.GameEntityRepositoryService.Register(army);
+			foreach (Unit unit in army.Units)
+			{
+				this.GameEntityRepositoryService.Register(unit);
+			}
+
+			army.Refresh(false);
+		}
+	}
+
 	protected override void OnRelease()
 	{
 		foreach (Army army in this.armies.ToList())
@@ -681,7 +731,10 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 		yield break;
 	}
 
-	private UnitDesign FindUnitDesign(StaticString unitDesignName)
+	/// <summary>
+	/// The design of the name that the empire registered, else the database's; null when there is none.
+	/// </summary>
+	internal UnitDesign FindUnitDesign(StaticString unitDesignName)
 	{
 		UnitDesign unitDesign;
 		if (this.TryGetValue(unitDesignName, out unitDesign, false))

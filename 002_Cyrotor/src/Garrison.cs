@@ -227,14 +227,37 @@ public abstract class Garrison : SimulationObjectWrapper, IGarrison
 		}
 	}
 
+	/// <summary>
+	/// Reads the simulation object, then the standard units, each on the design of its empire named in the save.
+	/// </summary>
 	public override void ReadXml(XmlReader reader)
 	{
 		base.ReadXml(reader);
+		int count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("Units");
+		for (int index = 0; index < count; index++)
+		{
+			Unit unit = new Unit(reader.GetAttribute<ulong>("GUID"));
+			unit.UnitDesign = this.Empire.GetAgency<DepartmentOfDefense>().FindUnitDesign(reader.GetAttribute("UnitDesign"));
+			reader.ReadElementSerializable(ref unit);
+			this.AddUnit(unit);
+		}
+
+		reader.ReadEndElement("Units");
 	}
 
 	public override void WriteXml(XmlWriter writer)
 	{
 		base.WriteXml(writer);
+		writer.WriteStartElement("Units");
+		writer.WriteAttributeString("Count", this.standardUnits.Count);
+		for (int index = 0; index < this.standardUnits.Count; index++)
+		{
+			Unit unit = this.standardUnits[index];
+			writer.WriteElementSerializable(ref unit);
+		}
+
+		writer.WriteEndElement();
 	}
 
 	protected override void Dispose(bool disposing)

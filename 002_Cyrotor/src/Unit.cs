@@ -262,6 +262,7 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 	public override void WriteXml(XmlWriter writer)
 	{
 		writer.WriteAttributeString<ulong>("GUID", this.guid);
+		writer.WriteAttributeString("UnitDesign", (this.unitDesign != null) ? this.unitDesign.Name.ToString() : null);
 		base.WriteXml(writer);
 	}
 

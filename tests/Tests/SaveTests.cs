@@ -2,6 +2,7 @@ extern alias player;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using UnityEngine;
@@ -13,40 +14,36 @@ namespace Tests
     public class SaveTests
     {
         /// <summary>
-        /// S6: a new game started as the Player does writes its autosave at the end of a turn (the game, its empires and
-        /// the world); a game started from that file (--load) resumes at the saved turn with the saved empires.
+        /// S6 and S9: a new game started as the Player does, with a city and an army, writes its autosave at the end of
+        /// each turn (the game, its empires with their cities and armies, the world, the statistics recording); a game
+        /// started from the save of the second turn (--load) resumes at that turn with the same empires, cities, armies
+        /// and statistics snapshots.
         /// </summary>
         [Fact]
-        public void TheAutosaveIsWrittenAndAGameLoadsFromIt()
+        public void S6_S9_AGameWithACityAndAnArmySavedAfterTwoTurnsLoadsBackTheSame()
         {
             EngineLoop.Reset();
             string autosave = Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, "%AutoSaveFileName.zip");
             string copy = Path.Combine(Path.GetTempPath(), "SaveTests-" + Guid.NewGuid().ToString("N") + ".zip");
             File.Delete(autosave);
-            List<string> saved = new List<string>();
-            int savedTurn = -1;
-            SaveTests.Start(null);
-            new GameObject("TurnLimit").AddComponent<player::Player.TurnLimit>().Turns = 2;
-            IGameSerializationService serialization = null;
-            for (int frame = 0; frame < 20000 && (serialization == null || serialization.GameSaveDescriptor == null); frame++)
-            {
-                EngineLoop.Update();
-                global::Game game = SaveTests.Game();
-                if (serialization == null && game != null && game.Empires.Length > 0)
-                {
-                    game.Empires[0].SetPropertyBaseValue("EmpireMoneyStock", 42f);
-                    serialization = Services.GetService<IGameSerializationService>();
-                    serialization.GameSaving += (sender, e) =>
-                    {
-                        savedTurn = game.Turn;
-                        saved.AddRange(SaveTests.Describe(game));
-                    };
-                }
-            }
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, city.WorldPosition, "UnitDesignSoldier", "UnitDesignSoldier")));
+            empire.SetPropertyBaseValue("EmpireMoneyStock", 42f);
+            List<string> saved = null;
+            IGameSerializationService serialization = Services.GetService<IGameSerializationService>();
+            serialization.GameSaving += (sender, e) => saved = SaveTests.Describe(game);
+            ArmyUnitTests.EndTurn(game);
+            ArmyUnitTests.EndTurn(game);
 
-            Assert.True(File.Exists(autosave));
-            Assert.Equal(1, savedTurn);
-            Assert.Equal(savedTurn, serialization.GameSaveDescriptor.Turn);
+            Assert.Equal(2, serialization.GameSaveDescriptor.Turn);
+            Assert.Contains(saved, line => line.StartsWith("Empire#0 ") && !line.EndsWith("EmpireMoneyStock=0"));
+            Assert.Contains(saved, line => line.StartsWith("City#") && line.Contains(":Center"));
+            Assert.Contains(saved, line => line.StartsWith("Army#") && line.Split("UnitDesignSoldier").Length == 3);
+            Assert.Contains(saved, line => line.StartsWith("Turn #1 ") && line.EndsWith(" Turn=1"));
+            Assert.Contains(saved, line => line.StartsWith("Empire#0 EmpireMoney=") && line.Contains(" GlobalScore="));
             File.Copy(autosave, copy);
 
             EngineLoop.Reset();
@@ -62,10 +59,8 @@ namespace Tests
             }
 
             global::Game loaded = SaveTests.Game();
-            Assert.Equal(savedTurn, loaded.Turn);
+            Assert.Equal(2, loaded.Turn);
             Assert.Equal(saved, SaveTests.Describe(loaded));
-            // The stock set in the first game is not a new game's: the loaded game read it from the save.
-            Assert.NotEqual("Empire#0 FactionHighlanders EmpireMoneyStock=0", saved[0]);
             EngineLoop.Reset();
             File.Delete(copy);
         }
@@ -82,15 +77,43 @@ namespace Tests
             return (gameService == null) ? null : gameService.Game as global::Game;
         }
 
+        /// <summary>
+        /// Each empire (money), each major empire's cities (name, position, districts, units) and armies (position,
+        /// units), then the statistics recording's snapshots with their values.
+        /// </summary>
         private static List<string> Describe(global::Game game)
         {
-            List<string> empires = new List<string>();
+            List<string> lines = new List<string>();
             foreach (global::Empire empire in game.Empires)
             {
-                empires.Add(string.Format("{0} {1} EmpireMoneyStock={2}", empire.Name, empire.Faction.Name, empire.GetPropertyBaseValue("EmpireMoneyStock")));
+                lines.Add(string.Format("{0} {1} EmpireMoneyStock={2}", empire.Name, empire.Faction.Name, empire.GetPropertyBaseValue("EmpireMoneyStock")));
+                foreach (City city in (empire is MajorEmpire) ? empire.GetAgency<DepartmentOfTheInterior>().Cities : new List<City>().AsReadOnly())
+                {
+                    lines.Add(string.Format("{0} {1} {2} {3}", city.Name, city.WorldPosition, string.Join(" ", city.Districts.Select(district => district.GUID + "@" + district.WorldPosition + ":" + district.Type + district.Level)), SaveTests.Describe(city)));
+                }
+
+                foreach (Army army in (empire is MajorEmpire) ? empire.GetAgency<DepartmentOfDefense>().Armies : new List<Army>().AsReadOnly())
+                {
+                    lines.Add(string.Format("{0} {1} {2}", army.Name, army.WorldPosition, SaveTests.Describe(army)));
+                }
             }
 
-            return empires;
+            SaveTests.Describe(Services.GetService<IGameStatisticsManagementService>().Snapshot, lines);
+            return lines;
+        }
+
+        private static string Describe(Garrison garrison)
+        {
+            return string.Join(" ", garrison.StandardUnits.Select(unit => unit.GUID + ":" + unit.UnitDesign.Name + ":" + unit.GetPropertyValue(SimulationProperties.Health)));
+        }
+
+        private static void Describe(Snapshot snapshot, List<string> lines)
+        {
+            lines.Add(snapshot.Name + " " + string.Join(" ", snapshot.KeyValuePairs.OrderBy(pair => pair.Key).Select(pair => pair.Key + "=" + pair.Value)));
+            foreach (Snapshot child in (snapshot.Snapshots ?? new Snapshot[0]).OrderBy(child => child.Name))
+            {
+                SaveTests.Describe(child, lines);
+            }
         }
     }
 }
