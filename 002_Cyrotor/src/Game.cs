@@ -90,8 +90,8 @@ public class Game : Cyrotor.Unity.Game.Game
 	}
 
 	/// <summary>
-	/// Writes the turn, the ancillaries that save what they hold, then each empire, each as an element named after its
-	/// type.
+	/// Writes the turn, the ancillaries that save what they hold, the world's regions (their points of interest), then
+	/// each empire, each as an element named after its type.
 	/// </summary>
 	public void WriteXml(XmlWriter writer)
 	{
@@ -101,6 +101,14 @@ public class Game : Cyrotor.Unity.Game.Game
 		{
 			IXmlSerializable serializable = ancillary;
 			writer.WriteElementSerializable(ref serializable);
+		}
+
+		writer.WriteEndElement();
+		writer.WriteStartElement("Regions");
+		for (int index = 0; index < this.World.Regions.Length; index++)
+		{
+			Region region = this.World.Regions[index];
+			writer.WriteElementSerializable(ref region);
 		}
 
 		writer.WriteEndElement();
@@ -116,8 +124,8 @@ public class Game : Cyrotor.Unity.Game.Game
 	}
 
 	/// <summary>
-	/// Reads the game entry of a save into the ignited ancillaries and the empires made for it (the same slots and
-	/// world), and returns the turn.
+	/// Reads the game entry of a save into the ignited ancillaries, the world's regions and the empires made for it (the
+	/// same slots and world), and returns the turn.
 	/// </summary>
 	private int ReadGameSave(string gameSaveFileName)
 	{
@@ -142,6 +150,14 @@ public class Game : Cyrotor.Unity.Game.Game
 				}
 
 				reader.ReadEndElement("Ancillaries");
+				reader.ReadStartElement("Regions");
+				for (int index = 0; index < this.World.Regions.Length; index++)
+				{
+					Region region = this.World.Regions[index];
+					reader.ReadElementSerializable(ref region);
+				}
+
+				reader.ReadEndElement("Regions");
 				if (reader.GetAttribute<int>("Count") != this.Empires.Length)
 				{
 					throw new InvalidDataException(string.Format("The save holds {0} empires; the game has {1}.", reader.GetAttribute("Count"), this.Empires.Length));

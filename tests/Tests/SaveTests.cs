@@ -79,7 +79,7 @@ namespace Tests
 
         /// <summary>
         /// Each empire (money), each major empire's cities (name, position, districts, units) and armies (position,
-        /// units), then the statistics recording's snapshots with their values.
+        /// units), each region's points of interest, then the statistics recording's snapshots with their values.
         /// </summary>
         private static List<string> Describe(global::Game game)
         {
@@ -96,6 +96,11 @@ namespace Tests
                 {
                     lines.Add(string.Format("{0} {1} {2}", army.Name, army.WorldPosition, SaveTests.Describe(army)));
                 }
+            }
+
+            foreach (Region region in game.World.Regions)
+            {
+                lines.Add(string.Format("Region#{0} {1}", region.Index, string.Join(" ", region.PointOfInterests.Select(pointOfInterest => pointOfInterest.GUID + "@" + pointOfInterest.WorldPosition + ":" + pointOfInterest.Type))));
             }
 
             SaveTests.Describe(Services.GetService<IGameStatisticsManagementService>().Snapshot, lines);
