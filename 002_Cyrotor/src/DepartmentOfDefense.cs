@@ -590,6 +590,7 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 		yield return base.OnInitialize();
 		this.GameEntityRepositoryService = Services.GetService<IGameService>().Game.Services.GetService<IGameEntityRepositoryService>();
 		this.UnlockUnitDesign();
+		base.Empire.RegisterPass("GameServerState_Turn_Begin", "SpawnStartingArmies", this.GameServerState_Turn_Begin_SpawnStartingArmies, new string[0]);
 	}
 
 	protected override void OnRelease()
@@ -678,6 +679,22 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 		}
 		army.SetPropertyBaseValue(SimulationProperties.Movement, army.GetPropertyValue(SimulationProperties.MaximumMovement));
 		army.Refresh(false);
+		yield break;
+	}
+
+	/// <summary>
+	/// At the begin of turn 0 (a game saved after a turn ended and loaded again is past it), each "SpawnArmy" command
+	/// of the faction's traits spawns an army of the designs it names at the empire's spawn location.
+	/// </summary>
+	private IEnumerator GameServerState_Turn_Begin_SpawnStartingArmies(string context, string name)
+	{
+		global::Game game = Services.GetService<IGameService>().Game as global::Game;
+		IEnumerable<FactionTrait.Command> commands = Faction.EnumerableTraits(this.OwnerEmpire.Faction).Where(trait => trait.Commands != null).SelectMany(trait => trait.Commands);
+		foreach (FactionTrait.Command command in commands.Where(command => game.Turn == 0 && command.Name == "SpawnArmy"))
+		{
+			this.OwnerEmpire.PlayerControllers.Server.PostOrder(new OrderSpawnArmy(this.OwnerEmpire.Index, game.World.SpawnLocations[this.OwnerEmpire.Index], Array.ConvertAll(command.Arguments, argument => (StaticString)argument)));
+		}
+
 		yield break;
 	}
 

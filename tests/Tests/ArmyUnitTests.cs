@@ -35,6 +35,7 @@ namespace Tests
             GridMap<Army> armiesMap = (GridMap<Army>)game.World.Atlas.GetMap(WorldAtlas.Maps.Armies);
             WorldPosition spawn = game.World.SpawnLocations[empire.Index];
 
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderDisbandUnits(empire.Index, defense.Armies.Single().StandardUnits.Select(unit => unit.GUID).ToArray())));
             Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, spawn, "UnitDesignSettler", "UnitDesignSoldier", "UnitDesignSoldier", "UnitDesignSoldier")));
             Army settlers = defense.Armies.Single();
             Assert.Same(settlers, armiesMap.GetValue(spawn));
@@ -84,6 +85,7 @@ namespace Tests
             PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
             global::Empire empire = (global::Empire)playerController.Empire;
             DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderDisbandUnits(empire.Index, defense.Armies.Single().StandardUnits.Select(unit => unit.GUID).ToArray())));
             Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, game.World.SpawnLocations[empire.Index], "UnitDesignSoldier", "UnitDesignSoldier")));
             Army army = defense.Armies.Single();
 

@@ -28,7 +28,6 @@ namespace Tests
             global::Empire other = game.Empires.OfType<MajorEmpire>().First(major => major != empire);
             List<Cyrotor.Unity.Event.Event> events = new List<Cyrotor.Unity.Event.Event>();
             Services.GetService<IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent);
-            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, game.World.SpawnLocations[empire.Index], "UnitDesignSettler")));
             Assert.True(ArmyUnitTests.Post(playerController, new OrderColonize(empire.Index, empire.GetAgency<DepartmentOfDefense>().Armies.Single().GUID, "ArmyActionColonization")));
             City city = empire.GetAgency<DepartmentOfTheInterior>().Cities.Single();
 

@@ -139,8 +139,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// Starts the smallest game, spawns a settler army for the human empire on its spawn location and founds a
-        /// city there with the colonization action; returns the city.
+        /// Starts the smallest game and founds a city with the human empire's starting settler army (on its spawn
+        /// location); returns the city.
         /// </summary>
         private static City StartWithCity(out global::Game game, out PlayerController playerController, out global::Empire empire)
         {
@@ -148,7 +148,6 @@ namespace Tests
             playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
             empire = (global::Empire)playerController.Empire;
             Ticket ticket;
-            ConstructionResearchTests.Post(playerController, new OrderSpawnArmy(empire.Index, game.World.SpawnLocations[empire.Index], "UnitDesignSettler"), out ticket);
             Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
             ConstructionResearchTests.Post(playerController, new OrderColonize(empire.Index, army.GUID, "ArmyActionColonization"), out ticket);
             return empire.GetAgency<DepartmentOfTheInterior>().Cities.Single();

@@ -51,8 +51,9 @@ namespace Tests
             List<Cyrotor.Unity.Event.Event> events = new List<Cyrotor.Unity.Event.Event>();
             Services.GetService<IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent);
 
+            Assert.Equal("UnitDesignSettler", empire.GetAgency<DepartmentOfDefense>().Armies.Single().StandardUnits.Single().UnitDesign.Name.ToString());
             City city = EmpireCityTests.FoundCity(game, playerController);
-            Assert.Equal(game.World.SpawnLocations[0], city.WorldPosition);
+            Assert.Equal(game.World.SpawnLocations[empire.Index], city.WorldPosition);
             Assert.NotEmpty(city.Districts);
             Assert.All(city.Districts, district => Assert.True(district.GUID.IsValid));
             Assert.Same(city, game.GetService<IWorldPositionningService>().GetRegion(city.WorldPosition).City);
@@ -108,6 +109,7 @@ namespace Tests
             }
 
             Assert.Equal(turn + 1, game.Turn);
+            Assert.Empty(empire.GetAgency<DepartmentOfDefense>().Armies);
             Assert.Equal(growth, city.GetPropertyValue(SimulationProperties.CityGrowthStock));
 
             // No money: the buy-out is refused; with money it spends the cost, adds a worker and sets the cooldown.
@@ -128,12 +130,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// Spawns a settler army on the first spawn location of the world and has it execute its colonization action.
+        /// Has the empire's starting settler army (spawned on its spawn location at the first turn) execute its
+        /// colonization action.
         /// </summary>
         private static City FoundCity(global::Game game, PlayerController playerController)
         {
             global::Empire empire = (global::Empire)playerController.Empire;
-            Army army = EmpireCityTests.SpawnSettler(game, empire, game.World.SpawnLocations[0]);
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            Assert.Equal(game.World.SpawnLocations[empire.Index], army.WorldPosition);
             ArmyAction colonization = Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization");
             List<StaticString> flags = new List<StaticString>();
             Assert.True(colonization.CanExecute(army, ref flags));
