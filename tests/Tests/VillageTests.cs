@@ -109,7 +109,7 @@ namespace Tests
             Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent);
             Village village = game.World.Regions.Where(region => region.MinorEmpire != null).SelectMany(region => region.MinorEmpire.GetAgency<BarbarianCouncil>().Villages).First();
             Assert.Contains(village.WorldPosition.GetNeighbours(game.World.WorldParameters), position => ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, position, "UnitDesignSoldier")));
-            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Last();
             ArmyAction_Parley parley = (ArmyAction_Parley)Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionParley");
             List<StaticString> flags = new List<StaticString>();
             Assert.False(parley.CanExecute(army, ref flags, village));
