@@ -3,14 +3,14 @@ using Cyrotor;
 using UnityEngine;
 
 /// <summary>
-/// Holds one CategorySubPanel a category, made from SubPanelPrefab and linked to the category's button in
+/// Holds one CategorySubPanel a category, made from CategorySubPanelPrefab and linked to the category's button in
 /// FiltersContainer (filled first), which shows the selected one.
 /// </summary>
 public class FilteredSubPanelsContainer : MonoBehaviour
 {
 	public AgeTransform SubPanelsTable;
 
-	public Transform SubPanelPrefab;
+	public Transform CategorySubPanelPrefab;
 
 	public FilterTogglesContainer FiltersContainer;
 
@@ -18,7 +18,7 @@ public class FilteredSubPanelsContainer : MonoBehaviour
 
 	public void SetContent(List<StaticString> categories, GameObject parent)
 	{
-		this.SubPanelsTable.ReserveChildren(categories.Count, this.SubPanelPrefab, "SubPanel");
+		this.SubPanelsTable.ReserveChildren(categories.Count, this.CategorySubPanelPrefab, "SubPanel");
 		this.SubPanels = this.SubPanelsTable.GetChildren().ConvertAll((AgeTransform child) => child.GetComponent<CategorySubPanel>());
 		for (int index = 0; index < categories.Count; index++)
 		{

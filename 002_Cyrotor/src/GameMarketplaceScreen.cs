@@ -1,10 +1,11 @@
 /*
- * The marketplace screen. The category toggles (their OnSwitchData names a category: Strategic,
- * Luxury, Booster, Unit, Hero) pick what the tradables list shows; the list reports line toggles
- * here, which enable Buy; Buy posts the buyout order for the selected offer and its quantity. The
- * sale side is the SalablePanel child, which binds itself to the active empire.
+ * The marketplace screen. The filters (one a category: Strategic, Luxury, Booster, Unit, Hero)
+ * show the tradables list of their category, one a category in TradablesContainer; the shown list
+ * reports line toggles here, which enable Buy; Buy posts the buyout order for the selected offer
+ * and its quantity. The sale side is the SalablePanel child, which binds itself to the active empire.
  */
 using System.Collections;
+using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
@@ -14,10 +15,12 @@ using UnityEngine;
 /// </summary>
 public class GameMarketplaceScreen : GuiPlayerControllerScreen
 {
-	public AgeControlToggle[] CategoryToggles;
-	public TradablesListPanel TradablesListPanel;
+	public FilterTogglesContainer FiltersContainer;
+	public FilteredSubPanelsContainer TradablesContainer;
 	public SalablePanel SalablePanel;
 	public AgeTransform BuyButton;
+
+	private readonly List<StaticString> categories = new List<StaticString> { "Strategic", "Luxury", "Booster", "Unit", "Hero" };
 
 	private Tradable selectedTradable;
 
@@ -30,14 +33,18 @@ public class GameMarketplaceScreen : GuiPlayerControllerScreen
 	public override void Bind(Empire empire)
 	{
 		base.Bind(empire);
-		this.TradablesListPanel.Bind(empire);
+		this.FiltersContainer.SetContent(this.categories, "Marketplace", base.gameObject);
+		this.TradablesContainer.SetContent(this.categories, base.gameObject);
+		this.TradablesContainer.SubPanels.ForEach((CategorySubPanel subPanel) => ((TradablesListPanel)subPanel).Bind(empire));
 	}
 
 	public override void Unbind()
 	{
 		if (base.Empire != null)
 		{
-			this.TradablesListPanel.Unbind();
+			this.TradablesContainer.SubPanels.ForEach((CategorySubPanel subPanel) => ((TradablesListPanel)subPanel).Unbind());
+			this.TradablesContainer.UnsetContent();
+			this.FiltersContainer.UnsetContent();
 		}
 		this.selectedTradable = null;
 		base.Unbind();
@@ -46,7 +53,11 @@ public class GameMarketplaceScreen : GuiPlayerControllerScreen
 	public override void RefreshContent()
 	{
 		base.RefreshContent();
-		this.TradablesListPanel.RefreshContent();
+		FilterToggle filter = this.FiltersContainer.GetFilter(this.FiltersContainer.SelectedCategory);
+		if (filter != null && filter.SubPanel.IsVisible)
+		{
+			filter.SubPanel.RefreshContent();
+		}
 		this.BuyButton.Enable = (this.selectedTradable != null);
 	}
 
@@ -55,42 +66,31 @@ public class GameMarketplaceScreen : GuiPlayerControllerScreen
 		yield return base.OnShow(parameters);
 		base.GuiService.GetGuiPanel<ControlBanner>().OnShowScreen(GameScreenType.Marketplace);
 		base.GuiService.Show(typeof(EmpireBannerPanel), new object[] { EmpireBannerPanel.Full });
-		if (StaticString.IsNullOrEmpty(this.TradablesListPanel.Category) && this.CategoryToggles.Length > 0)
+		if (StaticString.IsNullOrEmpty(this.FiltersContainer.SelectedCategory))
 		{
-			this.SelectCategory(this.CategoryToggles[0]);
+			this.FiltersContainer.SelectCategory(this.categories[0]);
 		}
-		this.TradablesListPanel.Show(new object[] { base.gameObject });
 		this.SalablePanel.Show(new object[0]);
 		this.RefreshContent();
 	}
 
 	protected override IEnumerator OnHide(bool instant)
 	{
-		this.TradablesListPanel.Hide(instant);
+		this.FiltersContainer.SelectCategory(null);
 		this.SalablePanel.Hide(instant);
 		base.GuiService.GetGuiPanel<ControlBanner>().OnHideScreen(GameScreenType.Marketplace);
 		yield return base.OnHide(instant);
 	}
 
-	private void SelectCategory(AgeControlToggle categoryToggle)
+	private void OnToggleFilter(FilterToggle filter)
 	{
-		for (int i = 0; i < this.CategoryToggles.Length; i++)
-		{
-			this.CategoryToggles[i].State = (this.CategoryToggles[i] == categoryToggle);
-		}
 		this.selectedTradable = null;
-		this.TradablesListPanel.Category = categoryToggle.OnSwitchData;
-	}
-
-	private void OnCategoryToggleCB(GameObject obj)
-	{
-		this.SelectCategory(obj.GetComponent<AgeControlToggle>());
 		this.RefreshContent();
 	}
 
 	private void OnToggleLine(TradableLine tradableLine)
 	{
-		this.selectedTradable = this.TradablesListPanel.SelectedTradable;
+		this.selectedTradable = tradableLine.SelectionToggle.State ? tradableLine.Tradable : null;
 		this.BuyButton.Enable = (this.selectedTradable != null);
 	}
 

@@ -12,7 +12,18 @@ namespace Cyrotor.Unity.Gui
     /// </summary>
     public static class GuiScene
     {
-        private const int MaximumDepth = 3;
+        private const int MaximumDepth = 4;
+
+        /// <summary>
+        /// The toggles that the real scene puts in a table and that the panel's code reads by index: the quest screen's
+        /// filters (all, current, complete, failed), each with its image and its title.
+        /// </summary>
+        private static readonly Dictionary<string, string[]> TableToggles = new Dictionary<string, string[]>
+        {
+            { "GameQuestScreen.FilterTable", new[] { "All", "Current", "Complete", "Failed" } },
+        };
+
+        private static List<Type> behaviours;
 
         /// <summary>
         /// Makes the panel's object under the root, hidden, with its references filled, then wakes it.
@@ -80,6 +91,27 @@ namespace Cyrotor.Unity.Gui
             };
         }
 
+        private static List<Type> Behaviours()
+        {
+            if (GuiScene.behaviours == null)
+            {
+                GuiScene.behaviours = new List<Type>();
+                foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    if (assembly != typeof(GuiScene).Assembly && !Array.Exists(assembly.GetReferencedAssemblies(), reference => reference.Name == typeof(GuiScene).Assembly.GetName().Name))
+                    {
+                        continue;
+                    }
+
+                    GuiScene.behaviours.AddRange(Array.FindAll(assembly.GetTypes(), type => !type.IsAbstract && typeof(MonoBehaviour).IsAssignableFrom(type)));
+                }
+
+                GuiScene.behaviours.Sort((left, right) => string.CompareOrdinal(left.FullName, right.FullName));
+            }
+
+            return GuiScene.behaviours;
+        }
+
         private static Type FindBehaviour(string typeName)
         {
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
@@ -95,12 +127,40 @@ namespace Cyrotor.Unity.Gui
         }
 
         /// <summary>
-        /// The behaviour a prefab's name names (OptionsTabToggle), else the toolkit control or primitive its name ends
-        /// with (DismissButton: AgeControlButton), else null.
+        /// The behaviour a prefab's name names (OptionsTabToggle), else one named by its first word and ending as its
+        /// rest (OptionCheckbox: OptionAttributeCheckbox), else the toolkit control or primitive its name ends with
+        /// (DismissButton: AgeControlButton), else null.
         /// </summary>
         private static Type FindPrefabBehaviour(string name)
         {
             Type type = GuiScene.FindBehaviour(name);
+            int first = GuiScene.FirstWordLength(name);
+            if (type == null && first < name.Length)
+            {
+                type = GuiScene.Behaviours().Find(behaviour => behaviour.Name.StartsWith(name.Substring(0, first), StringComparison.Ordinal) && behaviour.Name.EndsWith(name.Substring(first), StringComparison.Ordinal) && behaviour.Name.Length > name.Length);
+            }
+
+            return type ?? GuiScene.FindToolkitBehaviour(name);
+        }
+
+        private static int FirstWordLength(string name)
+        {
+            int length = 1;
+            while (length < name.Length && !char.IsUpper(name[length]))
+            {
+                length++;
+            }
+
+            return length;
+        }
+
+        /// <summary>
+        /// The toolkit control or primitive a name ends with (DismissButton: AgeControlButton; UnitViewport:
+        /// AgePrimitiveViewport), else null.
+        /// </summary>
+        private static Type FindToolkitBehaviour(string name)
+        {
+            Type type = null;
             for (int index = 1; type == null && index < name.Length; index++)
             {
                 if (char.IsUpper(name[index]))
@@ -131,7 +191,7 @@ namespace Cyrotor.Unity.Gui
             return last > 0 ? GuiScene.FindBehaviour(owner.Name.Substring(0, last) + "Item") : null;
         }
 
-        private static GameObject MakePrefab(string name, Transform prefabs, int depth, Type owner = null)
+        private static GameObject MakePrefab(string name, Transform prefabs, int depth, Type owner = null, Transform holder = null)
         {
             GameObject gameObject = new GameObject(name);
             gameObject.transform.parent = prefabs;
@@ -140,6 +200,18 @@ namespace Cyrotor.Unity.Gui
             // carries that behaviour.
             string typeName = name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase) ? name.Substring(0, name.Length - "Prefab".Length) : name;
             Type prefabType = GuiScene.FindPrefabBehaviour(typeName) ?? GuiScene.FindItemBehaviour(owner);
+            // A prefab of a panel with subclasses (CategorySubPanelPrefab) carries the subclass named after an object
+            // that holds it, up to its panel (SalablePanel: SalablesListPanel).
+            for (Transform ancestor = holder; prefabType != null && ancestor != null && !prefabType.Name.StartsWith("Age", StringComparison.Ordinal); ancestor = ancestor.parent)
+            {
+                string word = ancestor.name.Substring(0, GuiScene.FirstWordLength(ancestor.name));
+                prefabType = GuiScene.Behaviours().Find(behaviour => behaviour.IsSubclassOf(prefabType) && behaviour.Name.StartsWith(word, StringComparison.Ordinal)) ?? prefabType;
+                if (ancestor.GetComponent<GuiPanel>() != null)
+                {
+                    break;
+                }
+            }
+
             if (prefabType == typeof(AgeTransform))
             {
                 return gameObject;
@@ -201,8 +273,28 @@ namespace Cyrotor.Unity.Gui
                 bool prefab = name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase);
                 if (prefab && (type == typeof(GameObject) || type == typeof(Transform)))
                 {
-                    GameObject prefabObject = GuiScene.MakePrefab(name, prefabs, depth, owner);
+                    GameObject prefabObject = GuiScene.MakePrefab(name, prefabs, depth, owner, parent);
                     return type == typeof(GameObject) ? (object)prefabObject : prefabObject.transform;
+                }
+
+                // A reference to a behaviour that its panel holds under that name (a sub-panels container's
+                // FiltersContainer) is that behaviour.
+                bool behaviour = typeof(MonoBehaviour).IsAssignableFrom(type) && !type.Name.StartsWith("Age", StringComparison.Ordinal);
+                for (Transform ancestor = (parent == null || prefab || !behaviour) ? null : parent.parent; ancestor != null; ancestor = ancestor.parent)
+                {
+                    for (int index = 0; index < ancestor.childCount; index++)
+                    {
+                        Component held = ancestor.GetChild(index).name == name ? ancestor.GetChild(index).gameObject.GetComponent(type) : null;
+                        if (held != null)
+                        {
+                            return held;
+                        }
+                    }
+
+                    if (ancestor.GetComponent<GuiPanel>() != null)
+                    {
+                        break;
+                    }
                 }
 
                 GameObject gameObject = new GameObject(name);
@@ -224,6 +316,24 @@ namespace Cyrotor.Unity.Gui
                 }
 
                 Component component = gameObject.AddComponent(type);
+                // A frame that its name calls a toolkit control or primitive (UnitViewport) carries it too.
+                Type toolkitType = type == typeof(AgeTransform) ? GuiScene.FindToolkitBehaviour(name) : null;
+                if (toolkitType != null && toolkitType != type)
+                {
+                    gameObject.AddComponent(toolkitType);
+                }
+
+                string[] toggles;
+                if (owner != null && GuiScene.TableToggles.TryGetValue(owner.Name + "." + name, out toggles))
+                {
+                    foreach (string toggle in toggles)
+                    {
+                        Transform toggleTransform = GuiScene.AddChild(toggle + "Toggle", gameObject.transform, typeof(AgeControlToggle));
+                        GuiScene.AddChild(toggle + "Img", toggleTransform, typeof(AgePrimitiveImage));
+                        GuiScene.AddChild(toggle + "Title", toggleTransform, typeof(AgePrimitiveLabel));
+                    }
+                }
+
                 if (!type.Name.StartsWith("Age", StringComparison.Ordinal))
                 {
                     GuiScene.Fill(component, gameObject.transform, prefabs, depth + 1);
@@ -245,6 +355,15 @@ namespace Cyrotor.Unity.Gui
             }
 
             return value;
+        }
+
+        private static Transform AddChild(string name, Transform parent, Type type)
+        {
+            GameObject gameObject = new GameObject(name);
+            gameObject.transform.parent = parent;
+            gameObject.AddComponent<AgeTransform>();
+            gameObject.AddComponent(type);
+            return gameObject.transform;
         }
 
         private static bool IsSettings(Type type)
