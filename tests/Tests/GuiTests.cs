@@ -1,9 +1,11 @@
 extern alias player;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Video;
 using Cyrotor.Unity.Runtime;
 using UnityEngine;
 using Xunit;
@@ -117,6 +119,73 @@ namespace Tests
             Assert.True(screen.IsLoaded && screen.IsVisible && screen.AgeTransform.Visible);
             Assert.NotNull(screen.Game);
             EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// In a started game every panel of the GUI scene made in code loads and takes the game.
+        /// </summary>
+        [Fact]
+        public void InAStartedGameEveryPanelLoadsAndTakesTheGame()
+        {
+            EngineLoop.Reset();
+            List<string> logged = new List<string>();
+            Cyrotor.Diagnostics.MessageLoggedEventHandler log = (message) => logged.Add(message.Message);
+            Cyrotor.Diagnostics.Diagnostics.MessageLogged += log;
+            TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            Cyrotor.Diagnostics.Diagnostics.MessageLogged -= log;
+
+            Assert.True(Services.GetService<Cyrotor.Unity.Gui.IGuiService>().IsGuiSceneLoaded);
+            Assert.DoesNotContain(logged, line => line.Contains("does not load") || line.Contains("does not take the game"));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// In a game the pause menu's Options button opens the options modal, whose tabs list the options read off the
+        /// settings services; a switched latent row, validated and confirmed, reaches the service and the registry.
+        /// </summary>
+        [Fact]
+        public void ThePauseMenuOpensTheOptionsAndAValidatedChangeReachesTheServiceAndTheRegistry()
+        {
+            EngineLoop.Reset();
+            TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            GamePauseScreen pauseScreen = guiService.GetGuiPanel<GamePauseScreen>();
+            pauseScreen.Show();
+            EngineLoop.Run(2);
+            GuiTests.Click(pauseScreen.OptionsButton.GetComponent<AgeControlButton>(), "OnOptionsCB", pauseScreen.gameObject);
+            EngineLoop.Run(2);
+
+            OptionsModalPanel optionsPanel = guiService.GetGuiPanel<OptionsModalPanel>();
+            Assert.True(optionsPanel.IsVisible);
+            OptionAttributeItem[] rows = optionsPanel.TabPanelsContainer.GetComponentsInChildren<OptionAttributeItem>(true);
+            Assert.Subset(new HashSet<string>(rows.Select(row => row.Option.PropertyName)), new HashSet<string> { "MasterVolume", "FullScreen", "ActivateDepthOfField", "AutoPopupNotificationQuest" });
+
+            IVideoSettingsService videoSettings = Services.GetService<IVideoSettingsService>();
+            bool fullScreen = videoSettings.FullScreen;
+            OptionAttributeCheckbox fullScreenRow = (OptionAttributeCheckbox)rows.First(row => row.Option.PropertyName == "FullScreen");
+            fullScreenRow.Toggle.OnSwitchMethod = "OnSwitchCB";
+            fullScreenRow.Toggle.OnSwitchObject = fullScreenRow.gameObject;
+            fullScreenRow.Toggle.Click();
+            Assert.Equal(fullScreen, videoSettings.FullScreen);
+            GuiTests.Click(optionsPanel.ValidateButton, "OnValidateCB", optionsPanel.gameObject);
+            EngineLoop.Run(2);
+            GuiTests.Click(MessagePanel.Instance.ButtonsProperties.ButtonProperties[0].Button, "OnButton1CB", MessagePanel.Instance.gameObject);
+            EngineLoop.Run(2);
+
+            Assert.Equal(!fullScreen, videoSettings.FullScreen);
+            Assert.Equal(!fullScreen, Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>("Settings/Video/FullScreen"));
+            Assert.False(optionsPanel.IsVisible);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// The scene wires a button to its panel's callback; a click sends it.
+        /// </summary>
+        private static void Click(AgeControlButton button, string method, GameObject target)
+        {
+            button.OnActivateMethod = method;
+            button.OnActivateObject = target;
+            button.Click();
         }
 
         private static Cyrotor.Unity.Gui.IGuiService StartGui()
