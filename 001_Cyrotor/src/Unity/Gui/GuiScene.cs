@@ -196,6 +196,12 @@ namespace Cyrotor.Unity.Gui
                 return new Texture2D(1, 1) { name = name };
             }
 
+            // A behaviour's AgeTransform field (an item's, NotificationItem's) is the transform of its own object.
+            if (type == typeof(AgeTransform) && name == "AgeTransform" && parent.GetComponent<AgeTransform>() != null)
+            {
+                return parent.GetComponent<AgeTransform>();
+            }
+
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 bool prefab = name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase);
