@@ -1,7 +1,8 @@
 /*
- * Opened by the game-ended notification (Show gets the notification). It tells the active player
- * whether he won, lists each major empire with the victory conditions it met, and offers to go on
- * (the client is told the game-ending conditions were dealt with) or to quit to the main menu.
+ * The game-ended notification's panel, opened as the other notification panels are (Show gets the
+ * notification and its item). It tells the active player whether he won, lists each major empire
+ * with the victory conditions it met, and offers to go on (the client is told the game-ending
+ * conditions were dealt with) or to quit to the main menu.
  */
 using System.Collections;
 using Cyrotor.Unity.Event;
@@ -11,22 +12,23 @@ using Cyrotor.Unity.Runtime;
 using UnityEngine;
 
 /// <summary>
-/// Modal box shown at the end of the game.
+/// The game-ended notification's panel, shown at the end of the game.
 /// </summary>
-public class GameEndedModalPanel : GuiPlayerControllerModalPanel
+public class GameEndedModalPanel : NotificationPanelBase
 {
-	public AgePrimitiveLabel TitleLabel;
 	public AgeTransform EmpiresTable;
 	public Transform EmpireLinePrefab;
-
-	private GuiNotificationGameEnded notification;
 
 	public override void RefreshContent()
 	{
 		base.RefreshContent();
-		EmpireInfo[] empireInfos = (this.notification != null && this.notification.EmpireInfo != null) ? this.notification.EmpireInfo : new EmpireInfo[0];
-		bool victory = base.Empire != null && base.Empire.Index < empireInfos.Length && empireInfos[base.Empire.Index].VictoryConditions.Length > 0;
-		this.TitleLabel.Text = AgeLocalizer.Instance.LocalizeString(victory ? "%GameEndedVictoryTitle" : "%GameEndedDefeatTitle");
+		GuiNotificationGameEnded notification = this.guiNotification as GuiNotificationGameEnded;
+		EmpireInfo[] empireInfos = (notification != null && notification.EmpireInfo != null) ? notification.EmpireInfo : new EmpireInfo[0];
+		global::Game game = Services.GetService<IGameService>().Game as global::Game;
+		PlayerController playerController = (game == null) ? null : game.Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+		int index = (playerController == null || playerController.Empire == null) ? -1 : playerController.Empire.Index;
+		bool victory = index >= 0 && index < empireInfos.Length && empireInfos[index].VictoryConditions.Length > 0;
+		this.Title.Text = AgeLocalizer.Instance.LocalizeString(victory ? "%GameEndedVictoryTitle" : "%GameEndedDefeatTitle");
 		this.EmpiresTable.ReserveChildren(empireInfos.Length, this.EmpireLinePrefab, "Empire");
 		this.EmpiresTable.RefreshChildrenArray<EmpireInfo>(empireInfos, this.RefreshEmpireLine, true, true);
 	}
@@ -34,14 +36,7 @@ public class GameEndedModalPanel : GuiPlayerControllerModalPanel
 	protected override IEnumerator OnShow(params object[] parameters)
 	{
 		yield return base.OnShow(parameters);
-		this.notification = (parameters.Length > 0) ? (parameters[0] as GuiNotificationGameEnded) : null;
 		this.RefreshContent();
-	}
-
-	protected override IEnumerator OnHide(bool instant)
-	{
-		this.notification = null;
-		yield return base.OnHide(instant);
 	}
 
 	private void RefreshEmpireLine(AgeTransform tableItem, EmpireInfo empireInfo, int index)

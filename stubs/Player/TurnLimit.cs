@@ -1,6 +1,6 @@
 // Stand-in for the end-turn button that the code does not hold: the Player's --turns option. It ends the local
 // player's turn (with --ai, the watching player's) through the game's end-turn service once the client is in
-// Turn_Main, as the button would, goes on past the game's end as the game-ended panel's Continue button would, and
+// Turn_Main, as the button would, goes on past the game's end through the game-ended panel's Continue, and
 // quits once the given number of turns have ended (on the host, once the last one is autosaved). (The game's types
 // are reached by name, as the code loads its own types.)
 using System;
@@ -47,9 +47,21 @@ namespace Player
             }
             else if (lastGameClientState != null && lastGameClientState.GetType().Name == "GameClientState_DealWithGameEndingConditions" && lastGameClientState != this.gameEnded)
             {
-                // The game-ended panel's Continue button: the game's end is dealt with, and play goes on.
-                this.gameEnded = lastGameClientState;
-                Services.GetService<Cyrotor.Unity.Event.IEventService>().Notify((Cyrotor.Unity.Event.Event)Activator.CreateInstance(Type.GetType("EventDealtWithGameEndingConditions, Assembly-CSharp", true)));
+                // The game-ended notification pops its panel up once no other notification panel is open (the player
+                // closes one left open, such as turn 0's season change); the panel's Continue deals with the game's end
+                // and play goes on (with no GUI, the victory manager deals with it).
+                Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+                Cyrotor.Unity.Gui.GuiPanel panel = (guiService == null) ? null : guiService.GetGuiPanel(Type.GetType("GameEndedModalPanel, Assembly-CSharp", true));
+                Cyrotor.Unity.Gui.GuiPanel opened = (Cyrotor.Unity.Gui.GuiPanel)Type.GetType("NotificationPanelBase, Assembly-CSharp", true).GetField("OpenedPanel").GetValue(null);
+                if (panel != null && panel.IsVisible)
+                {
+                    this.gameEnded = lastGameClientState;
+                    panel.SendMessage("OnContinueCB", panel.gameObject);
+                }
+                else if (opened != null && opened != panel)
+                {
+                    opened.SendMessage("OnMinimizeCB", opened.gameObject);
+                }
             }
         }
 

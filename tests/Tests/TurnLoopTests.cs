@@ -80,8 +80,8 @@ namespace Tests
 
         /// <summary>
         /// S7: the data's turn limit (VictoryConditionTurnLimit, $(Turn) &gt;= 100) met at the turn's begin: the server
-        /// deals with the game's end, the client raises EventGameEnded, and once the end is dealt with (as the game-ended
-        /// panel's Continue does, by the --turns player) play goes on to the next turn.
+        /// deals with the game's end, the client raises EventGameEnded, its notification shows the game-ended panel, and
+        /// once the end is dealt with (the panel's Continue, pressed by the --turns player) play goes on to the next turn.
         /// </summary>
         [Fact]
         public void AVictoryConditionMetEndsTheGameAndPlayGoesOn()
@@ -93,14 +93,19 @@ namespace Tests
             Services.GetService<IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent.GetType().Name);
             game.Turn = 99;
             new GameObject("TurnLimit").AddComponent<player::Player.TurnLimit>().Turns = 101;
+            GameEndedModalPanel panel = Services.GetService<IGuiService>().GetGuiPanel<GameEndedModalPanel>();
+            bool shown = false;
             for (int frame = 0; frame < 2000 && !EngineLoop.IsQuitting; frame++)
             {
                 EngineLoop.Update();
+                shown |= panel.IsVisible;
             }
 
             Assert.True(EngineLoop.IsQuitting);
             Assert.Equal(101, game.Turn);
             Assert.Contains("EventGameEnded", events);
+            Assert.True(shown, "The game-ended panel did not show.");
+            Assert.Contains("EventDealtWithGameEndingConditions", events);
             int index = states.IndexOf("GameServerState_Turn_CheckForGameEndingConditions", states.IndexOf("GameClientState_Turn_Ended"));
             foreach (string state in new[] { "GameServerState_Turn_DealWithGameEndingConditions", "GameClientState_DealWithGameEndingConditions", "GameClientState_DealtWithGameEndingConditions", "GameServerState_Turn_AI", "GameClientState_Turn_Ended" })
             {
