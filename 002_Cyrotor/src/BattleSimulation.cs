@@ -312,7 +312,7 @@ public class BattleSimulation : IDisposable
 		{
 			target.SetPropertyBaseValue(SimulationProperties.Health, Math.Max(0f, target.GetPropertyValue(SimulationProperties.Health) - damage));
 		}
-		attack.Instruction.UnitActionsInstructions.Add(new UnitActionInstruction.UnitActionInstructions(null, isCritical));
+		attack.Instruction.UnitActionsInstructions.Add(new UnitActionInstruction.UnitActionInstructions(null, isCritical) { ReportInstructions = new IUnitReportInstruction[0] });
 
 		IUnitReportInstruction[] attackInstructions = attack.ReportUnitState();
 		for (int index = 0; index < attackInstructions.Length; index++)

@@ -506,7 +506,7 @@ public class Contender : IDisposable, IVisibilityArea
         if (this.Garrison != null)
         {
             // Release the IGarrison out battle state.
-            this.Garrison.JoinEncounterAsContender(null);
+            this.Garrison.CleanAfterEncounter(null);
 
             this.Garrison = null;
         }

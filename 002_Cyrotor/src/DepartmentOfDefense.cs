@@ -27,6 +27,7 @@ using UnityEngine;
 [OrderProcessor(typeof(OrderRetrofitUnit), "RetrofitUnit")]
 [OrderProcessor(typeof(OrderHealUnits), "HealUnits")]
 [OrderProcessor(typeof(OrderSpawnArmy), "SpawnArmy")]
+[OrderProcessor(typeof(OrderAttack), "Attack")]
 public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 {
 	public static readonly char[] ItemSeparators = new char[] { '#' };
@@ -678,6 +679,37 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 		}
 		army.SetPropertyBaseValue(SimulationProperties.Movement, army.GetPropertyValue(SimulationProperties.MaximumMovement));
 		army.Refresh(false);
+		yield break;
+	}
+
+	/// <summary>
+	/// An army of the empire, out of any encounter, attacks a garrison of another empire on a neighbouring tile: the
+	/// server names the encounter and creates it through its own player controller (OrderCreateEncounter).
+	/// </summary>
+	private bool AttackPreprocessor(OrderAttack order)
+	{
+		IGameEntity attacker;
+		IGameEntity defender;
+		this.GameEntityRepositoryService.TryGetValue(order.AttackerGUID, out attacker);
+		this.GameEntityRepositoryService.TryGetValue(order.DefenderGUID, out defender);
+		Army army = attacker as Army;
+		IGarrison garrison = defender as IGarrison;
+		if (army == null || army.Empire != this.OwnerEmpire || army.IsInEncounter || garrison == null || garrison.Empire == this.OwnerEmpire || garrison.IsInEncounter || !(defender is IWorldPositionable))
+		{
+			return false;
+		}
+		IWorldPositionningService worldPositionningService = Services.GetService<IGameService>().Game.Services.GetService<IWorldPositionningService>();
+		if (worldPositionningService.GetDistance(army.WorldPosition, ((IWorldPositionable)defender).WorldPosition) != 1)
+		{
+			return false;
+		}
+		order.EncounterGUID = this.GameEntityRepositoryService.GenerateGUID();
+		this.OwnerEmpire.PlayerControllers.Server.PostOrder(new OrderCreateEncounter(order.EncounterGUID, order.AttackerGUID, order.DefenderGUID, order.Instant));
+		return true;
+	}
+
+	private IEnumerator AttackProcessor(OrderAttack order)
+	{
 		yield break;
 	}
 

@@ -153,8 +153,9 @@ public class EncounterUnit: IDisposable, ILineOfSightEntity, IWorldPositionable
     private IDatabase<SimulationDescriptor> SimulationDescriptorDatabase { get; set; }
 
     /// <summary>
-    /// Replays one round on this unit: simulation instructions change properties and descriptors on
-    /// the duplicate, and the others update position, spawn state, effects, actions and target.
+    /// Replays one round on this unit (its instructions, then those of the round's end): simulation
+    /// instructions change properties and descriptors on the duplicate, and the others update
+    /// position, spawn state, effects, actions and target.
     /// Instructions are applied in report order, so a later property change to the same name
     /// overwrites an earlier one.
     /// </summary>
@@ -172,9 +173,10 @@ public class EncounterUnit: IDisposable, ILineOfSightEntity, IWorldPositionable
 
         this.activeBattleEffects.Clear();
         this.activeBattleActions.Clear();
-        for (int i = 0; i < roundUnitReport.Instructions.Count; i++)
+        List<IUnitReportInstruction> instructions = roundUnitReport.Instructions.Concat(roundUnitReport.PostRoundInstructions).ToList();
+        for (int i = 0; i < instructions.Count; i++)
         {
-            var instruction = roundUnitReport.Instructions[i];
+            var instruction = instructions[i];
             if (instruction is IReportSimulationInstruction)
             {
                 var simulationPropertyChangeInstruction = instruction as SimulationPropertyChangeInstruction;

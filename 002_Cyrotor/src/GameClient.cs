@@ -17,6 +17,19 @@ using Cyrotor.Unity.Session;
 /// server's response comes in behind them.
 /// </summary>
 [OrderProcessor(typeof(OrderChangeSeason), "ChangeSeason")]
+[OrderProcessor(typeof(OrderCreateEncounter), "CreateEncounter")]
+[OrderProcessor(typeof(OrderJoinEncounter), "JoinEncounter")]
+[OrderProcessor(typeof(OrderChangeContenderState), "ChangeContenderState")]
+[OrderProcessor(typeof(OrderSetEncounterDeployementEndTime), "SetEncounterDeployementEndTime")]
+[OrderProcessor(typeof(OrderReadyForBattle), "ReadyForBattle")]
+[OrderProcessor(typeof(OrderPrepareForBattle), "PrepareForBattle")]
+[OrderProcessor(typeof(OrderEncounterTargetingPhaseStart), "EncounterTargetingPhaseStart")]
+[OrderProcessor(typeof(OrderReadyForNextPhase), "ReadyForNextPhase")]
+[OrderProcessor(typeof(OrderEncounterRoundUpdate), "EncounterRoundUpdate")]
+[OrderProcessor(typeof(OrderReadyForNextRound), "ReadyForNextRound")]
+[OrderProcessor(typeof(OrderEncounterRoundEnd), "EncounterRoundEnd")]
+[OrderProcessor(typeof(OrderReportEncounter), "ReportEncounter")]
+[OrderProcessor(typeof(OrderEndEncounter), "EndEncounter")]
 public class GameClient : GameInterface, IGameClient
 {
 	private readonly Queue<IMessage> orderMessages = new Queue<IMessage>();
@@ -266,6 +279,140 @@ public class GameClient : GameInterface, IGameClient
 		if (seasonManager != null)
 		{
 			seasonManager.OverrideSeasonSettings(order.Seasons, order.NewSeasonName, order.OldSeasonName);
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// The client's encounter joins the repository, in its setup.
+	/// </summary>
+	private IEnumerator CreateEncounterProcessor(OrderCreateEncounter order)
+	{
+		Encounter encounter = new Encounter(order.EncounterGUID, order);
+		this.Game.GetService<IEncounterRepositoryService>().Register(encounter);
+		encounter.SetEncounterState(EncounterState.Setup);
+		yield break;
+	}
+
+	/// <summary>
+	/// Each contender joins with its deployment, and this client acknowledges it to the server.
+	/// </summary>
+	private IEnumerator JoinEncounterProcessor(OrderJoinEncounter order)
+	{
+		return this.UpdateEncounter(order.EncounterGUID, encounter =>
+		{
+			foreach (OrderJoinEncounter.ContenderInfo contenderInfo in order.ContenderInfos)
+			{
+				Contender contender = new Contender(contenderInfo.ContenderGUID, contenderInfo.Group, encounter);
+				contender.Deployment = contenderInfo.Deployment;
+				encounter.Join(contender);
+				this.Game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(new OrderJoinEncounterAcknowledge(order.EncounterGUID, contenderInfo.ContenderGUID));
+			}
+		});
+	}
+
+	private IEnumerator ChangeContenderStateProcessor(OrderChangeContenderState order)
+	{
+		return this.UpdateEncounter(order.EncounterGUID, encounter => encounter.SetContenderState(order.ContenderGUID, order.ContenderState));
+	}
+
+	private IEnumerator SetEncounterDeployementEndTimeProcessor(OrderSetEncounterDeployementEndTime order)
+	{
+		return this.UpdateEncounter(order.EncounterGUID, encounter =>
+		{
+			encounter.SetDeployementPhaseTime(order.EndTime, order.Duration);
+			encounter.SetEncounterState(EncounterState.Deployment);
+		});
+	}
+
+	private IEnumerator ReadyForBattleProcessor(OrderReadyForBattle order)
+	{
+		return this.UpdateEncounter(order.EncounterGUID, encounter => encounter.SetContenderState(order.ContenderGUID, ContenderState.ReadyForBattle));
+	}
+
+	private IEnumerator PrepareForBattleProcessor(OrderPrepareForBattle order)
+	{
+		return this.UpdateEncounter(order.EncounterGUID, encounter => encounter.SetEncounterState(EncounterState.BattleIsPending));
+	}
+
+	private IEnumerator EncounterTargetingPhaseStartProcessor(OrderEncounterTargetingPhaseStart order)
+	{
+		return this.UpdateEncounter(order.EncounterGUID, encounter =>
+		{
+			GameClient.BeginBattle(encounter);
+			encounter.StartTargetingPhase(order.Report, order.EndPhaseDateTime, order.PhaseDuration);
+		});
+	}
+
+	private IEnumerator ReadyForNextPhaseProcessor(OrderReadyForNextPhase order)
+	{
+		return this.UpdateEncounter(order.EncounterGUID, encounter => encounter.SetContenderState(order.ContenderGUID, ContenderState.ReadyForNextPhase));
+	}
+
+	private IEnumerator EncounterRoundUpdateProcessor(OrderEncounterRoundUpdate order)
+	{
+		return this.UpdateEncounter(order.EncounterGUID, encounter =>
+		{
+			GameClient.BeginBattle(encounter);
+			encounter.UpdateRound(order.Report);
+		});
+	}
+
+	private IEnumerator ReadyForNextRoundProcessor(OrderReadyForNextRound order)
+	{
+		return this.UpdateEncounter(order.EncounterGUID, encounter => encounter.SetContenderState(order.ContenderGUID, ContenderState.ReadyForNextRound));
+	}
+
+	private IEnumerator EncounterRoundEndProcessor(OrderEncounterRoundEnd order)
+	{
+		return this.UpdateEncounter(order.EncounterGUID, encounter => encounter.EndRound());
+	}
+
+	private IEnumerator ReportEncounterProcessor(OrderReportEncounter order)
+	{
+		return this.UpdateEncounter(order.EncounterGUID, encounter => encounter.SetEncounterState(EncounterState.BattleIsReporting));
+	}
+
+	/// <summary>
+	/// The units take back what the battle left them; those with no health die, an emptied army goes, and the
+	/// garrisons leave the encounter.
+	/// </summary>
+	private IEnumerator EndEncounterProcessor(OrderEndEncounter order)
+	{
+		return this.UpdateEncounter(order.EncounterGUID, encounter =>
+		{
+			encounter.SetEncounterState(EncounterState.BattleHasEnded);
+			foreach (Contender contender in encounter.Contenders)
+			{
+				Garrison garrison = (Garrison)contender.Garrison;
+				DepartmentOfDefense departmentOfDefense = contender.Empire.GetAgency<DepartmentOfDefense>();
+				departmentOfDefense.UpdateLifeAfterEncounter(garrison);
+				garrison.CleanAfterEncounter(encounter);
+				departmentOfDefense.CleanGarrisonAfterEncounter(garrison);
+			}
+		});
+	}
+
+	/// <summary>
+	/// The first report of the battle puts the encounter in progress.
+	/// </summary>
+	private static void BeginBattle(Encounter encounter)
+	{
+		if (encounter.EncounterState != EncounterState.BattleIsInProgress)
+		{
+			encounter.SetEncounterState(EncounterState.BattleIsInProgress);
+		}
+	}
+
+	/// <summary>
+	/// Applies an encounter order to the client's encounter, when there is one.
+	/// </summary>
+	private IEnumerator UpdateEncounter(GameEntityGUID encounterGUID, Action<Encounter> update)
+	{
+		Encounter encounter;
+		if (this.Game.GetService<IEncounterRepositoryService>().TryGetValue(encounterGUID, out encounter))
+		{
+			update(encounter);
 		}
 		yield break;
 	}

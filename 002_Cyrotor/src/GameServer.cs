@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Cyrotor;
 using Cyrotor.Diagnostics;
@@ -20,6 +21,22 @@ using Cyrotor.Unity.Simulation;
 /// </summary>
 [OrderProcessor(typeof(OrderDebugInfo), "DebugInfo")]
 [OrderProcessor(typeof(OrderChangeSeason), "ChangeSeason")]
+[OrderProcessor(typeof(OrderCreateEncounter), "CreateEncounter")]
+[OrderProcessor(typeof(OrderJoinEncounter), "JoinEncounter")]
+[OrderProcessor(typeof(OrderJoinEncounterAcknowledge), "JoinEncounterAcknowledge")]
+[OrderProcessor(typeof(OrderChangeContenderState), "ChangeContenderState")]
+[OrderProcessor(typeof(OrderSetEncounterDeployementEndTime), "SetEncounterDeployementEndTime")]
+[OrderProcessor(typeof(OrderReadyForDeployment), "ReadyForDeployment")]
+[OrderProcessor(typeof(OrderReadyForBattle), "ReadyForBattle")]
+[OrderProcessor(typeof(OrderPrepareForBattle), "PrepareForBattle")]
+[OrderProcessor(typeof(OrderSetDeploymentFinished), "SetDeploymentFinished")]
+[OrderProcessor(typeof(OrderEncounterTargetingPhaseStart), "EncounterTargetingPhaseStart")]
+[OrderProcessor(typeof(OrderReadyForNextPhase), "ReadyForNextPhase")]
+[OrderProcessor(typeof(OrderEncounterRoundUpdate), "EncounterRoundUpdate")]
+[OrderProcessor(typeof(OrderReadyForNextRound), "ReadyForNextRound")]
+[OrderProcessor(typeof(OrderEncounterRoundEnd), "EncounterRoundEnd")]
+[OrderProcessor(typeof(OrderReportEncounter), "ReportEncounter")]
+[OrderProcessor(typeof(OrderEndEncounter), "EndEncounter")]
 public class GameServer : GameInterface, IGameServer, IBattleEncounterRepositoryService
 {
 	private readonly Queue<GameServer.PendingOrder> pendingOrders = new Queue<GameServer.PendingOrder>();
@@ -355,6 +372,116 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 	{
 		ISeasonService seasonService = (this.Game == null) ? null : this.Game.GetService<ISeasonService>();
 		return seasonService != null && order.Seasons != null && seasonService.GetSeasonByName(order.NewSeasonName) != null;
+	}
+
+	/// <summary>
+	/// The server makes the encounter, which the main turn state updates from now on, and posts the join of its
+	/// contenders in their order's groups (the attacker 0, the defender 1).
+	/// </summary>
+	private bool CreateEncounterPreprocessor(OrderCreateEncounter order)
+	{
+		BattleEncounter battleEncounter = new BattleEncounter(order.EncounterGUID);
+		battleEncounter.OrderCreateEncounter = order;
+		battleEncounter.PlayerController = this.GetPlayerControllerById("server");
+		this.Register(battleEncounter);
+		List<OrderJoinEncounter.ContenderInfo> contenderInfos = new List<OrderJoinEncounter.ContenderInfo>();
+		for (int index = 0; index < order.ContenderGUIDs.Length; index++)
+		{
+			contenderInfos.Add(new OrderJoinEncounter.ContenderInfo { ContenderGUID = order.ContenderGUIDs[index], Group = (byte)index, Deployment = new Deployment() });
+		}
+		battleEncounter.PlayerController.PostOrder(new OrderJoinEncounter(order.EncounterGUID, contenderInfos));
+		return true;
+	}
+
+	/// <summary>
+	/// Each garrison not yet in the encounter joins it as a contender; a deployment that places no unit places them all
+	/// on the contender's tile.
+	/// </summary>
+	private bool JoinEncounterPreprocessor(OrderJoinEncounter order)
+	{
+		BattleEncounter battleEncounter;
+		if (!this.TryGetValue(order.EncounterGUID, out battleEncounter))
+		{
+			return false;
+		}
+		foreach (OrderJoinEncounter.ContenderInfo contenderInfo in order.ContenderInfos)
+		{
+			if (!battleEncounter.IsGarrisonInEncounter(contenderInfo.ContenderGUID))
+			{
+				BattleContender battleContender = new BattleContender(contenderInfo.ContenderGUID, contenderInfo.Group);
+				battleContender.ContenderJoinAcknowledges = new List<SteamID>();
+				if (contenderInfo.Deployment.UnitDeployment == null)
+				{
+					contenderInfo.Deployment.UnitDeployment = battleContender.Garrison.Units.Select(unit => new UnitDeployment(unit.GUID, battleContender.WorldPosition)).ToArray();
+				}
+				battleContender.Deployment = contenderInfo.Deployment;
+				battleEncounter.BattleContenders.Add(battleContender);
+			}
+		}
+		return true;
+	}
+
+	private bool JoinEncounterAcknowledgePreprocessor(OrderJoinEncounterAcknowledge order)
+	{
+		return this.ChangeBattleContender(order.EncounterGUID, order.ContenderGUID, contender => contender.ContenderJoinAcknowledges.Add(order.SteamIDUser));
+	}
+
+	private bool ReadyForDeploymentPreprocessor(OrderReadyForDeployment order)
+	{
+		return this.ChangeBattleContender(order.EncounterGUID, order.ContenderGUID, contender => contender.ContenderEncounterOptionChoice = order.ContenderEncounterOptionChoice);
+	}
+
+	private bool ReadyForBattlePreprocessor(OrderReadyForBattle order)
+	{
+		return this.ChangeBattleContender(order.EncounterGUID, order.ContenderGUID, contender => contender.ContenderState = ContenderState.ReadyForBattle);
+	}
+
+	/// <summary>
+	/// The encounter tells the clients the contender's new state (OrderChangeContenderState).
+	/// </summary>
+	private bool SetDeploymentFinishedPreprocessor(OrderSetDeploymentFinished order)
+	{
+		BattleEncounter battleEncounter;
+		if (!this.TryGetValue(order.EncounterGUID, out battleEncounter))
+		{
+			return false;
+		}
+		battleEncounter.SetDeploymentFinished(order.ContenderGUID);
+		return true;
+	}
+
+	private bool ReadyForNextPhasePreprocessor(OrderReadyForNextPhase order)
+	{
+		return this.ChangeBattleContender(order.EncounterGUID, order.ContenderGUID, contender => contender.ContenderState = ContenderState.ReadyForNextPhase);
+	}
+
+	private bool ReadyForNextRoundPreprocessor(OrderReadyForNextRound order)
+	{
+		return this.ChangeBattleContender(order.EncounterGUID, order.ContenderGUID, contender => contender.ContenderState = ContenderState.ReadyForNextRound);
+	}
+
+	private bool EndEncounterPreprocessor(OrderEndEncounter order)
+	{
+		BattleEncounter battleEncounter;
+		if (this.TryGetValue(order.EncounterGUID, out battleEncounter))
+		{
+			this.Unregister(battleEncounter);
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Applies the change to the contender of the server's encounter; false when either is unknown.
+	/// </summary>
+	private bool ChangeBattleContender(GameEntityGUID encounterGUID, GameEntityGUID contenderGUID, Action<BattleContender> change)
+	{
+		BattleEncounter battleEncounter;
+		BattleContender battleContender = this.TryGetValue(encounterGUID, out battleEncounter) ? battleEncounter.BattleContenders.Find(match => match.GUID == contenderGUID) : null;
+		if (battleContender != null)
+		{
+			change(battleContender);
+		}
+		return battleContender != null;
 	}
 
 	private bool DebugInfoPreprocessor(OrderDebugInfo order)
