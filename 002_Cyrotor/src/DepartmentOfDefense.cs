@@ -683,8 +683,9 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 	}
 
 	/// <summary>
-	/// An army of the empire, out of any encounter, attacks a garrison of another empire on a neighbouring tile: the
-	/// server names the encounter and creates it through its own player controller (OrderCreateEncounter).
+	/// An army of the empire, out of any encounter, attacks a garrison of another empire on a neighbouring tile (a
+	/// city through one of its districts): the server names the encounter and creates it through its own player
+	/// controller (OrderCreateEncounter, or OrderCreateCityAssaultEncounter for a city).
 	/// </summary>
 	private bool AttackPreprocessor(OrderAttack order)
 	{
@@ -693,7 +694,8 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 		this.GameEntityRepositoryService.TryGetValue(order.AttackerGUID, out attacker);
 		this.GameEntityRepositoryService.TryGetValue(order.DefenderGUID, out defender);
 		Army army = attacker as Army;
-		IGarrison garrison = defender as IGarrison;
+		District district = defender as District;
+		IGarrison garrison = (district != null) ? district.City : defender as IGarrison;
 		if (army == null || army.Empire != this.OwnerEmpire || army.IsInEncounter || garrison == null || garrison.Empire == this.OwnerEmpire || garrison.IsInEncounter || !(defender is IWorldPositionable))
 		{
 			return false;
@@ -704,7 +706,7 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 			return false;
 		}
 		order.EncounterGUID = this.GameEntityRepositoryService.GenerateGUID();
-		this.OwnerEmpire.PlayerControllers.Server.PostOrder(new OrderCreateEncounter(order.EncounterGUID, order.AttackerGUID, order.DefenderGUID, order.Instant));
+		this.OwnerEmpire.PlayerControllers.Server.PostOrder((district == null) ? new OrderCreateEncounter(order.EncounterGUID, order.AttackerGUID, order.DefenderGUID, order.Instant) : new OrderCreateCityAssaultEncounter(order.EncounterGUID, order.AttackerGUID, district.City.GUID, district.City.GUID, order.Instant));
 		return true;
 	}
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Diagnostics;
 using Cyrotor.Interop.Steamworks;
@@ -18,6 +19,7 @@ using Cyrotor.Unity.Session;
 /// </summary>
 [OrderProcessor(typeof(OrderChangeSeason), "ChangeSeason")]
 [OrderProcessor(typeof(OrderCreateEncounter), "CreateEncounter")]
+[OrderProcessor(typeof(OrderCreateCityAssaultEncounter), "CreateEncounter")]
 [OrderProcessor(typeof(OrderJoinEncounter), "JoinEncounter")]
 [OrderProcessor(typeof(OrderChangeContenderState), "ChangeContenderState")]
 [OrderProcessor(typeof(OrderSetEncounterDeployementEndTime), "SetEncounterDeployementEndTime")]
@@ -30,6 +32,7 @@ using Cyrotor.Unity.Session;
 [OrderProcessor(typeof(OrderEncounterRoundEnd), "EncounterRoundEnd")]
 [OrderProcessor(typeof(OrderReportEncounter), "ReportEncounter")]
 [OrderProcessor(typeof(OrderEndEncounter), "EndEncounter")]
+[OrderProcessor(typeof(OrderCityEncounterEnd), "CityEncounterEnd")]
 public class GameClient : GameInterface, IGameClient
 {
 	private readonly Queue<IMessage> orderMessages = new Queue<IMessage>();
@@ -391,6 +394,20 @@ public class GameClient : GameInterface, IGameClient
 				departmentOfDefense.CleanGarrisonAfterEncounter(garrison);
 			}
 		});
+	}
+
+	/// <summary>
+	/// A city whose defenders all fell in the assault goes to the attacking empire.
+	/// </summary>
+	private IEnumerator CityEncounterEndProcessor(OrderCityEncounterEnd order)
+	{
+		IGameEntity gameEntity;
+		City city = this.Game.GetService<IGameEntityRepositoryService>().TryGetValue(order.CityGUID, out gameEntity) ? gameEntity as City : null;
+		if (city != null && city.Empire.Index != order.AttackerEmpireIndex && !city.Units.Any())
+		{
+			((Empire)city.Empire).GetAgency<DepartmentOfTheInterior>().SwapCityOwner(city, this.Game.Empires[order.AttackerEmpireIndex]);
+		}
+		yield break;
 	}
 
 	/// <summary>

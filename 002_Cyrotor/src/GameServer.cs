@@ -22,6 +22,7 @@ using Cyrotor.Unity.Simulation;
 [OrderProcessor(typeof(OrderDebugInfo), "DebugInfo")]
 [OrderProcessor(typeof(OrderChangeSeason), "ChangeSeason")]
 [OrderProcessor(typeof(OrderCreateEncounter), "CreateEncounter")]
+[OrderProcessor(typeof(OrderCreateCityAssaultEncounter), "CreateEncounter")]
 [OrderProcessor(typeof(OrderJoinEncounter), "JoinEncounter")]
 [OrderProcessor(typeof(OrderJoinEncounterAcknowledge), "JoinEncounterAcknowledge")]
 [OrderProcessor(typeof(OrderChangeContenderState), "ChangeContenderState")]
@@ -37,6 +38,7 @@ using Cyrotor.Unity.Simulation;
 [OrderProcessor(typeof(OrderEncounterRoundEnd), "EncounterRoundEnd")]
 [OrderProcessor(typeof(OrderReportEncounter), "ReportEncounter")]
 [OrderProcessor(typeof(OrderEndEncounter), "EndEncounter")]
+[OrderProcessor(typeof(OrderCityEncounterEnd), "CityEncounterEnd")]
 public class GameServer : GameInterface, IGameServer, IBattleEncounterRepositoryService
 {
 	private readonly Queue<GameServer.PendingOrder> pendingOrders = new Queue<GameServer.PendingOrder>();
@@ -375,12 +377,13 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 	}
 
 	/// <summary>
-	/// The server makes the encounter, which the main turn state updates from now on, and posts the join of its
-	/// contenders in their order's groups (the attacker 0, the defender 1).
+	/// The server makes the encounter (a city assault for its order), which the main turn state updates from now on,
+	/// and posts the join of its contenders in their order's groups (the attacker 0, the defender 1).
 	/// </summary>
 	private bool CreateEncounterPreprocessor(OrderCreateEncounter order)
 	{
-		BattleEncounter battleEncounter = new BattleEncounter(order.EncounterGUID);
+		OrderCreateCityAssaultEncounter cityAssault = order as OrderCreateCityAssaultEncounter;
+		BattleEncounter battleEncounter = (cityAssault == null) ? new BattleEncounter(order.EncounterGUID) : new BattleCityAssaultEncounter(order.EncounterGUID) { CityGuid = cityAssault.CityGUID };
 		battleEncounter.OrderCreateEncounter = order;
 		battleEncounter.PlayerController = this.GetPlayerControllerById("server");
 		this.Register(battleEncounter);
@@ -406,7 +409,7 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 		}
 		foreach (OrderJoinEncounter.ContenderInfo contenderInfo in order.ContenderInfos)
 		{
-			if (!battleEncounter.IsGarrisonInEncounter(contenderInfo.ContenderGUID))
+			if (!battleEncounter.BattleContenders.Exists(match => match.GUID == contenderInfo.ContenderGUID))
 			{
 				BattleContender battleContender = new BattleContender(contenderInfo.ContenderGUID, contenderInfo.Group);
 				battleContender.ContenderJoinAcknowledges = new List<SteamID>();

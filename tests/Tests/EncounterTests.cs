@@ -38,7 +38,66 @@ namespace Tests
             List<Unit> attackers = attacker.StandardUnits.ToList();
             GameEntityGUID defenderUnit = defender.StandardUnits.Single().GUID;
 
-            // The answers of the battle panels and of the battlefield; the other empire's, that its AI would give, too.
+            IBattleEncounterRepositoryService battleEncounters = game.GetService<IBattleEncounterRepositoryService>();
+            List<string> seen = EncounterTests.Fight(game, playerController, other, new OrderAttack(empire.Index, attacker.GUID, defender.GUID));
+            Assert.Equal(new[] { "Setup", "Deployment", "BattleIsPending", "BattleIsInProgress", "Targeting", "Round0.0", "Round0.1", "Round0.-1", "BattleIsReporting", "BattleHasEnded" }, seen);
+            Assert.Empty(battleEncounters);
+            Assert.Empty(other.GetAgency<DepartmentOfDefense>().Armies);
+            Assert.False(game.GetService<IGameEntityRepositoryService>().Contains(defenderUnit));
+            Assert.Same(attacker, empire.GetAgency<DepartmentOfDefense>().Armies.Single());
+            Assert.Equal(spawn, attacker.WorldPosition);
+            Assert.False(attacker.IsInEncounter);
+            Assert.Equal(new[] { 70f, 100f }, attackers.Select(unit => unit.GetPropertyValue(SimulationProperties.Health)));
+            ArmyUnitTests.EndTurn(game);
+            Assert.Empty(game.GetService<IEncounterRepositoryService>());
+            Assert.False(attacker.IsInEncounter);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// B2: an army on a district of the other empire's besieged city assaults it through the city's centre: the city's
+        /// garrison fights as the defender, and once its defenders have fallen OrderCityEncounterEnd gives the city to the
+        /// attacking empire.
+        /// </summary>
+        [Fact]
+        public void B2_AnArmyAssaultsABesiegedCityAndTakesItOnceItsDefendersFall()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            global::Empire other = game.Empires.OfType<MajorEmpire>().First(major => major != empire);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, game.World.SpawnLocations[empire.Index], "UnitDesignSettler")));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderColonize(empire.Index, empire.GetAgency<DepartmentOfDefense>().Armies.Single().GUID, "ArmyActionColonization")));
+            City city = empire.GetAgency<DepartmentOfTheInterior>().Cities.Single();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSwapCityOwner(empire.Index, city.GUID, other.Index)));
+            District[] exploitations = city.Districts.Where(district => district.Type == DistrictType.Exploitation).ToArray();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(other.Index, exploitations[1].WorldPosition, "UnitDesignSoldier")));
+            Army militia = other.GetAgency<DepartmentOfDefense>().Armies.Single();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderTransferUnits(other.Index, militia.GUID, city.GUID, militia.StandardUnits.Select(unit => unit.GUID).ToArray())));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, exploitations[0].WorldPosition, "UnitDesignSoldier", "UnitDesignSoldier")));
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderToggleSiege(empire.Index, city.GUID, army.GUID, true)));
+
+            District centre = city.Districts.Single(district => district.Type == DistrictType.Center);
+            List<string> seen = EncounterTests.Fight(game, playerController, other, new OrderAttack(empire.Index, army.GUID, centre.GUID));
+            Assert.Contains("Round0.0", seen);
+            Assert.Equal("BattleHasEnded", seen.Last());
+            Assert.Empty(game.GetService<IBattleEncounterRepositoryService>());
+            Assert.Same(empire, city.Empire);
+            Assert.Contains(city, empire.GetAgency<DepartmentOfTheInterior>().Cities);
+            Assert.Equal(2, army.StandardUnits.Count);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// Posts the attack and runs frames until the encounter it creates has ended; the contenders answer as the
+        /// battle panels and the battlefield answer for the human empire (the other empire's answers, that its AI would
+        /// give, are posted through its AI player controller). Gives the client encounter's states, targeting phases and
+        /// rounds (phase.round) in their order.
+        /// </summary>
+        private static List<string> Fight(global::Game game, PlayerController playerController, global::Empire other, OrderAttack attack)
+        {
             IEncounterRepositoryService encounters = game.GetService<IEncounterRepositoryService>();
             List<string> seen = new List<string>();
             encounters.EncounterRepositoryChange += (sender, e) =>
@@ -49,7 +108,7 @@ namespace Tests
                     return;
                 }
 
-                System.Action<System.Func<Contender, Order>> answer = make => encounter.Contenders.ForEach(contender => (contender.Empire == empire ? playerController : other.PlayerControllers.AI).PostOrder(make(contender)));
+                System.Action<System.Func<Contender, Order>> answer = make => encounter.Contenders.ForEach(contender => (contender.Empire == other ? other.PlayerControllers.AI : playerController).PostOrder(make(contender)));
                 encounter.EncounterStateChange += (s, args) =>
                 {
                     seen.Add(args.EncounterState.ToString());
@@ -75,7 +134,7 @@ namespace Tests
                 };
             };
 
-            Assert.True(ArmyUnitTests.Post(playerController, new OrderAttack(empire.Index, attacker.GUID, defender.GUID)));
+            Assert.True(ArmyUnitTests.Post(playerController, attack));
             IBattleEncounterRepositoryService battleEncounters = game.GetService<IBattleEncounterRepositoryService>();
             Assert.Single(battleEncounters);
             for (int frame = 0; frame < 5000 && (battleEncounters.Any() || !seen.Contains("BattleHasEnded")); frame++)
@@ -83,18 +142,7 @@ namespace Tests
                 EngineLoop.Update();
             }
 
-            Assert.Equal(new[] { "Setup", "Deployment", "BattleIsPending", "BattleIsInProgress", "Targeting", "Round0.0", "Round0.1", "Round0.-1", "BattleIsReporting", "BattleHasEnded" }, seen);
-            Assert.Empty(battleEncounters);
-            Assert.Empty(other.GetAgency<DepartmentOfDefense>().Armies);
-            Assert.False(game.GetService<IGameEntityRepositoryService>().Contains(defenderUnit));
-            Assert.Same(attacker, empire.GetAgency<DepartmentOfDefense>().Armies.Single());
-            Assert.Equal(spawn, attacker.WorldPosition);
-            Assert.False(attacker.IsInEncounter);
-            Assert.Equal(new[] { 70f, 100f }, attackers.Select(unit => unit.GetPropertyValue(SimulationProperties.Health)));
-            ArmyUnitTests.EndTurn(game);
-            Assert.Empty(encounters);
-            Assert.False(attacker.IsInEncounter);
-            EngineLoop.Reset();
+            return seen;
         }
     }
 }
