@@ -16,10 +16,10 @@ namespace Tests
     public class EncounterTests
     {
         /// <summary>
-        /// B1: an army attacks the other empire's army beside it; the encounter is created, its contenders join and
-        /// acknowledge, deploy, count down, fight the rounds of the sequence's phases after their targeting, and the
-        /// encounter reports and ends: the units' health comes back to them, the dead defender's army goes, and the
-        /// attacker stays on its tile out of any encounter.
+        /// B1: an army attacks the other empire's army beside it; an instant encounter ends without a battle; else the
+        /// contenders join and acknowledge, deploy, count down, fight the rounds of the sequence's phases after their
+        /// targeting, and the encounter reports and ends: the units' health comes back to them, the dead defender's
+        /// army goes, and the attacker stays on its tile out of any encounter.
         /// </summary>
         [Fact]
         public void B1_AnArmyAttacksAnArmyBesideItAndTheWinnerKeepsTheField()
@@ -39,6 +39,8 @@ namespace Tests
             GameEntityGUID defenderUnit = defender.StandardUnits.Single().GUID;
 
             IBattleEncounterRepositoryService battleEncounters = game.GetService<IBattleEncounterRepositoryService>();
+            Assert.Equal(new[] { "Setup", "Deployment", "BattleHasEnded" }, EncounterTests.Fight(game, playerController, other, new OrderAttack(empire.Index, attacker.GUID, defender.GUID) { Instant = true }));
+            Assert.Single(defender.StandardUnits);
             List<string> seen = EncounterTests.Fight(game, playerController, other, new OrderAttack(empire.Index, attacker.GUID, defender.GUID));
             Assert.Equal(new[] { "Setup", "Deployment", "BattleIsPending", "BattleIsInProgress", "Targeting", "Round0.0", "Round0.1", "Round0.-1", "BattleIsReporting", "BattleHasEnded" }, seen);
             Assert.Empty(battleEncounters);
@@ -100,7 +102,7 @@ namespace Tests
         {
             IEncounterRepositoryService encounters = game.GetService<IEncounterRepositoryService>();
             List<string> seen = new List<string>();
-            encounters.EncounterRepositoryChange += (sender, e) =>
+            System.EventHandler<EncounterRepositoryChangeEventArgs> join = (sender, e) =>
             {
                 Encounter encounter;
                 if (!encounters.TryGetValue(e.EncounterGUID, out encounter))
@@ -134,6 +136,7 @@ namespace Tests
                 };
             };
 
+            encounters.EncounterRepositoryChange += join;
             Assert.True(ArmyUnitTests.Post(playerController, attack));
             IBattleEncounterRepositoryService battleEncounters = game.GetService<IBattleEncounterRepositoryService>();
             Assert.Single(battleEncounters);
@@ -142,6 +145,7 @@ namespace Tests
                 EngineLoop.Update();
             }
 
+            encounters.EncounterRepositoryChange -= join;
             return seen;
         }
     }
