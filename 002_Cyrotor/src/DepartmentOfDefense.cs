@@ -28,6 +28,7 @@ using UnityEngine;
 [OrderProcessor(typeof(OrderRetrofitUnit), "RetrofitUnit")]
 [OrderProcessor(typeof(OrderHealUnits), "HealUnits")]
 [OrderProcessor(typeof(OrderSpawnArmy), "SpawnArmy")]
+[OrderProcessor(typeof(OrderAttack), "Attack")]
 public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 {
 	public static readonly char[] ItemSeparators = new char[] { '#' };
@@ -729,6 +730,39 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 		}
 		army.SetPropertyBaseValue(SimulationProperties.Movement, army.GetPropertyValue(SimulationProperties.MaximumMovement));
 		army.Refresh(false);
+		yield break;
+	}
+
+	/// <summary>
+	/// An army of the empire, out of any encounter, attacks a garrison of another empire on a neighbouring tile (a
+	/// city through one of its districts): the server names the encounter and creates it through its own player
+	/// controller (OrderCreateEncounter, or OrderCreateCityAssaultEncounter for a city).
+	/// </summary>
+	private bool AttackPreprocessor(OrderAttack order)
+	{
+		IGameEntity attacker;
+		IGameEntity defender;
+		this.GameEntityRepositoryService.TryGetValue(order.AttackerGUID, out attacker);
+		this.GameEntityRepositoryService.TryGetValue(order.DefenderGUID, out defender);
+		Army army = attacker as Army;
+		District district = defender as District;
+		IGarrison garrison = (district != null) ? district.City : defender as IGarrison;
+		if (army == null || army.Empire != this.OwnerEmpire || army.IsInEncounter || garrison == null || garrison.Empire == this.OwnerEmpire || garrison.IsInEncounter || !(defender is IWorldPositionable))
+		{
+			return false;
+		}
+		IWorldPositionningService worldPositionningService = Services.GetService<IGameService>().Game.Services.GetService<IWorldPositionningService>();
+		if (worldPositionningService.GetDistance(army.WorldPosition, ((IWorldPositionable)defender).WorldPosition) != 1)
+		{
+			return false;
+		}
+		order.EncounterGUID = this.GameEntityRepositoryService.GenerateGUID();
+		this.OwnerEmpire.PlayerControllers.Server.PostOrder((district == null) ? new OrderCreateEncounter(order.EncounterGUID, order.AttackerGUID, order.DefenderGUID, order.Instant) : new OrderCreateCityAssaultEncounter(order.EncounterGUID, order.AttackerGUID, district.City.GUID, district.City.GUID, order.Instant));
+		return true;
+	}
+
+	private IEnumerator AttackProcessor(OrderAttack order)
+	{
 		yield break;
 	}
 
