@@ -31,6 +31,11 @@ namespace Tests
             global::Empire other = game.Empires.OfType<MajorEmpire>().First(major => major != empire);
             WorldPosition spawn = game.World.SpawnLocations[empire.Index];
             WorldPosition beside = Enumerable.Range(0, 6).Select(direction => game.GetService<IWorldPositionningService>().GetNeighbourTile(spawn, (WorldOrientation)direction)).First(tile => DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(tile, PathfindingMovementCapacity.Ground));
+            foreach (global::Empire major in new[] { empire, other })
+            {
+                EncounterTests.DisbandStartingArmy(playerController, major);
+            }
+
             Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, spawn, "UnitDesignSoldier", "UnitDesignSoldier")));
             Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(other.Index, beside, "UnitDesignSoldier")));
             Army attacker = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
@@ -69,9 +74,8 @@ namespace Tests
             PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
             global::Empire empire = (global::Empire)playerController.Empire;
             global::Empire other = game.Empires.OfType<MajorEmpire>().First(major => major != empire);
-            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, game.World.SpawnLocations[empire.Index], "UnitDesignSettler")));
-            Assert.True(ArmyUnitTests.Post(playerController, new OrderColonize(empire.Index, empire.GetAgency<DepartmentOfDefense>().Armies.Single().GUID, "ArmyActionColonization")));
-            City city = empire.GetAgency<DepartmentOfTheInterior>().Cities.Single();
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            EncounterTests.DisbandStartingArmy(playerController, other);
             Assert.True(ArmyUnitTests.Post(playerController, new OrderSwapCityOwner(empire.Index, city.GUID, other.Index)));
             District[] exploitations = city.Districts.Where(district => district.Type == DistrictType.Exploitation).ToArray();
             Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(other.Index, exploitations[1].WorldPosition, "UnitDesignSoldier")));
@@ -90,6 +94,11 @@ namespace Tests
             Assert.Contains(city, empire.GetAgency<DepartmentOfTheInterior>().Cities);
             Assert.Equal(2, army.StandardUnits.Count);
             EngineLoop.Reset();
+        }
+
+        private static void DisbandStartingArmy(PlayerController playerController, global::Empire empire)
+        {
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderDisbandUnits(empire.Index, empire.GetAgency<DepartmentOfDefense>().Armies.Single().StandardUnits.Select(unit => unit.GUID).ToArray())));
         }
 
         /// <summary>
