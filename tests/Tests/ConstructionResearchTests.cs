@@ -33,7 +33,7 @@ namespace Tests
             ConstructionQueue queue = industry.GetConstructionQueue(city);
             Ticket ticket;
             WorldPosition exploitation = city.Districts.First(district => district.Type == DistrictType.Exploitation).WorldPosition;
-            foreach (string name in new[] { "CityImprovementWorkshop", "DistrictImprovementExtension", "UnitDesignSoldier", "UnitDesignSettler", "UnitDesignSoldier" })
+            foreach (string name in new[] { "CityImprovementWorkshop", "DistrictImprovement1", "UnitDesignSoldier", "UnitDesignSettler", "UnitDesignSoldier" })
             {
                 DepartmentOfIndustry.ConstructibleElement element;
                 Assert.True(industry.TryGetValue(name, out element));
@@ -44,7 +44,7 @@ namespace Tests
             Construction settler = queue.PeekAt(3);
             ConstructionResearchTests.Post(playerController, new OrderMoveConstruction(empire.Index, city.GUID, settler.GUID, 0), out ticket);
             ConstructionResearchTests.Post(playerController, new OrderCancelConstruction(empire.Index, city.GUID, queue.PeekAt(4).GUID), out ticket);
-            Assert.Equal(new[] { "UnitDesignSettler", "CityImprovementWorkshop", "DistrictImprovementExtension", "UnitDesignSoldier" }, queue.PendingConstructions.Select(construction => construction.ConstructibleElement.Name.ToString()).ToArray());
+            Assert.Equal(new[] { "UnitDesignSettler", "CityImprovementWorkshop", "DistrictImprovement1", "UnitDesignSoldier" }, queue.PendingConstructions.Select(construction => construction.ConstructibleElement.Name.ToString()).ToArray());
 
             empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, 10000f);
             foreach (Construction construction in queue.PendingConstructions.Skip(1).ToArray())

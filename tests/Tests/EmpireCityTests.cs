@@ -148,7 +148,7 @@ namespace Tests
         /// A settler army made as a cheat would: the empire's department of defense makes the army, the settler design
         /// its unit.
         /// </summary>
-        private static Army SpawnSettler(global::Game game, global::Empire empire, WorldPosition position)
+        internal static Army SpawnSettler(global::Game game, global::Empire empire, WorldPosition position)
         {
             IGameEntityRepositoryService repository = game.GetService<IGameEntityRepositoryService>();
             Army army = empire.GetAgency<DepartmentOfDefense>().CreateArmy(repository.GenerateGUID(), position);
