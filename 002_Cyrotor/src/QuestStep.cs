@@ -35,7 +35,7 @@ public class QuestStep
 		{
 			return this.Name;
 		}
-		private set
+		set
 		{
 			this.Name = value;
 		}

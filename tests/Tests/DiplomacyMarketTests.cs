@@ -1,168 +1,95 @@
-using System;
-using System.Collections;
-using System.IO;
-using System.Reflection;
-using Cyrotor;
+using System.Collections.Generic;
+using System.Linq;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Orders;
 using UnityEngine;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// Jobs of the diplomacy and the market (C12, C13) on a game of two empires with the game's diplomacy, trade and
-    /// entity ancillaries: the orders go through their departments' preprocessors and processors.
+    /// Jobs of the diplomacy and the market (C12, C13) in a game started as the Player starts it, the orders posted
+    /// through the empires' player controllers.
     /// </summary>
     [Collection("Engine")]
     public class DiplomacyMarketTests
     {
+        /// <summary>
+        /// C12: the human empire makes a contract with the peace term (as the negotiation screen does) and proposes it;
+        /// the other major empire signs it (as the contract notification does): the term applies, the relation state
+        /// changes on both sides. A contract proposed twice is refused.
+        /// </summary>
         [Fact]
         public void C12_AContractProposedAndSignedAppliesItsTermAndChangesTheRelationState()
         {
             EngineLoop.Reset();
-            try
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire proposer = (global::Empire)playerController.Empire;
+            MajorEmpire receiver = game.Empires.OfType<MajorEmpire>().First(major => major != proposer);
+            Assert.All(game.Empires.OfType<MajorEmpire>(), major => Assert.NotNull(major.GetAgency<DepartmentOfForeignAffairs>()));
+            DepartmentOfForeignAffairs proposerAffairs = proposer.GetAgency<DepartmentOfForeignAffairs>();
+            DepartmentOfForeignAffairs receiverAffairs = receiver.GetAgency<DepartmentOfForeignAffairs>();
+            Assert.Equal("DiplomaticRelationStateUnknown", (string)proposerAffairs.GetDiplomaticRelation(receiver).State.Name);
+
+            DiplomaticContract contract = null;
+            proposerAffairs.PreFillContract(receiver, made => contract = made, "DiplomaticRelationStatePeace");
+            for (int frame = 0; frame < 200 && contract == null; frame++)
             {
-                global::Game game = DiplomacyMarketTests.MakeGame();
-                global::Empire proposer = game.Empires[0];
-                global::Empire receiver = game.Empires[1];
-                DepartmentOfForeignAffairs proposerAffairs = proposer.GetAgency<DepartmentOfForeignAffairs>();
-                DepartmentOfForeignAffairs receiverAffairs = receiver.GetAgency<DepartmentOfForeignAffairs>();
-                Assert.Equal("DiplomaticRelationStateUnknown", (string)proposerAffairs.GetDiplomaticRelation(receiver).State.Name);
-
-                DiplomacyMarketTests.Process(proposerAffairs, "CreateDiplomaticContract", new OrderCreateDiplomaticContract(proposer, receiver));
-                DiplomaticContract contract;
-                Assert.True(game.Services.GetService<IDiplomacyService>().TryGetActiveDiplomaticContract(proposer, receiver, out contract));
-                Assert.False(DiplomacyMarketTests.Preprocess(proposerAffairs, "ChangeDiplomaticContractState", new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Proposed)));
-
-                DiplomaticTermDiplomaticRelationStateDefinition toPeace = new DiplomaticTermDiplomaticRelationStateDefinition { XmlSerializableName = "ToPeace", XmlSerializableDiplomaticRelationStateReference = "DiplomaticRelationStatePeace" };
-                DiplomaticTerm term = new DiplomaticTermDiplomaticRelationState(toPeace, proposer, proposer, receiver);
-                DiplomacyMarketTests.Process(proposerAffairs, "ChangeDiplomaticContractTermsCollection", new OrderChangeDiplomaticContractTermsCollection(contract, new[] { DiplomaticTermChange.Add(term) }));
-                DiplomacyMarketTests.Process(proposerAffairs, "ChangeDiplomaticContractState", new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Proposed));
-                Assert.Equal("DiplomaticRelationStateUnknown", (string)receiverAffairs.GetDiplomaticRelation(proposer).State.Name);
-
-                DiplomacyMarketTests.Process(receiverAffairs, "ChangeDiplomaticContractState", new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Signed));
-                Assert.Equal(DiplomaticContractState.Signed, contract.State);
-                Assert.Equal("DiplomaticRelationStatePeace", (string)proposerAffairs.GetDiplomaticRelation(receiver).State.Name);
-                Assert.Equal("DiplomaticRelationStatePeace", (string)receiverAffairs.GetDiplomaticRelation(proposer).State.Name);
-                Assert.True(receiverAffairs.GetDiplomaticRelation(proposer).HasAbility("DiplomaticAbilityTrade"));
+                EngineLoop.Update();
             }
-            finally
-            {
-                EngineLoop.Reset();
-            }
+
+            Assert.IsType<DiplomaticTermDiplomaticRelationState>(Assert.Single(contract.Terms));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Proposed)));
+            Assert.False(ArmyUnitTests.Post(playerController, new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Proposed)));
+            Assert.Equal("DiplomaticRelationStateUnknown", (string)receiverAffairs.GetDiplomaticRelation(proposer).State.Name);
+
+            Assert.True(ArmyUnitTests.Post(receiver.PlayerControllers.AI, new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Signed)));
+            Assert.Equal(DiplomaticContractState.Signed, contract.State);
+            Assert.Equal("DiplomaticRelationStatePeace", (string)proposerAffairs.GetDiplomaticRelation(receiver).State.Name);
+            Assert.Equal("DiplomaticRelationStatePeace", (string)receiverAffairs.GetDiplomaticRelation(proposer).State.Name);
+            Assert.True(receiverAffairs.GetDiplomaticRelation(proposer).HasAbility("DiplomaticAbilityTrade"));
+            EngineLoop.Reset();
         }
 
+        /// <summary>
+        /// C13: an empire sells research on the market and buys part of it back; buying it all back costs more than the
+        /// sale brought (the taxes) and is refused; at the next turn's start the category's tendency goes back toward zero.
+        /// </summary>
         [Fact]
-        public void C13_ABuyoutMovesTheResourceAndTheMoney_OneBeyondTheMoneyIsRefused()
+        public void C13_AnEmpireSellsAResourceAndBuysItBack_OneBeyondTheMoneyIsRefused()
         {
             EngineLoop.Reset();
-            try
-            {
-                global::Game game = DiplomacyMarketTests.MakeGame();
-                global::Empire buyer = game.Empires[0];
-                DepartmentOfTheTreasury treasury = buyer.GetAgency<DepartmentOfTheTreasury>();
-                DepartmentOfPlanificationAndDevelopment planification = buyer.GetAgency<DepartmentOfPlanificationAndDevelopment>();
-                Tradable tradable = game.Services.GetService<ITradeManagementService>().CreateNewTradableResources(DepartmentOfTheTreasury.Resources.EmpireResearch, 10f);
-                treasury.TryTransferResources(buyer, DepartmentOfTheTreasury.Resources.EmpireMoney, 100f);
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+            ITradeManagementService market = game.GetService<ITradeManagementService>();
+            treasury.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireResearch, 10f);
 
-                // 4 at the reference price of 10, with 10% of taxes on top.
-                OrderBuyoutTradable order = new OrderBuyoutTradable(0, tradable.UID, 4f);
-                DiplomacyMarketTests.Process(planification, "BuyoutTradable", order);
-                Assert.Equal(44f, order.Price, 3);
-                Assert.Equal(56f, DiplomacyMarketTests.Stock(treasury, buyer, DepartmentOfTheTreasury.Resources.EmpireMoney), 3);
-                Assert.Equal(4f, DiplomacyMarketTests.Stock(treasury, buyer, DepartmentOfTheTreasury.Resources.EmpireResearch), 3);
-                Assert.Equal(6f, tradable.Quantity);
-                Assert.True(tradable.GetPriceWithSalesTaxes(TradableTransactionType.Buyout, buyer, 4f) > 44f);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSelloutTradableResource(empire.Index, "EmpireResearch", 10f)));
+            float money = EmpireCityTests.Money(treasury, empire);
+            Assert.Equal(90f, money, 3);
+            List<ITradable> tradables;
+            Assert.True(market.TryGetTradables("TradableResourceEmpireResearch", out tradables));
+            ITradable research = Assert.Single(tradables);
+            Assert.Equal(10f, research.Quantity);
 
-                Assert.False(DiplomacyMarketTests.Preprocess(planification, "BuyoutTradable", new OrderBuyoutTradable(0, tradable.UID, 6f)));
-                Assert.Equal(56f, DiplomacyMarketTests.Stock(treasury, buyer, DepartmentOfTheTreasury.Resources.EmpireMoney), 3);
-                Assert.Equal(6f, tradable.Quantity);
-            }
-            finally
-            {
-                EngineLoop.Reset();
-            }
-        }
+            Assert.False(ArmyUnitTests.Post(playerController, new OrderBuyoutTradable(empire.Index, research.UID, 10f)));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderBuyoutTradable(empire.Index, research.UID, 4f)));
+            Assert.Equal(6f, research.Quantity);
+            Assert.True(EmpireCityTests.Money(treasury, empire) < money);
+            float stock;
+            Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireResearch, out stock, false));
+            Assert.Equal(4f, stock, 3);
 
-        /// <summary>
-        /// A game of two major empires (treasury, diplomacy, planification) and the ancillaries that the jobs reach.
-        /// </summary>
-        private static global::Game MakeGame()
-        {
-            typeof(Services).GetMethod("Clear", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-            Databases.Load(Path.Combine(AppContext.BaseDirectory, "Data"));
-            global::Game game = new global::Game();
-            GameService gameService = new GameObject("GameService").AddComponent<GameService>();
-            typeof(GameService).GetProperty("Game").SetValue(gameService, game);
-            Services.AddService<IGameService>(gameService);
-            GameObject host = new GameObject("Ancillaries");
-            DiplomacyMarketTests.Run(host.AddComponent<GameEntityRepository>().Ignite(game));
-            DiplomacyMarketTests.Run(host.AddComponent<DiplomacyManager>().Ignite(game));
-            DiplomacyMarketTests.Run(host.AddComponent<TradeManager>().Ignite(game));
-            global::Empire[] empires = new global::Empire[] { new TradingEmpire("Empire#0"), new TradingEmpire("Empire#1") };
-            typeof(global::Game).GetProperty("Empires").SetValue(game, empires);
-            for (int index = 0; index < empires.Length; index++)
-            {
-                empires[index].Index = index;
-                empires[index].SimulationObject.Tags.AddTag("EmpireTypeMajor");
-                DiplomacyMarketTests.Run(empires[index].Initialize());
-            }
-            foreach (global::Empire empire in empires)
-            {
-                DiplomacyMarketTests.Run(empire.LoadGame(game));
-            }
-            return game;
-        }
-
-        private static bool Preprocess(Agency agency, string name, Order order)
-        {
-            MethodInfo preprocessor = agency.GetType().GetMethod(name + "Preprocessor", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { order.GetType() }, null);
-            return (bool)preprocessor.Invoke(agency, new object[] { order });
-        }
-
-        /// <summary>
-        /// As the server and then each client do: the preprocessor accepts the order, the processor applies it.
-        /// </summary>
-        private static void Process(Agency agency, string name, Order order)
-        {
-            Assert.True(DiplomacyMarketTests.Preprocess(agency, name, order));
-            MethodInfo processor = agency.GetType().GetMethod(name + "Processor", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { order.GetType() }, null);
-            DiplomacyMarketTests.Run((IEnumerator)processor.Invoke(agency, new object[] { order }));
-        }
-
-        private static float Stock(DepartmentOfTheTreasury treasury, global::Empire empire, StaticString resourceName)
-        {
-            float value;
-            Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, resourceName, out value, false));
-            return value;
-        }
-
-        private static void Run(IEnumerator coroutine)
-        {
-            while (coroutine.MoveNext())
-            {
-                IEnumerator inner = coroutine.Current as IEnumerator;
-                if (inner != null)
-                {
-                    DiplomacyMarketTests.Run(inner);
-                }
-            }
-        }
-
-        private class TradingEmpire : MajorEmpire
-        {
-            public TradingEmpire(string name) : base(name, null, 0)
-            {
-            }
-
-            protected override void CreateAgencies()
-            {
-                this.AddAgency(new DepartmentOfTheTreasury(this));
-                this.AddAgency(new DepartmentOfPlanificationAndDevelopment(this));
-                this.AddAgency(new DepartmentOfForeignAffairs(this));
-            }
+            TradableCategoryTendency tendency;
+            Assert.True(market.TryGetTradableCategoryState("TradableResourceEmpireResearch", out tendency));
+            float before = tendency.Value;
+            Assert.True(before < 0f);
+            ArmyUnitTests.EndTurn(game);
+            Assert.True(tendency.Value > before && tendency.Value < 0f);
+            EngineLoop.Reset();
         }
     }
 }

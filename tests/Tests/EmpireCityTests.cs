@@ -130,7 +130,7 @@ namespace Tests
         /// <summary>
         /// Spawns a settler army on the first spawn location of the world and has it execute its colonization action.
         /// </summary>
-        private static City FoundCity(global::Game game, PlayerController playerController)
+        internal static City FoundCity(global::Game game, PlayerController playerController)
         {
             global::Empire empire = (global::Empire)playerController.Empire;
             Army army = EmpireCityTests.SpawnSettler(game, empire, game.World.SpawnLocations[0]);

@@ -1,47 +1,50 @@
 using System.Collections.Generic;
 using System.Linq;
-using Cyrotor.Query.Xml;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// Quests: the queries that quest variable definitions carry and run when a quest begins.
+    /// Quests (C11) in a game started as the Player starts it.
     /// </summary>
+    [Collection("Engine")]
     public class QuestTests
     {
+        /// <summary>
+        /// C11: at the first turn's start the quest manager begins the data's first-city quest for each major empire;
+        /// its step is in progress; when the human empire founds a city the step completes, the quest's reward (money)
+        /// is given and the journal files the quest as completed.
+        /// </summary>
         [Fact]
-        public void QuestVariableQuery_SelectsThroughCollectionsAndItsElementPicksOne()
+        public void C11_AQuestBeginsAtTheTurnStartItsStepAdvancesOnAGameEventAndItsRewardIsGiven()
         {
-            Owner empire = new Owner { Cities = new List<Place> { new Place { LocalizedName = "Ardent" }, new Place { LocalizedName = "Brume" } } };
-            Dictionary<string, object> variables = new Dictionary<string, object> { { "Empire", empire } };
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            QuestJournal journal = empire.GetAgency<DepartmentOfInternalAffairs>().QuestJournal;
+            Assert.All(game.Empires.OfType<MajorEmpire>(), major => Assert.True(game.GetService<IQuestManagementService>().IsQuestRunningForEmpire("QuestFirstCity", major)));
+            Quest quest = Assert.Single(journal.Read(QuestState.InProgress));
+            Assert.Equal("QuestFirstCity", (string)quest.QuestDefinition.Name);
+            Assert.Equal(QuestState.InProgress, quest.StepStates[0]);
+            List<Event> events = new List<Event>();
+            Services.GetService<IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent);
 
-            QuestVariableDefinition last = new QuestVariableDefinition { VarName = "Town", Query = new XmlQueryLast { XmlSerializableSource = "$Empire.Cities" } };
-            object town = Assert.Single(last.Query.Execute(variables));
-            Assert.Same(empire.Cities[1], town);
+            EmpireCityTests.FoundCity(game, playerController);
+            for (int frame = 0; frame < 200 && !events.OfType<EventQuestComplete>().Any(); frame++)
+            {
+                EngineLoop.Update();
+            }
 
-            QuestVariableDefinition limit = new QuestVariableDefinition { VarName = "Names", Query = new XmlQueryLimit { XmlSerializableSource = "Empire.Cities.$LocalizedName", Count = 1 } };
-            Assert.Equal(new object[] { "Ardent" }, limit.Query.Execute(variables).ToArray());
-
-            // A localization variable's source names another variable; its query reads that object's localized name.
-            QuestLocalizationVariableDefinition localization = new QuestLocalizationVariableDefinition { LocalizationKey = "$TownName", XmlSerializableSource = "Town" };
-            variables["Town"] = town;
-            Assert.Equal(new object[] { "Brume" }, localization.Query.Execute(variables).ToArray());
-
-            // An unknown name or a missing member selects nothing.
-            Assert.Empty(new XmlQueryAny { XmlSerializableSource = "Nobody.Cities" }.Execute(variables));
-            Assert.Empty(new XmlQuery { XmlSerializableSource = "Empire.Armies" }.Execute(variables));
-            Assert.Contains(new XmlQueryAny { XmlSerializableSource = "Empire.Cities" }.Execute(variables).Single(), empire.Cities);
-        }
-
-        public class Owner
-        {
-            public List<Place> Cities { get; set; }
-        }
-
-        public class Place
-        {
-            public string LocalizedName { get; set; }
+            Assert.Same(quest, Assert.Single(journal.Read(QuestState.Completed)));
+            Assert.Equal(QuestState.Completed, quest.StepStates[0]);
+            Assert.Equal(50f, EmpireCityTests.Money(empire.GetAgency<DepartmentOfTheTreasury>(), empire));
+            Assert.Empty(journal.Read(QuestState.InProgress));
+            EngineLoop.Reset();
         }
     }
 }

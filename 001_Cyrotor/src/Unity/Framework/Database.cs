@@ -33,15 +33,21 @@ namespace Cyrotor.Unity.Framework
         /// </summary>
         private static readonly Dictionary<string, Lazy<XmlSerializer>> elementSerializers = new Dictionary<string, Lazy<XmlSerializer>>();
 
+        private XmlAttributeOverride[] overrides;
+
         #endregion
 
         #region Properties
 
         /// <summary>
         /// Gets or sets the XML attribute overrides that serializers of this database's member trees apply (none by
-        /// default).
+        /// default): each names a member whose elements also hold its extra types. Set before the rows are loaded.
         /// </summary>
-        public XmlAttributeOverride[] Overrides { get; set; }
+        public XmlAttributeOverride[] Overrides
+        {
+            get { return this.overrides; }
+            set { this.overrides = value; this.serializers = null; }
+        }
 
         #endregion
 
@@ -90,7 +96,7 @@ namespace Cyrotor.Unity.Framework
         {
             if (this.serializers == null)
             {
-                this.serializers = Database<T>.CreateSerializers();
+                this.serializers = Database<T>.CreateSerializers(this.overrides);
             }
 
             using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(fileName, new System.Xml.XmlReaderSettings { IgnoreWhitespace = true, IgnoreComments = true }))
@@ -139,7 +145,7 @@ namespace Cyrotor.Unity.Framework
         /// <summary>
         /// Names the serializers of T and of every public type derived from T in the assemblies loaded so far.
         /// </summary>
-        private static Dictionary<string, Lazy<XmlSerializer>> CreateSerializers()
+        private static Dictionary<string, Lazy<XmlSerializer>> CreateSerializers(XmlAttributeOverride[] databaseOverrides)
         {
             Dictionary<string, Lazy<XmlSerializer>> serializers = new Dictionary<string, Lazy<XmlSerializer>>();
             string assemblyName = typeof(T).Assembly.GetName().Name;
@@ -154,7 +160,7 @@ namespace Cyrotor.Unity.Framework
                 string elementName = root != null && !string.IsNullOrEmpty(root.ElementName) ? root.ElementName : (xmlType != null && !string.IsNullOrEmpty(xmlType.TypeName) ? xmlType.TypeName : type.Name);
                 if (!serializers.ContainsKey(elementName))
                 {
-                    serializers.Add(elementName, new Lazy<XmlSerializer>(() => Database<T>.CreateSerializer(type, elementName)));
+                    serializers.Add(elementName, new Lazy<XmlSerializer>(() => Database<T>.CreateSerializer(type, elementName, databaseOverrides)));
                 }
             }
 
@@ -165,9 +171,9 @@ namespace Cyrotor.Unity.Framework
         /// Makes the serializer of a type read from elements of the given name; it reads the elements of the members
         /// that XmlSerializer cannot set through <see cref="ReadUnsettableElement"/>.
         /// </summary>
-        private static XmlSerializer CreateSerializer(Type type, string elementName)
+        private static XmlSerializer CreateSerializer(Type type, string elementName, XmlAttributeOverride[] databaseOverrides = null)
         {
-            XmlSerializer serializer = new XmlSerializer(type, Database<T>.CreateSingleElementOverrides(type), new Type[0], new XmlRootAttribute(elementName), null);
+            XmlSerializer serializer = new XmlSerializer(type, Database<T>.CreateSingleElementOverrides(type, databaseOverrides), new Type[0], new XmlRootAttribute(elementName), null);
             serializer.UnknownElement += Database<T>.ReadUnsettableElement;
             return serializer;
         }
@@ -234,9 +240,10 @@ namespace Cyrotor.Unity.Framework
         /// type under several element names keeps the first name (XmlSerializer would need a choice identifier); a
         /// member that XmlSerializer cannot set is ignored (its elements are read by <see cref="ReadUnsettableElement"/>);
         /// a nested type's XML type name is prefixed with its declaring type's (DepartmentOfScience.ConstructibleElement
-        /// and the global ConstructibleElement would both be named ConstructibleElement).
+        /// and the global ConstructibleElement would both be named ConstructibleElement); a member that a database
+        /// override names also reads its extra types, each under its name (else its type's name).
         /// </summary>
-        private static XmlAttributeOverrides CreateSingleElementOverrides(Type rootType)
+        private static XmlAttributeOverrides CreateSingleElementOverrides(Type rootType, XmlAttributeOverride[] databaseOverrides)
         {
             XmlAttributeOverrides overrides = new XmlAttributeOverrides();
             HashSet<Type> visited = new HashSet<Type>();
@@ -258,7 +265,24 @@ namespace Cyrotor.Unity.Framework
                 foreach (System.Reflection.PropertyInfo property in type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly))
                 {
                     XmlElementAttribute[] elements = (XmlElementAttribute[])Attribute.GetCustomAttributes(property, typeof(XmlElementAttribute));
-                    if (Database<T>.GetUnsettableElements(property) != null)
+                    XmlAttributeOverride extra = (databaseOverrides ?? new XmlAttributeOverride[0]).FirstOrDefault(match => match.DataType == property.DeclaringType && match.Name == property.Name);
+                    if (extra != null)
+                    {
+                        XmlAttributes attributes = new XmlAttributes();
+                        foreach (XmlElementAttribute element in elements)
+                        {
+                            attributes.XmlElements.Add(element);
+                        }
+
+                        foreach (XmlExtraType extraType in extra.ExtraTypes)
+                        {
+                            attributes.XmlElements.Add(new XmlElementAttribute(extraType.Name ?? extraType.DataType.Name, extraType.DataType));
+                            types.Push(extraType.DataType);
+                        }
+
+                        overrides.Add(property.DeclaringType, property.Name, attributes);
+                    }
+                    else if (Database<T>.GetUnsettableElements(property) != null)
                     {
                         overrides.Add(property.DeclaringType, property.Name, new XmlAttributes { XmlIgnore = true });
                     }
