@@ -17,6 +17,10 @@ using Cyrotor.Unity.Session;
 /// server's response comes in behind them.
 /// </summary>
 [OrderProcessor(typeof(OrderChangeSeason), "ChangeSeason")]
+[OrderProcessor(typeof(OrderRefreshMarketplace), "RefreshMarketplace")]
+[OrderProcessor(typeof(OrderReplicateMarketplaceUnitDesign), "ReplicateMarketplaceUnitDesign")]
+[OrderProcessor(typeof(OrderReplicateMarketplaceUnitProfile), "ReplicateMarketplaceUnitProfile")]
+[OrderProcessor(typeof(OrderReplicateMarketplaceUnits), "ReplicateMarketplaceUnits")]
 public class GameClient : GameInterface, IGameClient
 {
 	private readonly Queue<IMessage> orderMessages = new Queue<IMessage>();
@@ -266,6 +270,58 @@ public class GameClient : GameInterface, IGameClient
 		if (seasonManager != null)
 		{
 			seasonManager.OverrideSeasonSettings(order.Seasons, order.NewSeasonName, order.OldSeasonName);
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// The market of a peer that does not host (the host's client shares the server's game): the server's market, and
+	/// the designs and units of the units on sale.
+	/// </summary>
+	private TradeManager PeerTradeManager
+	{
+		get
+		{
+			return (this.Game == null || this.Session.IsHosting) ? null : this.Game.GetService<ITradeManagementService>() as TradeManager;
+		}
+	}
+
+	private IEnumerator RefreshMarketplaceProcessor(OrderRefreshMarketplace order)
+	{
+		if (this.PeerTradeManager != null)
+		{
+			this.PeerTradeManager.LoadFromBytes(order.Bytes);
+		}
+		yield break;
+	}
+
+	private IEnumerator ReplicateMarketplaceUnitDesignProcessor(OrderReplicateMarketplaceUnitDesign order)
+	{
+		if (this.PeerTradeManager != null)
+		{
+			this.PeerTradeManager.ReplicateUnitDesign(new UnitDesign { Barcode = order.Barcode, UnitBodyDefinitionReference = new Cyrotor.Unity.Xml.XmlNamedReference(order.UnitBodyDefinitionReference), UnitEquipmentSet = order.UnitEquipmentSet });
+		}
+		yield break;
+	}
+
+	private IEnumerator ReplicateMarketplaceUnitProfileProcessor(OrderReplicateMarketplaceUnitProfile order)
+	{
+		if (this.PeerTradeManager != null)
+		{
+			this.PeerTradeManager.ReplicateUnitDesign(new UnitProfile(order.UnitProfileName) { Barcode = order.Barcode, UnitBodyDefinitionReference = new Cyrotor.Unity.Xml.XmlNamedReference(order.UnitBodyDefinitionReference), UnitEquipmentSet = order.UnitEquipmentSet, UserDefinedName = order.UserDefinedName, ProfileAbilityReferences = order.ProfileAbilityReferences });
+		}
+		yield break;
+	}
+
+	private IEnumerator ReplicateMarketplaceUnitsProcessor(OrderReplicateMarketplaceUnits order)
+	{
+		UnitDesign unitDesign;
+		for (int index = 0; this.PeerTradeManager != null && index < order.Barcodes.Length; index++)
+		{
+			if (this.PeerTradeManager.TryRetrieveUnitDesign(order.Barcodes[index], out unitDesign))
+			{
+				this.PeerTradeManager.ReplicateUnit(DepartmentOfDefense.CreateUnitByDesign(order.GameEntityGUIDs[index], unitDesign));
+			}
 		}
 		yield break;
 	}

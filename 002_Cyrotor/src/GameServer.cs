@@ -20,6 +20,10 @@ using Cyrotor.Unity.Simulation;
 /// </summary>
 [OrderProcessor(typeof(OrderDebugInfo), "DebugInfo")]
 [OrderProcessor(typeof(OrderChangeSeason), "ChangeSeason")]
+[OrderProcessor(typeof(OrderRefreshMarketplace), "RefreshMarketplace")]
+[OrderProcessor(typeof(OrderReplicateMarketplaceUnitDesign), "ReplicateMarketplaceUnitDesign")]
+[OrderProcessor(typeof(OrderReplicateMarketplaceUnitProfile), "ReplicateMarketplaceUnitProfile")]
+[OrderProcessor(typeof(OrderReplicateMarketplaceUnits), "ReplicateMarketplaceUnits")]
 public class GameServer : GameInterface, IGameServer, IBattleEncounterRepositoryService
 {
 	private readonly Queue<GameServer.PendingOrder> pendingOrders = new Queue<GameServer.PendingOrder>();
@@ -355,6 +359,16 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 	{
 		ISeasonService seasonService = (this.Game == null) ? null : this.Game.GetService<ISeasonService>();
 		return seasonService != null && order.Seasons != null && seasonService.GetSeasonByName(order.NewSeasonName) != null;
+	}
+
+	/// <summary>
+	/// The server's market goes to every peer's client as bytes.
+	/// </summary>
+	private bool RefreshMarketplacePreprocessor(OrderRefreshMarketplace order)
+	{
+		ITradeManagementService tradeManagementService = (this.Game == null) ? null : this.Game.GetService<ITradeManagementService>();
+		order.Bytes = (tradeManagementService == null) ? null : tradeManagementService.DumpAsBytes();
+		return order.Bytes != null;
 	}
 
 	private bool DebugInfoPreprocessor(OrderDebugInfo order)

@@ -167,6 +167,27 @@ public class TradeManager : GameAncillary, ITradeManagementService
 		}
 	}
 
+	/// <summary>
+	/// Puts in place the market that DumpAsBytes wrote (a joining peer takes the server's market).
+	/// </summary>
+	public void LoadFromBytes(byte[] bytes)
+	{
+		this.tradables.Clear();
+		this.tendencies.Clear();
+		BinaryReader reader = new BinaryReader(new MemoryStream(bytes));
+		this.nextUID = reader.ReadUInt64();
+		for (int count = reader.ReadInt32(); count > 0; count--)
+		{
+			this.GetOrCreateTendency(reader.ReadString()).Value = reader.ReadSingle();
+		}
+		for (int count = reader.ReadInt32(); count > 0; count--)
+		{
+			Tradable tradable = (Tradable)Activator.CreateInstance(Type.GetType(reader.ReadString()));
+			tradable.Deserialize(reader);
+			this.tradables.Add(tradable.UID, tradable);
+		}
+	}
+
 	public ReadOnlyCollection<TradableTransaction> GetPastTransactions()
 	{
 		return this.pastTransactions.AsReadOnly();

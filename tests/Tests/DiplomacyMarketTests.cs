@@ -54,7 +54,8 @@ namespace Tests
 
         /// <summary>
         /// C13: an empire sells research on the market and buys part of it back; buying it all back costs more than the
-        /// sale brought (the taxes) and is refused; at the next turn's start the category's tendency goes back toward zero.
+        /// sale brought (the taxes) and is refused; at the next turn's start the category's tendency goes back toward zero;
+        /// the market's bytes (OrderRefreshMarketplace) make the same market on a peer.
         /// </summary>
         [Fact]
         public void C13_AnEmpireSellsAResourceAndBuysItBack_OneBeyondTheMoneyIsRefused()
@@ -89,6 +90,16 @@ namespace Tests
             Assert.True(before < 0f);
             ArmyUnitTests.EndTurn(game);
             Assert.True(tendency.Value > before && tendency.Value < 0f);
+
+            // In a network game the server's OrderRefreshMarketplace carries the market to a joining peer's client.
+            TradeManager peer = new GameObject("Peer").AddComponent<TradeManager>();
+            peer.LoadFromBytes(market.DumpAsBytes());
+            ITradable copy;
+            Assert.True(peer.TryGetTradableByUID(research.UID, out copy));
+            Assert.Equal(6f, copy.Quantity);
+            TradableCategoryTendency copyTendency;
+            Assert.True(peer.TryGetTradableCategoryState("TradableResourceEmpireResearch", out copyTendency));
+            Assert.Equal(tendency.Value, copyTendency.Value);
             EngineLoop.Reset();
         }
     }
