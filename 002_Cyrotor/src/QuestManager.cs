@@ -236,7 +236,7 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 		}
 
 		IGameEntityRepositoryService gameEntityRepositoryService = this.game.Services.GetService<IGameEntityRepositoryService>();
-		Quest newQuest = new Quest(gameEntityRepositoryService.GenerateGUID(), questDefinition);
+		Quest newQuest = new Quest(gameEntityRepositoryService.GenerateGUID(), questDefinition, QuestManager.PickRewards(questDefinition, empire));
 		newQuest.EmpireBits = 1 << empire.Index;
 		newQuest.QuestState = QuestState.InProgress;
 		newQuest.TurnWhenStarted = this.game.Turn;
@@ -299,6 +299,30 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 		this.lockedQuestTargets.Clear();
 		this.game = null;
 		base.Releasing();
+	}
+
+	/// <summary>
+	/// Each step's rewards: the droppables picked for the empire from the droplist that each reward names (the
+	/// reward's picks, else the droplist's).
+	/// </summary>
+	private static QuestReward[] PickRewards(QuestDefinition questDefinition, Empire empire)
+	{
+		List<QuestReward> rewards = new List<QuestReward>();
+		IDatabase<Droplist> droplists = Databases.GetDatabase<Droplist>(false);
+		for (int step = 0; step < questDefinition.Steps.Length; step++)
+		{
+			foreach (QuestRewardDefinition rewardDefinition in questDefinition.Steps[step].QuestRewardDefinitions ?? new QuestRewardDefinition[0])
+			{
+				Droplist droplist;
+				if (droplists != null && droplists.TryGetValue(rewardDefinition.Droplist, out droplist))
+				{
+					int picks = (rewardDefinition.Picks > 0) ? rewardDefinition.Picks : droplist.Picks;
+					rewards.Add(new QuestReward { LocalizationKey = rewardDefinition.LocalizationKey ?? string.Empty, StepNumber = step, Droppables = Enumerable.Range(0, picks).Select(pick => droplist.Pick(empire)).Where(droppable => droppable != null).ToArray() });
+				}
+			}
+		}
+
+		return rewards.ToArray();
 	}
 
 	/// <summary>

@@ -15,9 +15,9 @@ namespace Tests
     public class QuestTests
     {
         /// <summary>
-        /// C11: at the first turn's start the quest manager begins the data's first-city quest for each major empire;
-        /// its step is in progress; when the human empire founds a city the step completes, the quest's reward (money)
-        /// is given and the journal files the quest as completed.
+        /// C11: the data's settle quest waits for its prerequisite (a technology); once the empire has researched it, the
+        /// quest manager begins the quest at the next turn's start and its step is in progress; when the empire founds a
+        /// city the step completes, its reward (money) is given and the journal files the quest as completed.
         /// </summary>
         [Fact]
         public void C11_AQuestBeginsAtTheTurnStartItsStepAdvancesOnAGameEventAndItsRewardIsGiven()
@@ -26,10 +26,17 @@ namespace Tests
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
             PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
             global::Empire empire = (global::Empire)playerController.Empire;
+            IQuestManagementService quests = game.GetService<IQuestManagementService>();
             QuestJournal journal = empire.GetAgency<DepartmentOfInternalAffairs>().QuestJournal;
-            Assert.All(game.Empires.OfType<MajorEmpire>(), major => Assert.True(game.GetService<IQuestManagementService>().IsQuestRunningForEmpire("QuestFirstCity", major)));
+            Assert.False(quests.IsQuestRunningForEmpire("QuestSettle", empire));
+
+            DepartmentOfScience.ConstructibleElement technology;
+            Assert.True(DepartmentOfScience.TryGetTechnology("TechnologyDefinitionPopulationSacrifice", out technology));
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireResearch, 30f);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderQueueResearch(empire.Index, technology)));
+            ArmyUnitTests.EndTurn(game);
+            Assert.True(quests.IsQuestRunningForEmpire("QuestSettle", empire));
             Quest quest = Assert.Single(journal.Read(QuestState.InProgress));
-            Assert.Equal("QuestFirstCity", (string)quest.QuestDefinition.Name);
             Assert.Equal(QuestState.InProgress, quest.StepStates[0]);
             List<Event> events = new List<Event>();
             Services.GetService<IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent);
