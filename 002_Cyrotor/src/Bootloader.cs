@@ -19,14 +19,11 @@ public class Bootloader : global::Cyrotor.Unity.Framework.Bootloader
 	protected override void Awake()
 	{
 		base.Awake();
-		((Database<QuestDefinition>)Databases.GetDatabase<QuestDefinition>(true)).Overrides = new[]
+		Database<QuestDefinition> questDefinitions = (Database<QuestDefinition>)Databases.GetDatabase<QuestDefinition>(true);
+		if (questDefinitions.Overrides == null)
 		{
-			new XmlAttributeOverride
-			{
-				DataType = typeof(BehaviourTreeNode_Controller),
-				Name = "Children",
-				ExtraTypes = typeof(QuestDefinition).Assembly.GetTypes().Where(type => type.Name.StartsWith("QuestBehaviourTreeNode_") && typeof(BehaviourTreeNode).IsAssignableFrom(type) && !type.IsAbstract).Select(type => new XmlExtraType { DataType = type, Name = type.Name.Substring("QuestBehaviourTreeNode_".Length) }).ToArray()
-			}
-		};
+			XmlExtraType[] questNodes = typeof(QuestDefinition).Assembly.GetTypes().Where(type => type.Name.StartsWith("QuestBehaviourTreeNode_") && typeof(BehaviourTreeNode).IsAssignableFrom(type) && !type.IsAbstract).Select(type => new XmlExtraType { DataType = type, Name = type.Name.Substring("QuestBehaviourTreeNode_".Length) }).ToArray();
+			questDefinitions.Overrides = new[] { new XmlAttributeOverride { DataType = typeof(BehaviourTreeNode_Controller), Name = "Children", ExtraTypes = questNodes } };
+		}
 	}
 }
