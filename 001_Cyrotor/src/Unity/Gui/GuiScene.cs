@@ -113,7 +113,8 @@ namespace Cyrotor.Unity.Gui
         }
 
         /// <summary>
-        /// The item behaviour of a list's owner, named after it (GuiEffectMapper: GuiEffectItem), or null.
+        /// The item behaviour of a list's owner, named after it (GuiEffectMapper: GuiEffectItem), or null (an item's own
+        /// lines, QuestStepItem's RewardLinePrefab, are labels).
         /// </summary>
         private static Type FindItemBehaviour(Type owner)
         {
@@ -128,7 +129,8 @@ namespace Cyrotor.Unity.Gui
                 last--;
             }
 
-            return last > 0 ? GuiScene.FindBehaviour(owner.Name.Substring(0, last) + "Item") : null;
+            Type item = last > 0 ? GuiScene.FindBehaviour(owner.Name.Substring(0, last) + "Item") : null;
+            return item == owner ? null : item;
         }
 
         private static GameObject MakePrefab(string name, Transform prefabs, int depth, Type owner = null)
