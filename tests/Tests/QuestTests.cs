@@ -18,7 +18,7 @@ namespace Tests
         /// <summary>
         /// C11: the data's settle quest waits for its prerequisite (a technology); once the empire has researched it, the
         /// quest manager begins the quest at the next turn's start and its step is in progress; when the empire founds a
-        /// city the step completes, its reward (money) is given and the journal files the quest as completed.
+        /// city the step completes, its reward (money) is given and the journal files the quest as completed; the turns go on.
         /// </summary>
         [Fact]
         public void C11_AQuestBeginsAtTheTurnStartItsStepAdvancesOnAGameEventAndItsRewardIsGiven()
@@ -52,6 +52,9 @@ namespace Tests
             Assert.Equal(QuestState.Completed, quest.StepStates[0]);
             Assert.Equal(50f, EmpireCityTests.Money(empire.GetAgency<DepartmentOfTheTreasury>(), empire));
             Assert.Empty(journal.Read(QuestState.InProgress));
+            int turn = game.Turn;
+            ArmyUnitTests.EndTurn(game);
+            Assert.Equal(turn + 1, game.Turn);
             EngineLoop.Reset();
         }
 
