@@ -1,15 +1,63 @@
 using System.Collections.Generic;
 using System.Linq;
 using Cyrotor.Query.Xml;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// Quests: the queries that quest variable definitions carry and run when a quest begins.
+    /// Quests (C11) in a game started as the Player starts it; the queries that quest variable definitions run.
     /// </summary>
+    [Collection("Engine")]
     public class QuestTests
     {
+        /// <summary>
+        /// C11: the data's settle quest waits for its prerequisite (a technology); once the empire has researched it, the
+        /// quest manager begins the quest at the next turn's start and its step is in progress; when the empire founds a
+        /// city the step completes, its reward (money) is given and the journal files the quest as completed; the turns go on.
+        /// </summary>
+        [Fact]
+        public void C11_AQuestBeginsAtTheTurnStartItsStepAdvancesOnAGameEventAndItsRewardIsGiven()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            IQuestManagementService quests = game.GetService<IQuestManagementService>();
+            QuestJournal journal = empire.GetAgency<DepartmentOfInternalAffairs>().QuestJournal;
+            Assert.False(quests.IsQuestRunningForEmpire("QuestSettle", empire));
+
+            DepartmentOfScience.ConstructibleElement technology;
+            Assert.True(DepartmentOfScience.TryGetTechnology("TechnologyDefinitionPopulationSacrifice", out technology));
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireResearch, 30f);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderQueueResearch(empire.Index, technology)));
+            ArmyUnitTests.EndTurn(game);
+            Assert.True(quests.IsQuestRunningForEmpire("QuestSettle", empire));
+            Quest quest = Assert.Single(journal.Read(QuestState.InProgress));
+            Assert.Equal(QuestState.InProgress, quest.StepStates[0]);
+            List<Event> events = new List<Event>();
+            Services.GetService<IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent);
+
+            EmpireCityTests.FoundCity(game, playerController);
+            for (int frame = 0; frame < 200 && !events.OfType<EventQuestComplete>().Any(); frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Assert.Same(quest, Assert.Single(journal.Read(QuestState.Completed)));
+            Assert.Equal(QuestState.Completed, quest.StepStates[0]);
+            Assert.Equal(50f, EmpireCityTests.Money(empire.GetAgency<DepartmentOfTheTreasury>(), empire));
+            Assert.Empty(journal.Read(QuestState.InProgress));
+            int turn = game.Turn;
+            ArmyUnitTests.EndTurn(game);
+            Assert.Equal(turn + 1, game.Turn);
+            EngineLoop.Reset();
+        }
+
         [Fact]
         public void QuestVariableQuery_SelectsThroughCollectionsAndItsElementPicksOne()
         {
