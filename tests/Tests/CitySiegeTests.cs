@@ -63,11 +63,13 @@ namespace Tests
             Assert.True(ArmyUnitTests.Post(playerController, new OrderToggleSiege(empire.Index, city.GUID, army.GUID, false)));
             Assert.Equal(-1, city.BesiegingEmpireIndex);
 
-            // Its owner queues the Raze construction, as its AI does: done at the turn's end, it marks the city, which
+            // Its owner queues the Raze construction first, as its AI does: done at the turn's end, it marks the city, which
             // is destroyed at the next turn's beginning.
             DepartmentOfIndustry.ConstructibleElement raze;
             Assert.True(other.GetAgency<DepartmentOfIndustry>().TryGetValue("CityConstructibleActionRaze", out raze));
             Assert.True(ArmyUnitTests.Post(other.PlayerControllers.AI, new OrderQueueConstruction(other.Index, city.GUID, raze, string.Empty)));
+            Construction razing = other.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(city).Get(raze);
+            Assert.True(ArmyUnitTests.Post(other.PlayerControllers.AI, new OrderMoveConstruction(other.Index, city.GUID, razing.GUID, 0)));
             ArmyUnitTests.EndTurn(game);
             Assert.Empty(other.GetAgency<DepartmentOfTheInterior>().Cities);
             Assert.Null(game.GetService<IWorldPositionningService>().GetRegion(district).City);
