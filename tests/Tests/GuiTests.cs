@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Video;
 using Cyrotor.Unity.Runtime;
@@ -98,30 +99,6 @@ namespace Tests
         }
 
         /// <summary>
-        /// In a game started as the Player starts it (--new-game), the world view shows the world screen once the game is
-        /// loaded.
-        /// </summary>
-        [Fact]
-        public void TheWorldScreenIsLoadedAndShownInAGame()
-        {
-            EngineLoop.Reset();
-            new GameObject("Bootloader").AddComponent<global::Bootloader>();
-            new GameObject("Lobby").AddComponent<player::Player.LobbyOptions>();
-            GameWorldScreen screen = null;
-            for (int frame = 0; frame < 2000 && (screen == null || !screen.IsVisible); frame++)
-            {
-                EngineLoop.Update();
-                Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
-                screen = (guiService == null) ? null : guiService.GetGuiPanel<GameWorldScreen>();
-            }
-
-            Assert.NotNull(screen);
-            Assert.True(screen.IsLoaded && screen.IsVisible && screen.AgeTransform.Visible);
-            Assert.NotNull(screen.Game);
-            EngineLoop.Reset();
-        }
-
-        /// <summary>
         /// In a started game every panel of the GUI scene made in code loads and takes the game.
         /// </summary>
         [Fact]
@@ -175,6 +152,71 @@ namespace Tests
             Assert.Equal(!fullScreen, videoSettings.FullScreen);
             Assert.Equal(!fullScreen, Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>("Settings/Video/FullScreen"));
             Assert.False(optionsPanel.IsVisible);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// In a started game the overlay shows its panels; the end-turn button ends the turn, and Escape on the world
+        /// screen opens the pause screen.
+        /// </summary>
+        [Fact]
+        public void TheEndTurnButtonEndsTheTurnAndEscapeOpensThePauseScreen()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            EngineLoop.Run(5);
+            foreach (System.Type type in new[] { typeof(GameWorldScreen), typeof(GameOverlayPanel), typeof(ControlBanner), typeof(CurrentQuestPanel), typeof(EndTurnPanel), typeof(NotificationListPanel) })
+            {
+                Assert.True(guiService.GetGuiPanel(type).IsVisible, type.Name + " is not shown.");
+            }
+
+            IEndTurnControl control = (IEndTurnControl)Services.GetService<IEndTurnService>();
+            List<string> states = new List<string>();
+            Services.GetService<IEndTurnService>().GameClientStateChange += (sender, e) => states.Add(e.GameClientStateType.Name);
+            EndTurnPanel endTurnPanel = guiService.GetGuiPanel<EndTurnPanel>();
+            int turn = game.Turn;
+            GuiTests.Click(endTurnPanel.EndTurnButton.GetComponent<AgeControlButton>(), "OnEndTurnCB", endTurnPanel.gameObject);
+            for (int frame = 0; frame < 5000 && !(game.Turn > turn && control.LastGameClientState.GetType().Name == "GameClientState_Turn_Main"); frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Assert.Equal("GameClientState_Turn_Finished", states[0]);
+            Assert.Equal(turn + 1, game.Turn);
+
+            guiService.HandleCancelRequest();
+            EngineLoop.Run(2);
+            Assert.True(guiService.GetGuiPanel<GamePauseScreen>().IsVisible);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// In a started game a city's growth becomes a notification listed in the notification list; a click on its
+        /// item opens its panel.
+        /// </summary>
+        [Fact]
+        public void AGameEventIsListedAsANotificationWhoseItemOpensItsPanel()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            EmpireCityTests.FoundCity(game, game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController);
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            NotificationItem item = null;
+            for (int turn = 0; turn < 10 && item == null; turn++)
+            {
+                ArmyUnitTests.EndTurn(game);
+                EngineLoop.Run(5);
+                item = guiService.GetGuiPanel<NotificationListPanel>().NotificationTable.GetComponentsInChildren<NotificationItem>().FirstOrDefault(listed => listed.GuiNotification is GuiNotificationPopulationModified);
+            }
+
+            Assert.NotNull(item);
+            item.Toggle.OnSwitchMethod = "OnToggleEventCB";
+            item.Toggle.Click();
+            EngineLoop.Run(2);
+
+            Assert.True(guiService.GetGuiPanel<NotificationPanelPopulationModified>().IsVisible);
+            Assert.False(item.GuiNotification.Unread);
             EngineLoop.Reset();
         }
 

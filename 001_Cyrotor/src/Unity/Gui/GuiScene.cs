@@ -128,8 +128,9 @@ namespace Cyrotor.Unity.Gui
 
         /// <summary>
         /// The behaviour a prefab's name names (OptionsTabToggle), else one named by its first word and ending as its
-        /// rest (OptionCheckbox: OptionAttributeCheckbox), else the toolkit control or primitive its name ends with
-        /// (DismissButton: AgeControlButton), else null.
+        /// rest (OptionCheckbox: OptionAttributeCheckbox), else the line or item it names (PopulationModified:
+        /// PopulationModifiedLine), else the toolkit control or primitive its name ends with (DismissButton:
+        /// AgeControlButton), else null.
         /// </summary>
         private static Type FindPrefabBehaviour(string name)
         {
@@ -140,7 +141,7 @@ namespace Cyrotor.Unity.Gui
                 type = GuiScene.Behaviours().Find(behaviour => behaviour.Name.StartsWith(name.Substring(0, first), StringComparison.Ordinal) && behaviour.Name.EndsWith(name.Substring(first), StringComparison.Ordinal) && behaviour.Name.Length > name.Length);
             }
 
-            return type ?? GuiScene.FindToolkitBehaviour(name);
+            return type ?? GuiScene.FindBehaviour(name + "Line") ?? GuiScene.FindBehaviour(name + "Item") ?? GuiScene.FindToolkitBehaviour(name);
         }
 
         private static int FirstWordLength(string name)
