@@ -9,7 +9,7 @@ namespace Player
 {
     /// <summary>
     /// The program's start: dotnet run --project stubs/Player -- [--frames N] [--new-game [--ai]] [--load FILE] [--host]
-    /// [--join] [--port N] [--turns N]. --load FILE starts the single-player game from a save. --host opens a network session (with --new-game implied) that a --join Player of this machine
+    /// [--join] [--port N] [--turns N] [--gui]. --gui prints the shown panels as they change and at exit. --load FILE starts the single-player game from a save. --host opens a network session (with --new-game implied) that a --join Player of this machine
     /// joins on the loopback port: --port, else the runtime setting Runtime/GamePort. --turns N quits once N turns have ended.
     /// </summary>
     public static class Program
@@ -61,7 +61,13 @@ namespace Player
                     new GameObject("TurnLimit").AddComponent<TurnLimit>().Turns = turns;
                 }
 
+                GuiPrinter printer = options.Contains("--gui") ? new GameObject("GuiPrinter").AddComponent<GuiPrinter>() : null;
                 int run = EngineLoop.Run(frames);
+                if (printer != null)
+                {
+                    printer.Print();
+                }
+
                 Console.WriteLine("Player: {0} frames run{1}.", run, EngineLoop.IsQuitting ? ", quit" : string.Empty);
                 return 0;
             }

@@ -59,27 +59,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ACommandRunsOnlyWhereItIsOpenAndAnUnknownOneIsReported()
-        {
-            GuiTests.StartGui();
-            ICommandService commandService = Services.GetService<ICommandService>();
-            List<string> output = new List<string>();
-            commandService.Output += (sender, e) => output.Add(e.Output);
-
-            Cyrotor.Unity.Gui.CommandManager commandManager = (Cyrotor.Unity.Gui.CommandManager)commandService;
-            commandManager.RegisterCommand(new Command("/Echo", Accessibility.Public, arguments => string.Join(" ", arguments)));
-            commandManager.RegisterCommand(new Command("/Cheat", Accessibility.Dev, arguments => "cheated"));
-
-            Assert.False(commandService.Execute("hello"));
-            Assert.True(commandService.Execute("/echo a  b"));
-            Assert.True(commandService.Execute("/NoSuchCommand"));
-            Assert.True(commandService.Execute("/Cheat"));
-
-            Assert.Equal(new[] { "a b", "Unknown command '/NoSuchCommand'.", "The command '/Cheat' is not open in this build (Public)." }, output);
-            EngineLoop.Reset();
-        }
-
-        [Fact]
         public void RaisedEventsOfAStackableKindGatherInOneListedNotificationAndOthersEachMakeOne()
         {
             GuiTests.StartGui();
@@ -217,6 +196,53 @@ namespace Tests
 
             Assert.True(guiService.GetGuiPanel<NotificationPanelPopulationModified>().IsVisible);
             Assert.False(item.GuiNotification.Unread);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// In a started game the console runs a typed command and shows its output: Tab completes the command's name,
+        /// /ShowMeTheMoney gives money in a Dev build and is closed in a public one, an unknown command is reported.
+        /// </summary>
+        [Fact]
+        public void TheConsoleRunsATypedCommandOpenInTheBuildAndShowsItsOutput()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            global::Empire empire = (global::Empire)game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
+            DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+            ConsolePanel console = Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<ConsolePanel>();
+            console.Show();
+            EngineLoop.Run(2);
+
+            // The scene holds the input label in the text field.
+            console.InputLabel.transform.parent = console.InputTextfield.transform;
+            System.Reflection.PropertyInfo accessibility = typeof(Version).GetProperty("Accessibility");
+            accessibility.SetValue(Cyrotor.Unity.Framework.Application.Version, Accessibility.Dev);
+            float money = EmpireCityTests.Money(treasury, empire);
+            try
+            {
+                console.InputTextfield.Type("/showme");
+                console.SendMessage("OnTabCB", console.InputTextfield.gameObject);
+                Assert.Equal("/ShowMeTheMoney", console.InputLabel.Text);
+                console.InputTextfield.Validate();
+                Assert.Equal(money + global::CommandManager.DefaultMoney, EmpireCityTests.Money(treasury, empire));
+
+                accessibility.SetValue(Cyrotor.Unity.Framework.Application.Version, Accessibility.Public);
+                console.InputTextfield.Type("/ShowMeTheMoney");
+                console.InputTextfield.Validate();
+                console.InputTextfield.Type("/NoSuchCommand");
+                console.InputTextfield.Validate();
+            }
+            finally
+            {
+                accessibility.SetValue(Cyrotor.Unity.Framework.Application.Version, Accessibility.Public);
+            }
+
+            Assert.Equal(money + global::CommandManager.DefaultMoney, EmpireCityTests.Money(treasury, empire));
+            string[] lines = console.OutputContainer.GetComponentsInChildren<AgePrimitiveLabel>().Select(line => line.Text).ToArray();
+            Assert.Contains("1000 money given to " + empire.Name + ".", lines);
+            Assert.Contains("The command '/ShowMeTheMoney' is not open in this build (Public).", lines);
+            Assert.Contains("Unknown command '/NoSuchCommand'.", lines);
             EngineLoop.Reset();
         }
 
