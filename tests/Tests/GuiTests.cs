@@ -37,28 +37,6 @@ namespace Tests
         }
 
         [Fact]
-        public void MessagePanelShowsItsTextAndItsButtonClosesItWithTheResult()
-        {
-            GuiTests.StartGui();
-            List<MessagePanelResult> results = new List<MessagePanelResult>();
-            MessagePanel.Instance.Show("Hello", string.Empty, MessagePanelButtons.YesNo, (sender, e) => results.Add(e.Result), MessagePanelType.INFORMATIVE);
-            EngineLoop.Run(2);
-            Assert.True(MessagePanel.Instance.IsVisible);
-            Assert.Equal("Hello", MessagePanel.Instance.TextProperties.Label.Text);
-
-            // The scene wires the second button to OnButton2CB of the panel; a click sends it.
-            AgeControlButton button = MessagePanel.Instance.ButtonsProperties.ButtonProperties[1].Button;
-            button.OnActivateMethod = "OnButton2CB";
-            button.OnActivateObject = MessagePanel.Instance.gameObject;
-            button.Click();
-            EngineLoop.Run(2);
-
-            Assert.Equal(new[] { MessagePanelResult.No }, results);
-            Assert.False(MessagePanel.Instance.IsVisible);
-            EngineLoop.Reset();
-        }
-
-        [Fact]
         public void RaisedEventsOfAStackableKindGatherInOneListedNotificationAndOthersEachMakeOne()
         {
             GuiTests.StartGui();
@@ -243,6 +221,43 @@ namespace Tests
             Assert.Contains("1000 money given to " + empire.Name + ".", lines);
             Assert.Contains("The command '/ShowMeTheMoney' is not open in this build (Public).", lines);
             Assert.Contains("Unknown command '/NoSuchCommand'.", lines);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// The loading screen shows as the game launches and hides when the first turn begins; in the game the pause
+        /// screen's Quit asks for confirmation in the message panel, whose No closes it and keeps the game.
+        /// </summary>
+        [Fact]
+        public void TheLoadingScreenShowsAroundTheLaunchAndQuitAsksForConfirmation()
+        {
+            EngineLoop.Reset();
+            TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_LaunchGame");
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            Assert.True(guiService.GetGuiPanel<LoadingScreen>().IsVisible);
+            IEndTurnControl control = (IEndTurnControl)Services.GetService<IEndTurnService>();
+            for (int frame = 0; frame < 5000 && control.LastGameClientState.GetType().Name != "GameClientState_Turn_Main"; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            EngineLoop.Run(2);
+            Assert.False(guiService.GetGuiPanel<LoadingScreen>().IsVisible);
+            Assert.True(guiService.GetGuiPanel<GameWorldScreen>().IsVisible);
+
+            GamePauseScreen pauseScreen = guiService.GetGuiPanel<GamePauseScreen>();
+            pauseScreen.Show();
+            EngineLoop.Run(2);
+            GuiTests.Click(pauseScreen.QuitButton.GetComponent<AgeControlButton>(), "OnQuitCB", pauseScreen.gameObject);
+            EngineLoop.Run(2);
+            Assert.True(MessagePanel.Instance.IsVisible);
+            Assert.Equal(AgeLocalizer.Instance.LocalizeString("%ConfirmQuitGame"), MessagePanel.Instance.TextProperties.Label.Text);
+            GuiTests.Click(MessagePanel.Instance.ButtonsProperties.ButtonProperties[1].Button, "OnButton2CB", MessagePanel.Instance.gameObject);
+            EngineLoop.Run(2);
+
+            Assert.False(MessagePanel.Instance.IsVisible);
+            Assert.True(pauseScreen.QuitButton.Enable);
+            Assert.NotNull(Services.GetService<IGameService>().Game);
             EngineLoop.Reset();
         }
 
