@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Video;
 using Cyrotor.Unity.Runtime;
@@ -36,49 +37,6 @@ namespace Tests
         }
 
         [Fact]
-        public void MessagePanelShowsItsTextAndItsButtonClosesItWithTheResult()
-        {
-            GuiTests.StartGui();
-            List<MessagePanelResult> results = new List<MessagePanelResult>();
-            MessagePanel.Instance.Show("Hello", string.Empty, MessagePanelButtons.YesNo, (sender, e) => results.Add(e.Result), MessagePanelType.INFORMATIVE);
-            EngineLoop.Run(2);
-            Assert.True(MessagePanel.Instance.IsVisible);
-            Assert.Equal("Hello", MessagePanel.Instance.TextProperties.Label.Text);
-
-            // The scene wires the second button to OnButton2CB of the panel; a click sends it.
-            AgeControlButton button = MessagePanel.Instance.ButtonsProperties.ButtonProperties[1].Button;
-            button.OnActivateMethod = "OnButton2CB";
-            button.OnActivateObject = MessagePanel.Instance.gameObject;
-            button.Click();
-            EngineLoop.Run(2);
-
-            Assert.Equal(new[] { MessagePanelResult.No }, results);
-            Assert.False(MessagePanel.Instance.IsVisible);
-            EngineLoop.Reset();
-        }
-
-        [Fact]
-        public void ACommandRunsOnlyWhereItIsOpenAndAnUnknownOneIsReported()
-        {
-            GuiTests.StartGui();
-            ICommandService commandService = Services.GetService<ICommandService>();
-            List<string> output = new List<string>();
-            commandService.Output += (sender, e) => output.Add(e.Output);
-
-            Cyrotor.Unity.Gui.CommandManager commandManager = (Cyrotor.Unity.Gui.CommandManager)commandService;
-            commandManager.RegisterCommand(new Command("/Echo", Accessibility.Public, arguments => string.Join(" ", arguments)));
-            commandManager.RegisterCommand(new Command("/Cheat", Accessibility.Dev, arguments => "cheated"));
-
-            Assert.False(commandService.Execute("hello"));
-            Assert.True(commandService.Execute("/echo a  b"));
-            Assert.True(commandService.Execute("/NoSuchCommand"));
-            Assert.True(commandService.Execute("/Cheat"));
-
-            Assert.Equal(new[] { "a b", "Unknown command '/NoSuchCommand'.", "The command '/Cheat' is not open in this build (Public)." }, output);
-            EngineLoop.Reset();
-        }
-
-        [Fact]
         public void RaisedEventsOfAStackableKindGatherInOneListedNotificationAndOthersEachMakeOne()
         {
             GuiTests.StartGui();
@@ -94,30 +52,6 @@ namespace Tests
             eventService.Notify(new EventBeginTurn(3));
             eventService.Notify(new EventBeginTurn(4));
             Assert.Equal(3, manager.GuiNotifications.Count);
-            EngineLoop.Reset();
-        }
-
-        /// <summary>
-        /// In a game started as the Player starts it (--new-game), the world view shows the world screen once the game is
-        /// loaded.
-        /// </summary>
-        [Fact]
-        public void TheWorldScreenIsLoadedAndShownInAGame()
-        {
-            EngineLoop.Reset();
-            new GameObject("Bootloader").AddComponent<global::Bootloader>();
-            new GameObject("Lobby").AddComponent<player::Player.LobbyOptions>();
-            GameWorldScreen screen = null;
-            for (int frame = 0; frame < 2000 && (screen == null || !screen.IsVisible); frame++)
-            {
-                EngineLoop.Update();
-                Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
-                screen = (guiService == null) ? null : guiService.GetGuiPanel<GameWorldScreen>();
-            }
-
-            Assert.NotNull(screen);
-            Assert.True(screen.IsLoaded && screen.IsVisible && screen.AgeTransform.Visible);
-            Assert.NotNull(screen.Game);
             EngineLoop.Reset();
         }
 
@@ -175,6 +109,155 @@ namespace Tests
             Assert.Equal(!fullScreen, videoSettings.FullScreen);
             Assert.Equal(!fullScreen, Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>("Settings/Video/FullScreen"));
             Assert.False(optionsPanel.IsVisible);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// In a started game the overlay shows its panels; the end-turn button ends the turn, and Escape on the world
+        /// screen opens the pause screen.
+        /// </summary>
+        [Fact]
+        public void TheEndTurnButtonEndsTheTurnAndEscapeOpensThePauseScreen()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            EngineLoop.Run(5);
+            foreach (System.Type type in new[] { typeof(GameWorldScreen), typeof(GameOverlayPanel), typeof(ControlBanner), typeof(CurrentQuestPanel), typeof(EndTurnPanel), typeof(NotificationListPanel) })
+            {
+                Assert.True(guiService.GetGuiPanel(type).IsVisible, type.Name + " is not shown.");
+            }
+
+            IEndTurnControl control = (IEndTurnControl)Services.GetService<IEndTurnService>();
+            List<string> states = new List<string>();
+            Services.GetService<IEndTurnService>().GameClientStateChange += (sender, e) => states.Add(e.GameClientStateType.Name);
+            EndTurnPanel endTurnPanel = guiService.GetGuiPanel<EndTurnPanel>();
+            int turn = game.Turn;
+            GuiTests.Click(endTurnPanel.EndTurnButton.GetComponent<AgeControlButton>(), "OnEndTurnCB", endTurnPanel.gameObject);
+            for (int frame = 0; frame < 5000 && !(game.Turn > turn && control.LastGameClientState.GetType().Name == "GameClientState_Turn_Main"); frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Assert.Equal("GameClientState_Turn_Finished", states[0]);
+            Assert.Equal(turn + 1, game.Turn);
+
+            guiService.HandleCancelRequest();
+            EngineLoop.Run(2);
+            Assert.True(guiService.GetGuiPanel<GamePauseScreen>().IsVisible);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// In a started game a city's growth becomes a notification listed in the notification list; a click on its
+        /// item opens its panel.
+        /// </summary>
+        [Fact]
+        public void AGameEventIsListedAsANotificationWhoseItemOpensItsPanel()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            EmpireCityTests.FoundCity(game, game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController);
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            NotificationItem item = null;
+            for (int turn = 0; turn < 10 && item == null; turn++)
+            {
+                ArmyUnitTests.EndTurn(game);
+                EngineLoop.Run(5);
+                item = guiService.GetGuiPanel<NotificationListPanel>().NotificationTable.GetComponentsInChildren<NotificationItem>().FirstOrDefault(listed => listed.GuiNotification is GuiNotificationPopulationModified);
+            }
+
+            Assert.NotNull(item);
+            item.Toggle.OnSwitchMethod = "OnToggleEventCB";
+            item.Toggle.Click();
+            EngineLoop.Run(2);
+
+            Assert.True(guiService.GetGuiPanel<NotificationPanelPopulationModified>().IsVisible);
+            Assert.False(item.GuiNotification.Unread);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// In a started game the console runs a typed command and shows its output: Tab completes the command's name,
+        /// /ShowMeTheMoney gives money in a Dev build and is closed in a public one, an unknown command is reported.
+        /// </summary>
+        [Fact]
+        public void TheConsoleRunsATypedCommandOpenInTheBuildAndShowsItsOutput()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            global::Empire empire = (global::Empire)game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
+            DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+            ConsolePanel console = Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<ConsolePanel>();
+            console.Show();
+            EngineLoop.Run(2);
+
+            // The scene holds the input label in the text field.
+            console.InputLabel.transform.parent = console.InputTextfield.transform;
+            System.Reflection.PropertyInfo accessibility = typeof(Version).GetProperty("Accessibility");
+            accessibility.SetValue(Cyrotor.Unity.Framework.Application.Version, Accessibility.Dev);
+            float money = EmpireCityTests.Money(treasury, empire);
+            try
+            {
+                console.InputTextfield.Type("/showme");
+                console.SendMessage("OnTabCB", console.InputTextfield.gameObject);
+                Assert.Equal("/ShowMeTheMoney", console.InputLabel.Text);
+                console.InputTextfield.Validate();
+                Assert.Equal(money + global::CommandManager.DefaultMoney, EmpireCityTests.Money(treasury, empire));
+
+                accessibility.SetValue(Cyrotor.Unity.Framework.Application.Version, Accessibility.Public);
+                console.InputTextfield.Type("/ShowMeTheMoney");
+                console.InputTextfield.Validate();
+                console.InputTextfield.Type("/NoSuchCommand");
+                console.InputTextfield.Validate();
+            }
+            finally
+            {
+                accessibility.SetValue(Cyrotor.Unity.Framework.Application.Version, Accessibility.Public);
+            }
+
+            Assert.Equal(money + global::CommandManager.DefaultMoney, EmpireCityTests.Money(treasury, empire));
+            string[] lines = console.OutputContainer.GetComponentsInChildren<AgePrimitiveLabel>().Select(line => line.Text).ToArray();
+            Assert.Contains("1000 money given to " + empire.Name + ".", lines);
+            Assert.Contains("The command '/ShowMeTheMoney' is not open in this build (Public).", lines);
+            Assert.Contains("Unknown command '/NoSuchCommand'.", lines);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// The loading screen shows as the game launches and hides when the first turn begins; in the game the pause
+        /// screen's Quit asks for confirmation in the message panel, whose No closes it and keeps the game.
+        /// </summary>
+        [Fact]
+        public void TheLoadingScreenShowsAroundTheLaunchAndQuitAsksForConfirmation()
+        {
+            EngineLoop.Reset();
+            TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_LaunchGame");
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            Assert.True(guiService.GetGuiPanel<LoadingScreen>().IsVisible);
+            IEndTurnControl control = (IEndTurnControl)Services.GetService<IEndTurnService>();
+            for (int frame = 0; frame < 5000 && control.LastGameClientState.GetType().Name != "GameClientState_Turn_Main"; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            EngineLoop.Run(2);
+            Assert.False(guiService.GetGuiPanel<LoadingScreen>().IsVisible);
+            Assert.True(guiService.GetGuiPanel<GameWorldScreen>().IsVisible);
+
+            GamePauseScreen pauseScreen = guiService.GetGuiPanel<GamePauseScreen>();
+            pauseScreen.Show();
+            EngineLoop.Run(2);
+            GuiTests.Click(pauseScreen.QuitButton.GetComponent<AgeControlButton>(), "OnQuitCB", pauseScreen.gameObject);
+            EngineLoop.Run(2);
+            Assert.True(MessagePanel.Instance.IsVisible);
+            Assert.Equal(AgeLocalizer.Instance.LocalizeString("%ConfirmQuitGame"), MessagePanel.Instance.TextProperties.Label.Text);
+            GuiTests.Click(MessagePanel.Instance.ButtonsProperties.ButtonProperties[1].Button, "OnButton2CB", MessagePanel.Instance.gameObject);
+            EngineLoop.Run(2);
+
+            Assert.False(MessagePanel.Instance.IsVisible);
+            Assert.True(pauseScreen.QuitButton.Enable);
+            Assert.NotNull(Services.GetService<IGameService>().Game);
             EngineLoop.Reset();
         }
 
