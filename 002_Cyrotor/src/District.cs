@@ -10,7 +10,7 @@ using UnityEngine;
 /// with a level that grows with the neighbouring extensions and a separation (fence, battlement) toward each of its six
 /// neighbours.
 /// </summary>
-public class District : SimulationObjectWrapper, IXmlSerializable, IGameEntity, ILineOfSightEntity, IWorldPositionable
+public class District : SimulationObjectWrapper, IXmlSerializable, IGameEntity, ILineOfSightEntity, IGameEntityWithLineOfSight, IWorldPositionable
 {
 	private readonly GameEntityGUID guid;
 

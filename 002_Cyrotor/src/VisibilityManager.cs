@@ -114,7 +114,13 @@ public class VisibilityManager : GameAncillary, IVisibilityService
 
 		foreach (IGameEntityWithLineOfSight entity in this.lineOfSightEntities)
 		{
-			if (entity.Empire != empire || !entity.LineOfSightActive || !entity.WorldPosition.IsValid)
+			if (entity.Empire != empire)
+			{
+				continue;
+			}
+
+			entity.LineOfSightDirty = false;
+			if (!entity.LineOfSightActive || !entity.WorldPosition.IsValid)
 			{
 				continue;
 			}
@@ -123,13 +129,37 @@ public class VisibilityManager : GameAncillary, IVisibilityService
 			{
 				this.SetWorldPositionAsVisible(position, empire);
 			}
-
-			entity.LineOfSightDirty = false;
 		}
 
 		if (this.VisibilityRefreshed != null)
 		{
 			this.VisibilityRefreshed(this, new VisibilityRefreshedEventArgs(empire));
+		}
+	}
+
+	/// <summary>
+	/// Each frame, computes again what each empire sees when one of its line-of-sight entities has moved or changed
+	/// its vision (dirty).
+	/// </summary>
+	protected virtual void Update()
+	{
+		if (this.world == null)
+		{
+			return;
+		}
+
+		List<Empire> empires = new List<Empire>();
+		foreach (IGameEntityWithLineOfSight entity in this.lineOfSightEntities)
+		{
+			if (entity.LineOfSightDirty && entity.Empire != null && !empires.Contains(entity.Empire))
+			{
+				empires.Add(entity.Empire);
+			}
+		}
+
+		foreach (Empire empire in empires)
+		{
+			this.NotifyVisibilityHasChanged(empire);
 		}
 	}
 

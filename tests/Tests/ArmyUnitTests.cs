@@ -171,7 +171,7 @@ namespace Tests
         /// <summary>
         /// A tile whose path from the army is between the given lengths.
         /// </summary>
-        private static WorldPosition FindReachable(global::Game game, Army army, int minimum, int maximum)
+        internal static WorldPosition FindReachable(global::Game game, Army army, int minimum, int maximum)
         {
             IPathfindingService pathfinding = game.GetService<IPathfindingService>();
             for (int row = army.WorldPosition.Row - maximum; row <= army.WorldPosition.Row + maximum; row++)

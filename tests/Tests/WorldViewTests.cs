@@ -6,6 +6,8 @@ using System.IO;
 using System.Linq;
 using Cyrotor.IO;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
 using Mivetro.Geometry;
 using Xunit;
 
@@ -91,6 +93,42 @@ namespace Tests
             int shown = logged.IndexOf("[View] WorldView is the current view.");
             Assert.True(shown >= 0);
             Assert.DoesNotContain(logged.Skip(shown), line => line.Contains("RuntimeState_OutGame"));
+            UnityEngine.EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// W5 fog of war: an empire sees the tiles within the vision range of its armies and of its city's districts; when
+        /// its army moves (OrderGoTo) its view follows it, and the tiles left behind stay explored but are no longer seen.
+        /// </summary>
+        [Fact]
+        public void W5_AnEmpireSeesAroundItsArmiesAndCitiesAndItsViewFollowsAMovingArmy()
+        {
+            UnityEngine.EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            IVisibilityService visibility = game.GetService<IVisibilityService>();
+            WorldParameters parameters = game.World.WorldParameters;
+            WorldPosition spawn = game.World.SpawnLocations[empire.Index];
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, spawn, "UnitDesignSoldier")));
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            UnityEngine.EngineLoop.Update();
+            Assert.Equal(2, army.LineOfSightVisionRange);
+            Assert.All(WorldPosition.GetTilesInRange(spawn, 2, parameters), position => Assert.True(visibility.IsWorldPositionVisibleFor(position, empire)));
+            Assert.False(visibility.IsWorldPositionVisibleFor(ArmyUnitTests.FindReachable(game, army, 4, 4), empire));
+
+            WorldPosition destination = ArmyUnitTests.FindReachable(game, army, 4, 4);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderGoTo(empire.Index, army.GUID, destination)));
+            UnityEngine.EngineLoop.Update();
+            Assert.Equal(destination, army.WorldPosition);
+            Assert.All(WorldPosition.GetTilesInRange(destination, 2, parameters), position => Assert.True(visibility.IsWorldPositionVisibleFor(position, empire)));
+            Assert.False(visibility.IsWorldPositionVisibleFor(spawn, empire));
+            Assert.True(visibility.IsWorldPositionExploredFor(spawn, empire));
+
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            UnityEngine.EngineLoop.Update();
+            Assert.Equal(3, city.Districts[0].LineOfSightVisionRange);
+            Assert.All(WorldPosition.GetTilesInRange(city.WorldPosition, 3, parameters), position => Assert.True(visibility.IsWorldPositionVisibleFor(position, empire)));
             UnityEngine.EngineLoop.Reset();
         }
 
