@@ -51,10 +51,13 @@ public class Game : Cyrotor.Unity.Game.Game
 		{
 			this.World = World.Generate(new WorldGeneratorConfiguration());
 			IGameEntityRepositoryService repository = this.Services.GetService<IGameEntityRepositoryService>();
+			Cyrotor.Unity.Simulation.SimulationDescriptor classPointOfInterest = Databases.GetDatabase<Cyrotor.Unity.Simulation.SimulationDescriptor>(false).GetValue(PointOfInterest.ClassPointOfInterest);
 			foreach (Region region in this.World.Regions)
 			{
 				// A new game makes the regions' points of interest (the villages) from the world's definitions.
 				region.PointOfInterests = (this.World.PointOfInterestDefinitions ?? new PointOfInterestDefinition[0]).Where(definition => Array.IndexOf(region.WorldPositions, definition.WorldPosition) >= 0).Select(definition => new PointOfInterest(definition, repository.GenerateGUID()) { Region = region }).ToArray();
+				// Each is of its class (the world view maps it by its class).
+				Array.ForEach(region.PointOfInterests, pointOfInterest => pointOfInterest.AddDescriptor(classPointOfInterest));
 				Array.ForEach(region.PointOfInterests, pointOfInterest => repository.Register(pointOfInterest));
 			}
 		}

@@ -145,8 +145,9 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 
 	/// <summary>
 	/// No scene ships: the world view's object is made as the scene holds it, the view beside its camera controller,
-	/// world controller and renderer, with the Default technique as its one technique prefab (its terrain patch
-	/// renderer and the default camera and movement settings).
+	/// world controller and renderer, with the Default technique as its one technique prefab (under an inactive
+	/// prefab holder, as the GUI's prefabs are; its terrain patch
+	/// renderer, the default camera and movement settings, its ancillaries and the label layers under its layer service).
 	/// </summary>
 	protected override Cyrotor.Unity.View.View CreateView(Type type)
 	{
@@ -160,12 +161,29 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 		gameObject.AddComponent<WorldViewCameraController>();
 		gameObject.AddComponent<WorldController>();
 		gameObject.AddComponent<WorldRenderer>();
+		GameObject prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+		prefabs.transform.parent = gameObject.transform;
 		GameObject technique = new GameObject("DefaultWorldViewTechnique");
-		technique.SetActive(false);
-		technique.transform.parent = gameObject.transform;
+		technique.transform.parent = prefabs.transform;
 		DefaultWorldViewTechnique defaultWorldViewTechnique = technique.AddComponent<DefaultWorldViewTechnique>();
 		defaultWorldViewTechnique.Name = "Default";
 		defaultWorldViewTechnique.PatchRenderers = new string[] { typeof(DefaultTerrainPatchRenderer).FullName };
+		Type[] ancillaries = new Type[] { typeof(DefaultGlobalPositionning), typeof(VisibilityRenderer), typeof(DefaultWorldEntityMapping), typeof(DefaultWorldEntityCulling), typeof(DefaultWorldEntityFactory), typeof(LayerService) };
+		GameObject child = null;
+		foreach (Type ancillary in ancillaries)
+		{
+			child = new GameObject(ancillary.Name);
+			child.transform.parent = technique.transform;
+			child.AddComponent(ancillary);
+		}
+		Transform layers = child.transform;
+		foreach (Type labelLayer in new Type[] { typeof(CityLabelLayer), typeof(ArmyLabelLayer), typeof(VillageLabelLayer) })
+		{
+			child = new GameObject(labelLayer.Name);
+			child.transform.parent = layers;
+			((Layer)child.AddComponent(labelLayer)).ActiveZoomDescriptorNames = new string[] { "Default" };
+		}
 		defaultWorldViewTechnique.CameraSettings = new CameraSettings();
 		defaultWorldViewTechnique.WorldMovementSettings = new WorldMovementSettings();
 		WorldView worldView = gameObject.AddComponent<WorldView>();
@@ -188,5 +206,7 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 		// Registered only after both cursor services are bound, so callers never see it with them
 		// unset.
 		Services.AddService<IViewService>(this);
+		// The scene holds the world view from the start: the panels that follow its technique find it when a game loads.
+		yield return base.LoadView(typeof(WorldView));
 	}
 }

@@ -7,8 +7,8 @@ using Cyrotor.Utilities.Maps;
 
 /// <summary>
 /// The game's visibility service: which tiles each empire sees now (the tiles within the vision range of its
-/// line-of-sight entities) and has explored (the world's Exploration map,
-/// one bit an empire). The entities with a line of sight come from the game entity repository.
+/// line-of-sight entities: the world's Visibility map) and has explored (the world's Exploration map), one bit an
+/// empire. The entities with a line of sight come from the game entity repository.
 /// </summary>
 public class VisibilityManager : GameAncillary, IVisibilityService
 {
@@ -17,8 +17,6 @@ public class VisibilityManager : GameAncillary, IVisibilityService
 	private readonly Dictionary<ulong, IGameEntityWithLineOfSight> lineOfSightEntitiesByGuid = new Dictionary<ulong, IGameEntityWithLineOfSight>();
 
 	private IGameEntityRepositoryService gameEntityRepositoryService;
-
-	private int[] visibleBits;
 
 	private World world;
 
@@ -52,7 +50,10 @@ public class VisibilityManager : GameAncillary, IVisibilityService
 	public void Load(World world)
 	{
 		this.world = world;
-		this.visibleBits = new int[world.WorldParameters.Rows * world.WorldParameters.Columns];
+		if (world.Atlas.GetMap(WorldAtlas.Maps.Visibility) == null)
+		{
+			world.Atlas.AddMap(new GridMap<short>(WorldAtlas.Maps.Visibility, world.WorldParameters.Columns, world.WorldParameters.Rows));
+		}
 	}
 
 	public bool IsWorldPositionExploredFor(WorldPosition worldPosition, Empire empire)
@@ -82,7 +83,7 @@ public class VisibilityManager : GameAncillary, IVisibilityService
 
 	public bool IsWorldPositionVisible(WorldPosition worldPosition, int bits)
 	{
-		return (this.visibleBits[this.GetIndex(worldPosition)] & bits) != 0;
+		return (this.GetVisibilityMap().GetValue(worldPosition.Row, worldPosition.Column) & bits) != 0;
 	}
 
 	public bool IsWorldPositionVisibleFor(WorldPosition worldPosition, Empire empire)
@@ -98,7 +99,8 @@ public class VisibilityManager : GameAncillary, IVisibilityService
 
 	public void SetWorldPositionAsVisible(WorldPosition worldPosition, Empire empire)
 	{
-		this.visibleBits[this.GetIndex(worldPosition)] |= empire.Bits;
+		GridMap<short> visibility = this.GetVisibilityMap();
+		visibility.SetValue(worldPosition.Row, worldPosition.Column, (short)(visibility.GetValue(worldPosition.Row, worldPosition.Column) | empire.Bits));
 		this.SetWorldPositionAsExplored(worldPosition, empire);
 	}
 
@@ -107,9 +109,10 @@ public class VisibilityManager : GameAncillary, IVisibilityService
 	/// </summary>
 	public void NotifyVisibilityHasChanged(Empire empire)
 	{
-		for (int index = 0; index < this.visibleBits.Length; index++)
+		short[] visibleBits = this.GetVisibilityMap().Data;
+		for (int index = 0; index < visibleBits.Length; index++)
 		{
-			this.visibleBits[index] &= ~empire.Bits;
+			visibleBits[index] &= (short)~empire.Bits;
 		}
 
 		foreach (IGameEntityWithLineOfSight entity in this.lineOfSightEntities)
@@ -182,9 +185,9 @@ public class VisibilityManager : GameAncillary, IVisibilityService
 		return this.world.GetMap<GridMap<short>>(WorldAtlas.Maps.Exploration);
 	}
 
-	private int GetIndex(WorldPosition worldPosition)
+	private GridMap<short> GetVisibilityMap()
 	{
-		return worldPosition.Row * this.world.WorldParameters.Columns + worldPosition.Column;
+		return this.world.GetMap<GridMap<short>>(WorldAtlas.Maps.Visibility);
 	}
 
 	private void GameEntityRepositoryService_GameEntityRepositoryChange(object sender, GameEntityRepositoryChangeEventArgs e)

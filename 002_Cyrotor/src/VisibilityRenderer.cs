@@ -295,10 +295,9 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 		regionsMap = (worldController.World.Atlas.GetMap(WorldAtlas.Maps.Regions) as GridMap<short>);
 		int numberOfHexagonsPerPatchAlongX = WorldView.NumberOfHexagonsPerPatchAlongX;
 		int numberOfHexagonsPerPatchAlongY = WorldView.NumberOfHexagonsPerPatchAlongY;
-		// Integer division drops partial patches, so edge tiles beyond a whole patch have no patch
-		// entry. Register and Unregister then compute an index past this row's width.
-		exploredPatchWidth = worldColumnCount / numberOfHexagonsPerPatchAlongX;
-		exploredPatchHeight = worldRowCount / numberOfHexagonsPerPatchAlongY;
+		// A partial patch at the world's edge counts as a patch, as the world controller makes it.
+		exploredPatchWidth = (worldColumnCount + numberOfHexagonsPerPatchAlongX - 1) / numberOfHexagonsPerPatchAlongX;
+		exploredPatchHeight = (worldRowCount + numberOfHexagonsPerPatchAlongY - 1) / numberOfHexagonsPerPatchAlongY;
 		exploredPatch = new bool[exploredPatchWidth * exploredPatchHeight];
 		patchVisibilityChanged = new bool[exploredPatchWidth * exploredPatchHeight];
 		patchExplorationChanged = new bool[exploredPatchWidth * exploredPatchHeight];

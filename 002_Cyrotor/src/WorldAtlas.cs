@@ -16,6 +16,7 @@ public class WorldAtlas : Atlas
         this.RegisterMapType<GridMap<byte>>(Maps.Anomalies);
         this.RegisterMapType<GridMap<byte>>(Maps.Biomes);
         this.RegisterMapType<GridMap<short>>(Maps.Exploration);
+        this.RegisterMapType<GridMap<short>>(Maps.Visibility);
         this.RegisterMapType<GridMap<sbyte>>(Maps.Relief);
         this.RegisterMapType<GridMap<short>>(Maps.Regions);
         this.RegisterMapType<GridMap<byte>>(Maps.Terrain);

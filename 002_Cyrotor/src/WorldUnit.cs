@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 
+[RequireComponent(typeof(WorldUnitInterfaceConstraint))]
 public class WorldUnit : BaseWorldUnit<WorldPawn>
 {
     /// <summary>

@@ -133,6 +133,64 @@ namespace Tests
         }
 
         /// <summary>
+        /// W8 labels and entities: in a started game the world view makes a world entity, placed on its tile, for a new
+        /// city's centre district, an army and a village; with the camera on them, the city and army label layer panels
+        /// bind a label to each and place it over its entity's anchor on the screen.
+        /// </summary>
+        [Fact]
+        public void W8_EachCityArmyAndVillageInViewGetsItsEntityOnTheMapAndItsLabel()
+        {
+            UnityEngine.EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            Village village = game.World.Regions.Where(region => region.MinorEmpire != null).SelectMany(region => region.MinorEmpire.GetAgency<BarbarianCouncil>().Villages).First();
+            Assert.Contains(WorldPosition.GetTilesInRange(village.WorldPosition, 1, game.World.WorldParameters), position => ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, position, "UnitDesignSoldier")));
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            WorldView worldView = Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView as WorldView;
+            Cyrotor.Unity.Gui.IGuiService gui = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+
+            WorldViewTests.LookAt(worldView, city.WorldPosition);
+            CityLabel cityLabel = gui.GetGuiPanel<CityLabelLayerPanel>().LabelsTable.GetComponentsInChildren<CityLabel>().Single(label => label.City == city);
+            UnityEngine.Vector3 anchor = WorldViewTests.Anchor(worldView, city.Districts[0], city.WorldPosition);
+            Assert.Equal(anchor.x - cityLabel.LeftOffset, cityLabel.AgeTransform.X, 3);
+            Assert.Equal(UnityEngine.Screen.height - anchor.y - cityLabel.Height, cityLabel.AgeTransform.Y, 3);
+
+            WorldViewTests.LookAt(worldView, village.WorldPosition);
+            ArmyLabel armyLabel = gui.GetGuiPanel<ArmyLabelLayerPanel>().LabelsTable.GetComponentsInChildren<ArmyLabel>().Single(label => label.Army == army);
+            anchor = WorldViewTests.Anchor(worldView, army, army.WorldPosition);
+            Assert.Equal(anchor.x - armyLabel.Width * 0.5f, armyLabel.AgeTransform.X, 3);
+            WorldViewTests.Anchor(worldView, village.PointOfInterest, village.WorldPosition);
+            UnityEngine.EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// Focuses the world view's camera on the tile and runs frames (culling, labels).
+        /// </summary>
+        private static void LookAt(WorldView worldView, WorldPosition position)
+        {
+            ((IWorldViewCameraController)worldView.CameraController).FocusCameraAt(position, true, false);
+            for (int frame = 0; frame < 30; frame++)
+            {
+                UnityEngine.EngineLoop.Update();
+            }
+        }
+
+        /// <summary>
+        /// The screen point of the anchor of the entity's world object, which stands on the entity's tile.
+        /// </summary>
+        private static UnityEngine.Vector3 Anchor(WorldView worldView, IGameEntity entity, WorldPosition position)
+        {
+            UnityEngine.GameObject gameObject;
+            Assert.True(worldView.CurrentWorldViewTechnique.GetService<IWorldEntityFactoryService>().TryGetValue(entity.GUID, out gameObject));
+            UnityEngine.Vector3 tile = worldView.CurrentWorldViewTechnique.GetService<IGlobalPositionningService>().Get3DPosition(position);
+            Assert.Equal(tile.x, gameObject.transform.position.x, 3);
+            Assert.Equal(tile.z, gameObject.transform.position.z, 3);
+            return worldView.CameraController.Camera.WorldToScreenPoint(((IWorldEntityWithInterfaceConstraintCulling)gameObject.GetComponent<WorldEntity>()).AnchorPosition);
+        }
+
+        /// <summary>
         /// The centre of a hex in the world's layout (radius 1, odd rows shifted east).
         /// </summary>
         private static Vector2 Centre(int row, int column)

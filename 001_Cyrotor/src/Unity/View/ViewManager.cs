@@ -8,7 +8,7 @@ namespace Cyrotor.Unity.View
 {
     /// <summary>
     /// Gives the view service. Each view lives on an engine object of its own under the manager; it is
-    /// made and loaded the first time its type is posted.
+    /// made and loaded the first time its type is posted, or when the game's manager loads the views its scene holds.
     /// </summary>
     public class ViewManager : Manager, IViewService
     {
@@ -42,16 +42,23 @@ namespace Cyrotor.Unity.View
             return (View)gameObject.AddComponent(type);
         }
 
-        private IEnumerator ChangeView(Type type, object[] parameters)
+        /// <summary>
+        /// Makes and loads the view of the type when it is not made yet (a view that the scene holds from the start).
+        /// </summary>
+        protected IEnumerator LoadView(Type type)
         {
-            View view = this.FindByType(type);
-            if (view == null)
+            if (this.FindByType(type) == null)
             {
-                view = this.CreateView(type);
+                View view = this.CreateView(type);
                 this.views.Add(view);
                 yield return view.Load();
             }
+        }
 
+        private IEnumerator ChangeView(Type type, object[] parameters)
+        {
+            yield return this.LoadView(type);
+            View view = this.FindByType(type);
             yield return view.LoadCurrentGame();
             if (this.CurrentView != null && this.CurrentView != view)
             {

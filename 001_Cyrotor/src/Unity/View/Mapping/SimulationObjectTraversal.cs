@@ -8,8 +8,8 @@ namespace Cyrotor.Unity.View.Mapping
 {
     /// <summary>
     /// Walks the nodes of a mapping for one simulation object: each node whose condition holds becomes an object
-    /// (its prefab instantiated, or a blank object named after it when the prefab does not load), placed under the
-    /// object of its parent node. The first object made is the result; other root objects go under it.
+    /// (its prefab instantiated, or a blank object named after it, with the behaviour the prefab names, when the prefab
+    /// does not load), placed under the object of its parent node. The first object made is the result; other root objects go under it.
     /// </summary>
     public class SimulationObjectTraversal
     {
@@ -56,6 +56,7 @@ namespace Cyrotor.Unity.View.Mapping
                 if (gameObject == null)
                 {
                     gameObject = new GameObject(string.IsNullOrEmpty(node.Name) ? (node.Prefab ?? "Node") : node.Name);
+                    SimulationObjectTraversal.AddNamedBehaviour(gameObject, node.Prefab);
                 }
                 else if (!string.IsNullOrEmpty(node.Name))
                 {
@@ -70,6 +71,38 @@ namespace Cyrotor.Unity.View.Mapping
                     gameObject.transform.parent = parent ?? this.GameObject.transform;
                 }
                 this.Visit(node.Children, gameObject.transform, context);
+            }
+        }
+
+        /// <summary>
+        /// A blank object in place of a prefab that does not load carries the behaviour the prefab's name names
+        /// ("Prefabs/World/WorldArmy": WorldArmy), as the prefab would; the prefabs that the behaviour's fields name
+        /// (cityBoundaryPrefab) are blank mesh objects.
+        /// </summary>
+        private static void AddNamedBehaviour(GameObject gameObject, string prefab)
+        {
+            string name = string.IsNullOrEmpty(prefab) ? null : prefab.Substring(prefab.LastIndexOf('/') + 1);
+            foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type type = (name == null) ? null : assembly.GetType(name, false);
+                if (type != null && !type.IsAbstract && typeof(MonoBehaviour).IsAssignableFrom(type))
+                {
+                    Component component = gameObject.AddComponent(type);
+                    foreach (System.Reflection.FieldInfo field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                    {
+                        if (field.FieldType == typeof(GameObject) && field.Name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase) && field.GetValue(component) == null)
+                        {
+                            GameObject blank = new GameObject(field.Name);
+                            blank.SetActive(false);
+                            blank.transform.parent = gameObject.transform;
+                            blank.AddComponent<MeshFilter>();
+                            blank.AddComponent<MeshRenderer>();
+                            field.SetValue(component, blank);
+                        }
+                    }
+
+                    return;
+                }
             }
         }
 
