@@ -150,7 +150,8 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 		this.pendingOrders.Clear();
 		this.tracedOrders.Clear();
 		this.orderCoroutine = null;
-		if (this.AIScheduler != null)
+		// The finalizer (disposing false) leaves the AI alone: its objects may be finalized already.
+		if (disposing && this.AIScheduler != null)
 		{
 			this.AIScheduler.Release();
 			this.AIScheduler = null;

@@ -145,9 +145,10 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 
 	/// <summary>
 	/// No scene ships: the world view's object is made as the scene holds it, the view beside its camera controller,
-	/// world controller and renderer, with the Default technique as its one technique prefab (under an inactive
-	/// prefab holder, as the GUI's prefabs are; its terrain patch
-	/// renderer, the default camera and movement settings, its ancillaries and the label layers under its layer service).
+	/// world controller and renderer, with the Default technique as its one technique prefab (under an inactive prefab
+	/// holder, as the GUI's prefabs are): its patch renderers (terrain, region lines and names, cliffs, vegetation,
+	/// anomalies, cityscape, resource markers), the default camera and movement settings, its ancillaries and the label
+	/// layers under its layer service.
 	/// </summary>
 	protected override Cyrotor.Unity.View.View CreateView(Type type)
 	{
@@ -168,7 +169,7 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 		technique.transform.parent = prefabs.transform;
 		DefaultWorldViewTechnique defaultWorldViewTechnique = technique.AddComponent<DefaultWorldViewTechnique>();
 		defaultWorldViewTechnique.Name = "Default";
-		defaultWorldViewTechnique.PatchRenderers = new string[] { typeof(DefaultTerrainPatchRenderer).FullName };
+		defaultWorldViewTechnique.PatchRenderers = Array.ConvertAll(new Type[] { typeof(DefaultTerrainPatchRenderer), typeof(HxRegionPatchRenderer), typeof(HxCliffPatchRenderer), typeof(HxVegetationPatchRenderer), typeof(DefaultAnomalyPatchRenderer), typeof(DefaultCityscapePatchRenderer), typeof(FidsPatchRenderer) }, type => type.FullName);
 		Type[] ancillaries = new Type[] { typeof(DefaultGlobalPositionning), typeof(VisibilityRenderer), typeof(DefaultWorldEntityMapping), typeof(DefaultWorldEntityCulling), typeof(DefaultWorldEntityFactory), typeof(LayerService) };
 		GameObject child = null;
 		foreach (Type ancillary in ancillaries)
@@ -177,6 +178,7 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 			child.transform.parent = technique.transform;
 			child.AddComponent(ancillary);
 		}
+		// The label layers go under the last ancillary, the layer service.
 		Transform layers = child.transform;
 		foreach (Type labelLayer in new Type[] { typeof(CityLabelLayer), typeof(ArmyLabelLayer), typeof(VillageLabelLayer) })
 		{

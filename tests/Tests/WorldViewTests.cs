@@ -166,6 +166,55 @@ namespace Tests
         }
 
         /// <summary>
+        /// W2 and W3: each patch of the world view gets the patch renderers that the Default technique names. Each frame
+        /// the world renderer culls the patches against the camera and asks the visibility renderer for each patch's
+        /// exploration: the renderers of an explored patch in view generate their content (a new city's separations by
+        /// the cityscape renderer), those of an unexplored patch stay hidden and ungenerated, and a patch out of view is
+        /// not updated until it comes back into view.
+        /// </summary>
+        [Fact]
+        public void W2_W3_ThePatchesInViewGenerateTheContentOfTheirRenderersAndAPatchOutOfViewIsNotUpdated()
+        {
+            UnityEngine.EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            WorldView worldView = Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView as WorldView;
+            WorldViewTests.LookAt(worldView, city.WorldPosition);
+            IVisibilityService visibility = game.GetService<IVisibilityService>();
+            WorldPatch cityPatch = null;
+            foreach (WorldPatch patch in worldView.CurrentWorldViewTechnique.WorldController.WorldColumns.SelectMany(column => column.WorldPatches))
+            {
+                List<PatchRenderer> renderers = WorldViewTests.Renderers(patch);
+                Assert.Equal(new[] { "DefaultTerrainPatchRenderer", "HxRegionPatchRenderer", "HxCliffPatchRenderer", "HxVegetationPatchRenderer", "DefaultAnomalyPatchRenderer", "DefaultCityscapePatchRenderer", "FidsPatchRenderer" }, renderers.Select(renderer => renderer.GetType().Name));
+                bool explored = Enumerable.Range(patch.RowIndex * 10, 10).Any(row => Enumerable.Range(patch.ColumnIndex * 10, 10).Any(column => row < game.World.WorldParameters.Rows && column < game.World.WorldParameters.Columns && visibility.IsWorldPositionExploredFor(new WorldPosition(row, column), (global::Empire)playerController.Empire)));
+                Assert.True(patch.LastFrameVisibility);
+                Assert.Equal(explored, !renderers[5].IsDirty);
+                cityPatch = (patch.RowIndex == city.WorldPosition.Row / 10 && patch.ColumnIndex == city.WorldPosition.Column / 10) ? patch : cityPatch;
+            }
+
+            Assert.NotEmpty(cityPatch.RootedTransform.GetComponentsInChildren<UnityEngine.Transform>(true).Where(child => child.name == "DistrictSeparation"));
+
+            // The camera turned to the sky: no patch is in view, and an invalidated patch is not regenerated until it is.
+            ((UnityEngine.Behaviour)worldView.CameraController).enabled = false;
+            worldView.CameraController.Camera.transform.rotation = UnityEngine.Quaternion.Euler(-90f, 0f, 0f);
+            UnityEngine.EngineLoop.Update();
+            cityPatch.Invalidate(uint.MaxValue);
+            UnityEngine.EngineLoop.Update();
+            Assert.False(cityPatch.LastFrameVisibility);
+            Assert.True(WorldViewTests.Renderers(cityPatch)[5].IsDirty);
+            ((UnityEngine.Behaviour)worldView.CameraController).enabled = true;
+            WorldViewTests.LookAt(worldView, city.WorldPosition);
+            Assert.False(WorldViewTests.Renderers(cityPatch)[5].IsDirty);
+            UnityEngine.EngineLoop.Reset();
+        }
+
+        private static List<PatchRenderer> Renderers(WorldPatch patch)
+        {
+            return (List<PatchRenderer>)typeof(WorldPatch).GetField("patchRenderers", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(patch);
+        }
+
+        /// <summary>
         /// Focuses the world view's camera on the tile and runs frames (culling, labels).
         /// </summary>
         private static void LookAt(WorldView worldView, WorldPosition position)
