@@ -9,7 +9,8 @@ namespace Cyrotor.Unity.View.Mapping
     /// <summary>
     /// Walks the nodes of a mapping for one simulation object: each node whose condition holds becomes an object
     /// (its prefab instantiated, or a blank object named after it, with the behaviour the prefab names, when the prefab
-    /// does not load), placed under the object of its parent node. The first object made is the result; other root objects go under it.
+    /// does not load), placed under the object of its parent node. The first object made is the result; other root
+    /// objects go under it.
     /// </summary>
     public class SimulationObjectTraversal
     {
