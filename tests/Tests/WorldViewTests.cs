@@ -6,6 +6,8 @@ using System.IO;
 using System.Linq;
 using Cyrotor.IO;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
 using Mivetro.Geometry;
 using Xunit;
 
@@ -92,6 +94,149 @@ namespace Tests
             Assert.True(shown >= 0);
             Assert.DoesNotContain(logged.Skip(shown), line => line.Contains("RuntimeState_OutGame"));
             UnityEngine.EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// W5 fog of war: an empire sees the tiles within the vision range of its armies and of its city's districts; when
+        /// its army moves (OrderGoTo) its view follows it, and the tiles left behind stay explored but are no longer seen.
+        /// </summary>
+        [Fact]
+        public void W5_AnEmpireSeesAroundItsArmiesAndCitiesAndItsViewFollowsAMovingArmy()
+        {
+            UnityEngine.EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            IVisibilityService visibility = game.GetService<IVisibilityService>();
+            WorldParameters parameters = game.World.WorldParameters;
+            WorldPosition spawn = game.World.SpawnLocations[empire.Index];
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, spawn, "UnitDesignSoldier")));
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            UnityEngine.EngineLoop.Update();
+            Assert.Equal(2, army.LineOfSightVisionRange);
+            Assert.All(WorldPosition.GetTilesInRange(spawn, 2, parameters), position => Assert.True(visibility.IsWorldPositionVisibleFor(position, empire)));
+            Assert.False(visibility.IsWorldPositionVisibleFor(ArmyUnitTests.FindReachable(game, army, 4, 4), empire));
+
+            WorldPosition destination = ArmyUnitTests.FindReachable(game, army, 4, 4);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderGoTo(empire.Index, army.GUID, destination)));
+            UnityEngine.EngineLoop.Update();
+            Assert.Equal(destination, army.WorldPosition);
+            Assert.All(WorldPosition.GetTilesInRange(destination, 2, parameters), position => Assert.True(visibility.IsWorldPositionVisibleFor(position, empire)));
+            Assert.False(visibility.IsWorldPositionVisibleFor(spawn, empire));
+            Assert.True(visibility.IsWorldPositionExploredFor(spawn, empire));
+
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            UnityEngine.EngineLoop.Update();
+            Assert.Equal(3, city.Districts[0].LineOfSightVisionRange);
+            Assert.All(WorldPosition.GetTilesInRange(city.WorldPosition, 3, parameters), position => Assert.True(visibility.IsWorldPositionVisibleFor(position, empire)));
+            UnityEngine.EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// W8 labels and entities: in a started game the world view makes a world entity, placed on its tile, for a new
+        /// city's centre district, an army and a village; with the camera on them, the city and army label layer panels
+        /// bind a label to each and place it over its entity's anchor on the screen.
+        /// </summary>
+        [Fact]
+        public void W8_EachCityArmyAndVillageInViewGetsItsEntityOnTheMapAndItsLabel()
+        {
+            UnityEngine.EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            Village village = game.World.Regions.Where(region => region.MinorEmpire != null).SelectMany(region => region.MinorEmpire.GetAgency<BarbarianCouncil>().Villages).First();
+            Assert.Contains(WorldPosition.GetTilesInRange(village.WorldPosition, 1, game.World.WorldParameters), position => ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, position, "UnitDesignSoldier")));
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            WorldView worldView = Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView as WorldView;
+            Cyrotor.Unity.Gui.IGuiService gui = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+
+            WorldViewTests.LookAt(worldView, city.WorldPosition);
+            CityLabel cityLabel = gui.GetGuiPanel<CityLabelLayerPanel>().LabelsTable.GetComponentsInChildren<CityLabel>().Single(label => label.City == city);
+            UnityEngine.Vector3 anchor = WorldViewTests.Anchor(worldView, city.Districts[0], city.WorldPosition);
+            Assert.Equal(anchor.x - cityLabel.LeftOffset, cityLabel.AgeTransform.X, 3);
+            Assert.Equal(UnityEngine.Screen.height - anchor.y - cityLabel.Height, cityLabel.AgeTransform.Y, 3);
+
+            WorldViewTests.LookAt(worldView, village.WorldPosition);
+            ArmyLabel armyLabel = gui.GetGuiPanel<ArmyLabelLayerPanel>().LabelsTable.GetComponentsInChildren<ArmyLabel>().Single(label => label.Army == army);
+            anchor = WorldViewTests.Anchor(worldView, army, army.WorldPosition);
+            Assert.Equal(anchor.x - armyLabel.Width * 0.5f, armyLabel.AgeTransform.X, 3);
+            WorldViewTests.Anchor(worldView, village.PointOfInterest, village.WorldPosition);
+            UnityEngine.EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// W2 and W3: each patch of the world view gets the patch renderers that the Default technique names. Each frame
+        /// the world renderer culls the patches against the camera and asks the visibility renderer for each patch's
+        /// exploration: the renderers of an explored patch in view generate their content (a new city's separations by
+        /// the cityscape renderer), those of an unexplored patch stay hidden and ungenerated, and a patch out of view is
+        /// not updated until it comes back into view.
+        /// </summary>
+        [Fact]
+        public void W2_W3_ThePatchesInViewGenerateTheContentOfTheirRenderersAndAPatchOutOfViewIsNotUpdated()
+        {
+            UnityEngine.EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            WorldView worldView = Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView as WorldView;
+            WorldViewTests.LookAt(worldView, city.WorldPosition);
+            IVisibilityService visibility = game.GetService<IVisibilityService>();
+            WorldPatch cityPatch = null;
+            foreach (WorldPatch patch in worldView.CurrentWorldViewTechnique.WorldController.WorldColumns.SelectMany(column => column.WorldPatches))
+            {
+                List<PatchRenderer> renderers = WorldViewTests.Renderers(patch);
+                Assert.Equal(new[] { "DefaultTerrainPatchRenderer", "HxRegionPatchRenderer", "HxCliffPatchRenderer", "HxVegetationPatchRenderer", "DefaultAnomalyPatchRenderer", "DefaultCityscapePatchRenderer", "FidsPatchRenderer" }, renderers.Select(renderer => renderer.GetType().Name));
+                bool explored = Enumerable.Range(patch.RowIndex * 10, 10).Any(row => Enumerable.Range(patch.ColumnIndex * 10, 10).Any(column => row < game.World.WorldParameters.Rows && column < game.World.WorldParameters.Columns && visibility.IsWorldPositionExploredFor(new WorldPosition(row, column), (global::Empire)playerController.Empire)));
+                Assert.True(patch.LastFrameVisibility);
+                Assert.Equal(explored, !renderers[5].IsDirty);
+                cityPatch = (patch.RowIndex == city.WorldPosition.Row / 10 && patch.ColumnIndex == city.WorldPosition.Column / 10) ? patch : cityPatch;
+            }
+
+            Assert.NotEmpty(cityPatch.RootedTransform.GetComponentsInChildren<UnityEngine.Transform>(true).Where(child => child.name == "DistrictSeparation"));
+
+            // The camera turned to the sky: no patch is in view, and an invalidated patch is not regenerated until it is.
+            ((UnityEngine.Behaviour)worldView.CameraController).enabled = false;
+            worldView.CameraController.Camera.transform.rotation = UnityEngine.Quaternion.Euler(-90f, 0f, 0f);
+            UnityEngine.EngineLoop.Update();
+            cityPatch.Invalidate(uint.MaxValue);
+            UnityEngine.EngineLoop.Update();
+            Assert.False(cityPatch.LastFrameVisibility);
+            Assert.True(WorldViewTests.Renderers(cityPatch)[5].IsDirty);
+            ((UnityEngine.Behaviour)worldView.CameraController).enabled = true;
+            WorldViewTests.LookAt(worldView, city.WorldPosition);
+            Assert.False(WorldViewTests.Renderers(cityPatch)[5].IsDirty);
+            UnityEngine.EngineLoop.Reset();
+        }
+
+        private static List<PatchRenderer> Renderers(WorldPatch patch)
+        {
+            return (List<PatchRenderer>)typeof(WorldPatch).GetField("patchRenderers", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(patch);
+        }
+
+        /// <summary>
+        /// Focuses the world view's camera on the tile and runs frames (culling, labels).
+        /// </summary>
+        private static void LookAt(WorldView worldView, WorldPosition position)
+        {
+            ((IWorldViewCameraController)worldView.CameraController).FocusCameraAt(position, true, false);
+            for (int frame = 0; frame < 30; frame++)
+            {
+                UnityEngine.EngineLoop.Update();
+            }
+        }
+
+        /// <summary>
+        /// The screen point of the anchor of the entity's world object, which stands on the entity's tile.
+        /// </summary>
+        private static UnityEngine.Vector3 Anchor(WorldView worldView, IGameEntity entity, WorldPosition position)
+        {
+            UnityEngine.GameObject gameObject;
+            Assert.True(worldView.CurrentWorldViewTechnique.GetService<IWorldEntityFactoryService>().TryGetValue(entity.GUID, out gameObject));
+            UnityEngine.Vector3 tile = worldView.CurrentWorldViewTechnique.GetService<IGlobalPositionningService>().Get3DPosition(position);
+            Assert.Equal(tile.x, gameObject.transform.position.x, 3);
+            Assert.Equal(tile.z, gameObject.transform.position.z, 3);
+            return worldView.CameraController.Camera.WorldToScreenPoint(((IWorldEntityWithInterfaceConstraintCulling)gameObject.GetComponent<WorldEntity>()).AnchorPosition);
         }
 
         /// <summary>
