@@ -28,6 +28,7 @@ using UnityEngine;
 [OrderProcessor(typeof(OrderRetrofitUnit), "RetrofitUnit")]
 [OrderProcessor(typeof(OrderHealUnits), "HealUnits")]
 [OrderProcessor(typeof(OrderSpawnArmy), "SpawnArmy")]
+[OrderProcessor(typeof(OrderSpawnUnit), "SpawnUnit")]
 [OrderProcessor(typeof(OrderAttack), "Attack")]
 public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 {
@@ -730,6 +731,36 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 		}
 		army.SetPropertyBaseValue(SimulationProperties.Movement, army.GetPropertyValue(SimulationProperties.MaximumMovement));
 		army.Refresh(false);
+		yield break;
+	}
+
+	/// <summary>
+	/// The server checks the design and the garrison (the empire's, with a free slot) and picks the unit's GUID.
+	/// </summary>
+	private bool SpawnUnitPreprocessor(OrderSpawnUnit order)
+	{
+		IGameEntity gameEntity;
+		Garrison garrison = this.GameEntityRepositoryService.TryGetValue(order.DestinationGarrisonGUID, out gameEntity) ? gameEntity as Garrison : null;
+		if (garrison == null || garrison.Empire != this.OwnerEmpire || garrison.CurrentUnitSlot >= garrison.MaximumUnitSlot || this.FindUnitDesign(order.UnitDesignName) == null)
+		{
+			return false;
+		}
+		order.UnitGUID = this.GameEntityRepositoryService.GenerateGUID();
+		return true;
+	}
+
+	/// <summary>
+	/// Adds a unit of the design, at the order's level, to the garrison.
+	/// </summary>
+	private IEnumerator SpawnUnitProcessor(OrderSpawnUnit order)
+	{
+		IGameEntity garrison;
+		this.GameEntityRepositoryService.TryGetValue(order.DestinationGarrisonGUID, out garrison);
+		Unit unit = DepartmentOfDefense.CreateUnitByDesign(order.UnitGUID, this.FindUnitDesign(order.UnitDesignName));
+		unit.SetPropertyBaseValue(SimulationProperties.Level, (float)order.Level);
+		unit.Refresh(false);
+		((Garrison)garrison).AddUnit(unit);
+		this.GameEntityRepositoryService.Register(unit);
 		yield break;
 	}
 

@@ -56,6 +56,8 @@ public class Game : Cyrotor.Unity.Game.Game
 				// A new game makes the regions' points of interest (the villages) from the world's definitions.
 				region.PointOfInterests = (this.World.PointOfInterestDefinitions ?? new PointOfInterestDefinition[0]).Where(definition => Array.IndexOf(region.WorldPositions, definition.WorldPosition) >= 0).Select(definition => new PointOfInterest(definition, repository.GenerateGUID()) { Region = region }).ToArray();
 				Array.ForEach(region.PointOfInterests, pointOfInterest => repository.Register(pointOfInterest));
+				// A village stands on its point as the improvement of the point's template (razed, the village is destroyed).
+				Array.ForEach(region.PointOfInterests.Where(pointOfInterest => pointOfInterest.Type == "Village").ToArray(), village => village.SwapPointOfInterestImprovement(Databases.GetDatabase<ConstructibleElement>(false).GetValues().OfType<PointOfInterestImprovementDefinition>().FirstOrDefault(improvement => improvement.PointOfInterestTemplateName == village.PointOfInterestDefinition.PointOfInterestTemplateName)));
 			}
 		}
 

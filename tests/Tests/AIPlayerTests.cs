@@ -82,5 +82,26 @@ namespace Tests
             Assert.Equal(global::AIPlayer.PlayerState.Active, playerState);
             EngineLoop.Reset();
         }
+
+        /// <summary>
+        /// A2: the minor empires' AI (threat level, deployment step, unit production) runs each turn: its unit
+        /// production layer queues synchronous jobs that post a roaming army next to a village and a unit into a
+        /// village's garrison, both of the villagers' design.
+        /// </summary>
+        [Fact]
+        public void A2_TheMinorEmpiresAIProducesRoamingArmiesAndVillageGarrisons()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            List<global::MinorEmpire> minorEmpires = game.Empires.OfType<global::MinorEmpire>().Where(minorEmpire => minorEmpire.GetAgency<BarbarianCouncil>().Villages.Count > 0).ToList();
+            for (int turn = 0; turn < 4; turn++)
+            {
+                ArmyUnitTests.EndTurn(game);
+            }
+
+            Assert.Contains(minorEmpires, minorEmpire => minorEmpire.GetAgency<DepartmentOfDefense>().Armies.Any(army => army.StandardUnits.All(unit => unit.UnitDesign.Name == "UnitDesignVillager")));
+            Assert.Contains(minorEmpires, minorEmpire => minorEmpire.GetAgency<BarbarianCouncil>().Villages.Any(village => village.StandardUnits.Count > 0));
+            EngineLoop.Reset();
+        }
     }
 }

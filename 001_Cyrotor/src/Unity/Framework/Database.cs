@@ -175,6 +175,7 @@ namespace Cyrotor.Unity.Framework
         {
             XmlSerializer serializer = new XmlSerializer(type, Database<T>.CreateSingleElementOverrides(type, databaseOverrides), new Type[0], new XmlRootAttribute(elementName), null);
             serializer.UnknownElement += Database<T>.ReadUnsettableElement;
+            serializer.UnknownAttribute += Database<T>.ReadUnsettableAttribute;
             return serializer;
         }
 
@@ -192,6 +193,30 @@ namespace Cyrotor.Unity.Framework
 
             XmlElementAttribute[] elements = (XmlElementAttribute[])Attribute.GetCustomAttributes(property, typeof(XmlElementAttribute));
             return elements.Length > 0 ? elements : new[] { new XmlElementAttribute() };
+        }
+
+        /// <summary>
+        /// Gets whether a member is read from an XML attribute and has a non-public setter (XmlSerializer refuses it).
+        /// </summary>
+        private static bool IsUnsettableAttribute(System.Reflection.PropertyInfo property)
+        {
+            return property.SetMethod != null && !property.SetMethod.IsPublic && Attribute.IsDefined(property, typeof(XmlAttributeAttribute));
+        }
+
+        /// <summary>
+        /// Sets the member with a non-public setter that the XML attribute of that name is read into.
+        /// </summary>
+        private static void ReadUnsettableAttribute(object sender, XmlAttributeEventArgs e)
+        {
+            foreach (System.Reflection.PropertyInfo property in e.ObjectBeingDeserialized.GetType().GetProperties())
+            {
+                XmlAttributeAttribute attribute = (XmlAttributeAttribute)Attribute.GetCustomAttribute(property, typeof(XmlAttributeAttribute));
+                if (Database<T>.IsUnsettableAttribute(property) && (string.IsNullOrEmpty(attribute.AttributeName) ? property.Name : attribute.AttributeName) == e.Attr.Name)
+                {
+                    property.SetValue(e.ObjectBeingDeserialized, property.PropertyType.IsEnum ? Enum.Parse(property.PropertyType, e.Attr.Value) : Convert.ChangeType(e.Attr.Value, property.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
+                    return;
+                }
+            }
         }
 
         /// <summary>
@@ -282,7 +307,7 @@ namespace Cyrotor.Unity.Framework
 
                         overrides.Add(property.DeclaringType, property.Name, attributes);
                     }
-                    else if (Database<T>.GetUnsettableElements(property) != null)
+                    else if (Database<T>.GetUnsettableElements(property) != null || Database<T>.IsUnsettableAttribute(property))
                     {
                         overrides.Add(property.DeclaringType, property.Name, new XmlAttributes { XmlIgnore = true });
                     }
