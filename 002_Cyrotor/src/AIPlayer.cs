@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor.Xml;
@@ -91,7 +92,8 @@ public abstract class AIPlayer : IXmlSerializable
 	}
 
 	/// <summary>
-	/// Reads the saved entities, in the order the player made them.
+	/// Reads the saved blackboard messages in place of those on the board (each keeps its ID), then the saved
+	/// entities, in the order the player made them.
 	/// </summary>
 	public virtual void ReadXml(XmlReader reader)
 	{
@@ -102,6 +104,15 @@ public abstract class AIPlayer : IXmlSerializable
 		{
 			return;
 		}
+		this.Blackboard.Clear();
+		reader.ReadStartElement("Blackboard");
+		while (reader.IsStartElement("Message"))
+		{
+			BlackboardMessage message = (BlackboardMessage)Activator.CreateInstance(Type.GetType(reader.GetAttribute("Type")));
+			reader.ReadElementSerializable<BlackboardMessage>("Message", ref message);
+			this.Blackboard.AddMessage(message);
+		}
+		reader.ReadEndElement("Blackboard");
 		int index = 0;
 		while (reader.IsStartElement("Entity"))
 		{
@@ -121,6 +132,18 @@ public abstract class AIPlayer : IXmlSerializable
 	public virtual void WriteXml(XmlWriter writer)
 	{
 		writer.WriteVersionAttribute(1);
+		writer.WriteStartElement("Blackboard");
+		foreach (BlackboardLayerID layer in Enum.GetValues(typeof(BlackboardLayerID)))
+		{
+			foreach (BlackboardMessage message in this.Blackboard.GetMessages<BlackboardMessage>(layer))
+			{
+				writer.WriteStartElement("Message");
+				writer.WriteAttributeString("Type", message.GetType().Name);
+				message.WriteXml(writer);
+				writer.WriteEndElement();
+			}
+		}
+		writer.WriteEndElement();
 		for (int index = 0; index < this.AIEntities.Count; index++)
 		{
 			AIEntity entity = this.AIEntities[index];

@@ -1,7 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
+using Cyrotor.IO;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Xml;
+using Cyrotor.Xml.Serialization;
 
 /// <summary>
 /// The scheduler of the AI players that the game server holds in its AIScheduler slot. LoadGame makes the AI's
@@ -9,9 +13,13 @@ using Cyrotor.Unity.Framework;
 /// Services), one AIPlayer_MajorEmpire a major empire, one AIPlayer_MinorEmpire for all the minor empires and one
 /// AIPlayer_LesserEmpire a lesser empire, initializes and loads them; the minor and lesser players are Active at
 /// once, a major player as the server's AI turn state says. Start runs every player's turn (its entities' passes).
+/// The AI (the helpers' data, then the players) is saved in the save archive's AI entry and read back before the
+/// players load when the game was loaded from a save that holds it.
 /// </summary>
 public class AIScheduler
 {
+	public const string AIEntryName = Cyrotor.Unity.Framework.Application.Name + "/AI.xml";
+
 	private readonly Dictionary<MajorEmpire, AIPlayer_MajorEmpire> majorEmpirePlayers = new Dictionary<MajorEmpire, AIPlayer_MajorEmpire>();
 
 	private readonly List<AIPlayer> aiPlayers = new List<AIPlayer>();
@@ -94,6 +102,12 @@ public class AIScheduler
 			this.RunLogged(this.aiPlayers[index].Initialize(), this.aiPlayers[index]);
 			yield return null;
 		}
+		IGameSerializationService gameSerializationService = Cyrotor.Unity.Framework.Services.GetService<IGameSerializationService>();
+		if (gameSerializationService != null)
+		{
+			this.ReadGameSave(gameSerializationService.GameSaveDescriptor);
+			gameSerializationService.GameSaving += this.GameSerializationService_GameSaving;
+		}
 		for (int index = 0; index < this.aiPlayers.Count; index++)
 		{
 			if (this.aiPlayers[index].AIState == AIPlayer.PlayerState.NotLoaded)
@@ -114,6 +128,11 @@ public class AIScheduler
 	/// </summary>
 	public void Release()
 	{
+		IGameSerializationService gameSerializationService = Cyrotor.Unity.Framework.Services.GetService<IGameSerializationService>();
+		if (gameSerializationService != null)
+		{
+			gameSerializationService.GameSaving -= this.GameSerializationService_GameSaving;
+		}
 		for (int index = 0; index < this.aiPlayers.Count; index++)
 		{
 			this.aiPlayers[index].Release();
@@ -174,6 +193,65 @@ public class AIScheduler
 			}
 		}
 		return false;
+	}
+
+	/// <summary>
+	/// Writes the helpers, each as an element named after its type, then the players, in the order they were made.
+	/// </summary>
+	private void GameSerializationService_GameSaving(object sender, GameSavingEventArgs e)
+	{
+		MemoryStream stream = new MemoryStream();
+		using (XmlWriter writer = XmlWriter.Create(stream))
+		{
+			writer.WriteStartElement("AIScheduler");
+			for (int index = 0; index < this.aiHelpers.Count; index++)
+			{
+				IXmlSerializable aiHelper = this.aiHelpers[index];
+				writer.WriteElementSerializable(ref aiHelper);
+			}
+			for (int index = 0; index < this.aiPlayers.Count; index++)
+			{
+				IXmlSerializable aiPlayer = this.aiPlayers[index];
+				writer.WriteElementSerializable("AIPlayer", ref aiPlayer);
+			}
+			writer.WriteEndElement();
+		}
+		e.Archive.Add(AIScheduler.AIEntryName, stream);
+	}
+
+	/// <summary>
+	/// Reads the AI entry of the save the game was loaded from into the helpers and the initialized players; a new
+	/// game (no save) or a save without the entry reads nothing.
+	/// </summary>
+	private void ReadGameSave(GameSaveDescriptor gameSaveDescriptor)
+	{
+		if (gameSaveDescriptor == null || !File.Exists(gameSaveDescriptor.SourceFileName))
+		{
+			return;
+		}
+		using (Archive archive = Archive.Open(gameSaveDescriptor.SourceFileName, ArchiveMode.Open))
+		{
+			MemoryStream stream;
+			if (archive == null || !archive.TryGet(AIScheduler.AIEntryName, out stream))
+			{
+				return;
+			}
+			using (XmlReader reader = XmlReader.Create(stream))
+			{
+				reader.Reader.MoveToContent();
+				reader.ReadStartElement("AIScheduler");
+				for (int index = 0; index < this.aiHelpers.Count; index++)
+				{
+					AIHelper aiHelper = this.aiHelpers[index];
+					reader.ReadElementSerializable(aiHelper.GetType().Name, ref aiHelper);
+				}
+				for (int index = 0; index < this.aiPlayers.Count; index++)
+				{
+					AIPlayer aiPlayer = this.aiPlayers[index];
+					reader.ReadElementSerializable("AIPlayer", ref aiPlayer);
+				}
+			}
+		}
 	}
 
 	private IEnumerator RunPlayer(AIPlayer aiPlayer)

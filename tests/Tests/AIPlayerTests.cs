@@ -1,5 +1,7 @@
 extern alias player;
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -102,6 +104,42 @@ namespace Tests
             Assert.Contains(minorEmpires, minorEmpire => minorEmpire.GetAgency<DepartmentOfDefense>().Armies.Any(army => army.StandardUnits.All(unit => unit.UnitDesign.Name == "UnitDesignVillager")));
             Assert.Contains(minorEmpires, minorEmpire => minorEmpire.GetAgency<BarbarianCouncil>().Villages.Any(village => village.StandardUnits.Count > 0));
             EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// A6: the save archive holds the AI (the AI helpers' data, each AI player's blackboard messages and its
+        /// entities' layers); a game loaded from it reads them back before its first AI turn: a minor empire's unit
+        /// production timer goes on from its saved value and a blackboard message keeps its ID and content.
+        /// </summary>
+        [Fact]
+        public void A6_TheAIsLayersAndBlackboardAreSavedWithTheGameAndReadBackOnLoad()
+        {
+            EngineLoop.Reset();
+            string autosave = Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, "%AutoSaveFileName.zip");
+            string copy = Path.Combine(Path.GetTempPath(), "AIPlayerTests-" + Guid.NewGuid().ToString("N") + ".zip");
+            File.Delete(autosave);
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            int regionIndex = game.World.Regions.First(region => region.MinorEmpire != null).Index;
+            global::AIEntity_MinorEmpire aiEntity;
+            Assert.True(AIPlayerTests.Scheduler().TryGetMinorEmpireAIEntity(game.World.Regions[regionIndex], out aiEntity));
+            aiEntity.GetLayer<global::AILayer_UnitProduction>().TurnUntilNextArmy = 50;
+            ulong messageID = aiEntity.AIPlayer.Blackboard.AddMessage(new global::CommanderMessage { RegionIndex = regionIndex });
+            ArmyUnitTests.EndTurn(game);
+            File.Copy(autosave, copy);
+
+            EngineLoop.Reset();
+            global::Game loaded = SaveTests.Load(copy);
+            Assert.True(AIPlayerTests.Scheduler().TryGetMinorEmpireAIEntity(loaded.World.Regions[regionIndex], out aiEntity));
+            Assert.Equal(49, aiEntity.GetLayer<global::AILayer_UnitProduction>().TurnUntilNextArmy);
+            global::CommanderMessage message = Assert.IsType<global::CommanderMessage>(aiEntity.AIPlayer.Blackboard.GetMessage(messageID));
+            Assert.Equal(regionIndex, message.RegionIndex);
+            EngineLoop.Reset();
+            File.Delete(copy);
+        }
+
+        private static global::AIScheduler Scheduler()
+        {
+            return ((global::GameServer)((global::Session)Services.GetService<ISessionService>().Session).GameServer).AIScheduler;
         }
     }
 }

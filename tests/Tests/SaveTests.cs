@@ -47,7 +47,20 @@ namespace Tests
             File.Copy(autosave, copy);
 
             EngineLoop.Reset();
-            SaveTests.Start(copy);
+            global::Game loaded = SaveTests.Load(copy);
+            Assert.Equal(2, loaded.Turn);
+            Assert.Equal(saved, SaveTests.Describe(loaded));
+            EngineLoop.Reset();
+            File.Delete(copy);
+        }
+
+        /// <summary>
+        /// Starts a game from the save as the Player's --load does and runs it to the client's main turn state.
+        /// </summary>
+        internal static global::Game Load(string gameSaveFileName)
+        {
+            new GameObject("Bootloader").AddComponent<global::Bootloader>();
+            new GameObject("Lobby").AddComponent<player::Player.LobbyOptions>().GameSaveFileName = gameSaveFileName;
             for (int frame = 0; frame < 20000; frame++)
             {
                 EngineLoop.Update();
@@ -58,17 +71,7 @@ namespace Tests
                 }
             }
 
-            global::Game loaded = SaveTests.Game();
-            Assert.Equal(2, loaded.Turn);
-            Assert.Equal(saved, SaveTests.Describe(loaded));
-            EngineLoop.Reset();
-            File.Delete(copy);
-        }
-
-        private static void Start(string gameSaveFileName)
-        {
-            new GameObject("Bootloader").AddComponent<global::Bootloader>();
-            new GameObject("Lobby").AddComponent<player::Player.LobbyOptions>().GameSaveFileName = gameSaveFileName;
+            return SaveTests.Game();
         }
 
         private static global::Game Game()
