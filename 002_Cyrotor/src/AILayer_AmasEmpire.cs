@@ -136,8 +136,8 @@ public class AILayer_AmasEmpire : AILayer
                     num2 += agent.CriticityMax.Intensity;
                 }
             }
-            this.researchWeight[0] = num / (float)doi.Cities.Count;
-            this.researchWeight[1] = num2 / (float)doi.Cities.Count;
+            this.researchWeight[0] = num / (float)Math.Max(1, doi.Cities.Count);
+            this.researchWeight[1] = num2 / (float)Math.Max(1, doi.Cities.Count);
             // A missing empire-level agent sets its weight to 0 rather than keeping last pass's
             // value.
             for(int j = 2; j < AILayer_AmasEmpire.ResearchAgentNames.Length; j++)

@@ -106,7 +106,7 @@ public class AILayer_DiplomacyAmas : AILayer
 
         // Registered last, so the planning pass cannot trigger Run through this registration
         // before the evaluation exists.
-        this.AIEntity.RegisterPass(AIEntity.Passes.CreateLocalNeeds.ToString(), "AILayer_ResourceAmas_CreateLocalNeedsPass", this.CreateLocalNeeds);
+        this.AIEntity.RegisterPass(AIEntity.Passes.CreateLocalNeeds.ToString(), "AILayer_DiplomacyAmas_CreateLocalNeedsPass", this.CreateLocalNeeds);
     }
 
     public override void Release()

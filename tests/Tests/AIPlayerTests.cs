@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Session;
@@ -135,6 +136,36 @@ namespace Tests
             Assert.Equal(regionIndex, message.RegionIndex);
             EngineLoop.Reset();
             File.Delete(copy);
+        }
+
+        /// <summary>
+        /// A5: each AI turn the AI empire's AMAS run: the resource AMAS gives its city a population split (which the
+        /// population layer assigns through the AI player controller) and production weights, and the empire its
+        /// research weights; the diplomacy AMAS scores the relation with the other empire.
+        /// </summary>
+        [Fact]
+        public void A5_TheResourceAmasSplitsACitysPopulationAndTheDiplomacyAmasScoresTheRelations()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            global::MajorEmpire human = game.Empires.OfType<global::MajorEmpire>().First();
+            global::MajorEmpire ai = game.Empires.OfType<global::MajorEmpire>().Last();
+            Army settler = EmpireCityTests.SpawnSettler(game, ai, game.World.SpawnLocations[1]);
+            Ticket ticket;
+            Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization").Execute(settler, ai.PlayerControllers.AI, out ticket, null);
+            EmpireCityTests.WaitFor(ticket);
+            City city = ai.GetAgency<DepartmentOfTheInterior>().Cities.Single();
+            ArmyUnitTests.EndTurn(game);
+
+            global::AIPlayer_MajorEmpire aiPlayer = ((Dictionary<global::MajorEmpire, global::AIPlayer_MajorEmpire>)typeof(global::AIScheduler).GetField("majorEmpirePlayers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AIPlayerTests.Scheduler()))[ai];
+            global::AmasCityDataMessage cityData = aiPlayer.Blackboard.GetMessages<global::AmasCityDataMessage>(global::BlackboardLayerID.City, match => match.CityGuid == city.GUID).Single();
+            Assert.Equal(city.GetPropertyValue(SimulationProperties.Population), cityData.PopulationRepartitions.Sum());
+            Assert.Equal(cityData.PopulationRepartitions, global::AILayer_AmasCity.PopulationAgentNames.Select(name => city.GetPropertyValue(name)).ToArray());
+            float[] researchWeights = aiPlayer.Blackboard.GetMessages<global::AmasEmpireDataMessage>(global::BlackboardLayerID.Empire).Single().ResearchWeights;
+            Assert.All(cityData.ProductionWeights.Concat(researchWeights), weight => Assert.InRange(weight, 0f, 1f));
+            Cyrotor.Unity.AI.Amas.Agent score = aiPlayer.GetEntity<global::AIEntity_Amas>().GetLayer<global::AILayer_DiplomacyAmas>().GetAgentGroupForEmpire(human).GetAgent("DiplomaticRelationScore");
+            Assert.Equal((float)ai.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(human).Score, score.Value);
+            EngineLoop.Reset();
         }
 
         private static global::AIScheduler Scheduler()
