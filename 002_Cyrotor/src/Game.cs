@@ -59,6 +59,8 @@ public class Game : Cyrotor.Unity.Game.Game
 				// Each is of its class (the world view maps it by its class).
 				Array.ForEach(region.PointOfInterests, pointOfInterest => pointOfInterest.AddDescriptor(classPointOfInterest));
 				Array.ForEach(region.PointOfInterests, pointOfInterest => repository.Register(pointOfInterest));
+				// A village stands on its point as the improvement of the point's template (razed, the village is destroyed).
+				Array.ForEach(region.PointOfInterests.Where(pointOfInterest => pointOfInterest.Type == "Village").ToArray(), village => village.SwapPointOfInterestImprovement(Databases.GetDatabase<ConstructibleElement>(false).GetValues().OfType<PointOfInterestImprovementDefinition>().FirstOrDefault(improvement => improvement.PointOfInterestTemplateName == village.PointOfInterestDefinition.PointOfInterestTemplateName)));
 			}
 		}
 

@@ -1,6 +1,9 @@
 extern alias player;
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Session;
@@ -81,6 +84,93 @@ namespace Tests
             Assert.True(scheduler.TryGetMajorEmpireAIState(ai, out playerState));
             Assert.Equal(global::AIPlayer.PlayerState.Active, playerState);
             EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// A2: the minor empires' AI (threat level, deployment step, unit production) runs each turn: its unit
+        /// production layer queues synchronous jobs that post a roaming army next to a village and a unit into a
+        /// village's garrison, both of the villagers' design.
+        /// </summary>
+        [Fact]
+        public void A2_TheMinorEmpiresAIProducesRoamingArmiesAndVillageGarrisons()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            List<global::MinorEmpire> minorEmpires = game.Empires.OfType<global::MinorEmpire>().Where(minorEmpire => minorEmpire.GetAgency<BarbarianCouncil>().Villages.Count > 0).ToList();
+            for (int turn = 0; turn < 4; turn++)
+            {
+                ArmyUnitTests.EndTurn(game);
+            }
+
+            Assert.Contains(minorEmpires, minorEmpire => minorEmpire.GetAgency<DepartmentOfDefense>().Armies.Any(army => army.StandardUnits.All(unit => unit.UnitDesign.Name == "UnitDesignVillager")));
+            Assert.Contains(minorEmpires, minorEmpire => minorEmpire.GetAgency<BarbarianCouncil>().Villages.Any(village => village.StandardUnits.Count > 0));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// A6: the save archive holds the AI (the AI helpers' data, each AI player's blackboard messages and its
+        /// entities' layers); a game loaded from it reads them back before its first AI turn: a minor empire's unit
+        /// production timer goes on from its saved value and a blackboard message keeps its ID and content.
+        /// </summary>
+        [Fact]
+        public void A6_TheAIsLayersAndBlackboardAreSavedWithTheGameAndReadBackOnLoad()
+        {
+            EngineLoop.Reset();
+            string autosave = Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, "%AutoSaveFileName.zip");
+            string copy = Path.Combine(Path.GetTempPath(), "AIPlayerTests-" + Guid.NewGuid().ToString("N") + ".zip");
+            File.Delete(autosave);
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            int regionIndex = game.World.Regions.First(region => region.MinorEmpire != null).Index;
+            global::AIEntity_MinorEmpire aiEntity;
+            Assert.True(AIPlayerTests.Scheduler().TryGetMinorEmpireAIEntity(game.World.Regions[regionIndex], out aiEntity));
+            aiEntity.GetLayer<global::AILayer_UnitProduction>().TurnUntilNextArmy = 50;
+            ulong messageID = aiEntity.AIPlayer.Blackboard.AddMessage(new global::CommanderMessage { RegionIndex = regionIndex });
+            ArmyUnitTests.EndTurn(game);
+            File.Copy(autosave, copy);
+
+            EngineLoop.Reset();
+            global::Game loaded = SaveTests.Load(copy);
+            Assert.True(AIPlayerTests.Scheduler().TryGetMinorEmpireAIEntity(loaded.World.Regions[regionIndex], out aiEntity));
+            Assert.Equal(49, aiEntity.GetLayer<global::AILayer_UnitProduction>().TurnUntilNextArmy);
+            global::CommanderMessage message = Assert.IsType<global::CommanderMessage>(aiEntity.AIPlayer.Blackboard.GetMessage(messageID));
+            Assert.Equal(regionIndex, message.RegionIndex);
+            EngineLoop.Reset();
+            File.Delete(copy);
+        }
+
+        /// <summary>
+        /// A5: each AI turn the AI empire's AMAS run: the resource AMAS gives its city a population split (which the
+        /// population layer assigns through the AI player controller) and production weights, and the empire its
+        /// research weights; the diplomacy AMAS scores the relation with the other empire.
+        /// </summary>
+        [Fact]
+        public void A5_TheResourceAmasSplitsACitysPopulationAndTheDiplomacyAmasScoresTheRelations()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            global::MajorEmpire human = game.Empires.OfType<global::MajorEmpire>().First();
+            global::MajorEmpire ai = game.Empires.OfType<global::MajorEmpire>().Last();
+            Army settler = EmpireCityTests.SpawnSettler(game, ai, game.World.SpawnLocations[1]);
+            Ticket ticket;
+            Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization").Execute(settler, ai.PlayerControllers.AI, out ticket, null);
+            EmpireCityTests.WaitFor(ticket);
+            City city = ai.GetAgency<DepartmentOfTheInterior>().Cities.Single();
+            ArmyUnitTests.EndTurn(game);
+
+            global::AIPlayer_MajorEmpire aiPlayer = ((Dictionary<global::MajorEmpire, global::AIPlayer_MajorEmpire>)typeof(global::AIScheduler).GetField("majorEmpirePlayers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AIPlayerTests.Scheduler()))[ai];
+            global::AmasCityDataMessage cityData = aiPlayer.Blackboard.GetMessages<global::AmasCityDataMessage>(global::BlackboardLayerID.City, match => match.CityGuid == city.GUID).Single();
+            Assert.Equal(city.GetPropertyValue(SimulationProperties.Population), cityData.PopulationRepartitions.Sum());
+            Assert.Equal(cityData.PopulationRepartitions, global::AILayer_AmasCity.PopulationAgentNames.Select(name => city.GetPropertyValue(name)).ToArray());
+            float[] researchWeights = aiPlayer.Blackboard.GetMessages<global::AmasEmpireDataMessage>(global::BlackboardLayerID.Empire).Single().ResearchWeights;
+            Assert.All(cityData.ProductionWeights.Concat(researchWeights), weight => Assert.InRange(weight, 0f, 1f));
+            Cyrotor.Unity.AI.Amas.Agent score = aiPlayer.GetEntity<global::AIEntity_Amas>().GetLayer<global::AILayer_DiplomacyAmas>().GetAgentGroupForEmpire(human).GetAgent("DiplomaticRelationScore");
+            Assert.Equal((float)ai.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(human).Score, score.Value);
+            EngineLoop.Reset();
+        }
+
+        private static global::AIScheduler Scheduler()
+        {
+            return ((global::GameServer)((global::Session)Services.GetService<ISessionService>().Session).GameServer).AIScheduler;
         }
     }
 }
