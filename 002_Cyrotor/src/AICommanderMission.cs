@@ -212,7 +212,8 @@ public abstract class AICommanderMission : ITickable, IXmlSerializable
 	}
 
 	/// <summary>
-	/// Follows the army mission: ticks it while it runs and ends with its outcome.
+	/// Follows the army mission: ticks it and, once it ended, ends with its outcome (in the same tick, as the army may be
+	/// gone after it, e.g. a settler's once its city is founded).
 	/// </summary>
 	protected virtual void Running()
 	{
@@ -222,11 +223,9 @@ public abstract class AICommanderMission : ITickable, IXmlSerializable
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Initializing;
 			return;
 		}
+		aiData.ArmyMission.Tick();
 		switch (aiData.ArmyMission.Completion)
 		{
-		case AIArmyMission.AIArmyMissionCompletion.Running:
-			aiData.ArmyMission.Tick();
-			break;
 		case AIArmyMission.AIArmyMissionCompletion.Success:
 			this.Completion = AICommanderMission.AICommanderMissionCompletion.Success;
 			break;

@@ -69,6 +69,7 @@ public class AILayer_Colonization : AILayerCommanderController
 	/// </summary>
 	protected override void GenerateNewCommander()
 	{
+		base.GenerateNewCommander();
 		AILayer_Strategy layer = this.AIEntity.GetLayer<AILayer_Strategy>();
 		if (base.AICommanders.Count > 0 || layer.IsCommanderDisable(AICommanderMissionDefinition.AICommanderCategory.Colonization))
 		{

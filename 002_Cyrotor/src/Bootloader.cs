@@ -14,16 +14,23 @@ public class Bootloader : global::Cyrotor.Unity.Framework.Bootloader
 {
 	/// <summary>
 	/// Before the databases load: the controllers of a quest definition's behaviour tree also hold the quest nodes,
-	/// each named after its class without "QuestBehaviourTreeNode_" (Decorator_Colonize, Action_UpdateStep...).
+	/// each named after its class without "QuestBehaviourTreeNode_" (Decorator_Colonize, Action_UpdateStep...); those
+	/// of an AI army mission definition hold the AI nodes, named without "AIBehaviorTreeNode_" (Action_Move...).
 	/// </summary>
 	protected override void Awake()
 	{
 		base.Awake();
-		Database<QuestDefinition> questDefinitions = (Database<QuestDefinition>)Databases.GetDatabase<QuestDefinition>(true);
-		if (questDefinitions.Overrides == null)
+		Bootloader.SetNodeOverrides<QuestDefinition>("QuestBehaviourTreeNode_");
+		Bootloader.SetNodeOverrides<AIArmyMissionDefinition>("AIBehaviorTreeNode_");
+	}
+
+	private static void SetNodeOverrides<T>(string prefix)
+	{
+		Database<T> definitions = (Database<T>)Databases.GetDatabase<T>(true);
+		if (definitions.Overrides == null)
 		{
-			XmlExtraType[] questNodes = typeof(QuestDefinition).Assembly.GetTypes().Where(type => type.Name.StartsWith("QuestBehaviourTreeNode_") && typeof(BehaviourTreeNode).IsAssignableFrom(type) && !type.IsAbstract).Select(type => new XmlExtraType { DataType = type, Name = type.Name.Substring("QuestBehaviourTreeNode_".Length) }).ToArray();
-			questDefinitions.Overrides = new[] { new XmlAttributeOverride { DataType = typeof(BehaviourTreeNode_Controller), Name = "Children", ExtraTypes = questNodes } };
+			XmlExtraType[] nodes = typeof(T).Assembly.GetTypes().Where(type => type.Name.StartsWith(prefix) && typeof(BehaviourTreeNode).IsAssignableFrom(type) && !type.IsAbstract).Select(type => new XmlExtraType { DataType = type, Name = type.Name.Substring(prefix.Length) }).ToArray();
+			definitions.Overrides = new[] { new XmlAttributeOverride { DataType = typeof(BehaviourTreeNode_Controller), Name = "Children", ExtraTypes = nodes } };
 		}
 	}
 }
