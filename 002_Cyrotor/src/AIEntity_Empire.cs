@@ -1,6 +1,6 @@
 /// <summary>
 /// The AI entity of a major empire as a whole: it holds the empire layers (strategy, AMAS plan, accounts,
-/// attitude, economy, diplomacy, war, military, colonization, exploration, pacification, unit design). The
+/// attitude, economy, diplomacy, war, military, colonization, exploration, pacification, unit design, army recruitment). The
 /// strategy layer comes first, so its passes run before the layers that read its plan.
 /// </summary>
 public class AIEntity_Empire : AIEntity
@@ -25,5 +25,6 @@ public class AIEntity_Empire : AIEntity
 		this.AddLayer(new AILayer_Exploration());
 		this.AddLayer(new AILayer_Pacification());
 		this.AddLayer(new AILayer_UnitDesigner());
+		this.AddLayer(new AILayer_ArmyRecruitment());
 	}
 }

@@ -33,6 +33,7 @@ public class AILayer_Exploration : AILayerCommanderController
 
 	protected override void GenerateNewCommander()
 	{
+		base.GenerateNewCommander();
         IIntelligenceAIHelper IIntelligenceAIHelper = AIScheduler.Services.GetService<IIntelligenceAIHelper>();
 		AILayer_Strategy aILayer_Strategy = base.AIEntity.GetLayer<AILayer_Strategy>();
 		// Any existing commander blocks creation, so a new exploration target is only chosen once
