@@ -82,5 +82,40 @@ namespace Tests
             Assert.Equal(global::AIPlayer.PlayerState.Active, playerState);
             EngineLoop.Reset();
         }
+
+        /// <summary>
+        /// A1/A4: with every slot AI, an empire's colonization commander gets its mission by category
+        /// (ColonizationDefault), which takes the starting settler; the army mission's behaviour tree (ColonizeAt) moves
+        /// it and executes the colonization army action through the AI player controller: the empire founds its city.
+        /// A soldier army given to the empire then serves the exploration mission's army request (the recruitment layer) and
+        /// moves (ExploreAt).
+        /// </summary>
+        [Fact]
+        public void A4_AnAIEmpireFoundsACityWithItsStartingSettlerAndExplores()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main", true);
+            global::MajorEmpire empire = game.Empires.OfType<global::MajorEmpire>().First();
+            for (int turn = 0; turn < 10 && empire.GetAgency<DepartmentOfTheInterior>().Cities.Count == 0; turn++)
+            {
+                ArmyUnitTests.EndTurn(game);
+            }
+
+            City city = Assert.Single(empire.GetAgency<DepartmentOfTheInterior>().Cities);
+            Assert.Empty(empire.GetAgency<DepartmentOfDefense>().Armies);
+
+            WorldPosition spawn = city.Districts.Select(match => match.WorldPosition).First(position => DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(position, PathfindingMovementCapacity.Ground));
+            Assert.True(ArmyUnitTests.Post(empire.PlayerControllers.Server, new OrderSpawnArmy(empire.Index, spawn, "UnitDesignSoldier")));
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            IAIDataRepositoryAIHelper aiData = global::AIScheduler.Services.GetService<IAIDataRepositoryAIHelper>();
+            for (int turn = 0; turn < 5 && army.WorldPosition == spawn; turn++)
+            {
+                ArmyUnitTests.EndTurn(game);
+            }
+
+            Assert.IsType<AICommanderMission_ExplorationDefault>(aiData.GetAIData<AIData_Army>(army.GUID).CommanderMission);
+            Assert.NotEqual(spawn, army.WorldPosition);
+            EngineLoop.Reset();
+        }
     }
 }

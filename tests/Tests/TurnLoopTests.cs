@@ -122,10 +122,10 @@ namespace Tests
         /// Starts a new single-player game as the Player does (--new-game, and --turns when turns >= 0), recording the
         /// server and client states that begin; runs until the Player quits or the client reaches the named state.
         /// </summary>
-        internal static global::Game StartNewGame(int turns, List<string> states, int maxFrames, string untilClientState = null)
+        internal static global::Game StartNewGame(int turns, List<string> states, int maxFrames, string untilClientState = null, bool allAI = false)
         {
             new GameObject("Bootloader").AddComponent<global::Bootloader>();
-            new GameObject("Lobby").AddComponent<player::Player.LobbyOptions>();
+            new GameObject("Lobby").AddComponent<player::Player.LobbyOptions>().AllAI = allAI;
             if (turns >= 0)
             {
                 new GameObject("TurnLimit").AddComponent<player::Player.TurnLimit>().Turns = turns;
