@@ -119,8 +119,9 @@ namespace Tests
         }
 
         /// <summary>
-        /// Starts a new single-player game as the Player does (--new-game, and --turns when turns >= 0), recording the
-        /// server and client states that begin; runs until the Player quits or the client reaches the named state.
+        /// Starts a new single-player game as the Player does (--new-game, --ai when allAI, and --turns when turns >= 0),
+        /// recording the server and client states that begin; runs until the Player quits or the client reaches the named
+        /// state.
         /// </summary>
         internal static global::Game StartNewGame(int turns, List<string> states, int maxFrames, string untilClientState = null, bool allAI = false)
         {
