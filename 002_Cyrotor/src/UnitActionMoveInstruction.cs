@@ -56,7 +56,7 @@ public class UnitActionMoveInstruction : UnitActionInstruction
     public override void Unpack(BinaryReader reader)
     {
         base.Unpack(reader);
-        FinalOrientation = (WorldOrientation)reader.ReadByte();
+        FinalOrientation = (WorldOrientation)reader.ReadSByte();
         int num = reader.ReadInt32();
         if (num < 0)
         {

@@ -22,6 +22,7 @@ public class UnitTargetingIntentionChangedInstruction : IReportInstruction, IUni
         {
             throw new ArgumentNullException("writer");
         }
+        writer.Write((ulong)this.UnitGUID);
         writer.Write(this.targetingIntentionEnabled);
         if (this.targetingIntentionEnabled)
         {
@@ -45,6 +46,7 @@ public class UnitTargetingIntentionChangedInstruction : IReportInstruction, IUni
         {
             throw new ArgumentNullException("reader");
         }
+        this.UnitGUID = reader.ReadUInt64();
         this.targetingIntentionEnabled = reader.ReadBoolean();
         if (this.targetingIntentionEnabled)
         {

@@ -39,6 +39,31 @@ namespace Tests
             Assert.Same(received.TargetingIntention, intentions.GetTargetingIntentionByUnit(unit));
             Assert.Equal(new WorldPosition(5, 6), intentions.GetTargetingIntentionByUnit(new GameEntityGUID(13ul)).TargetPosition);
         }
+
+        /// <summary>
+        /// B3: a unit's round report crosses the wire unchanged: a move with no final orientation, a targeting intention
+        /// change (its unit named) and an effect without realization data.
+        /// </summary>
+        [Fact]
+        public void RoundUnitReport_CrossesTheWireUnchanged()
+        {
+            GameEntityGUID unit = new GameEntityGUID(11ul);
+            RoundUnitReport report = new RoundUnitReport(unit, 2);
+            report.ReportInstruction(new UnitActionMoveInstruction(unit) { FinalOrientation = WorldOrientation.Undefined, Path = new[] { new WorldPosition(1, 2) } });
+            report.ReportInstruction(new UnitTargetingIntentionChangedInstruction(unit, null));
+            report.ReportInstruction(new BattleEffectUpdateInstruction(unit) { BattleEffectName = "Effect", Damage = 5f });
+            MemoryStream stream = new MemoryStream();
+            report.Pack(new Cyrotor.Unity.Messaging.BinaryWriter(stream));
+            stream.Position = 0;
+
+            RoundUnitReport received = new RoundUnitReport(GameEntityGUID.Zero, 0);
+            received.Unpack(new Cyrotor.Unity.Messaging.BinaryReader(stream));
+            Assert.Equal(stream.Length, stream.Position);
+            Assert.Equal(WorldOrientation.Undefined, ((UnitActionMoveInstruction)received.Instructions[0]).FinalOrientation);
+            Assert.Equal(new WorldPosition(1, 2), ((UnitActionMoveInstruction)received.Instructions[0]).Path[0]);
+            Assert.Equal(unit, received.Instructions[1].UnitGUID);
+            Assert.Equal(5f, ((BattleEffectUpdateInstruction)received.Instructions[2]).Damage);
+        }
     }
 
     /// <summary>
