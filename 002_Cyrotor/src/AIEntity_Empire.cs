@@ -1,7 +1,7 @@
 /// <summary>
 /// The AI entity of a major empire as a whole: it holds the empire layers (strategy, AMAS plan, accounts,
-/// attitude, economy, diplomacy, war, military, colonization, exploration, pacification, unit design). The
-/// strategy layer comes first, so its passes run before the layers that read its plan.
+/// attitude, economy, diplomacy, war, military, colonization, exploration, pacification, unit design), after its
+/// encounter layer (as the lesser empires' entity). The strategy layer's passes run before the layers that read its plan.
 /// </summary>
 public class AIEntity_Empire : AIEntity
 {
@@ -13,6 +13,7 @@ public class AIEntity_Empire : AIEntity
 	protected override void RegisterLayers()
 	{
 		base.RegisterLayers();
+		this.AddLayer(new AILayer_Encounter());
 		this.AddLayer(new AILayer_Strategy());
 		this.AddLayer(new AILayer_AmasEmpire());
 		this.AddLayer(new AILayer_AccountManager());

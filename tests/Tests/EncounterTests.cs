@@ -10,7 +10,7 @@ namespace Tests
 {
     /// <summary>
     /// Battles in a game started as the Player starts it: the attack posted through the human empire's player controller,
-    /// the contenders' answers posted as the battle panels and the battlefield post them.
+    /// the human contenders' answers posted as the battle panels and the battlefield post them; the AI empire answers.
     /// </summary>
     [Collection("Engine")]
     public class EncounterTests
@@ -44,9 +44,9 @@ namespace Tests
             GameEntityGUID defenderUnit = defender.StandardUnits.Single().GUID;
 
             IBattleEncounterRepositoryService battleEncounters = game.GetService<IBattleEncounterRepositoryService>();
-            Assert.Equal(new[] { "Setup", "Deployment", "BattleHasEnded" }, EncounterTests.Fight(game, playerController, other, new OrderAttack(empire.Index, attacker.GUID, defender.GUID) { Instant = true }));
+            Assert.Equal(new[] { "Setup", "Deployment", "BattleHasEnded" }, EncounterTests.Fight(game, playerController, new OrderAttack(empire.Index, attacker.GUID, defender.GUID) { Instant = true }));
             Assert.Single(defender.StandardUnits);
-            List<string> seen = EncounterTests.Fight(game, playerController, other, new OrderAttack(empire.Index, attacker.GUID, defender.GUID));
+            List<string> seen = EncounterTests.Fight(game, playerController, new OrderAttack(empire.Index, attacker.GUID, defender.GUID));
             Assert.Equal(new[] { "Setup", "Deployment", "BattleIsPending", "BattleIsInProgress", "Targeting", "Round0.0", "Round0.1", "Round0.-1", "BattleIsReporting", "BattleHasEnded" }, seen);
             Assert.Empty(battleEncounters);
             Assert.Empty(other.GetAgency<DepartmentOfDefense>().Armies);
@@ -86,7 +86,7 @@ namespace Tests
             Assert.True(ArmyUnitTests.Post(playerController, new OrderToggleSiege(empire.Index, city.GUID, army.GUID, true)));
 
             District centre = city.Districts.Single(district => district.Type == DistrictType.Center);
-            List<string> seen = EncounterTests.Fight(game, playerController, other, new OrderAttack(empire.Index, army.GUID, centre.GUID));
+            List<string> seen = EncounterTests.Fight(game, playerController, new OrderAttack(empire.Index, army.GUID, centre.GUID));
             Assert.Contains("Round0.0", seen);
             Assert.Equal("BattleHasEnded", seen.Last());
             Assert.Empty(game.GetService<IBattleEncounterRepositoryService>());
@@ -102,12 +102,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// Posts the attack and runs frames until the encounter it creates has ended; the contenders answer as the
-        /// battle panels and the battlefield answer for the human empire (the other empire's answers, that its AI would
-        /// give, are posted through its AI player controller). Gives the client encounter's states, targeting phases and
-        /// rounds (phase.round) in their order.
+        /// Posts the attack and runs frames until the encounter it creates has ended; the human empire's contenders answer
+        /// as its battle panels and battlefield answer (the world encounter is not made yet), the AI empire's through its
+        /// encounter layer. Gives the client encounter's states, targeting phases and rounds (phase.round) in their order.
         /// </summary>
-        private static List<string> Fight(global::Game game, PlayerController playerController, global::Empire other, OrderAttack attack)
+        private static List<string> Fight(global::Game game, PlayerController playerController, OrderAttack attack)
         {
             IEncounterRepositoryService encounters = game.GetService<IEncounterRepositoryService>();
             List<string> seen = new List<string>();
@@ -119,7 +118,7 @@ namespace Tests
                     return;
                 }
 
-                System.Action<System.Func<Contender, Order>> answer = make => encounter.Contenders.ForEach(contender => (contender.Empire == other ? other.PlayerControllers.AI : playerController).PostOrder(make(contender)));
+                System.Action<System.Func<Contender, Order>> answer = make => encounter.Contenders.Where(contender => contender.Empire == playerController.Empire).ToList().ForEach(contender => playerController.PostOrder(make(contender)));
                 encounter.EncounterStateChange += (s, args) =>
                 {
                     seen.Add(args.EncounterState.ToString());
