@@ -537,21 +537,22 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IAudioLayeredMusic
 		var viewService = Services.GetService<IViewService>();
 		var worldView = viewService.FindByType(typeof (WorldView)) as WorldView;
 
-		if (worldView == null)
-			return;
-
 		if (eventHandler.Action == GameChangeAction.Set)
 		{
-			this.worldViewCameraController = worldView.CameraController as IWorldViewCameraController;
+			// The world view may not be made yet (views are made when first shown): the season and encounters still bind.
+			if (worldView != null)
+			{
+				this.worldViewCameraController = worldView.CameraController as IWorldViewCameraController;
 
-			// A technique that is already loaded is replayed as a Loaded event, so the ambiances
-			// start without waiting for a change.
-			if (worldView.CurrentWorldViewTechnique != null)
-				this.WorldView_WorldViewTechniqueChange(this,
-					new WorldViewTechniqueChangeEventArgs(WorldViewTechniqueChangeAction.Loaded,
-						worldView.CurrentWorldViewTechnique));
+				// A technique that is already loaded is replayed as a Loaded event, so the ambiances
+				// start without waiting for a change.
+				if (worldView.CurrentWorldViewTechnique != null)
+					this.WorldView_WorldViewTechniqueChange(this,
+						new WorldViewTechniqueChangeEventArgs(WorldViewTechniqueChangeAction.Loaded,
+							worldView.CurrentWorldViewTechnique));
 
-			worldView.WorldViewTechniqueChange += WorldView_WorldViewTechniqueChange;
+				worldView.WorldViewTechniqueChange += WorldView_WorldViewTechniqueChange;
+			}
 
 			var game = eventHandler.Game;
 
@@ -570,7 +571,8 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IAudioLayeredMusic
 			// before unsubscribing.
 			WorldView_WorldViewTechniqueChange(this,
 				new WorldViewTechniqueChangeEventArgs(WorldViewTechniqueChangeAction.Released, null));
-			worldView.WorldViewTechniqueChange -= WorldView_WorldViewTechniqueChange;
+			if (worldView != null)
+				worldView.WorldViewTechniqueChange -= WorldView_WorldViewTechniqueChange;
 
 			this.worldViewCameraController = null;
 

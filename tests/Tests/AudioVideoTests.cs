@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
@@ -15,24 +16,42 @@ namespace Tests
     [Collection("Engine")]
     public class AudioVideoTests
     {
+        /// <summary>
+        /// V1: in a started game the faction theme of the player's empire plays over the menu music (faded out), with
+        /// the ambiance music and ambiance of the season; a season change swaps the ambiance; a screen with the menu
+        /// layer sets it on the layered events and lowers the ambiances; the music volume setting reaches its category.
+        /// </summary>
         [Fact]
-        public void Audio_TheStartPlaysTheMenuMusicAndAMusicOfBetterPriorityFadesItOut()
+        public void Audio_TheGameStartsTheFactionThemeAndTheSeasonAmbianceWhichFollowTheSeasonTheMenuLayerAndTheVolume()
         {
-            AudioVideoTests.Start();
-            Cyrotor.Unity.Audio.IAudioLayeredMusicService musicService = Services.GetService<Cyrotor.Unity.Audio.IAudioLayeredMusicService>();
-            Assert.True(musicService.IsMusicPlaying("MenuMusic"));
-            FMOD.Event menu = ((Cyrotor.Unity.Audio.AudioManager)musicService).EventSystem.Events.Single(soundEvent => soundEvent.Name == "music/Menu");
-            Assert.True(menu.Looping && menu.IsPlaying);
-            Assert.Equal(1f, menu.GetParameter("Menu"));
-            Assert.Equal(1f, menu.GetParameter("Volume"));
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            Cyrotor.Unity.Audio.AudioManager audio = (Cyrotor.Unity.Audio.AudioManager)Services.GetService<IAudioLayeredMusicService>();
+            EngineLoop.Run(60);
+            Assert.Equal(0f, AudioVideoTests.Playing(audio, "music/Menu").GetParameter("Volume"));
+            Assert.Equal(1f, AudioVideoTests.Playing(audio, "music/Faction/Highlanders").GetParameter("Volume"));
+            Assert.Equal(0f, AudioVideoTests.Playing(audio, "music/Ambiance/Summer").GetParameter("Volume"));
+            Assert.NotNull(AudioVideoTests.Playing(audio, "ambiance/Environement/Summer"));
 
-            LayeredEvent theme = musicService.PlayLayeredMusic("FactionMusicHighlanders", "FactionMusicHighlanders", 5);
-            EngineLoop.Run(90);
+            ISeasonService seasonService = game.Services.GetService<ISeasonService>();
+            seasonService.ForceCurrentSeason(seasonService.GetSeasonByName("Winter"));
+            for (int frame = 0; frame < 100 && AudioVideoTests.Playing(audio, "ambiance/Environement/Winter") == null; frame++)
+            {
+                EngineLoop.Update();
+            }
 
-            Assert.Equal(0f, menu.GetParameter("Volume"));
-            Assert.Equal(1f, theme.GetLayerValue("Volume"));
-            musicService.StopMusic("MenuMusic");
-            Assert.False(musicService.IsMusicPlaying("MenuMusic"));
+            Assert.NotNull(AudioVideoTests.Playing(audio, "music/Ambiance/Winter"));
+            Assert.Null(AudioVideoTests.Playing(audio, "ambiance/Environement/Summer"));
+
+            Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<GamePauseScreen>().Show();
+            EngineLoop.Run(10);
+            Assert.Equal(1f, AudioVideoTests.Playing(audio, "music/Faction/Highlanders").GetParameter("Menu"));
+            Assert.True(audio.EventSystem.GetCategoryVolume("ambiance/Environement") < 1f);
+
+            ((IAudioSettingsService)audio).MusicVolume = 0.5f;
+            Assert.Equal(0.5f, audio.EventSystem.GetCategoryVolume("music"));
+            Assert.Equal(0.5f, Cyrotor.Unity.Framework.Application.Registry.GetValue<float>("Settings/Audio/MusicVolume"));
+            ((IAudioSettingsService)audio).MusicVolume = 1f;
             EngineLoop.Reset();
         }
 
@@ -78,6 +97,11 @@ namespace Tests
             depthOfField.Restore();
             Assert.Equal(before, advanced.ActivateDepthOfField);
             EngineLoop.Reset();
+        }
+
+        private static FMOD.Event Playing(Cyrotor.Unity.Audio.AudioManager audio, string name)
+        {
+            return audio.EventSystem.Events.SingleOrDefault(soundEvent => soundEvent.Name == name && soundEvent.IsPlaying);
         }
 
         private static void Start()
