@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Options;
 using Cyrotor.Unity.Video;
 using Cyrotor.Unity.View;
@@ -11,7 +12,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs of the sound, video and options layers in a started program.
+    /// Jobs of the sound, video and options layers in a started game.
     /// </summary>
     [Collection("Engine")]
     public class AudioVideoTests
@@ -55,60 +56,79 @@ namespace Tests
             EngineLoop.Reset();
         }
 
+        /// <summary>
+        /// V2: in a game, the advanced options and the quality level are kept under Settings/Video/...; a lower quality
+        /// raises the change, caps the post-processing level and switches the world view camera's effects.
+        /// </summary>
         [Fact]
-        public void Video_ChangingTheQualityRaisesTheChangeAndCapsTheCameraEffects()
+        public void Video_ChangingTheQualityRaisesTheChangeAndCapsTheWorldViewCameraEffects()
         {
-            AudioVideoTests.Start();
+            EngineLoop.Reset();
+            TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
             VideoManager video = (VideoManager)Services.GetService<IVideoSettingsService>();
-            ((IAdvancedVideoSettingsService)video).PostProcessingQualityLevel = "High";
+            IAdvancedVideoSettingsService advanced = (IAdvancedVideoSettingsService)video;
             video.QualityLevelIndex = 5;
+            advanced.PostProcessingQualityLevel = "Medium";
+            advanced.ActivateDepthOfField = false;
+            advanced.ActivateDepthOfField = true;
+            Camera camera = Services.GetService<IViewService>().FindByType(typeof(WorldView)).CameraController.Camera;
+            Assert.Same(Services.GetService<ICameraService>().Camera, camera);
+            Assert.Equal(SSAOEffect.SSAOSamples.Medium, camera.GetComponent<SSAOEffect>().m_SampleCount);
+            Assert.True(camera.GetComponent<DepthOfFieldScatter>().enabled);
             int raised = -1;
             video.QualityChange += (sender, args) => raised = args.QualityLevelIndex;
 
             video.QualityLevel = "Simple";
 
-            Camera camera = Services.GetService<ICameraService>().Camera;
+            Registry registry = Cyrotor.Unity.Framework.Application.Registry;
             Assert.Equal(2, raised);
-            Assert.Equal(2, Cyrotor.Unity.Framework.Application.Registry.GetValue<int>("Settings/Video/QualityLevelIndex"));
+            Assert.Equal(2, registry.GetValue<int>("Settings/Video/QualityLevelIndex"));
+            Assert.Equal("Medium", registry.GetValue<string>("Settings/Video/Advanced/PostProcessingQualityLevel"));
+            Assert.True(registry.GetValue<bool>("Settings/Video/Advanced/ActivateDepthOfField"));
             Assert.Equal(SSAOEffect.SSAOSamples.Low, camera.GetComponent<SSAOEffect>().m_SampleCount);
             Assert.True(camera.GetComponent<SSAOEffect>().enabled);
             Assert.False(camera.GetComponent<DepthOfFieldScatter>().enabled);
+            advanced.PostProcessingQualityLevel = "High";
             EngineLoop.Reset();
         }
 
+        /// <summary>
+        /// V3: in a game, a settings group (as the new-game screen shows it) of the world generator's and the game's
+        /// options keeps the items chosen on its rows under Settings/WorldGenerator/&lt;name&gt; and
+        /// Settings/Game/&lt;name&gt;; the next new game's world has the chosen size.
+        /// </summary>
         [Fact]
-        public void Options_ALatentOptionReadOffAServiceIsStoredInTheRegistryOnCommitAndRestored()
+        public void Options_TheSettingsGroupsKeepTheChosenItemsInTheRegistryAndANewGameUsesThem()
         {
-            AudioVideoTests.Start();
-            IAdvancedVideoSettingsService advanced = Services.GetService<IAdvancedVideoSettingsService>();
-            Option[] options = Option.GetOptions(advanced, typeof(IAdvancedVideoSettingsService), true, true);
-            Assert.Equal(new[] { "PostProcessingQualityLevel", "ActivateDepthOfField" }, options.Select(option => option.PropertyName));
-            Option depthOfField = options[1];
-            bool before = advanced.ActivateDepthOfField;
+            EngineLoop.Reset();
+            TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            MenuSettingsGroup group = new GameObject("SettingsGroup").AddComponent<MenuSettingsGroup>();
+            GuiScene.Fill(group, group.transform, group.transform, 0);
+            MenuSetting setting = new GameObject("SettingPrefab").AddComponent<MenuSetting>();
+            GuiScene.Fill(setting, setting.transform, setting.transform, 0);
+            group.SettingPrefab = setting.transform;
+            List<OptionDefinition> options = new List<OptionDefinition>(Databases.GetDatabase<WorldGeneratorOptionDefinition>(false));
+            options.AddRange(Databases.GetDatabase<GameOptionDefinition>(false));
+            group.SetupAdvancedOptions(options, null, null);
 
-            depthOfField.Store();
-            depthOfField.Value = !before;
-            Assert.Equal(before, advanced.ActivateDepthOfField);
-            Assert.Equal(!before, depthOfField.GetValue<bool>());
-            Assert.True(depthOfField.Commit());
+            MenuSetting[] rows = group.SettingsTable.GetComponentsInChildren<MenuSetting>();
+            rows.Single(row => row.OptionDefinition.Name == "WorldSize").DropList.Select(1);
+            rows.Single(row => row.OptionDefinition.Name == "TimedEncounter").DropList.Select(1);
+            Registry registry = Cyrotor.Unity.Framework.Application.Registry;
+            Assert.Equal("Normal", registry.GetValue<string>("Settings/WorldGenerator/WorldSize"));
+            Assert.True(registry.GetValue<bool>("Settings/Game/TimedEncounter"));
 
-            Assert.Equal(!before, advanced.ActivateDepthOfField);
-            Assert.Equal(!before, Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>("Settings/Video/Advanced/ActivateDepthOfField"));
-            depthOfField.Restore();
-            Assert.Equal(before, advanced.ActivateDepthOfField);
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            registry.SetValue<string>("Settings/WorldGenerator/WorldSize", "Small");
+            registry.SetValue<string>("Settings/Game/TimedEncounter", "False");
+            Assert.Equal(40, game.World.WorldParameters.Columns);
             EngineLoop.Reset();
         }
 
         private static FMOD.Event Playing(Cyrotor.Unity.Audio.AudioManager audio, string name)
         {
             return audio.EventSystem.Events.SingleOrDefault(soundEvent => soundEvent.Name == name && soundEvent.IsPlaying);
-        }
-
-        private static void Start()
-        {
-            EngineLoop.Reset();
-            new GameObject("Bootloader").AddComponent<global::Bootloader>();
-            EngineLoop.Run(30);
         }
     }
 }
