@@ -126,6 +126,44 @@ namespace Tests
             EngineLoop.Reset();
         }
 
+        /// <summary>
+        /// V4: in a game, the effect service (the world view's fallback FxManager, as an alteration adds it) plays an
+        /// effect with its sound event at the emitter, gives a stopped instance again, keeps a looping one playing until
+        /// it is stopped, and destroys an instance left idle longer than its time.
+        /// </summary>
+        [Fact]
+        public void Fx_TheEffectServicePlaysPoolsStopsAndDestroysIdleEffects()
+        {
+            EngineLoop.Reset();
+            TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            Cyrotor.Unity.Audio.AudioManager audio = (Cyrotor.Unity.Audio.AudioManager)Services.GetService<IAudioEventService>();
+            IFxService fxService = Services.GetService<IViewService>().FindByType(typeof(WorldView)).gameObject.AddComponent<FxManager>();
+            AudioEmitter emitter = new GameObject("Emitter").AddComponent<AudioEmitter>();
+            EngineLoop.Run(2);
+
+            ulong hit = fxService.Get("FxHit", emitter);
+            fxService.Play(hit);
+            Assert.False(fxService.IsLooping(hit));
+            Assert.NotNull(AudioVideoTests.Playing(audio, "sfx/Fx/Hit"));
+            fxService.Stop(hit);
+            Assert.Equal(hit, fxService.Get("FxHit", emitter));
+
+            ulong fire = fxService.Get("FxFire", emitter);
+            fxService.Play(fire);
+            EngineLoop.Run(5);
+            Assert.True(fxService.IsLooping(fire));
+            FMOD.Event fireEvent = AudioVideoTests.Playing(audio, "sfx/Fx/Fire");
+            Assert.True(fireEvent.Looping);
+            fxService.Stop(fire);
+            Assert.False(fireEvent.IsPlaying);
+            Assert.Equal(fire, fxService.Get("FxFire", emitter));
+            fxService.Stop(fire);
+
+            EngineLoop.Run(31 * 30);
+            Assert.NotEqual(fire, fxService.Get("FxFire", emitter));
+            EngineLoop.Reset();
+        }
+
         private static FMOD.Event Playing(Cyrotor.Unity.Audio.AudioManager audio, string name)
         {
             return audio.EventSystem.Events.SingleOrDefault(soundEvent => soundEvent.Name == name && soundEvent.IsPlaying);
