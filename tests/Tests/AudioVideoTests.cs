@@ -89,6 +89,7 @@ namespace Tests
             Assert.True(camera.GetComponent<SSAOEffect>().enabled);
             Assert.False(camera.GetComponent<DepthOfFieldScatter>().enabled);
             advanced.PostProcessingQualityLevel = "High";
+            video.QualityLevelIndex = 5;
             EngineLoop.Reset();
         }
 
