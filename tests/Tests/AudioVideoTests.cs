@@ -44,7 +44,7 @@ namespace Tests
             Assert.NotNull(AudioVideoTests.Playing(audio, "music/Ambiance/Winter"));
             Assert.Null(AudioVideoTests.Playing(audio, "ambiance/Environement/Summer"));
 
-            Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<GamePauseScreen>().Show();
+            Services.GetService<IGuiService>().GetGuiPanel<GamePauseScreen>().Show();
             EngineLoop.Run(10);
             Assert.Equal(1f, AudioVideoTests.Playing(audio, "music/Faction/Highlanders").GetParameter("Menu"));
             Assert.True(audio.EventSystem.GetCategoryVolume("ambiance/Environement") < 1f);
