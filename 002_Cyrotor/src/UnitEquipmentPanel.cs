@@ -258,15 +258,11 @@ public class UnitEquipmentPanel : GuiPanel
         this.worldView = this.viewService.FindByType(typeof(WorldView)) as WorldView;
 
         // Subscribing and then applying the current technique keeps the mapping service set
-        // whether the technique exists yet or arrives later; a GUI that loads before the world
-        // view is made (out of a game) has no technique to follow.
-        if (this.worldView != null)
+        // whether the technique exists yet or arrives later.
+        this.worldView.WorldViewTechniqueChange += this.WorldView_WorldViewTechniqueChanged;
+        if (this.worldView.CurrentWorldViewTechnique != null)
         {
-            this.worldView.WorldViewTechniqueChange += this.WorldView_WorldViewTechniqueChanged;
-            if (this.worldView.CurrentWorldViewTechnique != null)
-            {
-                this.WorldViewTechniqueChange(this.worldView.CurrentWorldViewTechnique);
-            }
+            this.WorldViewTechniqueChange(this.worldView.CurrentWorldViewTechnique);
         }
 
         AgeControlMouseCaptureArea mouseCaptureArea = UnitViewport.GetComponent<AgeControlMouseCaptureArea>();

@@ -63,10 +63,10 @@ public struct WorldFormation : IDatatableElement
     public Cyrotor.StaticString Name { get; private set; }
 
     [XmlAttribute]
-    public WorldFormation.WorldFormationType Type { get; private set; }
+    public WorldFormation.WorldFormationType Type { get; set; }
 
     [XmlElement(ElementName = "WorldFormationPosition", Type = typeof(WorldFormationPosition))]
-    public WorldFormationPosition[] OriginalWorldFormationPositions { get; private set; }
+    public WorldFormationPosition[] OriginalWorldFormationPositions { get; set; }
 
     [XmlIgnore]
     public WorldFormationPosition[] WorldFormationPositions { get; private set; }
@@ -116,7 +116,7 @@ public struct WorldFormation : IDatatableElement
             return (string)this.Name;
         }
 
-        private set
+        set
         {
             this.Name = (Cyrotor.StaticString)value;
         }

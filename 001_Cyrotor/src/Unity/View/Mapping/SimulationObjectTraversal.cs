@@ -77,8 +77,8 @@ namespace Cyrotor.Unity.View.Mapping
 
         /// <summary>
         /// A blank object in place of a prefab that does not load carries the behaviour the prefab's name names
-        /// ("Prefabs/World/WorldArmy": WorldArmy), as the prefab would; the prefabs that the behaviour's fields name
-        /// (cityBoundaryPrefab) are blank mesh objects.
+        /// ("Prefabs/World/WorldArmy": WorldArmy), as the prefab would; the prefabs that the fields of its components
+        /// (and of those it requires) name (cityBoundaryPrefab) are blank mesh objects.
         /// </summary>
         private static void AddNamedBehaviour(GameObject gameObject, string prefab)
         {
@@ -88,8 +88,9 @@ namespace Cyrotor.Unity.View.Mapping
                 Type type = (name == null) ? null : assembly.GetType(name, false);
                 if (type != null && !type.IsAbstract && typeof(MonoBehaviour).IsAssignableFrom(type))
                 {
-                    Component component = gameObject.AddComponent(type);
-                    foreach (System.Reflection.FieldInfo field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                    gameObject.AddComponent(type);
+                    foreach (Component component in gameObject.GetComponents<Component>())
+                    foreach (System.Reflection.FieldInfo field in component.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
                     {
                         if (field.FieldType == typeof(GameObject) && field.Name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase) && field.GetValue(component) == null)
                         {
