@@ -147,7 +147,7 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 	/// No scene ships: the world view's object is made as the scene holds it, the view beside its camera controller,
 	/// world controller and renderer, with the Default technique as its one technique prefab (under an inactive
 	/// prefab holder, as the GUI's prefabs are; its terrain patch
-	/// renderer, the default camera and movement settings, its ancillaries and the label layers under its layer service).
+	/// renderer, the default camera and movement settings, its ancillaries and the label layers under its layer service, the path renderer's blank markers).
 	/// </summary>
 	protected override Cyrotor.Unity.View.View CreateView(Type type)
 	{
@@ -169,7 +169,7 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 		DefaultWorldViewTechnique defaultWorldViewTechnique = technique.AddComponent<DefaultWorldViewTechnique>();
 		defaultWorldViewTechnique.Name = "Default";
 		defaultWorldViewTechnique.PatchRenderers = new string[] { typeof(DefaultTerrainPatchRenderer).FullName };
-		Type[] ancillaries = new Type[] { typeof(DefaultGlobalPositionning), typeof(VisibilityRenderer), typeof(DefaultWorldEntityMapping), typeof(DefaultWorldEntityCulling), typeof(DefaultWorldEntityFactory), typeof(LayerService) };
+		Type[] ancillaries = new Type[] { typeof(DefaultGlobalPositionning), typeof(VisibilityRenderer), typeof(DefaultWorldEntityMapping), typeof(DefaultWorldEntityCulling), typeof(DefaultWorldEntityFactory), typeof(DefaultPathRenderer), typeof(LayerService) };
 		GameObject child = null;
 		foreach (Type ancillary in ancillaries)
 		{
@@ -184,12 +184,27 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 			child.transform.parent = layers;
 			((Layer)child.AddComponent(labelLayer)).ActiveZoomDescriptorNames = new string[] { "Default" };
 		}
+		DefaultPathRenderer pathRenderer = technique.GetComponentsInChildren<DefaultPathRenderer>(true)[0];
+		pathRenderer.MovementPointPrefab = this.CreatePlaceholderPrefab("MovementPoint", prefabs.transform);
+		pathRenderer.PathPointPrefab = this.CreatePlaceholderPrefab("PathPoint", prefabs.transform);
+		pathRenderer.ControlPointPrefabs = new GameObject[] { this.CreatePlaceholderPrefab("ControlPoint", prefabs.transform) };
 		defaultWorldViewTechnique.CameraSettings = new CameraSettings();
 		defaultWorldViewTechnique.WorldMovementSettings = new WorldMovementSettings();
 		WorldView worldView = gameObject.AddComponent<WorldView>();
 		worldView.WorldViewTechniques = new GameObject[] { technique };
 		gameObject.SetActive(true);
 		return worldView;
+	}
+
+	/// <summary>
+	/// A blank prefab of a marker (a renderer with its material) under the prefab holder.
+	/// </summary>
+	private GameObject CreatePlaceholderPrefab(string name, Transform prefabs)
+	{
+		GameObject prefab = new GameObject(name);
+		prefab.transform.parent = prefabs;
+		prefab.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Diffuse"));
+		return prefab;
 	}
 
 	public override IEnumerator BindServices()
