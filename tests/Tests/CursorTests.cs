@@ -78,18 +78,70 @@ namespace Tests
         }
 
         /// <summary>
+        /// W7: the view service centres the camera on a city (with the city's district cursor) and on an army on the other
+        /// empire's spawn, out of view (selecting its cursor target: the army cursor); each is then in the camera's view.
+        /// </summary>
+        [Fact]
+        public void W7_SelectAndCenterFocusesTheCameraOnACityAndOnAFarArmyAndSelectsTheirCursors()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            global::Empire empire = (global::Empire)playerController.Empire;
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, game.World.SpawnLocations[1], "UnitDesignSoldier")));
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            global::IViewService viewService = Services.GetService<global::IViewService>();
+            ICursorService cursorService = Services.GetService<ICursorService>();
+            WorldView worldView = (WorldView)viewService.CurrentView;
+            IGlobalPositionningService positionning = worldView.CurrentWorldViewTechnique.GetService<IGlobalPositionningService>();
+            Camera camera = worldView.CameraController.Camera;
+
+            CursorTests.InAFrame(() => viewService.SelectAndCenter(city, false));
+            Assert.Same(city, Assert.IsType<DistrictWorldCursor>(cursorService.CurrentCursor).City);
+            CursorTests.AssertInView(camera, positionning.Get3DPosition(city.WorldPosition));
+
+            CursorTests.InAFrame(() => viewService.SelectAndCenter(army, false));
+            Assert.Same(army, Assert.IsType<ArmyWorldCursor>(cursorService.CurrentCursor).Army);
+            CursorTests.AssertInView(camera, positionning.Get3DPosition(army.WorldPosition));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// Runs frames while the camera moves, then checks that the point is in front of it and inside its viewport.
+        /// </summary>
+        private static void AssertInView(Camera camera, Vector3 point)
+        {
+            for (int frame = 0; frame < 120; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Vector3 viewport = camera.WorldToViewportPoint(point);
+            Assert.True(viewport.z > 0f && viewport.x > 0f && viewport.x < 1f && viewport.y > 0f && viewport.y < 1f, viewport.ToString());
+        }
+
+        /// <summary>
         /// A click of the button over the targets, in the next frame.
         /// </summary>
         private static void Click(CursorManager cursorManager, MouseButton mouseButton, params Cyrotor.Unity.View.CursorTarget[] cursorTargets)
         {
-            cursorManager.StartCoroutine(CursorTests.ClickInAFrame(cursorManager, mouseButton, cursorTargets));
+            CursorTests.InAFrame(() => cursorManager.Click(mouseButton, cursorTargets));
+        }
+
+        /// <summary>
+        /// Runs the action in the next frame, as the engine runs an input handler (the GUI's too).
+        /// </summary>
+        private static void InAFrame(System.Action action)
+        {
+            ((MonoBehaviour)Services.GetService<ICursorService>()).StartCoroutine(CursorTests.Run(action));
             EngineLoop.Update();
         }
 
-        private static IEnumerator ClickInAFrame(CursorManager cursorManager, MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
+        private static IEnumerator Run(System.Action action)
         {
             yield return null;
-            cursorManager.Click(mouseButton, cursorTargets);
+            action();
         }
     }
 }
