@@ -147,7 +147,8 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 	/// No scene ships: the world view's object is made as the scene holds it, the view beside its camera controller,
 	/// world controller and renderer, with the Default technique as its one technique prefab (under an inactive
 	/// prefab holder, as the GUI's prefabs are; its terrain patch
-	/// renderer, the default camera and movement settings, its ancillaries and the label layers under its layer service, the path renderer's blank markers).
+	/// renderer, the default camera and movement settings, its ancillaries and the label layers under its layer service;
+	/// the path renderer's markers and the ambience's materials are blank, the ambience has no particle prefabs).
 	/// </summary>
 	protected override Cyrotor.Unity.View.View CreateView(Type type)
 	{
@@ -169,7 +170,7 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 		DefaultWorldViewTechnique defaultWorldViewTechnique = technique.AddComponent<DefaultWorldViewTechnique>();
 		defaultWorldViewTechnique.Name = "Default";
 		defaultWorldViewTechnique.PatchRenderers = new string[] { typeof(DefaultTerrainPatchRenderer).FullName };
-		Type[] ancillaries = new Type[] { typeof(DefaultGlobalPositionning), typeof(VisibilityRenderer), typeof(DefaultWorldEntityMapping), typeof(DefaultWorldEntityCulling), typeof(DefaultWorldEntityFactory), typeof(DefaultPathRenderer), typeof(LayerService) };
+		Type[] ancillaries = new Type[] { typeof(DefaultGlobalPositionning), typeof(VisibilityRenderer), typeof(DefaultWorldEntityMapping), typeof(DefaultWorldEntityCulling), typeof(DefaultWorldEntityFactory), typeof(DefaultPathRenderer), typeof(FxManager), typeof(WorldGlobalAmbienceController), typeof(LayerService) };
 		GameObject child = null;
 		foreach (Type ancillary in ancillaries)
 		{
@@ -188,6 +189,14 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 		pathRenderer.MovementPointPrefab = this.CreatePlaceholderPrefab("MovementPoint", prefabs.transform);
 		pathRenderer.PathPointPrefab = this.CreatePlaceholderPrefab("PathPoint", prefabs.transform);
 		pathRenderer.ControlPointPrefabs = new GameObject[] { this.CreatePlaceholderPrefab("ControlPoint", prefabs.transform) };
+		WorldGlobalAmbienceController ambience = technique.GetComponentsInChildren<WorldGlobalAmbienceController>(true)[0];
+		ambience.Materials = new Material[4];
+		for (int index = 0; index < ambience.Materials.Length; index++)
+		{
+			ambience.Materials[index] = new Material(Shader.Find("Diffuse"));
+		}
+
+		ambience.OnGroundPrefabs = ambience.OnCameraPrefabs = new GameObject[0];
 		defaultWorldViewTechnique.CameraSettings = new CameraSettings();
 		defaultWorldViewTechnique.WorldMovementSettings = new WorldMovementSettings();
 		WorldView worldView = gameObject.AddComponent<WorldView>();
