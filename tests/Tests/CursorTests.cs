@@ -20,12 +20,13 @@ namespace Tests
     public class CursorTests
     {
         /// <summary>
-        /// W6: the colonization placement cursor settles a settler army where it stands (OrderColonize); a click on the new
+        /// W6: the colonization placement cursor settles a settler army where it stands (OrderColonize); the district
+        /// improvement cursor queues an improvement where it is clicked (OrderQueueConstruction); a click on the new
         /// city's district gives the district cursor; a click on the army gives the army cursor, which shows the path to
         /// the highlighted tile and sends the army there on a right click (OrderGoTo).
         /// </summary>
         [Fact]
-        public void W6_ThePlacementCursorSettlesACityTheDistrictCursorSelectsItAndTheArmyCursorMovesTheArmy()
+        public void W6_PlacementCursorsSettleACityAndQueueAnImprovementTheDistrictCursorSelectsItAndTheArmyCursorMovesTheArmy()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -52,6 +53,24 @@ namespace Tests
             City city = empire.GetAgency<DepartmentOfTheInterior>().Cities.Single();
             Assert.Equal(spawn, city.WorldPosition);
             Assert.Single(army.StandardUnits);
+
+            // The district improvement cursor shows a ghost on each exploitation district; a click on one queues the
+            // improvement there (OrderQueueConstruction).
+            DepartmentOfIndustry industry = empire.GetAgency<DepartmentOfIndustry>();
+            DepartmentOfIndustry.ConstructibleElement extension;
+            Assert.True(industry.TryGetValue("DistrictImprovementExtension", out extension));
+            cursorManager.ChangeCursor(typeof(DistrictImprovementWorldPlacementCursor), city, extension);
+            global::CursorTarget ghost = worldView.GetComponentsInChildren<global::CursorTarget>(true).First(target => target.GetType() == typeof(global::CursorTarget));
+            CursorTests.Click(cursorManager, MouseButton.Left, ghost);
+            for (int frame = 0; frame < 100 && industry.GetConstructionQueue(city).Length == 0; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Construction construction = industry.GetConstructionQueue(city).PeekAt(0);
+            Assert.Same(extension, construction.ConstructibleElement);
+            Assert.Contains(city.Districts, district => district.Type == DistrictType.Exploitation && district.WorldPosition == construction.WorldPosition);
+            Assert.IsType<WorldCursor>(cursorManager.CurrentCursor);
 
             GameObject entity;
             EngineLoop.Update();
