@@ -10,7 +10,7 @@ using UnityEngine;
 /// A point of interest of a region (a resource deposit, a village, a ruin...): a simulation object that joins the city
 /// of its region as a child once improved, with at most one improvement whose descriptors it holds.
 /// </summary>
-public class PointOfInterest : SimulationObjectWrapper, IXmlSerializable, IGameEntity, ILineOfSightEntity, IWorldPositionable
+public class PointOfInterest : SimulationObjectWrapper, IXmlSerializable, IGameEntity, IGameEntityWithWorldPosition, ILineOfSightEntity, IWorldPositionable
 {
 	public static readonly StaticString ClassPointOfInterest = "ClassPointOfInterest";
 

@@ -97,6 +97,41 @@ namespace Tests
         }
 
         /// <summary>
+        /// W6: the army-action cursor of a parley marks the village beside the army; a click on the mark hands the parley
+        /// on to the village (OrderInteractWith).
+        /// </summary>
+        [Fact]
+        public void W6_TheArmyActionCursorHandsTheParleyOnToTheClickedVillage()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            Village village = game.World.Regions.Where(region => region.MinorEmpire != null).SelectMany(region => region.MinorEmpire.GetAgency<BarbarianCouncil>().Villages).First();
+            Assert.Contains(village.WorldPosition.GetNeighbours(game.World.WorldParameters), position => ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, position, "UnitDesignSoldier")));
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            DepartmentOfScience.ConstructibleElement technology;
+            Assert.True(DepartmentOfScience.TryGetTechnology("TechnologyDefinitionMapActionParley", out technology));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderQueueResearch(empire.Index, technology)));
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireResearch, 20f);
+            ArmyUnitTests.EndTurn(game);
+
+            CursorManager cursorManager = (CursorManager)Services.GetService<ICursorService>();
+            WorldView worldView = (WorldView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
+            cursorManager.ChangeCursor(typeof(ArmyActionTargetSelectionWorldCursor), army, Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionParley"));
+            global::CursorTarget mark = worldView.GetComponentsInChildren<global::CursorTarget>(true).Single(target => target.GetType() == typeof(global::CursorTarget));
+            CursorTests.Click(cursorManager, MouseButton.Left, mark);
+            for (int frame = 0; frame < 100 && (village.PointOfInterest.Interaction.Bits & empire.Bits) == 0; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Assert.NotEqual(0, village.PointOfInterest.Interaction.Bits & empire.Bits);
+            Assert.IsType<WorldCursor>(cursorManager.CurrentCursor);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// W7: the view service centres the camera on a city (with the city's district cursor) and on an army on the other
         /// empire's spawn, out of view (selecting its cursor target: the army cursor); each is then in the camera's view.
         /// </summary>
