@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs W6 (cursors) and W7 (camera) in a game started as the Player starts it. No mouse is attached: a click is
+    /// Jobs W6 (cursors), W7 (camera) and W9 (ambience and effects) in a game started as the Player starts it. No mouse is attached: a click is
     /// handed to the cursor service as the current cursor's LateUpdate hands it on, in a frame (an exception that a
     /// listener of the cursor change throws is logged by the engine and the frame goes on), and the tile under the
     /// mouse is set as the camera's pick sets it.
