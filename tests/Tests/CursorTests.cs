@@ -98,17 +98,17 @@ namespace Tests
 
         /// <summary>
         /// W6: the army-action cursor of a parley marks the village beside the army; a click on the mark hands the parley
-        /// on to the village (OrderInteractWith).
+        /// on to the village (OrderInteractWith). The transfer action's cursor sends a unit to a marked neighbour.
         /// </summary>
         [Fact]
-        public void W6_TheArmyActionCursorHandsTheParleyOnToTheClickedVillage()
+        public void W6_TheArmyActionCursorsHandTheParleyOnToTheClickedVillageAndAUnitToTheClickedNeighbour()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
             PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
             global::Empire empire = (global::Empire)playerController.Empire;
             Village village = game.World.Regions.Where(region => region.MinorEmpire != null).SelectMany(region => region.MinorEmpire.GetAgency<BarbarianCouncil>().Villages).First();
-            Assert.Contains(village.WorldPosition.GetNeighbours(game.World.WorldParameters), position => ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, position, "UnitDesignSoldier")));
+            Assert.Contains(village.WorldPosition.GetNeighbours(game.World.WorldParameters), position => ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, position, "UnitDesignSoldier", "UnitDesignSoldier")));
             Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
             DepartmentOfScience.ConstructibleElement technology;
             Assert.True(DepartmentOfScience.TryGetTechnology("TechnologyDefinitionMapActionParley", out technology));
@@ -128,6 +128,22 @@ namespace Tests
 
             Assert.NotEqual(0, village.PointOfInterest.Interaction.Bits & empire.Bits);
             Assert.IsType<WorldCursor>(cursorManager.CurrentCursor);
+
+            // The transfer action opens its cursor, which marks the neighbours a unit may go to; a click on a mark sends
+            // the unit there as a new army (OrderTransferGarrisonToNewArmy).
+            Ticket ticket;
+            Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionTransferUnits").Execute(army, playerController, out ticket, null, (object)new[] { army.StandardUnits[0] });
+            Assert.IsType<TransferUnitWorldPlacementCursor>(cursorManager.CurrentCursor);
+            mark = worldView.GetComponentsInChildren<global::CursorTarget>(true).First(target => target.GetType() == typeof(global::CursorTarget) && target.gameObject.activeSelf);
+            CursorTests.Click(cursorManager, MouseButton.Left, mark);
+            DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+            for (int frame = 0; frame < 100 && defense.Armies.Count < 2; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Assert.Single(defense.Armies[1].StandardUnits);
+            Assert.Single(army.StandardUnits);
             EngineLoop.Reset();
         }
 
