@@ -142,8 +142,8 @@ namespace Tests
                 EngineLoop.Update();
             }
 
-            Assert.Single(defense.Armies[1].StandardUnits);
-            Assert.Single(army.StandardUnits);
+            Assert.Equal(2, defense.Armies.Count);
+            Assert.All(defense.Armies, each => Assert.Single(each.StandardUnits));
             EngineLoop.Reset();
         }
 
@@ -227,7 +227,7 @@ namespace Tests
             }
 
             Vector3 viewport = camera.WorldToViewportPoint(point);
-            Assert.True(viewport.z > 0f && viewport.x > 0f && viewport.x < 1f && viewport.y > 0f && viewport.y < 1f, viewport.ToString());
+            Assert.True(viewport.z > 0f && viewport.x > 0f && viewport.x < 1f && viewport.y > 0f && viewport.y < 1f, viewport.x + " " + viewport.y + " " + viewport.z);
         }
 
         /// <summary>
