@@ -148,7 +148,8 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 	/// world controller and renderer, with the Default technique as its one technique prefab (under an inactive prefab
 	/// holder, as the GUI's prefabs are): its patch renderers (terrain, region lines and names, cliffs, vegetation,
 	/// anomalies, cityscape, resource markers), the default camera and movement settings, its ancillaries and the label
-	/// layers under its layer service.
+	/// layers under its layer service; the path renderer's markers and the ambience's materials are blank, the ambience
+	/// has no particle prefabs.
 	/// </summary>
 	protected override Cyrotor.Unity.View.View CreateView(Type type)
 	{
@@ -170,7 +171,7 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 		DefaultWorldViewTechnique defaultWorldViewTechnique = technique.AddComponent<DefaultWorldViewTechnique>();
 		defaultWorldViewTechnique.Name = "Default";
 		defaultWorldViewTechnique.PatchRenderers = Array.ConvertAll(new Type[] { typeof(DefaultTerrainPatchRenderer), typeof(HxRegionPatchRenderer), typeof(HxCliffPatchRenderer), typeof(HxVegetationPatchRenderer), typeof(DefaultAnomalyPatchRenderer), typeof(DefaultCityscapePatchRenderer), typeof(FidsPatchRenderer) }, type => type.FullName);
-		Type[] ancillaries = new Type[] { typeof(DefaultGlobalPositionning), typeof(VisibilityRenderer), typeof(DefaultWorldEntityMapping), typeof(DefaultWorldEntityCulling), typeof(DefaultWorldEntityFactory), typeof(LayerService) };
+		Type[] ancillaries = new Type[] { typeof(DefaultGlobalPositionning), typeof(VisibilityRenderer), typeof(DefaultWorldEntityMapping), typeof(DefaultWorldEntityCulling), typeof(DefaultWorldEntityFactory), typeof(DefaultPathRenderer), typeof(FxManager), typeof(WorldGlobalAmbienceController), typeof(LayerService) };
 		GameObject child = null;
 		foreach (Type ancillary in ancillaries)
 		{
@@ -186,12 +187,35 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 			child.transform.parent = layers;
 			((Layer)child.AddComponent(labelLayer)).ActiveZoomDescriptorNames = new string[] { "Default" };
 		}
+		DefaultPathRenderer pathRenderer = technique.GetComponentsInChildren<DefaultPathRenderer>(true)[0];
+		pathRenderer.MovementPointPrefab = this.CreatePlaceholderPrefab("MovementPoint", prefabs.transform);
+		pathRenderer.PathPointPrefab = this.CreatePlaceholderPrefab("PathPoint", prefabs.transform);
+		pathRenderer.ControlPointPrefabs = new GameObject[] { this.CreatePlaceholderPrefab("ControlPoint", prefabs.transform) };
+		WorldGlobalAmbienceController ambience = technique.GetComponentsInChildren<WorldGlobalAmbienceController>(true)[0];
+		ambience.Materials = new Material[4];
+		for (int index = 0; index < ambience.Materials.Length; index++)
+		{
+			ambience.Materials[index] = new Material(Shader.Find("Diffuse"));
+		}
+
+		ambience.OnGroundPrefabs = ambience.OnCameraPrefabs = new GameObject[0];
 		defaultWorldViewTechnique.CameraSettings = new CameraSettings();
 		defaultWorldViewTechnique.WorldMovementSettings = new WorldMovementSettings();
 		WorldView worldView = gameObject.AddComponent<WorldView>();
 		worldView.WorldViewTechniques = new GameObject[] { technique };
 		gameObject.SetActive(true);
 		return worldView;
+	}
+
+	/// <summary>
+	/// A blank prefab of a marker (a renderer with its material) under the prefab holder.
+	/// </summary>
+	private GameObject CreatePlaceholderPrefab(string name, Transform prefabs)
+	{
+		GameObject prefab = new GameObject(name);
+		prefab.transform.parent = prefabs;
+		prefab.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Diffuse"));
+		return prefab;
 	}
 
 	public override IEnumerator BindServices()

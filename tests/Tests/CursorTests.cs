@@ -1,77 +1,256 @@
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.View;
 using UnityEngine;
 using Xunit;
 
 namespace Tests
 {
+    /// <summary>
+    /// Jobs W6 (cursors), W7 (camera) and W9 (ambience and effects) in a game started as the Player starts it. No mouse is attached: a click is
+    /// handed to the cursor service as the current cursor's LateUpdate hands it on, in a frame (an exception that a
+    /// listener of the cursor change throws is logged by the engine and the frame goes on), and the tile under the
+    /// mouse is set as the camera's pick sets it.
+    /// </summary>
     [Collection("Engine")]
     public class CursorTests
     {
+        /// <summary>
+        /// W6: the colonization placement cursor settles a settler army where it stands (OrderColonize); the district
+        /// improvement cursor queues an improvement where it is clicked (OrderQueueConstruction); a click on the new
+        /// city's district gives the district cursor; a click on the army gives the army cursor, which shows the path to
+        /// the highlighted tile and sends the army there on a right click (OrderGoTo).
+        /// </summary>
         [Fact]
-        public void ChangedCursorIsActivatedAndAClickReachesItAndSelectsTheTarget()
+        public void W6_PlacementCursorsSettleACityAndQueueAnImprovementTheDistrictCursorSelectsItAndTheArmyCursorMovesTheArmy()
         {
             EngineLoop.Reset();
-            try
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            WorldPosition spawn = game.World.SpawnLocations[empire.Index];
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, spawn, "UnitDesignSettler", "UnitDesignSoldier")));
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            WorldView worldView = (WorldView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
+            IWorldEntityFactoryService worldEntityFactory = worldView.CurrentWorldViewTechnique.GetService<IWorldEntityFactoryService>();
+            CursorManager cursorManager = (CursorManager)Services.GetService<ICursorService>();
+            Assert.IsType<WorldCursor>(cursorManager.CurrentCursor);
+
+            ArmyAction colonization = Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization");
+            cursorManager.ChangeCursor(typeof(ArmyActionColonizationWorldPlacementCursor), army, colonization);
+            WorldCursor.HighlightedWorldPosition = spawn;
+            CursorTests.Click(cursorManager, MouseButton.Left);
+            Assert.IsType<WorldCursor>(cursorManager.CurrentCursor);
+            for (int frame = 0; frame < 100 && empire.GetAgency<DepartmentOfTheInterior>().Cities.Count == 0; frame++)
             {
-                CursorManager manager = new GameObject("CursorManager").AddComponent<CursorManager>();
-                ICursorService cursorService = manager;
-                List<CursorChangeEventArgs> changes = new List<CursorChangeEventArgs>();
-                cursorService.CursorChanged += (sender, e) => changes.Add(e);
-
-                cursorService.ChangeCursor(typeof(ClickCursor), "army");
-                ClickCursor cursor = (ClickCursor)cursorService.CurrentCursor;
-                Assert.True(cursor.IsActive && cursor.gameObject.activeSelf);
-                Assert.Equal(new object[] { "army" }, cursor.Parameters);
-                Assert.Single(changes);
-                Assert.Same(cursor, changes[0].CurrentCursor);
-
-                global::CursorTarget target = new GameObject("Target").AddComponent<global::CursorTarget>();
-                int selectionChanges = 0;
-                target.SelectionChanged += (sender, e) => selectionChanges++;
-                manager.Click(MouseButton.Left, target);
-                Assert.Equal(new[] { "Left:Target" }, cursor.Clicks);
-                Assert.True(target.Highlighted && target.Selected);
-                Assert.Equal(1, selectionChanges);
-                Assert.Same(target, manager.SelectedCursorTargets[0]);
-
-                // A cursor that allows no selection hears the click and selects nothing; the last one is deactivated.
-                cursorService.ChangeCursor(typeof(PlacementCursor));
-                manager.Select(null);
-                manager.Click(MouseButton.Left, target);
-                Assert.False(cursor.IsActive || cursor.gameObject.activeSelf);
-                Assert.Same(cursor, changes[1].LastCursor);
-                Assert.Equal(new[] { "Left:Target" }, ((ClickCursor)cursorService.CurrentCursor).Clicks);
-                Assert.False(target.Selected);
-                Assert.Equal(2, selectionChanges);
-
-                cursorService.ChangeCursorBack();
-                Assert.IsType<ClickCursor>(cursorService.CurrentCursor);
-                Assert.Equal(new object[] { "army" }, cursorService.CurrentCursor.Parameters);
+                EngineLoop.Update();
             }
-            finally
+
+            City city = empire.GetAgency<DepartmentOfTheInterior>().Cities.Single();
+            Assert.Equal(spawn, city.WorldPosition);
+            Assert.Single(army.StandardUnits);
+
+            // The district improvement cursor shows a ghost on each exploitation district; a click on one queues the
+            // improvement there (OrderQueueConstruction).
+            DepartmentOfIndustry industry = empire.GetAgency<DepartmentOfIndustry>();
+            DepartmentOfIndustry.ConstructibleElement extension;
+            Assert.True(industry.TryGetValue("DistrictImprovementExtension", out extension));
+            cursorManager.ChangeCursor(typeof(DistrictImprovementWorldPlacementCursor), city, extension);
+            global::CursorTarget ghost = worldView.GetComponentsInChildren<global::CursorTarget>(true).First(target => target.GetType() == typeof(global::CursorTarget));
+            CursorTests.Click(cursorManager, MouseButton.Left, ghost);
+            for (int frame = 0; frame < 100 && industry.GetConstructionQueue(city).Length == 0; frame++)
             {
-                EngineLoop.Reset();
+                EngineLoop.Update();
             }
+
+            Construction construction = industry.GetConstructionQueue(city).PeekAt(0);
+            Assert.Same(extension, construction.ConstructibleElement);
+            Assert.Contains(city.Districts, district => district.Type == DistrictType.Exploitation && district.WorldPosition == construction.WorldPosition);
+            Assert.IsType<WorldCursor>(cursorManager.CurrentCursor);
+
+            GameObject entity;
+            EngineLoop.Update();
+            Assert.True(worldEntityFactory.TryGetValue(city.Districts[0].GUID, out entity));
+            CursorTests.Click(cursorManager, MouseButton.Left, entity.GetComponent<WorldDistrict>().CursorTarget);
+            Assert.Same(city, Assert.IsType<DistrictWorldCursor>(cursorManager.CurrentCursor).City);
+
+            Assert.True(worldEntityFactory.TryGetValue(army.GUID, out entity));
+            CursorTests.Click(cursorManager, MouseButton.Left, entity.GetComponent<WorldArmy>().CursorTarget);
+            Assert.Same(army, Assert.IsType<ArmyWorldCursor>(cursorManager.CurrentCursor).Army);
+
+            WorldPosition destination = ArmyUnitTests.FindReachable(game, army, 2, 2);
+            WorldCursor.HighlightedWorldPosition = destination;
+            EngineLoop.Update();
+            Assert.NotEmpty(worldView.GetComponentsInChildren<Transform>(true).Where(point => point.name.EndsWith("Point(Clone)") && point.gameObject.activeSelf));
+            CursorTests.Click(cursorManager, MouseButton.Right);
+            for (int frame = 0; frame < 100 && army.WorldPosition != destination; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Assert.Equal(destination, army.WorldPosition);
+            EngineLoop.Reset();
         }
 
-        private class ClickCursor : Cursor
+        /// <summary>
+        /// W6: the army-action cursor of a parley marks the village beside the army; a click on the mark hands the parley
+        /// on to the village (OrderInteractWith). The transfer action's cursor sends a unit to a marked neighbour.
+        /// </summary>
+        [Fact]
+        public void W6_TheArmyActionCursorsHandTheParleyOnToTheClickedVillageAndAUnitToTheClickedNeighbour()
         {
-            public readonly List<string> Clicks = new List<string>();
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            Village village = game.World.Regions.Where(region => region.MinorEmpire != null).SelectMany(region => region.MinorEmpire.GetAgency<BarbarianCouncil>().Villages).First();
+            Assert.Contains(village.WorldPosition.GetNeighbours(game.World.WorldParameters), position => ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, position, "UnitDesignSoldier", "UnitDesignSoldier")));
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            DepartmentOfScience.ConstructibleElement technology;
+            Assert.True(DepartmentOfScience.TryGetTechnology("TechnologyDefinitionMapActionParley", out technology));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderQueueResearch(empire.Index, technology)));
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireResearch, 20f);
+            ArmyUnitTests.EndTurn(game);
 
-            protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
+            CursorManager cursorManager = (CursorManager)Services.GetService<ICursorService>();
+            WorldView worldView = (WorldView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
+            cursorManager.ChangeCursor(typeof(ArmyActionTargetSelectionWorldCursor), army, Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionParley"));
+            global::CursorTarget mark = worldView.GetComponentsInChildren<global::CursorTarget>(true).Single(target => target.GetType() == typeof(global::CursorTarget));
+            CursorTests.Click(cursorManager, MouseButton.Left, mark);
+            for (int frame = 0; frame < 100 && (village.PointOfInterest.Interaction.Bits & empire.Bits) == 0; frame++)
             {
-                base.OnCursorClick(mouseButton, cursorTargets);
-                this.Clicks.Add(mouseButton + ":" + cursorTargets[0].name);
+                EngineLoop.Update();
             }
+
+            Assert.NotEqual(0, village.PointOfInterest.Interaction.Bits & empire.Bits);
+            Assert.IsType<WorldCursor>(cursorManager.CurrentCursor);
+
+            // The transfer action opens its cursor, which marks the neighbours a unit may go to; a click on a mark sends
+            // the unit there as a new army (OrderTransferGarrisonToNewArmy).
+            Ticket ticket;
+            Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionTransferUnits").Execute(army, playerController, out ticket, null, (object)new[] { army.StandardUnits[0] });
+            Assert.IsType<TransferUnitWorldPlacementCursor>(cursorManager.CurrentCursor);
+            mark = worldView.GetComponentsInChildren<global::CursorTarget>(true).First(target => target.GetType() == typeof(global::CursorTarget) && target.gameObject.activeSelf);
+            CursorTests.Click(cursorManager, MouseButton.Left, mark);
+            DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+            for (int frame = 0; frame < 100 && defense.Armies.Count < 2; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Assert.Equal(2, defense.Armies.Count);
+            Assert.All(defense.Armies, each => Assert.Single(each.StandardUnits));
+            EngineLoop.Reset();
         }
 
-        private class PlacementCursor : ClickCursor
+        /// <summary>
+        /// W7: the view service centres the camera on a city (with the city's district cursor) and on an army on the other
+        /// empire's spawn, out of view (selecting its cursor target: the army cursor); each is then in the camera's view.
+        /// </summary>
+        [Fact]
+        public void W7_SelectAndCenterFocusesTheCameraOnACityAndOnAFarArmyAndSelectsTheirCursors()
         {
-            public PlacementCursor()
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            global::Empire empire = (global::Empire)playerController.Empire;
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, game.World.SpawnLocations[1], "UnitDesignSoldier")));
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            global::IViewService viewService = Services.GetService<global::IViewService>();
+            ICursorService cursorService = Services.GetService<ICursorService>();
+            WorldView worldView = (WorldView)viewService.CurrentView;
+            IGlobalPositionningService positionning = worldView.CurrentWorldViewTechnique.GetService<IGlobalPositionningService>();
+            Camera camera = worldView.CameraController.Camera;
+
+            CursorTests.InAFrame(() => viewService.SelectAndCenter(city, false));
+            Assert.Same(city, Assert.IsType<DistrictWorldCursor>(cursorService.CurrentCursor).City);
+            CursorTests.AssertInView(camera, positionning.Get3DPosition(city.WorldPosition));
+
+            CursorTests.InAFrame(() => viewService.SelectAndCenter(army, false));
+            Assert.Same(army, Assert.IsType<ArmyWorldCursor>(cursorService.CurrentCursor).Army);
+            CursorTests.AssertInView(camera, positionning.Get3DPosition(army.WorldPosition));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// W9: the technique's effect service hands out an effect (its persistent sound on the caller's emitter), plays it
+        /// (kept while its sound plays), takes it back on stop and hands the pooled instance out again; the winter's coming turns the ambience to its winter
+        /// state.
+        /// </summary>
+        [Fact]
+        public void W9_TheEffectServicePoolsPlaysAndStopsAnEffectAndTheWinterChangesTheAmbience()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            WorldViewTechnique technique = ((WorldView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView).CurrentWorldViewTechnique;
+            IFxService fxService = technique.GetService<IFxService>();
+            ((Database<DefaultFxDefinition>)Databases.GetDatabase<DefaultFxDefinition>()).Add(new DefaultFxDefinition { Name = "FxTest", SoundEventName = "Fx/Test", IsSoundPersistent = true });
+            global::AudioEmitter emitter = new GameObject("Emitter").AddComponent<global::AudioEmitter>();
+            EngineLoop.Update();
+            Transform transform;
+            ulong fxId = fxService.Get("FxTest", emitter);
+            fxService.Play(fxId);
+            EngineLoop.Update();
+            Assert.True(fxService.IsLooping(fxId));
+            Assert.True(fxService.TryGetTransform(fxId, out transform));
+            Assert.Same(emitter.transform, transform);
+            fxService.Stop(fxId);
+            Assert.False(fxService.TryGetTransform(fxId, out transform));
+            Assert.Equal(fxId, fxService.Get("FxTest", emitter));
+            Assert.Equal(0ul, fxService.Get("FxUnknown", emitter));
+
+            WorldGlobalAmbienceController ambience = technique.GetComponentInChildren<WorldGlobalAmbienceController>();
+            Assert.Equal(0, ambience.MaterialIndex);
+            ISeasonService seasonService = game.GetService<ISeasonService>();
+            while (seasonService.GetCurrentSeason().SeasonDefinition.SeasonName != "Winter")
             {
-                this.AllowSelection = false;
+                ArmyUnitTests.EndTurn(game);
             }
+
+            Assert.Equal(3, ambience.MaterialIndex);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// Runs frames while the camera moves, then checks that the point is in front of it and inside its viewport.
+        /// </summary>
+        private static void AssertInView(Camera camera, Vector3 point)
+        {
+            for (int frame = 0; frame < 120; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Vector3 viewport = camera.WorldToViewportPoint(point);
+            Assert.True(viewport.z > 0f && viewport.x > 0f && viewport.x < 1f && viewport.y > 0f && viewport.y < 1f, viewport.x + " " + viewport.y + " " + viewport.z);
+        }
+
+        /// <summary>
+        /// A click of the button over the targets, in the next frame.
+        /// </summary>
+        private static void Click(CursorManager cursorManager, MouseButton mouseButton, params Cyrotor.Unity.View.CursorTarget[] cursorTargets)
+        {
+            CursorTests.InAFrame(() => cursorManager.Click(mouseButton, cursorTargets));
+        }
+
+        /// <summary>
+        /// Runs the action in the next frame, as the engine runs an input handler (the GUI's too).
+        /// </summary>
+        private static void InAFrame(System.Action action)
+        {
+            ((MonoBehaviour)Services.GetService<ICursorService>()).StartCoroutine(CursorTests.Run(action));
+            EngineLoop.Update();
+        }
+
+        private static IEnumerator Run(System.Action action)
+        {
+            yield return null;
+            action();
         }
     }
 }
