@@ -1,9 +1,9 @@
 /*
  * One action button of the army control panel. Bind stores the army, the action and the unit list
  * whose selection the action applies to, shows the action's icon, and enables the button only when
- * the action can execute with the selected units; the tooltip lists the action with the army as its
- * context. A click executes the action for the active player controller with the selected units,
- * then refreshes the control panel. Unbind clears the button so it holds no army.
+ * the action can execute with the selected units (an action on units; none for another); the tooltip
+ * lists the action with the army as its context. A click executes the action for the active player
+ * controller with the same parameters, then refreshes the control panel. Unbind clears the button so it holds no army.
  */
 using System.Collections.Generic;
 using Cyrotor;
@@ -49,7 +49,7 @@ public class ArmyActionButton : MonoBehaviour
 			this.ActionImage.Image = texture2D;
 		}
 		this.failures.Clear();
-		this.ActionButton.AgeTransform.Enable = armyAction.CanExecute(army, ref this.failures, new object[] { unitListPanel.SelectUnits });
+		this.ActionButton.AgeTransform.Enable = armyAction.CanExecute(army, ref this.failures, this.Parameters());
 		this.AgeTransform.AgeTooltip.Class = armyAction.TooltipClass;
 		this.AgeTransform.AgeTooltip.Content = armyAction.Name;
 		this.AgeTransform.AgeTooltip.ClientData = new ConstructibleTooltipData(army.Empire, army, armyAction);
@@ -73,7 +73,15 @@ public class ArmyActionButton : MonoBehaviour
 		{
 			return;
 		}
-		this.ArmyAction.Execute(this.Army, this.playerControllerRepositoryService.ActivePlayerController, new object[] { this.unitListPanel.SelectUnits });
+		this.ArmyAction.Execute(this.Army, this.playerControllerRepositoryService.ActivePlayerController, this.Parameters());
 		this.client.GetComponent<ArmyControlPanel>().RefreshContent();
+	}
+
+	/// <summary>
+	/// The parameters the control panel checks the action with: the selected units for an action on units, none else.
+	/// </summary>
+	private object[] Parameters()
+	{
+		return (this.ArmyAction is IArmyActionWithUnitSelection) ? new object[] { this.unitListPanel.SelectUnits } : new object[0];
 	}
 }

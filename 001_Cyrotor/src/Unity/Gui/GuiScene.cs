@@ -23,6 +23,14 @@ namespace Cyrotor.Unity.Gui
             { "GameQuestScreen.FilterTable", new[] { "All", "Current", "Complete", "Failed" } },
         };
 
+        /// <summary>
+        /// The prefabs whose name does not tell the behaviour that the panel's code reads off its rows.
+        /// </summary>
+        private static readonly Dictionary<string, string> PrefabBehaviours = new Dictionary<string, string>
+        {
+            { "ArmyAction", "ArmyActionButton" }, { "Unit", "UnitGuiItem" }, { "Option", "AgeControlButton" },
+        };
+
         private static List<Type> behaviours;
 
         /// <summary>
@@ -199,7 +207,7 @@ namespace Cyrotor.Unity.Gui
             // A prefab named after a behaviour (OptionsTabTogglePrefab) or a toolkit control (DismissButtonPrefab)
             // carries that behaviour.
             string typeName = name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase) ? name.Substring(0, name.Length - "Prefab".Length) : name;
-            Type prefabType = GuiScene.FindPrefabBehaviour(typeName) ?? GuiScene.FindItemBehaviour(owner);
+            Type prefabType = GuiScene.FindPrefabBehaviour(GuiScene.PrefabBehaviours.ContainsKey(typeName) ? GuiScene.PrefabBehaviours[typeName] : typeName) ?? GuiScene.FindItemBehaviour(owner);
             // A prefab of a panel with subclasses (CategorySubPanelPrefab) carries the subclass named after an object
             // that holds it, up to its panel (SalablePanel: SalablesListPanel).
             for (Transform ancestor = holder; prefabType != null && ancestor != null && !prefabType.Name.StartsWith("Age", StringComparison.Ordinal); ancestor = ancestor.parent)
