@@ -40,6 +40,10 @@ using Cyrotor.Unity.Simulation;
 [OrderProcessor(typeof(OrderReportEncounter), "ReportEncounter")]
 [OrderProcessor(typeof(OrderEndEncounter), "EndEncounter")]
 [OrderProcessor(typeof(OrderCityEncounterEnd), "CityEncounterEnd")]
+[OrderProcessor(typeof(OrderRefreshMarketplace), "RefreshMarketplace")]
+[OrderProcessor(typeof(OrderReplicateMarketplaceUnitDesign), "ReplicateMarketplaceUnitDesign")]
+[OrderProcessor(typeof(OrderReplicateMarketplaceUnitProfile), "ReplicateMarketplaceUnitProfile")]
+[OrderProcessor(typeof(OrderReplicateMarketplaceUnits), "ReplicateMarketplaceUnits")]
 public class GameServer : GameInterface, IGameServer, IBattleEncounterRepositoryService
 {
 	private readonly Queue<GameServer.PendingOrder> pendingOrders = new Queue<GameServer.PendingOrder>();
@@ -487,6 +491,16 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 			change(battleContender);
 		}
 		return battleContender != null;
+	}
+
+	/// <summary>
+	/// The server's market goes to every peer's client as bytes.
+	/// </summary>
+	private bool RefreshMarketplacePreprocessor(OrderRefreshMarketplace order)
+	{
+		ITradeManagementService tradeManagementService = (this.Game == null) ? null : this.Game.GetService<ITradeManagementService>();
+		order.Bytes = (tradeManagementService == null) ? null : tradeManagementService.DumpAsBytes();
+		return order.Bytes != null;
 	}
 
 	private bool DebugInfoPreprocessor(OrderDebugInfo order)
