@@ -1,7 +1,8 @@
 /*
- * The research screen: every visible technology the active empire has not researched yet, with
- * its state (queued or not). Show/ShowOrRefresh may name a technology to select. A click on a row
- * selects it; Research posts the order that queues the selected technology. The research queue and
+ * The research screen: every visible technology the active empire has not researched yet, one
+ * TechnologyFrame a row tinted by its research state, the title marked when it is queued.
+ * Show/ShowOrRefresh may name a technology to select. A click on a row's toggle selects it;
+ * Research posts the order that queues the selected technology. The research queue and
  * unlocked technologies refresh the list.
  */
 using System.Collections;
@@ -18,7 +19,7 @@ using UnityEngine;
 public class GameResearchScreen : GuiPlayerControllerScreen
 {
 	public AgeTransform TechnologiesTable;
-	public Transform TechnologyLinePrefab;
+	public Transform TechnologyFramePrefab;
 	public AgeTransform ResearchButton;
 
 	private DepartmentOfScience departmentOfScience;
@@ -70,7 +71,7 @@ public class GameResearchScreen : GuiPlayerControllerScreen
 				}
 			}
 		}
-		this.TechnologiesTable.ReserveChildren(this.technologies.Count, this.TechnologyLinePrefab, "Technology");
+		this.TechnologiesTable.ReserveChildren(this.technologies.Count, this.TechnologyFramePrefab, "Technology");
 		this.TechnologiesTable.RefreshChildrenIList<DepartmentOfScience.ConstructibleElement>(this.technologies, this.RefreshTechnologyLine, true, true);
 		DepartmentOfScience.ConstructibleElement selected = this.technologies.Find((DepartmentOfScience.ConstructibleElement technology) => technology.Name == this.selectedTechnology);
 		this.ResearchButton.Enable = (selected != null && !this.departmentOfScience.ResearchQueue.Contains(selected));
@@ -108,17 +109,14 @@ public class GameResearchScreen : GuiPlayerControllerScreen
 
 	private void RefreshTechnologyLine(AgeTransform tableItem, DepartmentOfScience.ConstructibleElement technology, int index)
 	{
-		string title = DepartmentOfScience.GetTechnologyTitle(technology as TechnologyDefinition);
+		TechnologyFrame frame = tableItem.GetComponent<TechnologyFrame>();
+		frame.SetupTechnology(base.Empire, technology as TechnologyDefinition, base.gameObject);
+		frame.Refresh(base.Empire, this.departmentOfScience.GetTechnologyState(technology));
 		if (this.departmentOfScience.ResearchQueue.Contains(technology))
 		{
-			title += " (" + AgeLocalizer.Instance.LocalizeString("%ResearchQueued") + ")";
+			frame.TechnologyTitle.Text += " (" + AgeLocalizer.Instance.LocalizeString("%ResearchQueued") + ")";
 		}
-		tableItem.GetComponent<AgePrimitiveLabel>().Text = title;
-		AgeControlToggle toggle = tableItem.GetComponent<AgeControlToggle>();
-		toggle.State = (technology.Name == this.selectedTechnology);
-		toggle.OnSwitchMethod = "OnSelectTechnologyCB";
-		toggle.OnSwitchObject = base.gameObject;
-		toggle.OnSwitchData = technology.Name;
+		frame.SelectionToggle.State = (technology.Name == this.selectedTechnology);
 	}
 
 	private void OnSelectTechnologyCB(GameObject obj)

@@ -135,6 +135,7 @@ public class MetaPanelCity : MetaPanel
         this.GuiService.GetGuiPanel<GeoConstructibleLabelLayerPanel>().Bind(this.City);
 
         this.CityInfoPanel.Bind(this.City);
+        this.CityWorkersPanel.Bind(this.City);
         this.cityOptionsPanel.Bind(this.City);
         this.cityQueuePanel.Bind(this.City);
         this.CityGovernorPanel.Bind(this.City);
@@ -187,6 +188,7 @@ public class MetaPanelCity : MetaPanel
         this.GuiService.GetGuiPanel<GeoConstructibleLabelLayerPanel>().RefreshContent();
 
         this.CityInfoPanel.RefreshContent();
+        this.CityWorkersPanel.RefreshContent();
         this.cityOptionsPanel.RefreshContent();
         this.cityQueuePanel.RefreshContent();
         // Every refresh cancels any queue drag that is in progress.
@@ -207,6 +209,7 @@ public class MetaPanelCity : MetaPanel
             this.CityGovernorPanel.Unbind();
             this.cityQueuePanel.Unbind();
             this.cityOptionsPanel.Unbind();
+            this.CityWorkersPanel.Unbind();
             this.CityInfoPanel.Unbind();
 
             this.GuiService.GetGuiPanel<GeoConstructibleLabelLayerPanel>().Unbind();
@@ -227,6 +230,7 @@ public class MetaPanelCity : MetaPanel
         this.CityGovernorPanel.Hide(instant);
         this.cityOptionsPanel.Hide(instant);
         this.cityQueuePanel.Hide(instant);
+        this.CityWorkersPanel.Hide(instant);
         this.CityInfoPanel.Hide(instant);
         this.GuiService.GetGuiPanel<GeoConstructibleLabelLayerPanel>().Hide(instant);
         this.GuiService.GetGuiPanel<RegionPanel>().Hide(instant);
@@ -247,6 +251,7 @@ public class MetaPanelCity : MetaPanel
         this.myFIDSvalues = new List<float>();
 
         this.CityInfoPanel.Load();
+        this.CityWorkersPanel.Load();
 
         this.CityGovernorPanel.Load();
 
@@ -297,6 +302,7 @@ public class MetaPanelCity : MetaPanel
         this.GuiService.GetGuiPanel<RegionPanel>().Show(parameters);
         this.GuiService.GetGuiPanel<GeoConstructibleLabelLayerPanel>().Show(parameters);
         this.CityInfoPanel.Show(parameters);
+        this.CityWorkersPanel.Show(parameters);
         this.cityOptionsPanel.Show(parameters);
         this.cityQueuePanel.Show(parameters);
         this.CityGovernorPanel.Show(parameters);
@@ -318,6 +324,7 @@ public class MetaPanelCity : MetaPanel
         Destroy(this.cityGarrisonPanel);
         
         this.CityInfoPanel.Unload();
+        this.CityWorkersPanel.Unload();
         this.CityGovernorPanel.Unload();
 
         this.myFIDSvalues = null;

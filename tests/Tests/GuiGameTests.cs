@@ -37,13 +37,109 @@ namespace Tests
             ArmyActionButton colonize = panel.ArmyControlPanel.ActionsTable.GetComponentsInChildren<ArmyActionButton>(false).Single(button => button.ArmyAction.Name == "ArmyActionColonization");
             Assert.True(colonize.ActionButton.AgeTransform.Enable);
             colonize.ActionButton.Click();
-            for (int frame = 0; frame < 200 && empire.GetAgency<DepartmentOfTheInterior>().Cities.Count == 0; frame++)
+            GuiGameTests.Run(() => empire.GetAgency<DepartmentOfTheInterior>().Cities.Count == 1);
+            Assert.Equal(army.WorldPosition, empire.GetAgency<DepartmentOfTheInterior>().Cities.Single().WorldPosition);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// G2: selecting a city shows its city screen with its population, worker split and queue; a drag of its worker
+        /// to the industry group moves it (OrderMovePopulation), a construction clicked in the options list is queued
+        /// (OrderQueueConstruction) and listed, and the rename box renames the city's region.
+        /// </summary>
+        [Fact]
+        public void G2_TheCityScreenShowsTheCityItsWorkersMoveAConstructionIsQueuedAndTheCityIsRenamed()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            City city = EmpireCityTests.FoundCity(game, game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController);
+            Services.GetService<global::IViewService>().SelectAndCenter(city, true);
+            EngineLoop.Run(5);
+
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            MetaPanelCity panel = guiService.GetGuiPanel<MetaPanelCity>();
+            Assert.Same(panel, guiService.GetGuiPanel<GameWorldScreen>().CurrentMetaPanel);
+            Assert.True(panel.IsVisible && panel.CityWorkersPanel.IsVisible);
+            Assert.Equal("1", panel.CityInfoPanel.PopulationValue.Text);
+            WorkersGroup food = panel.CityWorkersPanel.WorkersGroups[0];
+            Assert.Equal(1, food.WorkersTable.GetChildren().Count(symbol => symbol.Alpha == 1f));
+
+            // The drag loop's press on the food worker, move, and release over the industry group.
+            panel.CityWorkersPanel.DragWorkers(food.WorkersTable.GetChildren()[0].GetComponent<WorkerSymbol>());
+            guiService.GetGuiPanel<WorkersDragPanel>().StartDrag();
+            panel.CityWorkersPanel.DropWorkers(panel.CityWorkersPanel.WorkersGroups[1].WorkersTable);
+            GuiGameTests.Run(() => city.GetPropertyValue(SimulationProperties.IndustryPopulation) == 1f);
+            Assert.Equal(0f, city.GetPropertyValue(SimulationProperties.FoodPopulation));
+            Assert.Equal(1, panel.CityWorkersPanel.WorkersGroups[1].WorkersTable.GetChildren().Count(symbol => symbol.Alpha == 1f));
+
+            CityOptionsPanel options = panel.GetComponentsInChildren<CityOptionsPanel>(true).Single();
+            AgeControlButton option = options.OptionsTable.GetComponentsInChildren<AgeControlButton>(false).First();
+            option.Click();
+            ConstructionQueue queue = city.Empire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(city);
+            GuiGameTests.Run(() => queue.Length > 0);
+            Assert.Same(option.OnActivateDataObject, queue.PeekAt(0).ConstructibleElement);
+            Assert.Equal(queue.PeekAt(0).GUID, panel.GetComponentsInChildren<QueueGuiItem>(false).Single().ConstructionGUID);
+
+            // The region panel's rename button, as the scene wires it.
+            AgeControlButton rename = new GameObject("RenameButton").AddComponent<AgeControlButton>();
+            rename.OnActivateMethod = "OnRenameCityCB";
+            rename.OnActivateObject = guiService.GetGuiPanel<RegionPanel>().gameObject;
+            rename.Click();
+            EngineLoop.Run(2);
+            CityNameModalPanel renamePanel = guiService.GetGuiPanel<CityNameModalPanel>();
+            Assert.True(renamePanel.IsVisible);
+            // The scene holds the text field's label and wires its validation to the panel.
+            new GameObject("Label").AddComponent<AgePrimitiveLabel>().transform.parent = renamePanel.NameTextField.transform;
+            renamePanel.NameTextField.OnValidateMethod = "OnValidateCB";
+            renamePanel.NameTextField.ReplaceInputText("Gui Town");
+            renamePanel.NameTextField.Validate();
+            GuiGameTests.Run(() => city.Region.LocalizedName == "Gui Town");
+            Assert.False(renamePanel.IsVisible);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// G5: the research screen, shown as the control banner shows it, lists the technologies not researched yet;
+        /// a technology's toggle selects it and the Research button queues it (OrderQueueResearch), which its row shows.
+        /// </summary>
+        [Fact]
+        public void G5_TheResearchScreenListsTheTechnologiesAndItsButtonQueuesTheSelectedOne()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            DepartmentOfScience science = ((global::Empire)game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire).GetAgency<DepartmentOfScience>();
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            guiService.Show(typeof(GameResearchScreen), new object[0]);
+            EngineLoop.Run(3);
+
+            GameResearchScreen screen = guiService.GetGuiPanel<GameResearchScreen>();
+            Assert.True(screen.IsVisible);
+            TechnologyFrame frame = screen.TechnologiesTable.GetComponentsInChildren<TechnologyFrame>(false).First();
+            Assert.Equal(DepartmentOfScience.GetTechnologyTitle(frame.TechnologyDefinition), frame.TechnologyTitle.Text);
+            Assert.NotEqual(DepartmentOfScience.ConstructibleElement.State.Researched, science.GetTechnologyState(frame.TechnologyDefinition));
+            frame.SelectionToggle.Click();
+            Assert.True(screen.ResearchButton.Enable);
+            AgeControlButton research = screen.ResearchButton.GetComponent<AgeControlButton>();
+            research.OnActivateMethod = "OnResearchCB";
+            research.OnActivateObject = screen.gameObject;
+            research.Click();
+            GuiGameTests.Run(() => science.ResearchQueue.Contains(frame.TechnologyDefinition));
+            Assert.NotEqual(DepartmentOfScience.GetTechnologyTitle(frame.TechnologyDefinition), frame.TechnologyTitle.Text);
+            Assert.False(screen.ResearchButton.Enable);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// Runs frames until the condition holds (an order posted by a click is processed), at most 200.
+        /// </summary>
+        private static void Run(System.Func<bool> condition)
+        {
+            for (int frame = 0; frame < 200 && !condition(); frame++)
             {
                 EngineLoop.Update();
             }
 
-            Assert.Equal(army.WorldPosition, empire.GetAgency<DepartmentOfTheInterior>().Cities.Single().WorldPosition);
-            EngineLoop.Reset();
+            Assert.True(condition());
         }
     }
 }

@@ -103,7 +103,7 @@ public class AgeControl : MonoBehaviour
     /// Whether the mouse is over the control and whether it is on (a toggle's state).
     /// </summary>
     [System.Serializable]
-    public class AgeControlInteractionState
+    public struct AgeControlInteractionState
     {
         public bool Hover;
 
