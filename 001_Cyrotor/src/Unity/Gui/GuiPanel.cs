@@ -18,6 +18,11 @@ namespace Cyrotor.Unity.Gui
 
         private UnityEngine.Coroutine initializing;
 
+        /// <summary>
+        /// The sub-panels this panel made from prefabs (Instanciate): they take and leave the game with it.
+        /// </summary>
+        private readonly System.Collections.Generic.List<GuiPanel> subPanels = new System.Collections.Generic.List<GuiPanel>();
+
         public event EventHandler VisibleChange;
 
         public AgeTransform AgeTransform
@@ -39,7 +44,7 @@ namespace Cyrotor.Unity.Gui
 
         /// <summary>
         /// Makes a sub-panel from a prefab under the parent (a frame's AgeTransform or its Transform); the parent
-        /// panel drives its life cycle by hand.
+        /// panel drives its life cycle by hand, but hands it the game as it takes it.
         /// </summary>
         public static T Instanciate<T>(Component parent, Transform prefab, string name = null) where T : GuiPanel
         {
@@ -54,6 +59,11 @@ namespace Cyrotor.Unity.Gui
             }
 
             panel.GuiService = owner != null ? owner.GuiService : Services.GetService<IGuiService>();
+            if (owner != null)
+            {
+                owner.subPanels.Add(panel);
+            }
+
             return panel;
         }
 
@@ -97,6 +107,8 @@ namespace Cyrotor.Unity.Gui
         {
             this.Game = game;
             this.StartCoroutine(this.DoLoadGame());
+            this.subPanels.RemoveAll(panel => panel == null);
+            this.subPanels.ForEach(panel => panel.LoadGame(game));
         }
 
         public void UnloadGame(IGame game)
@@ -108,6 +120,8 @@ namespace Cyrotor.Unity.Gui
 
             this.OnUnloadGame(game);
             this.Game = null;
+            this.subPanels.RemoveAll(panel => panel == null);
+            this.subPanels.ForEach(panel => panel.UnloadGame(game));
         }
 
         public virtual void Show(params object[] parameters)

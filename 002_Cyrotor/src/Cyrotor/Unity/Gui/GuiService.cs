@@ -220,13 +220,9 @@ namespace Cyrotor.Unity.Gui
 			this.gameService.GameChange += this.GameService_GameChange;
 		}
 
-		/// <summary>
-		/// Every panel of the scene takes the game, the sub-panels that panels made from their prefabs
-		/// (GuiPanel.Instanciate) too.
-		/// </summary>
 		private void GameService_GameChange(object sender, GameChangeEventArgs e)
 		{
-			foreach (GuiPanel panel in this.GetComponentsInChildren<GuiPanel>())
+			foreach (GuiPanel panel in new List<GuiPanel>(this.panels.Values))
 			{
 				try
 				{
