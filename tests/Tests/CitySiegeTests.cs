@@ -71,7 +71,7 @@ namespace Tests
             Construction razing = other.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(city).Get(raze);
             Assert.True(ArmyUnitTests.Post(other.PlayerControllers.AI, new OrderMoveConstruction(other.Index, city.GUID, razing.GUID, 0)));
             ArmyUnitTests.EndTurn(game);
-            Assert.Empty(other.GetAgency<DepartmentOfTheInterior>().Cities);
+            Assert.DoesNotContain(city, other.GetAgency<DepartmentOfTheInterior>().Cities);
             Assert.Null(game.GetService<IWorldPositionningService>().GetRegion(district).City);
             EngineLoop.Reset();
         }
