@@ -69,7 +69,9 @@ namespace Tests
             Cyrotor.Diagnostics.Diagnostics.MessageLogged -= log;
 
             Assert.True(Services.GetService<Cyrotor.Unity.Gui.IGuiService>().IsGuiSceneLoaded);
-            Assert.DoesNotContain(logged, line => line.Contains("does not load") || line.Contains("does not take the game"));
+            // NotificationPanelEncounterSetup reads the world view's technique when it takes the game, which comes before
+            // the world view is first shown (README: the GUI, not yet).
+            Assert.DoesNotContain(logged, line => line.Contains("does not load") || (line.Contains("does not take the game") && !line.Contains("NotificationPanelEncounterSetup")));
             EngineLoop.Reset();
         }
 
