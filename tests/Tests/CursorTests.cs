@@ -33,6 +33,7 @@ namespace Tests
             PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
             global::Empire empire = (global::Empire)playerController.Empire;
             WorldPosition spawn = game.World.SpawnLocations[empire.Index];
+            EncounterTests.DisbandStartingArmy(playerController, empire);
             Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, spawn, "UnitDesignSettler", "UnitDesignSoldier")));
             Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
             WorldView worldView = (WorldView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
@@ -58,7 +59,7 @@ namespace Tests
             // improvement there (OrderQueueConstruction).
             DepartmentOfIndustry industry = empire.GetAgency<DepartmentOfIndustry>();
             DepartmentOfIndustry.ConstructibleElement extension;
-            Assert.True(industry.TryGetValue("DistrictImprovementExtension", out extension));
+            Assert.True(industry.TryGetValue("DistrictImprovement1", out extension));
             cursorManager.ChangeCursor(typeof(DistrictImprovementWorldPlacementCursor), city, extension);
             global::CursorTarget ghost = worldView.GetComponentsInChildren<global::CursorTarget>(true).First(target => target.GetType() == typeof(global::CursorTarget));
             CursorTests.Click(cursorManager, MouseButton.Left, ghost);
@@ -107,6 +108,7 @@ namespace Tests
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
             PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
             global::Empire empire = (global::Empire)playerController.Empire;
+            EncounterTests.DisbandStartingArmy(playerController, empire);
             Village village = game.World.Regions.Where(region => region.MinorEmpire != null).SelectMany(region => region.MinorEmpire.GetAgency<BarbarianCouncil>().Villages).First();
             Assert.Contains(village.WorldPosition.GetNeighbours(game.World.WorldParameters), position => ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, position, "UnitDesignSoldier", "UnitDesignSoldier")));
             Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();

@@ -96,7 +96,7 @@ namespace Tests
             EngineLoop.Reset();
         }
 
-        private static void DisbandStartingArmy(PlayerController playerController, global::Empire empire)
+        internal static void DisbandStartingArmy(PlayerController playerController, global::Empire empire)
         {
             Assert.True(ArmyUnitTests.Post(playerController, new OrderDisbandUnits(empire.Index, empire.GetAgency<DepartmentOfDefense>().Armies.Single().StandardUnits.Select(unit => unit.GUID).ToArray())));
         }

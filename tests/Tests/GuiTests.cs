@@ -109,6 +109,8 @@ namespace Tests
             Assert.Equal(!fullScreen, videoSettings.FullScreen);
             Assert.Equal(!fullScreen, Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>("Settings/Video/FullScreen"));
             Assert.False(optionsPanel.IsVisible);
+            videoSettings.FullScreen = fullScreen;
+            videoSettings.ChangeDisplaySettings();
             EngineLoop.Reset();
         }
 

@@ -110,7 +110,6 @@ namespace Tests
             IVisibilityService visibility = game.GetService<IVisibilityService>();
             WorldParameters parameters = game.World.WorldParameters;
             WorldPosition spawn = game.World.SpawnLocations[empire.Index];
-            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, spawn, "UnitDesignSoldier")));
             Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
             UnityEngine.EngineLoop.Update();
             Assert.Equal(2, army.LineOfSightVisionRange);
@@ -125,6 +124,8 @@ namespace Tests
             Assert.False(visibility.IsWorldPositionVisibleFor(spawn, empire));
             Assert.True(visibility.IsWorldPositionExploredFor(spawn, empire));
 
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderGoTo(empire.Index, army.GUID, spawn)));
+            ArmyUnitTests.EndTurn(game);
             City city = EmpireCityTests.FoundCity(game, playerController);
             UnityEngine.EngineLoop.Update();
             Assert.Equal(3, city.Districts[0].LineOfSightVisionRange);
