@@ -138,7 +138,7 @@ namespace Tests
             EngineLoop.Reset();
             TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
             Cyrotor.Unity.Audio.AudioManager audio = (Cyrotor.Unity.Audio.AudioManager)Services.GetService<IAudioEventService>();
-            IFxService fxService = Services.GetService<IViewService>().FindByType(typeof(WorldView)).gameObject.AddComponent<FxManager>();
+            IFxService fxService = ((WorldView)Services.GetService<IViewService>().FindByType(typeof(WorldView))).CurrentWorldViewTechnique.GetService<IFxService>();
             AudioEmitter emitter = new GameObject("Emitter").AddComponent<AudioEmitter>();
             EngineLoop.Run(2);
 

@@ -180,32 +180,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// W9: the technique's effect service hands out an effect (its persistent sound on the caller's emitter), plays it
-        /// (kept while its sound plays), takes it back on stop and hands the pooled instance out again; the winter's coming turns the ambience to its winter
-        /// state.
+        /// W9: the winter's coming turns the ambience to its winter state (the technique's effect service: AudioVideoTests).
         /// </summary>
         [Fact]
-        public void W9_TheEffectServicePoolsPlaysAndStopsAnEffectAndTheWinterChangesTheAmbience()
+        public void W9_TheWinterChangesTheAmbience()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
             WorldViewTechnique technique = ((WorldView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView).CurrentWorldViewTechnique;
-            IFxService fxService = technique.GetService<IFxService>();
-            ((Database<DefaultFxDefinition>)Databases.GetDatabase<DefaultFxDefinition>()).Add(new DefaultFxDefinition { Name = "FxTest", SoundEventName = "Fx/Test", IsSoundPersistent = true });
-            global::AudioEmitter emitter = new GameObject("Emitter").AddComponent<global::AudioEmitter>();
-            EngineLoop.Update();
-            Transform transform;
-            ulong fxId = fxService.Get("FxTest", emitter);
-            fxService.Play(fxId);
-            EngineLoop.Update();
-            Assert.True(fxService.IsLooping(fxId));
-            Assert.True(fxService.TryGetTransform(fxId, out transform));
-            Assert.Same(emitter.transform, transform);
-            fxService.Stop(fxId);
-            Assert.False(fxService.TryGetTransform(fxId, out transform));
-            Assert.Equal(fxId, fxService.Get("FxTest", emitter));
-            Assert.Equal(0ul, fxService.Get("FxUnknown", emitter));
-
             WorldGlobalAmbienceController ambience = technique.GetComponentInChildren<WorldGlobalAmbienceController>();
             Assert.Equal(0, ambience.MaterialIndex);
             ISeasonService seasonService = game.GetService<ISeasonService>();
