@@ -3,12 +3,15 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Xml.Linq;
 using Cyrotor.Interop.Steamworks;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Session;
 using UnityEngine;
 using Xunit;
@@ -19,42 +22,65 @@ namespace Tests
     public class MultiplayerTests
     {
         /// <summary>
-        /// S4: a --host Player and a --join Player on a free loopback port: the joining client authenticates with its
-        /// ticket, downloads the host's game and loads it, both play two turns and exit 0, and the host's server sees the
-        /// joining player end each turn (it holds Turn_Main until that client is in Turn_Finished and has processed
-        /// every order the host sent).
+        /// S4: a --host Player on a free loopback port, joined by this process as a --join Player would: the client
+        /// authenticates with its ticket, downloads and loads the host's game (with the host's starting army), founds
+        /// a city with its empire's settler through its player controller, and both play two turns; the host's
+        /// autosave after the second turn holds the joiner's city.
         /// </summary>
         [Fact]
         public void AHostAndAJoiningPlayerPlayTwoTurnsOverLoopback()
         {
             int port = MultiplayerTests.FreePort();
+            ushort gamePort = Cyrotor.Unity.Runtime.Runtime.GamePort;
             List<string> hostLog = new List<string>();
-            List<string> joinLog = new List<string>();
             Process host = MultiplayerTests.StartPlayer("--host --port " + port + " --turns 2", "host", hostLog);
-            Process join = null;
+            City city;
             try
             {
-                MultiplayerTests.WaitFor(() => MultiplayerTests.Contains(hostLog, "[Session] Opened (Private)."), host);
-                join = MultiplayerTests.StartPlayer("--join --port " + port + " --turns 2", "join", joinLog);
-                Assert.True(join.WaitForExit(240000) && host.WaitForExit(60000), "The Players did not end.");
-                join.WaitForExit();
+                MultiplayerTests.Join(port, hostLog, host);
+                IEndTurnService endTurnService = null;
+                MultiplayerTests.WaitFor(() =>
+                {
+                    EngineLoop.Update();
+                    endTurnService = Services.GetService<IEndTurnService>();
+                    return endTurnService != null && ((IEndTurnControl)endTurnService).LastGameClientState is GameClientState_Turn_Main;
+                }, host);
+                global::Game game = (global::Game)Services.GetService<IGameService>().Game;
+                Army hostArmy = ((global::Empire)game.Empires[0]).GetAgency<DepartmentOfDefense>().Armies.Single();
+                Assert.Equal(game.World.SpawnLocations[0], hostArmy.WorldPosition);
+                PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+                Assert.Equal(1, playerController.Empire.Index);
+                city = EmpireCityTests.FoundCity(game, playerController);
+                DateTime limit = DateTime.UtcNow.AddSeconds(240);
+                while (!host.HasExited)
+                {
+                    Assert.True(DateTime.UtcNow < limit, "The host Player did not end.");
+                    EngineLoop.Update();
+                    if (((IEndTurnControl)endTurnService).LastGameClientState is GameClientState_Turn_Main)
+                    {
+                        endTurnService.TryToEndTurn();
+                    }
+                }
+
                 host.WaitForExit();
-                Assert.Equal(0, join.ExitCode);
                 Assert.Equal(0, host.ExitCode);
             }
             finally
             {
                 MultiplayerTests.Stop(host);
-                MultiplayerTests.Stop(join);
+                EngineLoop.Reset();
+                Cyrotor.Unity.Runtime.Runtime.Registry.SetValue("Runtime/GamePort", gamePort);
             }
 
             Assert.Contains("Player: 2 turn(s) have ended; quitting.", hostLog);
-            Assert.Contains("Player: 2 turn(s) have ended; quitting.", joinLog);
-            Assert.Contains("[GameService] Loading the world.", joinLog);
-            string ticket = joinLog.Single(line => line.StartsWith("[Net] Authentication ticket ")).Substring(28).TrimEnd('.');
-            string authenticated = hostLog.Single(line => line.StartsWith("[Net] Authentication of ") && line.EndsWith(": k_EAuthSessionResponseOK (" + ticket + ")."));
-            string joiner = authenticated.Substring(24, authenticated.IndexOf(':') - 24);
-            Assert.Equal(2, hostLog.Count(line => line == "[Net] " + joiner + ": GameClientState_Turn_Finished."));
+            Assert.Contains(hostLog, line => line.StartsWith("[Net] Authentication of ") && line.Contains(": k_EAuthSessionResponseOK ("));
+            string autosave = Path.Combine(Path.GetTempPath(), "MultiplayerTests-host", "UnityEnginePlayer", "Persistent", "Save Games", "%AutoSaveFileName.zip");
+            using (ZipArchive archive = ZipFile.OpenRead(autosave))
+            using (Stream stream = archive.GetEntry(GameSaveManager.GameEntryName).Open())
+            {
+                XElement saved = XDocument.Load(stream).Descendants().Single(element => (string)element.Attribute("GUID") == city.GUID.ToString());
+                Assert.Equal("City", saved.Name.LocalName);
+            }
         }
 
         /// <summary>
@@ -71,19 +97,7 @@ namespace Tests
             Process host = MultiplayerTests.StartPlayer("--host --port " + port + " --turns 1", "host-bad", hostLog);
             try
             {
-                MultiplayerTests.WaitFor(() => MultiplayerTests.Contains(hostLog, "[Session] Opened (Private)."), host);
-                EngineLoop.Reset();
-                Cyrotor.Unity.Runtime.Runtime.Registry.SetValue("Runtime/GamePort", (ushort)port);
-                new GameObject("Bootloader").AddComponent<global::Bootloader>();
-                new GameObject("Lobby").AddComponent<player::Player.LobbyOptions>().Join = true;
-                global::Session session = null;
-                MultiplayerTests.WaitFor(() =>
-                {
-                    EngineLoop.Update();
-                    ISessionService service = Services.GetService<ISessionService>();
-                    session = (service == null) ? null : service.Session as global::Session;
-                    return session != null && session.IsOpened;
-                }, host);
+                global::Session session = MultiplayerTests.Join(port, hostLog, host);
                 typeof(SteamClient).GetProperty("Key", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(SteamAPI.Client, new byte[32]);
                 MultiplayerTests.WaitFor(() => { EngineLoop.Update(); return session.GameClient != null && session.GameClient.CurrentState is GameClientState_AuthenticationFailed; }, host);
                 MultiplayerTests.WaitFor(() => MultiplayerTests.Contains(hostLog, "k_EAuthSessionResponseAuthTicketInvalid"), host);
@@ -94,6 +108,27 @@ namespace Tests
                 EngineLoop.Reset();
                 Cyrotor.Unity.Runtime.Runtime.Registry.SetValue("Runtime/GamePort", gamePort);
             }
+        }
+
+        /// <summary>
+        /// Joins the host's lobby on the port from this process, as a --join Player does, once the host has opened it.
+        /// </summary>
+        private static global::Session Join(int port, List<string> hostLog, Process host)
+        {
+            MultiplayerTests.WaitFor(() => MultiplayerTests.Contains(hostLog, "[Session] Opened (Private)."), host);
+            EngineLoop.Reset();
+            Cyrotor.Unity.Runtime.Runtime.Registry.SetValue("Runtime/GamePort", (ushort)port);
+            new GameObject("Bootloader").AddComponent<global::Bootloader>();
+            new GameObject("Lobby").AddComponent<player::Player.LobbyOptions>().Join = true;
+            global::Session session = null;
+            MultiplayerTests.WaitFor(() =>
+            {
+                EngineLoop.Update();
+                ISessionService service = Services.GetService<ISessionService>();
+                session = (service == null) ? null : service.Session as global::Session;
+                return session != null && session.IsOpened;
+            }, host);
+            return session;
         }
 
         private static int FreePort()
