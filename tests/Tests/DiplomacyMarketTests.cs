@@ -102,5 +102,42 @@ namespace Tests
             Assert.Equal(tendency.Value, copyTendency.Value);
             EngineLoop.Reset();
         }
+            /// <summary>
+        /// C14: a booster bought and activated on a city puts its descriptor on the city (its industry rises), counts
+        /// down at each turn's end and leaves the city when it runs out.
+        /// </summary>
+        [Fact]
+        public void C14_ABoosterBoughtOnACityAppliesForItsDurationThenExpires()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            DepartmentOfPlanificationAndDevelopment planification = empire.GetAgency<DepartmentOfPlanificationAndDevelopment>();
+            float industry = city.GetPropertyValue(SimulationProperties.CityIndustry);
+
+            OrderBuyoutAndActivateBooster order = new OrderBuyoutAndActivateBooster(empire.Index, "BoosterSacrificePopulation", 0UL);
+            order.TargetGUID = (ulong)city.GUID;
+            Assert.True(ArmyUnitTests.Post(playerController, order));
+            Booster booster = Assert.Single(planification.GetActiveBoosters());
+            Assert.Same(city, booster.Target);
+            Assert.Equal(industry + 2f, city.GetPropertyValue(SimulationProperties.CityIndustry));
+            Assert.Equal(5f, booster.GetPropertyValue(SimulationProperties.RemainingTime));
+
+            ArmyUnitTests.EndTurn(game);
+            Assert.Equal(4f, booster.GetPropertyValue(SimulationProperties.RemainingTime));
+            for (int turn = 0; turn < 3; turn++)
+            {
+                ArmyUnitTests.EndTurn(game);
+            }
+
+            industry = city.GetPropertyValue(SimulationProperties.CityIndustry);
+            ArmyUnitTests.EndTurn(game);
+            Assert.Empty(planification.GetActiveBoosters());
+            Assert.DoesNotContain(booster.SimulationObject, city.SimulationObject.Children);
+            Assert.Equal(industry - 2f, city.GetPropertyValue(SimulationProperties.CityIndustry));
+            EngineLoop.Reset();
+        }
     }
 }
