@@ -16,11 +16,11 @@ namespace Tests
     {
         /// <summary>
         /// C12: the human empire makes a contract with the peace term (as the negotiation screen does) and proposes it;
-        /// the other major empire signs it (as the contract notification does): the term applies, the relation state
-        /// changes on both sides. A contract proposed twice is refused.
+        /// the other major empire, an AI, signs it by itself on its turn (the relation score is not below zero): the term
+        /// applies, the relation state changes on both sides. A contract proposed twice is refused.
         /// </summary>
         [Fact]
-        public void C12_AContractProposedAndSignedAppliesItsTermAndChangesTheRelationState()
+        public void C12_AContractProposedToTheAIIsSignedByItAndChangesTheRelationState()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -44,7 +44,7 @@ namespace Tests
             Assert.False(ArmyUnitTests.Post(playerController, new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Proposed)));
             Assert.Equal("DiplomaticRelationStateUnknown", (string)receiverAffairs.GetDiplomaticRelation(proposer).State.Name);
 
-            Assert.True(ArmyUnitTests.Post(receiver.PlayerControllers.AI, new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Signed)));
+            ArmyUnitTests.EndTurn(game);
             Assert.Equal(DiplomaticContractState.Signed, contract.State);
             Assert.Equal("DiplomaticRelationStatePeace", (string)proposerAffairs.GetDiplomaticRelation(receiver).State.Name);
             Assert.Equal("DiplomaticRelationStatePeace", (string)receiverAffairs.GetDiplomaticRelation(proposer).State.Name);
