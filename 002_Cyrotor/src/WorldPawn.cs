@@ -17,6 +17,7 @@ using UnityEngine;
 /// of them read Unit, myTransform or the services it sets.
 /// </summary>
 [RequireComponent(typeof(Animator))]
+[RequireComponent(typeof(WorldPawnInterfaceConstraint))]
 public class WorldPawn : AlterableBehavior
 {
     /// <summary>

@@ -29,6 +29,7 @@ namespace Cyrotor.Unity.Gui
         private static readonly Dictionary<string, string> PrefabBehaviours = new Dictionary<string, string>
         {
             { "ArmyAction", "ArmyActionButton" }, { "Unit", "UnitGuiItem" }, { "Option", "AgeControlButton" },
+            { "HeroLine", "AgeControlToggle" },
         };
 
         private static List<Type> behaviours;
@@ -236,9 +237,10 @@ namespace Cyrotor.Unity.Gui
                     GuiScene.Fill(component, gameObject.transform, prefabs, depth + 1);
                 }
             }
-            else
+
+            if (prefabType == null || prefabType == typeof(AgeControlToggle))
             {
-                // Another prefab (a console or list line) is a blank label.
+                // Another prefab (a console or list line) is a blank label; a toggle is labelled.
                 gameObject.AddComponent<AgePrimitiveLabel>();
             }
 
