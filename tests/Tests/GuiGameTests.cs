@@ -130,6 +130,122 @@ namespace Tests
         }
 
         /// <summary>
+        /// G4: a generated hero is listed by the hero selection panel that the army's commander slot opens; choosing him
+        /// assigns him to the army (OrderChangeHeroAssignment), and his card's button opens his inspection.
+        /// </summary>
+        [Fact]
+        public void G4_TheCommanderSlotListsTheHeroAssignsHimAndOpensHisInspection()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderGenerateHero(empire.Index)));
+            Unit hero = empire.GetAgency<DepartmentOfEducation>().Heroes.Single();
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            MetaPanelArmy panel = guiService.GetGuiPanel<MetaPanelArmy>();
+            panel.Bind(army);
+            panel.Show(army);
+            EngineLoop.Run(5);
+
+            ArmyCommanderPanel commander = panel.ArmyCommanderPanel;
+            commander.AssignmentButton.OnActivateObject = commander.gameObject;
+            commander.AssignmentButton.Click();
+            EngineLoop.Run(3);
+            HeroSelectionModalPanel selection = guiService.GetGuiPanel<HeroSelectionModalPanel>();
+            Assert.True(selection.IsVisible);
+            AgeTransform line = selection.HeroesTable.GetChildren().Single(child => child.Visible);
+            Assert.Equal(hero.UnitDesign.LocalizedName, line.GetComponent<AgePrimitiveLabel>().Text);
+            line.GetComponent<AgeControlToggle>().Click();
+            Assert.True(selection.SelectButton.Enable);
+            AgeControlButton select = selection.SelectButton.GetComponent<AgeControlButton>();
+            select.OnActivateMethod = "OnSelectCB";
+            select.OnActivateObject = selection.gameObject;
+            select.Click();
+            GuiGameTests.Run(() => army.Hero == hero);
+            EngineLoop.Run(3);
+            Assert.False(selection.IsVisible);
+            Assert.Same(hero, commander.HeroCard.GuiHero.Unit);
+
+            commander.HeroCard.HeroInspectionButton.Click();
+            EngineLoop.Run(3);
+            HeroInspectionModalPanel inspection = guiService.GetGuiPanel<HeroInspectionModalPanel>();
+            Assert.True(inspection.IsVisible);
+            Assert.True(inspection.GetComponentsInChildren<SkillTreePanel>(false).Single().IsVisible);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// G6: the control banner's toggles open the diplomacy screen (an ambassador slot a rival empire, drawn from the
+        /// relation's state), whose slot opens the negotiation screen with that rival, the marketplace screen (a line a
+        /// tradable of the shown category) and the quest screen (a row a quest of the journal).
+        /// </summary>
+        [Fact]
+        public void G6_TheBannerOpensTheDiplomacyNegotiationMarketplaceAndQuestScreensWithTheirData()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            // A quest in the journal: the settling quest begins at the turn start after a research (as QuestTests.C11).
+            DepartmentOfScience.ConstructibleElement technology;
+            Assert.True(DepartmentOfScience.TryGetTechnology("TechnologyDefinitionPopulationSacrifice", out technology));
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireResearch, 30f);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderQueueResearch(empire.Index, technology)));
+            ArmyUnitTests.EndTurn(game);
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            // The scene's banner holds one toggle a screen type, each wired to the banner.
+            ControlBanner banner = guiService.GetGuiPanel<ControlBanner>();
+            banner.ScreenToggles = System.Enum.GetNames(typeof(GameScreenType)).Select(name => new GameObject(name).AddComponent<AgeControlToggle>()).ToArray();
+            foreach (AgeControlToggle toggle in banner.ScreenToggles)
+            {
+                toggle.gameObject.AddComponent<AgeTransform>();
+                toggle.OnSwitchMethod = "OnScreenToggleCB";
+                toggle.OnSwitchObject = banner.gameObject;
+            }
+
+            banner.ScreenToggles[(int)GameScreenType.Diplomacy].Click();
+            EngineLoop.Run(3);
+            GameDiplomacyScreen diplomacy = guiService.GetGuiPanel<GameDiplomacyScreen>();
+            Assert.True(diplomacy.IsVisible);
+            global::Empire rival = game.Empires.First(other => other is MajorEmpire && other != empire);
+            AmbassadorGuiSlot slot = diplomacy.AmbassadorsTable.GetComponentsInChildren<AmbassadorGuiSlot>(false).First();
+            bool known = empire.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(rival).State.Name != DiplomaticRelationState.Names.Unknown;
+            Assert.Equal(known, slot.NormalImage.Image == null || !slot.NormalImage.Image.name.EndsWith("ambassadorUnknownLarge"));
+            slot.gameObject.SendMessage("OnClickedCB", slot.gameObject);
+            EngineLoop.Run(3);
+            GameNegotiationScreen negotiation = guiService.GetGuiPanel<GameNegotiationScreen>();
+            Assert.True(negotiation.IsVisible && !diplomacy.IsVisible);
+            Assert.Equal(rival.LocalizedName, negotiation.OtherEmpireName.Text);
+
+            // A hero on sale on the market, listed under the Hero filter.
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderGenerateHero(empire.Index)));
+            Tradable tradable = game.Services.GetService<ITradeManagementService>().CreateNewTradableHero(empire.GetAgency<DepartmentOfEducation>().Heroes.Single());
+            banner.ScreenToggles[(int)GameScreenType.Marketplace].Click();
+            EngineLoop.Run(3);
+            GameMarketplaceScreen marketplace = guiService.GetGuiPanel<GameMarketplaceScreen>();
+            Assert.True(marketplace.IsVisible);
+            // The Hero filter's button, hidden while its category was empty when the screen took the game, selects it.
+            marketplace.FiltersContainer.GetFilter("Hero").SendMessage("OnSwitchFilterCB", marketplace.gameObject);
+            EngineLoop.Run(2);
+            Assert.Same(tradable, marketplace.TradablesContainer.GetComponentsInChildren<TradableLine>(false).Single().Tradable);
+
+            banner.ScreenToggles[(int)GameScreenType.Quest].Click();
+            EngineLoop.Run(3);
+            GameQuestScreen quests = guiService.GetGuiPanel<GameQuestScreen>();
+            Assert.True(quests.IsVisible);
+            Assert.Same(empire.GetAgency<DepartmentOfInternalAffairs>().QuestJournal, quests.QuestJournal);
+            // The All filter lists the settling quest, whatever its state, and shows it.
+            quests.FilterTable.GetChildren()[0].GetComponent<AgeControlToggle>().Click();
+            Quest quest = quests.QuestTable.GetComponentsInChildren<QuestItem>(false).Single().Quest;
+            Assert.Equal("QuestSettle", quest.QuestDefinition.Name.ToString());
+            Assert.Same(quest, quests.CurrentQuest);
+            Assert.NotEmpty(quests.CurrentQuestTitle.Text);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// Runs frames until the condition holds (an order posted by a click is processed), at most 200.
         /// </summary>
         private static void Run(System.Func<bool> condition)
