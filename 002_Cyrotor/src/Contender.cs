@@ -124,14 +124,14 @@ public class Contender : IDisposable, IVisibilityArea
     }
 
     /// <summary>
-    /// Undefined until a Deployment is assigned; after that it follows the deployment area's
-    /// forward direction.
+    /// Undefined until a Deployment with an area is assigned; after that it follows the deployment
+    /// area's forward direction.
     /// </summary>
     public WorldOrientation WorldOrientation
     {
         get
         {
-            if (this.Deployment == null)
+            if (this.Deployment == null || this.Deployment.DeploymentArea == null)
             {
                 return WorldOrientation.Undefined;
             }

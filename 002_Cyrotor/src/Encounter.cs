@@ -17,7 +17,7 @@ using Cyrotor.Unity.Framework;
 /// <summary>
 /// A battle between contenders on the world, as the game client sees it.
 /// </summary>
-public class Encounter : IGameEntity, IVisibilityProvider, IDisposable
+public class Encounter : IGameEntity, IVisibilityProvider, IDisposable, IWorldEntityMappingOverride
 {
 	public static readonly StaticString DefaultBattleSequenceName = "Default";
 
@@ -113,6 +113,18 @@ public class Encounter : IGameEntity, IVisibilityProvider, IDisposable
 	/// one.
 	/// </summary>
 	public WorldArea WorldArea { get; private set; }
+
+	bool IWorldEntityMappingOverride.TryResolve(out string mappingName)
+	{
+		mappingName = "WorldEncounter";
+		return true;
+	}
+
+	bool IWorldEntityMappingOverride.TryResolve(out Cyrotor.Unity.Simulation.Advanced.InterpreterContext context)
+	{
+		context = null;
+		return true;
+	}
 
 	public void Dispose()
 	{

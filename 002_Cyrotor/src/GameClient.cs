@@ -326,12 +326,13 @@ public class GameClient : GameInterface, IGameClient
 	}
 
 	/// <summary>
-	/// The client's encounter joins the repository, in its setup.
+	/// The client's encounter joins the repository and the game entities (the world view makes its world encounter), in its setup.
 	/// </summary>
 	private IEnumerator CreateEncounterProcessor(OrderCreateEncounter order)
 	{
 		Encounter encounter = new Encounter(order.EncounterGUID, order);
 		this.Game.GetService<IEncounterRepositoryService>().Register(encounter);
+		this.Game.GetService<IGameEntityRepositoryService>().Register(encounter);
 		encounter.SetEncounterState(EncounterState.Setup);
 		yield break;
 	}

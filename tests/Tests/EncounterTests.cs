@@ -103,8 +103,9 @@ namespace Tests
 
         /// <summary>
         /// Posts the attack and runs frames until the encounter it creates has ended; the human empire's contenders answer
-        /// as its battle panels and battlefield answer (the world encounter is not made yet), the AI empire's through its
-        /// encounter layer. Gives the client encounter's states, targeting phases and rounds (phase.round) in their order.
+        /// as its battle panels answer (its world encounter posts the end of the deployment and of each round), the AI
+        /// empire's through its encounter layer. Gives the client encounter's states, targeting phases and rounds
+        /// (phase.round) in their order.
         /// </summary>
         private static List<string> Fight(global::Game game, PlayerController playerController, OrderAttack attack)
         {
@@ -126,11 +127,6 @@ namespace Tests
                     {
                         answer(contender => new OrderReadyForBattle(encounter.GUID, contender.GUID));
                     }
-
-                    if (args.EncounterState == EncounterState.BattleIsPending)
-                    {
-                        answer(contender => new OrderSetDeploymentFinished(encounter.GUID, contender.GUID));
-                    }
                 };
                 encounter.TargetingPhaseStart += (s, args) =>
                 {
@@ -140,7 +136,6 @@ namespace Tests
                 encounter.RoundUpdate += (s, args) =>
                 {
                     seen.Add("Round" + encounter.BattlePhaseIndex + "." + encounter.BattleRoundIndex);
-                    answer(contender => new OrderReadyForNextRound(encounter.GUID, contender.GUID));
                 };
             };
 

@@ -78,7 +78,8 @@ namespace Cyrotor.Unity.View.Mapping
         /// <summary>
         /// A blank object in place of a prefab that does not load carries the behaviour the prefab's name names
         /// ("Prefabs/World/WorldArmy": WorldArmy), as the prefab would; the prefabs that the fields of its components
-        /// (and of those it requires) name (cityBoundaryPrefab) are blank mesh objects.
+        /// (and of those it requires) name (cityBoundaryPrefab) are blank mesh objects carrying the
+        /// behaviour the field's name names (WorldBattleUnitPrefab: WorldBattleUnit).
         /// </summary>
         private static void AddNamedBehaviour(GameObject gameObject, string prefab)
         {
@@ -99,6 +100,7 @@ namespace Cyrotor.Unity.View.Mapping
                             blank.transform.parent = gameObject.transform;
                             blank.AddComponent<MeshFilter>();
                             blank.AddComponent<MeshRenderer>();
+                            SimulationObjectTraversal.AddNamedBehaviour(blank, field.Name.Substring(0, field.Name.Length - "Prefab".Length));
                             field.SetValue(component, blank);
                         }
                     }
