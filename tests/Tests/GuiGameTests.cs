@@ -248,6 +248,27 @@ namespace Tests
         /// <summary>
         /// Runs frames until the condition holds (an order posted by a click is processed), at most 200.
         /// </summary>
+        /// <summary>
+        /// G11: in a hosted network session the overlay shows the players-sync panel; at the turn's end the host's
+        /// client reports its diagnostics to its server, and the panel lists the human player, synchronized.
+        /// </summary>
+        [Fact]
+        public void G11_TheHostsPlayersSyncPanelListsTheHumanPlayerWithItsState()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main", false, true);
+            PlayersSyncStatusPanel panel = Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<PlayersSyncStatusPanel>();
+            Assert.True(panel.IsVisible);
+            ArmyUnitTests.EndTurn(game);
+
+            PlayerSyncStatusLine line = panel.PlayerSyncStatusTable.GetComponentsInChildren<PlayerSyncStatusLine>(false).Single();
+            Player player = game.GetService<IPlayerRepositoryService>().Single(candidate => candidate.Type == PlayerType.Human);
+            Assert.Equal(player.LocalizedName, line.PlayerNameLabel.Text);
+            Assert.Equal(SynchronizationState.Synchronized, player.SynchronizationState);
+            Assert.Equal(Color.green, line.SyncStatusImage.TintColor);
+            EngineLoop.Reset();
+        }
+
         private static void Run(System.Func<bool> condition)
         {
             for (int frame = 0; frame < 200 && !condition(); frame++)

@@ -123,10 +123,12 @@ namespace Tests
         /// recording the server and client states that begin; runs until the Player quits or the client reaches the named
         /// state.
         /// </summary>
-        internal static global::Game StartNewGame(int turns, List<string> states, int maxFrames, string untilClientState = null, bool allAI = false)
+        internal static global::Game StartNewGame(int turns, List<string> states, int maxFrames, string untilClientState = null, bool allAI = false, bool host = false)
         {
             new GameObject("Bootloader").AddComponent<global::Bootloader>();
-            new GameObject("Lobby").AddComponent<player::Player.LobbyOptions>().AllAI = allAI;
+            player::Player.LobbyOptions lobby = new GameObject("Lobby").AddComponent<player::Player.LobbyOptions>();
+            lobby.AllAI = allAI;
+            lobby.Host = host;
             if (turns >= 0)
             {
                 new GameObject("TurnLimit").AddComponent<player::Player.TurnLimit>().Turns = turns;
@@ -144,6 +146,12 @@ namespace Tests
                     if (session.GameServer == null && string.IsNullOrEmpty(session.GetLobbyData<string>("Seed")))
                     {
                         session.SetLobbyData("Seed", "99");
+                    }
+
+                    // A hosted network session that no one joins: its second empire is AI.
+                    if (host && session.IsOpened && session.GameServer == null && string.IsNullOrEmpty(session.GetLobbyData<string>("Empire1")))
+                    {
+                        session.SetLobbyData("Empire1", "AI");
                     }
 
                     TurnLoopTests.Record(session.GameServer, recorded, states);

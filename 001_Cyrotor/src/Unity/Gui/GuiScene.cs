@@ -29,7 +29,7 @@ namespace Cyrotor.Unity.Gui
         private static readonly Dictionary<string, string> PrefabBehaviours = new Dictionary<string, string>
         {
             { "ArmyAction", "ArmyActionButton" }, { "Unit", "UnitGuiItem" }, { "Option", "AgeControlButton" },
-            { "HeroLine", "AgeControlToggle" },
+            { "HeroLine", "AgeControlToggle" }, { "PlayerStatusLine", "FeaturePlayerStatusItem" },
         };
 
         private static List<Type> behaviours;
