@@ -18,7 +18,8 @@ namespace Tests
         /// <summary>
         /// C11: the data's settle quest waits for its prerequisite (a technology); once the empire has researched it, the
         /// quest manager begins the quest at the next turn's start and its step is in progress; when the empire founds a
-        /// city the step completes, its reward (money) is given and the journal files the quest as completed; the turns go on.
+        /// city the step completes, its reward (money) is given and the journal files the quest as completed; its completion
+        /// triggers the side quest QuestSettleLost, which fails (EventQuestFailed) and is filed as failed; the turns go on.
         /// </summary>
         [Fact]
         public void C11_AQuestBeginsAtTheTurnStartItsStepAdvancesOnAGameEventAndItsRewardIsGiven()
@@ -43,7 +44,7 @@ namespace Tests
             Services.GetService<IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent);
 
             EmpireCityTests.FoundCity(game, playerController);
-            for (int frame = 0; frame < 200 && !events.OfType<EventQuestComplete>().Any(); frame++)
+            for (int frame = 0; frame < 200 && !events.OfType<EventQuestFailed>().Any(); frame++)
             {
                 EngineLoop.Update();
             }
@@ -52,6 +53,7 @@ namespace Tests
             Assert.Equal(QuestState.Completed, quest.StepStates[0]);
             Assert.Equal(50f, EmpireCityTests.Money(empire.GetAgency<DepartmentOfTheTreasury>(), empire));
             Assert.Empty(journal.Read(QuestState.InProgress));
+            Assert.Equal("QuestSettleLost", (string)Assert.Single(journal.Read(QuestState.Failed)).QuestDefinition.Name);
             int turn = game.Turn;
             ArmyUnitTests.EndTurn(game);
             Assert.Equal(turn + 1, game.Turn);
