@@ -24,6 +24,8 @@ using Cyrotor.Xml.Serialization;
 [OrderProcessor(typeof(OrderChangeEmpirePlan), "ChangeEmpirePlan")]
 [OrderProcessor(typeof(OrderBuyoutTradableUnit), "BuyoutTradableUnit")]
 [OrderProcessor(typeof(OrderSelloutTradableResource), "SelloutTradableResource")]
+[OrderProcessor(typeof(OrderSelloutTradableHero), "SelloutTradableHero")]
+[OrderProcessor(typeof(OrderSelloutTradableUnits), "SelloutTradableUnits")]
 public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable, IEmpirePlanProvider
 {
 	public static readonly StaticString EmpirePlanPeriodPath = "Gameplay/Agencies/DepartmentOfPlanificationAndDevelopment/EmpirePlanPeriod";
@@ -693,6 +695,79 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable,
 			tradeManagementService.NotifyTradableTransactionComplete(TradableTransactionType.Sellout, empire, tradable, order.Quantity, order.Price);
 		}
 		yield break;
+	}
+
+	/// <summary>
+	/// One of the empire's heroes is sold: the server sets the price and the hero category's new tendency.
+	/// </summary>
+	private bool SelloutTradableHeroPreprocessor(OrderSelloutTradableHero order)
+	{
+		Unit hero = base.Empire.GetAgency<DepartmentOfEducation>().Heroes.FirstOrDefault(unit => unit.GUID == order.GameEntityGUID);
+		if (hero == null)
+		{
+			return false;
+		}
+		order.Price = TradableUnit.GetPriceWithSalesTaxes(hero, TradableTransactionType.Sellout, base.Empire as global::Empire, 1f);
+		order.UpdatedTradableCategoryTendency = this.TradeManagementService.UpdateTendency(Databases.GetDatabase<TradableCategoryDefinition>(false).GetValue(TradableHero.ReadOnlyCategory), -1f);
+		return true;
+	}
+
+	/// <summary>
+	/// The hero leaves the empire for the market.
+	/// </summary>
+	private IEnumerator SelloutTradableHeroProcessor(OrderSelloutTradableHero order)
+	{
+		DepartmentOfEducation education = base.Empire.GetAgency<DepartmentOfEducation>();
+		Unit hero = education.Heroes.FirstOrDefault(unit => unit.GUID == order.GameEntityGUID);
+		if (hero != null)
+		{
+			education.InternalRemoveHero(hero);
+			Tradable tradable = this.TradeManagementService.CreateNewTradableHero(hero);
+			this.departmentOfTheTreasury.TryTransferResources(base.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, order.Price);
+			this.TradeManagementService.SetTendency(tradable.TradableCategoryDefinition.Name, order.UpdatedTradableCategoryTendency);
+			this.TradeManagementService.NotifyTradableTransactionComplete(TradableTransactionType.Sellout, base.Empire as global::Empire, tradable, 1f, order.Price);
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// Units of the empire's garrisons are sold: the server sets the price and the unit category's new tendency.
+	/// </summary>
+	private bool SelloutTradableUnitsPreprocessor(OrderSelloutTradableUnits order)
+	{
+		Unit[] units = this.FindUnitsOnSale(order.GameEntityGUIDs);
+		if (units.Length == 0 || units.Length != order.GameEntityGUIDs.Length)
+		{
+			return false;
+		}
+		order.Price = units.Sum(unit => TradableUnit.GetPriceWithSalesTaxes(unit, TradableTransactionType.Sellout, base.Empire as global::Empire, 1f));
+		order.UpdatedTradableCategoryTendency = this.TradeManagementService.UpdateTendency(Databases.GetDatabase<TradableCategoryDefinition>(false).GetValue(TradableUnit.ReadOnlyCategory), -order.Quantity);
+		return true;
+	}
+
+	/// <summary>
+	/// The units leave their garrisons (an army left empty goes) for the market.
+	/// </summary>
+	private IEnumerator SelloutTradableUnitsProcessor(OrderSelloutTradableUnits order)
+	{
+		foreach (Unit unit in this.FindUnitsOnSale(order.GameEntityGUIDs))
+		{
+			Garrison garrison = unit.Garrison;
+			garrison.RemoveUnit(unit);
+			this.gameEntityRepositoryService.Unregister(unit.GUID);
+			Tradable tradable = this.TradeManagementService.CreateNewTradableUnit(unit);
+			base.Empire.GetAgency<DepartmentOfDefense>().CleanGarrisonAfterEncounter(garrison);
+			this.TradeManagementService.SetTendency(tradable.TradableCategoryDefinition.Name, order.UpdatedTradableCategoryTendency);
+			this.TradeManagementService.NotifyTradableTransactionComplete(TradableTransactionType.Sellout, base.Empire as global::Empire, tradable, 1f, order.Price / order.Quantity);
+		}
+		this.departmentOfTheTreasury.TryTransferResources(base.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, order.Price);
+		yield break;
+	}
+
+	private Unit[] FindUnitsOnSale(GameEntityGUID[] gameEntityGUIDs)
+	{
+		IGameEntity gameEntity = null;
+		return (gameEntityGUIDs ?? new GameEntityGUID[0]).Where(guid => this.gameEntityRepositoryService.TryGetValue(guid, out gameEntity)).Select(guid => gameEntity as Unit).Where(unit => unit != null && unit.Garrison != null && unit.Garrison.Empire == base.Empire).ToArray();
 	}
 
 	#endregion

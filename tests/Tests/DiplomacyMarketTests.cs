@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using UnityEngine;
@@ -55,7 +56,8 @@ namespace Tests
         /// <summary>
         /// C13: an empire sells research on the market and buys part of it back; buying it all back costs more than the
         /// sale brought (the taxes) and is refused; at the next turn's start the category's tendency goes back toward zero;
-        /// the market's bytes (OrderRefreshMarketplace) make the same market on a peer.
+        /// the market's bytes (OrderRefreshMarketplace) make the same market on a peer. A unit and a hero sold go on the
+        /// market, the hero is bought back; a booster on sale, once bought, is active.
         /// </summary>
         [Fact]
         public void C13_AnEmpireSellsAResourceAndBuysItBack_OneBeyondTheMoneyIsRefused()
@@ -100,6 +102,26 @@ namespace Tests
             TradableCategoryTendency copyTendency;
             Assert.True(peer.TryGetTradableCategoryState("TradableResourceEmpireResearch", out copyTendency));
             Assert.Equal(tendency.Value, copyTendency.Value);
+
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.First();
+            money = EmpireCityTests.Money(treasury, empire);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSelloutTradableUnits(empire.Index, army.StandardUnits.Select(unit => unit.GUID).ToArray())));
+            Assert.DoesNotContain(army, empire.GetAgency<DepartmentOfDefense>().Armies);
+            Assert.True(market.TryGetTradables("TradableUnit", out tradables) && EmpireCityTests.Money(treasury, empire) > money);
+            treasury.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, 500f);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderGenerateHero(empire.Index)));
+            DepartmentOfEducation education = empire.GetAgency<DepartmentOfEducation>();
+            Unit hero = education.Heroes.Single();
+            money = EmpireCityTests.Money(treasury, empire);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSelloutTradableHero(empire.Index, hero.GUID)));
+            Assert.Empty(education.Heroes);
+            Assert.True(EmpireCityTests.Money(treasury, empire) > money);
+            Assert.True(market.TryGetTradables("TradableHero", out tradables));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderBuyoutTradableUnit(empire.Index, Assert.Single(tradables).UID, 1f, GameEntityGUID.Zero)));
+            Assert.Same(hero, education.Heroes.Single());
+            ITradable booster = market.CreateNewTradableBooster("BoosterSacrificePopulationVariableDuration", 1f);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderBuyoutTradable(empire.Index, booster.UID, 1f)));
+            Assert.Single(empire.GetAgency<DepartmentOfPlanificationAndDevelopment>().GetActiveBoosters());
             EngineLoop.Reset();
         }
             /// <summary>
