@@ -236,9 +236,9 @@ namespace Tests
             GameQuestScreen quests = guiService.GetGuiPanel<GameQuestScreen>();
             Assert.True(quests.IsVisible);
             Assert.Same(empire.GetAgency<DepartmentOfInternalAffairs>().QuestJournal, quests.QuestJournal);
-            // The All filter lists the settling quest, whatever its state, and shows it.
+            // The All filter lists the settling quest (and the side quest its completion triggered), whatever its state, and shows it.
             quests.FilterTable.GetChildren()[0].GetComponent<AgeControlToggle>().Click();
-            Quest quest = quests.QuestTable.GetComponentsInChildren<QuestItem>(false).Single().Quest;
+            Quest quest = quests.QuestTable.GetComponentsInChildren<QuestItem>(false).First().Quest;
             Assert.Equal("QuestSettle", quest.QuestDefinition.Name.ToString());
             Assert.Same(quest, quests.CurrentQuest);
             Assert.NotEmpty(quests.CurrentQuestTitle.Text);
