@@ -64,9 +64,8 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 			{
 				if (worldView.CurrentWorldViewTechnique.Services.GetService<IWorldEntityFactoryService>() != null)
 				{
-					// The cursor target is searched under this manager's own object, not at the
-					// given position.
-					CursorTarget componentInChildren = base.gameObject.GetComponentInChildren<CursorTarget>();
+					// The cursor target of the entity that stands at the given position.
+					CursorTarget componentInChildren = System.Array.Find(base.gameObject.GetComponentsInChildren<CursorTarget>(true), target => target is IWorldPositionable && ((IWorldPositionable)target).WorldPosition == position);
 					if (componentInChildren != null)
 					{
 						IWorldViewCameraController worldViewCameraController = (this.CurrentView.CameraController as IWorldViewCameraController);

@@ -150,11 +150,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// W7: the view service centres the camera on a city (with the city's district cursor) and on an army on the other
-        /// empire's spawn, out of view (selecting its cursor target: the army cursor); each is then in the camera's view.
+        /// W7: the view service centres the camera on a city (with the city's district cursor), on an army on the other
+        /// empire's spawn, out of view (selecting its cursor target: the army cursor), and on a position (the world cursor
+        /// on the cursor target that stands there: the city's district); each is then in the camera's view.
         /// </summary>
         [Fact]
-        public void W7_SelectAndCenterFocusesTheCameraOnACityAndOnAFarArmyAndSelectsTheirCursors()
+        public void W7_SelectAndCenterFocusesTheCameraOnACityOnAFarArmyAndOnAPositionAndSelectsTheirCursors()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -176,6 +177,10 @@ namespace Tests
             CursorTests.InAFrame(() => viewService.SelectAndCenter(army, false));
             Assert.Same(army, Assert.IsType<ArmyWorldCursor>(cursorService.CurrentCursor).Army);
             CursorTests.AssertInView(camera, positionning.Get3DPosition(army.WorldPosition));
+
+            CursorTests.InAFrame(() => viewService.SelectAndCenter(city.WorldPosition));
+            Assert.Equal(city.WorldPosition, ((IWorldPositionable)Assert.IsType<WorldCursor>(cursorService.CurrentCursor).CursorTarget).WorldPosition);
+            CursorTests.AssertInView(camera, positionning.Get3DPosition(city.WorldPosition));
             EngineLoop.Reset();
         }
 

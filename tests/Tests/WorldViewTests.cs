@@ -135,8 +135,8 @@ namespace Tests
 
         /// <summary>
         /// W8 labels and entities: in a started game the world view makes a world entity, placed on its tile, for a new
-        /// city's centre district, an army and a village; with the camera on them, the city and army label layer panels
-        /// bind a label to each and place it over its entity's anchor on the screen.
+        /// city's centre district, an army and a village; with the camera on them, the city, army and village label layer
+        /// panels bind a label to each and place it over its entity's anchor on the screen.
         /// </summary>
         [Fact]
         public void W8_EachCityArmyAndVillageInViewGetsItsEntityOnTheMapAndItsLabel()
@@ -162,7 +162,9 @@ namespace Tests
             ArmyLabel armyLabel = gui.GetGuiPanel<ArmyLabelLayerPanel>().LabelsTable.GetComponentsInChildren<ArmyLabel>().Single(label => label.Army == army);
             anchor = WorldViewTests.Anchor(worldView, army, army.WorldPosition);
             Assert.Equal(anchor.x - armyLabel.Width * 0.5f, armyLabel.AgeTransform.X, 3);
-            WorldViewTests.Anchor(worldView, village.PointOfInterest, village.WorldPosition);
+            anchor = WorldViewTests.Anchor(worldView, village.PointOfInterest, village.WorldPosition);
+            VillageLabel villageLabel = gui.GetGuiPanel<VillageLabelLayerPanel>().LabelsTable.GetComponentsInChildren<VillageLabel>().Single(label => label.Village == village);
+            Assert.Equal(anchor.x - villageLabel.LeftOffset, villageLabel.AgeTransform.X, 3);
             UnityEngine.EngineLoop.Reset();
         }
 
