@@ -42,6 +42,17 @@ public class BattleEncounter
 
 	public List<BattleContender> BattleContenders { get; private set; }
 
+	/// <summary>
+	/// The state the encounter is in (a battle's commands go to BattleEncounterState_Battle).
+	/// </summary>
+	public FiniteState CurrentState
+	{
+		get
+		{
+			return this.finiteStateMachine.CurrentState;
+		}
+	}
+
 	public GameEntityGUID EncounterGUID { get; private set; }
 
 	public OrderCreateEncounter OrderCreateEncounter { get; set; }

@@ -98,6 +98,19 @@ public class BattleEncounterState_Battle : BattleEncounterState
     }
 
     /// <summary>
+    /// Same guard as ChangeStrategy; gives the unit the targeting intention of its contender.
+    /// </summary>
+    public bool ChangeUnitTargeting(GameEntityGUID entityGUID, UnitTargetingIntention intention)
+    {
+        if (this.battleController == null || this.battleController.BattleSimulation == null)
+        {
+            return false;
+        }
+
+        return this.battleController.BattleSimulation.ChangeUnitTargeting(entityGUID, intention);
+    }
+
+    /// <summary>
     /// Disposes the controller if it is still held. After a normal finish, BattleEnd has already
     /// disposed it and set it to null.
     /// </summary>

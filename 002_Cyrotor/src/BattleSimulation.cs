@@ -110,6 +110,25 @@ public class BattleSimulation : IDisposable
 		return true;
 	}
 
+	/// <summary>
+	/// The unit takes the intention; a living unit it names is its target from now on (each round begins on it).
+	/// </summary>
+	public bool ChangeUnitTargeting(GameEntityGUID unitGUID, UnitTargetingIntention intention)
+	{
+		BattleSimulationUnit unit = this.units.Find(match => match.UnitGUID == unitGUID);
+		if (unit == null)
+		{
+			return false;
+		}
+		unit.SetTargetingIntention(intention);
+		BattleSimulationUnit target = this.FindIntendedTarget(unit);
+		if (target != null)
+		{
+			unit.SetTarget(target);
+		}
+		return true;
+	}
+
 	public void Dispose()
 	{
 		for (int index = 0; index < this.units.Count; index++)
@@ -346,7 +365,7 @@ public class BattleSimulation : IDisposable
 		for (int index = 0; index < order.Count; index++)
 		{
 			order[index].UnitRoundRank = index;
-			BattleSimulationUnit target = this.FindNearestEnemy(order[index]);
+			BattleSimulationUnit target = this.FindIntendedTarget(order[index]) ?? this.FindNearestEnemy(order[index]);
 			if (target != null)
 			{
 				order[index].SetTarget(target);
@@ -367,6 +386,12 @@ public class BattleSimulation : IDisposable
 			}
 			unit.ReportInstructions.Clear();
 		}
+	}
+
+	private BattleSimulationUnit FindIntendedTarget(BattleSimulationUnit unit)
+	{
+		UnitTargetingIntention intention = unit.Contender.GetTargetingIntentionByUnit(unit.UnitGUID);
+		return (intention == null || !intention.TargetingOnUnit) ? null : this.units.Find(match => match.UnitGUID == intention.TargetUnitGUID && !match.IsDead);
 	}
 
 	private BattleSimulationUnit FindNearestEnemy(BattleSimulationUnit unit)

@@ -34,6 +34,7 @@ using Cyrotor.Unity.Simulation;
 [OrderProcessor(typeof(OrderSetDeploymentFinished), "SetDeploymentFinished")]
 [OrderProcessor(typeof(OrderEncounterTargetingPhaseStart), "EncounterTargetingPhaseStart")]
 [OrderProcessor(typeof(OrderReadyForNextPhase), "ReadyForNextPhase")]
+[OrderProcessor(typeof(OrderChangeUnitTargeting), "ChangeUnitTargeting")]
 [OrderProcessor(typeof(OrderEncounterRoundUpdate), "EncounterRoundUpdate")]
 [OrderProcessor(typeof(OrderReadyForNextRound), "ReadyForNextRound")]
 [OrderProcessor(typeof(OrderEncounterRoundEnd), "EncounterRoundEnd")]
@@ -463,6 +464,16 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 	private bool ReadyForNextPhasePreprocessor(OrderReadyForNextPhase order)
 	{
 		return this.ChangeBattleContender(order.EncounterGUID, order.ContenderGUID, contender => contender.ContenderState = ContenderState.ReadyForNextPhase);
+	}
+
+	/// <summary>
+	/// The targeting intention reaches the battle's simulation; false out of a battle.
+	/// </summary>
+	private bool ChangeUnitTargetingPreprocessor(OrderChangeUnitTargeting order)
+	{
+		BattleEncounter battleEncounter;
+		BattleEncounterState_Battle battle = this.TryGetValue(order.EncounterGUID, out battleEncounter) ? battleEncounter.CurrentState as BattleEncounterState_Battle : null;
+		return battle != null && battle.ChangeUnitTargeting(order.UnitGUID, order.TargetingIntention);
 	}
 
 	private bool ReadyForNextRoundPreprocessor(OrderReadyForNextRound order)

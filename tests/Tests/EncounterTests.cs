@@ -96,6 +96,44 @@ namespace Tests
             EngineLoop.Reset();
         }
 
+        /// <summary>
+        /// B5: in the targeting phase the human contender aims its units (as its targeting cursor aims them) at the second
+        /// of the defender's two units; the simulation has them strike it in the first round, not the first, the nearest.
+        /// </summary>
+        [Fact]
+        public void B5_TheTargetingChosenInTheTargetingPhaseReachesTheSimulation()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            global::Empire other = game.Empires.OfType<MajorEmpire>().First(major => major != empire);
+            WorldPosition spawn = game.World.SpawnLocations[empire.Index];
+            WorldPosition beside = Enumerable.Range(0, 6).Select(direction => game.GetService<IWorldPositionningService>().GetNeighbourTile(spawn, (WorldOrientation)direction)).First(tile => DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(tile, PathfindingMovementCapacity.Ground));
+            EncounterTests.DisbandStartingArmy(playerController, empire);
+            EncounterTests.DisbandStartingArmy(playerController, other);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, spawn, "UnitDesignSoldier", "UnitDesignSoldier")));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(other.Index, beside, "UnitDesignSoldier", "UnitDesignSoldier")));
+            Army attacker = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            Army defender = other.GetAgency<DepartmentOfDefense>().Armies.Single();
+            GameEntityGUID[] defenders = defender.StandardUnits.Select(unit => unit.GUID).ToArray();
+
+            IEncounterRepositoryService encounters = game.GetService<IEncounterRepositoryService>();
+            float[] health = null;
+            encounters.EncounterRepositoryChange += (sender, e) =>
+            {
+                Encounter encounter;
+                if (encounters.TryGetValue(e.EncounterGUID, out encounter))
+                {
+                    encounter.TargetingPhaseStart += (s, args) => attacker.StandardUnits.ToList().ForEach(unit => playerController.PostOrder(new OrderChangeUnitTargeting(encounter.GUID, encounter.Contenders.Single(match => match.Empire == empire).GUID, unit.GUID, defenders[1], beside)));
+                    encounter.RoundUpdate += (s, args) => health = health ?? defenders.Select(guid => encounter.Contenders.SelectMany(contender => contender.EncounterUnits).Single(unit => unit.Unit.GUID == guid).UnitDuplicatedSimulationObject.GetPropertyValue(SimulationProperties.Health)).ToArray();
+                }
+            };
+            Assert.Equal("BattleHasEnded", EncounterTests.Fight(game, playerController, new OrderAttack(empire.Index, attacker.GUID, defender.GUID)).Last());
+            Assert.True(health[1] < health[0], string.Join(",", health));
+            EngineLoop.Reset();
+        }
+
         internal static void DisbandStartingArmy(PlayerController playerController, global::Empire empire)
         {
             Assert.True(ArmyUnitTests.Post(playerController, new OrderDisbandUnits(empire.Index, empire.GetAgency<DepartmentOfDefense>().Armies.Single().StandardUnits.Select(unit => unit.GUID).ToArray())));
