@@ -11,6 +11,7 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
+        [SerializeField]
         private Keyframe[] curveKeys;
 
         public AnimationCurve(params Keyframe[] keys)
