@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Options;
 using Cyrotor.Unity.Video;
@@ -59,6 +61,43 @@ namespace Tests
             Assert.Equal(0.5f, audio.EventSystem.GetCategoryVolume("music"));
             Assert.Equal(0.5f, Cyrotor.Unity.Framework.Application.Registry.GetValue<float>("Settings/Audio/MusicVolume"));
             ((IAudioSettingsService)audio).MusicVolume = 1f;
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// V1: the player's army attacks; once the battle is pending its world encounter becomes the cursor's (as the
+        /// world encounter sets it), and the battle music plays with its Fight layer on while the rounds are fought.
+        /// </summary>
+        [Fact]
+        public void Audio_TheBattleMusicPlaysDuringTheEncounterUnderTheCursor()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            Cyrotor.Unity.Audio.AudioManager audio = (Cyrotor.Unity.Audio.AudioManager)Services.GetService<IAudioLayeredMusicService>();
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            Army[] armies = EncounterTests.SpawnArmiesBeside(game, playerController);
+            List<float> fight = new List<float>();
+            game.GetService<IEncounterRepositoryService>().EncounterRepositoryChange += (sender, e) =>
+            {
+                Encounter encounter;
+                if (game.GetService<IEncounterRepositoryService>().TryGetValue(e.EncounterGUID, out encounter))
+                {
+                    encounter.EncounterStateChange += (s, args) =>
+                    {
+                        if (args.EncounterState == EncounterState.BattleIsPending)
+                        {
+                            GameObject worldEncounter;
+                            Assert.True(((WorldView)Services.GetService<IViewService>().CurrentView).CurrentWorldViewTechnique.GetService<IWorldEntityFactoryService>().TryGetValue(encounter.GUID, out worldEncounter));
+                            Services.GetService<ICursorService>().ChangeCursor(typeof(EncounterWorldCursor), null, worldEncounter.GetComponent<WorldEncounter>());
+                        }
+                    };
+                    encounter.RoundUpdate += (s, args) => fight.Add(AudioVideoTests.Playing(audio, "music/Battle").GetParameter("Fight"));
+                }
+            };
+
+            EncounterTests.Fight(game, playerController, new OrderAttack(armies[0].Empire.Index, armies[0].GUID, armies[1].GUID));
+            Assert.NotEmpty(fight);
+            Assert.All(fight, value => Assert.Equal(1f, value));
             EngineLoop.Reset();
         }
 

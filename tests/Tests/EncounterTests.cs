@@ -28,18 +28,11 @@ namespace Tests
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
             PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
             global::Empire empire = (global::Empire)playerController.Empire;
-            global::Empire other = game.Empires.OfType<MajorEmpire>().First(major => major != empire);
-            WorldPosition spawn = game.World.SpawnLocations[empire.Index];
-            WorldPosition beside = Enumerable.Range(0, 6).Select(direction => game.GetService<IWorldPositionningService>().GetNeighbourTile(spawn, (WorldOrientation)direction)).First(tile => DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(tile, PathfindingMovementCapacity.Ground));
-            foreach (global::Empire major in new[] { empire, other })
-            {
-                EncounterTests.DisbandStartingArmy(playerController, major);
-            }
-
-            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, spawn, "UnitDesignSoldier", "UnitDesignSoldier")));
-            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(other.Index, beside, "UnitDesignSoldier")));
-            Army attacker = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
-            Army defender = other.GetAgency<DepartmentOfDefense>().Armies.Single();
+            Army[] armies = EncounterTests.SpawnArmiesBeside(game, playerController);
+            Army attacker = armies[0];
+            Army defender = armies[1];
+            global::Empire other = (global::Empire)defender.Empire;
+            WorldPosition spawn = attacker.WorldPosition;
             List<Unit> attackers = attacker.StandardUnits.ToList();
             GameEntityGUID defenderUnit = defender.StandardUnits.Single().GUID;
 
@@ -96,6 +89,26 @@ namespace Tests
             EngineLoop.Reset();
         }
 
+        /// <summary>
+        /// Disbands both major empires' starting armies and spawns the human empire's army of two soldiers on its spawn
+        /// location and the other empire's army of one beside it; gives the attacker and the defender.
+        /// </summary>
+        internal static Army[] SpawnArmiesBeside(global::Game game, PlayerController playerController)
+        {
+            global::Empire empire = (global::Empire)playerController.Empire;
+            global::Empire other = game.Empires.OfType<MajorEmpire>().First(major => major != empire);
+            WorldPosition spawn = game.World.SpawnLocations[empire.Index];
+            WorldPosition beside = Enumerable.Range(0, 6).Select(direction => game.GetService<IWorldPositionningService>().GetNeighbourTile(spawn, (WorldOrientation)direction)).First(tile => DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(tile, PathfindingMovementCapacity.Ground));
+            foreach (global::Empire major in new[] { empire, other })
+            {
+                EncounterTests.DisbandStartingArmy(playerController, major);
+            }
+
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, spawn, "UnitDesignSoldier", "UnitDesignSoldier")));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(other.Index, beside, "UnitDesignSoldier")));
+            return new[] { empire.GetAgency<DepartmentOfDefense>().Armies.Single(), other.GetAgency<DepartmentOfDefense>().Armies.Single() };
+        }
+
         internal static void DisbandStartingArmy(PlayerController playerController, global::Empire empire)
         {
             Assert.True(ArmyUnitTests.Post(playerController, new OrderDisbandUnits(empire.Index, empire.GetAgency<DepartmentOfDefense>().Armies.Single().StandardUnits.Select(unit => unit.GUID).ToArray())));
@@ -107,7 +120,7 @@ namespace Tests
         /// empire's through its encounter layer. Gives the client encounter's states, targeting phases and rounds
         /// (phase.round) in their order.
         /// </summary>
-        private static List<string> Fight(global::Game game, PlayerController playerController, OrderAttack attack)
+        internal static List<string> Fight(global::Game game, PlayerController playerController, OrderAttack attack)
         {
             IEncounterRepositoryService encounters = game.GetService<IEncounterRepositoryService>();
             List<string> seen = new List<string>();
