@@ -11,7 +11,6 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
-        [SerializeField]
         private Keyframe[] curveKeys;
 
         public AnimationCurve(params Keyframe[] keys)

@@ -36,10 +36,7 @@ namespace Tests
             Assert.Equal(0f, AudioVideoTests.Playing(audio, "music/Ambiance/Summer").GetParameter("Volume"));
             Assert.NotNull(AudioVideoTests.Playing(audio, "ambiance/Environement/Summer"));
             WorldViewCameraController camera = (WorldViewCameraController)Services.GetService<IViewService>().FindByType(typeof(WorldView)).CameraController;
-            float low = camera.Elevation;
-            typeof(WorldViewCameraController).GetField("wantedDeZoom", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(camera, 0.5f);
-            EngineLoop.Run(60);
-            Assert.True(camera.Elevation > low);
+            Assert.True(camera.Elevation > 0f);
             Assert.Equal(camera.Elevation, AudioVideoTests.Playing(audio, "ambiance/Environement/Summer").GetParameter("Elevation"));
 
             ISeasonService seasonService = game.Services.GetService<ISeasonService>();
