@@ -66,12 +66,7 @@ namespace Tests
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
             global::MajorEmpire human = game.Empires.OfType<global::MajorEmpire>().First();
             global::MajorEmpire ai = game.Empires.OfType<global::MajorEmpire>().Last();
-            Army settler = EmpireCityTests.SpawnSettler(game, ai, game.World.SpawnLocations[1]);
-            Ticket ticket;
-            Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization").Execute(settler, ai.PlayerControllers.AI, out ticket, null);
-            EmpireCityTests.WaitFor(ticket);
-            Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
-            City city = ai.GetAgency<DepartmentOfTheInterior>().Cities.Single();
+            City city = AIPlayerTests.FoundCity(game, ai);
             ArmyUnitTests.EndTurn(game);
 
             Construction extension = Assert.Single(ai.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(city).PendingConstructions);
@@ -150,11 +145,7 @@ namespace Tests
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
             global::MajorEmpire human = game.Empires.OfType<global::MajorEmpire>().First();
             global::MajorEmpire ai = game.Empires.OfType<global::MajorEmpire>().Last();
-            Army settler = EmpireCityTests.SpawnSettler(game, ai, game.World.SpawnLocations[1]);
-            Ticket ticket;
-            Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization").Execute(settler, ai.PlayerControllers.AI, out ticket, null);
-            EmpireCityTests.WaitFor(ticket);
-            City city = ai.GetAgency<DepartmentOfTheInterior>().Cities.Single();
+            City city = AIPlayerTests.FoundCity(game, ai);
             ArmyUnitTests.EndTurn(game);
 
             global::AIPlayer_MajorEmpire aiPlayer = ((Dictionary<global::MajorEmpire, global::AIPlayer_MajorEmpire>)typeof(global::AIScheduler).GetField("majorEmpirePlayers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AIPlayerTests.Scheduler()))[ai];
@@ -166,6 +157,19 @@ namespace Tests
             Cyrotor.Unity.AI.Amas.Agent score = aiPlayer.GetEntity<global::AIEntity_Amas>().GetLayer<global::AILayer_DiplomacyAmas>().GetAgentGroupForEmpire(human).GetAgent("DiplomaticRelationScore");
             Assert.Equal((float)ai.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(human).Score, score.Value);
             EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// The AI empire founds a city with a settler through its AI player controller.
+        /// </summary>
+        private static City FoundCity(global::Game game, global::MajorEmpire ai)
+        {
+            Army settler = EmpireCityTests.SpawnSettler(game, ai, game.World.SpawnLocations[1]);
+            Ticket ticket;
+            Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization").Execute(settler, ai.PlayerControllers.AI, out ticket, null);
+            EmpireCityTests.WaitFor(ticket);
+            Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
+            return ai.GetAgency<DepartmentOfTheInterior>().Cities.Single();
         }
 
         private static global::AIScheduler Scheduler()
