@@ -116,6 +116,7 @@ public class AILayer_Roaming : AILayerCommanderController, IXmlSerializable
 	{
 		yield return base.Initialize(aiEntity);
 		this.AIEntity.RegisterPass(AIEntity.Passes.CreateLocalNeeds.ToString(), "AILayer_Roaming_CreateLocalNeedsPass", new AIEntity.AIAction(this.CreateLocalNeeds));
+		this.AIEntity.RegisterPass(AIEntity.Passes.ExecuteNeeds.ToString(), "AILayer_Roaming_ExecuteNeedsPass", new AIEntity.AIAction(this.ExecuteNeeds));
 		this.aiEntityMinorEmpire = aiEntity as AIEntity_MinorEmpire;
 		
 		this.defense = aiEntity.Empire.GetAgency<DepartmentOfDefense>();

@@ -84,7 +84,9 @@ namespace Tests
         /// <summary>
         /// A2: the minor empires' AI (threat level, deployment step, unit production) runs each turn: its unit
         /// production layer queues synchronous jobs that post a roaming army next to a village and a unit into a
-        /// village's garrison, both of the villagers' design.
+        /// village's garrison, both of the villagers' design. The roaming layer's commander gives the army its roaming
+        /// mission (MinorRoaming: the army mission MinorFactionRoaming), so it moves from turn to turn; a major empire's
+        /// army that stands beside it becomes its target (MinorAttackArmy: AttackArmy), and the army attacks it.
         /// </summary>
         [Fact]
         public void A2_TheMinorEmpiresAIProducesRoamingArmiesAndVillageGarrisons()
@@ -99,6 +101,30 @@ namespace Tests
 
             Assert.Contains(minorEmpires, minorEmpire => minorEmpire.GetAgency<DepartmentOfDefense>().Armies.Any(army => army.StandardUnits.All(unit => unit.UnitDesign.Name == "UnitDesignVillager")));
             Assert.Contains(minorEmpires, minorEmpire => minorEmpire.GetAgency<BarbarianCouncil>().Villages.Any(village => village.StandardUnits.Count > 0));
+
+            IAIDataRepositoryAIHelper aiData = global::AIScheduler.Services.GetService<IAIDataRepositoryAIHelper>();
+            Army roaming = minorEmpires.SelectMany(minorEmpire => minorEmpire.GetAgency<DepartmentOfDefense>().Armies).FirstOrDefault(army => aiData.GetAIData<AIData_Army>(army.GUID).CommanderMission is AICommanderMission_RoamingDefault);
+            Assert.NotNull(roaming);
+            WorldPosition start = roaming.WorldPosition;
+            for (int turn = 0; turn < 4 && roaming.WorldPosition == start; turn++)
+            {
+                ArmyUnitTests.EndTurn(game);
+            }
+
+            Assert.NotEqual(start, roaming.WorldPosition);
+            global::MajorEmpire human = game.Empires.OfType<global::MajorEmpire>().First();
+            WorldPosition beside = Enumerable.Range(0, 6).Select(direction => game.GetService<IWorldPositionningService>().GetNeighbourTile(roaming.WorldPosition, (WorldOrientation)direction)).First(tile => DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(tile, PathfindingMovementCapacity.Ground));
+            Assert.True(ArmyUnitTests.Post(human.PlayerControllers.Server, new OrderSpawnArmy(human.Index, beside, "UnitDesignSoldier")));
+            Army intruder = human.GetAgency<DepartmentOfDefense>().Armies.Last();
+            IEncounterRepositoryService encounters = game.GetService<IEncounterRepositoryService>();
+            List<IGarrison> joined = new List<IGarrison>();
+            encounters.EncounterRepositoryChange += (sender, e) => encounters.Where(encounter => encounter.GUID == e.EncounterGUID).ToList().ForEach(encounter => encounter.ContenderCollectionChange += (s, args) => joined.Add(encounter.Contenders.Last().Garrison));
+            for (int turn = 0; turn < 6 && joined.Count < 2; turn++)
+            {
+                ArmyUnitTests.EndTurn(game);
+            }
+
+            Assert.Equal(new IGarrison[] { roaming, intruder }, joined.Take(2));
             EngineLoop.Reset();
         }
 
