@@ -18,8 +18,9 @@ namespace Tests
         /// <summary>
         /// C11: the data's settle quest waits for its prerequisite (a technology); once the empire has researched it, the
         /// quest manager begins the quest at the next turn's start and its step is in progress; when the empire founds a
-        /// city the step completes, its reward (money) is given and the journal files the quest as completed; its completion
-        /// triggers the side quest QuestSettleLost, which fails (EventQuestFailed) and is filed as failed; the turns go on.
+        /// city the step completes, its rewards (money, a hero, an item's blueprint) are given and the journal files the quest as
+        /// completed; its completion triggers the side quest QuestSettleLost, which fails (EventQuestFailed) and is filed as
+        /// failed; the turns go on.
         /// </summary>
         [Fact]
         public void C11_AQuestBeginsAtTheTurnStartItsStepAdvancesOnAGameEventAndItsRewardIsGiven()
@@ -57,6 +58,9 @@ namespace Tests
             int turn = game.Turn;
             ArmyUnitTests.EndTurn(game);
             Assert.Equal(turn + 1, game.Turn);
+            // The hero reward is an order (OrderGenerateHero) processed a few frames after the step completes.
+            Assert.Equal("UnitProfileHeroCommander", (string)Assert.Single(empire.GetAgency<DepartmentOfEducation>().Heroes).UnitDesign.Name);
+            Assert.True(DepartmentOfTheTreasury.CheckConstructiblePrerequisites(empire, Databases.GetDatabase<ItemDefinition>(false).GetValue("ItemScythe")));
             EngineLoop.Reset();
         }
 

@@ -96,7 +96,7 @@ namespace Tests
         /// <summary>
         /// C9 parley: hidden until its technology is researched; then an army beside a village talks to it through
         /// the army action (OrderInteractWith): the village is marked as met by the empire, the interaction is told,
-        /// and a second talk is refused.
+        /// and a second talk is refused. The quest QuestParley, begun at the turn's start, completes its step on the talk.
         /// </summary>
         [Fact]
         public void C9_AnArmyParleysWithAVillageOnceItsTechnologyIsResearched()
@@ -123,6 +123,8 @@ namespace Tests
             flags.Clear();
             parley.FillTargets(army, targets, ref flags);
             Assert.Same(village.PointOfInterest, targets.Single());
+            Quest quest = Assert.Single(empire.GetAgency<DepartmentOfInternalAffairs>().QuestJournal.Read(QuestState.InProgress));
+            Assert.Equal(QuestState.InProgress, quest.StepStates[0]);
             Ticket ticket;
             parley.Execute(army, playerController, out ticket, null, targets[0]);
             EmpireCityTests.WaitFor(ticket);
@@ -133,6 +135,7 @@ namespace Tests
             parley.Execute(army, playerController, out ticket, null, targets[0]);
             EmpireCityTests.WaitFor(ticket);
             Assert.Equal(PostOrderResponse.PreprocessHasFailed, ticket.PostOrderResponse);
+            Assert.Equal(QuestState.Completed, quest.StepStates[0]);
             EngineLoop.Reset();
         }
     }
