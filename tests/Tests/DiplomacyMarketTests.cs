@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
@@ -50,6 +51,67 @@ namespace Tests
             Assert.Equal("DiplomaticRelationStatePeace", (string)proposerAffairs.GetDiplomaticRelation(receiver).State.Name);
             Assert.Equal("DiplomaticRelationStatePeace", (string)receiverAffairs.GetDiplomaticRelation(proposer).State.Name);
             Assert.True(receiverAffairs.GetDiplomaticRelation(proposer).HasAbility("DiplomaticAbilityTrade"));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// C12 terms and refusal: the AI empire makes a contract with the human (as its diplomacy layer does) holding the
+        /// terms that the negotiation screen lists with the human as provider (GetDiplomaticTerms), peace left out: war,
+        /// 10 money, the human's technology, its city; it proposes it and the human signs it: the relation is war on both
+        /// sides and the money, the technology and the city go to the AI. The peace the AI proposes next, the human
+        /// refuses: the relation stays war, and the refused contract cannot be signed.
+        /// </summary>
+        [Fact]
+        public void C12_EachTermOfASignedContractApplies_ARefusedContractChangesNothing()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire human = (global::Empire)playerController.Empire;
+            MajorEmpire ai = game.Empires.OfType<MajorEmpire>().First(major => major != human);
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            DepartmentOfScience.ConstructibleElement technology;
+            Assert.True(DepartmentOfScience.TryGetTechnology("TechnologyDefinitionMapActionParley", out technology));
+            DepartmentOfTheTreasury treasury = human.GetAgency<DepartmentOfTheTreasury>();
+            treasury.TryTransferResources(human, DepartmentOfTheTreasury.Resources.EmpireResearch, 20f);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderQueueResearch(human.Index, technology)));
+            ArmyUnitTests.EndTurn(game);
+            treasury.TryTransferResources(human, DepartmentOfTheTreasury.Resources.EmpireMoney, 10f);
+            float humanMoney = EmpireCityTests.Money(treasury, human);
+            float aiMoney = EmpireCityTests.Money(ai.GetAgency<DepartmentOfTheTreasury>(), ai);
+
+            DiplomaticContract Propose(Func<DiplomaticTerm, bool> pick)
+            {
+                Assert.True(ArmyUnitTests.Post(ai.PlayerControllers.AI, new OrderCreateDiplomaticContract(ai, human)));
+                DiplomaticContract made;
+                Assert.True(game.GetService<IDiplomacyService>().TryGetActiveDiplomaticContract(ai, human, out made));
+                List<DiplomaticTerm> terms = new List<DiplomaticTerm>();
+                foreach (DiplomaticTermDefinition definition in Databases.GetDatabase<DepartmentOfForeignAffairs.ConstructibleElement>(false).GetValues().OfType<DiplomaticTermDefinition>())
+                {
+                    DepartmentOfForeignAffairs.GetDiplomaticTerms(definition, made, human, ai, ref terms);
+                }
+
+                terms.OfType<DiplomaticTermResourceExchange>().ToList().ForEach(term => term.Amount = 10f);
+                Assert.True(ArmyUnitTests.Post(ai.PlayerControllers.AI, new OrderChangeDiplomaticContractTermsCollection(made, terms.Where(pick).Select(term => DiplomaticTermChange.Add(term)).ToArray())));
+                Assert.True(ArmyUnitTests.Post(ai.PlayerControllers.AI, new OrderChangeDiplomaticContractState(made, DiplomaticContractState.Proposed)));
+                return made;
+            }
+
+            DiplomaticContract contract = Propose(term => term.Definition.Name != "DiplomaticTermPeace");
+            Assert.Equal(4, contract.Terms.Count);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Signed)));
+            Assert.Equal("DiplomaticRelationStateWar", (string)human.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(ai).State.Name);
+            Assert.Equal("DiplomaticRelationStateWar", (string)ai.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(human).State.Name);
+            Assert.Equal(humanMoney - 10f, EmpireCityTests.Money(treasury, human));
+            Assert.Equal(aiMoney + 10f, EmpireCityTests.Money(ai.GetAgency<DepartmentOfTheTreasury>(), ai));
+            Assert.Equal(DepartmentOfScience.ConstructibleElement.State.Researched, ai.GetAgency<DepartmentOfScience>().GetTechnologyState(technology));
+            Assert.Same(ai, city.Empire);
+
+            DiplomaticContract peace = Propose(term => term is DiplomaticTermDiplomaticRelationState);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderChangeDiplomaticContractState(peace, DiplomaticContractState.Refused)));
+            Assert.Equal(DiplomaticContractState.Refused, peace.State);
+            Assert.False(ArmyUnitTests.Post(playerController, new OrderChangeDiplomaticContractState(peace, DiplomaticContractState.Signed)));
+            Assert.Equal("DiplomaticRelationStateWar", (string)human.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(ai).State.Name);
             EngineLoop.Reset();
         }
 
