@@ -219,9 +219,9 @@ namespace Tests
             Assert.True(negotiation.IsVisible && !diplomacy.IsVisible);
             Assert.Equal(rival.LocalizedName, negotiation.OtherEmpireName.Text);
 
-            // A hero on sale on the market, listed under the Hero filter.
+            // A hero on sale on the market, listed under the Hero filter (the settling quest, complete by now, gave one too).
             Assert.True(ArmyUnitTests.Post(playerController, new OrderGenerateHero(empire.Index)));
-            Tradable tradable = game.Services.GetService<ITradeManagementService>().CreateNewTradableHero(empire.GetAgency<DepartmentOfEducation>().Heroes.Single());
+            Tradable tradable = game.Services.GetService<ITradeManagementService>().CreateNewTradableHero(empire.GetAgency<DepartmentOfEducation>().Heroes.Last());
             banner.ScreenToggles[(int)GameScreenType.Marketplace].Click();
             EngineLoop.Run(3);
             GameMarketplaceScreen marketplace = guiService.GetGuiPanel<GameMarketplaceScreen>();
