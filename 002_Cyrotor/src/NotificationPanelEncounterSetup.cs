@@ -59,13 +59,25 @@ public class NotificationPanelEncounterSetup : NotificationPanelEncounterBase
 			WorldView worldView = service.FindByType(typeof(WorldView)) as WorldView;
 			if (worldView != null)
 			{
-				worldEntityFactoryService = worldView.CurrentWorldViewTechnique.Services.GetService<IWorldEntityFactoryService>();
+				// The game is set before the world view takes it and loads its technique (at its focus), so the
+				// factory service follows the technique's changes.
+				worldView.WorldViewTechniqueChange += WorldView_WorldViewTechniqueChange;
+				if (worldView.CurrentWorldViewTechnique != null)
+				{
+					worldEntityFactoryService = worldView.CurrentWorldViewTechnique.Services.GetService<IWorldEntityFactoryService>();
+				}
 			}
 		}
 	}
 
 	protected override void OnUnloadGame(IGame game)
 	{
+		IViewService service = Services.GetService<IViewService>();
+		WorldView worldView = (service != null) ? service.FindByType(typeof(WorldView)) as WorldView : null;
+		if (worldView != null)
+		{
+			worldView.WorldViewTechniqueChange -= WorldView_WorldViewTechniqueChange;
+		}
 		worldEntityFactoryService = null;
 		base.OnUnloadGame(game);
 	}
@@ -211,6 +223,11 @@ public class NotificationPanelEncounterSetup : NotificationPanelEncounterBase
 			AgeTransform.Enable = true;
 			Hide(false);
 		}
+	}
+
+	private void WorldView_WorldViewTechniqueChange(object sender, WorldViewTechniqueChangeEventArgs e)
+	{
+		worldEntityFactoryService = (e.Action == WorldViewTechniqueChangeAction.Loaded) ? e.WorldViewTechnique.Services.GetService<IWorldEntityFactoryService>() : null;
 	}
 
 	private IEnumerator TryToFocusOnEncounter()

@@ -69,9 +69,7 @@ namespace Tests
             Cyrotor.Diagnostics.Diagnostics.MessageLogged -= log;
 
             Assert.True(Services.GetService<Cyrotor.Unity.Gui.IGuiService>().IsGuiSceneLoaded);
-            // NotificationPanelEncounterSetup reads the world view's technique when it takes the game, which comes before
-            // the world view is first shown (README: the GUI, not yet).
-            Assert.DoesNotContain(logged, line => line.Contains("does not load") || (line.Contains("does not take the game") && !line.Contains("NotificationPanelEncounterSetup")));
+            Assert.DoesNotContain(logged, line => line.Contains("does not load") || line.Contains("does not take the game"));
             EngineLoop.Reset();
         }
 
