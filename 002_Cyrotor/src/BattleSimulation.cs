@@ -4,7 +4,9 @@
  * living units act by initiative: each one attacks its target (the nearest living enemy unless it
  * keeps a living one), the attack's strength from the attacker's Attack (x1.5 on a critical, rolled
  * on Critical / (Critical + 100)) wears the target's Defense down first and the rest its Health.
- * Each round gives a RoundReport of the units' states and their net changes.
+ * Each round gives a RoundReport of the units' states and their net changes. A user battle action that a
+ * contender plays goes through its periods (incantation, duration, cooldown) from the next round on, one
+ * context a unit of the initiators' body, its effects run by the battle action controller.
  */
 using System;
 using System.Collections.Generic;
@@ -31,6 +33,10 @@ public class BattleSimulation : IDisposable
 
 	private readonly List<IContenderReportInstruction> contenderInstructions = new List<IContenderReportInstruction>();
 
+	private readonly List<KeyValuePair<BattleSimulationUnit, BattleActionContext>> battleActionContexts = new List<KeyValuePair<BattleSimulationUnit, BattleActionContext>>();
+
+	private readonly BattleActionController battleActionController;
+
 	public BattleSimulation(World world, BattleEncounter encounter, Random random)
 	{
 		if (encounter == null)
@@ -38,6 +44,7 @@ public class BattleSimulation : IDisposable
 			throw new ArgumentNullException("encounter");
 		}
 		this.BattleSimulationRandom = random;
+		this.battleActionController = new BattleActionController(this);
 		for (int contenderIndex = 0; contenderIndex < encounter.BattleContenders.Count; contenderIndex++)
 		{
 			BattleContender contender = encounter.BattleContenders[contenderIndex];
@@ -137,6 +144,7 @@ public class BattleSimulation : IDisposable
 		}
 		this.units.Clear();
 		this.armies.Clear();
+		this.battleActionContexts.Clear();
 	}
 
 	/// <summary>
@@ -158,6 +166,13 @@ public class BattleSimulation : IDisposable
 		{
 			this.BeginRound();
 		}
+		for (int index = 0; index < this.battleActionContexts.Count; index++)
+		{
+			BattleSimulationUnit activator = this.battleActionContexts[index].Key;
+			this.battleActionController.InstructionContainer = activator;
+			this.battleActionContexts[index].Value.RoundUpdate(activator);
+		}
+		this.battleActionContexts.RemoveAll(pair => pair.Value.State == BattleAction.State.Finished);
 		List<BattleSimulationUnit> order = this.units.Where(unit => !unit.IsDead).OrderBy(unit => unit.UnitRoundRank).ToList();
 		for (int index = 0; index < order.Count; index++)
 		{
@@ -221,9 +236,12 @@ public class BattleSimulation : IDisposable
 			{
 				continue;
 			}
-			BattleUnitState_Attack state = new BattleUnitState_Attack(unit);
-			state.UnitStateBattleActions.Add(new BattleUnitState.StateBattleAction(battleActionUser, battleActionUser.BattleEffects, false, false, null));
-			unit.AddUnitState(state);
+			BattleSimulationTarget[] availableTargets = this.units.Select(target => new BattleSimulationTarget(target)).ToArray();
+			foreach (BattleEffects battleEffects in battleActionUser.BattleEffects ?? new BattleEffects[0])
+			{
+				BattleSimulationTarget[] targets = BattleEffects.FilterTargets(availableTargets, battleEffects.TargetsFilter, unit, new[] { unit.Target });
+				this.battleActionContexts.Add(new KeyValuePair<BattleSimulationUnit, BattleActionContext>(unit, new BattleActionContext(this.battleActionController, battleActionUser, battleEffects, unit, unit, targets, false)));
+			}
 			executed = true;
 		}
 		return executed;

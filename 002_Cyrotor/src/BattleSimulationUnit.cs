@@ -14,7 +14,7 @@ using System.Linq;
 #endregion Header
 
 [Tag("Battle")]
-public class BattleSimulationUnit : SimulationObjectWrapper, IPathfindingContextProvider
+public class BattleSimulationUnit : SimulationObjectWrapper, IPathfindingContextProvider, IInstructionContainer
 {
 	public readonly List<BattleActionUnit> BattleActions = new List<BattleActionUnit>();
 
@@ -436,6 +436,14 @@ public class BattleSimulationUnit : SimulationObjectWrapper, IPathfindingContext
 		{
 			this.HasUnitActions = true;
 		}
+	}
+
+	/// <summary>
+	/// An instruction of the unit's battle actions and effects joins the unit's report of the round.
+	/// </summary>
+	public void ReportInstruction(IUnitReportInstruction instruction)
+	{
+		this.ReportInstructions.Add(instruction);
 	}
 
 	public void ClearUnitStates()

@@ -275,7 +275,8 @@ public class Encounter : IGameEntity, IVisibilityProvider, IDisposable, IWorldEn
 
 	/// <summary>
 	/// The contenders are snapshot when the battle starts and when it reports; once it has ended the
-	/// units take back what the battle sealed on them.
+	/// units take back what the battle sealed on them. The contenders' empires are told of the change
+	/// (EventEncounterStateChange, the battle notifications).
 	/// </summary>
 	public void SetEncounterState(EncounterState encounterState)
 	{
@@ -298,9 +299,15 @@ public class Encounter : IGameEntity, IVisibilityProvider, IDisposable, IWorldEn
 				}
 			}
 		}
+		EncounterStateChangeEventArgs eventArgs = new EncounterStateChangeEventArgs(this, encounterState);
 		if (this.EncounterStateChange != null)
 		{
-			this.EncounterStateChange(this, new EncounterStateChangeEventArgs(this, encounterState));
+			this.EncounterStateChange(this, eventArgs);
+		}
+		Cyrotor.Unity.Event.IEventService eventService = Services.GetService<Cyrotor.Unity.Event.IEventService>();
+		foreach (Empire empire in (eventService == null) ? new Empire[0] : this.VisibilityEmpires.ToArray())
+		{
+			eventService.Notify(new EventEncounterStateChange(empire, eventArgs));
 		}
 	}
 

@@ -28,6 +28,7 @@ using Cyrotor.Unity.Session;
 [OrderProcessor(typeof(OrderPrepareForBattle), "PrepareForBattle")]
 [OrderProcessor(typeof(OrderEncounterTargetingPhaseStart), "EncounterTargetingPhaseStart")]
 [OrderProcessor(typeof(OrderReadyForNextPhase), "ReadyForNextPhase")]
+[OrderProcessor(typeof(OrderChangeUnitStrategy), "ChangeUnitStrategy")]
 [OrderProcessor(typeof(OrderEncounterRoundUpdate), "EncounterRoundUpdate")]
 [OrderProcessor(typeof(OrderReadyForNextRound), "ReadyForNextRound")]
 [OrderProcessor(typeof(OrderEncounterRoundEnd), "EncounterRoundEnd")]
@@ -390,6 +391,15 @@ public class GameClient : GameInterface, IGameClient
 	private IEnumerator ReadyForNextPhaseProcessor(OrderReadyForNextPhase order)
 	{
 		return this.UpdateEncounter(order.EncounterGUID, encounter => encounter.SetContenderState(order.ContenderGUID, ContenderState.ReadyForNextPhase));
+	}
+
+	/// <summary>
+	/// The server's simulation took the unit's strategy; the encounter unit shows it (the round reports carry only the
+	/// contenders' strategies).
+	/// </summary>
+	private IEnumerator ChangeUnitStrategyProcessor(OrderChangeUnitStrategy order)
+	{
+		return this.UpdateEncounter(order.EncounterGUID, encounter => encounter.Contenders.Where(contender => contender.GUID == order.ContenderGUID).SelectMany(contender => contender.EncounterUnits).Where(unit => unit.Unit.GUID == order.UnitGUID).ToList().ForEach(unit => unit.ReportStrategyChange(order.Strategy, BattleTargetingStrategyChangeEventArgs.State.Applied)));
 	}
 
 	private IEnumerator EncounterRoundUpdateProcessor(OrderEncounterRoundUpdate order)

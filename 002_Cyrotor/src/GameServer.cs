@@ -35,6 +35,9 @@ using Cyrotor.Unity.Simulation;
 [OrderProcessor(typeof(OrderEncounterTargetingPhaseStart), "EncounterTargetingPhaseStart")]
 [OrderProcessor(typeof(OrderReadyForNextPhase), "ReadyForNextPhase")]
 [OrderProcessor(typeof(OrderChangeUnitTargeting), "ChangeUnitTargeting")]
+[OrderProcessor(typeof(OrderChangeStrategy), "ChangeStrategy")]
+[OrderProcessor(typeof(OrderChangeUnitStrategy), "ChangeUnitStrategy")]
+[OrderProcessor(typeof(OrderPlayBattleAction), "PlayBattleAction")]
 [OrderProcessor(typeof(OrderEncounterRoundUpdate), "EncounterRoundUpdate")]
 [OrderProcessor(typeof(OrderReadyForNextRound), "ReadyForNextRound")]
 [OrderProcessor(typeof(OrderEncounterRoundEnd), "EncounterRoundEnd")]
@@ -474,6 +477,51 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 		BattleEncounter battleEncounter;
 		BattleEncounterState_Battle battle = this.TryGetValue(order.EncounterGUID, out battleEncounter) ? battleEncounter.CurrentState as BattleEncounterState_Battle : null;
 		return battle != null && battle.ChangeUnitTargeting(order.UnitGUID, order.TargetingIntention);
+	}
+
+	/// <summary>
+	/// The contender's strategy reaches the battle's simulation, which reports it in its next round; false out of a battle.
+	/// </summary>
+	private bool ChangeStrategyPreprocessor(OrderChangeStrategy order)
+	{
+		BattleContender battleContender;
+		BattleEncounterState_Battle battle = this.GetBattle(order.EncounterGUID, order.ContenderGUID, out battleContender);
+		return battle != null && battle.ChangeStrategy(battleContender, order.Strategy);
+	}
+
+	/// <summary>
+	/// The unit's strategy reaches the battle's simulation (every client's encounter unit takes it); false out of a battle.
+	/// </summary>
+	private bool ChangeUnitStrategyPreprocessor(OrderChangeUnitStrategy order)
+	{
+		BattleContender battleContender;
+		BattleEncounterState_Battle battle = this.GetBattle(order.EncounterGUID, order.ContenderGUID, out battleContender);
+		return battle != null && battle.ChangeUnitStrategy(order.UnitGUID, order.Strategy);
+	}
+
+	/// <summary>
+	/// The contender's units of the initiators' body play the user battle action in the battle's simulation; false out of
+	/// a battle or for an action or a body that the databases do not hold.
+	/// </summary>
+	private bool PlayBattleActionPreprocessor(OrderPlayBattleAction order)
+	{
+		BattleContender battleContender;
+		BattleEncounterState_Battle battle = this.GetBattle(order.EncounterGUID, order.ContenderGUID, out battleContender);
+		IDatabase<BattleAction> battleActions = Databases.GetDatabase<BattleAction>(false);
+		BattleAction battleAction;
+		UnitBodyDefinition unitBodyDefinition;
+		return battle != null && battleActions != null && battleActions.TryGetValue(order.BattleActionUserName, out battleAction) && Databases.GetDatabase<UnitBodyDefinition>(false).TryGetValue(order.InitiatorsBodyName, out unitBodyDefinition) && battle.ExecuteBattleAction(battleContender, battleAction as BattleActionUser, unitBodyDefinition);
+	}
+
+	/// <summary>
+	/// The battle state of the server's encounter and its contender; null when either is unknown or the encounter is not
+	/// fighting.
+	/// </summary>
+	private BattleEncounterState_Battle GetBattle(GameEntityGUID encounterGUID, GameEntityGUID contenderGUID, out BattleContender battleContender)
+	{
+		BattleEncounter battleEncounter;
+		battleContender = this.TryGetValue(encounterGUID, out battleEncounter) ? battleEncounter.BattleContenders.Find(match => match.GUID == contenderGUID) : null;
+		return (battleContender == null) ? null : battleEncounter.CurrentState as BattleEncounterState_Battle;
 	}
 
 	private bool ReadyForNextRoundPreprocessor(OrderReadyForNextRound order)

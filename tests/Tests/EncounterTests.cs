@@ -128,6 +128,69 @@ namespace Tests
         }
 
         /// <summary>
+        /// B5: in the targeting phase the human contender changes its army's strategy (as its strategy panel does), one
+        /// unit's (as its unit card does) and plays a user battle action of its soldiers (as its actions panel does): the
+        /// simulation reports the army's strategy and the action's states in the rounds, and the unit's strategy comes back.
+        /// </summary>
+        [Fact]
+        public void B5_TheStrategiesAndTheBattleActionSentDuringTheBattleReachTheSimulation()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            Army attacker = EncounterTests.SpawnArmiesBeside(game, playerController)[0];
+            BattleActionUser battleActionUser = new BattleActionUser { Name = "BattleActionUserRally", BattleEffects = new[] { new BattleEffects { BattleEffectList = new BattleEffect[0] } } };
+            ((Database<BattleAction>)Databases.GetDatabase<BattleAction>(true)).Add(battleActionUser);
+            UnitBodyDefinition soldier = Databases.GetDatabase<UnitBodyDefinition>(false).GetValue("UnitBodySoldier");
+
+            IEncounterRepositoryService encounters = game.GetService<IEncounterRepositoryService>();
+            List<string> seen = new List<string>();
+            Contender contender = null;
+            encounters.EncounterRepositoryChange += (sender, e) =>
+            {
+                Encounter encounter;
+                if (encounters.TryGetValue(e.EncounterGUID, out encounter))
+                {
+                    encounter.TargetingPhaseStart += (s, args) =>
+                    {
+                        contender = encounter.Contenders.Single(match => match.Empire == playerController.Empire);
+                        playerController.PostOrder(new OrderChangeStrategy(encounter.GUID, contender.GUID, "BattleTargetingStrategyDefense"));
+                        playerController.PostOrder(new OrderChangeUnitStrategy(encounter.GUID, contender.GUID, attacker.StandardUnits[0].GUID, "BattleTargetingStrategyHoldPosition"));
+                        playerController.PostOrder(new OrderPlayBattleAction(encounter.GUID, contender.GUID, battleActionUser, soldier));
+                    };
+                    encounter.BattleActionStateChange += (s, args) => seen.Add(args.BattleActionName + "." + args.BattleActionState);
+                    encounter.RoundUpdate += (s, args) => seen.Add(contender.Strategy);
+                }
+            };
+            Assert.Equal("BattleHasEnded", EncounterTests.Fight(game, playerController, new OrderAttack(playerController.Empire.Index, attacker.GUID, game.Empires.OfType<MajorEmpire>().First(major => major != playerController.Empire).GetAgency<DepartmentOfDefense>().Armies.Single().GUID)).Last());
+            Assert.Equal(new[] { "BattleActionUserRally.InProgress", "BattleActionUserRally.InProgress", "BattleTargetingStrategyDefense", "BattleActionUserRally.Finished", "BattleActionUserRally.Finished", "BattleTargetingStrategyDefense", "BattleTargetingStrategyDefense" }, seen);
+            Assert.Equal("BattleTargetingStrategyHoldPosition", contender.EncounterUnits[0].Strategy);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// B5: once the battle has ended its notification opens the end-of-battle panel, whose unit lists show each side's
+        /// units with what they have left: the attacker's wounded soldier and the defender's fallen one.
+        /// </summary>
+        [Fact]
+        public void B5_TheEndOfBattlePanelListsEachSidesUnitsWithTheirLosses()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            Army[] armies = EncounterTests.SpawnArmiesBeside(game, playerController);
+            Assert.Equal("BattleHasEnded", EncounterTests.Fight(game, playerController, new OrderAttack(playerController.Empire.Index, armies[0].GUID, armies[1].GUID)).Last());
+            EngineLoop.Run(5);
+
+            NotificationPanelEncounterEnded panel = Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<NotificationPanelEncounterEnded>();
+            Assert.True(panel.IsVisible);
+            System.Func<ContenderPanel, IEnumerable<float>> health = side => side.BattleUnitsListPanel.UnitsTable.GetComponentsInChildren<UnitGuiItem>().Select(item => item.GuiUnit.Health);
+            Assert.Equal(new[] { 70f, 100f }, health(panel.PlayerContenderPanel));
+            Assert.Equal(new[] { 0f }, health(panel.EnemyContenderPanel));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// Disbands both major empires' starting armies and spawns the human empire's army of two soldiers on its spawn
         /// location and the other empire's army of one beside it; gives the attacker and the defender.
         /// </summary>

@@ -23,6 +23,8 @@ namespace Cyrotor.Unity.Gui
         /// </summary>
         private readonly System.Collections.Generic.List<GuiPanel> subPanels = new System.Collections.Generic.List<GuiPanel>();
 
+        private readonly System.Collections.Generic.List<GuiPanel> heldPanels = new System.Collections.Generic.List<GuiPanel>();
+
         public event EventHandler VisibleChange;
 
         public AgeTransform AgeTransform
@@ -68,6 +70,15 @@ namespace Cyrotor.Unity.Gui
         }
 
         /// <summary>
+        /// A sub-panel that the scene puts in one of this panel's references (a notification's contender panels) takes
+        /// and leaves the game with it once this panel has loaded it.
+        /// </summary>
+        internal void AddSubPanel(GuiPanel panel)
+        {
+            this.heldPanels.Add(panel);
+        }
+
+        /// <summary>
         /// Escape or right click: a panel that handles it returns true.
         /// </summary>
         public virtual bool HandleCancelRequest()
@@ -109,6 +120,7 @@ namespace Cyrotor.Unity.Gui
             this.StartCoroutine(this.DoLoadGame());
             this.subPanels.RemoveAll(panel => panel == null);
             this.subPanels.ForEach(panel => panel.LoadGame(game));
+            this.heldPanels.FindAll(panel => panel.IsLoaded).ForEach(panel => panel.LoadGame(game));
         }
 
         public void UnloadGame(IGame game)
@@ -122,6 +134,7 @@ namespace Cyrotor.Unity.Gui
             this.Game = null;
             this.subPanels.RemoveAll(panel => panel == null);
             this.subPanels.ForEach(panel => panel.UnloadGame(game));
+            this.heldPanels.FindAll(panel => panel.Game != null).ForEach(panel => panel.UnloadGame(game));
         }
 
         public virtual void Show(params object[] parameters)

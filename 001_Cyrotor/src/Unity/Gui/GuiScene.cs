@@ -335,8 +335,9 @@ namespace Cyrotor.Unity.Gui
                 }
 
                 Component component = gameObject.AddComponent(type);
-                // A frame that its name calls a toolkit control or primitive (UnitViewport) carries it too.
-                Type toolkitType = type == typeof(AgeTransform) ? GuiScene.FindToolkitBehaviour(name) : null;
+                // A frame that its name calls a toolkit control or primitive (UnitViewport) carries it too; a gauge
+                // (PlayerStrengthGauge) is an image that its panel tints.
+                Type toolkitType = type == typeof(AgeTransform) ? GuiScene.FindToolkitBehaviour(name) ?? (name.EndsWith("Gauge", StringComparison.Ordinal) ? typeof(AgePrimitiveImage) : null) : null;
                 if (toolkitType != null && toolkitType != type)
                 {
                     gameObject.AddComponent(toolkitType);
@@ -361,6 +362,18 @@ namespace Cyrotor.Unity.Gui
                 if (component is GuiPanel)
                 {
                     ((AgeTransform)gameObject.GetComponent(typeof(AgeTransform))).Visible = false;
+                    // A panel held by a panel of the scene (not of a prefab) takes the game with it.
+                    GuiPanel holder = null;
+                    Transform ancestor = parent;
+                    for (; ancestor != null && ancestor != prefabs; ancestor = ancestor.parent)
+                    {
+                        holder = holder ?? ancestor.GetComponent<GuiPanel>();
+                    }
+
+                    if (holder != null && ancestor == null)
+                    {
+                        holder.AddSubPanel((GuiPanel)component);
+                    }
                 }
 
                 return component;

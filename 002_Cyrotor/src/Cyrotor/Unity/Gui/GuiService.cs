@@ -172,7 +172,8 @@ namespace Cyrotor.Unity.Gui
 				if (typeof(GuiPanel).IsAssignableFrom(type) && !type.IsAbstract && !type.IsGenericTypeDefinition)
 				{
 					GuiPanel panel = GuiScene.CreatePanel(type, root, prefabs);
-					panel.GuiService = this;
+					// The sub-panels that the panel holds answer to the same service.
+					Array.ForEach(panel.GetComponentsInChildren<GuiPanel>(true), held => held.GuiService = this);
 					this.panels.Add(type, panel);
 				}
 			}
