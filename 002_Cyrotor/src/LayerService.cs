@@ -19,7 +19,10 @@ public class LayerService : WorldViewTechniqueAncillary, IService, ILayerService
 
 	public AnimationCurve CameraElevationCurveValue = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 
-	public AnimationCurve CameraOrientationCurveValue = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+	/// <summary>
+	/// The camera controller evaluates it at its height: from the lowest to the highest elevation of the default movement settings.
+	/// </summary>
+	public AnimationCurve CameraOrientationCurveValue = AnimationCurve.Linear(10f, 0f, 400f, 1f);
 
 	public float DeltaAzimutValue = 0f;
 

@@ -1,6 +1,6 @@
 // Stands in for the engine's UnityEngine.AnimationCurve: a curve through keyframes, evaluated as the engine does
 // (cubic Hermite between keys with their tangents, clamped to the end keys outside them). Its keys round-trip
-// through XmlSerializer.
+// through XmlSerializer; Instantiate copies them into a clone, as the engine serializes a curve's keys.
 using System;
 
 namespace UnityEngine
@@ -11,6 +11,7 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
+        [SerializeField]
         private Keyframe[] curveKeys;
 
         public AnimationCurve(params Keyframe[] keys)

@@ -1,5 +1,8 @@
-// Stands in for the engine's UnityEngine.Input: no input device is attached to this player, so no key or mouse
-// button is ever down, the mouse stays at the origin and every axis reads 0.
+// Stands in for the engine's UnityEngine.Input: no input device is attached to this player, so no mouse button is
+// ever down, the mouse stays at the origin and every axis reads 0; a key is held only while a caller that stands in
+// for the keyboard holds it (HeldKeys).
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     /// <summary>
@@ -12,9 +15,11 @@ namespace UnityEngine
             get { return Vector3.zero; }
         }
 
+        public static readonly HashSet<KeyCode> HeldKeys = new HashSet<KeyCode>();
+
         public static bool GetKey(KeyCode key)
         {
-            return false;
+            return Input.HeldKeys.Contains(key);
         }
 
         public static bool GetKeyUp(KeyCode key)
