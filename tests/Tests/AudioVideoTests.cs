@@ -20,6 +20,22 @@ namespace Tests
     public class AudioVideoTests
     {
         /// <summary>
+        /// V1: at the out-game view the menu music plays, faded in, with its Menu layer on.
+        /// </summary>
+        [Fact]
+        public void Audio_TheOutGameViewPlaysTheMenuMusic()
+        {
+            EngineLoop.Reset();
+            new GameObject("Bootloader").AddComponent<global::Bootloader>();
+            EngineLoop.Run(90);
+            Assert.IsType<OutGameView>(Services.GetService<IViewService>().CurrentView);
+            FMOD.Event menu = AudioVideoTests.Playing((Cyrotor.Unity.Audio.AudioManager)Services.GetService<IAudioLayeredMusicService>(), "music/Menu");
+            Assert.Equal(1f, menu.GetParameter("Volume"));
+            Assert.Equal(1f, menu.GetParameter("Menu"));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// V1: in a started game the faction theme of the player's empire plays over the menu music (faded out), with
         /// the ambiance music and ambiance of the season; a season change swaps the ambiance; a screen with the menu
         /// layer sets it on the layered events and lowers the ambiances; the music volume setting reaches its category.
@@ -36,7 +52,11 @@ namespace Tests
             Assert.Equal(0f, AudioVideoTests.Playing(audio, "music/Ambiance/Summer").GetParameter("Volume"));
             Assert.NotNull(AudioVideoTests.Playing(audio, "ambiance/Environement/Summer"));
             WorldViewCameraController camera = (WorldViewCameraController)Services.GetService<IViewService>().FindByType(typeof(WorldView)).CameraController;
-            Assert.True(camera.Elevation > 0f);
+            float low = camera.Elevation;
+            Input.HeldKeys.Add(KeyCode.PageUp);
+            EngineLoop.Run(30);
+            Input.HeldKeys.Remove(KeyCode.PageUp);
+            Assert.True(camera.Elevation > low);
             Assert.Equal(camera.Elevation, AudioVideoTests.Playing(audio, "ambiance/Environement/Summer").GetParameter("Elevation"));
 
             ISeasonService seasonService = game.Services.GetService<ISeasonService>();
@@ -63,7 +83,8 @@ namespace Tests
 
         /// <summary>
         /// V1: the player's army attacks; once the battle is pending its world encounter becomes the cursor's (as the
-        /// world encounter sets it), and the battle music plays with its Fight layer on while the rounds are fought.
+        /// world encounter sets it), and the battle music plays over the faction theme with its Fight layer on while the
+        /// rounds are fought; once the battle has ended it fades out and stops, and the faction theme is back.
         /// </summary>
         [Fact]
         public void Audio_TheBattleMusicPlaysDuringTheEncounterUnderTheCursor()
@@ -74,6 +95,7 @@ namespace Tests
             PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
             Army[] armies = EncounterTests.SpawnArmiesBeside(game, playerController);
             List<float> fight = new List<float>();
+            float faction = 1f;
             game.GetService<IEncounterRepositoryService>().EncounterRepositoryChange += (sender, e) =>
             {
                 Encounter encounter;
@@ -88,13 +110,21 @@ namespace Tests
                             Services.GetService<ICursorService>().ChangeCursor(typeof(EncounterWorldCursor), null, worldEncounter.GetComponent<WorldEncounter>());
                         }
                     };
-                    encounter.RoundUpdate += (s, args) => fight.Add(AudioVideoTests.Playing(audio, "music/Battle").GetParameter("Fight"));
+                    encounter.RoundUpdate += (s, args) =>
+                    {
+                        fight.Add(AudioVideoTests.Playing(audio, "music/Battle").GetParameter("Fight"));
+                        faction = AudioVideoTests.Playing(audio, "music/Faction/Highlanders").GetParameter("Volume");
+                    };
                 }
             };
 
             EncounterTests.Fight(game, playerController, new OrderAttack(armies[0].Empire.Index, armies[0].GUID, armies[1].GUID));
             Assert.NotEmpty(fight);
             Assert.All(fight, value => Assert.Equal(1f, value));
+            Assert.True(faction < 1f);
+            EngineLoop.Run(90);
+            Assert.Null(AudioVideoTests.Playing(audio, "music/Battle"));
+            Assert.Equal(1f, AudioVideoTests.Playing(audio, "music/Faction/Highlanders").GetParameter("Volume"));
             EngineLoop.Reset();
         }
 

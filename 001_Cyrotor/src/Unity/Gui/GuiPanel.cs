@@ -18,6 +18,8 @@ namespace Cyrotor.Unity.Gui
 
         private UnityEngine.Coroutine initializing;
 
+        private IGuiService guiService;
+
         /// <summary>
         /// The sub-panels this panel made from prefabs (Instanciate): they take and leave the game with it.
         /// </summary>
@@ -30,7 +32,14 @@ namespace Cyrotor.Unity.Gui
             get { return this.GetComponent<AgeTransform>(); }
         }
 
-        public IGuiService GuiService { get; set; }
+        /// <summary>
+        /// The GUI service that made the panel, else (a panel made from a prefab by hand, a feature) the one GUI service.
+        /// </summary>
+        public IGuiService GuiService
+        {
+            get { return this.guiService ?? Services.GetService<IGuiService>(); }
+            set { this.guiService = value; }
+        }
 
         public IGame Game { get; private set; }
 
