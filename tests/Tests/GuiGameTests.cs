@@ -269,6 +269,59 @@ namespace Tests
             EngineLoop.Reset();
         }
 
+        /// <summary>
+        /// G8: a tooltip is built from the sections that Gui/Tooltips.xml gives its class: a city's district as the
+        /// world cursor shows it (its title and the effects of its tile), a unit (the hero's portrait in the army's
+        /// commander slot) and a constructible (hovering the city queue's item: its title and cost).
+        /// </summary>
+        [Fact]
+        public void G8_HoveringACityAUnitAndAConstructibleBuildsTheirTooltipsFromTheirSections()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            global::GuiTooltipManager tooltips = (global::GuiTooltipManager)Services.GetService<Cyrotor.Unity.Gui.IGuiTooltipService>();
+            District district = city.Districts[0];
+            tooltips.ShowTooltip("District", district.Type.ToString(), district, tooltips.GetCursorTooltipAnchor(), tooltips.GetCursorTooltipAnchorMode(), 0, false);
+            EngineLoop.Run(2);
+            Assert.Equal(new[] { "PanelFeatureTitle", "PanelFeatureTerrainTitle", "PanelFeatureEffects_WorldPosition" }, tooltips.CurrentFeatures.Select(feature => feature.GetType().Name));
+            Assert.True(tooltips.CurrentFeatures.All(feature => feature.IsVisible && feature.AgeTransform.Enable));
+            Assert.Equal("Center", ((PanelFeatureTitle)tooltips.CurrentFeatures[0]).Title.Text);
+            // The terrain and biome descriptors of the district's tile, as the effect parser writes them ("+1 DistrictFood").
+            string[] effects = ((PanelFeatureEffects)tooltips.CurrentFeatures[2]).EffectMapper.EffectsList.GetComponentsInChildren<GuiEffectItem>(false).Select(item => item.Value.Text).ToArray();
+            Assert.NotEmpty(effects);
+            Assert.All(effects, text => Assert.Matches(@"^[+-]\d+ District(Food|Industry)$", text));
+
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderGenerateHero(empire.Index)));
+            Unit hero = empire.GetAgency<DepartmentOfEducation>().Heroes.Single();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderChangeHeroAssignment(empire.Index, hero.GUID, city.GUID)));
+            Services.GetService<global::IViewService>().SelectAndCenter(city, true);
+            EngineLoop.Run(5);
+            MetaPanelCity panel = Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<MetaPanelCity>();
+            AgeTooltip portrait = panel.CityGovernorPanel.HeroCard.HeroPortrait.AgeTransform.AgeTooltip;
+            tooltips.ShowTooltip(portrait.Class, portrait.Content, portrait.ClientData, portrait.Anchor, portrait.AnchorMode, 0, false);
+            EngineLoop.Run(2);
+            Assert.Equal(new[] { "PanelFeatureTitle", "PanelFeatureExperience", "PanelFeatureAttributes" }, tooltips.CurrentFeatures.Select(feature => feature.GetType().Name));
+            Assert.Equal(portrait.Content, ((PanelFeatureTitle)tooltips.CurrentFeatures[0]).Title.Text);
+            Assert.Equal(new[] { "Health", "Attack" }, tooltips.CurrentFeatures[2].GetComponentsInChildren<FeatureItemAttribute>(false).Select(attribute => attribute.Title.Text));
+            Assert.Equal(hero.GetPropertyValue(SimulationProperties.Attack).ToString(), tooltips.CurrentFeatures[2].GetComponentsInChildren<FeatureItemAttribute>(false)[1].Value.Text);
+
+            panel.GetComponentsInChildren<CityOptionsPanel>(true).Single().OptionsTable.GetComponentsInChildren<AgeControlButton>(false).First().Click();
+            GuiGameTests.Run(() => panel.GetComponentsInChildren<QueueGuiItem>(false).Any());
+            QueueGuiItem item = panel.GetComponentsInChildren<QueueGuiItem>(false).Single();
+            item.CancelButton.MouseEnter(Vector2.zero);
+            EngineLoop.Run(2);
+            Assert.Equal(new[] { "PanelFeatureTitle", "PanelFeatureCost" }, tooltips.CurrentFeatures.Select(feature => feature.GetType().Name));
+            Assert.Equal(tooltips.CurrentTooltip.Content, ((PanelFeatureTitle)tooltips.CurrentFeatures[0]).Title.Text);
+            Assert.NotEmpty(((PanelFeatureCost)tooltips.CurrentFeatures[1]).CostValue.Text);
+            item.CancelButton.MouseLeave(Vector2.zero);
+            EngineLoop.Run(1);
+            Assert.Empty(tooltips.CurrentFeatures);
+            EngineLoop.Reset();
+        }
+
         private static void Run(System.Func<bool> condition)
         {
             for (int frame = 0; frame < 200 && !condition(); frame++)

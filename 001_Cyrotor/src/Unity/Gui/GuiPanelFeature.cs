@@ -47,6 +47,20 @@ namespace Cyrotor.Unity.Gui
         {
         }
 
+        /// <summary>
+        /// Reads the feature's element in the tooltip data: each of its child elements in turn.
+        /// </summary>
+        internal void DeserializeFeatureDescriptions(XmlElement feature)
+        {
+            foreach (XmlNode node in feature.ChildNodes)
+            {
+                if (node is XmlElement)
+                {
+                    this.DeserializeFeatureDescription((XmlElement)node);
+                }
+            }
+        }
+
         private void Bind(object[] parameters)
         {
             if (parameters != null && parameters.Length > 0)

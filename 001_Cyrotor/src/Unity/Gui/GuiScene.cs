@@ -29,7 +29,7 @@ namespace Cyrotor.Unity.Gui
         private static readonly Dictionary<string, string> PrefabBehaviours = new Dictionary<string, string>
         {
             { "ArmyAction", "ArmyActionButton" }, { "Unit", "UnitGuiItem" }, { "Option", "AgeControlButton" },
-            { "HeroLine", "AgeControlToggle" }, { "PlayerStatusLine", "FeaturePlayerStatusItem" },
+            { "HeroLine", "AgeControlToggle" }, { "PlayerStatusLine", "FeaturePlayerStatusItem" }, { "Attribute", "FeatureItemAttribute" },
         };
 
         private static List<Type> behaviours;
@@ -121,7 +121,7 @@ namespace Cyrotor.Unity.Gui
             return GuiScene.behaviours;
         }
 
-        private static Type FindBehaviour(string typeName)
+        internal static Type FindBehaviour(string typeName)
         {
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
