@@ -55,6 +55,12 @@ namespace Cyrotor.Unity.Gui
                     feature.Show(content, context);
                     feature.Enable();
                 }
+
+                // The sections lie one under the other, each as high as its content made it.
+                if (features.Count > 0)
+                {
+                    features[0].AgeTransform.GetParent().ArrangeChildren();
+                }
             }
         }
 
@@ -146,7 +152,7 @@ namespace Cyrotor.Unity.Gui
             foreach (XmlElement description in document.DocumentElement.SelectNodes("Tooltip"))
             {
                 string tooltipClass = description.GetAttribute("Class");
-                Transform root = new GameObject(tooltipClass).transform;
+                Transform root = new GameObject(tooltipClass).AddComponent<AgeTransform>().transform;
                 root.parent = this.transform;
                 List<GuiPanelFeature> features = new List<GuiPanelFeature>();
                 foreach (XmlElement featureDescription in description.SelectNodes("*"))
