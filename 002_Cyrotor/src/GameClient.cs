@@ -24,6 +24,8 @@ using Cyrotor.Unity.Session;
 [OrderProcessor(typeof(OrderJoinEncounter), "JoinEncounter")]
 [OrderProcessor(typeof(OrderChangeContenderState), "ChangeContenderState")]
 [OrderProcessor(typeof(OrderSetEncounterDeployementEndTime), "SetEncounterDeployementEndTime")]
+[OrderProcessor(typeof(OrderChangeDeployment), "ChangeDeployment")]
+[OrderProcessor(typeof(OrderChangeUnitDeployment), "ChangeUnitDeployment")]
 [OrderProcessor(typeof(OrderReadyForBattle), "ReadyForBattle")]
 [OrderProcessor(typeof(OrderPrepareForBattle), "PrepareForBattle")]
 [OrderProcessor(typeof(OrderEncounterTargetingPhaseStart), "EncounterTargetingPhaseStart")]
@@ -367,6 +369,23 @@ public class GameClient : GameInterface, IGameClient
 			encounter.SetDeployementPhaseTime(order.EndTime, order.Duration);
 			encounter.SetEncounterState(EncounterState.Deployment);
 		});
+	}
+
+	/// <summary>
+	/// The contender takes the server's deployment (the world encounter moves its units).
+	/// </summary>
+	private IEnumerator ChangeDeploymentProcessor(OrderChangeDeployment order)
+	{
+		return this.UpdateEncounter(order.EncounterGUID, encounter => encounter.SetContenderDeployment(order.ContenderGUID, order.Deployment));
+	}
+
+	private IEnumerator ChangeUnitDeploymentProcessor(OrderChangeUnitDeployment order)
+	{
+		return this.UpdateEncounter(order.EncounterGUID, encounter => encounter.Contenders.Where(contender => contender.GUID == order.ContenderGUID).ToList().ForEach(contender =>
+		{
+			Array.Find(contender.Deployment.UnitDeployment, match => match.UnitGUID == order.UnitGUID).WorldPosition = order.WorldPosition;
+			encounter.SetContenderDeployment(contender.GUID, contender.Deployment);
+		}));
 	}
 
 	private IEnumerator ReadyForBattleProcessor(OrderReadyForBattle order)

@@ -32,6 +32,8 @@ using Cyrotor.Unity.Simulation;
 [OrderProcessor(typeof(OrderReadyForBattle), "ReadyForBattle")]
 [OrderProcessor(typeof(OrderPrepareForBattle), "PrepareForBattle")]
 [OrderProcessor(typeof(OrderSetDeploymentFinished), "SetDeploymentFinished")]
+[OrderProcessor(typeof(OrderChangeDeployment), "ChangeDeployment")]
+[OrderProcessor(typeof(OrderChangeUnitDeployment), "ChangeUnitDeployment")]
 [OrderProcessor(typeof(OrderEncounterTargetingPhaseStart), "EncounterTargetingPhaseStart")]
 [OrderProcessor(typeof(OrderReadyForNextPhase), "ReadyForNextPhase")]
 [OrderProcessor(typeof(OrderChangeUnitTargeting), "ChangeUnitTargeting")]
@@ -408,8 +410,8 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 	}
 
 	/// <summary>
-	/// Each garrison not yet in the encounter joins it as a contender; a deployment that places no unit places them all
-	/// on the contender's tile.
+	/// Each garrison not yet in the encounter joins it as a contender; a deployment that places no unit is deployed on the
+	/// contender's area once every contender of the order has joined.
 	/// </summary>
 	private bool JoinEncounterPreprocessor(OrderJoinEncounter order)
 	{
@@ -418,21 +420,49 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 		{
 			return false;
 		}
+		List<BattleContender> joined = new List<BattleContender>();
 		foreach (OrderJoinEncounter.ContenderInfo contenderInfo in order.ContenderInfos)
 		{
 			if (!battleEncounter.BattleContenders.Exists(match => match.GUID == contenderInfo.ContenderGUID))
 			{
 				BattleContender battleContender = new BattleContender(contenderInfo.ContenderGUID, contenderInfo.Group);
 				battleContender.ContenderJoinAcknowledges = new List<SteamID>();
-				if (contenderInfo.Deployment.UnitDeployment == null)
-				{
-					contenderInfo.Deployment.UnitDeployment = battleContender.Garrison.Units.Select(unit => new UnitDeployment(unit.GUID, battleContender.WorldPosition)).ToArray();
-				}
 				battleContender.Deployment = contenderInfo.Deployment;
 				battleEncounter.BattleContenders.Add(battleContender);
+				joined.Add(battleContender);
 			}
 		}
+		joined.Where(battleContender => battleContender.Deployment.UnitDeployment == null).ToList().ForEach(battleContender => this.Deploy(battleEncounter, battleContender));
 		return true;
+	}
+
+	/// <summary>
+	/// The contender's deployment area (the battle ground's side and depth, BattleGroundCursor) is centred on its tile and
+	/// faces the first contender of the other group. The units of each DeploymentTemplate's class (their "Class"
+	/// descriptor), the templates taken by their priority, go by the template's sorting property (highest first) to its
+	/// positions in the area by their priority; a unit left without a position stays on the contender's tile.
+	/// </summary>
+	private void Deploy(BattleEncounter battleEncounter, BattleContender battleContender)
+	{
+		IWorldPositionningService worldPositionningService = this.Game.GetService<IWorldPositionningService>();
+		BattleContender opponent = battleEncounter.BattleContenders.Find(match => match.Group != battleContender.Group);
+		WorldOrientation forward = (opponent == null) ? battleContender.WorldOrientation : worldPositionningService.GetOrientation(battleContender.WorldPosition, opponent.WorldPosition);
+		DeploymentArea area = new DeploymentArea(battleContender.WorldPosition, forward, worldPositionningService.World.WorldParameters);
+		area.Initialize(BattleGroundCursor.BattleZoneSideSize, BattleGroundCursor.BattleZoneDepthSize);
+		List<Unit> units = battleContender.Garrison.Units.ToList();
+		List<UnitDeployment> unitDeployments = new List<UnitDeployment>();
+		foreach (DeploymentTemplate template in Databases.GetDatabase<DeploymentTemplate>(true).GetValues().OrderBy(match => match.Priority))
+		{
+			Queue<WorldPosition> positions = new Queue<WorldPosition>(template.BattleTemplatePositions.OrderBy(position => position.Priority).Select(position => area.RelativePositionToWorldPosition(position.RelativeWorldPosition)).Where(position => area.Contains(position)).Distinct());
+			foreach (Unit unit in units.Where(unit => unit.GetDescriptorFromType("Class") != null && unit.GetDescriptorFromType("Class").Name == template.Name).OrderByDescending(unit => unit.GetPropertyValue(template.UnitSortingPropertyName)).Take(positions.Count).ToList())
+			{
+				unitDeployments.Add(new UnitDeployment(unit.GUID, positions.Dequeue()));
+				units.Remove(unit);
+			}
+		}
+		unitDeployments.AddRange(units.Select(unit => new UnitDeployment(unit.GUID, battleContender.WorldPosition)));
+		battleContender.Deployment.DeploymentArea = area;
+		battleContender.Deployment.UnitDeployment = unitDeployments.ToArray();
 	}
 
 	private bool JoinEncounterAcknowledgePreprocessor(OrderJoinEncounterAcknowledge order)
@@ -462,6 +492,58 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 		}
 		battleEncounter.SetDeploymentFinished(order.ContenderGUID);
 		return true;
+	}
+
+	/// <summary>
+	/// While the encounter waits for its contenders and the contender is not yet ready for battle, its deployment shifts one
+	/// column forward or backward, or is deployed anew (Reset); every client's contender takes the server's deployment.
+	/// </summary>
+	private bool ChangeDeploymentPreprocessor(OrderChangeDeployment order)
+	{
+		BattleEncounter battleEncounter;
+		BattleContender battleContender = this.GetDeployingContender(order.EncounterGUID, order.ContenderGUID, out battleEncounter);
+		if (battleContender == null)
+		{
+			return false;
+		}
+		switch (order.Action)
+		{
+			case OrderChangeDeployment.ChangeAction.Forward:
+				battleContender.Deployment.Forward();
+				break;
+			case OrderChangeDeployment.ChangeAction.Backward:
+				battleContender.Deployment.Backward();
+				break;
+			default:
+				this.Deploy(battleEncounter, battleContender);
+				break;
+		}
+		order.Deployment = battleContender.Deployment;
+		return true;
+	}
+
+	/// <summary>
+	/// As a deployment change: the contender's unit goes to the position, which must lie in its deployment area.
+	/// </summary>
+	private bool ChangeUnitDeploymentPreprocessor(OrderChangeUnitDeployment order)
+	{
+		BattleEncounter battleEncounter;
+		BattleContender battleContender = this.GetDeployingContender(order.EncounterGUID, order.ContenderGUID, out battleEncounter);
+		UnitDeployment unitDeployment = (battleContender == null || !battleContender.Deployment.DeploymentArea.Contains(order.WorldPosition)) ? null : Array.Find(battleContender.Deployment.UnitDeployment, match => match.UnitGUID == order.UnitGUID);
+		if (unitDeployment != null)
+		{
+			unitDeployment.WorldPosition = order.WorldPosition;
+		}
+		return unitDeployment != null;
+	}
+
+	/// <summary>
+	/// The contender of the server's encounter while it may still deploy; null otherwise.
+	/// </summary>
+	private BattleContender GetDeployingContender(GameEntityGUID encounterGUID, GameEntityGUID contenderGUID, out BattleEncounter battleEncounter)
+	{
+		BattleContender battleContender = (this.TryGetValue(encounterGUID, out battleEncounter) && battleEncounter.CurrentState is BattleEncounterState_Deployment_WaitingForContenders) ? battleEncounter.BattleContenders.Find(match => match.GUID == contenderGUID) : null;
+		return (battleContender == null || battleContender.ContenderState == ContenderState.ReadyForBattle || battleContender.Deployment.DeploymentArea == null) ? null : battleContender;
 	}
 
 	private bool ReadyForNextPhasePreprocessor(OrderReadyForNextPhase order)

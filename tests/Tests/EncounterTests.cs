@@ -139,8 +139,7 @@ namespace Tests
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
             PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
             Army attacker = EncounterTests.SpawnArmiesBeside(game, playerController)[0];
-            BattleActionUser battleActionUser = new BattleActionUser { Name = "BattleActionUserRally", BattleEffects = new[] { new BattleEffects { BattleEffectList = new BattleEffect[0] } } };
-            ((Database<BattleAction>)Databases.GetDatabase<BattleAction>(true)).Add(battleActionUser);
+            BattleActionUser battleActionUser = (BattleActionUser)Databases.GetDatabase<BattleAction>(false).GetValue("BattleActionUserRally");
             UnitBodyDefinition soldier = Databases.GetDatabase<UnitBodyDefinition>(false).GetValue("UnitBodySoldier");
 
             IEncounterRepositoryService encounters = game.GetService<IEncounterRepositoryService>();
