@@ -440,11 +440,13 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 	/// The contender's deployment area (the battle ground's side and depth, BattleGroundCursor) is centred on its tile and
 	/// faces the first contender of the other group. The units of each DeploymentTemplate's class (their "Class"
 	/// descriptor), the templates taken by their priority, go by the template's sorting property (highest first) to its
-	/// positions in the area by their priority; a unit left without a position stays on the contender's tile.
+	/// positions in the area that they can stand on, by their priority; a unit left without one stays on the contender's
+	/// tile.
 	/// </summary>
 	private void Deploy(BattleEncounter battleEncounter, BattleContender battleContender)
 	{
 		IWorldPositionningService worldPositionningService = this.Game.GetService<IWorldPositionningService>();
+		IPathfindingService pathfindingService = this.Game.GetService<IPathfindingService>();
 		BattleContender opponent = battleEncounter.BattleContenders.Find(match => match.Group != battleContender.Group);
 		WorldOrientation forward = (opponent == null) ? battleContender.WorldOrientation : worldPositionningService.GetOrientation(battleContender.WorldPosition, opponent.WorldPosition);
 		DeploymentArea area = new DeploymentArea(battleContender.WorldPosition, forward, worldPositionningService.World.WorldParameters);
@@ -453,11 +455,16 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 		List<UnitDeployment> unitDeployments = new List<UnitDeployment>();
 		foreach (DeploymentTemplate template in Databases.GetDatabase<DeploymentTemplate>(true).GetValues().OrderBy(match => match.Priority))
 		{
-			Queue<WorldPosition> positions = new Queue<WorldPosition>(template.BattleTemplatePositions.OrderBy(position => position.Priority).Select(position => area.RelativePositionToWorldPosition(position.RelativeWorldPosition)).Where(position => area.Contains(position)).Distinct());
-			foreach (Unit unit in units.Where(unit => unit.GetDescriptorFromType("Class") != null && unit.GetDescriptorFromType("Class").Name == template.Name).OrderByDescending(unit => unit.GetPropertyValue(template.UnitSortingPropertyName)).Take(positions.Count).ToList())
+			List<WorldPosition> positions = template.BattleTemplatePositions.OrderBy(position => position.Priority).Select(position => area.RelativePositionToWorldPosition(position.RelativeWorldPosition)).Where(position => area.Contains(position)).Distinct().ToList();
+			foreach (Unit unit in units.Where(unit => unit.GetDescriptorFromType("Class") != null && unit.GetDescriptorFromType("Class").Name == template.Name).OrderByDescending(unit => unit.GetPropertyValue(template.UnitSortingPropertyName)).ToList())
 			{
-				unitDeployments.Add(new UnitDeployment(unit.GUID, positions.Dequeue()));
-				units.Remove(unit);
+				int index = positions.FindIndex(position => pathfindingService.IsTilePassable(position, unit, PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreCities | PathfindingFlags.IgnoreClosedBorders | PathfindingFlags.IgnoreEncounterAreas | PathfindingFlags.IgnoreFogOfWar | PathfindingFlags.IgnoreZoneOfControl | PathfindingFlags.IgnorePOI));
+				if (index >= 0)
+				{
+					unitDeployments.Add(new UnitDeployment(unit.GUID, positions[index]));
+					positions.RemoveAt(index);
+					units.Remove(unit);
+				}
 			}
 		}
 		unitDeployments.AddRange(units.Select(unit => new UnitDeployment(unit.GUID, battleContender.WorldPosition)));

@@ -128,6 +128,55 @@ namespace Tests
         }
 
         /// <summary>
+        /// B5: each contender joins deployed on its area, facing the other, its units on the template's front line; the
+        /// deployment panel's Backward and Forward move the human contender's units one column back and forth, a unit moved
+        /// as the deployment cursor moves it goes to its tile, and the simulation spawns the units where they were left.
+        /// </summary>
+        [Fact]
+        public void B5_TheDeploymentChangedInTheDeploymentPhaseReachesTheSimulation()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            Army[] armies = EncounterTests.SpawnArmiesBeside(game, playerController);
+            IEncounterRepositoryService encounters = game.GetService<IEncounterRepositoryService>();
+            List<WorldPosition[]> deployed = new List<WorldPosition[]>();
+            WorldPosition[] spawned = null;
+            DeploymentArea area = null;
+            encounters.EncounterRepositoryChange += (sender, e) =>
+            {
+                Encounter encounter;
+                if (encounters.TryGetValue(e.EncounterGUID, out encounter))
+                {
+                    System.Func<Contender, WorldPosition[]> positions = contender => contender.Deployment.UnitDeployment.Select(unit => unit.WorldPosition).ToArray();
+                    encounter.EncounterStateChange += (s, args) =>
+                    {
+                        Contender contender = encounter.Contenders.SingleOrDefault(match => match.Empire == playerController.Empire);
+                        if (args.EncounterState != EncounterState.Deployment)
+                        {
+                            return;
+                        }
+                        Contender enemy = encounter.Contenders.Single(match => match != contender);
+                        Assert.Equal(contender.WorldOrientation, enemy.WorldOrientation.Rotate(3));
+                        Assert.All(encounter.Contenders, match => Assert.All(positions(match), position => Assert.True(match.Deployment.DeploymentArea.Contains(position))));
+                        area = contender.Deployment.DeploymentArea;
+                        deployed.Add(positions(contender));
+                        playerController.PostOrder(new OrderChangeDeployment(encounter.GUID, contender.GUID, OrderChangeDeployment.ChangeAction.Backward));
+                        playerController.PostOrder(new OrderChangeDeployment(encounter.GUID, contender.GUID, OrderChangeDeployment.ChangeAction.Forward));
+                        playerController.PostOrder(new OrderChangeUnitDeployment(encounter.GUID, contender.GUID, armies[0].StandardUnits[0].GUID, area.RelativePositionToWorldPosition(new WorldPosition(-1, 1))));
+                    };
+                    encounter.ContenderDeploymentChange += (s, args) => deployed.Add(positions(args.Contender));
+                    encounter.TargetingPhaseStart += (s, args) => spawned = spawned ?? armies[0].StandardUnits.Select(unit => encounter.Contenders.SelectMany(contender => contender.EncounterUnits).Single(match => match.Unit == unit).WorldPosition).ToArray();
+                }
+            };
+            Assert.Equal("BattleHasEnded", EncounterTests.Fight(game, playerController, new OrderAttack(playerController.Empire.Index, armies[0].GUID, armies[1].GUID)).Last());
+            System.Func<int, int, WorldPosition> at = (row, column) => area.RelativePositionToWorldPosition(new WorldPosition((short)row, (short)column));
+            Assert.Equal(new[] { new[] { at(0, 0), at(-1, 0) }, new[] { at(0, 1), at(-1, 1) }, new[] { at(0, 0), at(-1, 0) }, new[] { at(-1, 1), at(-1, 0) } }, deployed);
+            Assert.Equal(deployed.Last(), spawned);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// B5: in the targeting phase the human contender changes its army's strategy (as its strategy panel does), one
         /// unit's (as its unit card does) and plays a user battle action of its soldiers (as its actions panel does): the
         /// simulation reports the army's strategy and the action's states in the rounds, and the unit's strategy comes back.
