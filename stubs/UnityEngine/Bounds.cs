@@ -31,5 +31,31 @@ namespace UnityEngine
         {
             get { return this.center + this.extents; }
         }
+
+        /// <summary>
+        /// Whether the ray meets the box ahead of its origin (the slabs of the three axes overlap along the ray).
+        /// </summary>
+        public bool IntersectRay(Ray ray)
+        {
+            float near = 0f;
+            float far = float.MaxValue;
+            return Bounds.Slab(ray.origin.x, ray.direction.x, this.min.x, this.max.x, ref near, ref far)
+                && Bounds.Slab(ray.origin.y, ray.direction.y, this.min.y, this.max.y, ref near, ref far)
+                && Bounds.Slab(ray.origin.z, ray.direction.z, this.min.z, this.max.z, ref near, ref far);
+        }
+
+        private static bool Slab(float origin, float direction, float min, float max, ref float near, ref float far)
+        {
+            if (System.Math.Abs(direction) < 1E-06f)
+            {
+                return origin >= min && origin <= max;
+            }
+
+            float first = (min - origin) / direction;
+            float second = (max - origin) / direction;
+            near = System.Math.Max(near, System.Math.Min(first, second));
+            far = System.Math.Min(far, System.Math.Max(first, second));
+            return near <= far;
+        }
     }
 }

@@ -64,7 +64,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Destroys every GameObject at once (with OnDisable and OnDestroy), drops the coroutines and the pending
-        /// destroys, and resets Time and the quit flag, for a new run.
+        /// destroys, and resets Time, the quit flag and the mouse, for a new run.
         /// </summary>
         public static void Reset()
         {
@@ -89,6 +89,7 @@ namespace UnityEngine
                 Coroutine.Running.Clear();
                 Object.ClearPending();
                 Time.Reset();
+                Input.mousePosition = Vector3.zero;
                 EngineLoop.IsQuitting = false;
                 EngineLoop.quitSent = false;
             }

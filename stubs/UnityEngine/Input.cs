@@ -1,6 +1,6 @@
 // Stands in for the engine's UnityEngine.Input: no input device is attached to this player, so no mouse button is
-// ever down, the mouse stays at the origin and every axis reads 0; a key is held only while a caller that stands in
-// for the keyboard holds it (HeldKeys).
+// ever down, the mouse stays where a caller that stands in for it puts it (mousePosition, the origin at first) and
+// every axis reads 0; a key is held only while a caller that stands in for the keyboard holds it (HeldKeys).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,10 +10,7 @@ namespace UnityEngine
     /// </summary>
     public static class Input
     {
-        public static Vector3 mousePosition
-        {
-            get { return Vector3.zero; }
-        }
+        public static Vector3 mousePosition { get; set; }
 
         public static readonly HashSet<KeyCode> HeldKeys = new HashSet<KeyCode>();
 

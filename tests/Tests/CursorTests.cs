@@ -13,8 +13,8 @@ namespace Tests
     /// <summary>
     /// Jobs W6 (cursors), W7 (camera) and W9 (ambience and effects) in a game started as the Player starts it. No mouse is attached: a click is
     /// handed to the cursor service as the current cursor's LateUpdate hands it on, in a frame (an exception that a
-    /// listener of the cursor change throws is logged by the engine and the frame goes on), and the tile under the
-    /// mouse is set as the camera's pick sets it.
+    /// listener of the cursor change throws is logged by the engine and the frame goes on), and the mouse is put over a
+    /// tile on screen (the stand-in's Input.mousePosition) for the terrain to pick it.
     /// </summary>
     [Collection("Engine")]
     public class CursorTests
@@ -43,7 +43,7 @@ namespace Tests
 
             ArmyAction colonization = Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization");
             cursorManager.ChangeCursor(typeof(ArmyActionColonizationWorldPlacementCursor), army, colonization);
-            WorldCursor.HighlightedWorldPosition = spawn;
+            CursorTests.PointAt(worldView, spawn);
             CursorTests.Click(cursorManager, MouseButton.Left);
             Assert.IsType<WorldCursor>(cursorManager.CurrentCursor);
             for (int frame = 0; frame < 100 && empire.GetAgency<DepartmentOfTheInterior>().Cities.Count == 0; frame++)
@@ -84,7 +84,7 @@ namespace Tests
             Assert.Same(army, Assert.IsType<ArmyWorldCursor>(cursorManager.CurrentCursor).Army);
 
             WorldPosition destination = ArmyUnitTests.FindReachable(game, army, 2, 2);
-            WorldCursor.HighlightedWorldPosition = destination;
+            CursorTests.PointAt(worldView, destination);
             EngineLoop.Update();
             Assert.NotEmpty(worldView.GetComponentsInChildren<Transform>(true).Where(point => point.name.EndsWith("Point(Clone)") && point.gameObject.activeSelf));
             CursorTests.Click(cursorManager, MouseButton.Right);
@@ -185,6 +185,28 @@ namespace Tests
         }
 
         /// <summary>
+        /// W6, G8: with the mouse over a city on screen, the terrain of the patches in view picks the city's tile under
+        /// it: the world cursor highlights that tile and shows the tooltip of the district that stands there.
+        /// </summary>
+        [Fact]
+        public void W6_G8_TheMouseOverACityHighlightsItsTileAndShowsItsDistrictTooltip()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            City city = EmpireCityTests.FoundCity(game, game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController);
+            WorldView worldView = (WorldView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
+            ((IWorldViewCameraController)worldView.CameraController).FocusCameraAt(city.WorldPosition, true, false);
+            EngineLoop.Run(30);
+            CursorTests.PointAt(worldView, city.WorldPosition);
+            EngineLoop.Update();
+            Assert.Equal(city.WorldPosition, WorldCursor.HighlightedWorldPosition);
+            global::GuiTooltipManager tooltips = (global::GuiTooltipManager)Services.GetService<Cyrotor.Unity.Gui.IGuiTooltipService>();
+            Assert.Equal("District", tooltips.CurrentTooltip.Class.ToString());
+            Assert.Same(city.Districts[0], tooltips.CurrentTooltip.ClientData);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// W9: the winter's coming turns the ambience to its winter state (the technique's effect service: AudioVideoTests).
         /// </summary>
         [Fact]
@@ -225,6 +247,17 @@ namespace Tests
         private static void Click(CursorManager cursorManager, MouseButton mouseButton, params Cyrotor.Unity.View.CursorTarget[] cursorTargets)
         {
             CursorTests.InAFrame(() => cursorManager.Click(mouseButton, cursorTargets));
+        }
+
+        /// <summary>
+        /// Puts the mouse over the tile on screen and runs the frame in which the terrain picks it; the camera
+        /// highlights it at the start of the next frame.
+        /// </summary>
+        private static void PointAt(WorldView worldView, WorldPosition position)
+        {
+            Vector3 tile = worldView.CurrentWorldViewTechnique.GetService<IGlobalPositionningService>().Get3DPosition(position);
+            Input.mousePosition = worldView.CameraController.Camera.WorldToScreenPoint(tile);
+            EngineLoop.Update();
         }
 
         /// <summary>
