@@ -169,8 +169,8 @@ public abstract class AICommander : IXmlSerializable
 	}
 
 	/// <summary>
-	/// Creates, sets up and adds the mission of the first definition whose category is the set of
-	/// tags (in any order); null when none is.
+	/// Creates, sets up (its parameters, then Load, which reads the definition's parameters) and adds the
+	/// mission of the first definition whose category is the set of tags (in any order); null when none is.
 	/// </summary>
 	public AICommanderMission PopulationFirstMissionFromCategory(Tags tags, params object[] parameters)
 	{
@@ -194,6 +194,7 @@ public abstract class AICommander : IXmlSerializable
 			AICommanderMission mission = (AICommanderMission)Activator.CreateInstance(type);
 			mission.Initialize(this);
 			mission.SetParameters(definition, parameters);
+			mission.Load();
 			this.Missions.Add(mission);
 			return mission;
 		}

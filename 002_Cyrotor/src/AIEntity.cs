@@ -123,23 +123,27 @@ public abstract class AIEntity : IXmlSerializable
 	/// </summary>
 	public void RunAI()
 	{
-		if (!this.Active)
+		foreach (AIEntity.Passes pass in Enum.GetValues(typeof(AIEntity.Passes)))
+		{
+			this.RunPass(pass);
+		}
+	}
+
+	/// <summary>
+	/// Runs one pass of an active entity (the player runs each pass on all its entities before the next pass).
+	/// </summary>
+	public void RunPass(AIEntity.Passes pass)
+	{
+		List<AIEntity.PassWork> works;
+		if (!this.Active || !this.passWorks.TryGetValue(pass.ToString(), out works))
 		{
 			return;
 		}
-		foreach (AIEntity.Passes pass in Enum.GetValues(typeof(AIEntity.Passes)))
+		StaticString context = pass.ToString();
+		List<AIEntity.PassWork> ordered = AIEntity.OrderByDependencies(works);
+		for (int index = 0; index < ordered.Count; index++)
 		{
-			List<AIEntity.PassWork> works;
-			if (!this.passWorks.TryGetValue(pass.ToString(), out works))
-			{
-				continue;
-			}
-			StaticString context = pass.ToString();
-			List<AIEntity.PassWork> ordered = AIEntity.OrderByDependencies(works);
-			for (int index = 0; index < ordered.Count; index++)
-			{
-				ordered[index].Action(context, ordered[index].Name);
-			}
+			ordered[index].Action(context, ordered[index].Name);
 		}
 	}
 

@@ -199,14 +199,14 @@ public class AILayer_Economy : AILayer, IXmlSerializable
 			else
 			{
 				// A message that was already Reset when this pass began is cancelled with zero
-				// time-out. Its EvaluationState still ends as Reset while State stays
-				// Message_Canceled. Every non-producing message loses its evaluations, so
+				// time-out. Every other non-producing message loses its evaluations, so
 				// evaluation starts afresh.
 				if(list[i].EvaluationState == EvaluableMessage.EvaluableMessageState.Reset)
 				{
 					list[i].EvaluationState = EvaluableMessage.EvaluableMessageState.Cancel;
 					list[i].State = BlackboardMessage.StateValue.Message_Canceled;
 					list[i].TimeOut = 0;
+					continue;
 				}
 				list[i].EvaluationState = EvaluableMessage.EvaluableMessageState.Reset;
 				list[i].ProductionEvaluations.Clear();

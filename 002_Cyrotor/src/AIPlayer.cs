@@ -170,13 +170,18 @@ public abstract class AIPlayer : IXmlSerializable
 	}
 
 	/// <summary>
-	/// Runs the passes of every active entity, in the order the player made them.
+	/// Runs each pass (CreateLocalNeeds, EvaluateNeeds, ExecuteNeeds) on every active entity, in the order the player made
+	/// them, before the next pass: a city layer evaluates in EvaluateNeeds what the empire layers posted or reset in
+	/// CreateLocalNeeds, before they execute.
 	/// </summary>
 	protected virtual void OnRun()
 	{
-		for (int index = 0; index < this.AIEntities.Count; index++)
+		foreach (AIEntity.Passes pass in Enum.GetValues(typeof(AIEntity.Passes)))
 		{
-			this.AIEntities[index].RunAI();
+			for (int index = 0; index < this.AIEntities.Count; index++)
+			{
+				this.AIEntities[index].RunPass(pass);
+			}
 		}
 	}
 }

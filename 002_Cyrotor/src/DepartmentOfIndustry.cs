@@ -401,7 +401,8 @@ public class DepartmentOfIndustry : Agency, IConstructibleElementDatabase, IXmlS
 	}
 
 	/// <summary>
-	/// A finished unit joins the garrison of the city that built it.
+	/// A finished unit joins the garrison of the city that built it; it takes the construction's GUID (so the AI
+	/// economy layer finds its unit request's element produced).
 	/// </summary>
 	private void UnitDesignConstructionChange(object sender, ConstructionChangeEventArgs e)
 	{
@@ -413,7 +414,7 @@ public class DepartmentOfIndustry : Agency, IConstructibleElementDatabase, IXmlS
 		}
 
 		this.gameEntityRepositoryService.Unregister(e.Construction.GUID);
-		Unit unit = DepartmentOfDefense.CreateUnitByDesign(this.gameEntityRepositoryService.GenerateGUID(), unitDesign);
+		Unit unit = DepartmentOfDefense.CreateUnitByDesign(e.Construction.GUID, unitDesign);
 		city.AddUnit(unit);
 		this.gameEntityRepositoryService.Register(unit);
 		city.Refresh(false);
