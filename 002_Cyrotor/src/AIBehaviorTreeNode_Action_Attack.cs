@@ -11,7 +11,7 @@ using Cyrotor.Unity.Simulation;
 
 
 /// <summary>
-/// Posts one attack order and stays Running until its ticket is raised. Then a Processed response
+/// Posts one attack order and stays Running until its ticket is raised. Then a failed preprocess
 /// gives Failure with ErrorCode 1, and any other response gives Success.
 /// </summary>
 public class AIBehaviorTreeNode_Action_Attack : AIBehaviorTreeNode_Action {
@@ -39,7 +39,7 @@ public class AIBehaviorTreeNode_Action_Attack : AIBehaviorTreeNode_Action {
 		// again.
 		if (this.ticket != null) {
 			if (this.orderExecuted) {
-				if (this.ticket.PostOrderResponse == PostOrderResponse.Processed) {
+				if (this.ticket.PostOrderResponse == PostOrderResponse.PreprocessHasFailed) {
 					this.orderExecuted = false;
 					this.ticket = null;
 					aiBehaviorTree.ErrorCode = 1;

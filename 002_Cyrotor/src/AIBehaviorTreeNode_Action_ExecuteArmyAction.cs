@@ -1,7 +1,8 @@
 /*
  * A behaviour-tree action that executes an army action of the database (ArmyActionName) with the
- * tree's army, through the empire's AI player controller, and runs until the order's ticket is
- * raised: it succeeds once the order was processed, else it fails with error code 1.
+ * tree's army (on the target its TargetVarName variable holds, if any), through the empire's AI player
+ * controller, and runs until the order's ticket is raised: it succeeds once the order was processed, else
+ * (or when the action posts no order) it fails with error code 1.
  */
 using System.Xml.Serialization;
 using Cyrotor.Unity.AI.BehaviourTree;
@@ -14,6 +15,12 @@ public class AIBehaviorTreeNode_Action_ExecuteArmyAction : AIBehaviorTreeNode_Ac
 
 	[XmlAttribute]
 	public string ArmyActionName { get; set; }
+
+	/// <summary>
+	/// The variable that holds the action's target (a village to bribe...), when the action takes one.
+	/// </summary>
+	[XmlAttribute]
+	public string TargetVarName { get; set; }
 
 	public override void Release()
 	{
@@ -32,7 +39,13 @@ public class AIBehaviorTreeNode_Action_ExecuteArmyAction : AIBehaviorTreeNode_Ac
 				aiBehaviorTree.LogError("$Army or {0} not found", this.ArmyActionName);
 				return State.Failure;
 			}
-			armyAction.Execute((Army)army, aiBehaviorTree.AICommander.Empire.PlayerControllers.AI, out this.ticket, null);
+			object target;
+			armyAction.Execute((Army)army, aiBehaviorTree.AICommander.Empire.PlayerControllers.AI, out this.ticket, null, (!string.IsNullOrEmpty(this.TargetVarName) && aiBehaviorTree.Variables.TryGetValue(this.TargetVarName, out target)) ? new object[] { target } : new object[0]);
+			if (this.ticket == null)
+			{
+				aiBehaviorTree.ErrorCode = 1;
+				return State.Failure;
+			}
 			return State.Running;
 		}
 		if (!this.ticket.Raised)

@@ -1,5 +1,7 @@
 /*
- * A behaviour-tree action that moves the tree's army to the position held by a variable. The first
+ * A behaviour-tree action that moves the tree's army to the position held by a variable, or beside the
+ * entity (a city, a village, an army) it holds: the stoppable neighbour tile of the entity nearest the
+ * army that a path reaches, and it succeeds at once when the army stands beside the entity. The first
  * run finds a path and posts a go-to order through the empire's AI player controller; the node then
  * runs until the army stands on the position (its path goes on from turn to turn). It fails with
  * error code 2 for an invalid position, 3 when no path leads there, 1 when the order is refused and
@@ -14,6 +16,8 @@ using Cyrotor.Unity.Game.Orders;
 public class AIBehaviorTreeNode_Action_Move : AIBehaviorTreeNode_Action
 {
 	private Ticket ticket;
+
+	private WorldPosition destination;
 
 	[XmlAttribute]
 	public string DestinationVarName { get; set; }
@@ -33,12 +37,27 @@ public class AIBehaviorTreeNode_Action_Move : AIBehaviorTreeNode_Action
 			aiBehaviorTree.LogError("$Army not set");
 			return State.Failure;
 		}
-		if (!aiBehaviorTree.Variables.TryGetValue(this.DestinationVarName, out value) || !(value is WorldPosition) || !((WorldPosition)value).IsValid)
+		IWorldPositionable target = aiBehaviorTree.Variables.TryGetValue(this.DestinationVarName, out value) ? value as IWorldPositionable : null;
+		if (target != null && Services.GetService<IGameService>().Game.Services.GetService<IWorldPositionningService>().GetDistance(army.WorldPosition, target.WorldPosition) <= 1)
 		{
-			aiBehaviorTree.ErrorCode = 2;
+			this.ticket = null;
+			return State.Success;
+		}
+		if (this.ticket == null && target != null)
+		{
+			value = this.GetTileBeside(army, target.WorldPosition);
+		}
+		else if (target != null)
+		{
+			value = this.destination;
+		}
+		if (!(value is WorldPosition) || !((WorldPosition)value).IsValid)
+		{
+			aiBehaviorTree.ErrorCode = (target == null) ? 2 : 3;
 			return State.Failure;
 		}
 		WorldPosition destination = (WorldPosition)value;
+		this.destination = destination;
 		if (army.WorldPosition == destination)
 		{
 			this.ticket = null;
@@ -72,5 +91,29 @@ public class AIBehaviorTreeNode_Action_Move : AIBehaviorTreeNode_Action
 			return State.Failure;
 		}
 		return State.Running;
+	}
+
+	/// <summary>
+	/// The tile beside the target, where the army may stop, that the army reaches by the shortest path; Invalid when
+	/// none is reached.
+	/// </summary>
+	private WorldPosition GetTileBeside(Army army, WorldPosition targetPosition)
+	{
+		IGameService gameService = Services.GetService<IGameService>();
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+		IPathfindingService pathfindingService = gameService.Game.Services.GetService<IPathfindingService>();
+		WorldPosition best = WorldPosition.Invalid;
+		int bestLength = int.MaxValue;
+		for (int orientation = 0; orientation < 6; orientation++)
+		{
+			WorldPosition tile = worldPositionningService.GetNeighbourTile(targetPosition, (WorldOrientation)orientation, 1);
+			PathfindingResult path = (tile.IsValid && pathfindingService.IsTileStopable(tile, army, PathfindingFlags.IgnoreArmies, null)) ? pathfindingService.FindPath(army, army.WorldPosition, tile, PathfindingManager.RequestMode.Default, null, PathfindingFlags.IgnoreArmies, null) : null;
+			if (path != null && worldPositionningService.GetDistance(army.WorldPosition, tile) < bestLength)
+			{
+				best = tile;
+				bestLength = worldPositionningService.GetDistance(army.WorldPosition, tile);
+			}
+		}
+		return best;
 	}
 }

@@ -5,7 +5,7 @@ using Cyrotor.Xml;
 /// A village of a minor empire: the garrison that stands on a point of interest of type "Village" in the minor
 /// empire's region, until an empire pacifies it (bribe, parley) or it is destroyed.
 /// </summary>
-public class Village : MinorEmpireGarrison
+public class Village : MinorEmpireGarrison, IWorldPositionable
 {
 	public static readonly StaticString PacifiedVillageTag = "PacifiedVillage";
 
