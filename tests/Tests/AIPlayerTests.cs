@@ -148,7 +148,7 @@ namespace Tests
             City city = AIPlayerTests.FoundCity(game, ai);
             ArmyUnitTests.EndTurn(game);
 
-            global::AIPlayer_MajorEmpire aiPlayer = ((Dictionary<global::MajorEmpire, global::AIPlayer_MajorEmpire>)typeof(global::AIScheduler).GetField("majorEmpirePlayers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AIPlayerTests.Scheduler()))[ai];
+            global::AIPlayer_MajorEmpire aiPlayer = AIPlayerTests.Player(ai);
             global::AmasCityDataMessage cityData = aiPlayer.Blackboard.GetMessages<global::AmasCityDataMessage>(global::BlackboardLayerID.City, match => match.CityGuid == city.GUID).Single();
             Assert.Equal(city.GetPropertyValue(SimulationProperties.Population), cityData.PopulationRepartitions.Sum());
             Assert.Equal(cityData.PopulationRepartitions, global::AILayer_AmasCity.PopulationAgentNames.Select(name => city.GetPropertyValue(name)).ToArray());
@@ -178,38 +178,95 @@ namespace Tests
         }
 
         /// <summary>
-        /// A1/A4: with every slot AI, an empire's colonization commander gets its mission by category
-        /// (ColonizationDefault), which takes the starting settler; the army mission's behaviour tree (ColonizeAt) moves
-        /// it and executes the colonization army action through the AI player controller: the empire founds its city.
-        /// A soldier army given to the empire then serves the exploration mission's army request (the recruitment layer) and
-        /// moves (ExploreAt).
+        /// A1: with every slot AI, each empire founds its first city with its starting settler (colonization mission,
+        /// ColonizeAt), queues a research through its research layer, builds units in its city (unit requests that its
+        /// production layer queues), gathers a soldier out of the garrison into an army (a regroup commander) that an
+        /// exploration mission moves (ExploreAt), and builds a settler that founds its second city.
         /// </summary>
         [Fact]
-        public void A4_AnAIEmpireFoundsACityWithItsStartingSettlerAndExplores()
+        public void A1_EveryAIEmpireResearchesBuildsExploresAndFoundsASecondCity()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main", true);
             global::MajorEmpire empire = game.Empires.OfType<global::MajorEmpire>().First();
-            for (int turn = 0; turn < 10 && empire.GetAgency<DepartmentOfTheInterior>().Cities.Count == 0; turn++)
+            IAIDataRepositoryAIHelper aiData = global::AIScheduler.Services.GetService<IAIDataRepositoryAIHelper>();
+            Dictionary<GameEntityGUID, WorldPosition> explorers = new Dictionary<GameEntityGUID, WorldPosition>();
+            bool explored = false;
+            for (int turn = 0; turn < 20 && empire.GetAgency<DepartmentOfTheInterior>().Cities.Count < 2; turn++)
+            {
+                ArmyUnitTests.EndTurn(game);
+                explored |= empire.GetAgency<DepartmentOfDefense>().Armies.Any(army => explorers.ContainsKey(army.GUID) && explorers[army.GUID] != army.WorldPosition);
+                foreach (Army army in empire.GetAgency<DepartmentOfDefense>().Armies.Where(army => !explorers.ContainsKey(army.GUID) && aiData.GetAIData<AIData_Army>(army.GUID).CommanderMission is AICommanderMission_ExplorationDefault))
+                {
+                    explorers.Add(army.GUID, army.WorldPosition);
+                }
+            }
+
+            Assert.Equal(2, empire.GetAgency<DepartmentOfTheInterior>().Cities.Count);
+            Assert.True(explored);
+            Assert.Contains(Databases.GetDatabase<ConstructibleElement>(false).GetValues().OfType<TechnologyDefinition>(), technology => empire.GetAgency<DepartmentOfScience>().GetTechnologyState(technology) != DepartmentOfScience.ConstructibleElement.State.NotResearched);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// A4: a war commander creates its siege mission by category (War, Offense, City: BesiegeCityDefault); the mission
+        /// binds an army, whose army mission (BesiegeCity) moves it beside the enemy city and lays the siege. An exploration
+        /// mission whose army cannot reach its target (the ocean region) fails with PathNotFound.
+        /// </summary>
+        [Fact]
+        public void A4_ASiegeMissionMovesItsArmyToLaySiegeAndAnUnreachableTargetFailsTheMission()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main", true);
+            global::MajorEmpire empire = game.Empires.OfType<global::MajorEmpire>().First();
+            global::MajorEmpire enemy = game.Empires.OfType<global::MajorEmpire>().Last();
+            ArmyUnitTests.EndTurn(game);
+            ArmyUnitTests.EndTurn(game);
+            City target = enemy.GetAgency<DepartmentOfTheInterior>().Cities.Single();
+            AICommander_OffensiveWar commander = new AICommander_OffensiveWar { AIPlayer = AIPlayerTests.Player(empire), Empire = empire, Enemy = enemy };
+            commander.Initialize();
+            Cyrotor.Tags tags = new Cyrotor.Tags();
+            tags.ParseTags("War,Offense,City");
+            AICommanderMission_BesiegeCityDefault siege = Assert.IsType<AICommanderMission_BesiegeCityDefault>(commander.PopulationFirstMissionFromCategory(tags, target));
+            siege.SetArmy(AIPlayerTests.SpawnSoldier(empire));
+            for (int turn = 0; turn < 10 && target.BesiegingEmpire != empire; turn++)
             {
                 ArmyUnitTests.EndTurn(game);
             }
 
-            City city = Assert.Single(empire.GetAgency<DepartmentOfTheInterior>().Cities);
-            Assert.Empty(empire.GetAgency<DepartmentOfDefense>().Armies);
+            Assert.Equal(empire, target.BesiegingEmpire);
+            Assert.Equal(AICommanderMission.AICommanderMissionCompletion.Running, siege.Completion);
 
+            AICommander_Exploration explorer = new AICommander_Exploration { AIPlayer = commander.AIPlayer, Empire = empire, RegionTarget = game.World.Regions[0] };
+            explorer.Initialize();
+            explorer.PopulateMission();
+            AICommanderMission mission = explorer.Missions.Single();
+            Army army = AIPlayerTests.SpawnSoldier(empire);
+            mission.SetArmy(army);
+            for (int tick = 0; tick < 5 && mission.Completion != AICommanderMission.AICommanderMissionCompletion.Fail; tick++)
+            {
+                mission.Tick();
+            }
+
+            Assert.Equal(AICommanderMission.AICommanderMissionCompletion.Fail, mission.Completion);
+            Assert.Equal(AIArmyMission.AIArmyMissionErrorCode.PathNotFound, global::AIScheduler.Services.GetService<IAIDataRepositoryAIHelper>().GetAIData<AIData_Army>(army.GUID).ArmyMission.ErrorCode);
+            EngineLoop.Reset();
+        }
+
+        private static global::AIPlayer_MajorEmpire Player(global::MajorEmpire empire)
+        {
+            return ((Dictionary<global::MajorEmpire, global::AIPlayer_MajorEmpire>)typeof(global::AIScheduler).GetField("majorEmpirePlayers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AIPlayerTests.Scheduler()))[empire];
+        }
+
+        /// <summary>
+        /// A soldier army of the empire spawned beside its first city.
+        /// </summary>
+        private static Army SpawnSoldier(global::MajorEmpire empire)
+        {
+            City city = empire.GetAgency<DepartmentOfTheInterior>().Cities.First();
             WorldPosition spawn = city.Districts.Select(match => match.WorldPosition).First(position => DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(position, PathfindingMovementCapacity.Ground));
             Assert.True(ArmyUnitTests.Post(empire.PlayerControllers.Server, new OrderSpawnArmy(empire.Index, spawn, "UnitDesignSoldier")));
-            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
-            IAIDataRepositoryAIHelper aiData = global::AIScheduler.Services.GetService<IAIDataRepositoryAIHelper>();
-            for (int turn = 0; turn < 5 && army.WorldPosition == spawn; turn++)
-            {
-                ArmyUnitTests.EndTurn(game);
-            }
-
-            Assert.IsType<AICommanderMission_ExplorationDefault>(aiData.GetAIData<AIData_Army>(army.GUID).CommanderMission);
-            Assert.NotEqual(spawn, army.WorldPosition);
-            EngineLoop.Reset();
+            return empire.GetAgency<DepartmentOfDefense>().Armies.Last(army => army.WorldPosition == spawn);
         }
     }
 }
