@@ -234,6 +234,13 @@ public class DepartmentOfIndustry : Agency, IConstructibleElementDatabase, IXmlS
 			ConstructionQueue constructionQueue = this.GetConstructionQueue(city);
 			for (int index = 0; constructionQueue != null && index < constructionQueue.Length; index++)
 			{
+				// A unit is saved under its design's full name, which only the empire's design database knows.
+				DepartmentOfIndustry.ConstructibleElement constructibleElement;
+				if (constructionQueue.PeekAt(index).ConstructibleElement == null && this.TryGetValue(constructionQueue.PeekAt(index).ConstructibleElementName, out constructibleElement))
+				{
+					constructionQueue.PeekAt(index).ConstructibleElement = constructibleElement;
+				}
+
 				this.gameEntityRepositoryService.Register(constructionQueue.PeekAt(index));
 			}
 		}

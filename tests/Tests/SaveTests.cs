@@ -17,7 +17,7 @@ namespace Tests
         /// S6 and S9: a new game started as the Player does, with a city and an army, writes its autosave at the end of
         /// each turn (the game, its empires with their cities and armies, the world, the statistics recording); a game
         /// started from the save of the second turn (--load) resumes at that turn with the same empires, cities, armies
-        /// and statistics snapshots.
+        /// and statistics snapshots; a unit in the city's construction queue is read back with its design.
         /// </summary>
         [Fact]
         public void S6_S9_AGameWithACityAndAnArmySavedAfterTwoTurnsLoadsBackTheSame()
@@ -32,6 +32,8 @@ namespace Tests
             City city = EmpireCityTests.FoundCity(game, playerController);
             Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, city.WorldPosition, "UnitDesignSoldier", "UnitDesignSoldier")));
             empire.SetPropertyBaseValue("EmpireMoneyStock", 42f);
+            UnitDesign soldier = empire.GetAgency<DepartmentOfDefense>().UnitDesignDatabase.GetAvailableUnitDesignsAsEnumerable().First(design => design.Name == "UnitDesignSoldier");
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderQueueConstruction(empire.Index, city.GUID, soldier, string.Empty)));
             List<string> saved = null;
             IGameSerializationService serialization = Services.GetService<IGameSerializationService>();
             serialization.GameSaving += (sender, e) => saved = SaveTests.Describe(game);
@@ -50,6 +52,8 @@ namespace Tests
             global::Game loaded = SaveTests.Load(copy);
             Assert.Equal(2, loaded.Turn);
             Assert.Equal(saved, SaveTests.Describe(loaded));
+            global::Empire loadedEmpire = loaded.Empires[empire.Index];
+            Assert.IsType<UnitDesign>(loadedEmpire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(loadedEmpire.GetAgency<DepartmentOfTheInterior>().Cities.Single()).Peek().ConstructibleElement);
             EngineLoop.Reset();
             File.Delete(copy);
         }
