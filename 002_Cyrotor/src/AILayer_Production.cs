@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Game.Orders;
 
 /// <summary>
 /// The city layer that builds what the other city layers ask for: on its ExecuteNeeds pass it queues, for every
