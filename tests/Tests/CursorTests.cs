@@ -150,6 +150,58 @@ namespace Tests
         }
 
         /// <summary>
+        /// W6: a click on the tiles of an encounter selects its cursor target: the encounter cursor, which follows the
+        /// encounter to its deployment cursor and, once the contender is ready, to its targeting cursor; there a click
+        /// selects the human empire's battle unit and a right click on a tile of the battle aims the unit there
+        /// (OrderChangeUnitTargeting, which the server's contender keeps).
+        /// </summary>
+        [Fact]
+        public void W6_TheEncounterCursorFollowsTheBattleAndHandsTheAimOfTheSelectedUnitOn()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            Army[] armies = EncounterTests.SpawnArmiesBeside(game, playerController);
+            CursorManager cursorManager = (CursorManager)Services.GetService<ICursorService>();
+            IEncounterRepositoryService encounters = game.GetService<IEncounterRepositoryService>();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderAttack(playerController.Empire.Index, armies[0].GUID, armies[1].GUID)));
+            for (int frame = 0; frame < 100 && encounters.Single().EncounterState != EncounterState.Deployment; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Encounter encounter = encounters.Single();
+            Contender contender = encounter.Contenders.Single(match => match.Empire == playerController.Empire);
+            WorldCursor.HighlightedWorldPosition = armies[0].WorldPosition;
+            CursorTests.Click(cursorManager, MouseButton.Left);
+            Assert.Same(encounter, Assert.IsType<EncounterDeploymentWorldCursor>(cursorManager.CurrentCursor).Encounter);
+
+            bool targeting = false;
+            encounter.TargetingPhaseStart += (sender, e) => targeting = true;
+            playerController.PostOrder(new OrderReadyForBattle(encounter.GUID, contender.GUID));
+            for (int frame = 0; frame < 1000 && !targeting; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            EngineLoop.Update();
+            WorldBattleUnit[] units = Assert.IsType<EncounterTargetingPhaseWorldCursor>(cursorManager.CurrentCursor).WorldEncounter.WorldContenders.SelectMany(match => match.WorldBattleUnits).ToArray();
+            WorldBattleUnit mine = units.First(unit => armies[0].StandardUnits.Contains(unit.Unit));
+            WorldPosition enemy = units.Single(unit => !armies[0].StandardUnits.Contains(unit.Unit)).WorldPosition;
+            CursorTests.Click(cursorManager, MouseButton.Left, mine.CursorTarget);
+            WorldCursor.HighlightedWorldPosition = enemy;
+            CursorTests.Click(cursorManager, MouseButton.Right);
+            BattleContender battleContender = game.GetService<IBattleEncounterRepositoryService>().Single().BattleContenders.Single(match => match.GUID == contender.GUID);
+            for (int frame = 0; frame < 10 && battleContender.GetTargetingIntentionByUnit(mine.Unit.GUID) == null; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Assert.Equal(enemy, battleContender.GetTargetingIntentionByUnit(mine.Unit.GUID).TargetPosition);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// W7: the view service centres the camera on a city (with the city's district cursor), on an army on the other
         /// empire's spawn, out of view (selecting its cursor target: the army cursor), and on a position (the world cursor
         /// on the cursor target that stands there: the city's district); each is then in the camera's view.

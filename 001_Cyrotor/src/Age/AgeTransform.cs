@@ -242,6 +242,11 @@ public class AgeTransform : MonoBehaviour
             ageTransform = child.AddComponent<AgeTransform>();
         }
 
+        if (child.GetComponent<Cyrotor.Unity.Gui.GuiPanel>() != null)
+        {
+            Cyrotor.Unity.Gui.GuiPanel.Adopt(this, child.GetComponent<Cyrotor.Unity.Gui.GuiPanel>());
+        }
+
         return ageTransform;
     }
 

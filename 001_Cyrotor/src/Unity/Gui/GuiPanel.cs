@@ -30,7 +30,16 @@ namespace Cyrotor.Unity.Gui
             get { return this.GetComponent<AgeTransform>(); }
         }
 
-        public IGuiService GuiService { get; set; }
+        /// <summary>
+        /// The GUI service, unless the panel was handed another (a panel copied from a prefab has the service).
+        /// </summary>
+        public IGuiService GuiService
+        {
+            get { return this.guiService ?? Services.GetService<IGuiService>(); }
+            set { this.guiService = value; }
+        }
+
+        private IGuiService guiService;
 
         public IGame Game { get; private set; }
 
@@ -52,6 +61,15 @@ namespace Cyrotor.Unity.Gui
             instance.parent = parent.transform;
             instance.name = string.IsNullOrEmpty(name) ? prefab.name : name;
             T panel = instance.GetComponent<T>() ?? instance.gameObject.AddComponent<T>();
+            GuiPanel.Adopt(parent, panel);
+            return panel;
+        }
+
+        /// <summary>
+        /// The panel that holds the parent takes the new sub-panel (a toolkit child's too): it hands it the game.
+        /// </summary>
+        internal static void Adopt(Component parent, GuiPanel panel)
+        {
             GuiPanel owner = null;
             for (Transform ancestor = parent.transform; ancestor != null && owner == null; ancestor = ancestor.parent)
             {
@@ -63,8 +81,6 @@ namespace Cyrotor.Unity.Gui
             {
                 owner.subPanels.Add(panel);
             }
-
-            return panel;
         }
 
         /// <summary>

@@ -87,7 +87,9 @@ namespace Cyrotor.Unity.View
                 cursor.Activate(true, parameters ?? new object[0]);
             }
 
-            if (this.CursorChanged != null)
+            // A cursor that changes the cursor again as it activates (an encounter's cursor to its state's) leaves the
+            // listeners that change's news only.
+            if (this.CursorChanged != null && this.CurrentCursor == cursor)
             {
                 this.CursorChanged(this, new CursorChangeEventArgs(lastCursor, cursor));
             }
