@@ -97,6 +97,36 @@ namespace Tests
         }
 
         /// <summary>
+        /// W1: reloading the world view's technique in a started game releases it (Releasing, then Released) and loads a new
+        /// one (Loaded, then Ready at its first frame); the patches are made again with their renderers, and those in view
+        /// generate their content again.
+        /// </summary>
+        [Fact]
+        public void W1_ReloadingTheTechniqueReleasesItAndLoadsANewOneWithNewPatches()
+        {
+            UnityEngine.EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            WorldView worldView = Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView as WorldView;
+            WorldViewTechnique technique = worldView.CurrentWorldViewTechnique;
+            WorldPatch patch = technique.WorldController.WorldColumns[0].WorldPatches[0];
+            List<WorldViewTechniqueChangeAction> actions = new List<WorldViewTechniqueChangeAction>();
+            worldView.WorldViewTechniqueChange += (sender, e) => actions.Add(e.Action);
+            worldView.ReloadWorldViewTechnique("Default");
+            for (int frame = 0; frame < 100 && !actions.Contains(WorldViewTechniqueChangeAction.Ready); frame++)
+            {
+                UnityEngine.EngineLoop.Update();
+            }
+
+            Assert.Equal(new[] { WorldViewTechniqueChangeAction.Releasing, WorldViewTechniqueChangeAction.Released, WorldViewTechniqueChangeAction.Loaded, WorldViewTechniqueChangeAction.Ready }, actions);
+            Assert.True(technique == null && patch == null);
+            WorldPatch[] patches = worldView.CurrentWorldViewTechnique.WorldController.WorldColumns.SelectMany(column => column.WorldPatches).ToArray();
+            Assert.All(patches, each => Assert.Equal(7, WorldViewTests.Renderers(each).Count));
+            WorldViewTests.LookAt(worldView, game.World.SpawnLocations[0]);
+            Assert.Contains(patches, each => each.LastFrameVisibility && !WorldViewTests.Renderers(each)[0].IsDirty);
+            UnityEngine.EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// W5 fog of war: an empire sees the tiles within the vision range of its armies and of its city's districts; when
         /// its army moves (OrderGoTo) its view follows it, and the tiles left behind stay explored but are no longer seen.
         /// </summary>
