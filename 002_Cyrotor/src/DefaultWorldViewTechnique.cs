@@ -115,6 +115,8 @@ public class DefaultWorldViewTechnique : WorldViewTechnique
 		{
 			this.HxTechniqueGraphicData = base.gameObject.GetComponent<HxTechniqueGraphicData>() ?? base.gameObject.AddComponent<HxTechniqueGraphicData>();
 		}
+
+		this.HxTechniqueGraphicData.SetBlankDecorationsIFN(this.WorldController.World.Regions);
 	}
 
 	protected override void OnRelease()

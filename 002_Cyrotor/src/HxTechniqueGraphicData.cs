@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// The graphic configuration of the "Default" technique, a component of its object: the instanced-mesh
-/// pool that the patch renderers fill, and the table from the terrain ids written in the world's
+/// pool that the patch renderers fill (with the blocks' shared sort buffers), and the table from the terrain ids written in the world's
 /// geometry (vertex colours) to the terrain mapping ids. The generator writes the index of the terrain in
 /// the world's terrain table, so the table starts as the identity.
 /// </summary>
@@ -18,6 +18,7 @@ public partial class HxTechniqueGraphicData : MonoBehaviour
 		{
 			if (this.instanciedMeshHolders == null)
 			{
+				InstanciedMeshBlock.PrepareInstanciedMeshBlockMemoryIFN();
 				this.instanciedMeshHolders = new InstanciedMeshHolders();
 			}
 

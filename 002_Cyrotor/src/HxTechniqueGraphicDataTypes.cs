@@ -84,6 +84,50 @@ public partial class HxTechniqueGraphicData
 	}
 
 	/// <summary>
+	/// No scene ships the technique's decorations (missing art is blank): each terrain id of the world's geometry gets
+	/// one blank piece (a quad with a blank material) as its vegetation (on the ground) and its cliff pieces, so does
+	/// each anomaly type (by its mapping), and the region names are written in a blank font, each on its land region's
+	/// barycenter. What is set is kept.
+	/// </summary>
+	public void SetBlankDecorationsIFN(Region[] regions)
+	{
+		UnityEngine.Mesh quad = new UnityEngine.Mesh();
+		quad.name = "BlankDecoration";
+		quad.vertices = new Vector3[] { new Vector3(-0.5f, 0f, 0f), new Vector3(0.5f, 0f, 0f), new Vector3(-0.5f, 1f, 0f), new Vector3(0.5f, 1f, 0f) };
+		quad.triangles = new int[] { 0, 2, 1, 1, 2, 3 };
+		GameObject piece = new GameObject(quad.name);
+		piece.SetActive(false);
+		piece.transform.parent = base.transform;
+		piece.AddComponent<MeshFilter>().mesh = quad;
+		piece.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Diffuse"));
+		DecorationPrefabData.GetOrCreateInstanciedMeshIndexDelegate getOrCreate = (mesh, pixelsPerInstance, subMeshIndex, matrix, material, additional) =>
+		{
+			int index = this.InstanciedMeshHolders.RetrieveMeshIndex(mesh.name, pixelsPerInstance, matrix, material, additional);
+			return (index != -1) ? index : this.InstanciedMeshHolders.AddSmallMesh(new InstanciedMeshHolders.MeshAndIndex(mesh, subMeshIndex), pixelsPerInstance, matrix, material, this.InstanciedMeshHolders.MaxPerBigLineInstance(pixelsPerInstance) + additional);
+		};
+		DecorationPrefabData[] blank = new DecorationPrefabData[] { new DecorationPrefabData(1, piece, Matrix4x4.identity, Matrix4x4.identity, getOrCreate, this.InstanciedMeshHolders.RetrieveMeshIndex, base.gameObject, false) };
+		if (this.TerrainTypeGraphicDatas == null)
+		{
+			this.TerrainTypeGraphicDatas = new OneTerrainTypeGraphicData[byte.MaxValue + 1];
+			for (int index = 0; index < this.TerrainTypeGraphicDatas.Length; index++)
+			{
+				this.TerrainTypeGraphicDatas[index] = new OneTerrainTypeGraphicData { PickMask = -1, IncludePickMask = Mivetro.Geometry.WorldMeshes.EncodingValues.PickMaskGround, VegetationPrefabDatas = blank, CliffPrefabDatas = blank, SmallCliffPrefabDatas = blank, Cliff2DPrefabDatas = blank, SmallCliff2DPrefabDatas = blank };
+			}
+		}
+
+		if (this.AnomalyTypeGraphicDatas == null)
+		{
+			this.AnomalyTypeGraphicDatas = System.Array.ConvertAll(Cyrotor.Unity.Framework.Databases.GetDatabase<AnomalyTypeMapping>(true).GetValues(), mapping => new OneAnomalyTypeGraphicData { AnomalyTypeName = (string)mapping.Name, PrefabDatas = blank });
+		}
+
+		if (this.RegionNameGraphicDatas.AgeFont == null)
+		{
+			this.RegionNameGraphicDatas.AgeFont = new AgeFont { Material = new Material(Shader.Find("Diffuse")) };
+			this.RegionNameGraphicDatas.RegionDatas = System.Array.ConvertAll(regions, region => new RegionNameGraphicData.RegionData { Center = region.Barycenter, ShowName = !region.IsOcean });
+		}
+	}
+
+	/// <summary>
 	/// Picks one of the prefab variants from a random value (the same value, the same variant); no variant gives an
 	/// empty prefab data, whose GameObject is null.
 	/// </summary>

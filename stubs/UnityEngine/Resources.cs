@@ -1,6 +1,7 @@
 // Stands in for the engine's UnityEngine.Resources: the assets built into the player. No assets ship with this
 // program, so a load answers null, as the engine does for a path that holds nothing, unless a scene made in code
-// stands in for the assets under that path (Placeholders: the GUI scene gives its prefabs).
+// stands in for the assets under that path (Placeholders: the GUI scene gives its prefabs); a material (the region
+// lines') is a blank one, as missing art is.
 using System;
 
 namespace UnityEngine
@@ -22,7 +23,13 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
-            return (Resources.Placeholders != null) ? Resources.Placeholders(path, systemTypeInstance) : null;
+            Object placeholder = (Resources.Placeholders != null) ? Resources.Placeholders(path, systemTypeInstance) : null;
+            if (placeholder == null && systemTypeInstance == typeof(Material))
+            {
+                placeholder = new Material(Shader.Find("Diffuse")) { name = path.Substring(path.LastIndexOf('/') + 1) };
+            }
+
+            return placeholder;
         }
     }
 }

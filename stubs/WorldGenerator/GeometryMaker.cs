@@ -4,6 +4,8 @@
 // plus a on odd rows, z = 1.5 row + 1) at the height of its relief times 0.3; one terrain mesh a patch of 10x10 tiles,
 // land and sea in two submeshes (ground and water picks), the vertex colour's X the tile's terrain index; the terrain
 // data holds the world's box, its width for the wrap and the grid (one cell a patch) of the mesh parts over each cell.
+// A patch's region lines (one mesh) run along the edges between tiles of two land regions; the cliffs (one segment an
+// edge, at the foot) run along the edges of the mountains above lower land.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,7 +21,7 @@ namespace WorldGenerator
 
         private static readonly float Apothem = (float)Math.Cos(Math.PI / 6.0);
 
-        public static void Make(int columns, int rows, byte[] terrain, sbyte[] relief, byte ocean, out byte[] meshesFile, out byte[] dataFile)
+        public static void Make(int columns, int rows, byte[] terrain, sbyte[] relief, short[] regions, byte ocean, byte mountain, out byte[] meshesFile, out byte[] dataFile)
         {
             int patchColumns = (columns + PatchSize - 1) / PatchSize;
             int patchRows = (rows + PatchSize - 1) / PatchSize;
@@ -33,6 +35,35 @@ namespace WorldGenerator
                 }
             }
 
+            List<Vector3> cliffVectors = new List<Vector3>();
+            List<WorldData.CliffData> cliffs = new List<WorldData.CliffData>();
+            for (int patchRow = 0; patchRow < patchRows; patchRow++)
+            {
+                for (int patchColumn = 0; patchColumn < patchColumns; patchColumn++)
+                {
+                    List<Vector3> strips = new List<Vector3>();
+                    foreach (int[] edge in Edges(columns, rows, patchRow, patchColumn))
+                    {
+                        Vector3[] corners = Corners(edge[0] / columns, edge[0] % columns, edge[2], Math.Min(relief[edge[0]], relief[edge[1]]) * ElevationHeight);
+                        if (regions[edge[0]] != 0 && regions[edge[1]] != 0 && regions[edge[0]] < regions[edge[1]])
+                        {
+                            strips.AddRange(new[] { corners[0], corners[1], corners[0] + new Vector3(0f, 0.1f, 0f), corners[1] + new Vector3(0f, 0.1f, 0f) });
+                        }
+
+                        if (terrain[edge[0]] == mountain && terrain[edge[1]] != ocean && relief[edge[1]] < relief[edge[0]])
+                        {
+                            cliffs.Add(new WorldData.CliffData(cliffVectors.Count, 1, terrain[edge[0]], (relief[edge[0]] - relief[edge[1]]) * ElevationHeight, patchColumn, patchRow));
+                            cliffVectors.AddRange(corners);
+                        }
+                    }
+
+                    if (strips.Count > 0)
+                    {
+                        worldMeshes.MeshList.Add(MakeRegionLines(strips, patchRow, patchColumn));
+                    }
+                }
+            }
+
             Vector3 boxMin = Vector3.Zero;
             Vector3 boxMax = Vector3.Zero;
             worldMeshes.GetBoundingBox(ref boxMin, ref boxMax);
@@ -41,6 +72,8 @@ namespace WorldGenerator
             worldData.BBoxMin = boxMin;
             worldData.BBoxMax = boxMax;
             FillSubPartGrid(worldData, worldMeshes, patchColumns * PatchSize * Apothem * 2f, patchRows * PatchSize * 1.5f);
+            worldData.CliffVectors = cliffVectors.ToArray();
+            worldData.Cliffs = cliffs.ToArray();
 
             meshesFile = Write(writer => worldMeshes.SaveToFile(writer, boxMin, boxMax));
             dataFile = Write(writer => worldData.SaveToFile(writer));
@@ -121,6 +154,65 @@ namespace WorldGenerator
             }
 
             mesh.SubMeshes = subMeshes.ToArray();
+            return mesh;
+        }
+
+        // The edges (tile, tile across, edge k from corner k to corner k + 1) of the patch's tiles to the tiles beside them.
+        private static IEnumerable<int[]> Edges(int columns, int rows, int patchRow, int patchColumn)
+        {
+            for (int row = patchRow * PatchSize; row < Math.Min(rows, (patchRow + 1) * PatchSize); row++)
+            {
+                for (int column = patchColumn * PatchSize; column < Math.Min(columns, (patchColumn + 1) * PatchSize); column++)
+                {
+                    int odd = row & 1;
+                    int[] rowSteps = { 1, 1, 0, -1, -1, 0 };
+                    int[] columnSteps = { odd, odd - 1, -1, odd - 1, odd, 1 };
+                    for (int edge = 0; edge < 6; edge++)
+                    {
+                        int acrossRow = row + rowSteps[edge];
+                        int acrossColumn = column + columnSteps[edge];
+                        if (acrossRow >= 0 && acrossRow < rows && acrossColumn >= 0 && acrossColumn < columns)
+                        {
+                            yield return new[] { row * columns + column, acrossRow * columns + acrossColumn, edge };
+                        }
+                    }
+                }
+            }
+        }
+
+        private static Vector3[] Corners(int row, int column, int edge, float y)
+        {
+            float x = column * Apothem * 2f + Apothem + ((row % 2 != 0) ? Apothem : 0f);
+            float z = row * 1.5f + 1f;
+            return Array.ConvertAll(new[] { edge, edge + 1 }, corner => new Vector3(x + (float)Math.Cos(Math.PI / 6.0 + corner * Math.PI / 3.0), y, z + (float)Math.Sin(Math.PI / 6.0 + corner * Math.PI / 3.0)));
+        }
+
+        // A region line mesh: a strip of two triangles on each four points.
+        private static Mesh MakeRegionLines(List<Vector3> strips, int patchRow, int patchColumn)
+        {
+            Mesh mesh = new Mesh();
+            mesh.Name = string.Format("RegionLines_{0}_{1}", patchRow, patchColumn);
+            mesh.MeshType = WorldMeshes.EncodingValues.MeshTypeRegionLine;
+            mesh.OptionMasks = 0;
+            mesh.PatchX = patchColumn;
+            mesh.PatchY = patchRow;
+            mesh.Vertices = strips.ToArray();
+            mesh.Normals = Array.ConvertAll(mesh.Vertices, vertex => new Vector3(0f, 1f, 0f));
+            mesh.Colors = Array.ConvertAll(mesh.Vertices, vertex => new Byte4(0, 0, 0, 255));
+            mesh.UVs = new Vector2[mesh.Vertices.Length];
+            for (int vertex = 0; vertex < mesh.UVs.Length; vertex++)
+            {
+                mesh.UVs[vertex] = new Vector2(vertex & 1, (vertex >> 1) & 1);
+            }
+
+            mesh.ComputeBoundingBox();
+            List<int> indices = new List<int>();
+            for (int strip = 0; strip < strips.Count; strip += 4)
+            {
+                indices.AddRange(new[] { strip, strip + 2, strip + 1, strip + 1, strip + 2, strip + 3 });
+            }
+
+            mesh.SubMeshes = new[] { new Mesh.SubMesh(WorldMeshes.EncodingValues.RegionLineMaterialType, 0, indices.ToArray(), new[] { mesh.BBoxMin, mesh.BBoxMax }, new[] { 0, indices.Count / 3 }) };
             return mesh;
         }
 

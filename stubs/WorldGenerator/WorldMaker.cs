@@ -170,7 +170,7 @@ namespace WorldGenerator
                 atlas.WriteTo(zip);
                 byte[] meshes;
                 byte[] data;
-                GeometryMaker.Make(this.Columns, this.Rows, this.terrain, this.relief, Ocean, out meshes, out data);
+                GeometryMaker.Make(this.Columns, this.Rows, this.terrain, this.relief, this.regions, Ocean, Mountain, out meshes, out data);
                 zip.PutNextEntry(new ZipEntry("World/Geometry/WorldMeshes.bin"));
                 zip.Write(meshes, 0, meshes.Length);
                 zip.PutNextEntry(new ZipEntry("World/Geometry/WorldData.bin"));

@@ -242,6 +242,46 @@ namespace Tests
             UnityEngine.EngineLoop.Reset();
         }
 
+        /// <summary>
+        /// W3: the renderers of the patch of a new city generate its content from the generated world: the region renderer
+        /// its region lines (a primitive of the geometry's line meshes) and a region's name (letters), the cliff renderer
+        /// the pieces along the mountains' cliffs, the vegetation renderer a decoration on the tiles, the cityscape
+        /// renderer the city's walls; invalidated, the patch's renderers generate their content again.
+        /// </summary>
+        [Fact]
+        public void W3_ThePatchOfACityGetsItsRegionLinesAndNameCliffsVegetationAndWallsAndRegeneratesThemWhenDirty()
+        {
+            UnityEngine.EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            City city = EmpireCityTests.FoundCity(game, game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController);
+            WorldView worldView = Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView as WorldView;
+            WorldViewTests.LookAt(worldView, city.WorldPosition);
+            WorldPatch patch = worldView.CurrentWorldViewTechnique.WorldController.WorldColumns[city.WorldPosition.Column / 10].WorldPatches[city.WorldPosition.Row / 10];
+            List<PatchRenderer> renderers = WorldViewTests.Renderers(patch);
+            Assert.Single(WorldViewTests.Content<Primitive>(renderers[1], "primitives"));
+            Assert.Single(WorldViewTests.Content<InstanciedMeshBlock>(renderers[1], "instanciedMeshBlocks"), block => !block.Empty);
+            Assert.Equal(2, WorldViewTests.Content<InstanciedMeshBlock>(renderers[2], "instanciedMeshBlocks").Count(block => !block.Empty));
+            InstanciedMeshBlock vegetation = Assert.Single(WorldViewTests.Content<InstanciedMeshBlock>(renderers[3], "instanciedMeshBlocks"), block => !block.Empty);
+            Assert.Contains(patch.RootedTransform.GetComponentsInChildren<UnityEngine.Transform>(true), child => child.name == "Wall" && child.parent.name == "DistrictSeparation");
+
+            patch.Invalidate(uint.MaxValue);
+            Assert.All(renderers.Take(4), renderer => Assert.True(renderer.IsDirty));
+            WorldViewTests.LookAt(worldView, city.WorldPosition);
+            Assert.All(renderers.Take(4), renderer => Assert.False(renderer.IsDirty));
+            Assert.DoesNotContain(vegetation, WorldViewTests.Content<InstanciedMeshBlock>(renderers[3], "instanciedMeshBlocks"));
+            Assert.Single(WorldViewTests.Content<InstanciedMeshBlock>(renderers[3], "instanciedMeshBlocks"), block => !block.Empty);
+            UnityEngine.EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// The items of that list of the renderer's content (clearable and not).
+        /// </summary>
+        private static List<T> Content<T>(PatchRenderer renderer, string list)
+        {
+            System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            return new[] { "clearableGraphicContent", "notClearableGraphicContent" }.Select(name => typeof(PatchRenderer).GetField(name, flags).GetValue(renderer)).SelectMany(content => (List<T>)content.GetType().GetField(list, flags).GetValue(content)).ToList();
+        }
+
         private static List<PatchRenderer> Renderers(WorldPatch patch)
         {
             return (List<PatchRenderer>)typeof(WorldPatch).GetField("patchRenderers", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(patch);
