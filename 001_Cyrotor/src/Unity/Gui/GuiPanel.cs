@@ -18,10 +18,14 @@ namespace Cyrotor.Unity.Gui
 
         private UnityEngine.Coroutine initializing;
 
+        private IGuiService guiService;
+
         /// <summary>
         /// The sub-panels this panel made from prefabs (Instanciate): they take and leave the game with it.
         /// </summary>
         private readonly System.Collections.Generic.List<GuiPanel> subPanels = new System.Collections.Generic.List<GuiPanel>();
+
+        private readonly System.Collections.Generic.List<GuiPanel> heldPanels = new System.Collections.Generic.List<GuiPanel>();
 
         public event EventHandler VisibleChange;
 
@@ -31,15 +35,13 @@ namespace Cyrotor.Unity.Gui
         }
 
         /// <summary>
-        /// The GUI service, unless the panel was handed another (a panel copied from a prefab has the service).
+        /// The GUI service that made the panel, else (a panel made from a prefab by hand, a feature) the one GUI service.
         /// </summary>
         public IGuiService GuiService
         {
             get { return this.guiService ?? Services.GetService<IGuiService>(); }
             set { this.guiService = value; }
         }
-
-        private IGuiService guiService;
 
         public IGame Game { get; private set; }
 
@@ -61,15 +63,6 @@ namespace Cyrotor.Unity.Gui
             instance.parent = parent.transform;
             instance.name = string.IsNullOrEmpty(name) ? prefab.name : name;
             T panel = instance.GetComponent<T>() ?? instance.gameObject.AddComponent<T>();
-            GuiPanel.Adopt(parent, panel);
-            return panel;
-        }
-
-        /// <summary>
-        /// The panel that holds the parent takes the new sub-panel (a toolkit child's too): it hands it the game.
-        /// </summary>
-        internal static void Adopt(Component parent, GuiPanel panel)
-        {
             GuiPanel owner = null;
             for (Transform ancestor = parent.transform; ancestor != null && owner == null; ancestor = ancestor.parent)
             {
@@ -81,6 +74,17 @@ namespace Cyrotor.Unity.Gui
             {
                 owner.subPanels.Add(panel);
             }
+
+            return panel;
+        }
+
+        /// <summary>
+        /// A sub-panel that the scene puts in one of this panel's references (a notification's contender panels) takes
+        /// and leaves the game with it once this panel has loaded it.
+        /// </summary>
+        internal void AddSubPanel(GuiPanel panel)
+        {
+            this.heldPanels.Add(panel);
         }
 
         /// <summary>
@@ -125,6 +129,7 @@ namespace Cyrotor.Unity.Gui
             this.StartCoroutine(this.DoLoadGame());
             this.subPanels.RemoveAll(panel => panel == null);
             this.subPanels.ForEach(panel => panel.LoadGame(game));
+            this.heldPanels.FindAll(panel => panel.IsLoaded).ForEach(panel => panel.LoadGame(game));
         }
 
         public void UnloadGame(IGame game)
@@ -138,6 +143,7 @@ namespace Cyrotor.Unity.Gui
             this.Game = null;
             this.subPanels.RemoveAll(panel => panel == null);
             this.subPanels.ForEach(panel => panel.UnloadGame(game));
+            this.heldPanels.FindAll(panel => panel.Game != null).ForEach(panel => panel.UnloadGame(game));
         }
 
         public virtual void Show(params object[] parameters)
