@@ -116,7 +116,8 @@ public class DefaultWorldViewTechnique : WorldViewTechnique
 			this.HxTechniqueGraphicData = base.gameObject.GetComponent<HxTechniqueGraphicData>() ?? base.gameObject.AddComponent<HxTechniqueGraphicData>();
 		}
 
-		this.HxTechniqueGraphicData.SetBlankDecorationsIFN(this.WorldController.World.Regions);
+		IWorldPositionSimulationEvaluatorService evaluator = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>().Game.Services.GetService<IWorldPositionSimulationEvaluatorService>();
+		this.HxTechniqueGraphicData.SetBlankDecorationsIFN(this.WorldController.World.Regions, evaluator.GetWorldPositionResourceNames());
 	}
 
 	protected override void OnRelease()

@@ -86,10 +86,10 @@ public partial class HxTechniqueGraphicData
 	/// <summary>
 	/// No scene ships the technique's decorations (missing art is blank): each terrain id of the world's geometry gets
 	/// one blank piece (a quad with a blank material) as its vegetation (on the ground) and its cliff pieces, so does
-	/// each anomaly type (by its mapping), and the region names are written in a blank font, each on its land region's
-	/// barycenter. What is set is kept.
+	/// each anomaly type (by its mapping) and each resource's marker (the resources the world position evaluator names),
+	/// and the region names are written in a blank font, each on its land region's barycenter. What is set is kept.
 	/// </summary>
-	public void SetBlankDecorationsIFN(Region[] regions)
+	public void SetBlankDecorationsIFN(Region[] regions, Cyrotor.StaticString[] resourceNames)
 	{
 		UnityEngine.Mesh quad = new UnityEngine.Mesh();
 		quad.name = "BlankDecoration";
@@ -118,6 +118,12 @@ public partial class HxTechniqueGraphicData
 		if (this.AnomalyTypeGraphicDatas == null)
 		{
 			this.AnomalyTypeGraphicDatas = System.Array.ConvertAll(Cyrotor.Unity.Framework.Databases.GetDatabase<AnomalyTypeMapping>(true).GetValues(), mapping => new OneAnomalyTypeGraphicData { AnomalyTypeName = (string)mapping.Name, PrefabDatas = blank });
+		}
+
+		if (this.AllResourceFidsGraphicDatas.ResourceFidsGraphicData.Length == 0)
+		{
+			this.AllResourceFidsGraphicDatas.CityExploitationHexaData = blank[0];
+			this.AllResourceFidsGraphicDatas.ResourceFidsGraphicData = System.Array.ConvertAll(resourceNames, name => new OneResourceFidsGraphicData { PrefabDatas = blank });
 		}
 
 		if (this.RegionNameGraphicDatas.AgeFont == null)

@@ -246,10 +246,11 @@ namespace Tests
         /// W3: the renderers of the patch of a new city generate its content from the generated world: the region renderer
         /// its region lines (a primitive of the geometry's line meshes) and a region's name (letters), the cliff renderer
         /// the pieces along the mountains' cliffs, the vegetation renderer a decoration on the tiles, the cityscape
-        /// renderer the city's walls; invalidated, the patch's renderers generate their content again.
+        /// renderer the city's walls, and, with the resource markers shown everywhere (an option), the resource renderer
+        /// the markers of the tiles' yields; invalidated, the patch's renderers generate their content again.
         /// </summary>
         [Fact]
-        public void W3_ThePatchOfACityGetsItsRegionLinesAndNameCliffsVegetationAndWallsAndRegeneratesThemWhenDirty()
+        public void W3_ThePatchOfACityGetsItsRegionLinesAndNameCliffsVegetationWallsAndMarkersAndRegeneratesThemWhenDirty()
         {
             UnityEngine.EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -263,6 +264,10 @@ namespace Tests
             Assert.Equal(2, WorldViewTests.Content<InstanciedMeshBlock>(renderers[2], "instanciedMeshBlocks").Count(block => !block.Empty));
             InstanciedMeshBlock vegetation = Assert.Single(WorldViewTests.Content<InstanciedMeshBlock>(renderers[3], "instanciedMeshBlocks"), block => !block.Empty);
             Assert.Contains(patch.RootedTransform.GetComponentsInChildren<UnityEngine.Transform>(true), child => child.name == "Wall" && child.parent.name == "DistrictSeparation");
+            GameManager.Preferences.GameplayGraphicOptions.DisplayFidsEverywhere = true;
+            WorldViewTests.LookAt(worldView, city.WorldPosition);
+            GameManager.Preferences.GameplayGraphicOptions.DisplayFidsEverywhere = false;
+            Assert.Single(WorldViewTests.Content<InstanciedMeshBlock>(renderers[6], "instanciedMeshBlocks"), block => !block.Empty);
 
             patch.Invalidate(uint.MaxValue);
             Assert.All(renderers.Take(4), renderer => Assert.True(renderer.IsDirty));
