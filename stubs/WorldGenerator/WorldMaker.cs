@@ -144,7 +144,7 @@ namespace WorldGenerator
                     () => this.WriteGrid(writer, "Atlas/Maps/Exploration", new short[this.terrain.Length]),
                     () => this.WriteTable(writer, "Atlas/Tables/Terrains", TerrainNames.Length, index => { writer.Write((byte)index); writer.Write(TerrainNames[index]); }),
                     () => this.WriteTable(writer, "Atlas/Tables/Biomes", BiomeNames.Length, index => { writer.Write((byte)index); writer.Write(BiomeNames[index]); }),
-                    () => this.WriteTable(writer, "Atlas/Tables/Anomalies", 1, index => this.WriteAnomaly(writer)),
+                    () => this.WriteTable(writer, "Atlas/Tables/Anomalies", 2, index => this.WriteAnomaly(writer, index)),
                     () => this.WriteTable(writer, "Atlas/Tables/Regions", this.RegionCount, index => this.WriteRegion(writer, index)),
                     () => this.WriteTable(writer, "Atlas/Tables/SpawnLocations", this.empireCount, index => this.WritePosition(writer, this.seeds[index])),
                     () => this.WriteTable(writer, "Atlas/Tables/PointOfInterestDefinitions", this.villages.Count, index => this.WriteVillage(writer, index)),
@@ -199,12 +199,12 @@ namespace WorldGenerator
             }
         }
 
-        // AnomalyTypeDefinition: type (int16), name, tiles as int16 row and column.
-        private void WriteAnomaly(BinaryWriter writer)
+        // AnomalyTypeDefinition: type (int16), name, tiles as int16 row and column; the table is indexed by type (0: none).
+        private void WriteAnomaly(BinaryWriter writer, int type)
         {
-            List<int> tiles = Enumerable.Range(0, this.anomalies.Length).Where(index => this.anomalies[index] == 1).ToList();
-            writer.Write((short)1);
-            writer.Write("AnomalyTypeRuins");
+            List<int> tiles = Enumerable.Range(0, this.anomalies.Length).Where(index => type != 0 && this.anomalies[index] == type).ToList();
+            writer.Write((short)type);
+            writer.Write(type == 0 ? string.Empty : "AnomalyTypeRuins");
             writer.Write(tiles.Count);
             foreach (int tile in tiles)
             {

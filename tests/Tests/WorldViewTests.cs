@@ -247,10 +247,11 @@ namespace Tests
         /// its region lines (a primitive of the geometry's line meshes) and a region's name (letters), the cliff renderer
         /// the pieces along the mountains' cliffs, the vegetation renderer a decoration on the tiles, the cityscape
         /// renderer the city's walls, and, with the resource markers shown everywhere (an option), the resource renderer
-        /// the markers of the tiles' yields; invalidated, the patch's renderers generate their content again.
+        /// the markers of the tiles' yields; invalidated, the patch's renderers generate their content again. The anomaly
+        /// renderer puts the ruins' piece on their tile.
         /// </summary>
         [Fact]
-        public void W3_ThePatchOfACityGetsItsRegionLinesAndNameCliffsVegetationWallsAndMarkersAndRegeneratesThemWhenDirty()
+        public void W3_ThePatchRenderersGenerateTheirContentFromTheWorldAndAgainWhenDirty()
         {
             UnityEngine.EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -275,6 +276,14 @@ namespace Tests
             Assert.All(renderers.Take(4), renderer => Assert.False(renderer.IsDirty));
             Assert.DoesNotContain(vegetation, WorldViewTests.Content<InstanciedMeshBlock>(renderers[3], "instanciedMeshBlocks"));
             Assert.Single(WorldViewTests.Content<InstanciedMeshBlock>(renderers[3], "instanciedMeshBlocks"), block => !block.Empty);
+
+            // The ruins that the generator places get their piece from the anomaly renderer once an army explores them.
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            IWorldPositionningService positionning = game.GetService<IWorldPositionningService>();
+            WorldPosition ruins = Enumerable.Range(0, game.World.WorldParameters.Rows * game.World.WorldParameters.Columns).Select(tile => new WorldPosition(tile / game.World.WorldParameters.Columns, tile % game.World.WorldParameters.Columns)).Single(position => positionning.GetAnomalyType(position) != 0);
+            Assert.Contains(ruins.GetNeighbours(game.World.WorldParameters), position => ArmyUnitTests.Post(playerController, new OrderSpawnArmy(playerController.Empire.Index, position, "UnitDesignSoldier")));
+            WorldViewTests.LookAt(worldView, ruins);
+            Assert.Single(WorldViewTests.Content<Primitive>(WorldViewTests.Renderers(worldView.CurrentWorldViewTechnique.WorldController.WorldColumns[ruins.Column / 10].WorldPatches[ruins.Row / 10])[4], "primitives"));
             UnityEngine.EngineLoop.Reset();
         }
 
