@@ -151,12 +151,12 @@ namespace Tests
 
         /// <summary>
         /// W6: a click on the tiles of an encounter selects its cursor target: the encounter cursor, which follows the
-        /// encounter to its deployment cursor and, once the contender is ready, to its targeting cursor; there a click
-        /// selects the human empire's battle unit and a right click on a tile of the battle aims the unit there
-        /// (OrderChangeUnitTargeting, which the server's contender keeps).
+        /// encounter to its deployment cursor, where a selected battle unit is moved in the deployment area
+        /// (OrderChangeUnitDeployment), and, once the contender is ready, to its targeting cursor, where the selected unit
+        /// is aimed at a tile of the battle (OrderChangeUnitTargeting, which the server's contender keeps).
         /// </summary>
         [Fact]
-        public void W6_TheEncounterCursorFollowsTheBattleAndHandsTheAimOfTheSelectedUnitOn()
+        public void W6_TheEncounterCursorFollowsTheBattleAndHandsTheDeploymentAndAimOfTheSelectedUnitOn()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -176,6 +176,22 @@ namespace Tests
             CursorTests.Click(cursorManager, MouseButton.Left);
             Assert.Same(encounter, Assert.IsType<EncounterDeploymentWorldCursor>(cursorManager.CurrentCursor).Encounter);
 
+            // The deployment cursor: a click selects the human's battle unit, a right click on a free tile of the
+            // deployment area moves it there (OrderChangeUnitDeployment).
+            WorldBattleUnit[] units = ((EncounterWorldCursor)cursorManager.CurrentCursor).WorldEncounter.WorldContenders.SelectMany(match => match.WorldBattleUnits).ToArray();
+            WorldBattleUnit mine = units.First(unit => armies[0].StandardUnits.Contains(unit.Unit));
+            UnitDeployment deployment = System.Array.Find(contender.Deployment.UnitDeployment, unit => unit.UnitGUID == mine.Unit.GUID);
+            WorldPosition free = contender.Deployment.DeploymentArea.GetWorldPositions(game.World.WorldParameters).First(position => !contender.Deployment.UnitDeployment.Any(unit => unit.WorldPosition == position));
+            CursorTests.Click(cursorManager, MouseButton.Left, mine.CursorTarget);
+            WorldCursor.HighlightedWorldPosition = free;
+            CursorTests.Click(cursorManager, MouseButton.Right);
+            for (int frame = 0; frame < 10 && deployment.WorldPosition != free; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Assert.Equal(free, deployment.WorldPosition);
+
             bool targeting = false;
             encounter.TargetingPhaseStart += (sender, e) => targeting = true;
             playerController.PostOrder(new OrderReadyForBattle(encounter.GUID, contender.GUID));
@@ -185,8 +201,7 @@ namespace Tests
             }
 
             EngineLoop.Update();
-            WorldBattleUnit[] units = Assert.IsType<EncounterTargetingPhaseWorldCursor>(cursorManager.CurrentCursor).WorldEncounter.WorldContenders.SelectMany(match => match.WorldBattleUnits).ToArray();
-            WorldBattleUnit mine = units.First(unit => armies[0].StandardUnits.Contains(unit.Unit));
+            Assert.IsType<EncounterTargetingPhaseWorldCursor>(cursorManager.CurrentCursor);
             WorldPosition enemy = units.Single(unit => !armies[0].StandardUnits.Contains(unit.Unit)).WorldPosition;
             CursorTests.Click(cursorManager, MouseButton.Left, mine.CursorTarget);
             WorldCursor.HighlightedWorldPosition = enemy;
