@@ -172,7 +172,8 @@ namespace Tests
 
             Encounter encounter = encounters.Single();
             Contender contender = encounter.Contenders.Single(match => match.Empire == playerController.Empire);
-            WorldCursor.HighlightedWorldPosition = armies[0].WorldPosition;
+            WorldView worldView = (WorldView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
+            CursorTests.PointAt(worldView, armies[0].WorldPosition);
             CursorTests.Click(cursorManager, MouseButton.Left);
             Assert.Same(encounter, Assert.IsType<EncounterDeploymentWorldCursor>(cursorManager.CurrentCursor).Encounter);
 
@@ -183,7 +184,7 @@ namespace Tests
             UnitDeployment deployment = System.Array.Find(contender.Deployment.UnitDeployment, unit => unit.UnitGUID == mine.Unit.GUID);
             WorldPosition free = contender.Deployment.DeploymentArea.GetWorldPositions(game.World.WorldParameters).First(position => !contender.Deployment.UnitDeployment.Any(unit => unit.WorldPosition == position));
             CursorTests.Click(cursorManager, MouseButton.Left, mine.CursorTarget);
-            WorldCursor.HighlightedWorldPosition = free;
+            CursorTests.PointAt(worldView, free);
             CursorTests.Click(cursorManager, MouseButton.Right);
             for (int frame = 0; frame < 10 && deployment.WorldPosition != free; frame++)
             {
@@ -204,7 +205,7 @@ namespace Tests
             Assert.IsType<EncounterTargetingPhaseWorldCursor>(cursorManager.CurrentCursor);
             WorldPosition enemy = units.Single(unit => !armies[0].StandardUnits.Contains(unit.Unit)).WorldPosition;
             CursorTests.Click(cursorManager, MouseButton.Left, mine.CursorTarget);
-            WorldCursor.HighlightedWorldPosition = enemy;
+            CursorTests.PointAt(worldView, enemy);
             CursorTests.Click(cursorManager, MouseButton.Right);
             BattleContender battleContender = game.GetService<IBattleEncounterRepositoryService>().Single().BattleContenders.Single(match => match.GUID == contender.GUID);
             for (int frame = 0; frame < 10 && battleContender.GetTargetingIntentionByUnit(mine.Unit.GUID) == null; frame++)
