@@ -234,6 +234,13 @@ public class DepartmentOfIndustry : Agency, IConstructibleElementDatabase, IXmlS
 			ConstructionQueue constructionQueue = this.GetConstructionQueue(city);
 			for (int index = 0; constructionQueue != null && index < constructionQueue.Length; index++)
 			{
+				// A unit is saved under its design's full name, which only the empire's design database knows.
+				DepartmentOfIndustry.ConstructibleElement constructibleElement;
+				if (constructionQueue.PeekAt(index).ConstructibleElement == null && this.TryGetValue(constructionQueue.PeekAt(index).ConstructibleElementName, out constructibleElement))
+				{
+					constructionQueue.PeekAt(index).ConstructibleElement = constructibleElement;
+				}
+
 				this.gameEntityRepositoryService.Register(constructionQueue.PeekAt(index));
 			}
 		}
@@ -401,7 +408,8 @@ public class DepartmentOfIndustry : Agency, IConstructibleElementDatabase, IXmlS
 	}
 
 	/// <summary>
-	/// A finished unit joins the garrison of the city that built it.
+	/// A finished unit joins the garrison of the city that built it; it takes the construction's GUID (so the AI
+	/// economy layer finds its unit request's element produced).
 	/// </summary>
 	private void UnitDesignConstructionChange(object sender, ConstructionChangeEventArgs e)
 	{
@@ -413,7 +421,7 @@ public class DepartmentOfIndustry : Agency, IConstructibleElementDatabase, IXmlS
 		}
 
 		this.gameEntityRepositoryService.Unregister(e.Construction.GUID);
-		Unit unit = DepartmentOfDefense.CreateUnitByDesign(this.gameEntityRepositoryService.GenerateGUID(), unitDesign);
+		Unit unit = DepartmentOfDefense.CreateUnitByDesign(e.Construction.GUID, unitDesign);
 		city.AddUnit(unit);
 		this.gameEntityRepositoryService.Register(unit);
 		city.Refresh(false);
