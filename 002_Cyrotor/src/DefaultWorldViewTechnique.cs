@@ -115,6 +115,9 @@ public class DefaultWorldViewTechnique : WorldViewTechnique
 		{
 			this.HxTechniqueGraphicData = base.gameObject.GetComponent<HxTechniqueGraphicData>() ?? base.gameObject.AddComponent<HxTechniqueGraphicData>();
 		}
+
+		IWorldPositionSimulationEvaluatorService evaluator = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>().Game.Services.GetService<IWorldPositionSimulationEvaluatorService>();
+		this.HxTechniqueGraphicData.SetBlankDecorationsIFN(this.WorldController.World.Regions, evaluator.GetWorldPositionResourceNames());
 	}
 
 	protected override void OnRelease()

@@ -97,6 +97,36 @@ namespace Tests
         }
 
         /// <summary>
+        /// W1: reloading the world view's technique in a started game releases it (Releasing, then Released) and loads a new
+        /// one (Loaded, then Ready at its first frame); the patches are made again with their renderers, and those in view
+        /// generate their content again.
+        /// </summary>
+        [Fact]
+        public void W1_ReloadingTheTechniqueReleasesItAndLoadsANewOneWithNewPatches()
+        {
+            UnityEngine.EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            WorldView worldView = Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView as WorldView;
+            WorldViewTechnique technique = worldView.CurrentWorldViewTechnique;
+            WorldPatch patch = technique.WorldController.WorldColumns[0].WorldPatches[0];
+            List<WorldViewTechniqueChangeAction> actions = new List<WorldViewTechniqueChangeAction>();
+            worldView.WorldViewTechniqueChange += (sender, e) => actions.Add(e.Action);
+            worldView.ReloadWorldViewTechnique("Default");
+            for (int frame = 0; frame < 100 && !actions.Contains(WorldViewTechniqueChangeAction.Ready); frame++)
+            {
+                UnityEngine.EngineLoop.Update();
+            }
+
+            Assert.Equal(new[] { WorldViewTechniqueChangeAction.Releasing, WorldViewTechniqueChangeAction.Released, WorldViewTechniqueChangeAction.Loaded, WorldViewTechniqueChangeAction.Ready }, actions);
+            Assert.True(technique == null && patch == null);
+            WorldPatch[] patches = worldView.CurrentWorldViewTechnique.WorldController.WorldColumns.SelectMany(column => column.WorldPatches).ToArray();
+            Assert.All(patches, each => Assert.Equal(7, WorldViewTests.Renderers(each).Count));
+            WorldViewTests.LookAt(worldView, game.World.SpawnLocations[0]);
+            Assert.Contains(patches, each => each.LastFrameVisibility && !WorldViewTests.Renderers(each)[0].IsDirty);
+            UnityEngine.EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// W5 fog of war: an empire sees the tiles within the vision range of its armies and of its city's districts; when
         /// its army moves (OrderGoTo) its view follows it, and the tiles left behind stay explored but are no longer seen.
         /// </summary>
@@ -210,6 +240,60 @@ namespace Tests
             WorldViewTests.LookAt(worldView, city.WorldPosition);
             Assert.False(WorldViewTests.Renderers(cityPatch)[5].IsDirty);
             UnityEngine.EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// W3: the renderers of the patch of a new city generate its content from the generated world: the region renderer
+        /// its region lines (a primitive of the geometry's line meshes) and a region's name (letters), the cliff renderer
+        /// the pieces along the mountains' cliffs, the vegetation renderer a decoration on the tiles, the cityscape
+        /// renderer the city's walls, and, with the resource markers shown everywhere (an option), the resource renderer
+        /// the markers of the tiles' yields; invalidated, the patch's renderers generate their content again. The anomaly
+        /// renderer puts the ruins' piece on their tile.
+        /// </summary>
+        [Fact]
+        public void W3_ThePatchRenderersGenerateTheirContentFromTheWorldAndAgainWhenDirty()
+        {
+            UnityEngine.EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            City city = EmpireCityTests.FoundCity(game, game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController);
+            WorldView worldView = Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView as WorldView;
+            WorldViewTests.LookAt(worldView, city.WorldPosition);
+            WorldPatch patch = worldView.CurrentWorldViewTechnique.WorldController.WorldColumns[city.WorldPosition.Column / 10].WorldPatches[city.WorldPosition.Row / 10];
+            List<PatchRenderer> renderers = WorldViewTests.Renderers(patch);
+            Assert.Single(WorldViewTests.Content<Primitive>(renderers[1], "primitives"));
+            Assert.Single(WorldViewTests.Content<InstanciedMeshBlock>(renderers[1], "instanciedMeshBlocks"), block => !block.Empty);
+            Assert.Equal(2, WorldViewTests.Content<InstanciedMeshBlock>(renderers[2], "instanciedMeshBlocks").Count(block => !block.Empty));
+            InstanciedMeshBlock vegetation = Assert.Single(WorldViewTests.Content<InstanciedMeshBlock>(renderers[3], "instanciedMeshBlocks"), block => !block.Empty);
+            Assert.Contains(patch.RootedTransform.GetComponentsInChildren<UnityEngine.Transform>(true), child => child.name == "Wall" && child.parent.name == "DistrictSeparation");
+            GameManager.Preferences.GameplayGraphicOptions.DisplayFidsEverywhere = true;
+            WorldViewTests.LookAt(worldView, city.WorldPosition);
+            GameManager.Preferences.GameplayGraphicOptions.DisplayFidsEverywhere = false;
+            Assert.Single(WorldViewTests.Content<InstanciedMeshBlock>(renderers[6], "instanciedMeshBlocks"), block => !block.Empty);
+
+            patch.Invalidate(uint.MaxValue);
+            Assert.All(renderers.Take(4), renderer => Assert.True(renderer.IsDirty));
+            WorldViewTests.LookAt(worldView, city.WorldPosition);
+            Assert.All(renderers.Take(4), renderer => Assert.False(renderer.IsDirty));
+            Assert.DoesNotContain(vegetation, WorldViewTests.Content<InstanciedMeshBlock>(renderers[3], "instanciedMeshBlocks"));
+            Assert.Single(WorldViewTests.Content<InstanciedMeshBlock>(renderers[3], "instanciedMeshBlocks"), block => !block.Empty);
+
+            // The ruins that the generator places get their piece from the anomaly renderer once an army explores them.
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            IWorldPositionningService positionning = game.GetService<IWorldPositionningService>();
+            WorldPosition ruins = Enumerable.Range(0, game.World.WorldParameters.Rows * game.World.WorldParameters.Columns).Select(tile => new WorldPosition(tile / game.World.WorldParameters.Columns, tile % game.World.WorldParameters.Columns)).Single(position => positionning.GetAnomalyType(position) != 0);
+            Assert.Contains(ruins.GetNeighbours(game.World.WorldParameters), position => ArmyUnitTests.Post(playerController, new OrderSpawnArmy(playerController.Empire.Index, position, "UnitDesignSoldier")));
+            WorldViewTests.LookAt(worldView, ruins);
+            Assert.Single(WorldViewTests.Content<Primitive>(WorldViewTests.Renderers(worldView.CurrentWorldViewTechnique.WorldController.WorldColumns[ruins.Column / 10].WorldPatches[ruins.Row / 10])[4], "primitives"));
+            UnityEngine.EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// The items of that list of the renderer's content (clearable and not).
+        /// </summary>
+        private static List<T> Content<T>(PatchRenderer renderer, string list)
+        {
+            System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            return new[] { "clearableGraphicContent", "notClearableGraphicContent" }.Select(name => typeof(PatchRenderer).GetField(name, flags).GetValue(renderer)).SelectMany(content => (List<T>)content.GetType().GetField(list, flags).GetValue(content)).ToList();
         }
 
         private static List<PatchRenderer> Renderers(WorldPatch patch)
