@@ -64,7 +64,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Destroys every GameObject at once (with OnDisable and OnDestroy), drops the coroutines and the pending
-        /// destroys, and resets Time, the quit flag and the mouse, for a new run.
+        /// destroys, and resets Time, the quit flag, the mouse and the scenes' placeholders, for a new run.
         /// </summary>
         public static void Reset()
         {
@@ -92,6 +92,7 @@ namespace UnityEngine
                 Input.mousePosition = Vector3.zero;
                 EngineLoop.IsQuitting = false;
                 EngineLoop.quitSent = false;
+                Resources.Placeholders = null;
             }
         }
 
