@@ -32,6 +32,11 @@ namespace Cyrotor.Unity.Gui
             { "HeroLine", "AgeControlToggle" }, { "PlayerStatusLine", "FeaturePlayerStatusItem" }, { "Attribute", "FeatureItemAttribute" },
         };
 
+        /// <summary>
+        /// The panels whose frame arrays the real scene fills with one frame a side of the battle (the code reads [0] and [1]).
+        /// </summary>
+        private static readonly Dictionary<string, int> ArrayCounts = new Dictionary<string, int> { { "BattleResolutionPanel", 2 } };
+
         private static List<Type> behaviours;
 
         /// <summary>
@@ -252,7 +257,7 @@ namespace Cyrotor.Unity.Gui
             if (type.IsArray)
             {
                 Type elementType = type.GetElementType();
-                Array array = (Array)value ?? Array.CreateInstance(elementType, GuiScene.ReadCount(owner, name));
+                Array array = (Array)value ?? Array.CreateInstance(elementType, (owner != null && GuiScene.ArrayCounts.ContainsKey(owner.Name)) ? GuiScene.ArrayCounts[owner.Name] : 0);
                 for (int index = 0; index < array.Length; index++)
                 {
                     array.SetValue(GuiScene.Placeholder(elementType, name + index, array.GetValue(index), parent, prefabs, depth, owner), index);
@@ -387,30 +392,6 @@ namespace Cyrotor.Unity.Gui
             }
 
             return value;
-        }
-
-        /// <summary>
-        /// The count of an array field that its owner's code reads by a constant index, the highest index plus one
-        /// (BattleResolutionPanel's ContenderIcons[1]: 2 frames, one a side); 0 when it reads none so.
-        /// </summary>
-        private static int ReadCount(Type owner, string name)
-        {
-            int count = 0;
-            FieldInfo field = (owner == null) ? null : owner.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            foreach (MethodInfo method in (field == null) ? new MethodInfo[0] : owner.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                // ldfld <field>, then ldc.i4.0 to ldc.i4.8: the field's element at that index.
-                byte[] code = (method.GetMethodBody() != null) ? method.GetMethodBody().GetILAsByteArray() : new byte[0];
-                for (int index = 0; index + 5 < code.Length; index++)
-                {
-                    if (code[index] == 0x7B && BitConverter.ToInt32(code, index + 1) == field.MetadataToken && code[index + 5] >= 0x16 && code[index + 5] <= 0x1E)
-                    {
-                        count = System.Math.Max(count, code[index + 5] - 0x15);
-                    }
-                }
-            }
-
-            return count;
         }
 
         private static Transform AddChild(string name, Transform parent, Type type)
