@@ -3,7 +3,8 @@ using Cyrotor.Unity.Gui;
 
 /// <summary>
 /// Battle notification made from an encounter's state change: it opens the setup panel when the encounter is set up
-/// and the result panel once the battle has ended; the other states give no notification.
+/// and the result panel once the battle has ended (an instant encounter bypasses the battle, so it has no snapshot to
+/// report); the other states give no notification.
 /// </summary>
 public class GuiNotificationEncounter : GuiNotification
 {
@@ -27,7 +28,7 @@ public class GuiNotificationEncounter : GuiNotification
 		case EncounterState.Setup:
 			base.GuiNotificationPanelType = typeof(NotificationPanelEncounterSetup);
 			break;
-		case EncounterState.BattleHasEnded:
+		case EncounterState.BattleHasEnded when !eventEncounterStateChange.EventArgs.Encounter.OrderCreateEncounter.Instant:
 			base.GuiNotificationPanelType = typeof(NotificationPanelEncounterEnded);
 			break;
 		default:
