@@ -56,8 +56,8 @@ public class AICommander_PacifyRegion : AICommander, IXmlSerializable
 
 	public override bool IsMissionFinished(bool forceStep)
 	{
-        // The mission counts as finished only when the base says so and a target region is set.
-        return base.IsMissionFinished(forceStep) && this.RegionTarget != null;
+        // The mission counts as finished when a target region is set and the base says so, or another empire colonized it.
+        return this.RegionTarget != null && (base.IsMissionFinished(forceStep) || (this.RegionTarget.City != null && this.RegionTarget.City.Empire != this.Empire));
 	}
 
 	public override void PopulateMission()

@@ -49,6 +49,7 @@ public class AILayer_Pacification : AILayerCommanderController
     /// </summary>
     protected override void GenerateNewCommander()
     {
+        base.GenerateNewCommander();
         IIntelligenceAIHelper intelligenceAIHelper = AIScheduler.Services.GetService<IIntelligenceAIHelper>();
         AILayer_Strategy strategyLayer = this.AIEntity.GetLayer<AILayer_Strategy>();
 

@@ -168,11 +168,12 @@ public class IntelligenceAIHelper : AIHelper, IIntelligenceAIHelper
 	}
 
 	/// <summary>
-	/// The regions the empire reaches whose minor empire still has villages to pacify, the empire's own regions first.
+	/// The regions the empire reaches whose minor empire still has villages to pacify and that no other empire colonized,
+	/// the empire's own regions first.
 	/// </summary>
 	public bool TryGetListOfRegionToPacify(Empire empire, out List<int> listOfRegionToPacify)
 	{
-		this.WorldAtlas.ComputeConnectedRegion(empire, out listOfRegionToPacify, (Region region) => !this.WorldAtlas.IsRegionPacified(empire, region));
+		this.WorldAtlas.ComputeConnectedRegion(empire, out listOfRegionToPacify, (Region region) => !this.WorldAtlas.IsRegionPacified(empire, region) && (region.City == null || region.City.Empire == empire));
 		return listOfRegionToPacify.Count > 0;
 	}
 
