@@ -207,30 +207,41 @@ namespace Tests
         /// A1: with every slot AI, each empire founds its first city with its starting settler (colonization mission,
         /// ColonizeAt), queues a research through its research layer, builds units in its city (unit requests that its
         /// production layer queues), gathers a soldier out of the garrison into an army (a regroup commander) that an
-        /// exploration mission moves (ExploreAt), and builds a settler that founds its second city.
+        /// exploration mission moves (ExploreAt), and builds a settler that founds its second city (in another region
+        /// when an other empire colonized its first target: its pacification commander of that region ends).
         /// </summary>
         [Fact]
         public void A1_EveryAIEmpireResearchesBuildsExploresAndFoundsASecondCity()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main", true);
-            global::MajorEmpire empire = game.Empires.OfType<global::MajorEmpire>().First();
+            List<global::MajorEmpire> empires = game.Empires.OfType<global::MajorEmpire>().ToList();
             IAIDataRepositoryAIHelper aiData = global::AIScheduler.Services.GetService<IAIDataRepositoryAIHelper>();
             Dictionary<GameEntityGUID, WorldPosition> explorers = new Dictionary<GameEntityGUID, WorldPosition>();
-            bool explored = false;
-            for (int turn = 0; turn < 20 && empire.GetAgency<DepartmentOfTheInterior>().Cities.Count < 2; turn++)
+            HashSet<global::Empire> explored = new HashSet<global::Empire>();
+            for (int turn = 0; turn < 20 && empires.Any(empire => empire.GetAgency<DepartmentOfTheInterior>().Cities.Count < 2); turn++)
             {
                 ArmyUnitTests.EndTurn(game);
-                explored |= empire.GetAgency<DepartmentOfDefense>().Armies.Any(army => explorers.ContainsKey(army.GUID) && explorers[army.GUID] != army.WorldPosition);
-                foreach (Army army in empire.GetAgency<DepartmentOfDefense>().Armies.Where(army => !explorers.ContainsKey(army.GUID) && aiData.GetAIData<AIData_Army>(army.GUID).CommanderMission is AICommanderMission_ExplorationDefault))
+                foreach (Army army in empires.SelectMany(empire => empire.GetAgency<DepartmentOfDefense>().Armies))
                 {
-                    explorers.Add(army.GUID, army.WorldPosition);
+                    if (explorers.ContainsKey(army.GUID) && explorers[army.GUID] != army.WorldPosition)
+                    {
+                        explored.Add(army.Empire);
+                    }
+                    else if (!explorers.ContainsKey(army.GUID) && aiData.GetAIData<AIData_Army>(army.GUID).CommanderMission is AICommanderMission_ExplorationDefault)
+                    {
+                        explorers.Add(army.GUID, army.WorldPosition);
+                    }
                 }
             }
 
-            Assert.Equal(2, empire.GetAgency<DepartmentOfTheInterior>().Cities.Count);
-            Assert.True(explored);
-            Assert.Contains(Databases.GetDatabase<ConstructibleElement>(false).GetValues().OfType<TechnologyDefinition>(), technology => empire.GetAgency<DepartmentOfScience>().GetTechnologyState(technology) != DepartmentOfScience.ConstructibleElement.State.NotResearched);
+            foreach (global::MajorEmpire empire in empires)
+            {
+                Assert.Equal(2, empire.GetAgency<DepartmentOfTheInterior>().Cities.Count);
+                Assert.Contains(empire, explored);
+                Assert.Contains(Databases.GetDatabase<ConstructibleElement>(false).GetValues().OfType<TechnologyDefinition>(), technology => empire.GetAgency<DepartmentOfScience>().GetTechnologyState(technology) != DepartmentOfScience.ConstructibleElement.State.NotResearched);
+            }
+
             EngineLoop.Reset();
         }
 
