@@ -29,7 +29,7 @@ namespace Cyrotor.Unity.Gui
         private static readonly Dictionary<string, string> PrefabBehaviours = new Dictionary<string, string>
         {
             { "ArmyAction", "ArmyActionButton" }, { "Unit", "UnitGuiItem" }, { "Option", "AgeControlButton" },
-            { "HeroLine", "AgeControlToggle" }, { "PlayerStatusLine", "FeaturePlayerStatusItem" }, { "Attribute", "FeatureItemAttribute" },
+            { "HeroLine", "AgeControlToggle" }, { "PlayerStatusLine", "FeaturePlayerStatusItem" }, { "Attribute", "FeatureItemAttribute" }, { "ResearchComplete", "TechnologyEndedLine" },
         };
 
         private static List<Type> behaviours;
