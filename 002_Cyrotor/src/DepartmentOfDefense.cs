@@ -778,7 +778,7 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 		Army army = attacker as Army;
 		District district = defender as District;
 		IGarrison garrison = (district != null) ? district.City : defender as IGarrison;
-		if (army == null || army.Empire != this.OwnerEmpire || army.IsInEncounter || garrison == null || garrison.Empire == this.OwnerEmpire || garrison.IsInEncounter || !(defender is IWorldPositionable))
+		if (army == null || army.Empire != this.OwnerEmpire || army.IsInEncounter || garrison == null || garrison.Empire == this.OwnerEmpire || garrison.IsInEncounter || !(defender is IWorldPositionable) || (defender is ILockableTarget && ((ILockableTarget)defender).IsLocked))
 		{
 			return false;
 		}
@@ -788,6 +788,7 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 			return false;
 		}
 		order.EncounterGUID = this.GameEntityRepositoryService.GenerateGUID();
+		new IGameEntity[] { army, defender }.OfType<ILockableTarget>().ToList().ForEach(target => target.Lock(order.EncounterGUID, true));
 		this.OwnerEmpire.PlayerControllers.Server.PostOrder((district == null) ? new OrderCreateEncounter(order.EncounterGUID, order.AttackerGUID, order.DefenderGUID, order.Instant) : new OrderCreateCityAssaultEncounter(order.EncounterGUID, order.AttackerGUID, district.City.GUID, district.City.GUID, order.Instant));
 		return true;
 	}

@@ -3569,6 +3569,7 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 		int regionIndex = WorldPositionningService.GetRegionIndex(army.WorldPosition);
 		
 		order.CityGUID = GameEntityRepositoryService.GenerateGUID();
+		((ILockableTarget)army).Lock(order.CityGUID, true);
 		order.DistrictEntityGUID = GameEntityRepositoryService.GenerateGUID();
 		byte terrainType = WorldPositionningService.GetTerrainType(army.WorldPosition);
 		order.TerrainTypeName = WorldPositionningService.GetTerrainTypeMappingName(terrainType);

@@ -221,6 +221,10 @@ public abstract class Garrison : SimulationObjectWrapper, IGarrison
 	{
 		this.Encounter = null;
 		this.IsInEncounter = false;
+		if (encounter != null && this is ILockableTarget)
+		{
+			((ILockableTarget)this).Lock(encounter.GUID, false);
+		}
 		if (this.EncounterChange != null)
 		{
 			this.EncounterChange(this, EventArgs.Empty);

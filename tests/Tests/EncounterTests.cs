@@ -55,6 +55,46 @@ namespace Tests
         }
 
         /// <summary>
+        /// B1: orders of one frame do not tear an encounter: a settler army whose city founding is under way cannot be
+        /// attacked, and a settler army under attack cannot found a city (the armies are locked until the encounter ends).
+        /// </summary>
+        [Fact]
+        public void B1_AnArmyFoundingACityCannotBeAttackedNorCanAnAttackedArmyFoundACity()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            global::Empire[] empires = game.Empires.OfType<MajorEmpire>().ToArray();
+            ArmyAction colonization = Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization");
+            for (int index = 0; index < 2; index++)
+            {
+                global::Empire settlers = empires[index];
+                global::Empire attackers = empires[1 - index];
+                Army settler = settlers.GetAgency<DepartmentOfDefense>().Armies.First();
+                WorldPosition beside = Enumerable.Range(0, 6).Select(direction => game.GetService<IWorldPositionningService>().GetNeighbourTile(settler.WorldPosition, (WorldOrientation)direction)).First(tile => DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(tile, PathfindingMovementCapacity.Ground));
+                Assert.True(ArmyUnitTests.Post(attackers.PlayerControllers.Server, new OrderSpawnArmy(attackers.Index, beside, "UnitDesignSoldier")));
+                Ticket colonize = null;
+                Ticket attack;
+                if (index == 0)
+                {
+                    colonization.Execute(settler, settlers.PlayerControllers.Server, out colonize, null);
+                }
+
+                attackers.PlayerControllers.Server.PostOrder(new OrderAttack(attackers.Index, attackers.GetAgency<DepartmentOfDefense>().Armies.Last().GUID, settler.GUID) { Instant = true }, out attack);
+                if (index == 1)
+                {
+                    colonization.Execute(settler, settlers.PlayerControllers.Server, out colonize, null);
+                }
+
+                EmpireCityTests.WaitFor(colonize);
+                EmpireCityTests.WaitFor(attack);
+                Assert.Equal(index == 0, colonize.PostOrderResponse == PostOrderResponse.Processed);
+                Assert.Equal(index == 1, attack.PostOrderResponse == PostOrderResponse.Processed);
+            }
+
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// B2: an army on a district of the other empire's besieged city assaults it through the city's centre: the city's
         /// garrison fights as the defender, and once its defenders have fallen OrderCityEncounterEnd gives the city to the
         /// attacking empire.
