@@ -162,7 +162,8 @@ namespace Tests
         /// <summary>
         /// A5: each AI turn the AI empire's AMAS run: the resource AMAS gives its city a population split (which the
         /// population layer assigns through the AI player controller) and production weights, and the empire its
-        /// research weights; the diplomacy AMAS scores the relation with the other empire.
+        /// research weights; the diplomacy AMAS scores the relation with the other empire. The AI's city proxy (the
+        /// positions it scores) costs the empire nothing: its money is its city's.
         /// </summary>
         [Fact]
         public void A5_TheResourceAmasSplitsACitysPopulationAndTheDiplomacyAmasScoresTheRelations()
@@ -180,6 +181,7 @@ namespace Tests
             Assert.Equal(cityData.PopulationRepartitions, global::AILayer_AmasCity.PopulationAgentNames.Select(name => city.GetPropertyValue(name)).ToArray());
             float[] researchWeights = aiPlayer.Blackboard.GetMessages<global::AmasEmpireDataMessage>(global::BlackboardLayerID.Empire).Single().ResearchWeights;
             Assert.All(cityData.ProductionWeights.Concat(researchWeights), weight => Assert.InRange(weight, 0f, 1f));
+            Assert.Equal(city.GetPropertyValue(SimulationProperties.NetEmpireMoney), ai.GetPropertyValue(SimulationProperties.NetEmpireMoney));
             Cyrotor.Unity.AI.Amas.Agent score = aiPlayer.GetEntity<global::AIEntity_Amas>().GetLayer<global::AILayer_DiplomacyAmas>().GetAgentGroupForEmpire(human).GetAgent("DiplomaticRelationScore");
             Assert.Equal((float)ai.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(human).Score, score.Value);
             EngineLoop.Reset();
