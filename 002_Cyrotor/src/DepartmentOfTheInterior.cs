@@ -3769,7 +3769,8 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 			}
 		}
 
-		// Remove the army if it is empty.
+		// Release the army locked by the preprocessor; remove it if it is empty.
+		((ILockableTarget)army).Lock(order.CityGUID, false);
 		if (army.IsEmpty)
 		{
 			departmentOfDefense.RemoveArmy(army);
