@@ -3569,6 +3569,7 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 		int regionIndex = WorldPositionningService.GetRegionIndex(army.WorldPosition);
 		
 		order.CityGUID = GameEntityRepositoryService.GenerateGUID();
+		((ILockableTarget)army).Lock(order.CityGUID, true);
 		order.DistrictEntityGUID = GameEntityRepositoryService.GenerateGUID();
 		byte terrainType = WorldPositionningService.GetTerrainType(army.WorldPosition);
 		order.TerrainTypeName = WorldPositionningService.GetTerrainTypeMappingName(terrainType);
@@ -3768,7 +3769,8 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 			}
 		}
 
-		// Remove the army if it is empty.
+		// Release the army locked by the preprocessor; remove it if it is empty.
+		((ILockableTarget)army).Lock(order.CityGUID, false);
 		if (army.IsEmpty)
 		{
 			departmentOfDefense.RemoveArmy(army);

@@ -162,7 +162,8 @@ namespace Tests
         /// <summary>
         /// A5: each AI turn the AI empire's AMAS run: the resource AMAS gives its city a population split (which the
         /// population layer assigns through the AI player controller) and production weights, and the empire its
-        /// research weights; the diplomacy AMAS scores the relation with the other empire.
+        /// research weights; the diplomacy AMAS scores the relation with the other empire. The AI's city proxy (the
+        /// positions it scores) costs the empire nothing: its money is its city's.
         /// </summary>
         [Fact]
         public void A5_TheResourceAmasSplitsACitysPopulationAndTheDiplomacyAmasScoresTheRelations()
@@ -180,6 +181,7 @@ namespace Tests
             Assert.Equal(cityData.PopulationRepartitions, global::AILayer_AmasCity.PopulationAgentNames.Select(name => city.GetPropertyValue(name)).ToArray());
             float[] researchWeights = aiPlayer.Blackboard.GetMessages<global::AmasEmpireDataMessage>(global::BlackboardLayerID.Empire).Single().ResearchWeights;
             Assert.All(cityData.ProductionWeights.Concat(researchWeights), weight => Assert.InRange(weight, 0f, 1f));
+            Assert.Equal(city.GetPropertyValue(SimulationProperties.NetEmpireMoney), ai.GetPropertyValue(SimulationProperties.NetEmpireMoney));
             Cyrotor.Unity.AI.Amas.Agent score = aiPlayer.GetEntity<global::AIEntity_Amas>().GetLayer<global::AILayer_DiplomacyAmas>().GetAgentGroupForEmpire(human).GetAgent("DiplomaticRelationScore");
             Assert.Equal((float)ai.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(human).Score, score.Value);
             EngineLoop.Reset();
@@ -207,30 +209,41 @@ namespace Tests
         /// A1: with every slot AI, each empire founds its first city with its starting settler (colonization mission,
         /// ColonizeAt), queues a research through its research layer, builds units in its city (unit requests that its
         /// production layer queues), gathers a soldier out of the garrison into an army (a regroup commander) that an
-        /// exploration mission moves (ExploreAt), and builds a settler that founds its second city.
+        /// exploration mission moves (ExploreAt), and builds a settler that founds its second city (in another region
+        /// when an other empire colonized its first target: its pacification commander of that region ends).
         /// </summary>
         [Fact]
         public void A1_EveryAIEmpireResearchesBuildsExploresAndFoundsASecondCity()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main", true);
-            global::MajorEmpire empire = game.Empires.OfType<global::MajorEmpire>().First();
+            List<global::MajorEmpire> empires = game.Empires.OfType<global::MajorEmpire>().ToList();
             IAIDataRepositoryAIHelper aiData = global::AIScheduler.Services.GetService<IAIDataRepositoryAIHelper>();
             Dictionary<GameEntityGUID, WorldPosition> explorers = new Dictionary<GameEntityGUID, WorldPosition>();
-            bool explored = false;
-            for (int turn = 0; turn < 20 && empire.GetAgency<DepartmentOfTheInterior>().Cities.Count < 2; turn++)
+            HashSet<global::Empire> explored = new HashSet<global::Empire>();
+            for (int turn = 0; turn < 20 && empires.Any(empire => empire.GetAgency<DepartmentOfTheInterior>().Cities.Count < 2); turn++)
             {
                 ArmyUnitTests.EndTurn(game);
-                explored |= empire.GetAgency<DepartmentOfDefense>().Armies.Any(army => explorers.ContainsKey(army.GUID) && explorers[army.GUID] != army.WorldPosition);
-                foreach (Army army in empire.GetAgency<DepartmentOfDefense>().Armies.Where(army => !explorers.ContainsKey(army.GUID) && aiData.GetAIData<AIData_Army>(army.GUID).CommanderMission is AICommanderMission_ExplorationDefault))
+                foreach (Army army in empires.SelectMany(empire => empire.GetAgency<DepartmentOfDefense>().Armies))
                 {
-                    explorers.Add(army.GUID, army.WorldPosition);
+                    if (explorers.ContainsKey(army.GUID) && explorers[army.GUID] != army.WorldPosition)
+                    {
+                        explored.Add(army.Empire);
+                    }
+                    else if (!explorers.ContainsKey(army.GUID) && aiData.GetAIData<AIData_Army>(army.GUID).CommanderMission is AICommanderMission_ExplorationDefault)
+                    {
+                        explorers.Add(army.GUID, army.WorldPosition);
+                    }
                 }
             }
 
-            Assert.Equal(2, empire.GetAgency<DepartmentOfTheInterior>().Cities.Count);
-            Assert.True(explored);
-            Assert.Contains(Databases.GetDatabase<ConstructibleElement>(false).GetValues().OfType<TechnologyDefinition>(), technology => empire.GetAgency<DepartmentOfScience>().GetTechnologyState(technology) != DepartmentOfScience.ConstructibleElement.State.NotResearched);
+            foreach (global::MajorEmpire empire in empires)
+            {
+                Assert.Equal(2, empire.GetAgency<DepartmentOfTheInterior>().Cities.Count);
+                Assert.Contains(empire, explored);
+                Assert.Contains(Databases.GetDatabase<ConstructibleElement>(false).GetValues().OfType<TechnologyDefinition>(), technology => empire.GetAgency<DepartmentOfScience>().GetTechnologyState(technology) != DepartmentOfScience.ConstructibleElement.State.NotResearched);
+            }
+
             EngineLoop.Reset();
         }
 
