@@ -41,6 +41,8 @@ namespace Cyrotor.Unity.Gui
 		{
 			if (this.guiNotifications.Remove(guiNotification))
 			{
+				guiNotification.Open = false;
+				guiNotification.Unread = false;
 				guiNotification.ReleaseEvent();
 				this.OnCollectionChange(CollectionChangeAction.Remove, guiNotification);
 			}
