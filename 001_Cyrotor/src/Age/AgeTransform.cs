@@ -258,7 +258,7 @@ public class AgeTransform : MonoBehaviour
 
     /// <summary>
     /// Refreshes the first children from the items of the list, one child an item; with hideUnused the children
-    /// that show an item are made visible and the others hidden (the default); with arrange the table is arranged
+    /// that show an item are made visible and opaque and the others hidden and transparent (the default); with arrange the table is arranged
     /// afterwards (by default the refresh or the caller places the children).
     /// </summary>
     public void RefreshChildrenIList<T>(IList<T> items, AgeTransform.RefreshTableItem<T> refresh, bool hideUnused = true, bool arrange = false)
@@ -271,6 +271,7 @@ public class AgeTransform : MonoBehaviour
                 if (hideUnused)
                 {
                     children[index].Visible = true;
+                    children[index].Alpha = 1f;
                 }
 
                 refresh(children[index], items[index], index);
@@ -278,6 +279,7 @@ public class AgeTransform : MonoBehaviour
             else if (hideUnused)
             {
                 children[index].Visible = false;
+                children[index].Alpha = 0f;
             }
         }
 
