@@ -176,6 +176,14 @@ namespace Tests
 
             Assert.True(guiService.GetGuiPanel<NotificationPanelPopulationModified>().IsVisible);
             Assert.False(item.GuiNotification.Unread);
+
+            // The end-turn request dismisses the open notification: it closes, its panel hides, no row opens it again.
+            GuiNotification dismissed = item.GuiNotification;
+            Services.GetService<IEndTurnService>().TryToEndTurn();
+            EngineLoop.Run(30);
+            Assert.False(dismissed.Open);
+            Assert.Null(dismissed.RaisedEvent);
+            Assert.False(guiService.GetGuiPanel<NotificationPanelPopulationModified>().IsVisible);
             EngineLoop.Reset();
         }
 
