@@ -283,14 +283,15 @@ namespace Tests
             global::Empire empire = (global::Empire)playerController.Empire;
             City city = EmpireCityTests.FoundCity(game, playerController);
             global::GuiTooltipManager tooltips = (global::GuiTooltipManager)Services.GetService<Cyrotor.Unity.Gui.IGuiTooltipService>();
+            System.Func<List<Cyrotor.Unity.Gui.GuiPanelFeature>> shown = () => tooltips.GetComponentsInChildren<Cyrotor.Unity.Gui.GuiPanelFeature>(true).Where(feature => feature.IsVisible).ToList();
             District district = city.Districts[0];
             tooltips.ShowTooltip("District", district.Type.ToString(), district, tooltips.GetCursorTooltipAnchor(), tooltips.GetCursorTooltipAnchorMode(), 0, false);
             EngineLoop.Run(2);
-            Assert.Equal(new[] { "PanelFeatureTitle", "PanelFeatureTerrainTitle", "PanelFeatureEffects_WorldPosition" }, tooltips.CurrentFeatures.Select(feature => feature.GetType().Name));
-            Assert.True(tooltips.CurrentFeatures.All(feature => feature.IsVisible && feature.AgeTransform.Enable));
-            Assert.Equal("Center", ((PanelFeatureTitle)tooltips.CurrentFeatures[0]).Title.Text);
+            Assert.Equal(new[] { "PanelFeatureTitle", "PanelFeatureTerrainTitle", "PanelFeatureEffects_WorldPosition" }, shown().Select(feature => feature.GetType().Name));
+            Assert.True(shown().All(feature => feature.IsVisible && feature.AgeTransform.Enable));
+            Assert.Equal("Center", ((PanelFeatureTitle)shown()[0]).Title.Text);
             // The terrain and biome descriptors of the district's tile, as the effect parser writes them ("+1 DistrictFood").
-            string[] effects = ((PanelFeatureEffects)tooltips.CurrentFeatures[2]).EffectMapper.EffectsList.GetComponentsInChildren<GuiEffectItem>(false).Select(item => item.Value.Text).ToArray();
+            string[] effects = ((PanelFeatureEffects)shown()[2]).EffectMapper.EffectsList.GetComponentsInChildren<GuiEffectItem>(false).Select(item => item.Value.Text).ToArray();
             Assert.NotEmpty(effects);
             Assert.All(effects, text => Assert.Matches(@"^[+-]\d+ District(Food|Industry)$", text));
 
@@ -303,22 +304,22 @@ namespace Tests
             AgeTooltip portrait = panel.CityGovernorPanel.HeroCard.HeroPortrait.AgeTransform.AgeTooltip;
             tooltips.ShowTooltip(portrait.Class, portrait.Content, portrait.ClientData, portrait.Anchor, portrait.AnchorMode, 0, false);
             EngineLoop.Run(2);
-            Assert.Equal(new[] { "PanelFeatureTitle", "PanelFeatureExperience", "PanelFeatureAttributes" }, tooltips.CurrentFeatures.Select(feature => feature.GetType().Name));
-            Assert.Equal(portrait.Content, ((PanelFeatureTitle)tooltips.CurrentFeatures[0]).Title.Text);
-            Assert.Equal(new[] { "Health", "Attack" }, tooltips.CurrentFeatures[2].GetComponentsInChildren<FeatureItemAttribute>(false).Select(attribute => attribute.Title.Text));
-            Assert.Equal(hero.GetPropertyValue(SimulationProperties.Attack).ToString(), tooltips.CurrentFeatures[2].GetComponentsInChildren<FeatureItemAttribute>(false)[1].Value.Text);
+            Assert.Equal(new[] { "PanelFeatureTitle", "PanelFeatureExperience", "PanelFeatureAttributes" }, shown().Select(feature => feature.GetType().Name));
+            Assert.Equal(portrait.Content, ((PanelFeatureTitle)shown()[0]).Title.Text);
+            Assert.Equal(new[] { "Health", "Attack" }, shown()[2].GetComponentsInChildren<FeatureItemAttribute>(false).Select(attribute => attribute.Title.Text));
+            Assert.Equal(hero.GetPropertyValue(SimulationProperties.Attack).ToString(), shown()[2].GetComponentsInChildren<FeatureItemAttribute>(false)[1].Value.Text);
 
             panel.GetComponentsInChildren<CityOptionsPanel>(true).Single().OptionsTable.GetComponentsInChildren<AgeControlButton>(false).First().Click();
             GuiGameTests.Run(() => panel.GetComponentsInChildren<QueueGuiItem>(false).Any());
             QueueGuiItem item = panel.GetComponentsInChildren<QueueGuiItem>(false).Single();
             item.CancelButton.MouseEnter(Vector2.zero);
             EngineLoop.Run(2);
-            Assert.Equal(new[] { "PanelFeatureTitle", "PanelFeatureCost" }, tooltips.CurrentFeatures.Select(feature => feature.GetType().Name));
-            Assert.Equal(tooltips.CurrentTooltip.Content, ((PanelFeatureTitle)tooltips.CurrentFeatures[0]).Title.Text);
-            Assert.NotEmpty(((PanelFeatureCost)tooltips.CurrentFeatures[1]).CostValue.Text);
+            Assert.Equal(new[] { "PanelFeatureTitle", "PanelFeatureCost" }, shown().Select(feature => feature.GetType().Name));
+            Assert.Equal(tooltips.CurrentTooltip.Content, ((PanelFeatureTitle)shown()[0]).Title.Text);
+            Assert.NotEmpty(((PanelFeatureCost)shown()[1]).CostValue.Text);
             item.CancelButton.MouseLeave(Vector2.zero);
             EngineLoop.Run(1);
-            Assert.Empty(tooltips.CurrentFeatures);
+            Assert.Empty(shown());
             EngineLoop.Reset();
         }
 

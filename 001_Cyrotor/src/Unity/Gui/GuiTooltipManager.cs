@@ -34,14 +34,6 @@ namespace Cyrotor.Unity.Gui
         /// </summary>
         public AgeTooltip CurrentTooltip { get; private set; }
 
-        /// <summary>
-        /// The sections of the tooltip shown, in the order of its description.
-        /// </summary>
-        public IList<GuiPanelFeature> CurrentFeatures
-        {
-            get { return this.shownFeatures.AsReadOnly(); }
-        }
-
         public void ShowTooltip(StaticString tooltipClass, string content, object context, AgeTransform anchor, AgeTooltipAnchorMode anchorMode, float delay, bool instant)
         {
             this.HideFeatures();
