@@ -59,6 +59,39 @@ namespace Tests
         }
 
         /// <summary>
+        /// A6: an all-AI game (--new-game --ai) saved after two turns loads (--load) and plays on two turns with no
+        /// exception logged (a minor empire's roaming commander read back from the save takes its layer's step).
+        /// </summary>
+        [Fact]
+        public void A6_AnAllAIGameSavedAfterTwoTurnsLoadsAndPlaysOnWithNoException()
+        {
+            EngineLoop.Reset();
+            string autosave = Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, "%AutoSaveFileName.zip");
+            string copy = Path.Combine(Path.GetTempPath(), "SaveTests-" + Guid.NewGuid().ToString("N") + ".zip");
+            File.Delete(autosave);
+            TurnLoopTests.StartNewGame(2, new List<string>(), 20000, null, true);
+            File.Copy(autosave, copy);
+            EngineLoop.Reset();
+            List<string> logged = new List<string>();
+            Cyrotor.Diagnostics.MessageLoggedEventHandler log = (message) => logged.Add(message.Message);
+            Cyrotor.Diagnostics.Diagnostics.MessageLogged += log;
+
+            global::Game loaded = SaveTests.Load(copy);
+            new GameObject("TurnLimit").AddComponent<player::Player.TurnLimit>().Turns = loaded.Turn + 2;
+            for (int frame = 0; frame < 20000 && !EngineLoop.IsQuitting; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Cyrotor.Diagnostics.Diagnostics.MessageLogged -= log;
+            Assert.True(EngineLoop.IsQuitting);
+            Assert.Equal(4, loaded.Turn);
+            Assert.DoesNotContain(logged, line => line.Contains("Exception"));
+            EngineLoop.Reset();
+            File.Delete(copy);
+        }
+
+        /// <summary>
         /// Starts a game from the save as the Player's --load does and runs it to the client's main turn state.
         /// </summary>
         internal static global::Game Load(string gameSaveFileName)
