@@ -7,7 +7,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
@@ -110,13 +109,16 @@ public class DepartmentOfScience : Agency
 	}
 
 	/// <summary>
-	/// The technology's localized title (%{Name}Title).
+	/// The technology's title: the localized title of its gui element; its name when it has none.
 	/// </summary>
 	public static string GetTechnologyTitle(TechnologyDefinition technologyDefinition)
 	{
-		ILocalizationService localizationService = Services.GetService<ILocalizationService>();
-		string key = "%" + technologyDefinition.Name + "Title";
-		return localizationService != null ? localizationService.Localize(key, technologyDefinition.Name) : (string)technologyDefinition.Name;
+		GuiElement guiElement;
+		if (Services.GetService<IGuiService>().GuiPanelHelper.TryGetGuiElement(technologyDefinition.Name, out guiElement))
+		{
+			return AgeLocalizer.Instance.LocalizeString(guiElement.Title);
+		}
+		return technologyDefinition.Name;
 	}
 
 	/// <summary>

@@ -315,7 +315,7 @@ namespace Tests
             item.CancelButton.MouseEnter(Vector2.zero);
             EngineLoop.Run(2);
             Assert.Equal(new[] { "PanelFeatureTitle", "PanelFeatureCost" }, shown().Select(feature => feature.GetType().Name));
-            Assert.Equal(tooltips.CurrentTooltip.Content, ((PanelFeatureTitle)shown()[0]).Title.Text);
+            Assert.Equal("Workshop", string.Join(" ", ((PanelFeatureTitle)shown()[0]).Title.TextLines));
             Assert.NotEmpty(((PanelFeatureCost)shown()[1]).CostValue.Text);
             item.CancelButton.MouseLeave(Vector2.zero);
             EngineLoop.Run(1);
