@@ -1,7 +1,7 @@
 /*
  * The diplomacy screen: one ambassador slot per other major empire, drawn from the active empire's
- * diplomatic relation with it. A relation state change refreshes the slots; a slot click opens the
- * negotiation screen (AmbassadorGuiSlot does that itself).
+ * diplomatic relation with it, named by its tooltip. A relation state change refreshes the slots; a slot
+ * click opens the negotiation screen (AmbassadorGuiSlot does that itself).
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -85,6 +85,9 @@ public class GameDiplomacyScreen : GuiPlayerControllerScreen
 	{
 		DiplomaticRelation relation = this.departmentOfForeignAffairs.GetDiplomaticRelation(otherEmpire);
 		tableItem.GetComponent<AmbassadorGuiSlot>().RefreshContent(base.Empire, otherEmpire, relation, 1f);
+		// Hovering the ambassador names its empire.
+		tableItem.AgeTooltip.Class = "Simple";
+		tableItem.AgeTooltip.Content = otherEmpire.LocalizedName;
 	}
 
 	private void DepartmentOfForeignAffairs_DiplomaticRelationStateChange(object sender, DiplomaticRelationStateChangeEventArgs e)

@@ -272,6 +272,23 @@ namespace Tests
         }
 
         /// <summary>
+        /// G6: the diplomacy screen names each rival empire (its ambassador's tooltip) by its faction's title.
+        /// </summary>
+        [Fact]
+        public void G6_TheDiplomacyScreenNamesEachRivalByItsFactionsTitle()
+        {
+            EngineLoop.Reset();
+            TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            guiService.Show(typeof(GameDiplomacyScreen), new object[0]);
+            EngineLoop.Run(3);
+
+            AmbassadorGuiSlot slot = guiService.GetGuiPanel<GameDiplomacyScreen>().AmbassadorsTable.GetComponentsInChildren<AmbassadorGuiSlot>(false).Single();
+            Assert.Equal("Riverfolk", slot.AgeTransform.AgeTooltip.Content);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// G5/G4: the research screen's rows and the hero selection's lines show the titles of the technologies and of
         /// the hero's body, not their names.
         /// </summary>
