@@ -313,6 +313,27 @@ namespace Tests
         }
 
         /// <summary>
+        /// G2: the city screen's info panel shows the city's food, industry, science, dust and city points, the largest
+        /// filling its gauge.
+        /// </summary>
+        [Fact]
+        public void G2_TheCityInfoPanelShowsTheCitysYields()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            City city = EmpireCityTests.FoundCity(game, game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController);
+            Services.GetService<global::IViewService>().SelectAndCenter(city, true);
+            EngineLoop.Run(5);
+
+            CityInfoPanel panel = Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<MetaPanelCity>().CityInfoPanel;
+            float[] yields = new[] { SimulationProperties.CityFood, SimulationProperties.CityIndustry, SimulationProperties.CityScience, SimulationProperties.CityDust, SimulationProperties.CityCityPoint }.Select(property => city.GetPropertyValue(property)).ToArray();
+            Assert.Contains(yields, value => value > 0f);
+            Assert.Equal(yields.Select(value => GuiFormater.FormatGui(value)), panel.FidsValues.Select(label => label.Text));
+            Assert.Equal(100f, panel.FidsGauges[System.Array.IndexOf(yields, yields.Max())].PercentRight);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// The scene wires a button to its panel's callback; a click sends it.
         /// </summary>
         private static void Click(AgeControlButton button, string method, GameObject target)

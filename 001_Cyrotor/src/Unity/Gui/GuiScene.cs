@@ -33,9 +33,10 @@ namespace Cyrotor.Unity.Gui
         };
 
         /// <summary>
-        /// The panels whose frame arrays the real scene fills with one frame a side of the battle (the code reads [0] and [1]).
+        /// The panels whose arrays the real scene fills: a frame a side of the battle (the code reads [0] and [1]); the
+        /// city's food, industry, science, dust and city points, each a value and a gauge.
         /// </summary>
-        private static readonly Dictionary<string, int> ArrayCounts = new Dictionary<string, int> { { "BattleResolutionPanel", 2 } };
+        private static readonly Dictionary<string, int> ArrayCounts = new Dictionary<string, int> { { "BattleResolutionPanel", 2 }, { "CityInfoPanel", 5 } };
 
         private static List<Type> behaviours;
 
