@@ -1,5 +1,6 @@
 // Stand-in for looking at the screen, which no renderer draws here: the Player's --gui option. Each frame in which the
-// shown panels of the GUI service change, and at exit, it prints them, each with the texts of its visible labels.
+// shown panels of the GUI service change, and at exit, it prints them, each with the texts of its visible labels as
+// shown (localized).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +23,7 @@ namespace Player
         {
             foreach (Cyrotor.Unity.Gui.GuiPanel panel in GuiPrinter.ShownPanels())
             {
-                IEnumerable<string> texts = panel.GetComponentsInChildren<AgePrimitiveLabel>().Where(label => GuiPrinter.IsVisible(label.GetComponent<AgeTransform>(), panel) && !string.IsNullOrEmpty(label.Text)).Select(label => label.Text);
+                IEnumerable<string> texts = panel.GetComponentsInChildren<AgePrimitiveLabel>().Where(label => GuiPrinter.IsVisible(label.GetComponent<AgeTransform>(), panel) && !string.IsNullOrEmpty(label.Text)).Select(label => string.Join(" ", label.TextLines));
                 Console.WriteLine("[GUI] {0}: {1}", panel.GetType().Name, string.Join(" | ", texts));
             }
         }
