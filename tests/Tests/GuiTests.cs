@@ -272,6 +272,68 @@ namespace Tests
         }
 
         /// <summary>
+        /// G6: the diplomacy screen names each rival empire (its ambassador's tooltip) by its faction's title.
+        /// </summary>
+        [Fact]
+        public void G6_TheDiplomacyScreenNamesEachRivalByItsFactionsTitle()
+        {
+            EngineLoop.Reset();
+            TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            guiService.Show(typeof(GameDiplomacyScreen), new object[0]);
+            EngineLoop.Run(3);
+
+            AmbassadorGuiSlot slot = guiService.GetGuiPanel<GameDiplomacyScreen>().AmbassadorsTable.GetComponentsInChildren<AmbassadorGuiSlot>(false).Single();
+            Assert.Equal("Riverfolk", slot.AgeTransform.AgeTooltip.Content);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// G5/G4: the research screen's rows and the hero selection's lines show the titles of the technologies and of
+        /// the hero's body, not their names.
+        /// </summary>
+        [Fact]
+        public void G5_ResearchRowsAndHeroLinesShowTheirTitles()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderGenerateHero(playerController.Empire.Index)));
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            guiService.Show(typeof(GameResearchScreen), new object[0]);
+            EngineLoop.Run(3);
+            guiService.Show(typeof(HeroSelectionModalPanel), new object[0]);
+            EngineLoop.Run(3);
+
+            TechnologyFrame[] rows = guiService.GetGuiPanel<GameResearchScreen>().TechnologiesTable.GetComponentsInChildren<TechnologyFrame>(false);
+            Assert.Equal(new[] { "Parley", "Population Sacrifice", "Food Storage" }, rows.Select(row => string.Join(" ", row.TechnologyTitle.TextLines)));
+            AgeTransform line = guiService.GetGuiPanel<HeroSelectionModalPanel>().HeroesTable.GetChildren().Single(child => child.Visible);
+            Assert.Equal("Hero", string.Join(" ", line.GetComponent<AgePrimitiveLabel>().TextLines));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// G2: the city screen's info panel shows the city's food, industry, science, dust and city points, the largest
+        /// filling its gauge.
+        /// </summary>
+        [Fact]
+        public void G2_TheCityInfoPanelShowsTheCitysYields()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            City city = EmpireCityTests.FoundCity(game, game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController);
+            Services.GetService<global::IViewService>().SelectAndCenter(city, true);
+            EngineLoop.Run(5);
+
+            CityInfoPanel panel = Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<MetaPanelCity>().CityInfoPanel;
+            float[] yields = new[] { SimulationProperties.CityFood, SimulationProperties.CityIndustry, SimulationProperties.CityScience, SimulationProperties.CityDust, SimulationProperties.CityCityPoint }.Select(property => city.GetPropertyValue(property)).ToArray();
+            Assert.Contains(yields, value => value > 0f);
+            Assert.Equal(yields.Select(value => GuiFormater.FormatGui(value)), panel.FidsValues.Select(label => label.Text));
+            Assert.Equal(100f, panel.FidsGauges[System.Array.IndexOf(yields, yields.Max())].PercentRight);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// The scene wires a button to its panel's callback; a click sends it.
         /// </summary>
         private static void Click(AgeControlButton button, string method, GameObject target)
