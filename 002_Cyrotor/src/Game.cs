@@ -11,11 +11,16 @@ using Cyrotor.Xml.Serialization;
 using UnityEngine;
 
 /// <summary>
-/// The running game: its empires (the majors of the lobby slots first, then the minors of the world's villages),
-/// the turn, the world, and the service container of the game ancillaries.
+/// The running game: its empires (the majors of the lobby slots first, then the minors of the world's villages, then
+/// the lesser empire of the quests), the turn, the world, and the service container of the game ancillaries.
 /// </summary>
 public class Game : Cyrotor.Unity.Game.Game
 {
+	/// <summary>
+	/// The faction of the lesser empire; not standard, so the lobby does not offer it.
+	/// </summary>
+	private static readonly StaticString QuestFactionName = "FactionQuest";
+
 	private readonly List<GameAncillary> ancillaries = new List<GameAncillary>();
 
 	private GameObject gameObject;
@@ -209,7 +214,8 @@ public class Game : Cyrotor.Unity.Game.Game
 
 	/// <summary>
 	/// One major empire a lobby slot "Empire{i}" (its faction from "Faction{i}"), then one minor empire a region of
-	/// the world that holds a minor faction.
+	/// the world that holds a minor faction, then the lesser empire of the quest faction (the issuer of the quests'
+	/// armies).
 	/// </summary>
 	private IEnumerable<Empire> CreateEmpires(Cyrotor.Unity.Session.Session session)
 	{
@@ -241,6 +247,12 @@ public class Game : Cyrotor.Unity.Game.Game
 			MinorEmpire minorEmpire = new MinorEmpire("MinorEmpire#" + minor++, minorFaction, region);
 			region.MinorEmpire = minorEmpire;
 			yield return minorEmpire;
+		}
+
+		Faction questFaction;
+		if (factions != null && factions.TryGetValue(Game.QuestFactionName, out questFaction))
+		{
+			yield return new LesserEmpire("LesserEmpire#0", questFaction, 0);
 		}
 	}
 
