@@ -30,6 +30,7 @@ using UnityEngine;
 [OrderProcessor(typeof(OrderSpawnArmy), "SpawnArmy")]
 [OrderProcessor(typeof(OrderSpawnUnit), "SpawnUnit")]
 [OrderProcessor(typeof(OrderAttack), "Attack")]
+[OrderProcessor(typeof(OrderUpdateArmyObjective), "UpdateArmyObjective")]
 public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 {
 	public static readonly char[] ItemSeparators = new char[] { '#' };
@@ -795,6 +796,26 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 
 	private IEnumerator AttackProcessor(OrderAttack order)
 	{
+		yield break;
+	}
+
+	/// <summary>
+	/// A quest gives an army of this empire a valid objective.
+	/// </summary>
+	private bool UpdateArmyObjectivePreprocessor(OrderUpdateArmyObjective order)
+	{
+		return this.GetArmy(order.ArmyGUID) != null && order.Objective != null && order.Objective.IsValid;
+	}
+
+	/// <summary>
+	/// Raises the objective's change, which the empire's AI quest manager turns into a commander of the army.
+	/// </summary>
+	private IEnumerator UpdateArmyObjectiveProcessor(OrderUpdateArmyObjective order)
+	{
+		if (this.ObjectiveUpdateChange != null)
+		{
+			this.ObjectiveUpdateChange(this, new ArmyObjectiveUpdatedEventArgs(order.ArmyGUID, order.Objective));
+		}
 		yield break;
 	}
 

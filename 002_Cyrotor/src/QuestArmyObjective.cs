@@ -89,9 +89,10 @@ public class QuestArmyObjective : IXmlSerializable     // Line: 8
 		this.TargetEmpireIndex = reader.ReadInt32();// Line: 67
 		this.BehaviourName = reader.ReadString();// Line: 68
 		this.Parameter = reader.ReadInt32();   // Line: 69
-		// TargetPosition is read into the value the property returns. If WorldPosition is a value
-		// type, that is a copy and the property is not changed.
-		this.TargetPosition.Deserialize(reader);// Line: 70
+		// WorldPosition is a value type: the position is read into a copy, which is then set.
+		WorldPosition targetPosition = WorldPosition.Invalid;
+		targetPosition.Deserialize(reader);// Line: 70
+		this.TargetPosition = targetPosition;
 	}                                              // Line: 71
 
 	public void Serialize(BinaryWriter writer)     // Line: 73
