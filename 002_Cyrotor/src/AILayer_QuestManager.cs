@@ -11,7 +11,7 @@ using System;
 using System.Collections;
 using System.Xml.Serialization;
 
-public class AILayer_QuestManager : AILayerCommanderController
+public class AILayer_QuestManager : AILayerCommanderController, Cyrotor.Xml.Serialization.IXmlSerializable
 {
     private DepartmentOfDefense departmentOfDefense;
 
@@ -28,6 +28,8 @@ public class AILayer_QuestManager : AILayerCommanderController
     public override IEnumerator Initialize(AIEntity aiEntity)
     {
         yield return base.Initialize(aiEntity);
+        this.AIEntity.RegisterPass(AIEntity.Passes.CreateLocalNeeds.ToString(), "AILayer_QuestManager_CreateLocalNeedsPass", new AIEntity.AIAction(this.CreateLocalNeeds));
+        this.AIEntity.RegisterPass(AIEntity.Passes.ExecuteNeeds.ToString(), "AILayer_QuestManager_ExecuteNeedsPass", new AIEntity.AIAction(this.ExecuteNeeds));
 
         this.departmentOfDefense = this.AIEntity.Empire.GetAgency<DepartmentOfDefense>();
         // This subscription is paired with the removal in Release; without that removal, the
