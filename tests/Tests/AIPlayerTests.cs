@@ -188,6 +188,68 @@ namespace Tests
         }
 
         /// <summary>
+        /// A3: a new game has the lesser (quest) empire, of the quest faction that the lobby does not offer, whose AI
+        /// player runs the encounter and quest-manager layers. An objective posted for its army, as a quest's action
+        /// would (OrderUpdateArmyObjective), makes a quest commander whose mission (Quest, Offense, Army:
+        /// QuestAttackArmy) moves the army toward the targeted army, also once the game is saved and loaded; an
+        /// objective for an army of another empire, or one without a target, is refused.
+        /// </summary>
+        [Fact]
+        public void A3_TheLesserEmpiresQuestCommanderMovesItsArmyTowardItsTargetAndAnotherEmpiresArmyIsRefused()
+        {
+            EngineLoop.Reset();
+            string autosave = Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, "%AutoSaveFileName.zip");
+            string copy = Path.Combine(Path.GetTempPath(), "AIPlayerTests-" + Guid.NewGuid().ToString("N") + ".zip");
+            File.Delete(autosave);
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            global::LesserEmpire lesser = Assert.Single(game.Empires.OfType<global::LesserEmpire>(), empire => !(empire is global::MinorEmpire));
+            Assert.False(lesser.Faction.IsStandard);
+            global::AIEntity_LesserEmpire aiEntity = AIPlayerTests.LesserEntity();
+            Assert.Equal(global::AIPlayer.PlayerState.Active, aiEntity.AIPlayer.AIState);
+            Assert.NotNull(aiEntity.GetLayer<global::AILayer_Encounter>());
+            Army target = game.Empires.OfType<global::MajorEmpire>().First().GetAgency<DepartmentOfDefense>().Armies.First();
+            Assert.True(ArmyUnitTests.Post(lesser.PlayerControllers.Server, new OrderSpawnArmy(lesser.Index, ArmyUnitTests.FindReachable(game, target, 14, 16), "UnitDesignSoldier")));
+            Army army = lesser.GetAgency<DepartmentOfDefense>().Armies.Single();
+            global::QuestArmyObjective objective = new global::QuestArmyObjective { BehaviourName = "Offense", TargetGUID = target.GUID, TargetPosition = target.WorldPosition };
+            Assert.True(ArmyUnitTests.Post(lesser.PlayerControllers.Server, new OrderUpdateArmyObjective(lesser.Index, army.GUID, objective)));
+            global::AICommander_Quest commander = Assert.IsType<global::AICommander_Quest>(Assert.Single(aiEntity.GetLayer<global::AILayer_QuestManager>().AICommanders));
+            Assert.Same(army, commander.Army);
+            Assert.Equal(target.WorldPosition, commander.Objective.TargetPosition);
+            Assert.IsType<AICommanderMission_QuestAttackArmy>(Assert.Single(commander.Missions));
+            int distance = AIPlayerTests.Distance(game, army, target);
+            ArmyUnitTests.EndTurn(game);
+            Assert.InRange(AIPlayerTests.Distance(game, army, target), 1, distance - 1);
+            Army other = game.Empires.OfType<global::MajorEmpire>().Last().GetAgency<DepartmentOfDefense>().Armies.First();
+            Assert.False(ArmyUnitTests.Post(lesser.PlayerControllers.Server, new OrderUpdateArmyObjective(lesser.Index, other.GUID, objective)));
+            Assert.False(ArmyUnitTests.Post(lesser.PlayerControllers.Server, new OrderUpdateArmyObjective(lesser.Index, army.GUID, new global::QuestArmyObjective { BehaviourName = "Offense" })));
+            Assert.Single(aiEntity.GetLayer<global::AILayer_QuestManager>().AICommanders);
+            File.Copy(autosave, copy);
+
+            EngineLoop.Reset();
+            global::Game loaded = SaveTests.Load(copy);
+            army = Assert.IsType<global::LesserEmpire>(loaded.Empires[lesser.Index]).GetAgency<DepartmentOfDefense>().Armies.Single();
+            target = loaded.Empires.OfType<global::MajorEmpire>().First().GetAgency<DepartmentOfDefense>().Armies.First();
+            Assert.Same(army, Assert.IsType<global::AICommander_Quest>(Assert.Single(AIPlayerTests.LesserEntity().GetLayer<global::AILayer_QuestManager>().AICommanders)).Army);
+            distance = AIPlayerTests.Distance(loaded, army, target);
+            ArmyUnitTests.EndTurn(loaded);
+            ArmyUnitTests.EndTurn(loaded);
+            Assert.InRange(AIPlayerTests.Distance(loaded, army, target), 1, distance - 1);
+            EngineLoop.Reset();
+            File.Delete(copy);
+        }
+
+        private static int Distance(global::Game game, Army army, Army target)
+        {
+            return game.GetService<IWorldPositionningService>().GetDistance(army.WorldPosition, target.WorldPosition);
+        }
+
+        private static global::AIEntity_LesserEmpire LesserEntity()
+        {
+            List<global::AIPlayer> aiPlayers = (List<global::AIPlayer>)typeof(global::AIScheduler).GetField("aiPlayers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AIPlayerTests.Scheduler());
+            return aiPlayers.OfType<global::AIPlayer_LesserEmpire>().Single().GetEntity<global::AIEntity_LesserEmpire>();
+        }
+
+        /// <summary>
         /// The AI empire founds a city with a settler through its AI player controller.
         /// </summary>
         private static City FoundCity(global::Game game, global::MajorEmpire ai)
