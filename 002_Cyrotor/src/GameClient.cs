@@ -231,7 +231,8 @@ public class GameClient : GameInterface, IGameClient
 
 	/// <summary>
 	/// Processes the server's orders one after another: each processor coroutine runs to its end (over frames if it
-	/// must) before the next order; each serial is acknowledged; a response raises the ticket of the order it names.
+	/// must) before the next order; each serial is acknowledged, that of an order whose processor threw (logged) too, or
+	/// the server would wait for it forever; a response raises the ticket of the order it names.
 	/// </summary>
 	protected override void ProcessOrders()
 	{
@@ -262,7 +263,7 @@ public class GameClient : GameInterface, IGameClient
 			OrderProcessorInfo orderProcessorInfo;
 			if (order != null && this.TryGetOrderProcessorInfo(order, out orderProcessorInfo))
 			{
-				this.orderCoroutine = Cyrotor.Coroutine.StartCoroutine(orderProcessorInfo.Process(order), null);
+				this.orderCoroutine = Cyrotor.Coroutine.StartCoroutine(orderProcessorInfo.Process(order), (sender, e) => Diagnostics.LogError("[Net] Processing order {0} failed: {1}", order.GetType().Name, e.Exception));
 				this.orderCoroutine.Run();
 				if (!this.orderCoroutine.IsFinished)
 				{
