@@ -99,14 +99,14 @@ public class DepartmentOfEducation : Agency
 	}
 
 	/// <summary>
-	/// Adds a hero to the empire's heroes (unassigned) and to the game entity repository.
+	/// Adds a hero to the empire's heroes (unassigned); its caller registers it as a game entity (a traded hero is
+	/// registered by TradableHero).
 	/// </summary>
 	public void CreateHero(Unit hero)
 	{
 		if (!this.heroes.Contains(hero))
 		{
 			this.heroes.Add(hero);
-			this.GameEntityRepositoryService.Register(hero);
 		}
 	}
 
@@ -246,7 +246,9 @@ public class DepartmentOfEducation : Agency
 	{
 		UnitDesign unitProfile = Databases.GetDatabase<UnitDesign>(false).GetValue(order.UnitProfileName);
 		UnitDesign unitDesign = base.Empire.GetAgency<DepartmentOfDefense>().RegisterHeroUnitDesign(unitProfile);
-		this.CreateHero(DepartmentOfDefense.CreateUnitByDesign(order.HeroGUID, unitDesign));
+		Unit hero = DepartmentOfDefense.CreateUnitByDesign(order.HeroGUID, unitDesign);
+		this.CreateHero(hero);
+		this.GameEntityRepositoryService.Register(hero);
 		yield break;
 	}
 

@@ -118,8 +118,8 @@ namespace Tests
         /// <summary>
         /// C13: an empire sells research on the market and buys part of it back; buying it all back costs more than the
         /// sale brought (the taxes) and is refused; at the next turn's start the category's tendency goes back toward zero;
-        /// the market's bytes (OrderRefreshMarketplace) make the same market on a peer. A unit and a hero sold go on the
-        /// market, the hero is bought back; a booster on sale, once bought, is active.
+        /// the market's bytes (OrderRefreshMarketplace) make the same market on a peer. Units sold go on the market; a
+        /// booster on sale, once bought, is active.
         /// </summary>
         [Fact]
         public void C13_AnEmpireSellsAResourceAndBuysItBack_OneBeyondTheMoneyIsRefused()
@@ -170,23 +170,51 @@ namespace Tests
             Assert.True(ArmyUnitTests.Post(playerController, new OrderSelloutTradableUnits(empire.Index, army.StandardUnits.Select(unit => unit.GUID).ToArray())));
             Assert.DoesNotContain(army, empire.GetAgency<DepartmentOfDefense>().Armies);
             Assert.True(market.TryGetTradables("TradableUnit", out tradables) && EmpireCityTests.Money(treasury, empire) > money);
-            treasury.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, 500f);
-            Assert.True(ArmyUnitTests.Post(playerController, new OrderGenerateHero(empire.Index)));
-            DepartmentOfEducation education = empire.GetAgency<DepartmentOfEducation>();
-            Unit hero = education.Heroes.Single();
-            money = EmpireCityTests.Money(treasury, empire);
-            Assert.True(ArmyUnitTests.Post(playerController, new OrderSelloutTradableHero(empire.Index, hero.GUID)));
-            Assert.Empty(education.Heroes);
-            Assert.True(EmpireCityTests.Money(treasury, empire) > money);
-            Assert.True(market.TryGetTradables("TradableHero", out tradables));
-            Assert.True(ArmyUnitTests.Post(playerController, new OrderBuyoutTradableUnit(empire.Index, Assert.Single(tradables).UID, 1f, GameEntityGUID.Zero)));
-            Assert.Same(hero, education.Heroes.Single());
             ITradable booster = market.CreateNewTradableBooster("BoosterSacrificePopulationVariableDuration", 1f);
             Assert.True(ArmyUnitTests.Post(playerController, new OrderBuyoutTradable(empire.Index, booster.UID, 1f)));
             Assert.Single(empire.GetAgency<DepartmentOfPlanificationAndDevelopment>().GetActiveBoosters());
             EngineLoop.Reset();
         }
-            /// <summary>
+
+        /// <summary>
+        /// C13 hero: a hero sold goes on the market; bought back (as the marketplace screen's Buy button posts it), its price is
+        /// taken, it is the empire's hero again, registered once, and the next turns come.
+        /// </summary>
+        [Fact]
+        public void C13_AnEmpireBuysAHeroBackFromTheMarket_TheNextTurnsCome()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+            ITradeManagementService market = game.GetService<ITradeManagementService>();
+            DepartmentOfEducation education = empire.GetAgency<DepartmentOfEducation>();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderGenerateHero(empire.Index)));
+            Unit hero = education.Heroes.Single();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSelloutTradableHero(empire.Index, hero.GUID)));
+            Assert.Empty(education.Heroes);
+            List<ITradable> tradables;
+            Assert.True(market.TryGetTradables("TradableHero", out tradables));
+            ITradable tradable = Assert.Single(tradables);
+
+            treasury.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, 500f);
+            float money = EmpireCityTests.Money(treasury, empire);
+            float price = tradable.GetPriceWithSalesTaxes(TradableTransactionType.Buyout, empire, 1f);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderBuyoutTradable(empire.Index, tradable.UID, tradable.Quantity)));
+            Assert.Same(hero, education.Heroes.Single());
+            Assert.Equal(money - price, EmpireCityTests.Money(treasury, empire), 3);
+            IGameEntity registered;
+            Assert.True(game.GetService<IGameEntityRepositoryService>().TryGetValue(hero.GUID, out registered));
+            Assert.Same(hero, registered);
+            int turn = game.Turn;
+            ArmyUnitTests.EndTurn(game);
+            ArmyUnitTests.EndTurn(game);
+            Assert.Equal(turn + 2, game.Turn);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// C14: a booster bought and activated on a city puts its descriptor on the city (its industry rises), counts
         /// down at each turn's end and leaves the city when it runs out.
         /// </summary>
