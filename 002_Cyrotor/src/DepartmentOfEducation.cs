@@ -157,6 +157,17 @@ public class DepartmentOfEducation : Agency
 	}
 
 	/// <summary>
+	/// Takes an item out of the vault (a booster sold on the market).
+	/// </summary>
+	public void RemoveVaultItem(VaultItem vaultItem)
+	{
+		if (this.vaultItems.Remove(vaultItem))
+		{
+			this.OnVaultItemsCollectionChange(System.ComponentModel.CollectionChangeAction.Remove, vaultItem);
+		}
+	}
+
+	/// <summary>
 	/// The garrisons of the empire: its cities and its armies.
 	/// </summary>
 	public IEnumerable<Garrison> GetGarrisons()

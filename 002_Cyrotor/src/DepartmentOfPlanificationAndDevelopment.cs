@@ -26,6 +26,7 @@ using Cyrotor.Xml.Serialization;
 [OrderProcessor(typeof(OrderSelloutTradableResource), "SelloutTradableResource")]
 [OrderProcessor(typeof(OrderSelloutTradableHero), "SelloutTradableHero")]
 [OrderProcessor(typeof(OrderSelloutTradableUnits), "SelloutTradableUnits")]
+[OrderProcessor(typeof(OrderSelloutTradableBooster), "SelloutTradableBooster")]
 public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable, IEmpirePlanProvider
 {
 	public static readonly StaticString EmpirePlanPeriodPath = "Gameplay/Agencies/DepartmentOfPlanificationAndDevelopment/EmpirePlanPeriod";
@@ -762,6 +763,49 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable,
 		}
 		this.departmentOfTheTreasury.TryTransferResources(base.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, order.Price);
 		yield break;
+	}
+
+	/// <summary>
+	/// Boosters of the empire's vault are sold: the server sets the price and the booster category's new tendency.
+	/// </summary>
+	private bool SelloutTradableBoosterPreprocessor(OrderSelloutTradableBooster order)
+	{
+		TradableCategoryDefinition tradableCategoryDefinition;
+		VaultItem[] boosters = this.FindBoostersOnSale(order);
+		if (boosters.Length == 0 || boosters.Length != order.Quantity || !Databases.GetDatabase<TradableCategoryDefinition>(false).TryGetValue("TradableBooster" + order.BoosterDefinitionName, out tradableCategoryDefinition))
+		{
+			return false;
+		}
+		order.Price = TradableBooster.GetPriceWithSalesTaxes(order.BoosterDefinitionName, TradableTransactionType.Sellout, base.Empire as global::Empire, order.Quantity);
+		order.UpdatedTradableCategoryTendency = this.TradeManagementService.UpdateTendency(tradableCategoryDefinition, -order.Quantity);
+		return true;
+	}
+
+	/// <summary>
+	/// The boosters leave the vault for the market, where they keep their GUIDs.
+	/// </summary>
+	private IEnumerator SelloutTradableBoosterProcessor(OrderSelloutTradableBooster order)
+	{
+		VaultItem[] boosters = this.FindBoostersOnSale(order);
+		if (boosters.Length > 0)
+		{
+			DepartmentOfEducation education = base.Empire.GetAgency<DepartmentOfEducation>();
+			Array.ForEach(boosters, booster => education.RemoveVaultItem(booster));
+			Tradable tradable = this.TradeManagementService.CreateNewTradableBooster(order.BoosterDefinitionName, (float)boosters.Length, boosters.Select(booster => booster.GUID).ToArray());
+			this.departmentOfTheTreasury.TryTransferResources(base.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, order.Price);
+			this.TradeManagementService.SetTendency(tradable.TradableCategoryDefinition.Name, order.UpdatedTradableCategoryTendency);
+			this.TradeManagementService.NotifyTradableTransactionComplete(TradableTransactionType.Sellout, base.Empire as global::Empire, tradable, order.Quantity, order.Price);
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// The first vault boosters of the order's definition, as many as its quantity: the order carries only these two
+	/// across the wire, and the sale panel names the first ones of the vault.
+	/// </summary>
+	private VaultItem[] FindBoostersOnSale(OrderSelloutTradableBooster order)
+	{
+		return base.Empire.GetAgency<DepartmentOfEducation>().GetVaultItems<BoosterDefinition>().Where(item => item.Constructible.Name == order.BoosterDefinitionName).Take((int)order.Quantity).ToArray();
 	}
 
 	private Unit[] FindUnitsOnSale(GameEntityGUID[] gameEntityGUIDs)

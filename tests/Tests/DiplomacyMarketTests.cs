@@ -215,6 +215,39 @@ namespace Tests
         }
 
         /// <summary>
+        /// C13 booster: a booster of the empire's vault sold (as the marketplace's SalablePanel posts it, with the vault
+        /// boosters' GUIDs) leaves the vault for the market, and its price is paid; it cannot be sold twice. Nothing in
+        /// the game fills a vault yet, so the test puts the booster there.
+        /// </summary>
+        [Fact]
+        public void C13_AnEmpireSellsABoosterOfItsVault()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+            DepartmentOfEducation education = empire.GetAgency<DepartmentOfEducation>();
+            const string boosterName = "BoosterSacrificePopulationVariableDuration";
+            VaultItem vaultBooster = new VaultItem(game.GetService<IGameEntityRepositoryService>().GenerateGUID(), Databases.GetDatabase<Cyrotor.Endless.Fantasy.BoosterDefinition>(false).GetValue(boosterName));
+            ((List<VaultItem>)typeof(DepartmentOfEducation).GetField("vaultItems", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(education)).Add(vaultBooster);
+
+            float money = EmpireCityTests.Money(treasury, empire);
+            float price = TradableBooster.GetPriceWithSalesTaxes(boosterName, TradableTransactionType.Sellout, empire, 1f);
+            Assert.True(price > 0f);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSelloutTradableBooster(empire.Index, boosterName, new[] { vaultBooster.GUID })));
+            Assert.Empty(education.GetVaultItems<Cyrotor.Endless.Fantasy.BoosterDefinition>());
+            Assert.Equal(money + price, EmpireCityTests.Money(treasury, empire), 3);
+            List<ITradable> tradables;
+            Assert.True(game.GetService<ITradeManagementService>().TryGetTradables("TradableBooster" + boosterName, out tradables));
+            TradableBooster onSale = Assert.IsType<TradableBooster>(Assert.Single(tradables));
+            Assert.Equal(1f, onSale.Quantity);
+            Assert.Equal(vaultBooster.GUID, Assert.Single(onSale.GameEntityGUIDs));
+            Assert.False(ArmyUnitTests.Post(playerController, new OrderSelloutTradableBooster(empire.Index, boosterName, new[] { vaultBooster.GUID })));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// C14: a booster bought and activated on a city puts its descriptor on the city (its industry rises), counts
         /// down at each turn's end and leaves the city when it runs out.
         /// </summary>
