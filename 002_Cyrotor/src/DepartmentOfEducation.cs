@@ -99,14 +99,14 @@ public class DepartmentOfEducation : Agency
 	}
 
 	/// <summary>
-	/// Adds a hero to the empire's heroes (unassigned) and to the game entity repository.
+	/// Adds a hero to the empire's heroes (unassigned); its caller registers it as a game entity (a traded hero is
+	/// registered by TradableHero).
 	/// </summary>
 	public void CreateHero(Unit hero)
 	{
 		if (!this.heroes.Contains(hero))
 		{
 			this.heroes.Add(hero);
-			this.GameEntityRepositoryService.Register(hero);
 		}
 	}
 
@@ -154,6 +154,17 @@ public class DepartmentOfEducation : Agency
 		this.OnVaultItemsCollectionChange(System.ComponentModel.CollectionChangeAction.Remove, vaultItem);
 		receiver.vaultItems.Add(vaultItem);
 		receiver.OnVaultItemsCollectionChange(System.ComponentModel.CollectionChangeAction.Add, vaultItem);
+	}
+
+	/// <summary>
+	/// Takes an item out of the vault (a booster sold on the market).
+	/// </summary>
+	public void RemoveVaultItem(VaultItem vaultItem)
+	{
+		if (this.vaultItems.Remove(vaultItem))
+		{
+			this.OnVaultItemsCollectionChange(System.ComponentModel.CollectionChangeAction.Remove, vaultItem);
+		}
 	}
 
 	/// <summary>
@@ -246,7 +257,9 @@ public class DepartmentOfEducation : Agency
 	{
 		UnitDesign unitProfile = Databases.GetDatabase<UnitDesign>(false).GetValue(order.UnitProfileName);
 		UnitDesign unitDesign = base.Empire.GetAgency<DepartmentOfDefense>().RegisterHeroUnitDesign(unitProfile);
-		this.CreateHero(DepartmentOfDefense.CreateUnitByDesign(order.HeroGUID, unitDesign));
+		Unit hero = DepartmentOfDefense.CreateUnitByDesign(order.HeroGUID, unitDesign);
+		this.CreateHero(hero);
+		this.GameEntityRepositoryService.Register(hero);
 		yield break;
 	}
 
