@@ -87,7 +87,9 @@ public partial class HxTechniqueGraphicData
 	/// No scene ships the technique's decorations (missing art is blank): each terrain id of the world's geometry gets
 	/// one blank piece (a quad with a blank material) as its vegetation (on the ground) and its cliff pieces, so does
 	/// each anomaly type (by its mapping) and each resource's marker (the resources the world position evaluator names),
-	/// and the region names are written in a blank font, each on its land region's barycenter. What is set is kept.
+	/// and the region names are written in a blank font, each on its land region's barycenter; the waterfalls' effects
+	/// (top and bottom, that the cliff renderer places at the water points) are blank copies of the piece when their
+	/// prefab does not load. What is set is kept.
 	/// </summary>
 	public void SetBlankDecorationsIFN(Region[] regions, Cyrotor.StaticString[] resourceNames)
 	{
@@ -106,6 +108,16 @@ public partial class HxTechniqueGraphicData
 			return (index != -1) ? index : this.InstanciedMeshHolders.AddSmallMesh(new InstanciedMeshHolders.MeshAndIndex(mesh, subMeshIndex), pixelsPerInstance, matrix, material, this.InstanciedMeshHolders.MaxPerBigLineInstance(pixelsPerInstance) + additional);
 		};
 		DecorationPrefabData[] blank = new DecorationPrefabData[] { new DecorationPrefabData(1, piece, Matrix4x4.identity, Matrix4x4.identity, getOrCreate, this.InstanciedMeshHolders.RetrieveMeshIndex, base.gameObject, false) };
+		foreach (string waterFall in new string[] { "Prefabs/Effects/Terrain/Fx_WaterFall_01", "Prefabs/Effects/Terrain/Fx_WaterFall_02" })
+		{
+			if (this.GetOrCreatePrefabCopy(waterFall, false) == null)
+			{
+				this.prefabCopies[waterFall] = UnityEngine.Object.Instantiate(piece) as GameObject;
+				this.prefabCopies[waterFall].name = waterFall.Substring(waterFall.LastIndexOf('/') + 1);
+				this.prefabCopies[waterFall].transform.parent = base.transform;
+			}
+		}
+
 		if (this.TerrainTypeGraphicDatas == null)
 		{
 			this.TerrainTypeGraphicDatas = new OneTerrainTypeGraphicData[byte.MaxValue + 1];

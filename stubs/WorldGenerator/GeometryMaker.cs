@@ -4,8 +4,11 @@
 // plus a on odd rows, z = 1.5 row + 1) at the height of its relief times 0.3; one terrain mesh a patch of 10x10 tiles,
 // land and sea in two submeshes (ground and water picks), the vertex colour's X the tile's terrain index; the terrain
 // data holds the world's box, its width for the wrap and the grid (one cell a patch) of the mesh parts over each cell.
-// A patch's region lines (one mesh) run along the edges between tiles of two land regions; the cliffs (one segment an
-// edge, at the foot) run along the edges of the mountains above lower land.
+// A patch's region lines (one mesh) run along the edges between tiles of two land regions, its level lines (one mesh, a
+// flat ribbon an edge, on the higher tile) along the edges between two elevations, its river line (one mesh) from the
+// centre of each river tile to the edges it shares with the tiles before and after it on the river's course (the last
+// one its mouth, in the sea); the cliffs (one segment an edge, at the foot) run along the edges of the mountains above
+// lower land, and where the river falls over one, two water points stand on the edge: the waterfall's top and bottom.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,10 +22,14 @@ namespace WorldGenerator
 
         public const float ElevationHeight = 0.3f;
 
+        public const float RiverHalfWidth = 0.15f;
+
         private static readonly float Apothem = (float)Math.Cos(Math.PI / 6.0);
 
-        public static void Make(int columns, int rows, byte[] terrain, sbyte[] relief, short[] regions, byte ocean, byte mountain, out byte[] meshesFile, out byte[] dataFile)
+        public static void Make(int columns, int rows, byte[] terrain, sbyte[] relief, short[] regions, List<int> riverCourse, byte ocean, byte mountain, out byte[] meshesFile, out byte[] dataFile)
         {
+            Func<int, int, bool> isCliff = (high, low) => terrain[high] == mountain && terrain[low] != ocean && relief[low] < relief[high];
+            Func<int, Vector3> centre = tile => Centre(tile / columns, tile % columns, relief[tile] * ElevationHeight);
             int patchColumns = (columns + PatchSize - 1) / PatchSize;
             int patchRows = (rows + PatchSize - 1) / PatchSize;
             WorldMeshes worldMeshes = new WorldMeshes(patchColumns, patchRows);
@@ -37,11 +44,14 @@ namespace WorldGenerator
 
             List<Vector3> cliffVectors = new List<Vector3>();
             List<WorldData.CliffData> cliffs = new List<WorldData.CliffData>();
+            List<WorldData.WaterPOIData> waterPOIs = new List<WorldData.WaterPOIData>();
             for (int patchRow = 0; patchRow < patchRows; patchRow++)
             {
                 for (int patchColumn = 0; patchColumn < patchColumns; patchColumn++)
                 {
                     List<Vector3> strips = new List<Vector3>();
+                    List<Vector3> levels = new List<Vector3>();
+                    List<Vector3> river = new List<Vector3>();
                     foreach (int[] edge in Edges(columns, rows, patchRow, patchColumn))
                     {
                         Vector3[] corners = Corners(edge[0] / columns, edge[0] % columns, edge[2], Math.Min(relief[edge[0]], relief[edge[1]]) * ElevationHeight);
@@ -50,17 +60,47 @@ namespace WorldGenerator
                             strips.AddRange(new[] { corners[0], corners[1], corners[0] + new Vector3(0f, 0.1f, 0f), corners[1] + new Vector3(0f, 0.1f, 0f) });
                         }
 
-                        if (terrain[edge[0]] == mountain && terrain[edge[1]] != ocean && relief[edge[1]] < relief[edge[0]])
+                        if (relief[edge[1]] < relief[edge[0]])
+                        {
+                            Vector3[] top = Corners(edge[0] / columns, edge[0] % columns, edge[2], relief[edge[0]] * ElevationHeight);
+                            levels.AddRange(Ribbon(top[0], top[1], 0.05f));
+                        }
+
+                        if (isCliff(edge[0], edge[1]))
                         {
                             cliffs.Add(new WorldData.CliffData(cliffVectors.Count, 1, terrain[edge[0]], (relief[edge[0]] - relief[edge[1]]) * ElevationHeight, patchColumn, patchRow));
                             cliffVectors.AddRange(corners);
                         }
                     }
 
-                    if (strips.Count > 0)
+                    // Each step of the river: the half on this patch's tile, and the waterfall's end there where it falls.
+                    for (int step = 0; step + 1 < riverCourse.Count; step++)
                     {
-                        worldMeshes.MeshList.Add(MakeRegionLines(strips, patchRow, patchColumn));
+                        int[] tiles = { riverCourse[step], riverCourse[step + 1] };
+                        Vector3 middle = (centre(tiles[0]) + centre(tiles[1])) * 0.5f;
+                        for (int end = 0; end < 2; end++)
+                        {
+                            int tile = tiles[end];
+                            if (tile / columns / PatchSize != patchRow || tile % columns / PatchSize != patchColumn)
+                            {
+                                continue;
+                            }
+
+                            Vector3 edge = new Vector3(middle.X, centre(tile).Y, middle.Z);
+                            river.AddRange(Ribbon(centre(tile), edge, RiverHalfWidth));
+                            if (isCliff(tiles[0], tiles[1]))
+                            {
+                                Vector3 direction = Vector3.Normalize(new Vector3(middle.X - centre(tiles[0]).X, 0f, middle.Z - centre(tiles[0]).Z));
+                                Vector3 size = new Vector3(RiverHalfWidth * 2f, centre(tiles[0]).Y - centre(tiles[1]).Y, 0f);
+                                waterPOIs.Add(new WorldData.WaterPOIData(terrain[tiles[0]], edge, direction, size, tile / columns, tile % columns, patchColumn, patchRow, end == 0 ? WorldData.WaterPOIData.WaterPOIWaterFallTop : WorldData.WaterPOIData.WaterPOIWaterFallBottom));
+                            }
+                        }
                     }
+
+                    string name = string.Format("_{0}_{1}", patchRow, patchColumn);
+                    MakeLines(worldMeshes, "RegionLines" + name, WorldMeshes.EncodingValues.MeshTypeRegionLine, WorldMeshes.EncodingValues.RegionLineMaterialType, strips, patchRow, patchColumn);
+                    MakeLines(worldMeshes, "LevelLines" + name, WorldMeshes.EncodingValues.MeshTypeLevelLine, WorldMeshes.EncodingValues.LevelLineMaterialType, levels, patchRow, patchColumn);
+                    MakeLines(worldMeshes, "RiverLine" + name, WorldMeshes.EncodingValues.MeshTypeRiverLine, WorldMeshes.EncodingValues.RiverLineMaterialType, river, patchRow, patchColumn);
                 }
             }
 
@@ -74,6 +114,7 @@ namespace WorldGenerator
             FillSubPartGrid(worldData, worldMeshes, patchColumns * PatchSize * Apothem * 2f, patchRows * PatchSize * 1.5f);
             worldData.CliffVectors = cliffVectors.ToArray();
             worldData.Cliffs = cliffs.ToArray();
+            worldData.WaterPOIs = waterPOIs.ToArray();
 
             meshesFile = Write(writer => worldMeshes.SaveToFile(writer, boxMin, boxMax));
             dataFile = Write(writer => worldData.SaveToFile(writer));
@@ -89,15 +130,12 @@ namespace WorldGenerator
                 for (int column = patchColumn * PatchSize; column < Math.Min(columns, (patchColumn + 1) * PatchSize); column++)
                 {
                     int tile = row * columns + column;
-                    float x = column * Apothem * 2f + Apothem + ((row % 2 != 0) ? Apothem : 0f);
-                    float z = row * 1.5f + 1f;
                     float y = relief[tile] * ElevationHeight;
                     int centre = vertices.Count;
-                    vertices.Add(new Vector3(x, y, z));
+                    vertices.Add(Centre(row, column, y));
                     for (int corner = 0; corner < 6; corner++)
                     {
-                        double angle = Math.PI / 6.0 + corner * Math.PI / 3.0;
-                        vertices.Add(new Vector3(x + (float)Math.Cos(angle), y, z + (float)Math.Sin(angle)));
+                        vertices.Add(Corners(row, column, corner, y)[0]);
                     }
 
                     for (int vertex = 0; vertex < 7; vertex++)
@@ -180,19 +218,37 @@ namespace WorldGenerator
             }
         }
 
-        private static Vector3[] Corners(int row, int column, int edge, float y)
+        private static Vector3 Centre(int row, int column, float y)
         {
-            float x = column * Apothem * 2f + Apothem + ((row % 2 != 0) ? Apothem : 0f);
-            float z = row * 1.5f + 1f;
-            return Array.ConvertAll(new[] { edge, edge + 1 }, corner => new Vector3(x + (float)Math.Cos(Math.PI / 6.0 + corner * Math.PI / 3.0), y, z + (float)Math.Sin(Math.PI / 6.0 + corner * Math.PI / 3.0)));
+            return new Vector3(column * Apothem * 2f + Apothem + ((row % 2 != 0) ? Apothem : 0f), y, row * 1.5f + 1f);
         }
 
-        // A region line mesh: a strip of two triangles on each four points.
-        private static Mesh MakeRegionLines(List<Vector3> strips, int patchRow, int patchColumn)
+        private static Vector3[] Corners(int row, int column, int edge, float y)
         {
+            Vector3 centre = Centre(row, column, y);
+            return Array.ConvertAll(new[] { edge, edge + 1 }, corner => centre + new Vector3((float)Math.Cos(Math.PI / 6.0 + corner * Math.PI / 3.0), 0f, (float)Math.Sin(Math.PI / 6.0 + corner * Math.PI / 3.0)));
+        }
+
+        // A flat strip of that half-width from one point to another, a little above them.
+        private static Vector3[] Ribbon(Vector3 from, Vector3 to, float halfWidth)
+        {
+            Vector3 along = Vector3.Normalize(new Vector3(to.X - from.X, 0f, to.Z - from.Z));
+            Vector3 side = new Vector3(-along.Z, 0f, along.X) * halfWidth;
+            Vector3 lift = new Vector3(0f, 0.05f, 0f);
+            return new[] { from - side + lift, from + side + lift, to - side + lift, to + side + lift };
+        }
+
+        // A line mesh (region, level or river lines) of the patch, when it has lines: a strip of two triangles on each four points.
+        private static void MakeLines(WorldMeshes worldMeshes, string name, int meshType, int materialType, List<Vector3> strips, int patchRow, int patchColumn)
+        {
+            if (strips.Count == 0)
+            {
+                return;
+            }
+
             Mesh mesh = new Mesh();
-            mesh.Name = string.Format("RegionLines_{0}_{1}", patchRow, patchColumn);
-            mesh.MeshType = WorldMeshes.EncodingValues.MeshTypeRegionLine;
+            mesh.Name = name;
+            mesh.MeshType = meshType;
             mesh.OptionMasks = 0;
             mesh.PatchX = patchColumn;
             mesh.PatchY = patchRow;
@@ -212,8 +268,8 @@ namespace WorldGenerator
                 indices.AddRange(new[] { strip, strip + 2, strip + 1, strip + 1, strip + 2, strip + 3 });
             }
 
-            mesh.SubMeshes = new[] { new Mesh.SubMesh(WorldMeshes.EncodingValues.RegionLineMaterialType, 0, indices.ToArray(), new[] { mesh.BBoxMin, mesh.BBoxMax }, new[] { 0, indices.Count / 3 }) };
-            return mesh;
+            mesh.SubMeshes = new[] { new Mesh.SubMesh(materialType, 0, indices.ToArray(), new[] { mesh.BBoxMin, mesh.BBoxMax }, new[] { 0, indices.Count / 3 }) };
+            worldMeshes.MeshList.Add(mesh);
         }
 
         private static void FillSubPartGrid(WorldData worldData, WorldMeshes worldMeshes, float width, float height)

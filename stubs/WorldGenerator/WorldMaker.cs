@@ -39,6 +39,7 @@ namespace WorldGenerator
         private List<int> seeds = new List<int>();
         private List<int> river = new List<int>();
         private List<int> villages = new List<int>();
+        private int riverMouth;
 
         public WorldMaker(int columns, int rows, int seed, int empireCount, string[] minorFactions, string villageTemplate)
         {
@@ -85,6 +86,24 @@ namespace WorldGenerator
                 this.biomes[index] = (byte)((row < this.Rows / 4 || row >= this.Rows - this.Rows / 4) ? 1 : 0);
             }
 
+            // A river from a mountain in the middle of the land down to the sea (its mouth): it falls over the mountain's
+            // cliff on its first step, to a tile below that is no mountain.
+            int current = (this.Rows / 2) * this.Columns + this.Columns / 2;
+            while (this.terrain[current] != Ocean)
+            {
+                this.river.Add(current);
+                current = this.Neighbours(current).OrderBy(index => this.DistanceToEdge(index)).First();
+            }
+
+            this.riverMouth = current;
+            this.terrain[this.river[0]] = Mountain;
+            this.relief[this.river[0]] = 3;
+            if (this.terrain[this.river[1]] == Mountain)
+            {
+                this.terrain[this.river[1]] = Prairie;
+                this.relief[this.river[1]] = 0;
+            }
+
             // Land regions around seed tiles far apart on prairie: one an empire, and at least two more for villages.
             int regionCount = this.empireCount + Math.Max(2, this.empireCount);
             List<int> prairie = Enumerable.Range(0, count).Where(index => this.terrain[index] == Prairie).ToList();
@@ -114,19 +133,13 @@ namespace WorldGenerator
                 this.villages.Add(village);
             }
 
-            // An anomaly on a forest tile, a river from the middle of the land down to the sea.
+            // An anomaly on a forest tile.
             int anomaly = Enumerable.Range(0, count).Where(index => this.terrain[index] == Forest && !this.seeds.Contains(index) && !this.villages.Contains(index)).DefaultIfEmpty(-1).First();
             if (anomaly >= 0)
             {
                 this.anomalies[anomaly] = 1;
             }
 
-            int current = (this.Rows / 2) * this.Columns + this.Columns / 2;
-            while (this.terrain[current] != Ocean)
-            {
-                this.river.Add(current);
-                current = this.Neighbours(current).OrderBy(index => this.DistanceToEdge(index)).First();
-            }
         }
 
         public void Write(string outputPath)
@@ -170,7 +183,7 @@ namespace WorldGenerator
                 atlas.WriteTo(zip);
                 byte[] meshes;
                 byte[] data;
-                GeometryMaker.Make(this.Columns, this.Rows, this.terrain, this.relief, this.regions, Ocean, Mountain, out meshes, out data);
+                GeometryMaker.Make(this.Columns, this.Rows, this.terrain, this.relief, this.regions, this.river.Append(this.riverMouth).ToList(), Ocean, Mountain, out meshes, out data);
                 zip.PutNextEntry(new ZipEntry("World/Geometry/WorldMeshes.bin"));
                 zip.Write(meshes, 0, meshes.Length);
                 zip.PutNextEntry(new ZipEntry("World/Geometry/WorldData.bin"));

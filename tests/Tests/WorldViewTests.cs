@@ -260,7 +260,7 @@ namespace Tests
             WorldViewTests.LookAt(worldView, city.WorldPosition);
             WorldPatch patch = worldView.CurrentWorldViewTechnique.WorldController.WorldColumns[city.WorldPosition.Column / 10].WorldPatches[city.WorldPosition.Row / 10];
             List<PatchRenderer> renderers = WorldViewTests.Renderers(patch);
-            Assert.Single(WorldViewTests.Content<Primitive>(renderers[1], "primitives"));
+            Assert.Single(WorldViewTests.Content<Primitive>(renderers[1], "primitives"), line => line.PrimitiveLayerMask == PrimitiveLayerMask.RegionLine);
             Assert.Single(WorldViewTests.Content<InstanciedMeshBlock>(renderers[1], "instanciedMeshBlocks"), block => !block.Empty);
             Assert.Equal(2, WorldViewTests.Content<InstanciedMeshBlock>(renderers[2], "instanciedMeshBlocks").Count(block => !block.Empty));
             InstanciedMeshBlock vegetation = Assert.Single(WorldViewTests.Content<InstanciedMeshBlock>(renderers[3], "instanciedMeshBlocks"), block => !block.Empty);
@@ -290,13 +290,13 @@ namespace Tests
         /// <summary>
         /// The items of that list of the renderer's content (clearable and not).
         /// </summary>
-        private static List<T> Content<T>(PatchRenderer renderer, string list)
+        internal static List<T> Content<T>(PatchRenderer renderer, string list)
         {
             System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
             return new[] { "clearableGraphicContent", "notClearableGraphicContent" }.Select(name => typeof(PatchRenderer).GetField(name, flags).GetValue(renderer)).SelectMany(content => (List<T>)content.GetType().GetField(list, flags).GetValue(content)).ToList();
         }
 
-        private static List<PatchRenderer> Renderers(WorldPatch patch)
+        internal static List<PatchRenderer> Renderers(WorldPatch patch)
         {
             return (List<PatchRenderer>)typeof(WorldPatch).GetField("patchRenderers", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(patch);
         }
@@ -304,7 +304,7 @@ namespace Tests
         /// <summary>
         /// Focuses the world view's camera on the tile and runs frames (culling, labels).
         /// </summary>
-        private static void LookAt(WorldView worldView, WorldPosition position)
+        internal static void LookAt(WorldView worldView, WorldPosition position)
         {
             ((IWorldViewCameraController)worldView.CameraController).FocusCameraAt(position, true, false);
             for (int frame = 0; frame < 30; frame++)
