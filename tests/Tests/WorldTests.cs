@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Utilities.Maps;
 using UnityEngine;
 using Xunit;
 
@@ -65,6 +68,39 @@ namespace Tests
 
             WorldGeneratorException exception = Assert.Throws<WorldGeneratorException>(() => global::World.Generate(configuration));
             Assert.Contains("3x16", exception.Message);
+        }
+
+        /// <summary>
+        /// W3: the river and the relief on the map. The generated world's river rises on a mountain in its middle; once an
+        /// army explores the source, its patch shows the river's line and the level lines of its relief (primitives that
+        /// the region renderer makes from the geometry's line meshes), and the cliff renderer puts the waterfall's top and
+        /// bottom on the edge where the river falls from the mountain to its next tile.
+        /// </summary>
+        [Fact]
+        public void W3_AnExploredPatchShowsTheRiverItsWaterfallAndTheLevelLinesOfItsRelief()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            WorldPosition[] river = game.World.GetMap<Map<WorldRiver>>(WorldAtlas.Tables.Rivers).Data[0].RiverPositions;
+            Assert.Contains(river[0].GetNeighbours(game.World.WorldParameters), position => ArmyUnitTests.Post(playerController, new OrderSpawnArmy(playerController.Empire.Index, position, "UnitDesignSoldier")));
+            WorldView worldView = Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView as WorldView;
+            WorldViewTests.LookAt(worldView, river[0]);
+
+            WorldPatch patch = worldView.CurrentWorldViewTechnique.WorldController.WorldColumns[river[0].Column / 10].WorldPatches[river[0].Row / 10];
+            List<Primitive> lines = WorldViewTests.Content<Primitive>(WorldViewTests.Renderers(patch)[1], "primitives");
+            Assert.Single(lines, line => line.PrimitiveLayerMask == PrimitiveLayerMask.RiverLine && line.PrimitiveMesh.vertexCount > 0);
+            Assert.Single(lines, line => line.PrimitiveLayerMask == PrimitiveLayerMask.LevelLine && line.PrimitiveMesh.vertexCount > 0);
+            IGlobalPositionningService positionning = worldView.CurrentWorldViewTechnique.GetService<IGlobalPositionningService>();
+            Vector3 source = positionning.Get3DPosition(river[0]);
+            Vector3 below = positionning.Get3DPosition(river[1]);
+            Transform[] waterFalls = new[] { "Fx_WaterFall_01", "Fx_WaterFall_02" }.Select(name => Assert.Single(patch.RootedTransform.GetComponentsInChildren<Transform>(true), child => child.name.StartsWith(name))).ToArray();
+            Assert.All(waterFalls, waterFall => Assert.True(waterFall.gameObject.activeSelf));
+            Assert.All(waterFalls, waterFall => Assert.Equal(0f, Vector3.Distance(new Vector3(waterFall.position.x, 0f, waterFall.position.z), new Vector3(source.x + below.x, 0f, source.z + below.z) * 0.5f), 3));
+            Assert.Equal(source.y, waterFalls[0].position.y, 3);
+            Assert.Equal(below.y, waterFalls[1].position.y, 3);
+            Assert.True(source.y > below.y);
+            EngineLoop.Reset();
         }
 
         private static global::World GenerateWorld()
