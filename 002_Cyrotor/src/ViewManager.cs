@@ -148,7 +148,8 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 	/// holder, as the GUI's prefabs are): its patch renderers (terrain, region lines and names, cliffs, vegetation,
 	/// anomalies, cityscape, resource markers), the default camera and movement settings, its ancillaries and the label
 	/// layers under its layer service; the path renderer's markers and the ambience's materials are blank, the ambience
-	/// has no particle prefabs; the art that the battle cursor and the units' status effects load by path is blank.
+	/// has no particle prefabs; the art that the battle cursor, the units' status effects and the battle area (its
+	/// boundary, its reinforcement points) load by path is blank.
 	/// </summary>
 	protected override Cyrotor.Unity.View.View CreateView(Type type)
 	{
@@ -198,7 +199,9 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 		}
 
 		ambience.OnGroundPrefabs = ambience.OnCameraPrefabs = new GameObject[0];
-		Dictionary<string, GameObject> art = new string[] { "Prefabs/Encounters/EncounterBattleWorldCursor_UnitTarget", Alteration_UnitStatusFx_Initiative.InitiativeFxName, Alteration_UnitStatusFx_Targeted.TargetedFxName }.ToDictionary(path => path, path => this.CreatePlaceholderPrefab(path.Substring(path.LastIndexOf('/') + 1), prefabs.transform));
+		Dictionary<string, GameObject> art = new string[] { "Prefabs/Encounters/EncounterBattleWorldCursor_UnitTarget", Alteration_UnitStatusFx_Initiative.InitiativeFxName, Alteration_UnitStatusFx_Targeted.TargetedFxName, "Prefabs/Encounters/WorldEncounterBoundary", "Prefabs/Encounters/BattleReinforcementPoint" }.ToDictionary(path => path, path => this.CreatePlaceholderPrefab(path.Substring(path.LastIndexOf('/') + 1), prefabs.transform));
+		// The battle area's boundary gets its mesh filled in its mesh filter.
+		art["Prefabs/Encounters/WorldEncounterBoundary"].AddComponent<MeshFilter>();
 		Resources.Placeholders += (path, assetType) => (art.ContainsKey(path) && art[path] != null) ? art[path] : null;
 		defaultWorldViewTechnique.CameraSettings = new CameraSettings();
 		defaultWorldViewTechnique.WorldMovementSettings = new WorldMovementSettings();

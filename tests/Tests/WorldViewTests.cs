@@ -358,5 +358,47 @@ namespace Tests
 
             public const string Data = "World/Geometry/WorldData.bin";
         }
+
+        /// <summary>
+        /// W3: in a battle of a started game the world encounter finds the art it loads by path (no missing prefab is
+        /// logged): the battle area's boundary stands on the area's patch, its mesh filled along the area's edge.
+        /// </summary>
+        [Fact]
+        public void W3_ABattleFindsItsBoundaryAndReinforcementPointArt()
+        {
+            UnityEngine.EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            Army[] armies = EncounterTests.SpawnArmiesBeside(game, playerController);
+            WorldController worldController = ((WorldView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView).CurrentWorldViewTechnique.WorldController;
+            List<string> logged = new List<string>();
+            Cyrotor.Diagnostics.MessageLoggedEventHandler log = (message) => logged.Add(message.Message);
+            UnityEngine.Transform patch = null;
+            UnityEngine.GameObject boundary = null;
+            EventHandler<EncounterRepositoryChangeEventArgs> join = (sender, e) =>
+            {
+                Encounter encounter;
+                if (game.GetService<IEncounterRepositoryService>().TryGetValue(e.EncounterGUID, out encounter))
+                {
+                    encounter.TargetingPhaseStart += (s, args) =>
+                    {
+                        WorldPosition area = encounter.WorldArea.WorldPositions[0];
+                        patch = worldController.WorldColumns[area.Column / 10].WorldPatches[area.Row / 10].RootedTransform;
+                        boundary = patch.GetComponentsInChildren<UnityEngine.MeshFilter>().Select(filter => filter.gameObject).SingleOrDefault(child => child.name == "WorldEncounterBoundary(Clone)");
+                    };
+                }
+            };
+            game.GetService<IEncounterRepositoryService>().EncounterRepositoryChange += join;
+            Cyrotor.Diagnostics.Diagnostics.MessageLogged += log;
+            Assert.Equal("BattleHasEnded", EncounterTests.Fight(game, playerController, new OrderAttack(playerController.Empire.Index, armies[0].GUID, armies[1].GUID)).Last());
+            Cyrotor.Diagnostics.Diagnostics.MessageLogged -= log;
+            game.GetService<IEncounterRepositoryService>().EncounterRepositoryChange -= join;
+
+            Assert.DoesNotContain(logged, line => line.Contains("Missing Prefab"));
+            Assert.NotNull(boundary);
+            Assert.Same(patch, boundary.transform.parent);
+            Assert.NotEmpty(boundary.GetComponent<UnityEngine.MeshFilter>().mesh.vertices);
+            UnityEngine.EngineLoop.Reset();
+        }
     }
 }
