@@ -246,6 +246,41 @@ namespace Tests
         }
 
         /// <summary>
+        /// G3: the unit design modal, opened over the army panel for the army's unit, closes on its Close button
+        /// (OnCloseCB) and on Escape (the GUI service's cancel request reaches the topmost modal).
+        /// </summary>
+        [Fact]
+        public void G3_TheUnitDesignModalClosesOnItsCloseButtonAndOnEscape()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            global::Empire empire = (global::Empire)game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            MetaPanelArmy panel = guiService.GetGuiPanel<MetaPanelArmy>();
+            panel.Bind(army);
+            panel.Show(army);
+            UnitDesignModalPanel modal = guiService.GetGuiPanel<UnitDesignModalPanel>();
+            AgeControlButton close = new GameObject("CloseButton").AddComponent<AgeControlButton>();
+            close.OnActivateMethod = "OnCloseCB";
+            close.OnActivateObject = modal.gameObject;
+            foreach (System.Action cancel in new System.Action[] { () => close.Click(), () => Assert.True(guiService.HandleCancelRequest()) })
+            {
+                guiService.Show(typeof(UnitDesignModalPanel), army.StandardUnits.Single().UnitDesign);
+                EngineLoop.Run(3);
+                Assert.True(modal.IsVisible);
+                Assert.Same(modal, Services.GetService<Cyrotor.Unity.Gui.GuiModalManager>().CurrentModalPanel);
+                cancel();
+                EngineLoop.Run(3);
+                Assert.False(modal.IsVisible);
+                Assert.Null(Services.GetService<Cyrotor.Unity.Gui.GuiModalManager>().CurrentModalPanel);
+                Assert.True(panel.IsVisible);
+            }
+
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// Runs frames until the condition holds (an order posted by a click is processed), at most 200.
         /// </summary>
         /// <summary>

@@ -8,6 +8,25 @@ namespace Cyrotor.Unity.Gui
     /// </summary>
     public class GuiModalPanel : GuiPanel
     {
+        /// <summary>
+        /// A shown modal handles the cancel request (Escape, its Close button) by hiding itself; the GUI service offers
+        /// it to the topmost modal first.
+        /// </summary>
+        public override bool HandleCancelRequest()
+        {
+            if (!this.IsVisible)
+            {
+                return false;
+            }
+
+            if (!this.IsHiding)
+            {
+                this.Hide(false);
+            }
+
+            return true;
+        }
+
         public override void Show(params object[] parameters)
         {
             GuiModalManager modalManager = Services.GetService<GuiModalManager>();
