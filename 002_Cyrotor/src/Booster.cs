@@ -7,7 +7,7 @@ using Cyrotor.Unity.Simulation;
 /// An active booster: a simulation object under its target (the empire or one of its cities) that holds the
 /// descriptors of its definition's effects, with the turns it has left as its RemainingTime property.
 /// </summary>
-public class Booster : SimulationObjectWrapper, IGameEntity
+public class Booster : SimulationObjectWrapper, IGameEntity, IDescriptorEffectProvider
 {
 	public Booster(BoosterDefinition boosterDefinition, GameEntityGUID guid, SimulationObjectWrapper target, global::Empire empire)
 		: base("Booster#" + guid)
@@ -99,5 +99,18 @@ public class Booster : SimulationObjectWrapper, IGameEntity
 	{
 		this.Target.RemoveChild(base.SimulationObject);
 		this.Target.Refresh(false);
+	}
+
+	/// <summary>
+	/// The booster's effects, as the empire screen lists them: the descriptors it holds (those whose prerequisites held).
+	/// </summary>
+	StaticString IDescriptorEffectProvider.DefaultClass
+	{
+		get { return this.BoosterDefinition.DefaultClass; }
+	}
+
+	System.Collections.Generic.IEnumerable<SimulationDescriptor> IDescriptorEffectProvider.GetDescriptors()
+	{
+		return base.SimulationObject.DescriptorHolders.ConvertAll(holder => holder.Descriptor);
 	}
 }

@@ -7,7 +7,7 @@ using Cyrotor.Xml;
 /// An empire of the game: the root of its simulation tree (empire, then its cities, then their districts), marked
 /// with the empire class descriptor, of a faction, with the player controllers that post its orders.
 /// </summary>
-public class Empire : Cyrotor.Unity.Game.Empire, IPropertyEffectFeatureProvider
+public class Empire : Cyrotor.Unity.Game.Empire, IPropertyEffectFeatureProvider, IDescriptorEffectProvider
 {
 	public static readonly StaticString ClassEmpireDescriptorName = "ClassEmpire";
 
@@ -111,6 +111,19 @@ public class Empire : Cyrotor.Unity.Game.Empire, IPropertyEffectFeatureProvider
 	SimulationObject IPropertyEffectFeatureProvider.GetSimulationObject()
 	{
 		return base.SimulationObject;
+	}
+
+	/// <summary>
+	/// The empire's effects, as its screen lists them: the descriptors its simulation object holds, of the empire class.
+	/// </summary>
+	StaticString IDescriptorEffectProvider.DefaultClass
+	{
+		get { return Empire.ClassEmpireDescriptorName; }
+	}
+
+	System.Collections.Generic.IEnumerable<SimulationDescriptor> IDescriptorEffectProvider.GetDescriptors()
+	{
+		return base.SimulationObject.DescriptorHolders.ConvertAll(holder => holder.Descriptor);
 	}
 
 	/// <summary>

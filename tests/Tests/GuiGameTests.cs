@@ -281,6 +281,40 @@ namespace Tests
         }
 
         /// <summary>
+        /// G5: the empire screen, shown as the control banner shows it, shows its plan panel (a slider a plan class) and its
+        /// strategic, luxury and booster enumerators, which took the game with it (the data has no strategic or luxury
+        /// resource: each says so); its effects list an active booster's.
+        /// </summary>
+        [Fact]
+        public void G5_TheEmpireScreenShowsItsPlanPanelAndItsResourceAndBoosterEnumerators()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            OrderBuyoutAndActivateBooster order = new OrderBuyoutAndActivateBooster(playerController.Empire.Index, "BoosterSacrificePopulation", 0UL);
+            order.TargetGUID = (ulong)city.GUID;
+            Assert.True(ArmyUnitTests.Post(playerController, order));
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            guiService.Show(typeof(GameEmpireScreen), new object[0]);
+            EngineLoop.Run(3);
+
+            GameEmpireScreen screen = guiService.GetGuiPanel<GameEmpireScreen>();
+            Assert.True(screen.IsVisible && screen.EmpirePlanPanel.IsVisible);
+            Assert.Equal(4, screen.EmpirePlanPanel.GetComponentsInChildren<AgeControlSliderRadial>(false).Length);
+            foreach (ResourceEnumerator resources in new[] { screen.StrategicResourcesEnumerator, screen.LuxuryResourcesEnumerator })
+            {
+                Assert.True(resources.IsVisible && resources.NoResourceDiscoveredLabel.AgeTransform.Visible);
+            }
+
+            Assert.True(screen.BoostersEnumerator.IsVisible);
+            Assert.Same(screen.Empire, screen.BoostersEnumerator.Empire);
+            string[] effects = screen.BonusEffectsMapper.EffectsList.GetComponentsInChildren<GuiEffectItem>(false).Select(item => item.Value.Text).ToArray();
+            Assert.Contains("+2 CityIndustry on ClassCity", effects);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// Runs frames until the condition holds (an order posted by a click is processed), at most 200.
         /// </summary>
         /// <summary>

@@ -79,8 +79,9 @@ namespace Cyrotor.Unity.Gui
         }
 
         /// <summary>
-        /// A sub-panel that the scene puts in one of this panel's references (a notification's contender panels) takes
-        /// and leaves the game with it once this panel has loaded it.
+        /// A sub-panel that the scene puts in one of this panel's references (a notification's contender panels, a
+        /// screen's enumerators) loads with this panel, after the ones its OnLoad loads itself, and takes and leaves the
+        /// game with it.
         /// </summary>
         internal void AddSubPanel(GuiPanel panel)
         {
@@ -261,6 +262,7 @@ namespace Cyrotor.Unity.Gui
             yield return this.Initialize();
             this.InjectServices();
             yield return this.OnLoad();
+            this.heldPanels.ForEach(panel => panel.Load());
         }
 
         private IEnumerator DoLoadGame()

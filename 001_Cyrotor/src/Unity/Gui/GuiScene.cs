@@ -30,6 +30,8 @@ namespace Cyrotor.Unity.Gui
         {
             { "ArmyAction", "ArmyActionButton" }, { "Unit", "UnitGuiItem" }, { "Option", "AgeControlButton" },
             { "HeroLine", "AgeControlToggle" }, { "PlayerStatusLine", "FeaturePlayerStatusItem" }, { "Attribute", "FeatureItemAttribute" }, { "ResearchComplete", "TechnologyEndedLine" },
+            { "PlanCircle", "AgePrimitiveArc" }, { "PlanLine", "AgePrimitiveLineRadial" }, { "PlanSlider", "AgeControlSliderRadial" }, { "PlanSliderDisabled", "AgeControlSliderRadial" },
+            { "PlanSliderLine", "AgeControlSliderLineRadial" }, { "PlanEffectBreakdown", "PlanEffectBreakdownMapper" },
         };
 
         /// <summary>
@@ -302,9 +304,9 @@ namespace Cyrotor.Unity.Gui
                 }
 
                 // A reference to a behaviour that its panel holds under that name (a sub-panels container's
-                // FiltersContainer) is that behaviour.
+                // FiltersContainer) is that behaviour; a panel's own references are not its holder's.
                 bool behaviour = typeof(MonoBehaviour).IsAssignableFrom(type) && !type.Name.StartsWith("Age", StringComparison.Ordinal);
-                for (Transform ancestor = (parent == null || prefab || !behaviour) ? null : parent.parent; ancestor != null; ancestor = ancestor.parent)
+                for (Transform ancestor = (parent == null || prefab || !behaviour || parent.GetComponent<GuiPanel>() != null) ? null : parent.parent; ancestor != null; ancestor = ancestor.parent)
                 {
                     for (int index = 0; index < ancestor.childCount; index++)
                     {
