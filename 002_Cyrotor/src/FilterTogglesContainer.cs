@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// The row of category buttons above a FilteredSubPanelsContainer: one FilterToggle a category; selecting a category
-/// switches its toggle on and the others off, shows its sub-panel alone and sends OnToggleFilter to the client.
+/// switches its toggle on and the others off, shows its sub-panel alone and sends OnToggleFilter to the client, when it
+/// has one (the negotiation's term panels have none).
 /// </summary>
 public class FilterTogglesContainer : MonoBehaviour
 {
@@ -79,7 +80,7 @@ public class FilterTogglesContainer : MonoBehaviour
 			}
 			if (this.client != null)
 			{
-				this.client.SendMessage("OnToggleFilter", selectedFilter);
+				this.client.SendMessage("OnToggleFilter", selectedFilter, SendMessageOptions.DontRequireReceiver);
 			}
 		}
 	}

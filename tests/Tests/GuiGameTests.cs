@@ -315,6 +315,30 @@ namespace Tests
         }
 
         /// <summary>
+        /// G6: a negotiation opened from the rival's ambassador slot lists the terms that each side can provide, one
+        /// category tab a kind of term: the player's first tab (Treaty) lists war and peace.
+        /// </summary>
+        [Fact]
+        public void G6_ANegotiationOpensWithItsTermsListed()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            global::Empire empire = (global::Empire)game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
+            global::Empire rival = game.Empires.First(other => other is MajorEmpire && other != empire);
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            guiService.GetGuiPanel<GameNegotiationScreen>().Show(rival);
+            EngineLoop.Run(10);
+
+            GameNegotiationScreen negotiation = guiService.GetGuiPanel<GameNegotiationScreen>();
+            Assert.True(negotiation.IsVisible && negotiation.EmpireTermOptionsPanel.IsVisible && negotiation.OtherEmpireTermOptionsPanel.IsVisible);
+            Assert.Equal(new[] { "Treaty", "Resource", "Booster", "City", "Technology" }, negotiation.EmpireTermOptionsPanel.FiltersContainer.Filters.Select(filter => (string)filter.Category));
+            TermOptionsListPanel treaties = (TermOptionsListPanel)negotiation.EmpireTermOptionsPanel.SubPanelsContainer.SubPanels.Single(panel => panel.IsVisible);
+            Assert.Equal("Treaty", (string)treaties.Category);
+            Assert.Equal(new[] { "DiplomaticTermPeace", "DiplomaticTermWar" }, treaties.TermOptionsTable.GetComponentsInChildren<TermOptionLine>(false).Select(line => (string)line.TermOption.Definition.Name).OrderBy(name => name));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// Runs frames until the condition holds (an order posted by a click is processed), at most 200.
         /// </summary>
         /// <summary>

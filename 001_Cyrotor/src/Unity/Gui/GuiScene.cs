@@ -12,7 +12,11 @@ namespace Cyrotor.Unity.Gui
     /// </summary>
     public static class GuiScene
     {
-        private const int MaximumDepth = 4;
+        /// <summary>
+        /// How deep references are filled: deep enough for the sort buttons of a term list made from a prefab by the
+        /// term panel that the negotiation screen holds.
+        /// </summary>
+        private const int MaximumDepth = 5;
 
         /// <summary>
         /// The toggles that the real scene puts in a table and that the panel's code reads by index: the quest screen's
@@ -220,12 +224,15 @@ namespace Cyrotor.Unity.Gui
             string typeName = name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase) ? name.Substring(0, name.Length - "Prefab".Length) : name;
             Type prefabType = GuiScene.FindPrefabBehaviour(GuiScene.PrefabBehaviours.ContainsKey(typeName) ? GuiScene.PrefabBehaviours[typeName] : typeName) ?? GuiScene.FindItemBehaviour(owner);
             // A prefab of a panel with subclasses (CategorySubPanelPrefab) carries the subclass named after an object
-            // that holds it, up to its panel (SalablePanel: SalablesListPanel).
+            // that holds it, up to its panel, named by its class (SalablePanel: SalablesListPanel; a screen's
+            // EmpireTermOptionsPanel: TermOptionsListPanel).
             for (Transform ancestor = holder; prefabType != null && ancestor != null && !prefabType.Name.StartsWith("Age", StringComparison.Ordinal); ancestor = ancestor.parent)
             {
-                string word = ancestor.name.Substring(0, GuiScene.FirstWordLength(ancestor.name));
+                GuiPanel panel = ancestor.GetComponent<GuiPanel>();
+                string ancestorName = panel != null ? panel.GetType().Name : ancestor.name;
+                string word = ancestorName.Substring(0, GuiScene.FirstWordLength(ancestorName));
                 prefabType = GuiScene.Behaviours().Find(behaviour => behaviour.IsSubclassOf(prefabType) && behaviour.Name.StartsWith(word, StringComparison.Ordinal)) ?? prefabType;
-                if (ancestor.GetComponent<GuiPanel>() != null)
+                if (panel != null)
                 {
                     break;
                 }
