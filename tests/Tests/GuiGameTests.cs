@@ -246,6 +246,99 @@ namespace Tests
         }
 
         /// <summary>
+        /// G3: the unit design modal, opened over the army panel for the army's unit, closes on its Close button
+        /// (OnCloseCB) and on Escape (the GUI service's cancel request reaches the topmost modal).
+        /// </summary>
+        [Fact]
+        public void G3_TheUnitDesignModalClosesOnItsCloseButtonAndOnEscape()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            global::Empire empire = (global::Empire)game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            MetaPanelArmy panel = guiService.GetGuiPanel<MetaPanelArmy>();
+            panel.Bind(army);
+            panel.Show(army);
+            UnitDesignModalPanel modal = guiService.GetGuiPanel<UnitDesignModalPanel>();
+            AgeControlButton close = new GameObject("CloseButton").AddComponent<AgeControlButton>();
+            close.OnActivateMethod = "OnCloseCB";
+            close.OnActivateObject = modal.gameObject;
+            foreach (System.Action cancel in new System.Action[] { () => close.Click(), () => Assert.True(guiService.HandleCancelRequest()) })
+            {
+                guiService.Show(typeof(UnitDesignModalPanel), army.StandardUnits.Single().UnitDesign);
+                EngineLoop.Run(3);
+                Assert.True(modal.IsVisible);
+                Assert.Same(modal, Services.GetService<Cyrotor.Unity.Gui.GuiModalManager>().CurrentModalPanel);
+                cancel();
+                EngineLoop.Run(3);
+                Assert.False(modal.IsVisible);
+                Assert.Null(Services.GetService<Cyrotor.Unity.Gui.GuiModalManager>().CurrentModalPanel);
+                Assert.True(panel.IsVisible);
+            }
+
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// G5: the empire screen, shown as the control banner shows it, shows its plan panel (a slider a plan class) and its
+        /// strategic, luxury and booster enumerators, which took the game with it (the data has no strategic or luxury
+        /// resource: each says so); its effects list an active booster's.
+        /// </summary>
+        [Fact]
+        public void G5_TheEmpireScreenShowsItsPlanPanelAndItsResourceAndBoosterEnumerators()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            OrderBuyoutAndActivateBooster order = new OrderBuyoutAndActivateBooster(playerController.Empire.Index, "BoosterSacrificePopulation", 0UL);
+            order.TargetGUID = (ulong)city.GUID;
+            Assert.True(ArmyUnitTests.Post(playerController, order));
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            guiService.Show(typeof(GameEmpireScreen), new object[0]);
+            EngineLoop.Run(3);
+
+            GameEmpireScreen screen = guiService.GetGuiPanel<GameEmpireScreen>();
+            Assert.True(screen.IsVisible && screen.EmpirePlanPanel.IsVisible);
+            Assert.Equal(4, screen.EmpirePlanPanel.GetComponentsInChildren<AgeControlSliderRadial>(false).Length);
+            foreach (ResourceEnumerator resources in new[] { screen.StrategicResourcesEnumerator, screen.LuxuryResourcesEnumerator })
+            {
+                Assert.True(resources.IsVisible && resources.NoResourceDiscoveredLabel.AgeTransform.Visible);
+            }
+
+            Assert.True(screen.BoostersEnumerator.IsVisible);
+            Assert.Same(screen.Empire, screen.BoostersEnumerator.Empire);
+            string[] effects = screen.BonusEffectsMapper.EffectsList.GetComponentsInChildren<GuiEffectItem>(false).Select(item => item.Value.Text).ToArray();
+            Assert.Contains("+2 CityIndustry on ClassCity", effects);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// G6: a negotiation opened from the rival's ambassador slot lists the terms that each side can provide, one
+        /// category tab a kind of term: the player's first tab (Treaty) lists war and peace.
+        /// </summary>
+        [Fact]
+        public void G6_ANegotiationOpensWithItsTermsListed()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            global::Empire empire = (global::Empire)game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
+            global::Empire rival = game.Empires.First(other => other is MajorEmpire && other != empire);
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            guiService.GetGuiPanel<GameNegotiationScreen>().Show(rival);
+            EngineLoop.Run(10);
+
+            GameNegotiationScreen negotiation = guiService.GetGuiPanel<GameNegotiationScreen>();
+            Assert.True(negotiation.IsVisible && negotiation.EmpireTermOptionsPanel.IsVisible && negotiation.OtherEmpireTermOptionsPanel.IsVisible);
+            Assert.Equal(new[] { "Treaty", "Resource", "Booster", "City", "Technology" }, negotiation.EmpireTermOptionsPanel.FiltersContainer.Filters.Select(filter => (string)filter.Category));
+            TermOptionsListPanel treaties = (TermOptionsListPanel)negotiation.EmpireTermOptionsPanel.SubPanelsContainer.SubPanels.Single(panel => panel.IsVisible);
+            Assert.Equal("Treaty", (string)treaties.Category);
+            Assert.Equal(new[] { "DiplomaticTermPeace", "DiplomaticTermWar" }, treaties.TermOptionsTable.GetComponentsInChildren<TermOptionLine>(false).Select(line => (string)line.TermOption.Definition.Name).OrderBy(name => name));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// Runs frames until the condition holds (an order posted by a click is processed), at most 200.
         /// </summary>
         /// <summary>

@@ -12,7 +12,11 @@ namespace Cyrotor.Unity.Gui
     /// </summary>
     public static class GuiScene
     {
-        private const int MaximumDepth = 4;
+        /// <summary>
+        /// How deep references are filled: deep enough for the sort buttons of a term list made from a prefab by the
+        /// term panel that the negotiation screen holds.
+        /// </summary>
+        private const int MaximumDepth = 5;
 
         /// <summary>
         /// The toggles that the real scene puts in a table and that the panel's code reads by index: the quest screen's
@@ -30,6 +34,8 @@ namespace Cyrotor.Unity.Gui
         {
             { "ArmyAction", "ArmyActionButton" }, { "Unit", "UnitGuiItem" }, { "Option", "AgeControlButton" },
             { "HeroLine", "AgeControlToggle" }, { "PlayerStatusLine", "FeaturePlayerStatusItem" }, { "Attribute", "FeatureItemAttribute" }, { "ResearchComplete", "TechnologyEndedLine" },
+            { "PlanCircle", "AgePrimitiveArc" }, { "PlanLine", "AgePrimitiveLineRadial" }, { "PlanSlider", "AgeControlSliderRadial" }, { "PlanSliderDisabled", "AgeControlSliderRadial" },
+            { "PlanSliderLine", "AgeControlSliderLineRadial" }, { "PlanEffectBreakdown", "PlanEffectBreakdownMapper" },
         };
 
         /// <summary>
@@ -219,12 +225,15 @@ namespace Cyrotor.Unity.Gui
             string typeName = name.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase) ? name.Substring(0, name.Length - "Prefab".Length) : name;
             Type prefabType = GuiScene.FindPrefabBehaviour(GuiScene.PrefabBehaviours.ContainsKey(typeName) ? GuiScene.PrefabBehaviours[typeName] : typeName) ?? GuiScene.FindItemBehaviour(owner);
             // A prefab of a panel with subclasses (CategorySubPanelPrefab) carries the subclass named after an object
-            // that holds it, up to its panel (SalablePanel: SalablesListPanel).
+            // that holds it, up to its panel, named by its class (SalablePanel: SalablesListPanel; a screen's
+            // EmpireTermOptionsPanel: TermOptionsListPanel).
             for (Transform ancestor = holder; prefabType != null && ancestor != null && !prefabType.Name.StartsWith("Age", StringComparison.Ordinal); ancestor = ancestor.parent)
             {
-                string word = ancestor.name.Substring(0, GuiScene.FirstWordLength(ancestor.name));
+                GuiPanel panel = ancestor.GetComponent<GuiPanel>();
+                string ancestorName = panel != null ? panel.GetType().Name : ancestor.name;
+                string word = ancestorName.Substring(0, GuiScene.FirstWordLength(ancestorName));
                 prefabType = GuiScene.Behaviours().Find(behaviour => behaviour.IsSubclassOf(prefabType) && behaviour.Name.StartsWith(word, StringComparison.Ordinal)) ?? prefabType;
-                if (ancestor.GetComponent<GuiPanel>() != null)
+                if (panel != null)
                 {
                     break;
                 }
@@ -303,9 +312,9 @@ namespace Cyrotor.Unity.Gui
                 }
 
                 // A reference to a behaviour that its panel holds under that name (a sub-panels container's
-                // FiltersContainer) is that behaviour.
+                // FiltersContainer) is that behaviour; a panel's own references are not its holder's.
                 bool behaviour = typeof(MonoBehaviour).IsAssignableFrom(type) && !type.Name.StartsWith("Age", StringComparison.Ordinal);
-                for (Transform ancestor = (parent == null || prefab || !behaviour) ? null : parent.parent; ancestor != null; ancestor = ancestor.parent)
+                for (Transform ancestor = (parent == null || prefab || !behaviour || parent.GetComponent<GuiPanel>() != null) ? null : parent.parent; ancestor != null; ancestor = ancestor.parent)
                 {
                     for (int index = 0; index < ancestor.childCount; index++)
                     {
