@@ -329,13 +329,12 @@ public class GameClient : GameInterface, IGameClient
 	}
 
 	/// <summary>
-	/// The client's encounter joins the repository and the game entities (the world view makes its world encounter), in its setup.
+	/// The client's encounter joins the repository, in its setup.
 	/// </summary>
 	private IEnumerator CreateEncounterProcessor(OrderCreateEncounter order)
 	{
 		Encounter encounter = new Encounter(order.EncounterGUID, order);
 		this.Game.GetService<IEncounterRepositoryService>().Register(encounter);
-		this.Game.GetService<IGameEntityRepositoryService>().Register(encounter);
 		encounter.SetEncounterState(EncounterState.Setup);
 		yield break;
 	}
@@ -362,12 +361,17 @@ public class GameClient : GameInterface, IGameClient
 		return this.UpdateEncounter(order.EncounterGUID, encounter => encounter.SetContenderState(order.ContenderGUID, order.ContenderState));
 	}
 
+	/// <summary>
+	/// The encounter, its contenders joined, enters its deployment, and only then joins the game entities: the world view
+	/// makes its world encounter, which takes the contenders in the deployment (the local player's cursor, its readiness).
+	/// </summary>
 	private IEnumerator SetEncounterDeployementEndTimeProcessor(OrderSetEncounterDeployementEndTime order)
 	{
 		return this.UpdateEncounter(order.EncounterGUID, encounter =>
 		{
 			encounter.SetDeployementPhaseTime(order.EndTime, order.Duration);
 			encounter.SetEncounterState(EncounterState.Deployment);
+			this.Game.GetService<IGameEntityRepositoryService>().Register(encounter);
 		});
 	}
 

@@ -3,6 +3,7 @@ using System.Linq;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.View;
 using UnityEngine;
 using Xunit;
 
@@ -279,10 +280,63 @@ namespace Tests
         }
 
         /// <summary>
-        /// Disbands both major empires' starting armies and spawns the human empire's army of two soldiers on its spawn
-        /// location and the other empire's army of one beside it; gives the attacker and the defender.
+        /// B4: the human's army, selected with a click, attacks a minor army beside it: the cursor becomes the encounter's
+        /// deployment cursor and the world screen shows the battle panel with its deployment panel, whose Ready (as a click
+        /// sends it) readies the contender at once; the targeting panel's Ready ends the targeting phase, and the battle
+        /// plays to its end: the battle panel goes and the end-of-battle panel shows. The contender is readied once (the
+        /// world encounter's ready timer, which ends in the battle, does not take it out of its round).
         /// </summary>
-        internal static Army[] SpawnArmiesBeside(global::Game game, PlayerController playerController)
+        [Fact]
+        public void B4_TheSelectedArmysBattleGoesThroughItsBattlePanelsToItsEnd()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            Army[] armies = EncounterTests.SpawnArmiesBeside(game, playerController, game.Empires.OfType<MinorEmpire>().First());
+            CursorManager cursorManager = (CursorManager)Services.GetService<ICursorService>();
+            WorldView worldView = (WorldView)Services.GetService<IViewService>().CurrentView;
+            GameObject entity;
+            Assert.True(worldView.CurrentWorldViewTechnique.GetService<IWorldEntityFactoryService>().TryGetValue(armies[0].GUID, out entity));
+            cursorManager.Click(MouseButton.Left, entity.GetComponent<WorldArmy>().CursorTarget);
+            Assert.IsType<ArmyWorldCursor>(cursorManager.CurrentCursor);
+
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            MetaPanelBattle battlePanel = guiService.GetGuiPanel<MetaPanelBattle>();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderAttack(playerController.Empire.Index, armies[0].GUID, armies[1].GUID)));
+            EncounterTests.RunUntil(() => battlePanel.BattleDeploymentPanel.IsVisible);
+            Encounter encounter = Assert.IsType<EncounterDeploymentWorldCursor>(cursorManager.CurrentCursor).Encounter;
+            Assert.Same(encounter, battlePanel.Encounter);
+            Contender contender = encounter.Contenders.Single(match => match.Empire == playerController.Empire);
+            List<ContenderState> states = new List<ContenderState>();
+            encounter.ContenderStateChange += (sender, e) =>
+            {
+                if (e.Contender == contender)
+                {
+                    states.Add(e.ContenderState);
+                }
+            };
+            EncounterTests.Click(battlePanel.BattleDeploymentPanel.LaunchButton, "OnLaunchCB", battlePanel.BattleDeploymentPanel);
+            EngineLoop.Run(5);
+            Assert.Contains(ContenderState.ReadyForBattle, states);
+
+            EncounterTests.RunUntil(() => battlePanel.BattleTargetingPanel.IsVisible);
+            Assert.IsType<EncounterTargetingPhaseWorldCursor>(cursorManager.CurrentCursor);
+            EncounterTests.Click(battlePanel.BattleTargetingPanel.ReadyButton, "OnReadyCB", battlePanel.BattleTargetingPanel);
+            EncounterTests.RunUntil(() => encounter.EncounterState == EncounterState.BattleHasEnded);
+            EngineLoop.Run(5);
+            Assert.False(battlePanel.IsVisible);
+            Assert.True(guiService.GetGuiPanel<NotificationPanelEncounterEnded>().IsVisible);
+            Assert.Contains(ContenderState.RoundInProgress, states);
+            Assert.Single(states, ContenderState.ReadyForBattle);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// Disbands both major empires' starting armies and spawns the human empire's army of two soldiers on its spawn
+        /// location and an army of one beside it, of the other major empire or of the defender given; gives the attacker and
+        /// the defender.
+        /// </summary>
+        internal static Army[] SpawnArmiesBeside(global::Game game, PlayerController playerController, global::Empire defender = null)
         {
             global::Empire empire = (global::Empire)playerController.Empire;
             global::Empire other = game.Empires.OfType<MajorEmpire>().First(major => major != empire);
@@ -293,9 +347,30 @@ namespace Tests
                 EncounterTests.DisbandStartingArmy(playerController, major);
             }
 
+            defender = defender ?? other;
             Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, spawn, "UnitDesignSoldier", "UnitDesignSoldier")));
-            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(other.Index, beside, "UnitDesignSoldier")));
-            return new[] { empire.GetAgency<DepartmentOfDefense>().Armies.Single(), other.GetAgency<DepartmentOfDefense>().Armies.Single() };
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(defender.Index, beside, "UnitDesignSoldier")));
+            return new[] { empire.GetAgency<DepartmentOfDefense>().Armies.Single(), defender.GetAgency<DepartmentOfDefense>().Armies.Last() };
+        }
+
+        /// <summary>
+        /// A click on a battle panel's button, as the scene wires it to the panel's callback.
+        /// </summary>
+        private static void Click(AgeControlButton button, string method, MonoBehaviour panel)
+        {
+            button.OnActivateMethod = method;
+            button.OnActivateObject = panel.gameObject;
+            button.Click();
+        }
+
+        private static void RunUntil(System.Func<bool> condition)
+        {
+            for (int frame = 0; frame < 2000 && !condition(); frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Assert.True(condition());
         }
 
         internal static void DisbandStartingArmy(PlayerController playerController, global::Empire empire)

@@ -178,6 +178,10 @@ namespace Cyrotor.Unity.Gui
 				}
 			}
 
+			// The battle panel's parent, which it tells to shut the battle down once it has ended, is the world screen
+			// that shows it.
+			((MetaPanelBattle)this.panels[typeof(MetaPanelBattle)]).ParentObject = this.panels[typeof(GameWorldScreen)].gameObject;
+
 			foreach (GuiPanel panel in this.panels.Values)
 			{
 				while (!panel.HasBeenInitialized)
