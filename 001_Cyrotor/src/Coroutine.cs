@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 
 namespace Cyrotor
 {
@@ -53,10 +52,13 @@ namespace Cyrotor
             }
         }
 
+        /// <summary>
+        /// Waits for the seconds of game time that the frame loop drives (Game.Time), as the server's timed phases do.
+        /// </summary>
         public static IEnumerator WaitForSeconds(float seconds)
         {
-            Stopwatch stopwatch = Stopwatch.StartNew();
-            while (stopwatch.Elapsed.TotalSeconds < seconds)
+            double endTime = Cyrotor.Unity.Game.Game.Time + seconds;
+            while (Cyrotor.Unity.Game.Game.Time < endTime)
             {
                 yield return null;
             }

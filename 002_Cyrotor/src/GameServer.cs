@@ -482,9 +482,15 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 		return this.ChangeBattleContender(order.EncounterGUID, order.ContenderGUID, contender => contender.ContenderEncounterOptionChoice = order.ContenderEncounterOptionChoice);
 	}
 
+	/// <summary>
+	/// A contender gets ready for battle while the encounter waits for its contenders; an order that comes once the battle
+	/// has begun (the world encounter's ready timer ends after a click readied it) is refused, so it does not take the
+	/// contender out of its round.
+	/// </summary>
 	private bool ReadyForBattlePreprocessor(OrderReadyForBattle order)
 	{
-		return this.ChangeBattleContender(order.EncounterGUID, order.ContenderGUID, contender => contender.ContenderState = ContenderState.ReadyForBattle);
+		BattleEncounter battleEncounter;
+		return this.TryGetValue(order.EncounterGUID, out battleEncounter) && battleEncounter.CurrentState is BattleEncounterState_Deployment_WaitingForContenders && this.ChangeBattleContender(order.EncounterGUID, order.ContenderGUID, contender => contender.ContenderState = ContenderState.ReadyForBattle);
 	}
 
 	/// <summary>

@@ -332,6 +332,35 @@ namespace Tests
         }
 
         /// <summary>
+        /// B4: in a timed encounter (Settings/Game/TimedEncounter) the deployment panel counts the phase down; a human
+        /// contender that does not ready itself is readied by its world encounter once its 20 seconds have passed, before
+        /// the server's deadline, and the battle goes on.
+        /// </summary>
+        [Fact]
+        public void B4_ATimedEncounterReadiesTheHumanContenderAfterItsTime()
+        {
+            EngineLoop.Reset();
+            Registry registry = Cyrotor.Unity.Framework.Application.Registry;
+            registry.SetValue<string>("Settings/Game/TimedEncounter", "True");
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            Army[] armies = EncounterTests.SpawnArmiesBeside(game, playerController, game.Empires.OfType<MinorEmpire>().First());
+            MetaPanelBattle battlePanel = Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<MetaPanelBattle>();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderAttack(playerController.Empire.Index, armies[0].GUID, armies[1].GUID)));
+            EncounterTests.RunUntil(() => battlePanel.BattleDeploymentPanel.IsVisible);
+            registry.SetValue<string>("Settings/Game/TimedEncounter", "False");
+            Encounter encounter = battlePanel.Encounter;
+            Contender contender = encounter.Contenders.Single(match => match.Empire == playerController.Empire);
+            Assert.True(battlePanel.BattleDeploymentPanel.DurationProgress.Visible);
+            double shown = global::Game.Time;
+            EncounterTests.RunUntil(() => contender.ContenderState == ContenderState.ReadyForBattle);
+            Assert.InRange(global::Game.Time - shown, 19.5, 21.0);
+            Assert.True(global::Game.Time < encounter.DeployementPhaseTime.EndTime);
+            EncounterTests.RunUntil(() => encounter.EncounterState == EncounterState.BattleIsPending);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// Disbands both major empires' starting armies and spawns the human empire's army of two soldiers on its spawn
         /// location and an army of one beside it, of the other major empire or of the defender given; gives the attacker and
         /// the defender.
