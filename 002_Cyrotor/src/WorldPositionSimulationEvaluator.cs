@@ -422,6 +422,32 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IService, IWorldP
     }
 }
 
+    public class HeroChangeEventArgs : EventArgs
+    {
+        public HeroChangeEventArgs(Unit lastHero, Unit newHero)
+        {
+            this.LastHero = lastHero;
+            this.NewHero = newHero;
+        }
+
+        public Unit LastHero { get; private set; }
+
+        public Unit NewHero { get; private set; }
+    }
+
+    public class UnitSkillChangeEventArgs : EventArgs
+    {
+        public UnitSkillChangeEventArgs(StaticString unitSkillName, int level)
+        {
+            this.UnitSkillName = unitSkillName;
+            this.Level = level;
+        }
+
+        public StaticString UnitSkillName { get; set; }
+
+        public int Level { get; set; }
+    }
+
     public class BoosterCollectionChangeEventArgs : EventArgs
     {
         public BoosterCollectionChangeEventArgs(BoosterCollectionChangeAction action, Booster booster)
