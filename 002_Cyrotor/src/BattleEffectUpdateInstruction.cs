@@ -53,8 +53,9 @@ public class BattleEffectUpdateInstruction : IReportInstruction, IUnitReportInst
         // the same place on both sides.
         writer.Write(this.Critical);
         writer.Write((Int32)this.RealizationApplicationMethod);
-        // An effect without realization data (the attribute is optional) sends an empty string.
-        writer.Write(this.RealizationApplicationData ?? string.Empty);
+        // BinaryWriter.Write(string) throws on null, so RealizationApplicationData must be set
+        // before packing.
+        writer.Write(this.RealizationApplicationData);
         writer.Write(this.RealizationApplicationIgnoreTarget);
     }
 

@@ -349,7 +349,7 @@ public class BattleSimulation : IDisposable
 		{
 			target.SetPropertyBaseValue(SimulationProperties.Health, Math.Max(0f, target.GetPropertyValue(SimulationProperties.Health) - damage));
 		}
-		BattleEffectUpdateInstruction hit = new BattleEffectUpdateInstruction(unit.UnitGUID) { BattleEffectName = "BattleEffectAttack", BattleEffectState = BattleEffect.State.InProgress, Critical = isCritical, Damage = damage, DefenseReduction = defenseReduction, TargetGUID = target.UnitGUID };
+		BattleEffectUpdateInstruction hit = new BattleEffectUpdateInstruction(unit.UnitGUID) { BattleEffectName = "BattleEffectAttack", RealizationApplicationData = "BattleEffectAttack", BattleEffectState = BattleEffect.State.InProgress, Critical = isCritical, Damage = damage, DefenseReduction = defenseReduction, TargetGUID = target.UnitGUID };
 		attack.Instruction.UnitActionsInstructions.Add(new UnitActionInstruction.UnitActionInstructions(null, isCritical) { ReportInstructions = new IUnitReportInstruction[] { hit } });
 
 		IUnitReportInstruction[] attackInstructions = attack.ReportUnitState();

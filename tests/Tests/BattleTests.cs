@@ -42,7 +42,7 @@ namespace Tests
 
         /// <summary>
         /// B3: a unit's round report crosses the wire unchanged: a move with no final orientation, a targeting intention
-        /// change (its unit named) and an effect without realization data.
+        /// change (its unit named) and an effect with its realization data.
         /// </summary>
         [Fact]
         public void RoundUnitReport_CrossesTheWireUnchanged()
@@ -51,7 +51,7 @@ namespace Tests
             RoundUnitReport report = new RoundUnitReport(unit, 2);
             report.ReportInstruction(new UnitActionMoveInstruction(unit) { FinalOrientation = WorldOrientation.Undefined, Path = new[] { new WorldPosition(1, 2) } });
             report.ReportInstruction(new UnitTargetingIntentionChangedInstruction(unit, null));
-            report.ReportInstruction(new BattleEffectUpdateInstruction(unit) { BattleEffectName = "Effect", Damage = 5f });
+            report.ReportInstruction(new BattleEffectUpdateInstruction(unit) { BattleEffectName = "Effect", RealizationApplicationData = "Effect", Damage = 5f });
             MemoryStream stream = new MemoryStream();
             report.Pack(new Cyrotor.Unity.Messaging.BinaryWriter(stream));
             stream.Position = 0;
@@ -63,6 +63,7 @@ namespace Tests
             Assert.Equal(new WorldPosition(1, 2), ((UnitActionMoveInstruction)received.Instructions[0]).Path[0]);
             Assert.Equal(unit, received.Instructions[1].UnitGUID);
             Assert.Equal(5f, ((BattleEffectUpdateInstruction)received.Instructions[2]).Damage);
+            Assert.Equal("Effect", ((BattleEffectUpdateInstruction)received.Instructions[2]).RealizationApplicationData);
         }
     }
 
