@@ -474,8 +474,8 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IAudioLayeredMusic
 
 					// The panoramic value is a weighted average by occupation share. With shares
 					// 0.2 and 0.6 and panoramic values 1 and 0, occupation is 0.8 and panoramic is
-					// 0.25. A zero occupation gives 0.
-					panoramic += (occupationPercent > 0f ? tempStat.OccupationPercent / occupationPercent : 0f) * tempStat.Panoramic;
+					// 0.25. If occupation is zero the division yields NaN.
+					panoramic += (tempStat.OccupationPercent / occupationPercent) * tempStat.Panoramic;
 				}
 			}
 
@@ -493,8 +493,8 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IAudioLayeredMusic
 			var definition = layeredAmbiance.Definition;
 
 			// Occupation is scaled so that the busiest ambiance reaches 1. For example 0.3 against
-			// a maximum of 0.6 gives 0.5. A zero maximum gives 0.
-			var screenOccupation = (maximumOccupationPercent > 0f ? layeredAmbiance.OccupationPercent/maximumOccupationPercent : 0f);
+			// a maximum of 0.6 gives 0.5. A zero maximum gives NaN.
+			var screenOccupation = (layeredAmbiance.OccupationPercent/maximumOccupationPercent);
 
 			base.SetLayerValue(definition.Name, LayerNames.ScreenOccupation, screenOccupation);
             base.SetLayerValue(definition.Name, LayerNames.Panoramic, layeredAmbiance.Panoramic);
@@ -537,22 +537,21 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IAudioLayeredMusic
 		var viewService = Services.GetService<IViewService>();
 		var worldView = viewService.FindByType(typeof (WorldView)) as WorldView;
 
+		if (worldView == null)
+			return;
+
 		if (eventHandler.Action == GameChangeAction.Set)
 		{
-			// The world view may not be made yet (views are made when first shown): the season and encounters still bind.
-			if (worldView != null)
-			{
-				this.worldViewCameraController = worldView.CameraController as IWorldViewCameraController;
+			this.worldViewCameraController = worldView.CameraController as IWorldViewCameraController;
 
-				// A technique that is already loaded is replayed as a Loaded event, so the ambiances
-				// start without waiting for a change.
-				if (worldView.CurrentWorldViewTechnique != null)
-					this.WorldView_WorldViewTechniqueChange(this,
-						new WorldViewTechniqueChangeEventArgs(WorldViewTechniqueChangeAction.Loaded,
-							worldView.CurrentWorldViewTechnique));
+			// A technique that is already loaded is replayed as a Loaded event, so the ambiances
+			// start without waiting for a change.
+			if (worldView.CurrentWorldViewTechnique != null)
+				this.WorldView_WorldViewTechniqueChange(this,
+					new WorldViewTechniqueChangeEventArgs(WorldViewTechniqueChangeAction.Loaded,
+						worldView.CurrentWorldViewTechnique));
 
-				worldView.WorldViewTechniqueChange += WorldView_WorldViewTechniqueChange;
-			}
+			worldView.WorldViewTechniqueChange += WorldView_WorldViewTechniqueChange;
 
 			var game = eventHandler.Game;
 
@@ -571,8 +570,7 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IAudioLayeredMusic
 			// before unsubscribing.
 			WorldView_WorldViewTechniqueChange(this,
 				new WorldViewTechniqueChangeEventArgs(WorldViewTechniqueChangeAction.Released, null));
-			if (worldView != null)
-				worldView.WorldViewTechniqueChange -= WorldView_WorldViewTechniqueChange;
+			worldView.WorldViewTechniqueChange -= WorldView_WorldViewTechniqueChange;
 
 			this.worldViewCameraController = null;
 
@@ -671,6 +669,12 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IAudioLayeredMusic
 
 	private void UpdateAmbiances()
 	{
+		// The first season is broadcast at the server's first turn, before the client's first turn shows the world
+		// view and loads its technique: a run shows LateUpdate reading no statistics then. The ambiances start once
+		// the technique is loaded (its Loaded change calls this again).
+		if (this.worldViewStatisticsService == null)
+			return;
+
         string seasonName = string.Empty;
 
         // Before the season service exists or is initialized nothing changes. When there is no

@@ -146,10 +146,11 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 	/// No scene ships: the world view's object is made as the scene holds it, the view beside its camera controller,
 	/// world controller and renderer, with the Default technique as its one technique prefab (under an inactive prefab
 	/// holder, as the GUI's prefabs are): its patch renderers (terrain, region lines and names, cliffs, vegetation,
-	/// anomalies, cityscape, resource markers), the default camera and movement settings, its ancillaries and the label
-	/// layers under its layer service; the path renderer's markers and the ambience's materials are blank, the ambience
-	/// has no particle prefabs; the art that the battle cursor, the units' status effects and the battle area (its
-	/// boundary, its reinforcement points) load by path is blank.
+	/// anomalies, cityscape, resource markers, the screen's share of each biome that the sound ambiances read), the
+	/// default camera and movement settings, its ancillaries and the label layers under its layer service; the path
+	/// renderer's markers and the ambience's materials are blank, the ambience has no particle prefabs; the art that the
+	/// battle cursor, the units' status effects and the battle area (its boundary, its reinforcement points) load by
+	/// path is blank.
 	/// </summary>
 	protected override Cyrotor.Unity.View.View CreateView(Type type)
 	{
@@ -170,8 +171,8 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 		technique.transform.parent = prefabs.transform;
 		DefaultWorldViewTechnique defaultWorldViewTechnique = technique.AddComponent<DefaultWorldViewTechnique>();
 		defaultWorldViewTechnique.Name = "Default";
-		defaultWorldViewTechnique.PatchRenderers = Array.ConvertAll(new Type[] { typeof(DefaultTerrainPatchRenderer), typeof(HxRegionPatchRenderer), typeof(HxCliffPatchRenderer), typeof(HxVegetationPatchRenderer), typeof(DefaultAnomalyPatchRenderer), typeof(DefaultCityscapePatchRenderer), typeof(FidsPatchRenderer) }, type => type.FullName);
-		Type[] ancillaries = new Type[] { typeof(DefaultGlobalPositionning), typeof(VisibilityRenderer), typeof(DefaultWorldEntityMapping), typeof(DefaultWorldEntityCulling), typeof(DefaultWorldEntityFactory), typeof(DefaultPathRenderer), typeof(FxManager), typeof(WorldGlobalAmbienceController), typeof(LayerService) };
+		defaultWorldViewTechnique.PatchRenderers = Array.ConvertAll(new Type[] { typeof(DefaultTerrainPatchRenderer), typeof(HxRegionPatchRenderer), typeof(HxCliffPatchRenderer), typeof(HxVegetationPatchRenderer), typeof(DefaultAnomalyPatchRenderer), typeof(DefaultCityscapePatchRenderer), typeof(FidsPatchRenderer), typeof(DefaultWorldViewStatisticsPatchRenderer) }, type => type.FullName);
+		Type[] ancillaries = new Type[] { typeof(DefaultGlobalPositionning), typeof(VisibilityRenderer), typeof(DefaultWorldEntityMapping), typeof(DefaultWorldEntityCulling), typeof(DefaultWorldEntityFactory), typeof(DefaultWorldViewStatistics), typeof(DefaultPathRenderer), typeof(FxManager), typeof(WorldGlobalAmbienceController), typeof(LayerService) };
 		GameObject child = null;
 		foreach (Type ancillary in ancillaries)
 		{

@@ -37,8 +37,9 @@ namespace Tests
 
         /// <summary>
         /// V1: in a started game the faction theme of the player's empire plays over the menu music (faded out), with
-        /// the ambiance music and ambiance of the season; a season change swaps the ambiance; a screen with the menu
-        /// layer sets it on the layered events and lowers the ambiances; the music volume setting reaches its category.
+        /// the ambiance music and ambiance of the season (led by the share of its biomes on screen); a season change
+        /// swaps the ambiance; a screen with the menu layer sets it on the layered events and lowers the ambiances; the
+        /// music volume setting reaches its category.
         /// </summary>
         [Fact]
         public void Audio_TheGameStartsTheFactionThemeAndTheSeasonAmbianceWhichFollowTheSeasonTheMenuLayerAndTheVolume()
@@ -51,6 +52,8 @@ namespace Tests
             Assert.Equal(1f, AudioVideoTests.Playing(audio, "music/Faction/Highlanders").GetParameter("Volume"));
             Assert.Equal(0f, AudioVideoTests.Playing(audio, "music/Ambiance/Summer").GetParameter("Volume"));
             Assert.NotNull(AudioVideoTests.Playing(audio, "ambiance/Environement/Summer"));
+            Assert.Equal(1f, AudioVideoTests.Playing(audio, "ambiance/Environement/Summer").GetParameter("ScreenOccupation"));
+            Assert.InRange(AudioVideoTests.Playing(audio, "ambiance/Environement/Summer").GetParameter("Panoramic"), -1f, 1f);
             WorldViewCameraController camera = (WorldViewCameraController)Services.GetService<IViewService>().FindByType(typeof(WorldView)).CameraController;
             float low = camera.Elevation;
             Input.HeldKeys.Add(KeyCode.PageUp);

@@ -120,7 +120,7 @@ namespace Tests
             Assert.Equal(new[] { WorldViewTechniqueChangeAction.Releasing, WorldViewTechniqueChangeAction.Released, WorldViewTechniqueChangeAction.Loaded, WorldViewTechniqueChangeAction.Ready }, actions);
             Assert.True(technique == null && patch == null);
             WorldPatch[] patches = worldView.CurrentWorldViewTechnique.WorldController.WorldColumns.SelectMany(column => column.WorldPatches).ToArray();
-            Assert.All(patches, each => Assert.Equal(7, WorldViewTests.Renderers(each).Count));
+            Assert.All(patches, each => Assert.Equal(8, WorldViewTests.Renderers(each).Count));
             WorldViewTests.LookAt(worldView, game.World.SpawnLocations[0]);
             Assert.Contains(patches, each => each.LastFrameVisibility && !WorldViewTests.Renderers(each)[0].IsDirty);
             UnityEngine.EngineLoop.Reset();
@@ -219,7 +219,7 @@ namespace Tests
             foreach (WorldPatch patch in worldView.CurrentWorldViewTechnique.WorldController.WorldColumns.SelectMany(column => column.WorldPatches))
             {
                 List<PatchRenderer> renderers = WorldViewTests.Renderers(patch);
-                Assert.Equal(new[] { "DefaultTerrainPatchRenderer", "HxRegionPatchRenderer", "HxCliffPatchRenderer", "HxVegetationPatchRenderer", "DefaultAnomalyPatchRenderer", "DefaultCityscapePatchRenderer", "FidsPatchRenderer" }, renderers.Select(renderer => renderer.GetType().Name));
+                Assert.Equal(new[] { "DefaultTerrainPatchRenderer", "HxRegionPatchRenderer", "HxCliffPatchRenderer", "HxVegetationPatchRenderer", "DefaultAnomalyPatchRenderer", "DefaultCityscapePatchRenderer", "FidsPatchRenderer", "DefaultWorldViewStatisticsPatchRenderer" }, renderers.Select(renderer => renderer.GetType().Name));
                 bool explored = Enumerable.Range(patch.RowIndex * 10, 10).Any(row => Enumerable.Range(patch.ColumnIndex * 10, 10).Any(column => row < game.World.WorldParameters.Rows && column < game.World.WorldParameters.Columns && visibility.IsWorldPositionExploredFor(new WorldPosition(row, column), (global::Empire)playerController.Empire)));
                 Assert.True(patch.LastFrameVisibility);
                 Assert.Equal(explored, !renderers[5].IsDirty);
