@@ -38,7 +38,7 @@ public class LayeredAmbianceDefinition : LayeredEventDefinition
 
             return Array.ConvertAll(this.SeasonPrerequisites, element => element.ToString());
         }
-        set
+        private set
         {
             if (value == null)
             {
@@ -62,7 +62,7 @@ public class LayeredAmbianceDefinition : LayeredEventDefinition
 
             return Array.ConvertAll(this.StatisticNames, element => element.ToString());
         }
-        set
+        private set
         {
             if (value == null)
             {

@@ -28,7 +28,7 @@ public class LayeredAmbianceMusicDefinition : LayeredMusicDefinition
             return Array.ConvertAll(this.SeasonPrerequisites, element => element.ToString());
         }
 
-        set
+        private set
         {
             if (value == null)
             {

@@ -11,11 +11,11 @@ public class LayeredBattleMusicDefinition : LayeredMusicDefinition
     /// The Timeline layer value used when battle music starts during deployment.
     /// </summary>
     [XmlAttribute("TimelineDeploymentStartThresold")]
-    public float TimelineDeploymentStartThresold { get; set; }
+    public float TimelineDeploymentStartThresold { get; private set; }
 
     /// <summary>
     /// The Timeline layer value used when battle music starts during a pending or running battle.
     /// </summary>
     [XmlAttribute("TimelineBattleStartThresold")]
-    public float TimelineBattleStartThresold { get; set; }
+    public float TimelineBattleStartThresold { get; private set; }
 }
