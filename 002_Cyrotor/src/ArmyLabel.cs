@@ -12,7 +12,6 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using UnityEngine;
 
-[RequireComponent(typeof(AgeModifierScale))]
 public class ArmyLabel : MonoBehaviour
 {
 	public AgeTransform AgeTransform;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-[RequireComponent(typeof(WorldPawnAnimatorConstraint))]
 public class WorldBattlePawn : WorldPawn, IWorldBattleEventQueue<WorldBattlePawn>, IWorldBattleEventCompliant
 {
 	private int launchedProjectilesCount;

@@ -17,7 +17,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-[RequireComponent(typeof(EncounterWorldCursorTarget))]
 public class WorldEncounter : WorldEntity
 {
 	private const float ContenderDeploymentZoneColorAlpha = 0.8f;

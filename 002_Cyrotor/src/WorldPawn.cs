@@ -16,8 +16,6 @@ using UnityEngine;
 /// Scene figure for one unit on the world map. Ignite must run before any other member, since most
 /// of them read Unit, myTransform or the services it sets.
 /// </summary>
-[RequireComponent(typeof(Animator))]
-[RequireComponent(typeof(WorldPawnInterfaceConstraint))]
 public class WorldPawn : AlterableBehavior
 {
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-[RequireComponent(typeof(WorldUnitInterfaceConstraint))]
 public class WorldUnit : BaseWorldUnit<WorldPawn>
 {
     /// <summary>

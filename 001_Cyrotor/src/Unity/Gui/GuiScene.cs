@@ -39,6 +39,12 @@ namespace Cyrotor.Unity.Gui
         };
 
         /// <summary>
+        /// The components that a prefab carries beside its behaviour, and that the behaviour reads off its object: an
+        /// army label's scale modifier.
+        /// </summary>
+        private static readonly Dictionary<string, string[]> PrefabComponents = new Dictionary<string, string[]> { { "ArmyLabel", new[] { "AgeModifierScale" } } };
+
+        /// <summary>
         /// The panels whose arrays the real scene fills: a frame a side of the battle (the code reads [0] and [1]); the
         /// city's food, industry, science, dust and city points, each a value and a gauge.
         /// </summary>
@@ -246,6 +252,12 @@ namespace Cyrotor.Unity.Gui
 
             if (prefabType != null)
             {
+                string[] carried;
+                foreach (string carriedType in GuiScene.PrefabComponents.TryGetValue(prefabType.Name, out carried) ? carried : new string[0])
+                {
+                    gameObject.AddComponent(GuiScene.FindBehaviour(carriedType));
+                }
+
                 Component component = gameObject.AddComponent(prefabType);
                 if (!prefabType.Name.StartsWith("Age", StringComparison.Ordinal))
                 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.View.Mapping.Xml;
@@ -14,6 +15,19 @@ namespace Cyrotor.Unity.View.Mapping
     /// </summary>
     public class SimulationObjectTraversal
     {
+        /// <summary>
+        /// The components that a prefab carries beside the behaviour its name names, and that the behaviour reads off
+        /// its object: a pawn's animator, interface and animator constraints (a battle unit's pawn too), a unit's
+        /// interface constraint, a battle unit's collider and hit resolution, an encounter's cursor target.
+        /// </summary>
+        private static readonly Dictionary<string, string[]> PrefabComponents = new Dictionary<string, string[]>
+        {
+            { "WorldPawn", new[] { "UnityEngine.Animator", "WorldPawnInterfaceConstraint", "WorldPawnAnimatorConstraint" } },
+            { "WorldUnit", new[] { "WorldUnitInterfaceConstraint" } },
+            { "WorldBattleUnit", new[] { "WorldUnitInterfaceConstraint", "UnityEngine.Collider", "Alteration_ResolveHit" } },
+            { "WorldEncounter", new[] { "EncounterWorldCursorTarget" } },
+        };
+
         public SimulationObject SimulationObject { get; set; }
 
         public GameObject GameObject { get; private set; }
@@ -77,8 +91,8 @@ namespace Cyrotor.Unity.View.Mapping
 
         /// <summary>
         /// A blank object in place of a prefab that does not load carries the behaviour the prefab's name names
-        /// ("Prefabs/World/WorldArmy": WorldArmy), as the prefab would; the prefabs that the fields of its components
-        /// (and of those it requires) name (cityBoundaryPrefab) are blank mesh objects carrying the
+        /// ("Prefabs/World/WorldArmy": WorldArmy), as the prefab would, after the components the prefab carries with it;
+        /// the prefabs that the fields of its components name (cityBoundaryPrefab) are blank mesh objects carrying the
         /// behaviour the field's name names (WorldBattleUnitPrefab: WorldBattleUnit).
         /// </summary>
         private static void AddNamedBehaviour(GameObject gameObject, string prefab)
@@ -89,6 +103,12 @@ namespace Cyrotor.Unity.View.Mapping
                 Type type = (name == null) ? null : assembly.GetType(name, false);
                 if (type != null && !type.IsAbstract && typeof(MonoBehaviour).IsAssignableFrom(type))
                 {
+                    string[] carried;
+                    foreach (string component in SimulationObjectTraversal.PrefabComponents.TryGetValue(name, out carried) ? carried : new string[0])
+                    {
+                        gameObject.AddComponent(Array.Find(Array.ConvertAll(AppDomain.CurrentDomain.GetAssemblies(), loaded => loaded.GetType(component, false)), found => found != null));
+                    }
+
                     gameObject.AddComponent(type);
                     foreach (Component component in gameObject.GetComponents<Component>())
                     foreach (System.Reflection.FieldInfo field in component.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
