@@ -204,7 +204,7 @@ public class Alteration_UnitStatusFx : Alteration
     protected virtual void StopFx(bool immediate = false)
     {
         isPlaying = false;
-        if (!immediate && statusFxGameObject != null)
+        if (!immediate)
         {
             isStopping = true;
             StartFading(FadeOutDuration, FadeType.Out);

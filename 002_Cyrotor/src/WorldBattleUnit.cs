@@ -16,9 +16,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation.Advanced;
 using UnityEngine;
 
-[RequireComponent(typeof(WorldUnitInterfaceConstraint))]
-[RequireComponent(typeof(Collider))]
-[RequireComponent(typeof(Alteration_ResolveHit))]
 public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEventQueue<WorldBattleUnit>, IWorldBattleEventCompliant
 {
     #region Unity Editor Part
@@ -198,11 +195,7 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
     ~WorldBattleUnit()
     {
         this.WorldEncounter = null;
-        // A unit that never ignited (the prefab it is cloned from) has no state machine.
-        if (this.finiteStateMachine != null)
-        {
-            this.finiteStateMachine.Clear();
-        }
+        this.finiteStateMachine.Clear();
     }
 
     #endregion //  Unity Editor Part

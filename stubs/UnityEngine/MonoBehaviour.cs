@@ -147,6 +147,13 @@ namespace UnityEngine
             {
                 this.Send("OnDestroy");
             }
+            else
+            {
+                // A component that never awoke (a prefab's: the engine keeps a prefab as an asset, which it does not
+                // destroy while the game runs) is not finalized either: its finalizer reads what its scripts set once
+                // it lives in the scene.
+                GC.SuppressFinalize(this);
+            }
 
             MonoBehaviour.Live.Remove(this);
             base.TearDown();

@@ -2,11 +2,14 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Cyrotor.Unity.Framework;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
 {
+    [Collection("Engine")]
     public class FrameworkTests
     {
         [Fact]
@@ -57,6 +60,31 @@ namespace Tests
             Assert.Equal(7, registry.GetValue("Settings/Audio/Missing", 7));
             registry.SetValue("Settings/Audio/Missing", 3);
             Assert.Equal(3, registry.GetValue("Settings/Audio/Missing", 7));
+        }
+
+        /// <summary>
+        /// A prefab's battle unit never awoke nor ignited: destroyed with the prefab, it gets no OnDestroy and its
+        /// finalizer (which clears the state machine that Ignite makes) does not run, as for the engine's prefab asset;
+        /// if it ran, the test host would end on its exception.
+        /// </summary>
+        [Fact]
+        public void APrefabsComponentThatNeverAwokeIsNotFinalizedWhenDestroyed()
+        {
+            EngineLoop.Reset();
+            WeakReference unit = FrameworkTests.DestroyBattleUnitPrefab();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.False(unit.IsAlive);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static WeakReference DestroyBattleUnitPrefab()
+        {
+            GameObject prefab = new GameObject("WorldBattleUnitPrefab");
+            prefab.SetActive(false);
+            WeakReference unit = new WeakReference(prefab.AddComponent<WorldBattleUnit>());
+            UnityEngine.Object.DestroyImmediate(prefab);
+            return unit;
         }
 
         private static IEnumerator Outer(List<int> steps)
