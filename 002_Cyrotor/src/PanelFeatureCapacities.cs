@@ -25,7 +25,8 @@ public class PanelFeatureCapacities : GuiPanelFeature
 	protected override IEnumerator OnShow(params object[] parameters)
 	{
 		IUnitAbilityController controller = this.context as IUnitAbilityController;
-		UnitAbilityReference[] abilities = (controller != null) ? controller.GetAbilities() : new UnitAbilityReference[0];
+		// An item without abilities answers null.
+		UnitAbilityReference[] abilities = ((controller != null) ? controller.GetAbilities() : null) ?? new UnitAbilityReference[0];
 		// An ability of level 2 reads "%UnitAbilityNameTitle 2".
 		this.CapacitiesLabel.Text = string.Join("\n", abilities.Select(ability => AgeLocalizer.Instance.LocalizeString("%" + ability.Name + "Title") + ((ability.Level > 0) ? " " + ability.Level : string.Empty)).ToArray());
 		this.AgeTransform.Visible = abilities.Length > 0;

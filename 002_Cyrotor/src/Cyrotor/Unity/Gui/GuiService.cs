@@ -34,7 +34,7 @@ namespace Cyrotor.Unity.Gui
 		public override IEnumerator BindServices()
 		{
 			yield return base.BindServices();
-			this.GuiSimulationParser = new SimulationEffectParser();
+			this.GuiSimulationParser = new SimulationEffectParser { GuiService = this };
 			Services.AddServices(this, typeof(Cyrotor.Unity.Gui.IGuiService));
 			base.StartCoroutine(this.LoadGuiScene());
 			base.StartCoroutine(this.BindGameService());
