@@ -275,6 +275,143 @@ namespace Tests
         }
 
         /// <summary>
+        /// G8: with the mouse over an army on screen, then over a bare tile beside it (the world cursor), over a row of the
+        /// research screen and over a unit queued in the city panel (the GUI's tooltip manager), each tooltip shows the
+        /// sections that Gui/Tooltips.xml gives its class, with their texts localized.
+        /// </summary>
+        [Fact]
+        public void G8_HoveringAnArmyABareTileAResearchRowAndAQueuedUnitShowsTheirTooltipsSections()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            for (int frame = 0; frame < 100 && !(Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView is WorldView); frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            IWorldPositionningService positionning = game.GetService<IWorldPositionningService>();
+            List<WorldPosition> taken = city.Districts.Select(district => district.WorldPosition).Concat(game.World.Regions.SelectMany(region => region.PointOfInterests).Select(pointOfInterest => pointOfInterest.WorldPosition)).ToList();
+            WorldPosition[] around = city.Districts.SelectMany(district => district.WorldPosition.GetNeighbours(game.World.WorldParameters)).Distinct().Where(position => !taken.Contains(position) && positionning.GetRiverId(position) < 0 && positionning.GetAnomalyType(position) == 0).ToArray();
+            Assert.Contains(around, position => ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, position, "UnitDesignSoldier", "UnitDesignSoldier")));
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            WorldView worldView = (WorldView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
+            ((IWorldViewCameraController)worldView.CameraController).FocusCameraAt(army.WorldPosition, true, false);
+            EngineLoop.Run(30);
+            global::GuiTooltipManager tooltips = (global::GuiTooltipManager)Services.GetService<Cyrotor.Unity.Gui.IGuiTooltipService>();
+
+            CursorTests.PointAt(worldView, army.WorldPosition);
+            EngineLoop.Update();
+            List<KeyValuePair<string, string[]>> shown = CursorTests.ShownSections(tooltips);
+            Assert.Equal(new[] { "PanelFeatureTitle", "PanelFeatureArmyContent", "PanelFeatureAttributes" }, shown.Select(section => section.Key));
+            Assert.Equal(new[] { army.LocalizedName }, shown[0].Value);
+            Assert.Equal(new[] { "Your army", "2 units" }, shown[1].Value);
+            Assert.Equal("Movement", shown[2].Value[0]);
+            Assert.Matches(@"^\d+/\d+$", shown[2].Value[1]);
+
+            CursorTests.PointAt(worldView, around.First(position => position != army.WorldPosition));
+            EngineLoop.Update();
+            shown = CursorTests.ShownSections(tooltips);
+            Assert.Equal(new[] { "PanelFeatureTerrainTitle", "PanelFeatureEffects_WorldPosition", "PanelFeatureMovementCost" }, shown.Select(section => section.Key));
+            Assert.Contains(shown[0].Value.Single(), new[] { "Ocean", "Prairie", "Forest", "Mountain", "Ridge", "Wasteland" });
+            Assert.Contains(shown[1].Value[0], new[] { "Effects", "No effects" });
+            Assert.NotEmpty(shown[2].Value.Single());
+
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            Services.GetService<global::IViewService>().SelectAndCenter(city, true);
+            EngineLoop.Run(5);
+            MetaPanelCity panel = guiService.GetGuiPanel<MetaPanelCity>();
+            AgeControlButton option = panel.GetComponentsInChildren<CityOptionsPanel>(true).Single().OptionsTable.GetComponentsInChildren<AgeControlButton>(false).Single(button => button.OnActivateDataObject is UnitDesign && ((UnitDesign)button.OnActivateDataObject).Name == "UnitDesignSettler");
+            UnitDesign settler = (UnitDesign)option.OnActivateDataObject;
+            option.Click();
+            for (int frame = 0; frame < 200 && !panel.GetComponentsInChildren<QueueGuiItem>(false).Any(); frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            QueueGuiItem item = panel.GetComponentsInChildren<QueueGuiItem>(false).Single();
+            item.CancelButton.MouseEnter(Vector2.zero);
+            EngineLoop.Run(2);
+            shown = CursorTests.ShownSections(tooltips);
+            Assert.Equal(new[] { "PanelFeatureTitle", "PanelFeatureCapacities", "PanelFeatureEquipment", "PanelFeatureBattleAction", "PanelFeatureCost" }, shown.Select(section => section.Key));
+            Assert.Equal(new[] { AgeLocalizer.Instance.LocalizeString(settler.Title) }, shown[0].Value);
+            Assert.Equal(new[] { "Colonize" }, shown[1].Value);
+            Assert.Empty(shown[2].Value);
+            Assert.Equal(new[] { "No battle action" }, shown[3].Value);
+            Assert.Contains("30", shown[4].Value.Single());
+            item.CancelButton.MouseLeave(Vector2.zero);
+
+            guiService.Show(typeof(GameResearchScreen), new object[0]);
+            EngineLoop.Run(3);
+            TechnologyFrame row = guiService.GetGuiPanel<GameResearchScreen>().TechnologiesTable.GetComponentsInChildren<TechnologyFrame>(false).First();
+            row.SelectionToggle.MouseEnter(Vector2.zero);
+            EngineLoop.Run(2);
+            shown = CursorTests.ShownSections(tooltips);
+            Assert.Equal(new[] { "PanelFeatureTitle", "PanelFeatureTechnology" }, shown.Select(section => section.Key));
+            Assert.Equal(row.TechnologyTitle.TextLines, shown[0].Value);
+            Assert.Equal("Research cost", shown[1].Value[0]);
+            Assert.NotEmpty(shown[1].Value[1]);
+            row.SelectionToggle.MouseLeave(Vector2.zero);
+            EngineLoop.Run(1);
+            Assert.Empty(CursorTests.ShownSections(tooltips));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// G8: each other tooltip class shows its sections, localized, for the content and context that the code that sets
+        /// the class gives it (a section that reads its context wrongly throws as the tooltip shows).
+        /// </summary>
+        [Fact]
+        public void G8_EachTooltipClassShowsItsSectionsForTheContentItsCallerGives()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            global::Empire empire = (global::Empire)game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            Village village = game.World.Regions.Where(region => region.MinorEmpire != null).SelectMany(region => region.MinorEmpire.GetAgency<BarbarianCouncil>().Villages).First();
+            ArmyAction action = Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization");
+            TechnologyDefinition technology = Databases.GetDatabase<TechnologyDefinition>(false).GetValues().First();
+            Cyrotor.Endless.Fantasy.BoosterDefinition booster = Databases.GetDatabase<Cyrotor.Endless.Fantasy.BoosterDefinition>(false).GetValues().First();
+            ItemDefinition item = Databases.GetDatabase<ItemDefinition>(false).GetValues().First();
+            UnitBodyDefinition body = Databases.GetDatabase<UnitBodyDefinition>(false).GetValue("UnitBodySettler");
+            ResourceDefinition resource = Databases.GetDatabase<ResourceDefinition>(false).GetValues().First();
+            object[][] tooltips =
+            {
+                new object[] { "ArmyAction", action.Name.ToString(), new ConstructibleTooltipData(empire, army, action) },
+                new object[] { "PointOfInterest", village.PointOfInterest.PointOfInterestDefinition.PointOfInterestTemplateName.ToString(), village.PointOfInterest },
+                new object[] { "PointOfInterest.Garrison", village.PointOfInterest.PointOfInterestDefinition.PointOfInterestTemplateName.ToString(), village },
+                new object[] { "FIDS", "none", new SimulationPropertyTooltipData(SimulationProperties.NetEmpireMoney, string.Format("{0},{1},{2},!{3}", SimulationProperties.NetCityMoney, SimulationProperties.EmpireMoney, SimulationProperties.NetEmpireMoney, SimulationProperties.EmpireMoneyUpkeep), empire) },
+                new object[] { "Simple", "%InefficientWorkerDescription", null },
+                new object[] { "Descriptor", string.Empty, empire },
+                new object[] { "LuxuryResource", resource.Name.ToString(), new ResourceTooltipData(resource, empire) { Constructible = booster } },
+                new object[] { "TechnologyConstructible", technology.Name.ToString(), new ConstructibleTooltipData(empire, null, technology) },
+                new object[] { "Booster", booster.Name.ToString(), booster },
+                new object[] { "ItemDefinition", item.Name.ToString(), new ConstructibleTooltipData(empire, empire, item) },
+                new object[] { "UnitBody", body.Name.ToString(), body },
+                new object[] { "UnitBattlefield", string.Empty, army.StandardUnits[0] },
+                new object[] { "UnitBattlefieldDeployment", string.Empty, army.StandardUnits[0] },
+            };
+            global::GuiTooltipManager manager = (global::GuiTooltipManager)Services.GetService<Cyrotor.Unity.Gui.IGuiTooltipService>();
+            Dictionary<string, List<KeyValuePair<string, string[]>>> shown = new Dictionary<string, List<KeyValuePair<string, string[]>>>();
+            foreach (object[] tooltip in tooltips)
+            {
+                manager.ShowTooltip((string)tooltip[0], (string)tooltip[1], tooltip[2], manager.GetCursorTooltipAnchor(), manager.GetCursorTooltipAnchorMode(), 0f, false);
+                EngineLoop.Run(2);
+                shown[(string)tooltip[0]] = CursorTests.ShownSections(manager);
+                Assert.NotEmpty(shown[(string)tooltip[0]]);
+            }
+
+            // A property's value and the modifiers that make it (none with no city); an item without abilities: its title and
+            // cost; a body's abilities.
+            Assert.Equal(new[] { empire.GetPropertyValue(SimulationProperties.NetEmpireMoney).ToString("#####0.#") + " ", "No effects" }, shown["FIDS"].Single().Value);
+            Assert.Equal(new[] { "PanelFeatureTitle", "PanelFeatureCost" }, shown["ItemDefinition"].Select(section => section.Key));
+            Assert.Equal(new[] { "Colonize" }, shown["UnitBody"].Single(section => section.Key == "PanelFeatureCapacities").Value);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// W9: the winter's coming turns the ambience to its winter state (the technique's effect service: AudioVideoTests).
         /// </summary>
         [Fact]
@@ -293,6 +430,23 @@ namespace Tests
 
             Assert.Equal(3, ambience.MaterialIndex);
             EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// The sections that the tooltip manager shows (its features shown and in view), each with the lines of its
+        /// labels in view that show a text, and checks that none shows a localization key or a placeholder title.
+        /// </summary>
+        private static List<KeyValuePair<string, string[]>> ShownSections(global::GuiTooltipManager tooltips)
+        {
+            List<KeyValuePair<string, string[]>> sections = new List<KeyValuePair<string, string[]>>();
+            foreach (Cyrotor.Unity.Gui.GuiPanelFeature feature in tooltips.GetComponentsInChildren<Cyrotor.Unity.Gui.GuiPanelFeature>(true).Where(feature => feature.IsVisible && feature.AgeTransform.Visible))
+            {
+                string[] texts = feature.GetComponentsInChildren<AgePrimitiveLabel>(false).Where(label => label.AgeTransform.Visible).Select(label => string.Join("\n", label.TextLines)).Where(text => text.Length > 0).ToArray();
+                Assert.DoesNotContain(texts, text => text.Contains("%") || text.Contains("(TEMP)"));
+                sections.Add(new KeyValuePair<string, string[]>(feature.GetType().Name, texts));
+            }
+
+            return sections;
         }
 
         /// <summary>
