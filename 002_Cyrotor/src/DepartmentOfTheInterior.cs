@@ -4155,7 +4155,7 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 					continue;
 				}
 
-				cityDefenseLossPerTurn += city.GetPropertyValue(SimulationProperties.CityDefensePointLossPerTurn);
+				cityDefenseLossPerTurn += army.GetPropertyValue(SimulationProperties.CityDefensePointLossPerTurn);
 			}
 
 			float cityDefensePoint = city.GetPropertyValue(SimulationProperties.CityDefensePoint);

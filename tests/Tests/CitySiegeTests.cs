@@ -55,7 +55,7 @@ namespace Tests
             Assert.Equal(empire.Index, city.BesiegingEmpireIndex);
             Assert.Contains(events, raised => raised is EventCitySiegeUpdate);
             float defence = city.GetPropertyValue(SimulationProperties.CityDefensePoint);
-            float loss = city.GetPropertyValue(SimulationProperties.CityDefensePointLossPerTurn);
+            float loss = army.GetPropertyValue(SimulationProperties.CityDefensePointLossPerTurn);
             Assert.True(defence > 0f && loss > 0f);
             ArmyUnitTests.EndTurn(game);
             Assert.Equal(System.Math.Max(0f, defence - loss), city.GetPropertyValue(SimulationProperties.CityDefensePoint));
