@@ -269,8 +269,9 @@ namespace Tests
             EngineLoop.Update();
             Assert.Equal(city.WorldPosition, WorldCursor.HighlightedWorldPosition);
             global::GuiTooltipManager tooltips = (global::GuiTooltipManager)Services.GetService<Cyrotor.Unity.Gui.IGuiTooltipService>();
-            Assert.Equal("District", tooltips.CurrentTooltip.Class.ToString());
-            Assert.Same(city.Districts[0], tooltips.CurrentTooltip.ClientData);
+            List<KeyValuePair<string, string[]>> shown = CursorTests.ShownSections(tooltips);
+            Assert.Equal(new[] { "PanelFeatureTitle", "PanelFeatureTerrainTitle", "PanelFeatureEffects_WorldPosition" }, shown.Select(section => section.Key));
+            Assert.Equal(new[] { "Center" }, shown[0].Value);
             EngineLoop.Reset();
         }
 

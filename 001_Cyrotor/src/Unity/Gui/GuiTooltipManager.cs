@@ -29,15 +29,9 @@ namespace Cyrotor.Unity.Gui
 
         protected IGuiService GuiService { get; private set; }
 
-        /// <summary>
-        /// The tooltip shown (class, content, context, anchor), or null when none is.
-        /// </summary>
-        public AgeTooltip CurrentTooltip { get; private set; }
-
         public void ShowTooltip(StaticString tooltipClass, string content, object context, AgeTransform anchor, AgeTooltipAnchorMode anchorMode, float delay, bool instant)
         {
             this.HideFeatures();
-            this.CurrentTooltip = new AgeTooltip { Class = tooltipClass, Content = content, ClientData = context, Anchor = anchor, AnchorMode = anchorMode };
             List<GuiPanelFeature> features;
             if (!StaticString.IsNullOrEmpty(tooltipClass) && this.tooltips.TryGetValue(tooltipClass, out features))
             {
@@ -59,7 +53,6 @@ namespace Cyrotor.Unity.Gui
         public void HideTooltip()
         {
             this.HideFeatures();
-            this.CurrentTooltip = null;
         }
 
         public override IEnumerator BindServices()
