@@ -37,6 +37,21 @@ namespace Cyrotor.Unity.Gui
         /// </summary>
         private static readonly Dictionary<string, int> ArrayCounts = new Dictionary<string, int> { { "BattleResolutionPanel", 2 } };
 
+        /// <summary>
+        /// The controls that the real scene puts inside another control of their panel: the console's input label is the
+        /// label of its text field (the text that the field edits).
+        /// </summary>
+        private static readonly Dictionary<string, string> Holders = new Dictionary<string, string> { { "ConsolePanel.InputLabel", "InputTextfield" } };
+
+        /// <summary>
+        /// The toggle arrays that the real scene fills with one toggle a member of an enum (toggle i for the value i), each
+        /// switching to a method of its panel: the control banner's screen toggles, one a GameScreenType.
+        /// </summary>
+        private static readonly Dictionary<string, string[]> EnumToggles = new Dictionary<string, string[]>
+        {
+            { "ControlBanner.ScreenToggles", new[] { "GameScreenType", "OnScreenToggleCB" } },
+        };
+
         private static List<Type> behaviours;
 
         /// <summary>
@@ -257,6 +272,12 @@ namespace Cyrotor.Unity.Gui
             if (type.IsArray)
             {
                 Type elementType = type.GetElementType();
+                string[] enumToggles;
+                if (value == null && owner != null && GuiScene.EnumToggles.TryGetValue(owner.Name + "." + name, out enumToggles))
+                {
+                    return GuiScene.MakeEnumToggles(enumToggles[0], enumToggles[1], parent, prefabs, depth, owner);
+                }
+
                 Array array = (Array)value ?? Array.CreateInstance(elementType, (owner != null && GuiScene.ArrayCounts.ContainsKey(owner.Name)) ? GuiScene.ArrayCounts[owner.Name] : 0);
                 for (int index = 0; index < array.Length; index++)
                 {
@@ -322,7 +343,7 @@ namespace Cyrotor.Unity.Gui
                 }
 
                 GameObject gameObject = new GameObject(name);
-                gameObject.transform.parent = prefab ? prefabs : parent;
+                gameObject.transform.parent = prefab ? prefabs : GuiScene.Holder(owner, name, parent);
                 if (type == typeof(GameObject) || type == typeof(Transform))
                 {
                     gameObject.AddComponent<AgeTransform>();
@@ -392,6 +413,46 @@ namespace Cyrotor.Unity.Gui
             }
 
             return value;
+        }
+
+        /// <summary>
+        /// The control of the panel that holds the panel's control of that name (see Holders), else the panel's object.
+        /// </summary>
+        private static Transform Holder(Type owner, string name, Transform parent)
+        {
+            string holder;
+            if (owner == null || !GuiScene.Holders.TryGetValue(owner.Name + "." + name, out holder))
+            {
+                return parent;
+            }
+
+            for (int index = 0; index < parent.childCount; index++)
+            {
+                if (parent.GetChild(index).name == holder)
+                {
+                    return parent.GetChild(index);
+                }
+            }
+
+            return parent;
+        }
+
+        /// <summary>
+        /// One toggle a member of the enum named (EmpireToggle...), in its order, switching to the method of the panel.
+        /// </summary>
+        private static AgeControlToggle[] MakeEnumToggles(string enumName, string method, Transform parent, Transform prefabs, int depth, Type owner)
+        {
+            Type enumType = Array.Find(Array.ConvertAll(AppDomain.CurrentDomain.GetAssemblies(), assembly => assembly.GetType(enumName, false)), found => found != null);
+            string[] names = Enum.GetNames(enumType);
+            AgeControlToggle[] toggles = new AgeControlToggle[names.Length];
+            for (int index = 0; index < names.Length; index++)
+            {
+                toggles[index] = (AgeControlToggle)GuiScene.Placeholder(typeof(AgeControlToggle), names[index] + "Toggle", null, parent, prefabs, depth, owner);
+                toggles[index].OnSwitchMethod = method;
+                toggles[index].OnSwitchObject = parent.gameObject;
+            }
+
+            return toggles;
         }
 
         private static Transform AddChild(string name, Transform parent, Type type)
