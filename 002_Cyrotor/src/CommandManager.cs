@@ -16,6 +16,54 @@ public class CommandManager : Cyrotor.Unity.Gui.CommandManager
 	{
 		yield return base.BindServices();
 		base.RegisterCommand(new Command("/ShowMeTheMoney", Accessibility.Dev, this.ShowMeTheMoney));
+		base.RegisterCommand(new Command("/ShowMeTheWay", Accessibility.Dev, arguments => "This game has no edicts to make progress."));
+		base.RegisterCommand(new Command("/WinterIsComing", Accessibility.Dev, arguments => CommandManager.ChangeSeason("Winter")));
+		base.RegisterCommand(new Command("/LetTheSunshineIn", Accessibility.Dev, arguments => CommandManager.ChangeSeason("Summer")));
+		base.RegisterCommand(new Command("/LightMeUp", Accessibility.Dev, this.LightMeUp));
+		base.RegisterCommand(new Command("/IAmACheater", Accessibility.Dev, arguments => "This game has no keyboard shortcuts for cheaters to change."));
+	}
+
+	/// <summary>
+	/// Forces the season of that name through the season service (which orders the change of season).
+	/// </summary>
+	private static string ChangeSeason(string seasonName)
+	{
+		IGameService gameService = Services.GetService<IGameService>();
+		ISeasonService seasonService = (gameService == null || gameService.Game == null) ? null : gameService.Game.Services.GetService<ISeasonService>();
+		Season season = (seasonService == null) ? null : seasonService.GetSeasonByName(seasonName);
+		if (season == null || seasonService.GetCurrentSeason() == null)
+		{
+			return "No season can change now.";
+		}
+
+		seasonService.ForceCurrentSeason(season);
+		return string.Format("The season changes to {0}.", seasonName);
+	}
+
+	/// <summary>
+	/// Unlocks every technology (and technology era) of the game for the active player's empire.
+	/// </summary>
+	private string LightMeUp(string[] arguments)
+	{
+		Empire empire = CommandManager.GetActiveEmpire();
+		if (empire == null)
+		{
+			return "No game is running.";
+		}
+
+		DepartmentOfScience science = empire.GetAgency<DepartmentOfScience>();
+		IDatabase<ConstructibleElement> database = Databases.GetDatabase<ConstructibleElement>(false);
+		int count = 0;
+		foreach (ConstructibleElement element in (database == null) ? new ConstructibleElement[0] : database.GetValues())
+		{
+			if (element is DepartmentOfScience.ConstructibleElement && science.GetTechnologyState(element) != DepartmentOfScience.ConstructibleElement.State.Researched)
+			{
+				science.UnlockTechnology(element);
+				count++;
+			}
+		}
+
+		return string.Format("{0} technologies given to {1}.", count, empire.Name);
 	}
 
 	/// <summary>

@@ -1,7 +1,8 @@
 // Stands in for the engine's player loop, which the engine runs itself and the game never calls: the player (and
-// the tests) call it to run frames. A frame advances Time by its fixed step, sends Start (once, before the first
-// Update of a behaviour, in the frame after it was added), Update, resumes the coroutines, sends LateUpdate,
-// resumes the coroutines waiting for the end of the frame, then runs the destroys that Destroy deferred.
+// the tests) call it to run frames. A frame advances Time by its fixed step, takes the keys held (Input), sends
+// Start (once, before the first Update of a behaviour, in the frame after it was added), Update, resumes the
+// coroutines, sends LateUpdate, resumes the coroutines waiting for the end of the frame, then runs the destroys that
+// Destroy deferred.
 // An exception thrown by a message or a coroutine is logged and the frame goes on, as in the engine.
 namespace UnityEngine
 {
@@ -23,6 +24,7 @@ namespace UnityEngine
         public static void Update()
         {
             Time.Advance();
+            Input.BeginFrame();
             foreach (MonoBehaviour behaviour in MonoBehaviour.Live.ToArray())
             {
                 if (behaviour && behaviour.awoken && !behaviour.started && behaviour.isEnabled && behaviour.gameObject.activeInHierarchy)
@@ -64,7 +66,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Destroys every GameObject at once (with OnDisable and OnDestroy), drops the coroutines and the pending
-        /// destroys, and resets Time, the quit flag, the mouse and the scenes' placeholders, for a new run.
+        /// destroys, and resets Time, the quit flag, the mouse, the keys and the scenes' placeholders, for a new run.
         /// </summary>
         public static void Reset()
         {
@@ -89,7 +91,7 @@ namespace UnityEngine
                 Coroutine.Running.Clear();
                 Object.ClearPending();
                 Time.Reset();
-                Input.mousePosition = Vector3.zero;
+                Input.Reset();
                 EngineLoop.IsQuitting = false;
                 EngineLoop.quitSent = false;
                 Resources.Placeholders = null;

@@ -209,7 +209,7 @@ namespace Tests
             float money = EmpireCityTests.Money(treasury, empire);
             try
             {
-                console.InputTextfield.Type("/showme");
+                console.InputTextfield.Type("/showmethem");
                 console.SendMessage("OnTabCB", console.InputTextfield.gameObject);
                 Assert.Equal("/ShowMeTheMoney", console.InputLabel.Text);
                 console.InputTextfield.Validate();

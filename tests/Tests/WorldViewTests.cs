@@ -302,6 +302,83 @@ namespace Tests
         }
 
         /// <summary>
+        /// G10: in a Dev build, Alt+F1 opens the world view's cheat keys; F4 then changes the season through the command
+        /// service (/WinterIsComing in summer: the change of season is ordered and the empires take the winter's
+        /// descriptor) and shows the output in the console, and F4 again brings the summer back (/LetTheSunshineIn).
+        /// </summary>
+        [Fact]
+        public void G10_InADevBuildAltF1ThenF4ChangesTheSeason()
+        {
+            UnityEngine.EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            ISeasonService seasonService = game.Services.GetService<ISeasonService>();
+            ConsolePanel console = Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<ConsolePanel>();
+            Assert.Equal("Summer", seasonService.GetCurrentSeason().SeasonDefinition.SeasonName);
+            WorldViewTests.SetAccessibility(Cyrotor.Unity.Runtime.Accessibility.Dev);
+            try
+            {
+                UnityEngine.Input.HeldKeys.Add(UnityEngine.KeyCode.LeftAlt);
+                WorldViewTests.Press(UnityEngine.KeyCode.F1);
+                UnityEngine.Input.HeldKeys.Remove(UnityEngine.KeyCode.LeftAlt);
+                WorldViewTests.Press(UnityEngine.KeyCode.F4);
+                UnityEngine.EngineLoop.Run(10);
+                Assert.Equal("Winter", seasonService.GetCurrentSeason().SeasonDefinition.SeasonName);
+                Assert.All(game.Empires, empire => Assert.Contains(empire.GetDescriptors(), descriptor => descriptor.Name == "SeasonWinter"));
+                Assert.Contains("The season changes to Winter.", console.OutputContainer.GetComponentsInChildren<AgePrimitiveLabel>().Select(line => line.Text));
+
+                WorldViewTests.Press(UnityEngine.KeyCode.F4);
+                UnityEngine.EngineLoop.Run(10);
+                Assert.Equal("Summer", seasonService.GetCurrentSeason().SeasonDefinition.SeasonName);
+                Assert.DoesNotContain(game.Empires[0].GetDescriptors(), descriptor => descriptor.Name == "SeasonWinter");
+            }
+            finally
+            {
+                WorldViewTests.SetAccessibility(Cyrotor.Unity.Runtime.Accessibility.Public);
+            }
+
+            UnityEngine.EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// G10: in a Dev build, commands typed into the console's text field run when validated: /LightMeUp gives the
+        /// player's empire every technology (and era); /ShowMeTheWay and /IAmACheater report that the game has no edicts
+        /// and no cheaters' shortcuts.
+        /// </summary>
+        [Fact]
+        public void G10_TheCommandsTypedIntoTheConsoleRun()
+        {
+            UnityEngine.EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            global::Empire empire = (global::Empire)game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
+            DepartmentOfScience science = empire.GetAgency<DepartmentOfScience>();
+            DepartmentOfScience.ConstructibleElement[] technologies = Databases.GetDatabase<global::ConstructibleElement>(false).OfType<DepartmentOfScience.ConstructibleElement>().ToArray();
+            Assert.Contains(technologies, technology => science.GetTechnologyState(technology) != DepartmentOfScience.ConstructibleElement.State.Researched);
+            ConsolePanel console = Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<ConsolePanel>();
+            console.Show();
+            UnityEngine.EngineLoop.Run(2);
+            WorldViewTests.SetAccessibility(Cyrotor.Unity.Runtime.Accessibility.Dev);
+            try
+            {
+                foreach (string command in new[] { "/LightMeUp", "/ShowMeTheWay", "/IAmACheater" })
+                {
+                    console.InputTextfield.Type(command);
+                    console.InputTextfield.Validate();
+                }
+            }
+            finally
+            {
+                WorldViewTests.SetAccessibility(Cyrotor.Unity.Runtime.Accessibility.Public);
+            }
+
+            Assert.All(technologies, technology => Assert.Equal(DepartmentOfScience.ConstructibleElement.State.Researched, science.GetTechnologyState(technology)));
+            Assert.Equal(DepartmentOfScience.GetMaxEraNumber(), science.CurrentTechnologyEraNumber);
+            string[] lines = console.OutputContainer.GetComponentsInChildren<AgePrimitiveLabel>().Select(line => line.Text).ToArray();
+            Assert.Contains("This game has no edicts to make progress.", lines);
+            Assert.Contains("This game has no keyboard shortcuts for cheaters to change.", lines);
+            UnityEngine.EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// A click on the control banner's research toggle shows the research screen (the scene's banner holds a toggle
         /// for each screen type, switching to the banner).
         /// </summary>
@@ -315,6 +392,25 @@ namespace Tests
             UnityEngine.EngineLoop.Run(3);
             Assert.True(guiService.GetGuiPanel<GameResearchScreen>().IsVisible);
             UnityEngine.EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// Holds the key for a frame and lets it go the next.
+        /// </summary>
+        private static void Press(UnityEngine.KeyCode key)
+        {
+            UnityEngine.Input.HeldKeys.Add(key);
+            UnityEngine.EngineLoop.Update();
+            UnityEngine.Input.HeldKeys.Remove(key);
+            UnityEngine.EngineLoop.Update();
+        }
+
+        /// <summary>
+        /// Makes the build's version the accessibility's, as a build of that accessibility is made.
+        /// </summary>
+        private static void SetAccessibility(Cyrotor.Unity.Runtime.Accessibility accessibility)
+        {
+            typeof(Cyrotor.Unity.Framework.Version).GetProperty("Accessibility").SetValue(Cyrotor.Unity.Framework.Application.Version, accessibility);
         }
 
         /// <summary>
