@@ -195,16 +195,7 @@ namespace Tests
             Assert.True(ArmyUnitTests.Post(playerController, new OrderQueueResearch(empire.Index, technology)));
             ArmyUnitTests.EndTurn(game);
             Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
-            // The scene's banner holds one toggle a screen type, each wired to the banner.
             ControlBanner banner = guiService.GetGuiPanel<ControlBanner>();
-            banner.ScreenToggles = System.Enum.GetNames(typeof(GameScreenType)).Select(name => new GameObject(name).AddComponent<AgeControlToggle>()).ToArray();
-            foreach (AgeControlToggle toggle in banner.ScreenToggles)
-            {
-                toggle.gameObject.AddComponent<AgeTransform>();
-                toggle.OnSwitchMethod = "OnScreenToggleCB";
-                toggle.OnSwitchObject = banner.gameObject;
-            }
-
             banner.ScreenToggles[(int)GameScreenType.Diplomacy].Click();
             EngineLoop.Run(3);
             GameDiplomacyScreen diplomacy = guiService.GetGuiPanel<GameDiplomacyScreen>();

@@ -202,8 +202,6 @@ namespace Tests
             console.Show();
             EngineLoop.Run(2);
 
-            // The scene holds the input label in the text field.
-            console.InputLabel.transform.parent = console.InputTextfield.transform;
             System.Reflection.PropertyInfo accessibility = typeof(Version).GetProperty("Accessibility");
             accessibility.SetValue(Cyrotor.Unity.Framework.Application.Version, Accessibility.Dev);
             float money = EmpireCityTests.Money(treasury, empire);

@@ -379,22 +379,6 @@ namespace Tests
         }
 
         /// <summary>
-        /// A click on the control banner's research toggle shows the research screen (the scene's banner holds a toggle
-        /// for each screen type, switching to the banner).
-        /// </summary>
-        [Fact]
-        public void G6_AClickOnABannerScreenToggleShowsItsScreen()
-        {
-            UnityEngine.EngineLoop.Reset();
-            TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
-            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
-            guiService.GetGuiPanel<ControlBanner>().ScreenToggles[(int)GameScreenType.Research].Click();
-            UnityEngine.EngineLoop.Run(3);
-            Assert.True(guiService.GetGuiPanel<GameResearchScreen>().IsVisible);
-            UnityEngine.EngineLoop.Reset();
-        }
-
-        /// <summary>
         /// Holds the key for a frame and lets it go the next.
         /// </summary>
         private static void Press(UnityEngine.KeyCode key)
