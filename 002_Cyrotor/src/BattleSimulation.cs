@@ -4,6 +4,10 @@
  * living units act by initiative: each one attacks its target (the nearest living enemy unless it
  * keeps a living one), the attack's strength from the attacker's Attack (x1.5 on a critical, rolled
  * on Critical / (Critical + 100)) wears the target's Defense down first and the rest its Health.
+ * A target farther than the unit's BattleRange (truncated) is out of reach: the unit first walks
+ * toward it over the battle's tiles (the contenders' deployment areas and the tiles around them),
+ * around the other living units, as far as its BattleMovement takes it, and attacks if it then
+ * stands in range; the round reports the move (UnitActionMoveInstruction).
  * Each round gives a RoundReport of the units' states and their net changes. A user battle action that a
  * contender plays goes through its periods (incantation, duration, cooldown) from the next round on, one
  * context a unit of the initiators' body, its effects run by the battle action controller.
@@ -13,6 +17,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 using Random = Cyrotor.Utilities.Random;
 
@@ -37,6 +43,12 @@ public class BattleSimulation : IDisposable
 
 	private readonly BattleActionController battleActionController;
 
+	private readonly WorldArea battleArea;
+
+	private readonly IPathfindingService pathfindingService;
+
+	private readonly IWorldPositionningService worldPositionningService;
+
 	public BattleSimulation(World world, BattleEncounter encounter, Random random)
 	{
 		if (encounter == null)
@@ -45,11 +57,17 @@ public class BattleSimulation : IDisposable
 		}
 		this.BattleSimulationRandom = random;
 		this.battleActionController = new BattleActionController(this);
+		IGameService gameService = Services.GetService<IGameService>();
+		this.pathfindingService = gameService.Game.Services.GetService<IPathfindingService>();
+		this.worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+		List<WorldPosition> deployedArea = new List<WorldPosition>();
 		for (int contenderIndex = 0; contenderIndex < encounter.BattleContenders.Count; contenderIndex++)
 		{
 			BattleContender contender = encounter.BattleContenders[contenderIndex];
 			BattleSimulationArmy army = new BattleSimulationArmy(contender);
 			this.armies.Add(army);
+			bool deployed = contender.Deployment != null && contender.Deployment.DeploymentArea != null;
+			deployedArea.AddRange(deployed ? contender.Deployment.DeploymentArea.GetWorldPositions() : new WorldPosition[] { contender.WorldPosition });
 			if (contender.Garrison == null)
 			{
 				continue;
@@ -68,6 +86,7 @@ public class BattleSimulation : IDisposable
 				battleUnit.Spawn(BattleSimulation.GetDeploymentPosition(contender, unit.GUID));
 			}
 		}
+		this.battleArea = new WorldArea(deployedArea).Grow(world.WorldParameters);
 	}
 
 	public IEnumerable<BattleSimulationArmy> Armies
@@ -191,12 +210,23 @@ public class BattleSimulation : IDisposable
 					unit.SetTarget(target);
 				}
 			}
-			if (target == null)
+			UnitActionMoveInstruction move = null;
+			if (target != null && !this.IsInRange(unit, unit.Position, target))
+			{
+				move = this.MoveToward(unit, target);
+				if (move != null)
+				{
+					report.ReportInstruction(unit, move, false);
+				}
+			}
+			if (target != null && this.IsInRange(unit, unit.Position, target))
+			{
+				this.Attack(unit, target, report);
+			}
+			else if (move == null)
 			{
 				report.ReportInstruction(unit, new UnitActionWaitInstruction(unit.UnitGUID), false);
-				continue;
 			}
-			this.Attack(unit, target, report);
 		}
 		this.EndRound(report);
 		return report;
@@ -324,6 +354,17 @@ public class BattleSimulation : IDisposable
 		return contender.WorldPosition;
 	}
 
+	/// <summary>
+	/// The unit's battle copy is flat (its descriptors' modifiers do not run on it), so its BattleMovement is kept here
+	/// as the data computes it: BattleMaximumMovement less SpentBattleMovement (which each round begins at 0).
+	/// </summary>
+	private static void SpendBattleMovement(BattleSimulationUnit unit, float cost)
+	{
+		float spent = unit.GetPropertyValue(SimulationProperties.SpentBattleMovement) + cost;
+		unit.SetPropertyBaseValue(SimulationProperties.SpentBattleMovement, spent, false);
+		unit.SetPropertyBaseValue(SimulationProperties.BattleMovement, Math.Max(0f, unit.GetPropertyValue(SimulationProperties.BattleMaximumMovement) - spent));
+	}
+
 	private void Attack(BattleSimulationUnit unit, BattleSimulationUnit target, RoundReport report)
 	{
 		BattleUnitState_Attack attack = new BattleUnitState_Attack(unit);
@@ -370,12 +411,56 @@ public class BattleSimulation : IDisposable
 		}
 	}
 
+	/// <summary>
+	/// From the position, the target stands within the unit's BattleRange, truncated (2.9 reaches 2 tiles).
+	/// </summary>
+	private bool IsInRange(BattleSimulationUnit unit, WorldPosition position, BattleSimulationUnit target)
+	{
+		return this.worldPositionningService.GetDistance(position, target.Position) <= (int)Math.Truncate((double)unit.GetPropertyValue(SimulationProperties.BattleRange));
+	}
+
+	/// <summary>
+	/// Walks the unit toward a target out of its range, on the battle's tiles that no other living unit holds, along
+	/// the path to the nearest tile in range, as far as its battle movement goes; gives the move (null if it cannot).
+	/// </summary>
+	private UnitActionMoveInstruction MoveToward(BattleSimulationUnit unit, BattleSimulationUnit target)
+	{
+		float movement = unit.GetPropertyValue(SimulationProperties.BattleMovement);
+		if (movement <= 0f)
+		{
+			return null;
+		}
+		PathfindingFlags flags = PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreCities | PathfindingFlags.IgnoreClosedBorders | PathfindingFlags.IgnoreEncounterAreas | PathfindingFlags.IgnoreFogOfWar | PathfindingFlags.IgnoreZoneOfControl | PathfindingFlags.IgnorePOI;
+		WorldArea freeTiles = new WorldArea(this.battleArea.WorldPositions.Except(this.units.Where(other => other != unit && !other.IsDead).Select(other => other.Position)));
+		PathfindingResult path = this.pathfindingService.FindPath(unit, unit.Position, target.Position, PathfindingManager.RequestMode.Default, new PathfindingWorldContext(freeTiles, null), flags, (start, goal, context, position, stopFlags) => this.IsInRange(unit, position, target));
+		if (path == null)
+		{
+			return null;
+		}
+		WorldPosition[] steps;
+		path.ComputeControlPoints(movement, out steps);
+		if (steps.Length < 2)
+		{
+			return null;
+		}
+		float spent = 0f;
+		for (int index = 1; index < steps.Length; index++)
+		{
+			spent += this.pathfindingService.GetTransitionCost(steps[index - 1], steps[index], unit, flags, null);
+		}
+		unit.Position = steps[steps.Length - 1];
+		unit.Orientation = this.worldPositionningService.GetOrientation(unit.Position, target.Position);
+		BattleSimulation.SpendBattleMovement(unit, spent);
+		return new UnitActionMoveInstruction(unit.UnitGUID) { Path = steps, FinalOrientation = unit.Orientation };
+	}
+
 	private void BeginRound()
 	{
 		List<BattleSimulationUnit> living = this.units.Where(unit => !unit.IsDead).ToList();
 		for (int index = 0; index < living.Count; index++)
 		{
 			living[index].OnRoundBegin();
+			BattleSimulation.SpendBattleMovement(living[index], 0f);
 		}
 
 		// Initiative first; ties go to the order in which the contenders and their units were listed.
