@@ -1,13 +1,21 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using Cyrotor.Endless.Battle;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.View;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// Battles: the targeting that a player sets in the targeting phase reaches the contender's intentions.
+    /// Battles: the targeting that a player sets in the targeting phase reaches the contender's intentions; units move
+    /// on the battlefield.
     /// </summary>
+    [Collection("Engine")]
     public class BattleTests
     {
         [Fact]
@@ -63,6 +71,63 @@ namespace Tests
             Assert.Equal(new WorldPosition(1, 2), ((UnitActionMoveInstruction)received.Instructions[0]).Path[0]);
             Assert.Equal(unit, received.Instructions[1].UnitGUID);
             Assert.Equal(5f, ((BattleEffectUpdateInstruction)received.Instructions[2]).Damage);
+        }
+
+        /// <summary>
+        /// B4: a soldier deployed at the back of its area (as the deployment cursor moves it), out of its target's range,
+        /// walks toward it before it strikes: the round reports its move from its tile to one in range, then its attack,
+        /// and the battlefield moves its battle unit there.
+        /// </summary>
+        [Fact]
+        public void B4_AUnitOutOfItsTargetsRangeMovesBeforeItAttacks()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            Army[] armies = EncounterTests.SpawnArmiesBeside(game, playerController);
+            GameEntityGUID soldier = armies[0].StandardUnits[0].GUID;
+            IEncounterRepositoryService encounters = game.GetService<IEncounterRepositoryService>();
+            WorldPosition back = WorldPosition.Invalid;
+            List<UnitActionMoveInstruction> moves = new List<UnitActionMoveInstruction>();
+            List<string> actions = new List<string>();
+            List<WorldPosition> onTheMap = new List<WorldPosition>();
+            encounters.EncounterRepositoryChange += (sender, e) =>
+            {
+                Encounter encounter;
+                if (!encounters.TryGetValue(e.EncounterGUID, out encounter))
+                {
+                    return;
+                }
+
+                encounter.EncounterStateChange += (s, args) =>
+                {
+                    Contender contender = encounter.Contenders.SingleOrDefault(match => match.Empire == playerController.Empire);
+                    if (args.EncounterState == EncounterState.Deployment)
+                    {
+                        back = contender.Deployment.DeploymentArea.RelativePositionToWorldPosition(new WorldPosition(0, 2));
+                        playerController.PostOrder(new OrderChangeUnitDeployment(encounter.GUID, contender.GUID, soldier, back));
+                    }
+                };
+                encounter.RoundUpdate += (s, args) =>
+                {
+                    RoundUnitReport report = args.RoundReport.RoundContenderReports.SelectMany(contender => contender.RoundUnitReports).Single(unit => unit.UnitGUID == soldier);
+                    moves.AddRange(report.Instructions.OfType<UnitActionMoveInstruction>());
+                    actions.Add(string.Join("+", report.Instructions.Concat(report.RoundUnitStateReports.SelectMany(state => state.Instructions)).OfType<UnitActionInstruction>().Select(action => action.Type)));
+                    GameObject worldEncounter;
+                    ((WorldView)Services.GetService<IViewService>().CurrentView).CurrentWorldViewTechnique.GetService<IWorldEntityFactoryService>().TryGetValue(encounter.GUID, out worldEncounter);
+                    onTheMap.Add(worldEncounter.GetComponent<WorldEncounter>().WorldContenders.SelectMany(contender => contender.WorldBattleUnits).Single(unit => unit.Unit.GUID == soldier).WorldPosition);
+                };
+            };
+            Assert.Equal("BattleHasEnded", EncounterTests.Fight(game, playerController, new OrderAttack(playerController.Empire.Index, armies[0].GUID, armies[1].GUID)).Last());
+
+            UnitActionMoveInstruction move = moves.Single();
+            IWorldPositionningService positions = game.GetService<IWorldPositionningService>();
+            Assert.Equal(back, move.Path.First());
+            Assert.True(positions.GetDistance(back, armies[1].WorldPosition) > 1);
+            Assert.Equal(1, positions.GetDistance(move.Path.Last(), armies[1].WorldPosition));
+            Assert.Equal("Move+Attack", actions[0]);
+            Assert.Equal(new[] { back, move.Path.Last() }, onTheMap.Take(2));
+            EngineLoop.Reset();
         }
     }
 
