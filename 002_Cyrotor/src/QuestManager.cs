@@ -193,7 +193,8 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 	/// Tries to begin a quest of the definition for the empire: the quest's variables are what the definition's
 	/// queries select (from the initiator "Empire", the game's "Empires" and the variables before), and each group of
 	/// prerequisites must hold on its target ("$Empire" or none: the initiator; else the first simulation object of
-	/// the variable it names). An empire begins each definition once.
+	/// the variable it names). An empire begins each definition once, when the nodes of its tree initialize (QuestBehaviour
+	/// executes its root with no initialization of its own).
 	/// </summary>
 	public bool TryBeginQuest(QuestDefinition questDefinition, Empire empire)
 	{
@@ -241,6 +242,11 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 		newQuest.QuestState = QuestState.InProgress;
 		newQuest.TurnWhenStarted = this.game.Turn;
 		QuestBehaviour questBehaviour = new QuestBehaviour(newQuest, empire, questVariables.ToArray(), new QuestInstruction[0]);
+		if (!questBehaviour.Root.Initialize(questBehaviour))
+		{
+			return false;
+		}
+
 		this.Register(newQuest);
 		this.questBehaviours.Add(newQuest.GUID, questBehaviour);
 		OrderBeginQuest order = new OrderBeginQuest(empire.Index, newQuest);
