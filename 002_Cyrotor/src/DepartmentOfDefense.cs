@@ -22,6 +22,7 @@ using UnityEngine;
 [OrderProcessor(typeof(OrderTransferGarrisonToNewArmy), "TransferGarrisonToNewArmy")]
 [OrderProcessor(typeof(OrderTransferUnits), "TransferUnits")]
 [OrderProcessor(typeof(OrderDisbandUnits), "DisbandUnits")]
+[OrderProcessor(typeof(OrderDestroyArmy), "DestroyArmy")]
 [OrderProcessor(typeof(OrderCreateUnitDesign), "CreateUnitDesign")]
 [OrderProcessor(typeof(OrderEditUnitDesign), "EditUnitDesign")]
 [OrderProcessor(typeof(OrderRemoveUnitDesign), "RemoveUnitDesign")]
@@ -891,6 +892,30 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 			this.GameEntityRepositoryService.Unregister(unit.GUID);
 			unit.Dispose();
 			this.CleanGarrisonAfterEncounter(garrison);
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// A quest's action (QuestBehaviourTreeNode_Action_DestroyArmy) names an army, of any empire, for a lesser empire
+	/// to destroy.
+	/// </summary>
+	private bool DestroyArmyPreprocessor(OrderDestroyArmy order)
+	{
+		IGameEntity gameEntity;
+		return this.GameEntityRepositoryService.TryGetValue(order.ArmyGuid, out gameEntity) && gameEntity is Army;
+	}
+
+	/// <summary>
+	/// The army and its units leave the game through their empire's department, as a defeated army does.
+	/// </summary>
+	private IEnumerator DestroyArmyProcessor(OrderDestroyArmy order)
+	{
+		IGameEntity gameEntity;
+		Army army = this.GameEntityRepositoryService.TryGetValue(order.ArmyGuid, out gameEntity) ? gameEntity as Army : null;
+		if (army != null)
+		{
+			army.Empire.GetAgency<DepartmentOfDefense>().RemoveArmy(army);
 		}
 		yield break;
 	}

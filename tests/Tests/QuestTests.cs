@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Cyrotor.Query.Xml;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
 using UnityEngine;
 using Xunit;
 
@@ -61,6 +63,54 @@ namespace Tests
             // The hero reward is an order (OrderGenerateHero) processed a few frames after the step completes.
             Assert.Equal("UnitProfileHeroCommander", (string)Assert.Single(empire.GetAgency<DepartmentOfEducation>().Heroes).UnitDesign.Name);
             Assert.True(DepartmentOfTheTreasury.CheckConstructiblePrerequisites(empire, Databases.GetDatabase<ItemDefinition>(false).GetValue("ItemScythe")));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// C11: a quest whose tree holds a DestroyArmy action, begun by the quest manager (its nodes initialized: the action
+        /// finds the game's lesser empire), runs at the next event; the action posts OrderDestroyArmy through that empire's
+        /// server controller for the army whose GUID its variable holds (here the lesser empire's army, its GUID stored as a
+        /// quest step that spawned it would); the army and its units leave the game as a defeated army does, the quest
+        /// completes and the turns go on. The same order again names no army and is refused.
+        /// </summary>
+        [Fact]
+        public void C11_AQuestsDestroyArmyActionDestroysTheNamedArmy()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            global::Empire empire = (global::Empire)game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
+            IGameEntityRepositoryService repository = game.GetService<IGameEntityRepositoryService>();
+            global::LesserEmpire lesser = game.Empires.OfType<global::LesserEmpire>().Single(other => !(other is global::MinorEmpire));
+            WorldPosition spawn = game.World.SpawnLocations[empire.Index];
+            WorldPosition beside = Enumerable.Range(0, 6).Select(direction => game.GetService<IWorldPositionningService>().GetNeighbourTile(spawn, (WorldOrientation)direction)).First(tile => DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(tile, PathfindingMovementCapacity.Ground));
+            Assert.True(ArmyUnitTests.Post(lesser.PlayerControllers.Server, new OrderSpawnArmy(lesser.Index, beside, "UnitDesignSoldier")));
+            Army army = lesser.GetAgency<DepartmentOfDefense>().Armies.Single();
+            Unit unit = army.StandardUnits.Single();
+
+            global::QuestManager quests = (global::QuestManager)game.GetService<IQuestManagementService>();
+            QuestDefinition definition = new QuestDefinition { XmlSerializableName = "QuestDestroyArmy", Steps = new QuestStep[0], Root = new QuestBehaviourTreeNode_Action_DestroyArmy { ArmyGUIDVarName = "QuestArmy" } };
+            Assert.True(quests.TryBeginQuest(definition, empire));
+            QuestBehaviour behaviour = ((Dictionary<ulong, QuestBehaviour>)typeof(global::QuestManager).GetField("questBehaviours", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(quests)).Values.Single();
+            behaviour.QuestVariables.Add(new QuestVariable("QuestArmy", (ulong)army.GUID));
+            QuestJournal journal = empire.GetAgency<DepartmentOfInternalAffairs>().QuestJournal;
+            for (int frame = 0; frame < 200 && (lesser.GetAgency<DepartmentOfDefense>().Armies.Count > 0 || !journal.Read(QuestState.Completed).Any()); frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            IGameEntity entity;
+            Assert.Empty(lesser.GetAgency<DepartmentOfDefense>().Armies);
+            Assert.False(repository.TryGetValue(army.GUID, out entity));
+            Assert.False(repository.TryGetValue(unit.GUID, out entity));
+            Assert.Equal("QuestDestroyArmy", (string)Assert.Single(journal.Read(QuestState.Completed)).QuestDefinition.Name);
+            global::Empire questEmpire = ((QuestBehaviourTreeNode_Action_DestroyArmy)behaviour.Root).QuestEmpire;
+            Ticket refused;
+            questEmpire.PlayerControllers.Server.PostOrder(new OrderDestroyArmy(questEmpire.Index, army.GUID), out refused);
+            EmpireCityTests.WaitFor(refused);
+            Assert.Equal(PostOrderResponse.PreprocessHasFailed, refused.PostOrderResponse);
+            int turn = game.Turn;
+            ArmyUnitTests.EndTurn(game);
+            Assert.Equal(turn + 1, game.Turn);
             EngineLoop.Reset();
         }
 
