@@ -202,14 +202,12 @@ namespace Tests
             console.Show();
             EngineLoop.Run(2);
 
-            // The scene holds the input label in the text field.
-            console.InputLabel.transform.parent = console.InputTextfield.transform;
             System.Reflection.PropertyInfo accessibility = typeof(Version).GetProperty("Accessibility");
             accessibility.SetValue(Cyrotor.Unity.Framework.Application.Version, Accessibility.Dev);
             float money = EmpireCityTests.Money(treasury, empire);
             try
             {
-                console.InputTextfield.Type("/showme");
+                console.InputTextfield.Type("/showmethem");
                 console.SendMessage("OnTabCB", console.InputTextfield.gameObject);
                 Assert.Equal("/ShowMeTheMoney", console.InputLabel.Text);
                 console.InputTextfield.Validate();
