@@ -18,7 +18,7 @@ public class DiplomaticAbilityChange
 
 	[DefaultValue(AbilityOperation.Add)]
 	[XmlAttribute("Operation")]
-	public AbilityOperation Operation { get; set; }
+	public AbilityOperation Operation { get; private set; }
 
 	[XmlIgnore]
 	public StaticString DiplomaticAbilityReference { get; private set; }

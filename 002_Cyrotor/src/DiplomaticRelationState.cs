@@ -77,7 +77,7 @@ public class DiplomaticRelationState : DatatableElement
         /// zero.
         /// </summary>
         [XmlAttribute("TurnDurationPrerequisite")]
-        public int TurnDurationPrerequisite { get; set; }
+        public int TurnDurationPrerequisite { get; protected set; }
 
         /// <summary>
         /// Gets the <see cref="DiplomaticRelationState"/>.
@@ -112,7 +112,7 @@ public class DiplomaticRelationState : DatatableElement
     /// Gets the <see cref="DiplomaticRelationState.Transition"/> that is evaluated automatically.
     /// </summary>
     [XmlElement("DiplomaticRelationStateAutomaticTransition")]
-    public DiplomaticRelationState.Transition AutomaticTransition { get; set; }
+    public DiplomaticRelationState.Transition AutomaticTransition { get; protected set; }
 
     /// <summary>
     /// Gets a collection of diplomatic abilities changes depending on this relation state.

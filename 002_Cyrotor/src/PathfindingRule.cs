@@ -16,16 +16,16 @@ public class PathfindingRule : IDatatableElement
 	}
 
 	[XmlElement(Type = typeof(PathfindingRuleOverride), ElementName = "RuleOverride")]
-	public PathfindingRuleOverride[] RuleOverrides { get; set; }
+	public PathfindingRuleOverride[] RuleOverrides { get; private set; }
 
 	[XmlIgnore]
 	public StaticString Name { get; private set; }
 
 	[XmlAttribute("DefaultCost")]
-	public float DefaultCost { get; set; }
+	public float DefaultCost { get; private set; }
 
 	[XmlAttribute("IsTileUnstopable")]
-	public bool IsTileUnstopable { get; set; }
+	public bool IsTileUnstopable { get; private set; }
 
 	[XmlAttribute("Name")]
 	public string XmlSerializableName
@@ -34,7 +34,7 @@ public class PathfindingRule : IDatatableElement
 		{
 			return this.Name.ToString();
 		}
-		set
+		private set
 		{
 			this.Name = new StaticString(value);
 		}

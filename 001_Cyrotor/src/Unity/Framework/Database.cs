@@ -213,7 +213,8 @@ namespace Cyrotor.Unity.Framework
                 XmlAttributeAttribute attribute = (XmlAttributeAttribute)Attribute.GetCustomAttribute(property, typeof(XmlAttributeAttribute));
                 if (Database<T>.IsUnsettableAttribute(property) && (string.IsNullOrEmpty(attribute.AttributeName) ? property.Name : attribute.AttributeName) == e.Attr.Name)
                 {
-                    property.SetValue(e.ObjectBeingDeserialized, property.PropertyType.IsEnum ? Enum.Parse(property.PropertyType, e.Attr.Value) : Convert.ChangeType(e.Attr.Value, property.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
+                    // A float is read as XmlSerializer reads it (an impassable tile's cost is "INF").
+                    property.SetValue(e.ObjectBeingDeserialized, property.PropertyType.IsEnum ? Enum.Parse(property.PropertyType, e.Attr.Value) : property.PropertyType == typeof(float) ? System.Xml.XmlConvert.ToSingle(e.Attr.Value) : Convert.ChangeType(e.Attr.Value, property.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
                     return;
                 }
             }
