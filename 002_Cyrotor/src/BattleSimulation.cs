@@ -300,6 +300,8 @@ public class BattleSimulation : IDisposable
 			unit.SetPropertyBaseValue(SimulationProperties.Health, unit.GetPropertyValue(SimulationProperties.Health));
 			for (int instructionIndex = 0; instructionIndex < unit.ReportInstructions.Count; instructionIndex++)
 			{
+				// The client's model reads the round's instructions; the battlefield plays those of the round's end after it.
+				report.ReportInstruction(unit, unit.ReportInstructions[instructionIndex]);
 				report.ReportInstruction(unit, unit.ReportInstructions[instructionIndex], true);
 			}
 			unit.ReportInstructions.Clear();
@@ -485,6 +487,8 @@ public class BattleSimulation : IDisposable
 			unit.BattleSimulationArmy.RefreshAttachment(unit);
 			for (int instructionIndex = 0; instructionIndex < unit.ReportInstructions.Count; instructionIndex++)
 			{
+				// The client's model reads the round's instructions; the battlefield plays those of the round's end after it.
+				report.ReportInstruction(unit, unit.ReportInstructions[instructionIndex]);
 				report.ReportInstruction(unit, unit.ReportInstructions[instructionIndex], true);
 			}
 			unit.ReportInstructions.Clear();

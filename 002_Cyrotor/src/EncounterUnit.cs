@@ -153,9 +153,8 @@ public class EncounterUnit: IDisposable, ILineOfSightEntity, IWorldPositionable
     private IDatabase<SimulationDescriptor> SimulationDescriptorDatabase { get; set; }
 
     /// <summary>
-    /// Replays one round on this unit (its instructions, then those of the round's end): simulation
-    /// instructions change properties and descriptors on the duplicate, and the others update
-    /// position, spawn state, effects, actions and target.
+    /// Replays one round on this unit: simulation instructions change properties and descriptors on
+    /// the duplicate, and the others update position, spawn state, effects, actions and target.
     /// Instructions are applied in report order, so a later property change to the same name
     /// overwrites an earlier one.
     /// </summary>
@@ -173,10 +172,9 @@ public class EncounterUnit: IDisposable, ILineOfSightEntity, IWorldPositionable
 
         this.activeBattleEffects.Clear();
         this.activeBattleActions.Clear();
-        List<IUnitReportInstruction> instructions = roundUnitReport.Instructions.Concat(roundUnitReport.PostRoundInstructions).ToList();
-        for (int i = 0; i < instructions.Count; i++)
+        for (int i = 0; i < roundUnitReport.Instructions.Count; i++)
         {
-            var instruction = instructions[i];
+            var instruction = roundUnitReport.Instructions[i];
             if (instruction is IReportSimulationInstruction)
             {
                 var simulationPropertyChangeInstruction = instruction as SimulationPropertyChangeInstruction;
