@@ -351,13 +351,6 @@ public class MetaPanelBattle : MetaPanel
 
         var gameService = Services.GetService<IGameService>();
         this.playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
-
-        // The unit cards made from the prefab under this panel take the game with it.
-        if (myBattleUnitCard != null && theirBattleUnitCard != null)
-        {
-            myBattleUnitCard.LoadGame(gameService.Game);
-            theirBattleUnitCard.LoadGame(gameService.Game);
-        }
     }
 
     protected override IEnumerator OnShow(params object[] parameters)

@@ -229,7 +229,8 @@ public class AgeTransform : MonoBehaviour
     }
 
     /// <summary>
-    /// Makes a child from the prefab (a blank element when there is none), named so, at the end of the children.
+    /// Makes a child from the prefab (a blank element when there is none), named so, at the end of the children; a
+    /// panel made so takes and leaves the game with the panel above it.
     /// </summary>
     public AgeTransform InstanciateChild(Transform prefab, string name)
     {
@@ -240,6 +241,12 @@ public class AgeTransform : MonoBehaviour
         if (ageTransform == null)
         {
             ageTransform = child.AddComponent<AgeTransform>();
+        }
+
+        Cyrotor.Unity.Gui.GuiPanel panel = child.GetComponent<Cyrotor.Unity.Gui.GuiPanel>();
+        if (panel != null)
+        {
+            Cyrotor.Unity.Gui.GuiPanel.AdoptSubPanel(this.transform, panel);
         }
 
         return ageTransform;

@@ -63,8 +63,18 @@ namespace Cyrotor.Unity.Gui
             instance.parent = parent.transform;
             instance.name = string.IsNullOrEmpty(name) ? prefab.name : name;
             T panel = instance.GetComponent<T>() ?? instance.gameObject.AddComponent<T>();
+            GuiPanel.AdoptSubPanel(parent.transform, panel);
+            return panel;
+        }
+
+        /// <summary>
+        /// Makes a panel made from a prefab under the parent (GuiPanel.Instanciate, AgeTransform.InstanciateChild) a
+        /// sub-panel of the nearest panel above it, with its GUI service.
+        /// </summary>
+        internal static void AdoptSubPanel(Transform parent, GuiPanel panel)
+        {
             GuiPanel owner = null;
-            for (Transform ancestor = parent.transform; ancestor != null && owner == null; ancestor = ancestor.parent)
+            for (Transform ancestor = parent; ancestor != null && owner == null; ancestor = ancestor.parent)
             {
                 owner = ancestor.GetComponent<GuiPanel>();
             }
@@ -74,8 +84,6 @@ namespace Cyrotor.Unity.Gui
             {
                 owner.subPanels.Add(panel);
             }
-
-            return panel;
         }
 
         /// <summary>
