@@ -10,11 +10,12 @@ public class DiplomaticRelation : IDiplomaticRelationManagment
 {
 	private readonly List<DiplomaticAbility> diplomaticAbilities = new List<DiplomaticAbility>();
 
+	private readonly DiplomaticRelationScore score = new DiplomaticRelationScore();
+
 	public DiplomaticRelation(int ownerEmpireIndex, int otherEmpireIndex)
 	{
 		this.OwnerEmpireIndex = ownerEmpireIndex;
 		this.OtherEmpireIndex = otherEmpireIndex;
-		this.Score = new DiplomaticRelationScore();
 		this.DiplomaticAbilities = this.diplomaticAbilities.AsReadOnly();
 	}
 
@@ -24,7 +25,13 @@ public class DiplomaticRelation : IDiplomaticRelationManagment
 
 	public int OwnerEmpireIndex { get; private set; }
 
-	public DiplomaticRelationScore Score { get; private set; }
+	/// <summary>
+	/// The score of the relation (its modifiers' values, within its bounds), as the AI agents and the diplomatic costs read it.
+	/// </summary>
+	public float Score
+	{
+		get { return this.score.Value; }
+	}
 
 	public DiplomaticRelationState State { get; private set; }
 
@@ -45,22 +52,22 @@ public class DiplomaticRelation : IDiplomaticRelationManagment
 
 	public int AddScoreModifier(DiplomaticRelationScoreModifierDefinition definition, float multiplier = 1f)
 	{
-		return this.Score.AddModifier(definition, multiplier);
+		return this.score.AddModifier(definition, multiplier);
 	}
 
 	public void EndTurnUpdate()
 	{
-		this.Score.EndTurnUpdate();
+		this.score.EndTurnUpdate();
 	}
 
 	public int GetNumberOfScoreModifiersOfType(StaticString modifierName)
 	{
-		return this.Score.CountModifiers(modifier => modifier.Definition.Name == modifierName);
+		return this.score.CountModifiers(modifier => modifier.Definition.Name == modifierName);
 	}
 
 	public int RemoveAllScoreModifiers()
 	{
-		return this.Score.RemoveModifiers(modifier => true);
+		return this.score.RemoveModifiers(modifier => true);
 	}
 
 	/// <summary>
@@ -79,12 +86,12 @@ public class DiplomaticRelation : IDiplomaticRelationManagment
 
 	public bool RemoveScoreModifier(int modifierId)
 	{
-		return this.Score.RemoveModifiers(modifier => modifier.Id == modifierId) > 0;
+		return this.score.RemoveModifiers(modifier => modifier.Id == modifierId) > 0;
 	}
 
 	public int RemoveScoreModifiersByType(StaticString modifierName)
 	{
-		return this.Score.RemoveModifiers(modifier => modifier.Definition.Name == modifierName);
+		return this.score.RemoveModifiers(modifier => modifier.Definition.Name == modifierName);
 	}
 
 	public void SetDiplomaticRelationState(DiplomaticRelationState diplomaticRelationState)

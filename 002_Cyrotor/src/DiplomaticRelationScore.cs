@@ -53,14 +53,6 @@ public class DiplomaticRelationScore : IXmlSerializable, IRelationScoreProvider
 	/// </summary>
 	private Dictionary<StaticString, ModifiersData> mofifiersDataByModifiersName = new Dictionary<StaticString, ModifiersData>();
 
-	/// <summary>
-	/// A relation score reads as its value (the AI agents and the diplomatic costs take it so).
-	/// </summary>
-	public static implicit operator float(DiplomaticRelationScore score)
-	{
-		return score.Value;
-	}
-
 	public float MaximumScore
 	{
 		get;
