@@ -172,6 +172,10 @@ public class GameClient : GameInterface, IGameClient
 					playerControllerRepository.SetActivePlayerController(playerController);
 				}
 			}
+
+			// An encounter that joined the game entities in its deployment leaves them when the turn's end disposes it.
+			IGameEntityRepositoryService gameEntityRepositoryService = this.Game.GetService<IGameEntityRepositoryService>();
+			this.Game.GetService<IEncounterRepositoryService>().EncounterDisposed += (disposer, disposed) => gameEntityRepositoryService.Unregister(disposed.EncounterGUID);
 		}
 	}
 

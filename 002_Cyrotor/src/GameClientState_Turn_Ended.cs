@@ -1,5 +1,5 @@
 /*
- * Starts the next turn on the client. Begin increments Game.Turn, disposes, unregisters and clears every stored
+ * Starts the next turn on the client. Begin increments Game.Turn, disposes and clears every stored
  * encounter, and, outside single-player, sends the server a diagnostics message for the new turn.
  */
 using System;
@@ -37,7 +37,6 @@ public class GameClientState_Turn_Ended : GameClientState
 			foreach (Encounter encounter in EncounterRepositoryService)
 			{
 				encounter.Dispose();
-				this.GameClient.Game.GetService<IGameEntityRepositoryService>().Unregister(encounter.GUID);
 				// Each encounter is disposed and reported to the repository before Clear empties
 				// it.
 				EncounterRepositoryService.OnEncounterDisposed(encounter.GUID);
