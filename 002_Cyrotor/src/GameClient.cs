@@ -45,6 +45,8 @@ public class GameClient : GameInterface, IGameClient
 {
 	private readonly Queue<IMessage> orderMessages = new Queue<IMessage>();
 
+	private readonly AgencyOrderProcessors agencyOrderProcessors = new AgencyOrderProcessors();
+
 	private Cyrotor.Coroutine orderCoroutine;
 
 	private ulong orderSerial;
@@ -57,7 +59,10 @@ public class GameClient : GameInterface, IGameClient
 	{
 		this.GameClientConnectionState = GameClientConnectionState.DisconnectedFromServer;
 		this.SteamIDServer = SteamID.Zero;
-		GameInterface.RegisterStates(this, typeof(GameClientState));
+		foreach (FiniteState state in GameInterfaceStates.Create(this, typeof(GameClientState)))
+		{
+			this.FiniteStateMachine.RegisterState(state.GetType(), state);
+		}
 		this.FiniteStateMachine.PostStateChange(typeof(GameClientState_WaitingForServer), new object[0]);
 	}
 
@@ -265,7 +270,7 @@ public class GameClient : GameInterface, IGameClient
 			Order order = (message as GameServerPostOrderMessage).Order;
 			this.processingOrderSerial = this.orderSerial + 1UL;
 			OrderProcessorInfo orderProcessorInfo;
-			if (order != null && this.TryGetOrderProcessorInfo(order, out orderProcessorInfo))
+			if (order != null && (this.orderProcessorInfoByType.TryGetValue(order.GetType(), out orderProcessorInfo) || this.agencyOrderProcessors.TryGetValue(this.Game, order, out orderProcessorInfo)))
 			{
 				this.orderCoroutine = Cyrotor.Coroutine.StartCoroutine(orderProcessorInfo.Process(order), (sender, e) => Diagnostics.LogError("[Net] Processing order {0} failed: {1}", order.GetType().Name, e.Exception));
 				this.orderCoroutine.Run();

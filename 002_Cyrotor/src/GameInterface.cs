@@ -43,8 +43,6 @@ public abstract class GameInterface : IDisposable, IPlayerControllerRepositoryCo
 
 	protected Dictionary<Type, OrderProcessorInfo> orderProcessorInfoByType = new Dictionary<Type, OrderProcessorInfo>();
 
-	private Dictionary<Agency, Dictionary<Type, OrderProcessorInfo>> orderProcessorInfoByAgency = new Dictionary<Agency, Dictionary<Type, OrderProcessorInfo>>();
-
 	public GameInterface(Session session)
 	{
 		this.Session = session;
@@ -353,58 +351,6 @@ public abstract class GameInterface : IDisposable, IPlayerControllerRepositoryCo
 			return;
 		}
 		this.Session.SessionChange -= this.Session_SessionChange;
-	}
-
-	/// <summary>
-	/// Registers one state of each concrete subclass of the base state type, made with the game interface.
-	/// </summary>
-	protected static void RegisterStates(GameInterface gameInterface, Type baseStateType)
-	{
-		foreach (Type type in baseStateType.Assembly.GetTypes())
-		{
-			if (!type.IsAbstract && !type.ContainsGenericParameters && baseStateType.IsAssignableFrom(type))
-			{
-				System.Reflection.ConstructorInfo constructor = type.GetConstructor(new Type[] { gameInterface.GetType() });
-				if (constructor != null)
-				{
-					gameInterface.FiniteStateMachine.RegisterState(type, (FiniteState)constructor.Invoke(new object[] { gameInterface }));
-				}
-			}
-		}
-	}
-
-	/// <summary>
-	/// Finds the processor of an order: the game interface's own, else the one an agency of the order's empire holds.
-	/// </summary>
-	protected bool TryGetOrderProcessorInfo(Order order, out OrderProcessorInfo orderProcessorInfo)
-	{
-		if (this.orderProcessorInfoByType.TryGetValue(order.GetType(), out orderProcessorInfo))
-		{
-			return true;
-		}
-		if (this.Game != null && order.EmpireIndex >= 0 && order.EmpireIndex < this.Game.Empires.Length)
-		{
-			foreach (Agency agency in this.Game.Empires[order.EmpireIndex].Agencies)
-			{
-				Dictionary<Type, OrderProcessorInfo> agencyOrderProcessorInfoByType;
-				if (!this.orderProcessorInfoByAgency.TryGetValue(agency, out agencyOrderProcessorInfoByType))
-				{
-					agencyOrderProcessorInfoByType = new Dictionary<Type, OrderProcessorInfo>();
-					foreach (OrderProcessorAttribute customAttribute in agency.GetType().GetCustomAttributes(typeof(OrderProcessorAttribute), true))
-					{
-						OrderProcessorInfo agencyOrderProcessorInfo = new OrderProcessorInfo();
-						agencyOrderProcessorInfo.Initialize(agency, customAttribute);
-						agencyOrderProcessorInfoByType[customAttribute.OrderType] = agencyOrderProcessorInfo;
-					}
-					this.orderProcessorInfoByAgency.Add(agency, agencyOrderProcessorInfoByType);
-				}
-				if (agencyOrderProcessorInfoByType.TryGetValue(order.GetType(), out orderProcessorInfo))
-				{
-					return true;
-				}
-			}
-		}
-		return false;
 	}
 
 	protected void OnTicketRaised(ulong ticketNumber, PostOrderResponse action, Order order)

@@ -54,6 +54,8 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 {
 	private readonly Queue<GameServer.PendingOrder> pendingOrders = new Queue<GameServer.PendingOrder>();
 
+	private readonly AgencyOrderProcessors agencyOrderProcessors = new AgencyOrderProcessors();
+
 	private readonly List<GameServer.PendingOrder> tracedOrders = new List<GameServer.PendingOrder>();
 
 	private readonly List<BattleEncounter> battleEncounters = new List<BattleEncounter>();
@@ -65,7 +67,10 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 	public GameServer(Session session) : base(session)
 	{
 		this.GameClientConnections = new Dictionary<ulong, GameClientConnection>();
-		GameInterface.RegisterStates(this, typeof(GameServerState));
+		foreach (FiniteState state in GameInterfaceStates.Create(this, typeof(GameServerState)))
+		{
+			this.FiniteStateMachine.RegisterState(state.GetType(), state);
+		}
 		this.FiniteStateMachine.PostStateChange(typeof(GameServerState_InitializeServer), new object[0]);
 	}
 
@@ -343,7 +348,7 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 			GameServer.PendingOrder pendingOrder = this.pendingOrders.Dequeue();
 			Order order = pendingOrder.Order;
 			OrderProcessorInfo orderProcessorInfo;
-			if (!this.TryGetOrderProcessorInfo(order, out orderProcessorInfo))
+			if (!(this.orderProcessorInfoByType.TryGetValue(order.GetType(), out orderProcessorInfo) || this.agencyOrderProcessors.TryGetValue(this.Game, order, out orderProcessorInfo)))
 			{
 				Diagnostics.Log("[Net] No processor for order {0}.", order.GetType().Name);
 				this.Respond(pendingOrder, PostOrderResponse.NotProcessed);
