@@ -44,7 +44,6 @@ public class GameServerState_LaunchGame : GameServerState
 			{
 				service.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame), new object[0]);
 			}
-			return;
 		}
 		else if (e.Exception != null)
 		{

@@ -41,7 +41,7 @@ public class GuiPanel : Cyrotor.Unity.Gui.GuiPanel
       /// <summary>
       /// Overridable method, used instead of Show, when the panel is already shown, but needs to updated with new data
       /// </summary>
-      public override void RefreshContent() {}
+      public virtual void RefreshContent() {}
 
       /// <summary>
       /// Shows the panel with the given parameters when hidden; when already visible the parameters
