@@ -5,7 +5,8 @@ using Cyrotor.Unity.Game.Orders;
 
 /// <summary>
 /// The order processors that the agencies of the order's empire declare on their class; the game client and server
-/// look there for an order that they do not process themselves.
+/// look there for an order that they do not process themselves. An order that names its empires in its own fields (the
+/// diplomatic orders) keeps the first empire's index, and the processors of that empire's agency read those fields.
 /// </summary>
 public class AgencyOrderProcessors
 {

@@ -62,7 +62,6 @@ public class OrderChangeDiplomaticContractState : Cyrotor.Unity.Game.Orders.Orde
 		{
 			throw new ArgumentNullException("contract");
 		}
-		this.EmpireIndex = contract.EmpireWhichProposes.Index;
 		this.ContractGUID = contract.GUID;
 		this.DiplomaticContractNewState = newState;
 	}

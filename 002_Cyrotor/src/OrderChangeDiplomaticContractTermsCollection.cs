@@ -28,7 +28,6 @@ public class OrderChangeDiplomaticContractTermsCollection : Order
 		{
 			throw new ArgumentNullException("diplomaticTermChanges");
 		}
-		this.EmpireIndex = contract.EmpireWhichProposes.Index;
 		this.ContractGUID = contract.GUID;
 		this.DiplomaticTermChanges = diplomaticTermChanges;
 	}

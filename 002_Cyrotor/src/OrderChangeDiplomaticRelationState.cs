@@ -25,7 +25,6 @@ public class OrderChangeDiplomaticRelationState : Order
             throw new ArgumentNullException("newDiplomaticRelationState");
         }
 
-        this.EmpireIndex = initiatorEmpireIndex;
         this.InitiatorEmpireIndex = initiatorEmpireIndex;
         this.TargetEmpireIndex = targetEmpireIndex;
         this.NewDiplomaticRelationStateName = newDiplomaticRelationState.Name;
@@ -39,7 +38,6 @@ public class OrderChangeDiplomaticRelationState : Order
             throw new ArgumentNullException("newDiplomaticRelationStateName");
         }
 
-        this.EmpireIndex = initiatorEmpireIndex;
         this.InitiatorEmpireIndex = initiatorEmpireIndex;
         this.TargetEmpireIndex = targetEmpireIndex;
         this.NewDiplomaticRelationStateName = newDiplomaticRelationStateName;

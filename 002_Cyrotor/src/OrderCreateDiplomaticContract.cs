@@ -43,7 +43,6 @@ public class OrderCreateDiplomaticContract : Order
 		{
 			throw new ArgumentNullException("empireWhichReceives");
 		}
-		this.EmpireIndex = empireWhichInitiated.Index;
 		this.EmpireWhichInitiatedIndex = empireWhichInitiated.Index;
 		this.EmpireWhichReceivesIndex = empireWhichReceives.Index;
 		this.ContractGUID = GameEntityGUID.Zero;
