@@ -182,7 +182,6 @@ public class NotificationListPanel : GuiPanel
 		{
 			yield break;
 		}
-		doRefresh = true;
 		if (duration > 0f)
 		{
 			float timer = duration;
