@@ -22,7 +22,7 @@ using Cyrotor.Unity.Simulation;
         {
             get
             {
-                return OrderBribeVillage.AuthenticationPath;
+                return OrderAssignPopulation.AuthenticationPath;
             }
         }
 
