@@ -39,7 +39,7 @@ public class AttitudeScoreAgentDefinition : AgentDefinition
             // Converts back to plain strings so the serializer can write one element per entry.
             return Array.ConvertAll<StaticString, string>(this.AttitudeModifierCategories, ((StaticString element) => { return element.ToString(); }));
         }
-        set
+        private set
         {
             // A missing list stays null rather than empty; the agent checks for null and then adds
             // nothing for that list.
@@ -61,7 +61,7 @@ public class AttitudeScoreAgentDefinition : AgentDefinition
             // name.
             return Array.ConvertAll<StaticString, string>(this.AttitudeModifierNames, ((StaticString element) => { return element.ToString(); }));
         }
-        set
+        private set
         {
             // Null is kept as null here too, and the agent skips name scoring when the list is
             // null.
