@@ -1,6 +1,6 @@
 /// <summary>
 /// The AI entity of a major empire as a whole: it holds the empire layers (strategy, AMAS plan, accounts,
-/// attitude, research, economy, diplomacy, war, military, colonization, exploration, pacification, unit design, army recruitment),
+/// attitude, research, economy, diplomacy, the answer to proposed contracts, war, military, colonization, exploration, pacification, unit design, army recruitment),
 /// after its encounter layer (as the lesser empires' entity). The strategy layer's passes run before the layers that read
 /// its plan.
 /// </summary>
@@ -22,6 +22,7 @@ public class AIEntity_Empire : AIEntity
 		this.AddLayer(new AILayer_Attitude());
 		this.AddLayer(new AILayer_Economy());
 		this.AddLayer(new AILayer_Diplomacy());
+		this.AddLayer(new AILayer_DiplomaticContractAnswer());
 		this.AddLayer(new AILayer_War());
 		this.AddLayer(new AILayer_Military());
 		this.AddLayer(new AILayer_Colonization());

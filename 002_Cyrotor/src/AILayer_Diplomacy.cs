@@ -213,24 +213,9 @@ public class AILayer_Diplomacy : AILayer
             }
         }
 
-        /// <summary>
-        /// Answers each contract proposed to this empire: it is signed when the relation score with the proposer (what
-        /// the diplomacy AMAS's DiplomaticRelationScore agent reads) is not below zero, else refused.
-        /// </summary>
-        private void AnswerProposedContracts()
-        {
-            var contracts = this.game.Services.GetService<IDiplomaticContractRepositoryService>().FindAll(contract => contract.State == DiplomaticContractState.Proposed && contract.EmpireWhichReceives == this.AIEntity.Empire);
-            foreach (DiplomaticContract contract in contracts)
-            {
-                float score = this.departmentOfForeignAffairs.GetDiplomaticRelation(contract.EmpireWhichProposes).Score;
-                this.AIEntity.Empire.PlayerControllers.AI.PostOrder(new OrderChangeDiplomaticContractState(contract, score >= 0f ? DiplomaticContractState.Signed : DiplomaticContractState.Refused));
-            }
-        }
-
         protected override void ExecuteNeeds(StaticString context, StaticString pass)
         {
             base.ExecuteNeeds(context, pass);
-            this.AnswerProposedContracts();
 
             // The empire index checked here is fixed at 0. The block is skipped when the AI itself
             // is empire 0.
