@@ -4,7 +4,6 @@
  * indexes into. Each GenerateNewCommander call adds at most one commander, for the first listed
  * region that has none yet, and then renumbers every commander's priority by its list position.
  */
-using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using System.Collections;
@@ -33,8 +32,8 @@ public class AILayer_Pacification : AILayerCommanderController
 
         // Récupère les services.
         this.worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
-        this.AIEntity.RegisterPass(AIEntity.Passes.CreateLocalNeeds.ToString(), "AILayer_Pacification_CreateLocalNeedsPass", new AIEntity.AIAction(this.CreateLocalNeeds), new StaticString[0]);
-        this.AIEntity.RegisterPass(AIEntity.Passes.ExecuteNeeds.ToString(), "AILayer_Pacification_ExecuteNeedsPass", new AIEntity.AIAction(this.ExecuteNeeds), new StaticString[0]);
+        this.AIEntity.RegisterPass(AIEntity.Passes.CreateLocalNeeds.ToString(), "AILayer_Pacification_CreateLocalNeedsPass", new AIEntity.AIAction(this.CreateLocalNeeds));
+        this.AIEntity.RegisterPass(AIEntity.Passes.ExecuteNeeds.ToString(), "AILayer_Pacification_ExecuteNeedsPass", new AIEntity.AIAction(this.ExecuteNeeds));
     }
 
     public override void Release()
