@@ -124,14 +124,14 @@ public class Contender : IDisposable, IVisibilityArea
     }
 
     /// <summary>
-    /// Undefined until a Deployment with an area is assigned; after that it follows the deployment
-    /// area's forward direction.
+    /// Undefined until a Deployment is assigned; after that it follows the deployment area's
+    /// forward direction.
     /// </summary>
     public WorldOrientation WorldOrientation
     {
         get
         {
-            if (this.Deployment == null || this.Deployment.DeploymentArea == null)
+            if (this.Deployment == null)
             {
                 return WorldOrientation.Undefined;
             }
@@ -506,7 +506,7 @@ public class Contender : IDisposable, IVisibilityArea
         if (this.Garrison != null)
         {
             // Release the IGarrison out battle state.
-            this.Garrison.CleanAfterEncounter(null);
+            this.Garrison.JoinEncounterAsContender(null);
 
             this.Garrison = null;
         }

@@ -189,12 +189,12 @@ public abstract class Garrison : SimulationObjectWrapper, IGarrison
 	}
 
 	/// <summary>
-	/// The garrison takes part in the encounter until CleanAfterEncounter.
+	/// The garrison takes part in the encounter until CleanAfterEncounter; none (a released contender) leaves it out.
 	/// </summary>
 	public virtual void JoinEncounterAsContender(Encounter encounter)
 	{
 		this.Encounter = encounter;
-		this.IsInEncounter = true;
+		this.IsInEncounter = encounter != null;
 		if (this.EncounterChange != null)
 		{
 			this.EncounterChange(this, EventArgs.Empty);
