@@ -28,7 +28,7 @@ namespace Cyrotor.Endless.Battle
         /// Gets the name of this phase.
         /// </summary>
         [XmlAttribute("Name")]
-        public string Name { get; set; }
+        public string Name { get; private set; }
 
         /// <summary>
         /// Gets the <see cref="BattlePhaseSimulation"/>.
