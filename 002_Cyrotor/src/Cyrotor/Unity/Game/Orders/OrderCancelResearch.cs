@@ -21,7 +21,7 @@ namespace Cyrotor.Unity.Game.Orders
 		{
 			get
 			{
-				return OrderCancelResearch.AuthenticationPath;
+				return OrderCancelConstruction.AuthenticationPath;
 			}
 		}
 
