@@ -2498,7 +2498,7 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 
 			if (!IsPointOfInterestVisible(this.Empire, pointOfInterest))
 			{
-				continue;
+				return;
 			}
 
 			if (pointOfInterest.PointOfInterestImprovement != null)
@@ -3769,8 +3769,8 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 			}
 		}
 
-		// Release the army locked by the preprocessor; remove it if it is empty.
 		((ILockableTarget)army).Lock(order.CityGUID, false);
+		// Remove the army if it is empty.
 		if (army.IsEmpty)
 		{
 			departmentOfDefense.RemoveArmy(army);
