@@ -21,7 +21,6 @@ public class CursorManager : global::Cyrotor.Unity.View.CursorManager
         // Subscribed after the service is bound; Releasing unsubscribes only when the service was
         // set.
         GameService.GameChange += this.GameService_GameChange;
-        WorldCursor.HighlightedWorldPositionChange += this.WorldCursor_HighlightedWorldPositionChange;
     }
 
     protected override void Releasing()
@@ -31,7 +30,6 @@ public class CursorManager : global::Cyrotor.Unity.View.CursorManager
             GameService.GameChange -= this.GameService_GameChange;
             GameService = null;
         }
-        WorldCursor.HighlightedWorldPositionChange -= this.WorldCursor_HighlightedWorldPositionChange;
         base.Releasing();
     }
 
@@ -51,19 +49,6 @@ public class CursorManager : global::Cyrotor.Unity.View.CursorManager
                     this.SelectedCursorTargets.Clear();
                     break;
                 }
-        }
-    }
-
-    /// <summary>
-    /// No physics on the engine stand-in: the targets under the mouse are the shown world targets that stand on the
-    /// tile the world cursor's pick highlights, where the engine's ray would meet their colliders.
-    /// </summary>
-    private void WorldCursor_HighlightedWorldPositionChange(object sender, HighlightedWorldPositionChangeEventArgs e)
-    {
-        WorldView worldView = Services.GetService<Cyrotor.Unity.View.IViewService>().FindByType(typeof(WorldView)) as WorldView;
-        if (worldView != null)
-        {
-            this.Hover(Array.FindAll(worldView.GetComponentsInChildren<global::Cyrotor.Unity.View.CursorTarget>(false), target => target is IWorldPositionable && ((IWorldPositionable)target).WorldPosition == e.WorldPosition));
         }
     }
 }

@@ -164,6 +164,7 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 		gameObject.AddComponent<WorldViewCameraController>();
 		gameObject.AddComponent<WorldController>();
 		gameObject.AddComponent<WorldRenderer>();
+		gameObject.AddComponent<WorldCursorTargetPicker>();
 		GameObject prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
 		prefabs.transform.parent = gameObject.transform;
