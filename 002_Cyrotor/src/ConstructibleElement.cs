@@ -46,8 +46,6 @@ public abstract class ConstructibleElement : DatatableElement, IDatatableElement
     {
         // -1 marks that no reward was set in data, since an explicit 0 must stay distinguishable.
         ExperienceReward = -1f;
-        // The tooltip of any constructible (a ConstructibleTooltipData); subclasses with their own set theirs.
-        this.TooltipClass = "Constructible";
     }
 
     public IEnumerable<SimulationDescriptor> GetDescriptors()

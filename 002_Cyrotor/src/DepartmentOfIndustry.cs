@@ -648,6 +648,15 @@ public class DepartmentOfIndustry : Agency, IConstructibleElementDatabase, IXmlS
 	public abstract class ConstructibleElement : global::ConstructibleElement
 	{
 		/// <summary>
+		/// The queue's items, buildings and notices show a constructible's tooltip (a ConstructibleTooltipData) under the
+		/// Constructible class; the constructibles with a class of their own (unit designs) set theirs.
+		/// </summary>
+		protected ConstructibleElement()
+		{
+			base.TooltipClass = "Constructible";
+		}
+
+		/// <summary>
 		/// A unique constructible can stand only once in a queue (and once in a city).
 		/// </summary>
 		[System.Xml.Serialization.XmlAttribute]
