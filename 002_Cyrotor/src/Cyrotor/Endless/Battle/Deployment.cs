@@ -26,7 +26,6 @@ namespace Cyrotor.Endless.Battle
 
             this.pathFindingService = gameService.Game.Services.GetService<IPathfindingService>();
             this.gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
-            this.WorldOrientation = WorldOrientation.Undefined;
         }
 
         #endregion
@@ -56,7 +55,7 @@ namespace Cyrotor.Endless.Battle
         /// <summary>
         /// Gets or sets the orientation every deployed unit faces; Undefined lets each unit face its own way.
         /// </summary>
-        public WorldOrientation WorldOrientation { get; set; }
+        public WorldOrientation WorldOrientation { get; set; } = WorldOrientation.Undefined;
 
         #endregion
 
