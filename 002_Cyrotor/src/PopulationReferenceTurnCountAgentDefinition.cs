@@ -23,7 +23,7 @@ public class PopulationReferenceTurnCountAgentDefinition : SimulationAgentDefini
         {
             return this.initialValue;
         }
-        set
+        private set
         {
             this.initialValue = value;
             // Empty text gives null tokens, and the agent then treats that as a reference of 0.

@@ -35,7 +35,7 @@ public class QuestStep
 		{
 			return this.Name;
 		}
-		set
+		private set
 		{
 			this.Name = value;
 		}

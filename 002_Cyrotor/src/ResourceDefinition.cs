@@ -23,10 +23,10 @@ public class ResourceDefinition : DatatableElement
     public ResourceLocationDefinition[] ResourceLocationDefinitions { get; set; }
 
     [XmlAttribute("Type")]
-    public Type ResourceType { get; set; }
+    public Type ResourceType { get; private set; }
 
     [XmlElement(Type = typeof(SimulationEffect), ElementName = "SimulationEffect")]
-    public SimulationEffect[] SimulationEffects { get; set; }
+    public SimulationEffect[] SimulationEffects { get; private set; }
 
     public StaticString GetName(SimulationObject context)
     {

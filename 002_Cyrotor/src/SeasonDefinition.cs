@@ -34,10 +34,10 @@ public class SeasonDefinition : DatatableElement
     public XmlNamedReference SeasonDurationCurveReference { get; set; }
 
     [XmlElement(ElementName = "SimulationGlobalTag")]
-    public string[] SimulationGlobalTags { get; set; }
+    public string[] SimulationGlobalTags { get; protected set; }
 
     [XmlElement(ElementName = "SimulationData")]
-    public SimulationData[] SimulationDatas { get; set; }
+    public SimulationData[] SimulationDatas { get; protected set; }
 
     /// <summary>
     /// Collects the descriptor references of every data block whose prerequisites all pass. It

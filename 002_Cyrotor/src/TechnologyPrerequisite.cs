@@ -9,7 +9,6 @@ public class TechnologyPrerequisite : Prerequisite
 {
 	private SimulationPath simulationPath;
 
-	[XmlIgnore]
 	public StaticString SimulationDescriptorReference
 	{
 		get;

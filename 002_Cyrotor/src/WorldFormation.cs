@@ -63,10 +63,10 @@ public struct WorldFormation : IDatatableElement
     public Cyrotor.StaticString Name { get; private set; }
 
     [XmlAttribute]
-    public WorldFormation.WorldFormationType Type { get; set; }
+    public WorldFormation.WorldFormationType Type { get; private set; }
 
     [XmlElement(ElementName = "WorldFormationPosition", Type = typeof(WorldFormationPosition))]
-    public WorldFormationPosition[] OriginalWorldFormationPositions { get; set; }
+    public WorldFormationPosition[] OriginalWorldFormationPositions { get; private set; }
 
     [XmlIgnore]
     public WorldFormationPosition[] WorldFormationPositions { get; private set; }
@@ -116,7 +116,7 @@ public struct WorldFormation : IDatatableElement
             return (string)this.Name;
         }
 
-        set
+        private set
         {
             this.Name = (Cyrotor.StaticString)value;
         }

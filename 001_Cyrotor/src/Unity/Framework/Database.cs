@@ -35,6 +35,13 @@ namespace Cyrotor.Unity.Framework
 
         private XmlAttributeOverride[] overrides;
 
+        /// <summary>
+        /// The row of a value type being read: the serializer hands each event a new copy of the struct, so the members
+        /// that it cannot set are set on the first copy, then copied onto the row that it returns.
+        /// </summary>
+        [ThreadStatic]
+        private static object valueRow;
+
         #endregion
 
         #region Properties
@@ -116,7 +123,14 @@ namespace Cyrotor.Unity.Framework
                         throw new InvalidDataException(string.Format("{0}: '{1}' is no row type of the {2} database.", fileName, reader.Name, typeof(T).Name));
                     }
 
-                    IDatatableElement row = serializer.Value.Deserialize(reader) as IDatatableElement;
+                    Database<T>.valueRow = null;
+                    object value = serializer.Value.Deserialize(reader);
+                    foreach (System.Reflection.PropertyInfo property in Database<T>.valueRow == null || Database<T>.valueRow.GetType() != value.GetType() ? new System.Reflection.PropertyInfo[0] : value.GetType().GetProperties().Where(property => Database<T>.GetUnsettableElements(property) != null || Database<T>.IsUnsettableAttribute(property)))
+                    {
+                        property.SetValue(value, property.GetValue(Database<T>.valueRow));
+                    }
+
+                    IDatatableElement row = value as IDatatableElement;
                     if (row == null || StaticString.IsNullOrEmpty(row.Name))
                     {
                         throw new InvalidDataException(string.Format("{0}: a row of the {1} database has no name.", fileName, typeof(T).Name));
@@ -204,16 +218,25 @@ namespace Cyrotor.Unity.Framework
         }
 
         /// <summary>
+        /// Gets the object that an event sets the members of: the object being read, or for a struct its first copy.
+        /// </summary>
+        private static object GetTarget(object objectBeingDeserialized)
+        {
+            return !objectBeingDeserialized.GetType().IsValueType ? objectBeingDeserialized : (Database<T>.valueRow = Database<T>.valueRow ?? objectBeingDeserialized);
+        }
+
+        /// <summary>
         /// Sets the member with a non-public setter that the XML attribute of that name is read into.
         /// </summary>
         private static void ReadUnsettableAttribute(object sender, XmlAttributeEventArgs e)
         {
-            foreach (System.Reflection.PropertyInfo property in e.ObjectBeingDeserialized.GetType().GetProperties())
+            object target = Database<T>.GetTarget(e.ObjectBeingDeserialized);
+            foreach (System.Reflection.PropertyInfo property in target.GetType().GetProperties())
             {
                 XmlAttributeAttribute attribute = (XmlAttributeAttribute)Attribute.GetCustomAttribute(property, typeof(XmlAttributeAttribute));
                 if (Database<T>.IsUnsettableAttribute(property) && (string.IsNullOrEmpty(attribute.AttributeName) ? property.Name : attribute.AttributeName) == e.Attr.Name)
                 {
-                    property.SetValue(e.ObjectBeingDeserialized, property.PropertyType.IsEnum ? Enum.Parse(property.PropertyType, e.Attr.Value) : Convert.ChangeType(e.Attr.Value, property.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
+                    property.SetValue(target, property.PropertyType.IsEnum ? Enum.Parse(property.PropertyType, e.Attr.Value) : Convert.ChangeType(e.Attr.Value, property.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
                     return;
                 }
             }
@@ -225,7 +248,8 @@ namespace Cyrotor.Unity.Framework
         /// </summary>
         private static void ReadUnsettableElement(object sender, XmlElementEventArgs e)
         {
-            foreach (System.Reflection.PropertyInfo property in e.ObjectBeingDeserialized.GetType().GetProperties())
+            object target = Database<T>.GetTarget(e.ObjectBeingDeserialized);
+            foreach (System.Reflection.PropertyInfo property in target.GetType().GetProperties())
             {
                 Type memberType = property.PropertyType.IsArray ? property.PropertyType.GetElementType() : property.PropertyType;
                 XmlElementAttribute element = (Database<T>.GetUnsettableElements(property) ?? new XmlElementAttribute[0]).FirstOrDefault(attribute => (string.IsNullOrEmpty(attribute.ElementName) ? property.Name : attribute.ElementName) == e.Element.Name);
@@ -248,14 +272,14 @@ namespace Cyrotor.Unity.Framework
                 object value = serializer.Value.Deserialize(new System.Xml.XmlNodeReader(e.Element));
                 if (property.PropertyType.IsArray)
                 {
-                    Array values = (Array)property.GetValue(e.ObjectBeingDeserialized) ?? Array.CreateInstance(memberType, 0);
+                    Array values = (Array)property.GetValue(target) ?? Array.CreateInstance(memberType, 0);
                     Array longer = Array.CreateInstance(memberType, values.Length + 1);
                     values.CopyTo(longer, 0);
                     longer.SetValue(value, values.Length);
                     value = longer;
                 }
 
-                property.SetValue(e.ObjectBeingDeserialized, value);
+                property.SetValue(target, value);
                 return;
             }
         }
