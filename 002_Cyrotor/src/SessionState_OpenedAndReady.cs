@@ -38,13 +38,6 @@ public class SessionState_OpenedAndReady : SessionState
 
         // Publishing readiness here sets off the member-data handler on the host.
         this.Session.SetLobbyMemberData("Ready", true);
-
-        // A launch that the host announced before this state began counts too.
-        Session.LobbyReadyState announced = Session.LobbyReadyState.Parse(this.Session.GetLobbyData<string>("_Ready", null));
-        if (announced.IsReady && announced.LaunchTime > this.timeSyncService.Time)
-        {
-            this.Session.PostStateChange(typeof(SessionState_OpenedAndCounting));
-        }
     }
 
     public override void End(bool abort)

@@ -81,18 +81,10 @@ namespace Cyrotor.Unity.Session
             }
         }
 
-        public bool LocalPlayerReady
-        {
-            get
-            {
-                return this.GetLobbyMemberData<bool>(this.SteamIDUser, "Ready", false);
-            }
-
-            set
-            {
-                this.SetLobbyMemberData("Ready", value);
-            }
-        }
+        /// <summary>
+        /// Whether the local player has said it is ready; the lobby state that follows publishes it to the members.
+        /// </summary>
+        public bool LocalPlayerReady { get; set; }
 
         public IEnumerable<SteamID> Members
         {
