@@ -286,9 +286,8 @@ public class WorldEncounter : WorldEntity
 					// The path ignores armies, cities, borders, encounter areas, fog, zones of
 					// control and POIs, so a route back to the deployment centre is rarely refused
 					// for gameplay reasons. A null result means no route exists at all, and the
-					// unit is simply hidden. A deployment without an area sends the unit back to its
-					// contender's tile.
-					PathfindingResult result = this.pathfindingService.FindPath(worldBattleUnit.Unit, worldBattleUnit.WorldPosition, (contender.Deployment.DeploymentArea != null) ? contender.Deployment.DeploymentArea.Center : contender.WorldPosition, PathfindingManager.RequestMode.Default, null, PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreCities | PathfindingFlags.IgnoreClosedBorders | PathfindingFlags.IgnoreEncounterAreas | PathfindingFlags.IgnoreFogOfWar | PathfindingFlags.IgnoreZoneOfControl | PathfindingFlags.IgnorePOI, null);
+					// unit is simply hidden.
+					PathfindingResult result = this.pathfindingService.FindPath(worldBattleUnit.Unit, worldBattleUnit.WorldPosition, contender.Deployment.DeploymentArea.Center, PathfindingManager.RequestMode.Default, null, PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreCities | PathfindingFlags.IgnoreClosedBorders | PathfindingFlags.IgnoreEncounterAreas | PathfindingFlags.IgnoreFogOfWar | PathfindingFlags.IgnoreZoneOfControl | PathfindingFlags.IgnorePOI, null);
 					if (result != null)
 					{
 						WorldPosition[] controlPoints = null;
