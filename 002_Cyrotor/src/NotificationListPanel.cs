@@ -182,6 +182,7 @@ public class NotificationListPanel : GuiPanel
 		{
 			yield break;
 		}
+		doRefresh = true;
 		if (duration > 0f)
 		{
 			float timer = duration;
