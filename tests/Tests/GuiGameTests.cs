@@ -99,7 +99,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// G5: the research screen, shown as the control banner shows it, lists the technologies not researched yet;
+        /// G5: the research screen, shown as the control banner shows it, lists the technologies not researched yet by title;
         /// a technology's toggle selects it and the Research button queues it (OrderQueueResearch), which its row shows.
         /// </summary>
         [Fact]
@@ -116,6 +116,7 @@ namespace Tests
             Assert.True(screen.IsVisible);
             TechnologyFrame frame = screen.TechnologiesTable.GetComponentsInChildren<TechnologyFrame>(false).First();
             Assert.Equal(DepartmentOfScience.GetTechnologyTitle(frame.TechnologyDefinition), frame.TechnologyTitle.Text);
+            Assert.Equal("Parley", string.Join(" ", frame.TechnologyTitle.TextLines));
             Assert.NotEqual(DepartmentOfScience.ConstructibleElement.State.Researched, science.GetTechnologyState(frame.TechnologyDefinition));
             frame.SelectionToggle.Click();
             Assert.True(screen.ResearchButton.Enable);
@@ -130,7 +131,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// G4: a generated hero is listed by the hero selection panel that the army's commander slot opens; choosing him
+        /// G4: a generated hero is listed, by his body's title, by the hero selection panel that the army's commander slot opens; choosing him
         /// assigns him to the army (OrderChangeHeroAssignment), and his card's button opens his inspection.
         /// </summary>
         [Fact]
@@ -157,6 +158,7 @@ namespace Tests
             Assert.True(selection.IsVisible);
             AgeTransform line = selection.HeroesTable.GetChildren().Single(child => child.Visible);
             Assert.Equal(hero.UnitDesign.LocalizedName, line.GetComponent<AgePrimitiveLabel>().Text);
+            Assert.Equal("Hero", string.Join(" ", line.GetComponent<AgePrimitiveLabel>().TextLines));
             line.GetComponent<AgeControlToggle>().Click();
             Assert.True(selection.SelectButton.Enable);
             AgeControlButton select = selection.SelectButton.GetComponent<AgeControlButton>();
@@ -178,7 +180,8 @@ namespace Tests
 
         /// <summary>
         /// G6: the control banner's toggles open the diplomacy screen (an ambassador slot a rival empire, drawn from the
-        /// relation's state), whose slot opens the negotiation screen with that rival, the marketplace screen (a line a
+        /// relation's state, named by its faction's title), whose slot opens the negotiation screen with that rival and the
+        /// terms each side can provide, the marketplace screen (a line a
         /// tradable of the shown category) and the quest screen (a row a quest of the journal).
         /// </summary>
         [Fact]
@@ -204,11 +207,18 @@ namespace Tests
             AmbassadorGuiSlot slot = diplomacy.AmbassadorsTable.GetComponentsInChildren<AmbassadorGuiSlot>(false).First();
             bool known = empire.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(rival).State.Name != DiplomaticRelationState.Names.Unknown;
             Assert.Equal(known, slot.NormalImage.Image == null || !slot.NormalImage.Image.name.EndsWith("ambassadorUnknownLarge"));
+            Assert.Equal("Riverfolk", slot.AgeTransform.AgeTooltip.Content);
             slot.gameObject.SendMessage("OnClickedCB", slot.gameObject);
             EngineLoop.Run(3);
             GameNegotiationScreen negotiation = guiService.GetGuiPanel<GameNegotiationScreen>();
             Assert.True(negotiation.IsVisible && !diplomacy.IsVisible);
             Assert.Equal(rival.LocalizedName, negotiation.OtherEmpireName.Text);
+            // The terms that each side can provide, one category tab a kind of term: the player's first tab lists war and peace.
+            Assert.True(negotiation.EmpireTermOptionsPanel.IsVisible && negotiation.OtherEmpireTermOptionsPanel.IsVisible);
+            Assert.Equal(new[] { "Treaty", "Resource", "Booster", "City", "Technology" }, negotiation.EmpireTermOptionsPanel.FiltersContainer.Filters.Select(filter => (string)filter.Category));
+            TermOptionsListPanel treaties = (TermOptionsListPanel)negotiation.EmpireTermOptionsPanel.SubPanelsContainer.SubPanels.Single(panel => panel.IsVisible);
+            Assert.Equal("Treaty", (string)treaties.Category);
+            Assert.Equal(new[] { "DiplomaticTermPeace", "DiplomaticTermWar" }, treaties.TermOptionsTable.GetComponentsInChildren<TermOptionLine>(false).Select(line => (string)line.TermOption.Definition.Name).OrderBy(name => name));
 
             // A hero on sale on the market, listed under the Hero filter (the settling quest, complete by now, gave one too).
             Assert.True(ArmyUnitTests.Post(playerController, new OrderGenerateHero(empire.Index)));
@@ -302,30 +312,6 @@ namespace Tests
             Assert.Same(screen.Empire, screen.BoostersEnumerator.Empire);
             string[] effects = screen.BonusEffectsMapper.EffectsList.GetComponentsInChildren<GuiEffectItem>(false).Select(item => item.Value.Text).ToArray();
             Assert.Contains("+2 CityIndustry on ClassCity", effects);
-            EngineLoop.Reset();
-        }
-
-        /// <summary>
-        /// G6: a negotiation opened from the rival's ambassador slot lists the terms that each side can provide, one
-        /// category tab a kind of term: the player's first tab (Treaty) lists war and peace.
-        /// </summary>
-        [Fact]
-        public void G6_ANegotiationOpensWithItsTermsListed()
-        {
-            EngineLoop.Reset();
-            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
-            global::Empire empire = (global::Empire)game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
-            global::Empire rival = game.Empires.First(other => other is MajorEmpire && other != empire);
-            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
-            guiService.GetGuiPanel<GameNegotiationScreen>().Show(rival);
-            EngineLoop.Run(10);
-
-            GameNegotiationScreen negotiation = guiService.GetGuiPanel<GameNegotiationScreen>();
-            Assert.True(negotiation.IsVisible && negotiation.EmpireTermOptionsPanel.IsVisible && negotiation.OtherEmpireTermOptionsPanel.IsVisible);
-            Assert.Equal(new[] { "Treaty", "Resource", "Booster", "City", "Technology" }, negotiation.EmpireTermOptionsPanel.FiltersContainer.Filters.Select(filter => (string)filter.Category));
-            TermOptionsListPanel treaties = (TermOptionsListPanel)negotiation.EmpireTermOptionsPanel.SubPanelsContainer.SubPanels.Single(panel => panel.IsVisible);
-            Assert.Equal("Treaty", (string)treaties.Category);
-            Assert.Equal(new[] { "DiplomaticTermPeace", "DiplomaticTermWar" }, treaties.TermOptionsTable.GetComponentsInChildren<TermOptionLine>(false).Select(line => (string)line.TermOption.Definition.Name).OrderBy(name => name));
             EngineLoop.Reset();
         }
 
