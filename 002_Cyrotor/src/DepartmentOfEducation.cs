@@ -306,6 +306,7 @@ public class DepartmentOfEducation : Agency
 		float spent = hero.GetPropertyBaseValue(SimulationProperties.SkillPointsSpent) + unitSkill.UnitSkillLevels[order.UnitSkillLevel].UnitSkillPointCost;
 		hero.SetPropertyBaseValue(SimulationProperties.SkillPointsSpent, spent);
 		hero.UnlockSkill(unitSkill, order.UnitSkillLevel);
+		Services.GetService<Cyrotor.Unity.Event.IEventService>().Notify(new EventUnitSkillUnlocked(base.Empire, hero.GUID, order.UnitSkillLevel - 1, order.UnitSkillLevel, unitSkill.Name));
 		yield break;
 	}
 

@@ -3092,6 +3092,12 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 
 		PointOfInterest pointOfInterest = gameEntity as PointOfInterest;
 		DestroyPointOfInterest(pointOfInterest);
+		Region region = this.WorldPositionningService.GetRegion(pointOfInterest.WorldPosition);
+		Village village = (region.MinorEmpire == null) ? null : region.MinorEmpire.GetAgency<BarbarianCouncil>().GetVillageAt(pointOfInterest.WorldPosition);
+		if (village != null)
+		{
+			this.EventService.Notify(new EventVillageDestroyed(base.Empire, village));
+		}
 	}
 
 	private bool DestroyPointOfInterestImprovementPreprocessor(OrderDestroyPointOfInterestImprovement order)
@@ -3201,6 +3207,7 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 		}
 
 		this.departmentOfTheTreasury.TryTransferResources(base.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, order.BribeCost);
+		this.EventService.Notify(new EventVillagePacified(base.Empire, village));
 	}
 
 	private bool BribeVillagePreprocessor(OrderBribeVillage order)
@@ -4295,6 +4302,7 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 		this.VisibilityService.NotifyVisibilityHasChanged(empireWhichReceives);
 
 		city.NotifyCityOwnerChange();
+		this.EventService.Notify(new EventSwapCity(base.Empire, city, base.Empire.Index, empireWhichReceives.Index));
 	}
 
 	public bool NeedToStopSiege(City city)

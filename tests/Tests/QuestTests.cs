@@ -114,6 +114,50 @@ namespace Tests
             EngineLoop.Reset();
         }
 
+        /// <summary>
+        /// C11: quests whose trees wait on a city's capture, a village's pacification and destruction and a hero's skill move
+        /// on when that happens in the game, each event raised once: the city given to the other empire (EventSwapCity)
+        /// completes the other's capture quest while its old owner's waits on; a bribe (EventVillagePacified), the village's
+        /// improvement destroyed (EventVillageDestroyed) and the skill unlocked (EventUnitSkillUnlocked) complete theirs.
+        /// </summary>
+        [Fact]
+        public void C11_QuestsWaitingOnACaptureAVillageOrASkillMoveOnWhenItHappens()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            global::Empire other = game.Empires.OfType<MajorEmpire>().First(major => major != empire);
+            List<Event> events = new List<Event>();
+            Services.GetService<IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderColonize(empire.Index, empire.GetAgency<DepartmentOfDefense>().Armies.Single().GUID, "ArmyActionColonization")));
+            City city = empire.GetAgency<DepartmentOfTheInterior>().Cities.Single();
+            Village village = game.World.Regions.Where(region => region.MinorEmpire != null).SelectMany(region => region.MinorEmpire.GetAgency<BarbarianCouncil>().Villages).First();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderGenerateHero(empire.Index)));
+            Unit hero = empire.GetAgency<DepartmentOfEducation>().Heroes.Single();
+            global::QuestManager quests = (global::QuestManager)game.GetService<IQuestManagementService>();
+            System.Func<global::Empire, string, Cyrotor.Unity.AI.BehaviourTree.BehaviourTreeNode, bool> begin = (initiator, name, root) => quests.TryBeginQuest(new QuestDefinition { XmlSerializableName = name, Steps = new QuestStep[0], Root = root }, initiator);
+            Assert.True(begin(empire, "QuestCapture", new QuestBehaviourTreeNode_Decorator_CaptureCity()) && begin(other, "QuestCapture", new QuestBehaviourTreeNode_Decorator_CaptureCity()));
+            Assert.True(begin(empire, "QuestPacify", new QuestBehaviourTreeNode_Decorator_VillagesPacified { VillagesGUIDs = new[] { (ulong)village.GUID } }));
+            Assert.True(begin(empire, "QuestDestroy", new QuestBehaviourTreeNode_Decorator_VillagesDestroyed { VillagesGUIDs = new[] { (ulong)village.GUID } }));
+            Assert.True(begin(empire, "QuestSkill", new QuestBehaviourTreeNode_Decorator_UnitSkillUnlocked { SkillName = "UnitSkillCommander", SkillLevel = 0, TargetUnitGUID = (ulong)hero.GUID }));
+
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSwapCityOwner(empire.Index, city.GUID, other.Index)));
+            EventSwapCity swap = Assert.Single(events.OfType<EventSwapCity>());
+            Assert.Equal(new[] { empire.Index, other.Index }, new[] { swap.OldOwnerEmpireIndex, swap.NewOwnerEmpireIndex });
+            Assert.False(quests.IsQuestRunningForEmpire("QuestCapture", other));
+            Assert.True(quests.IsQuestRunningForEmpire("QuestCapture", empire));
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, 10000f);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderBribeVillage(empire.Index, village.WorldPosition)));
+            Assert.Same(village, Assert.Single(events.OfType<EventVillagePacified>()).Village);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderDestroyPointOfInterestImprovement(empire.Index, village.PointOfInterest.GUID)));
+            Assert.Same(village, Assert.Single(events.OfType<EventVillageDestroyed>()).Village);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderUnlockUnitSkillLevel(empire.Index, hero.GUID, "UnitSkillCommander", 0)));
+            Assert.Single(events.OfType<EventUnitSkillUnlocked>());
+            Assert.False(quests.IsQuestRunningForEmpire("QuestPacify", empire) || quests.IsQuestRunningForEmpire("QuestDestroy", empire) || quests.IsQuestRunningForEmpire("QuestSkill", empire));
+            EngineLoop.Reset();
+        }
+
         [Fact]
         public void QuestVariableQuery_SelectsThroughCollectionsAndItsElementPicksOne()
         {
