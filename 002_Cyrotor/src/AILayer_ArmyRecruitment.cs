@@ -8,8 +8,8 @@
  * mission marks the request ArmyAvailable); without such units it asks the cities for one unit of
  * the empire's first design (EvaluableMessage_UnitRequest). While a colonization commander's mission
  * waits for a settler and the empire has none, it asks the cities for a settler. On its
- * CreateLocalNeeds pass it puts back to Pending the unit requests in progress that the economy layer reset
- * (a produced or cancelled request is done).
+ * CreateLocalNeeds pass it puts back to Pending the unit requests in progress that the economy layer reset,
+ * and keeps those in production on the board (a produced or cancelled request is done and times out).
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -32,6 +32,10 @@ public class AILayer_ArmyRecruitment : AILayerCommanderController
 		{
 			request.EvaluationState = EvaluableMessage.EvaluableMessageState.Pending;
 			request.State = BlackboardMessage.StateValue.Message_InProgress;
+			request.TimeOut = 1;
+		}
+		foreach (EvaluableMessage_UnitRequest request in this.AIEntity.AIPlayer.Blackboard.GetMessages<EvaluableMessage_UnitRequest>(BlackboardLayerID.City, (EvaluableMessage_UnitRequest match) => match.EvaluationState == EvaluableMessage.EvaluableMessageState.Producing))
+		{
 			request.TimeOut = 1;
 		}
 	}

@@ -81,13 +81,15 @@ public abstract class AIPlayer : IXmlSerializable
 	}
 
 	/// <summary>
-	/// Runs the player's turn; a player that is not Active does nothing.
+	/// Runs the player's turn, then its blackboard's (cancelled and timed-out messages leave it); a player that is not
+	/// Active does nothing.
 	/// </summary>
 	public void Run()
 	{
 		if (this.AIState == AIPlayer.PlayerState.Active)
 		{
 			this.OnRun();
+			this.Blackboard.Update();
 		}
 	}
 

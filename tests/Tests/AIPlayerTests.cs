@@ -188,6 +188,35 @@ namespace Tests
         }
 
         /// <summary>
+        /// A4: each AI turn ends with its blackboard's: a cancelled message is gone after the AI's next turn, one whose
+        /// time-out no layer resets is gone once it has counted down, and the city data message, whose AMAS layer resets
+        /// its time-out each pass, stays.
+        /// </summary>
+        [Fact]
+        public void A4_ACancelledBlackboardMessageIsGoneAfterTheNextAITurnAndARefreshedOneStays()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            global::MajorEmpire ai = game.Empires.OfType<global::MajorEmpire>().Last();
+            City city = AIPlayerTests.FoundCity(game, ai);
+            global::Blackboard blackboard = AIPlayerTests.Player(ai).Blackboard;
+            global::BlackboardMessage cancelled = new global::BlackboardMessage(global::BlackboardLayerID.Empire);
+            ulong lapsing = blackboard.AddMessage(new global::BlackboardMessage(global::BlackboardLayerID.Empire) { TimeOut = 1 });
+            blackboard.AddMessage(cancelled);
+            Assert.True(blackboard.CancelMessage(cancelled));
+            ArmyUnitTests.EndTurn(game);
+
+            Assert.Null(blackboard.GetMessage(cancelled.ID));
+            Assert.NotNull(blackboard.GetMessage(lapsing));
+            global::AmasCityDataMessage cityData = blackboard.GetMessages<global::AmasCityDataMessage>(global::BlackboardLayerID.City, match => match.CityGuid == city.GUID).Single();
+            ArmyUnitTests.EndTurn(game);
+            ArmyUnitTests.EndTurn(game);
+            Assert.Null(blackboard.GetMessage(lapsing));
+            Assert.Same(cityData, blackboard.GetMessage(cityData.ID));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// A3: a new game has the lesser (quest) empire, of the quest faction that the lobby does not offer, whose AI
         /// player runs the encounter and quest-manager layers. An objective posted for its army, as a quest's action
         /// would (OrderUpdateArmyObjective), makes a quest commander whose mission (Quest, Offense, Army:

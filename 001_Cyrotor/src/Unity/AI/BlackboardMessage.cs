@@ -5,7 +5,8 @@ namespace Cyrotor.Unity.AI
 {
     /// <summary>
     /// A message on a <see cref="Blackboard{TLayer, TMessage}"/>: its layer, the controller that posted it, the ID the
-    /// blackboard gave it and its time-out (turns it stays after its last refresh; negative: it never times out).
+    /// blackboard gave it and its time-out (turns it stays after its last refresh; negative, as a new message's: it
+    /// never times out).
     /// </summary>
     /// <remarks>
     /// WriteXml writes the base attributes only; ReadXml reads them and steps into the element, so that a subclass
@@ -19,6 +20,7 @@ namespace Cyrotor.Unity.AI
         {
             this.LayerID = layerID;
             this.Sender = sender;
+            this.TimeOut = -1;
         }
 
         /// <summary>
