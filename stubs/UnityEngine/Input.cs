@@ -1,7 +1,8 @@
 // Stands in for the engine's UnityEngine.Input: no input device is attached to this player, so no mouse button is
 // ever down, the mouse stays where a caller that stands in for it puts it (mousePosition, the origin at first) and
-// every axis reads 0; a key is held only while a caller that stands in for the keyboard holds it (HeldKeys), and is
-// up in the frame after the last one it was held in (EngineLoop takes the held keys at each frame's start).
+// every axis reads 0; a key is held only while a caller that stands in for the keyboard holds it (HeldKeys), is down in
+// the first frame it is held in and up in the frame after the last one (EngineLoop takes the held keys at each frame's
+// start).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -22,6 +23,14 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key)
         {
             return Input.HeldKeys.Contains(key);
+        }
+
+        /// <summary>
+        /// Whether the key was pressed this frame: held in this frame, not in the last one.
+        /// </summary>
+        public static bool GetKeyDown(KeyCode key)
+        {
+            return Input.frameKeys.Contains(key) && !Input.previousFrameKeys.Contains(key);
         }
 
         /// <summary>

@@ -20,5 +20,6 @@ namespace UnityEngine
         F5,
         F6,
         LeftAlt,
+        Escape,
     }
 }

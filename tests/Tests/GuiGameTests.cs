@@ -248,7 +248,7 @@ namespace Tests
 
         /// <summary>
         /// G3: the unit design modal, opened over the army panel for the army's unit, closes on its Close button
-        /// (OnCloseCB) and on Escape (the GUI service's cancel request reaches the topmost modal).
+        /// (OnCloseCB) and on Escape held for a frame (the GUI service's cancel request reaches the topmost modal).
         /// </summary>
         [Fact]
         public void G3_TheUnitDesignModalClosesOnItsCloseButtonAndOnEscape()
@@ -265,7 +265,7 @@ namespace Tests
             AgeControlButton close = new GameObject("CloseButton").AddComponent<AgeControlButton>();
             close.OnActivateMethod = "OnCloseCB";
             close.OnActivateObject = modal.gameObject;
-            foreach (System.Action cancel in new System.Action[] { () => close.Click(), () => Assert.True(guiService.HandleCancelRequest()) })
+            foreach (System.Action cancel in new System.Action[] { () => close.Click(), () => WorldViewTests.Press(KeyCode.Escape) })
             {
                 guiService.Show(typeof(UnitDesignModalPanel), army.StandardUnits.Single().UnitDesign);
                 EngineLoop.Run(3);

@@ -75,7 +75,8 @@ namespace Tests
 
         /// <summary>
         /// In a game the pause menu's Options button opens the options modal, whose tabs list the options read off the
-        /// settings services; a switched latent row, validated and confirmed, reaches the service and the registry.
+        /// settings services (the UI tab the GUI service's HighDefinitionUI); switched latent rows, validated and
+        /// confirmed, reach their services and the registry.
         /// </summary>
         [Fact]
         public void ThePauseMenuOpensTheOptionsAndAValidatedChangeReachesTheServiceAndTheRegistry()
@@ -92,15 +93,21 @@ namespace Tests
             OptionsModalPanel optionsPanel = guiService.GetGuiPanel<OptionsModalPanel>();
             Assert.True(optionsPanel.IsVisible);
             OptionAttributeItem[] rows = optionsPanel.TabPanelsContainer.GetComponentsInChildren<OptionAttributeItem>(true);
-            Assert.Subset(new HashSet<string>(rows.Select(row => row.Option.PropertyName)), new HashSet<string> { "MasterVolume", "FullScreen", "ActivateDepthOfField", "AutoPopupNotificationQuest" });
+            Assert.Subset(new HashSet<string>(rows.Select(row => row.Option.PropertyName)), new HashSet<string> { "MasterVolume", "FullScreen", "ActivateDepthOfField", "HighDefinitionUI", "AutoPopupNotificationQuest" });
 
             IVideoSettingsService videoSettings = Services.GetService<IVideoSettingsService>();
+            IGuiSettingsService guiSettings = Services.GetService<IGuiSettingsService>();
             bool fullScreen = videoSettings.FullScreen;
-            OptionAttributeCheckbox fullScreenRow = (OptionAttributeCheckbox)rows.First(row => row.Option.PropertyName == "FullScreen");
-            fullScreenRow.Toggle.OnSwitchMethod = "OnSwitchCB";
-            fullScreenRow.Toggle.OnSwitchObject = fullScreenRow.gameObject;
-            fullScreenRow.Toggle.Click();
+            bool highDefinition = guiSettings.HighDefinitionUI;
+            foreach (OptionAttributeCheckbox row in rows.OfType<OptionAttributeCheckbox>().Where(row => row.Option.PropertyName == "FullScreen" || row.Option.PropertyName == "HighDefinitionUI"))
+            {
+                row.Toggle.OnSwitchMethod = "OnSwitchCB";
+                row.Toggle.OnSwitchObject = row.gameObject;
+                row.Toggle.Click();
+            }
+
             Assert.Equal(fullScreen, videoSettings.FullScreen);
+            Assert.Equal(highDefinition, guiSettings.HighDefinitionUI);
             GuiTests.Click(optionsPanel.ValidateButton, "OnValidateCB", optionsPanel.gameObject);
             EngineLoop.Run(2);
             GuiTests.Click(MessagePanel.Instance.ButtonsProperties.ButtonProperties[0].Button, "OnButton1CB", MessagePanel.Instance.gameObject);
@@ -108,7 +115,10 @@ namespace Tests
 
             Assert.Equal(!fullScreen, videoSettings.FullScreen);
             Assert.Equal(!fullScreen, Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>("Settings/Video/FullScreen"));
+            Assert.Equal(!highDefinition, guiSettings.HighDefinitionUI);
+            Assert.Equal(!highDefinition, Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>("Settings/UI/HighDefinitionUI"));
             Assert.False(optionsPanel.IsVisible);
+            guiSettings.HighDefinitionUI = highDefinition;
             videoSettings.FullScreen = fullScreen;
             videoSettings.ChangeDisplaySettings();
             EngineLoop.Reset();
@@ -144,8 +154,7 @@ namespace Tests
             Assert.Equal("GameClientState_Turn_Finished", states[0]);
             Assert.Equal(turn + 1, game.Turn);
 
-            guiService.HandleCancelRequest();
-            EngineLoop.Run(2);
+            WorldViewTests.Press(KeyCode.Escape);
             Assert.True(guiService.GetGuiPanel<GamePauseScreen>().IsVisible);
             EngineLoop.Reset();
         }
@@ -234,7 +243,8 @@ namespace Tests
 
         /// <summary>
         /// The loading screen shows as the game launches and hides when the first turn begins; in the game the pause
-        /// screen's Quit asks for confirmation in the message panel, whose No closes it and keeps the game.
+        /// screen's Quit asks for confirmation in the message panel, which Escape answers with its No: it closes and
+        /// the game stays.
         /// </summary>
         [Fact]
         public void TheLoadingScreenShowsAroundTheLaunchAndQuitAsksForConfirmation()
@@ -260,7 +270,7 @@ namespace Tests
             EngineLoop.Run(2);
             Assert.True(MessagePanel.Instance.IsVisible);
             Assert.Equal(AgeLocalizer.Instance.LocalizeString("%ConfirmQuitGame"), MessagePanel.Instance.TextProperties.Label.Text);
-            GuiTests.Click(MessagePanel.Instance.ButtonsProperties.ButtonProperties[1].Button, "OnButton2CB", MessagePanel.Instance.gameObject);
+            WorldViewTests.Press(KeyCode.Escape);
             EngineLoop.Run(2);
 
             Assert.False(MessagePanel.Instance.IsVisible);

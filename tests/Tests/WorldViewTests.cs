@@ -381,7 +381,7 @@ namespace Tests
         /// <summary>
         /// Holds the key for a frame and lets it go the next.
         /// </summary>
-        private static void Press(UnityEngine.KeyCode key)
+        internal static void Press(UnityEngine.KeyCode key)
         {
             UnityEngine.Input.HeldKeys.Add(key);
             UnityEngine.EngineLoop.Update();

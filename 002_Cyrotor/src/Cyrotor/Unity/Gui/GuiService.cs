@@ -10,10 +10,13 @@ namespace Cyrotor.Unity.Gui
 	/// <summary>
 	/// The GUI service: loads the GUI scene (made in code, see GuiScene), holds its one panel of each panel
 	/// class of the build, shows and hides them by type and hands them the game when one is set. It gives both
-	/// the framework's IGuiService and the game's.
+	/// the framework's IGuiService and the game's, answers Escape with a cancel request, and keeps the GUI settings
+	/// (IGuiSettingsService) in the registry under Settings/UI.
 	/// </summary>
-	public class GuiService : Manager, global::IGuiService
+	public class GuiService : Manager, global::IGuiService, IGuiSettingsService
 	{
+		public const string HighDefinitionUIRegistryPath = "Settings/UI/HighDefinitionUI";
+
 		private readonly Dictionary<Type, GuiPanel> panels = new Dictionary<Type, GuiPanel>();
 
 		private readonly GuiPanelHelper guiPanelHelper = new GuiPanelHelper();
@@ -31,11 +34,30 @@ namespace Cyrotor.Unity.Gui
 
 		public bool IsGuiSceneLoaded { get; private set; }
 
+		/// <summary>
+		/// Gets or sets whether the GUI is scaled up for high-definition screens (AgeUtils.HighDefinition).
+		/// </summary>
+		public bool HighDefinitionUI
+		{
+			get
+			{
+				return AgeUtils.HighDefinition;
+			}
+
+			set
+			{
+				AgeUtils.HighDefinition = value;
+				Framework.Application.Registry.SetValue<bool>(GuiService.HighDefinitionUIRegistryPath, value);
+			}
+		}
+
 		public override IEnumerator BindServices()
 		{
 			yield return base.BindServices();
 			this.GuiSimulationParser = new SimulationEffectParser { GuiService = this };
 			Services.AddServices(this, typeof(Cyrotor.Unity.Gui.IGuiService));
+			Services.AddService<IGuiSettingsService>(this);
+			AgeUtils.HighDefinition = Framework.Application.Registry.GetValue<bool>(GuiService.HighDefinitionUIRegistryPath, false);
 			base.StartCoroutine(this.LoadGuiScene());
 			base.StartCoroutine(this.BindGameService());
 		}
@@ -131,6 +153,14 @@ namespace Cyrotor.Unity.Gui
 			}
 
 			return GuiScreen.CurrentScreen != null && GuiScreen.CurrentScreen.HandleCancelRequest();
+		}
+
+		private void Update()
+		{
+			if (Input.GetKeyDown(KeyCode.Escape))
+			{
+				this.HandleCancelRequest();
+			}
 		}
 
 		protected override void Releasing()
