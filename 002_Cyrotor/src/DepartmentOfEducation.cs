@@ -19,6 +19,7 @@ using Cyrotor.Unity.Simulation;
 [OrderProcessor(typeof(OrderGenerateHero), "GenerateHero")]
 [OrderProcessor(typeof(OrderChangeHeroAssignment), "ChangeHeroAssignment")]
 [OrderProcessor(typeof(OrderUnlockUnitSkillLevel), "UnlockUnitSkillLevel")]
+[OrderProcessor(typeof(OrderRemoveHero), "RemoveHero")]
 public class DepartmentOfEducation : Agency
 {
 	public DepartmentOfEducation(global::Empire empire) : base(empire)
@@ -306,6 +307,20 @@ public class DepartmentOfEducation : Agency
 		float spent = hero.GetPropertyBaseValue(SimulationProperties.SkillPointsSpent) + unitSkill.UnitSkillLevels[order.UnitSkillLevel].UnitSkillPointCost;
 		hero.SetPropertyBaseValue(SimulationProperties.SkillPointsSpent, spent);
 		hero.UnlockSkill(unitSkill, order.UnitSkillLevel);
+		yield break;
+	}
+
+	private bool RemoveHeroPreprocessor(OrderRemoveHero order)
+	{
+		return this.GetHero(order.HeroGUID) != null;
+	}
+
+	/// <summary>
+	/// A quest's action takes the hero out of the empire.
+	/// </summary>
+	private IEnumerator RemoveHeroProcessor(OrderRemoveHero order)
+	{
+		this.InternalRemoveHero(this.GetHero(order.HeroGUID));
 		yield break;
 	}
 

@@ -41,6 +41,11 @@ using Cyrotor.Unity.Session;
 [OrderProcessor(typeof(OrderReplicateMarketplaceUnitDesign), "ReplicateMarketplaceUnitDesign")]
 [OrderProcessor(typeof(OrderReplicateMarketplaceUnitProfile), "ReplicateMarketplaceUnitProfile")]
 [OrderProcessor(typeof(OrderReplicateMarketplaceUnits), "ReplicateMarketplaceUnits")]
+[OrderProcessor(typeof(OrderEliminateEmpire), "EliminateEmpire")]
+[OrderProcessor(typeof(OrderLockInteraction), "LockInteraction")]
+[OrderProcessor(typeof(OrderChangeAdministrationSpeciality), "ChangeAdministrationSpeciality")]
+[OrderProcessor(typeof(OrderSelectAffinityStrategicResource), "SelectAffinityStrategicResource")]
+[OrderProcessor(typeof(OrderRemoveAffinityStrategicResource), "RemoveAffinityStrategicResource")]
 public class GameClient : GameInterface, IGameClient
 {
 	private readonly Queue<IMessage> orderMessages = new Queue<IMessage>();
@@ -336,6 +341,73 @@ public class GameClient : GameInterface, IGameClient
 		Cyrotor.Unity.Event.IEventService eventService = Services.GetService<Cyrotor.Unity.Event.IEventService>();
 		eventService.Notify(new EventInteractWith(empire, instigator, target, questMarker));
 		eventService.Notify(new EventInteractionSucceeded(order.InstigatorGUID, new IDroppable[0]));
+	}
+
+	/// <summary>
+	/// The empire leaves play: it carries the eliminated tag (which the quest's action gave it in the server's game), that
+	/// its AI player and its enemies' commanders read, and the peer hears of it (EventEmpireEliminated).
+	/// </summary>
+	private IEnumerator EliminateEmpireProcessor(OrderEliminateEmpire order)
+	{
+		global::Empire empire = this.Game.Empires[order.EmpireIndex];
+		empire.SimulationObject.Tags.AddTag(global::Empire.TagEmpireEliminated);
+		Services.GetService<Cyrotor.Unity.Event.IEventService>().Notify(new EventEmpireEliminated(empire));
+		yield break;
+	}
+
+	/// <summary>
+	/// Each point of interest counts one lock more, or one less, of the interaction for the empire.
+	/// </summary>
+	private IEnumerator LockInteractionProcessor(OrderLockInteraction order)
+	{
+		IGameEntityRepositoryService repository = this.Game.GetService<IGameEntityRepositoryService>();
+		IGameEntity target;
+		foreach (ulong guid in order.TargetsGUID)
+		{
+			PointOfInterestInteraction interaction = repository.TryGetValue((GameEntityGUID)guid, out target) ? ((PointOfInterest)target).Interaction : null;
+			if (interaction != null && order.ShouldLock)
+			{
+				interaction.AddInteractionLock(order.EmpireIndex, order.InteractionName);
+			}
+			else if (interaction != null)
+			{
+				interaction.RemoveInteractionLock(order.EmpireIndex, order.InteractionName);
+			}
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// The city takes the speciality (its AI entity follows the change).
+	/// </summary>
+	private IEnumerator ChangeAdministrationSpecialityProcessor(OrderChangeAdministrationSpeciality order)
+	{
+		IGameEntity city;
+		if (this.Game.GetService<IGameEntityRepositoryService>().TryGetValue(order.CityGuid, out city))
+		{
+			((City)city).ChangeAdministrationSpeciality(order.AdministrationSpeciality.ToString());
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// The empire carries the resource's affinity tag, which DepartmentOfTheTreasury.GetAffinityStrategicResource reads,
+	/// and the tag of a chosen affinity resource.
+	/// </summary>
+	private IEnumerator SelectAffinityStrategicResourceProcessor(OrderSelectAffinityStrategicResource order)
+	{
+		Tags tags = this.Game.Empires[order.EmpireIndex].SimulationObject.Tags;
+		tags.AddTag("Affinity" + order.ResourceName);
+		tags.AddTag(OrderSelectAffinityStrategicResource.AffinityResourceChosenDescriptor);
+		yield break;
+	}
+
+	private IEnumerator RemoveAffinityStrategicResourceProcessor(OrderRemoveAffinityStrategicResource order)
+	{
+		Tags tags = this.Game.Empires[order.EmpireIndex].SimulationObject.Tags;
+		tags.RemoveTag("Affinity" + order.ResourceName);
+		tags.RemoveTag(OrderRemoveAffinityStrategicResource.AffinityResourceChosenDescriptor);
+		yield break;
 	}
 
 	/// <summary>

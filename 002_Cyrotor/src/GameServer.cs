@@ -50,6 +50,11 @@ using Cyrotor.Unity.Simulation;
 [OrderProcessor(typeof(OrderReplicateMarketplaceUnitDesign), "ReplicateMarketplaceUnitDesign")]
 [OrderProcessor(typeof(OrderReplicateMarketplaceUnitProfile), "ReplicateMarketplaceUnitProfile")]
 [OrderProcessor(typeof(OrderReplicateMarketplaceUnits), "ReplicateMarketplaceUnits")]
+[OrderProcessor(typeof(OrderEliminateEmpire), "EliminateEmpire")]
+[OrderProcessor(typeof(OrderLockInteraction), "LockInteraction")]
+[OrderProcessor(typeof(OrderChangeAdministrationSpeciality), "ChangeAdministrationSpeciality")]
+[OrderProcessor(typeof(OrderSelectAffinityStrategicResource), "SelectAffinityStrategicResource")]
+[OrderProcessor(typeof(OrderRemoveAffinityStrategicResource), "RemoveAffinityStrategicResource")]
 public class GameServer : GameInterface, IGameServer, IBattleEncounterRepositoryService
 {
 	private readonly Queue<GameServer.PendingOrder> pendingOrders = new Queue<GameServer.PendingOrder>();
@@ -692,6 +697,57 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 		Army army = instigator as Army;
 		List<StaticString> failureFlags = new List<StaticString>();
 		return army != null && army.Empire != null && army.Empire.Index == order.EmpireIndex && armyAction.CanExecute(army, ref failureFlags, target);
+	}
+
+	/// <summary>
+	/// A quest's elimination action names an empire of the game.
+	/// </summary>
+	private bool EliminateEmpirePreprocessor(OrderEliminateEmpire order)
+	{
+		return this.IsEmpire(order.EmpireIndex);
+	}
+
+	private bool IsEmpire(int empireIndex)
+	{
+		return this.Game != null && empireIndex >= 0 && empireIndex < this.Game.Empires.Length;
+	}
+
+	/// <summary>
+	/// A quest's action locks or unlocks an army action (the parley reads its lock) for an empire of the game on points of
+	/// interest.
+	/// </summary>
+	private bool LockInteractionPreprocessor(OrderLockInteraction order)
+	{
+		IGameEntity target;
+		return this.IsEmpire(order.EmpireIndex) && Databases.GetDatabase<ArmyAction>(false).ContainsKey(order.InteractionName) && order.TargetsGUID.All(guid => this.Game.GetService<IGameEntityRepositoryService>().TryGetValue((GameEntityGUID)guid, out target) && target is PointOfInterest);
+	}
+
+	/// <summary>
+	/// The city's drop list names a city and one of the AI city states, or none (an empty name).
+	/// </summary>
+	private bool ChangeAdministrationSpecialityPreprocessor(OrderChangeAdministrationSpeciality order)
+	{
+		IGameEntity city;
+		return this.Game != null && this.Game.GetService<IGameEntityRepositoryService>().TryGetValue(order.CityGuid, out city) && city is City && (StaticString.IsNullOrEmpty(order.AdministrationSpeciality) || Databases.GetDatabase<AICityState>(false).ContainsKey(order.AdministrationSpeciality));
+	}
+
+	private bool SelectAffinityStrategicResourcePreprocessor(OrderSelectAffinityStrategicResource order)
+	{
+		return this.IsStrategicResource(order.EmpireIndex, order.ResourceName);
+	}
+
+	private bool RemoveAffinityStrategicResourcePreprocessor(OrderRemoveAffinityStrategicResource order)
+	{
+		return this.IsStrategicResource(order.EmpireIndex, order.ResourceName);
+	}
+
+	/// <summary>
+	/// The empire screen's affinity orders name an empire of the game and a strategic resource.
+	/// </summary>
+	private bool IsStrategicResource(int empireIndex, string resourceName)
+	{
+		ResourceDefinition resourceDefinition;
+		return this.IsEmpire(empireIndex) && Databases.GetDatabase<ResourceDefinition>(false).TryGetValue(resourceName, out resourceDefinition) && resourceDefinition.ResourceType == ResourceDefinition.Type.Strategic;
 	}
 
 	private void OnGameDiagnosticsInfo(GameClientDiagnosticsInfoMessage message, SteamID steamIDRemote)

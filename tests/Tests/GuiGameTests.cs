@@ -316,6 +316,41 @@ namespace Tests
         }
 
         /// <summary>
+        /// C4/G5: the city governor's drop list, shown with the city's screen, offers no speciality and the two that the GUI
+        /// shows; picking one sets the city's administration speciality (OrderChangeAdministrationSpeciality), an unknown one
+        /// is refused. The orders that the empire screen posts choose the empire's affinity strategic resource and remove it;
+        /// a resource that is not strategic is refused.
+        /// </summary>
+        [Fact]
+        public void G5_TheGovernorsDropListSetsTheCitysSpecialityAndTheAffinityResourceIsChosenAndRemoved()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            Services.GetService<global::IViewService>().SelectAndCenter(city, true);
+            EngineLoop.Run(5);
+            AIDropList dropList = Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<MetaPanelCity>().CityGovernorPanel.AIDropList;
+            Assert.Same(city, dropList.City);
+            Assert.Equal(3, dropList.AItype.ImageTable.Length);
+            // The scene wires the list's selection to its drop list.
+            dropList.AItype.OnSelectionMethod = "OnAIChoiceCB";
+            dropList.AItype.OnSelectionObject = dropList.gameObject;
+            dropList.AItype.Select(1);
+            GuiGameTests.Run(() => city.AdministrationSpeciality == "Enhance");
+            Assert.False(ArmyUnitTests.Post(playerController, new OrderChangeAdministrationSpeciality(city.GUID, "Nothing")));
+
+            DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSelectAffinityStrategicResource(empire.Index, "Iron")));
+            Assert.Equal("Iron", treasury.GetAffinityStrategicResource().Name.ToString());
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderRemoveAffinityStrategicResource(empire.Index, "Iron")));
+            Assert.Null(treasury.GetAffinityStrategicResource());
+            Assert.False(ArmyUnitTests.Post(playerController, new OrderSelectAffinityStrategicResource(empire.Index, "EmpireMoney")));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// Runs frames until the condition holds (an order posted by a click is processed), at most 200.
         /// </summary>
         /// <summary>

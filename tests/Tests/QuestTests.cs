@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Cyrotor.Query.Xml;
+using Cyrotor.Unity.AI.BehaviourTree;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -111,6 +112,57 @@ namespace Tests
             int turn = game.Turn;
             ArmyUnitTests.EndTurn(game);
             Assert.Equal(turn + 1, game.Turn);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// C11: a quest of the AI empire whose tree holds, in sequence, a LockInteraction, a RemoveHero and an Elimination
+        /// action runs at the next event: the parley is locked for the empire on a village, its hero leaves it, and the
+        /// empire is out of play: EventEmpireEliminated is raised once, its notification names the empire, and its AI
+        /// player is dead after its next turn. The unlock frees the village; the removed hero, an unknown interaction and
+        /// an unknown empire are refused.
+        /// </summary>
+        [Fact]
+        public void C11_AQuestsActionsLockAnInteractionRemoveAHeroAndEliminateTheEmpire()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            global::MajorEmpire ai = game.Empires.OfType<global::MajorEmpire>().Last();
+            PlayerController server = ai.PlayerControllers.Server;
+            PointOfInterest village = game.World.Regions.Where(region => region.MinorEmpire != null).SelectMany(region => region.MinorEmpire.GetAgency<BarbarianCouncil>().Villages).First().PointOfInterest;
+            Assert.True(ArmyUnitTests.Post(server, new OrderGenerateHero(ai.Index)));
+            Unit hero = ai.GetAgency<DepartmentOfEducation>().Heroes.Single();
+            List<Event> events = new List<Event>();
+            Services.GetService<IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent);
+
+            QuestBehaviourTreeNode_Action_LockInteraction lockInteraction = new QuestBehaviourTreeNode_Action_LockInteraction { InteractionName = "ArmyActionParley", Option = QuestBehaviourTreeNode_Action_LockInteraction.InteractionLockOption.Lock, TargetsGUID = new[] { (ulong)village.GUID } };
+            QuestBehaviourTreeNode_Action_RemoveHero removeHero = new QuestBehaviourTreeNode_Action_RemoveHero { TargetUnitGUID = (ulong)hero.GUID };
+            QuestDefinition definition = new QuestDefinition { XmlSerializableName = "QuestElimination", Steps = new QuestStep[0], Root = new BehaviourTreeNode_Sequence { Children = new BehaviourTreeNode[] { lockInteraction, removeHero, new QuestBehaviourTreeNode_Action_Elimination() } } };
+            Assert.True(((global::QuestManager)game.GetService<IQuestManagementService>()).TryBeginQuest(definition, ai));
+            for (int frame = 0; frame < 200 && !events.OfType<EventEmpireEliminated>().Any(); frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            EngineLoop.Run(5);
+            Assert.True(village.Interaction.IsLocked(ai.Index, "ArmyActionParley"));
+            Assert.Empty(ai.GetAgency<DepartmentOfEducation>().Heroes);
+            IGameEntity entity;
+            Assert.False(game.GetService<IGameEntityRepositoryService>().TryGetValue(hero.GUID, out entity));
+            Assert.True(ai.SimulationObject.Tags.Contains(global::Empire.TagEmpireEliminated));
+            Assert.Same(ai, Assert.Single(events.OfType<EventEmpireEliminated>()).EliminatedEmpire);
+            NotificationItem item = Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<NotificationListPanel>().NotificationTable.GetComponentsInChildren<NotificationItem>().Single(listed => listed.GuiNotification is GuiNotificationEmpireDefeat);
+            Assert.Equal(string.Format("{0} ({1}) is out of the game.", ai.LocalizedName, ai.Faction.LocalizedName), item.AgeTransform.AgeTooltip.Content);
+            ArmyUnitTests.EndTurn(game);
+            global::AIPlayer.PlayerState playerState;
+            Assert.True(((global::GameServer)((global::Session)Services.GetService<Cyrotor.Unity.Session.ISessionService>().Session).GameServer).AIScheduler.TryGetMajorEmpireAIState(ai, out playerState));
+            Assert.Equal(global::AIPlayer.PlayerState.Dead, playerState);
+
+            Assert.True(ArmyUnitTests.Post(server, new OrderLockInteraction(ai.Index, lockInteraction.TargetsGUID, false, "ArmyActionParley")));
+            Assert.False(village.Interaction.IsLocked(ai.Index, "ArmyActionParley"));
+            Assert.False(ArmyUnitTests.Post(server, new OrderRemoveHero(ai.Index, hero.GUID)));
+            Assert.False(ArmyUnitTests.Post(server, new OrderLockInteraction(ai.Index, lockInteraction.TargetsGUID, true, "Nothing")));
+            Assert.False(ArmyUnitTests.Post(server, new OrderEliminateEmpire(game.Empires.Length)));
             EngineLoop.Reset();
         }
 

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// A drop list of ItemTable's entries (with their images and tooltips); choosing one sets SelectedItem and sends
-/// OnSelectionMethod to OnSelectionObject with the list's GameObject.
+/// A drop list of ItemTable's entries, or of ImageTable's images (with their tooltips); choosing one sets SelectedItem
+/// and sends OnSelectionMethod to OnSelectionObject with the list's GameObject.
 /// </summary>
 public class AgeControlDropList : AgeControl
 {
@@ -20,7 +20,7 @@ public class AgeControlDropList : AgeControl
 
     public void Select(int item)
     {
-        if (this.IsEnabled() && item >= 0 && item < this.ItemTable.Length)
+        if (this.IsEnabled() && item >= 0 && item < System.Math.Max(this.ItemTable.Length, (this.ImageTable == null) ? 0 : this.ImageTable.Length))
         {
             this.SelectedItem = item;
             this.Send(this.OnSelectionObject, this.OnSelectionMethod);
