@@ -274,14 +274,14 @@ public class Encounter : IGameEntity, IVisibilityProvider, IDisposable, IWorldEn
 	}
 
 	/// <summary>
-	/// The contenders are snapshot when the battle starts and when it reports; once it has ended the
-	/// units take back what the battle sealed on them. The contenders' empires are told of the change
+	/// The contenders are snapshot when the battle is set up (its setup panel shows them), starts and reports; once it
+	/// has ended the units take back what the battle sealed on them. The contenders' empires are told of the change
 	/// (EventEncounterStateChange, the battle notifications).
 	/// </summary>
 	public void SetEncounterState(EncounterState encounterState)
 	{
 		this.EncounterState = encounterState;
-		if (encounterState == EncounterState.BattleIsInProgress || encounterState == EncounterState.BattleIsReporting)
+		if (encounterState == EncounterState.Setup || encounterState == EncounterState.BattleIsInProgress || encounterState == EncounterState.BattleIsReporting)
 		{
 			this.TakeSnapShots();
 		}

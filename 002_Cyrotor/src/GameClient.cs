@@ -339,18 +339,18 @@ public class GameClient : GameInterface, IGameClient
 	}
 
 	/// <summary>
-	/// The client's encounter joins the repository, in its setup.
+	/// The client's encounter joins the repository; it enters its setup once its contenders have joined.
 	/// </summary>
 	private IEnumerator CreateEncounterProcessor(OrderCreateEncounter order)
 	{
 		Encounter encounter = new Encounter(order.EncounterGUID, order);
 		this.Game.GetService<IEncounterRepositoryService>().Register(encounter);
-		encounter.SetEncounterState(EncounterState.Setup);
 		yield break;
 	}
 
 	/// <summary>
-	/// Each contender joins with its deployment, and this client acknowledges it to the server.
+	/// Each contender joins with its deployment, and this client acknowledges it to the server; the encounter then enters
+	/// its setup, of which the contenders' empires are told (the setup notification).
 	/// </summary>
 	private IEnumerator JoinEncounterProcessor(OrderJoinEncounter order)
 	{
@@ -363,6 +363,7 @@ public class GameClient : GameInterface, IGameClient
 				encounter.Join(contender);
 				this.Game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(new OrderJoinEncounterAcknowledge(order.EncounterGUID, contenderInfo.ContenderGUID));
 			}
+			encounter.SetEncounterState(EncounterState.Setup);
 		});
 	}
 

@@ -280,11 +280,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// B4: the human's army, selected with a click, attacks a minor army beside it: the cursor becomes the encounter's
-        /// deployment cursor and the world screen shows the battle panel with its deployment panel, whose Ready (as a click
-        /// sends it) readies the contender at once; the targeting panel's Ready ends the targeting phase, and the battle
-        /// plays to its end: the battle panel goes and the end-of-battle panel shows. The contender is readied once (the
-        /// world encounter's ready timer, which ends in the battle, does not take it out of its round).
+        /// B4: the human's army, selected with a click, attacks a minor army beside it: once the contenders have joined, the
+        /// human's empire is told of the encounter's setup, whose notification opens the setup panel, and its automatic
+        /// battle (as a click sends it) closes it; the cursor becomes the encounter's deployment cursor and the world screen
+        /// shows the battle panel with its deployment panel, whose Ready (as a click sends it) readies the contender at once;
+        /// the targeting panel's Ready ends the targeting phase, and the battle plays to its end: the battle panel goes and
+        /// the end-of-battle panel shows. The contender is readied once (the world encounter's ready timer, which ends in the
+        /// battle, does not take it out of its round).
         /// </summary>
         [Fact]
         public void B4_TheSelectedArmysBattleGoesThroughItsBattlePanelsToItsEnd()
@@ -303,7 +305,12 @@ namespace Tests
             Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
             MetaPanelBattle battlePanel = guiService.GetGuiPanel<MetaPanelBattle>();
             Assert.True(ArmyUnitTests.Post(playerController, new OrderAttack(playerController.Empire.Index, armies[0].GUID, armies[1].GUID)));
+            NotificationPanelEncounterSetup setupPanel = guiService.GetGuiPanel<NotificationPanelEncounterSetup>();
+            EncounterTests.RunUntil(() => setupPanel.IsVisible);
+            Assert.Equal(2, setupPanel.Encounter.Contenders.Count);
+            EncounterTests.Click(setupPanel.ButtonAuto, "OnAutoCB", setupPanel);
             EncounterTests.RunUntil(() => battlePanel.BattleDeploymentPanel.IsVisible);
+            Assert.False(setupPanel.IsVisible);
             Encounter encounter = Assert.IsType<EncounterDeploymentWorldCursor>(cursorManager.CurrentCursor).Encounter;
             Assert.Same(encounter, battlePanel.Encounter);
             Contender contender = encounter.Contenders.Single(match => match.Empire == playerController.Empire);
