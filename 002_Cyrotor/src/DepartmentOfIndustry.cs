@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
@@ -404,6 +405,11 @@ public class DepartmentOfIndustry : Agency, IConstructibleElementDatabase, IXmlS
 			{
 				pair.Value(this, eventArgs);
 			}
+		}
+
+		if (action == ConstructionChangeEventAction.Completed)
+		{
+			Services.GetService<IEventService>().Notify(new EventConstructionEnded(base.Empire, ((IGameEntity)context).GUID, construction.ConstructibleElement));
 		}
 	}
 

@@ -106,16 +106,25 @@ public class DepartmentOfInternalAffairs : Cyrotor.Unity.Game.Agency, IXmlSerial
 	}
 
 	/// <summary>
-	/// Runs on the quest the instructions that its behaviour pushed (steps, variables, markers, rewards).
+	/// Runs on the quest the instructions that its behaviour pushed (steps, variables, markers, rewards); a step in
+	/// progress after a completed one, other than the one before, is the quest's next step (EventQuestStepChanged).
 	/// </summary>
 	private IEnumerator UpdateQuestProcessor(OrderUpdateQuest order)
 	{
 		Quest quest;
 		if (this.GameService.Game.Services.GetService<IQuestRepositoryService>().TryGetValue(order.QuestGUID, out quest))
 		{
+			int step = System.Array.IndexOf(quest.StepStates, QuestState.InProgress);
 			foreach (QuestInstruction questInstruction in order.QuestInstructions)
 			{
 				questInstruction.Execute(quest);
+			}
+
+			int newStep = System.Array.IndexOf(quest.StepStates, QuestState.InProgress);
+			int lastCompletedStep = System.Array.LastIndexOf(quest.StepStates, QuestState.Completed);
+			if (newStep != step && newStep >= 0 && lastCompletedStep >= 0)
+			{
+				Services.GetService<IEventService>().Notify(new EventQuestStepChanged(this.Empire as Empire, quest, lastCompletedStep, newStep));
 			}
 
 			Services.GetService<IEventService>().Notify(new EventQuestUpdated(this.Empire as Empire, quest));

@@ -202,7 +202,8 @@ public class DepartmentOfScience : Agency
 
 	/// <summary>
 	/// Unlocks a technology: its descriptors apply to the empire, the research object takes its name as a tag, it
-	/// leaves the queue, and TechnologyUnlocked and EventTechnologyEnded are raised.
+	/// leaves the queue, and TechnologyUnlocked and EventTechnologyEnded are raised; an era past the current one raises
+	/// EventNewEra.
 	/// </summary>
 	public void UnlockTechnology(global::ConstructibleElement constructibleElement)
 	{
@@ -219,6 +220,7 @@ public class DepartmentOfScience : Agency
 		{
 			this.ResearchQueue.Remove(construction);
 		}
+		int era = this.CurrentTechnologyEraNumber;
 		this.researchedTechnologies.Add(constructibleElement.Name);
 		this.ResearchSimulationObjectWrapper.SimulationObject.Tags.AddTag(constructibleElement.Name);
 		global::Empire empire = (global::Empire)base.Empire;
@@ -236,6 +238,10 @@ public class DepartmentOfScience : Agency
 		if (eventService != null)
 		{
 			eventService.Notify(new EventTechnologyEnded(base.Empire, constructibleElement));
+			if (this.CurrentTechnologyEraNumber > era)
+			{
+				eventService.Notify(new EventNewEra(base.Empire, (TechnologyEraDefinition)constructibleElement));
+			}
 		}
 	}
 

@@ -140,7 +140,7 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 
 	/// <summary>
 	/// Adds experience (times the gain modifier); each time the experience reaches the next level's threshold the
-	/// level goes up.
+	/// level goes up. A rise raises EventUnitLevelUp once.
 	/// </summary>
 	public void GainXp(float experience)
 	{
@@ -149,6 +149,7 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 		base.SetPropertyBaseValue(SimulationProperties.UnitExperience, base.GetPropertyBaseValue(SimulationProperties.UnitExperience) + gain);
 		base.SetPropertyBaseValue(SimulationProperties.UnitAccumulatedExperience, base.GetPropertyBaseValue(SimulationProperties.UnitAccumulatedExperience) + gain);
 		base.Refresh(false);
+		float level = base.GetPropertyBaseValue(SimulationProperties.Level);
 		float next = base.GetPropertyValue(SimulationProperties.UnitNextLevelExperience);
 		while (next > 0f && base.GetPropertyBaseValue(SimulationProperties.UnitExperience) >= next)
 		{
@@ -156,6 +157,11 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 			base.SetPropertyBaseValue(SimulationProperties.Level, base.GetPropertyBaseValue(SimulationProperties.Level) + 1f);
 			base.Refresh(false);
 			next = base.GetPropertyValue(SimulationProperties.UnitNextLevelExperience);
+		}
+
+		if (base.GetPropertyBaseValue(SimulationProperties.Level) > level)
+		{
+			Services.GetService<Cyrotor.Unity.Event.IEventService>().Notify(new EventUnitLevelUp(this.Garrison.Empire, this));
 		}
 	}
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
@@ -20,6 +21,9 @@ namespace Tests
         /// C4: constructions are queued, moved and cancelled; the city's industry advances the head of the queue; a
         /// bought-out improvement is applied (its descriptor adds to the city's industry) and a bought-out unit joins
         /// the city's garrison and a bought-out district extension extends the city at the turn's end.
+        /// G7: each completed construction raises EventConstructionEnded once, listed as its owner's notification, whose
+        /// panel names the constructibles; a cancelled one raises none. The soldier gains two levels at once when its
+        /// experience passes two thresholds: EventUnitLevelUp is raised once.
         /// </summary>
         [Fact]
         public void C4_TheCityBuildsItsQueue()
@@ -31,6 +35,8 @@ namespace Tests
             City city = ConstructionResearchTests.StartWithCity(out game, out playerController, out empire);
             DepartmentOfIndustry industry = empire.GetAgency<DepartmentOfIndustry>();
             ConstructionQueue queue = industry.GetConstructionQueue(city);
+            List<Event> events = new List<Event>();
+            Services.GetService<IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent);
             Ticket ticket;
             WorldPosition exploitation = city.Districts.First(district => district.Type == DistrictType.Exploitation).WorldPosition;
             foreach (string name in new[] { "CityImprovementWorkshop", "DistrictImprovement1", "UnitDesignSoldier", "UnitDesignSettler", "UnitDesignSoldier" })
@@ -45,6 +51,7 @@ namespace Tests
             ConstructionResearchTests.Post(playerController, new OrderMoveConstruction(empire.Index, city.GUID, settler.GUID, 0), out ticket);
             ConstructionResearchTests.Post(playerController, new OrderCancelConstruction(empire.Index, city.GUID, queue.PeekAt(4).GUID), out ticket);
             Assert.Equal(new[] { "UnitDesignSettler", "CityImprovementWorkshop", "DistrictImprovement1", "UnitDesignSoldier" }, queue.PendingConstructions.Select(construction => construction.ConstructibleElement.Name.ToString()).ToArray());
+            Assert.Empty(events.OfType<EventConstructionEnded>());
 
             empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, 10000f);
             foreach (Construction construction in queue.PendingConstructions.Skip(1).ToArray())
@@ -64,12 +71,29 @@ namespace Tests
             Assert.Equal(2f, workshopIndustry);
             Assert.Contains(city.StandardUnits, unit => unit.UnitDesign.Name == "UnitDesignSoldier");
             Assert.True(city.Districts.Count > districts);
+            Assert.Equal(3, events.OfType<EventConstructionEnded>().Count(ended => ended.Empire == empire && ended.Context == city.GUID));
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            EngineLoop.Run(5);
+            NotificationItem item = guiService.GetGuiPanel<NotificationListPanel>().NotificationTable.GetComponentsInChildren<NotificationItem>().Single(listed => listed.GuiNotification is GuiNotificationConstructionEnded);
+            item.Toggle.OnSwitchMethod = "OnToggleEventCB";
+            item.Toggle.Click();
+            EngineLoop.Run(2);
+            NotificationPanelConstructionEnded panel = guiService.GetGuiPanel<NotificationPanelConstructionEnded>();
+            Assert.True(panel.IsVisible);
+            Assert.Equal(new[] { "Workshop", "District", "Soldier" }, panel.ConstructionEndedTable.GetComponentsInChildren<ConstructionCompleteLine>().Select(line => string.Concat(line.CompletedTitle.TextLines)).ToArray());
+
+            Unit unit = city.StandardUnits.Single();
+            unit.SetPropertyBaseValue(SimulationProperties.UnitExperience, 20f);
+            ConstructionResearchTests.EndTurn(game);
+            Assert.Equal(2, unit.Level);
+            Assert.Single(events.OfType<EventUnitLevelUp>(), raised => raised.UnitGuid == unit.GUID);
             EngineLoop.Reset();
         }
 
         /// <summary>
         /// C5: a queued technology is researched with the empire's science at each turn's end (its research stock is
         /// spent on the head of the queue) and unlocked once paid (the granary it unlocks can be queued); a cancelled one leaves the queue.
+        /// G7: an era's technology, researched, raises EventNewEra once.
         /// </summary>
         [Fact]
         public void C5_AQueuedTechnologyIsResearchedAndUnlocked()
@@ -106,6 +130,17 @@ namespace Tests
             Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
             Assert.Equal(0, science.ResearchQueue.Length);
             Assert.False(science.CanSacrificePopulation());
+
+            // The granary's technology opens the second era's: once researched, the empire enters the era, once.
+            List<Event> events = new List<Event>();
+            Services.GetService<IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent);
+            DepartmentOfScience.ConstructibleElement era;
+            Assert.True(DepartmentOfScience.TryGetTechnology("TechnologyEra2", out era));
+            ConstructionResearchTests.Post(playerController, new OrderQueueResearch(empire.Index, era), out ticket);
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireResearch, 40f);
+            ConstructionResearchTests.EndTurn(game);
+            Assert.Equal(2, science.CurrentTechnologyEraNumber);
+            Assert.Same(era, Assert.Single(events.OfType<EventNewEra>(), raised => raised.Empire == empire).TechnologyEraDefinition);
             EngineLoop.Reset();
         }
 

@@ -114,6 +114,33 @@ namespace Tests
             EngineLoop.Reset();
         }
 
+        /// <summary>
+        /// G7: a quest whose tree completes its first step and starts its second moves on to its next step:
+        /// EventQuestStepChanged is raised once, from the completed step to the new one.
+        /// </summary>
+        [Fact]
+        public void G7_AQuestMovingToItsNextStepRaisesEventQuestStepChangedOnce()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            global::Empire empire = (global::Empire)game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
+            QuestStep[] steps = { new QuestStep(), new QuestStep() };
+            typeof(QuestStep).GetProperty("XmlSerializableName").SetValue(steps[0], "First");
+            typeof(QuestStep).GetProperty("XmlSerializableName").SetValue(steps[1], "Second");
+            QuestDefinition definition = new QuestDefinition { XmlSerializableName = "QuestTwoSteps", Steps = steps, Root = new Cyrotor.Unity.AI.BehaviourTree.BehaviourTreeNode_Sequence { Children = new Cyrotor.Unity.AI.BehaviourTree.BehaviourTreeNode[] { QuestTests.UpdateStep("First", QuestState.InProgress), QuestTests.UpdateStep("First", QuestState.Completed), QuestTests.UpdateStep("Second", QuestState.InProgress) } } };
+            List<Event> events = new List<Event>();
+            Services.GetService<IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent);
+            Assert.True(((global::QuestManager)game.GetService<IQuestManagementService>()).TryBeginQuest(definition, empire));
+            for (int frame = 0; frame < 200 && !events.OfType<EventQuestComplete>().Any(); frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            EventQuestStepChanged changed = Assert.Single(events.OfType<EventQuestStepChanged>());
+            Assert.Equal(new[] { 0, 1 }, new[] { changed.LastCompletedStep, changed.NewStep });
+            EngineLoop.Reset();
+        }
+
         [Fact]
         public void QuestVariableQuery_SelectsThroughCollectionsAndItsElementPicksOne()
         {
@@ -136,6 +163,11 @@ namespace Tests
             Assert.Empty(new XmlQueryAny { XmlSerializableSource = "Nobody.Cities" }.Execute(variables));
             Assert.Empty(new XmlQuery { XmlSerializableSource = "Empire.Armies" }.Execute(variables));
             Assert.Contains(new XmlQueryAny { XmlSerializableSource = "Empire.Cities" }.Execute(variables).Single(), empire.Cities);
+        }
+
+        private static QuestBehaviourTreeNode_Action_UpdateStep UpdateStep(string stepName, QuestState state)
+        {
+            return new QuestBehaviourTreeNode_Action_UpdateStep { StepName = stepName, State = state };
         }
 
         public class Owner

@@ -35,7 +35,7 @@ namespace Cyrotor.Unity.Gui
             { "ArmyAction", "ArmyActionButton" }, { "Unit", "UnitGuiItem" }, { "Option", "AgeControlButton" },
             { "HeroLine", "AgeControlToggle" }, { "PlayerStatusLine", "FeaturePlayerStatusItem" }, { "Attribute", "FeatureItemAttribute" }, { "ResearchComplete", "TechnologyEndedLine" },
             { "PlanCircle", "AgePrimitiveArc" }, { "PlanLine", "AgePrimitiveLineRadial" }, { "PlanSlider", "AgeControlSliderRadial" }, { "PlanSliderDisabled", "AgeControlSliderRadial" },
-            { "PlanSliderLine", "AgeControlSliderLineRadial" }, { "PlanEffectBreakdown", "PlanEffectBreakdownMapper" },
+            { "PlanSliderLine", "AgeControlSliderLineRadial" }, { "PlanEffectBreakdown", "PlanEffectBreakdownMapper" }, { "ConstructionEnded", "ConstructionCompleteLine" },
         };
 
         /// <summary>
