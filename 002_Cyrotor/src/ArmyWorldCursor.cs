@@ -1,12 +1,16 @@
 using System;
+using System.Linq;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.View;
 
 /// <summary>
 /// The cursor of a selected army (opened by its cursor target with the target and the world army): it keeps the
-/// army in view, shows the path from the army to the highlighted tile, and a right click sends the army there. A
+/// army in view, shows the path from the army to the highlighted tile, and a right click sends the army there. A right
+/// click on another entity attacks an army of another empire (from the tile beside it when it is not beside the army),
+/// or opens the army actions on that target (to be executed from the tile beside it when it is not beside). A
 /// right drag of selected units onto a neighbouring tile transfers them, as the garrison cursor does; no unit is
 /// selected when the cursor opens.
 /// </summary>
@@ -87,8 +91,44 @@ public class ArmyWorldCursor : GarrisonWorldCursor
 			return;
 		}
 
-		this.Army.Empire.PlayerControllers.Client.PostOrder(new OrderGoTo(this.Army.Empire.Index, this.Army.GUID, destination));
+		WorldEntity target = Array.ConvertAll(cursorTargets ?? new Cyrotor.Unity.View.CursorTarget[0], cursorTarget => cursorTarget.GetComponent<WorldEntity>()).FirstOrDefault(entity => entity != null && entity.GameEntity != null && entity.GameEntity != this.Army);
+		if (target == null)
+		{
+			this.Army.Empire.PlayerControllers.Client.PostOrder(new OrderGoTo(this.Army.Empire.Index, this.Army.GUID, destination));
+		}
+		else
+		{
+			this.RightClick(target.GameEntity, target.WorldPosition);
+		}
+
 		this.RemovePath();
+	}
+
+	/// <summary>
+	/// Attacks an army of another empire, else opens the army actions on the target; a target that is not beside the
+	/// army is reached by the shortest path to a tile beside it.
+	/// </summary>
+	private void RightClick(IGameEntity target, WorldPosition position)
+	{
+		WorldPath besidePath = new WorldPath();
+		if (this.WorldPositionningService.GetDistance(this.Army.WorldPosition, position) > 1)
+		{
+			PathfindingResult shortest = Enumerable.Range(0, 6).Select(direction => this.PathfindingService.FindPath(this.Army, this.Army.WorldPosition, this.WorldPositionningService.GetNeighbourTile(position, (WorldOrientation)direction, 1), PathfindingManager.RequestMode.Default, null, PathfindingFlags.IgnoreArmies, null)).Where(result => result != null).OrderBy(result => result.CompletPathLength).FirstOrDefault();
+			if (shortest != null)
+			{
+				besidePath.Build(this.Army, shortest, shortest.CompletPathLength + 1);
+			}
+		}
+
+		Army army = target as Army;
+		if (army != null && army.Empire != this.Army.Empire)
+		{
+			this.Army.Empire.PlayerControllers.Client.PostOrder((besidePath.Length == 0) ? (Order)new OrderAttack(this.Army.Empire.Index, this.Army.GUID, army.GUID) : new OrderGoToAndAttack(this.Army.Empire.Index, this.Army.GUID, army.GUID, besidePath));
+		}
+		else
+		{
+			Services.GetService<IGuiService>().GetGuiPanel<ArmyActionModalPanel>().Show((besidePath.Length == 0) ? new object[] { this.Army, target } : new object[] { this.Army, target, besidePath.Destination });
+		}
 	}
 
 	protected override void WorldViewTechniqueChange(WorldViewTechnique technique)

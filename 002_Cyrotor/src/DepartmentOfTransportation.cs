@@ -11,9 +11,15 @@ using Cyrotor.Unity.Simulation;
 
 /// <summary>
 /// Moves the empire's armies: a go-to order gets its path from the pathfinding service; the army walks it tile by tile
-/// while its movement points last, and goes on at each turn's end once its points are refilled.
+/// while its movement points last, and goes on at each turn's end once its points are refilled. A go-to that colonizes,
+/// executes an army action or attacks at its end hands that on to its instruction, which the server's host keeps until
+/// the army stops at the end of its path. A lock order locks or unlocks a target on behalf of an army.
 /// </summary>
 [OrderProcessor(typeof(OrderGoTo), "GoTo")]
+[OrderProcessor(typeof(OrderGoToAndColonize), "GoToAndColonize")]
+[OrderProcessor(typeof(OrderGoToAndExecute), "GoToAndExecute")]
+[OrderProcessor(typeof(OrderGoToAndAttack), "GoToAndAttack")]
+[OrderProcessor(typeof(OrderLockTarget), "LockTarget")]
 public class DepartmentOfTransportation : Agency
 {
 	public DepartmentOfTransportation(global::Empire empire) : base(empire)
@@ -68,8 +74,11 @@ public class DepartmentOfTransportation : Agency
 		global::Game game = Services.GetService<IGameService>().Game as global::Game;
 		this.PathfindingService = game.Services.GetService<IPathfindingService>();
 		this.WorldPositionningService = game.Services.GetService<IWorldPositionningService>();
+		this.GameEntityRepositoryService = game.Services.GetService<IGameEntityRepositoryService>();
 		base.Empire.RegisterPass("GameClientState_Turn_End", "ArmyMovementPerTurn", new Agency.Action(this.GameClientState_Turn_End_ArmyMovementPerTurn), new string[0]);
 	}
+
+	private IGameEntityRepositoryService GameEntityRepositoryService { get; set; }
 
 	private IPathfindingService PathfindingService { get; set; }
 
@@ -88,6 +97,7 @@ public class DepartmentOfTransportation : Agency
 			if (this.armiesOnTheirWay.Contains(army) && this.MoveAlongPath(army))
 			{
 				this.armiesOnTheirWay.Remove(army);
+				this.StopMoving(army);
 			}
 		}
 		this.armiesOnTheirWay.RemoveAll(army => !departmentOfDefense.Armies.Contains(army));
@@ -113,19 +123,100 @@ public class DepartmentOfTransportation : Agency
 
 	private IEnumerator GoToProcessor(OrderGoTo order)
 	{
+		return this.GoToProcessor(order, army => null);
+	}
+
+	/// <summary>
+	/// The go-to's own checks, for an army action of the database and a destination where the empire can found a city.
+	/// </summary>
+	private bool GoToAndColonizePreprocessor(OrderGoToAndColonize order)
+	{
+		ArmyAction armyAction = Databases.GetDatabase<ArmyAction>(false).GetValue(order.ArmyActionName);
+		return armyAction != null && this.GoToPreprocessor(order) && base.Empire.GetAgency<DepartmentOfTheInterior>().CanColonizeRegion(order.Destination, armyAction, false);
+	}
+
+	private IEnumerator GoToAndColonizeProcessor(OrderGoToAndColonize order)
+	{
+		return this.GoToProcessor(order, army => new ArmyGoToAndColonizeInstruction(army, order.ArmyActionName));
+	}
+
+	private bool GoToAndExecutePreprocessor(OrderGoToAndExecute order)
+	{
+		return Databases.GetDatabase<ArmyAction>(false).GetValue(order.ArmyActionName) != null && this.GoToPreprocessor(order);
+	}
+
+	private IEnumerator GoToAndExecuteProcessor(OrderGoToAndExecute order)
+	{
+		return this.GoToProcessor(order, army => new ArmyGoToAndExecuteInstruction(army.GUID, order.ArmyActionName, order.TargetGUID));
+	}
+
+	private bool GoToAndAttackPreprocessor(OrderGoToAndAttack order)
+	{
+		return this.GameEntityRepositoryService.Contains(order.DefenderGUID) && this.GoToPreprocessor(order);
+	}
+
+	private IEnumerator GoToAndAttackProcessor(OrderGoToAndAttack order)
+	{
+		return this.GoToProcessor(order, army => new ArmyGoToAndAttackInstruction(army.GUID, order.DefenderGUID));
+	}
+
+	/// <summary>
+	/// An army of the empire locks or unlocks a target that can be locked.
+	/// </summary>
+	private bool LockTargetPreprocessor(OrderLockTarget order)
+	{
+		IGameEntity target;
+		return base.Empire.GetAgency<DepartmentOfDefense>().GetArmy(order.GameEntityGUID) != null && this.GameEntityRepositoryService.TryGetValue(order.TargetGameEntityGUID, out target) && target is ILockableTarget;
+	}
+
+	private IEnumerator LockTargetProcessor(OrderLockTarget order)
+	{
+		IGameEntity target;
+		if (this.GameEntityRepositoryService.TryGetValue(order.TargetGameEntityGUID, out target))
+		{
+			((ILockableTarget)target).Lock(order.GameEntityGUID, order.Locked);
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// Sets the army on its path. On the host, whose empires post through the server, the instruction that the order
+	/// makes replaces the army's pending one and starts moving; it stops when the army reaches the end of its path.
+	/// </summary>
+	private IEnumerator GoToProcessor(OrderGoTo order, System.Func<Army, ArmyGoToInstruction> instruction)
+	{
 		Army army = base.Empire.GetAgency<DepartmentOfDefense>().GetArmy(order.GameEntityGUID);
 		if (army == null)
 		{
 			yield break;
 		}
+		this.ArmiesWithPendingGoToInstructions.RemoveAll(pending => pending.ArmyGUID == army.GUID);
+		ArmyGoToInstruction armyGoToInstruction = (((global::Empire)base.Empire).PlayerControllers.Server != null) ? instruction(army) : null;
+		if (armyGoToInstruction != null)
+		{
+			armyGoToInstruction.WorldPath = order.WorldPath;
+			this.ArmiesWithPendingGoToInstructions.Add(armyGoToInstruction);
+			armyGoToInstruction.StartMoving();
+		}
 		army.SetWorldPathWithEstimatedTimeOfArrival(order.WorldPath, order.EstimatedTimeOfArrival);
 		if (this.MoveAlongPath(army))
 		{
 			this.armiesOnTheirWay.Remove(army);
+			this.StopMoving(army);
 		}
 		else if (!this.armiesOnTheirWay.Contains(army))
 		{
 			this.armiesOnTheirWay.Add(army);
+		}
+	}
+
+	private void StopMoving(Army army)
+	{
+		ArmyGoToInstruction armyGoToInstruction = this.ArmiesWithPendingGoToInstructions.Find(pending => pending.ArmyGUID == army.GUID);
+		if (armyGoToInstruction != null)
+		{
+			this.ArmiesWithPendingGoToInstructions.Remove(armyGoToInstruction);
+			armyGoToInstruction.StopMoving();
 		}
 	}
 

@@ -173,7 +173,7 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 		DefaultWorldViewTechnique defaultWorldViewTechnique = technique.AddComponent<DefaultWorldViewTechnique>();
 		defaultWorldViewTechnique.Name = "Default";
 		defaultWorldViewTechnique.PatchRenderers = Array.ConvertAll(new Type[] { typeof(DefaultTerrainPatchRenderer), typeof(HxRegionPatchRenderer), typeof(HxCliffPatchRenderer), typeof(HxVegetationPatchRenderer), typeof(DefaultAnomalyPatchRenderer), typeof(DefaultCityscapePatchRenderer), typeof(FidsPatchRenderer), typeof(DefaultWorldViewStatisticsPatchRenderer) }, type => type.FullName);
-		Type[] ancillaries = new Type[] { typeof(DefaultGlobalPositionning), typeof(VisibilityRenderer), typeof(DefaultWorldEntityMapping), typeof(DefaultWorldEntityCulling), typeof(DefaultWorldEntityFactory), typeof(DefaultWorldViewStatistics), typeof(DefaultPathRenderer), typeof(FxManager), typeof(WorldGlobalAmbienceController), typeof(LayerService) };
+		Type[] ancillaries = new Type[] { typeof(DefaultGlobalPositionning), typeof(VisibilityRenderer), typeof(DefaultWorldEntityMapping), typeof(DefaultWorldEntityCulling), typeof(DefaultWorldEntityFactory), typeof(DefaultWorldViewStatistics), typeof(DefaultPathRenderer), typeof(DefaultResourceRenderer), typeof(FxManager), typeof(WorldGlobalAmbienceController), typeof(LayerService) };
 		GameObject child = null;
 		foreach (Type ancillary in ancillaries)
 		{

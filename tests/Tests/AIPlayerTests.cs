@@ -354,6 +354,46 @@ namespace Tests
             EngineLoop.Reset();
         }
 
+        /// <summary>
+        /// A4: an AI army's lock on a human army (OrderLockTarget) locks it, its unlock unlocks it, and the human empire
+        /// cannot lock on the AI army's behalf. The AI army sent to attack the human army (OrderGoToAndAttack, as the AI's
+        /// GotoAndAttack action posts it, with its path to the tile beside) walks there and attacks: the encounter starts.
+        /// </summary>
+        [Fact]
+        public void A4_AnAIArmysGoToAndAttackOnAHumanArmyEndsInAnEncounterAndItsLockTargetLocksThenUnlocks()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire human = (global::Empire)playerController.Empire;
+            global::MajorEmpire ai = game.Empires.OfType<global::MajorEmpire>().First(empire => empire != human);
+            Army target = human.GetAgency<DepartmentOfDefense>().Armies.Single();
+            System.Func<WorldPosition, bool> spawnable = tile => DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(tile, PathfindingMovementCapacity.Ground);
+            WorldPosition spawn = ArmyUnitTests.FindReachable(game, target, 4, 4, spawnable);
+            Assert.True(ArmyUnitTests.Post(ai.PlayerControllers.Server, new OrderSpawnArmy(ai.Index, spawn, "UnitDesignSoldier")));
+            Army army = ai.GetAgency<DepartmentOfDefense>().Armies.Last();
+
+            Assert.True(ArmyUnitTests.Post(ai.PlayerControllers.AI, new OrderLockTarget(ai.Index, army.GUID, target.GUID, true)));
+            Assert.True(target.IsLocked);
+            Assert.False(ArmyUnitTests.Post(playerController, new OrderLockTarget(human.Index, army.GUID, target.GUID, false)));
+            Assert.True(ArmyUnitTests.Post(ai.PlayerControllers.AI, new OrderLockTarget(ai.Index, army.GUID, target.GUID, false)));
+            Assert.False(target.IsLocked);
+
+            WorldPosition beside = ArmyUnitTests.FindReachable(game, target, 2, 2, tile => spawnable(tile) && game.GetService<IWorldPositionningService>().GetDistance(tile, spawn) > 1);
+            PathfindingResult result = game.GetService<IPathfindingService>().FindPath(army, spawn, beside, PathfindingManager.RequestMode.Default, null, PathfindingFlags.IgnoreArmies, null);
+            WorldPath path = new WorldPath();
+            path.Build(army, result, result.CompletPathLength + 1);
+            Assert.True(ArmyUnitTests.Post(ai.PlayerControllers.AI, new OrderGoToAndAttack(ai.Index, army.GUID, target.GUID, path)));
+            for (int frame = 0; frame < 200 && !target.IsInEncounter; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Assert.Equal(beside, army.WorldPosition);
+            Assert.True(army.IsInEncounter && target.IsInEncounter);
+            EngineLoop.Reset();
+        }
+
         private static global::AIPlayer_MajorEmpire Player(global::MajorEmpire empire)
         {
             return ((Dictionary<global::MajorEmpire, global::AIPlayer_MajorEmpire>)typeof(global::AIScheduler).GetField("majorEmpirePlayers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AIPlayerTests.Scheduler()))[empire];

@@ -171,9 +171,9 @@ namespace Tests
         }
 
         /// <summary>
-        /// A tile whose path from the army is between the given lengths.
+        /// A tile whose path from the army is between the given lengths (and that the given test accepts).
         /// </summary>
-        internal static WorldPosition FindReachable(global::Game game, Army army, int minimum, int maximum)
+        internal static WorldPosition FindReachable(global::Game game, Army army, int minimum, int maximum, System.Func<WorldPosition, bool> accept = null)
         {
             IPathfindingService pathfinding = game.GetService<IPathfindingService>();
             for (int row = army.WorldPosition.Row - maximum; row <= army.WorldPosition.Row + maximum; row++)
@@ -187,7 +187,7 @@ namespace Tests
                     }
 
                     PathfindingResult result = pathfinding.FindPath(army, army.WorldPosition, candidate, PathfindingManager.RequestMode.Default, null, PathfindingFlags.IgnoreArmies, null);
-                    if (result != null && result.CompletPathLength >= minimum && result.CompletPathLength <= maximum)
+                    if (result != null && result.CompletPathLength >= minimum && result.CompletPathLength <= maximum && (accept == null || accept(candidate)))
                     {
                         return candidate;
                     }

@@ -98,6 +98,114 @@ namespace Tests
         }
 
         /// <summary>
+        /// G3: the settler's colonization cursor, on an explored tile beyond the moves left in its turn, sends it there
+        /// (OrderGoToAndColonize): it walks over the turns and founds the city on that tile. A tile of that city's region,
+        /// where no city can be founded, is refused.
+        /// </summary>
+        [Fact]
+        public void G3_TheColonizationCursorSendsTheSettlerToFoundTheCityOnAFarTileAndARegionWithACityIsRefused()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            EncounterTests.DisbandStartingArmy(playerController, empire);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, game.World.SpawnLocations[empire.Index], "UnitDesignSettler", "UnitDesignSoldier")));
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
+            IWorldPositionningService positions = game.GetService<IWorldPositionningService>();
+            ArmyAction colonization = Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionColonization");
+            // The settler, with one move left this turn, is selected (the army cursor brings it in view); its colonization
+            // action's cursor opens and is clicked on an explored tile two moves away (the edge of what is explored at the
+            // start), where a city can be founded.
+            army.SetPropertyBaseValue(SimulationProperties.Movement, 1f);
+            army.Refresh(false);
+            CursorManager cursorManager = (CursorManager)Services.GetService<ICursorService>();
+            WorldView worldView = (WorldView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
+            GameObject entity;
+            EngineLoop.Update();
+            Assert.True(worldView.CurrentWorldViewTechnique.GetService<IWorldEntityFactoryService>().TryGetValue(army.GUID, out entity));
+            CursorTests.Click(cursorManager, MouseButton.Left, entity.GetComponent<WorldArmy>().CursorTarget);
+            cursorManager.ChangeCursor(typeof(ArmyActionColonizationWorldPlacementCursor), army, colonization);
+            WorldPosition destination = ArmyUnitTests.FindReachable(game, army, 3, 3, tile => (positions.GetExplorationBits(tile) & empire.Bits) != 0 && interior.CanColonizeRegion(tile, colonization) && CursorTests.Highlights(worldView, tile));
+            CursorTests.Click(cursorManager, MouseButton.Left);
+            for (int turn = 0; turn < 3 && interior.Cities.Count == 0; turn++)
+            {
+                Assert.NotEqual(destination, army.WorldPosition);
+                ArmyUnitTests.EndTurn(game);
+            }
+
+            City city = interior.Cities.Single();
+            Assert.Equal(destination, city.WorldPosition);
+            Assert.Equal(destination, army.WorldPosition);
+            WorldPosition inRegion = ArmyUnitTests.FindReachable(game, army, 3, 4, tile => positions.GetRegion(tile) == city.Region);
+            PathfindingResult result = game.GetService<IPathfindingService>().FindPath(army, army.WorldPosition, inRegion, PathfindingManager.RequestMode.Default, null, PathfindingFlags.IgnoreArmies, null);
+            WorldPath path = new WorldPath();
+            path.Build(army, result, result.CompletPathLength + 1);
+            Assert.False(ArmyUnitTests.Post(playerController, new OrderGoToAndColonize(empire.Index, army.GUID, colonization.Name, path)));
+            Assert.Equal(destination, army.WorldPosition);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// G3: the army cursor's right click on a village two tiles away opens the army actions, to be executed from the
+        /// tile beside it; the parley picked there is held with the village once the army has walked there
+        /// (OrderGoToAndExecute). A right click on a minor army beside the army attacks it: the encounter starts.
+        /// </summary>
+        [Fact]
+        public void G3_ARightClickOnAFarVillageExecutesThePickedActionOnArrivalAndOnAMinorArmyBesideStartsTheEncounter()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            IWorldPositionningService positions = game.GetService<IWorldPositionningService>();
+            EncounterTests.DisbandStartingArmy(playerController, empire);
+            Region region = game.World.Regions.First(candidate => candidate.MinorEmpire != null && candidate.MinorEmpire.GetAgency<BarbarianCouncil>().Villages.Count > 0);
+            Village village = region.MinorEmpire.GetAgency<BarbarianCouncil>().Villages[0];
+            IEnumerable<WorldPosition> twoTilesAway = village.WorldPosition.GetNeighbours(game.World.WorldParameters).SelectMany(tile => tile.GetNeighbours(game.World.WorldParameters)).Where(tile => positions.GetDistance(tile, village.WorldPosition) == 2);
+            Assert.Contains(twoTilesAway, position => ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, position, "UnitDesignSoldier")));
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            CursorTests.ResearchParley(game, playerController, empire);
+
+            CursorManager cursorManager = (CursorManager)Services.GetService<ICursorService>();
+            WorldView worldView = (WorldView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
+            IWorldEntityFactoryService worldEntityFactory = worldView.CurrentWorldViewTechnique.GetService<IWorldEntityFactoryService>();
+            GameObject entity;
+            Assert.True(worldEntityFactory.TryGetValue(army.GUID, out entity));
+            CursorTests.Click(cursorManager, MouseButton.Left, entity.GetComponent<WorldArmy>().CursorTarget);
+            Assert.True(worldEntityFactory.TryGetValue(village.PointOfInterest.GUID, out entity));
+            CursorTests.PointAt(worldView, village.WorldPosition);
+            CursorTests.Click(cursorManager, MouseButton.Right, entity.GetComponent<PointOfInterestCursorTarget>());
+            EngineLoop.Update();
+            ArmyActionModalPanel panel = Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<ArmyActionModalPanel>();
+            Assert.True(panel.IsVisible);
+            panel.ArmyActionsTable.GetChildren().Select(child => child.GetComponent<ArmyActionSelector>()).Single(selector => selector.ArmyAction != null && selector.ArmyAction.Name == "ArmyActionParley").ActionButton.Click();
+            for (int frame = 0; frame < 200 && (village.PointOfInterest.Interaction.Bits & empire.Bits) == 0; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Assert.NotEqual(0, village.PointOfInterest.Interaction.Bits & empire.Bits);
+            Assert.Equal(1, positions.GetDistance(army.WorldPosition, village.WorldPosition));
+            Assert.False(panel.IsVisible);
+
+            Assert.Contains(army.WorldPosition.GetNeighbours(game.World.WorldParameters), position => ArmyUnitTests.Post(playerController, new OrderSpawnArmy(region.MinorEmpire.Index, position, "UnitDesignSoldier")));
+            Army minorArmy = region.MinorEmpire.GetAgency<DepartmentOfDefense>().Armies.Last();
+            EngineLoop.Update();
+            Assert.True(worldEntityFactory.TryGetValue(minorArmy.GUID, out entity));
+            CursorTests.PointAt(worldView, minorArmy.WorldPosition);
+            CursorTests.Click(cursorManager, MouseButton.Right, entity.GetComponent<WorldArmy>().CursorTarget);
+            for (int frame = 0; frame < 200 && !minorArmy.IsInEncounter; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Assert.True(army.IsInEncounter && minorArmy.IsInEncounter);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// W6: the army-action cursor of a parley marks the village beside the army; a click on the mark hands the parley
         /// on to the village (OrderInteractWith). The transfer action's cursor sends a unit to a marked neighbour.
         /// </summary>
@@ -112,11 +220,7 @@ namespace Tests
             Village village = game.World.Regions.Where(region => region.MinorEmpire != null).SelectMany(region => region.MinorEmpire.GetAgency<BarbarianCouncil>().Villages).First();
             Assert.Contains(village.WorldPosition.GetNeighbours(game.World.WorldParameters), position => ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, position, "UnitDesignSoldier", "UnitDesignSoldier")));
             Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
-            DepartmentOfScience.ConstructibleElement technology;
-            Assert.True(DepartmentOfScience.TryGetTechnology("TechnologyDefinitionMapActionParley", out technology));
-            Assert.True(ArmyUnitTests.Post(playerController, new OrderQueueResearch(empire.Index, technology)));
-            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireResearch, 20f);
-            ArmyUnitTests.EndTurn(game);
+            CursorTests.ResearchParley(game, playerController, empire);
 
             CursorManager cursorManager = (CursorManager)Services.GetService<ICursorService>();
             WorldView worldView = (WorldView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
@@ -481,6 +585,28 @@ namespace Tests
             Vector3 tile = worldView.CurrentWorldViewTechnique.GetService<IGlobalPositionningService>().Get3DPosition(position);
             Input.mousePosition = worldView.CameraController.Camera.WorldToScreenPoint(tile);
             EngineLoop.Update();
+        }
+
+        /// <summary>
+        /// The parley's technology, queued and paid, is researched at the turn's end.
+        /// </summary>
+        private static void ResearchParley(global::Game game, PlayerController playerController, global::Empire empire)
+        {
+            DepartmentOfScience.ConstructibleElement technology;
+            Assert.True(DepartmentOfScience.TryGetTechnology("TechnologyDefinitionMapActionParley", out technology));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderQueueResearch(empire.Index, technology)));
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireResearch, 20f);
+            ArmyUnitTests.EndTurn(game);
+        }
+
+        /// <summary>
+        /// True when the mouse put over the tile highlights it (no higher ground before it hides it from the camera).
+        /// </summary>
+        private static bool Highlights(WorldView worldView, WorldPosition position)
+        {
+            CursorTests.PointAt(worldView, position);
+            EngineLoop.Update();
+            return WorldCursor.HighlightedWorldPosition == position;
         }
 
         /// <summary>

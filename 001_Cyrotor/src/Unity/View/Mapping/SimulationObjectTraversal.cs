@@ -18,7 +18,8 @@ namespace Cyrotor.Unity.View.Mapping
         /// <summary>
         /// The components that a prefab carries beside the behaviour its name names, and that the behaviour reads off
         /// its object: a pawn's animator, interface and animator constraints (a battle unit's pawn too), a unit's
-        /// interface constraint, a battle unit's collider and hit resolution, an encounter's cursor target.
+        /// interface constraint, a battle unit's collider and hit resolution, an encounter's and a point of interest's
+        /// cursor target.
         /// </summary>
         private static readonly Dictionary<string, string[]> PrefabComponents = new Dictionary<string, string[]>
         {
@@ -26,6 +27,7 @@ namespace Cyrotor.Unity.View.Mapping
             { "WorldUnit", new[] { "WorldUnitInterfaceConstraint" } },
             { "WorldBattleUnit", new[] { "WorldUnitInterfaceConstraint", "UnityEngine.Collider", "Alteration_ResolveHit" } },
             { "WorldEncounter", new[] { "EncounterWorldCursorTarget" } },
+            { "WorldPointOfInterest", new[] { "PointOfInterestCursorTarget" } },
         };
 
         public SimulationObject SimulationObject { get; set; }
