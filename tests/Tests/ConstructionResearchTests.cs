@@ -110,8 +110,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// C10: the empire's money changes at the turn's end by its net (the city's output less upkeep); a transfer
-        /// within the stock is made, one beyond it refused.
+        /// C10: the empire's money changes at the turn's end by its net (the city's output, a dust worker's too, less
+        /// upkeep); a transfer within the stock is made, one beyond it refused.
         /// </summary>
         [Fact]
         public void C10_TheTreasuryCollectsAndRefusesATransferBeyondItsStock()
@@ -120,7 +120,9 @@ namespace Tests
             global::Game game;
             PlayerController playerController;
             global::Empire empire;
-            ConstructionResearchTests.StartWithCity(out game, out playerController, out empire);
+            City city = ConstructionResearchTests.StartWithCity(out game, out playerController, out empire);
+            Ticket ticket;
+            ConstructionResearchTests.Post(playerController, new OrderMovePopulation(empire.Index, city.GUID, SimulationProperties.FoodPopulation, SimulationProperties.DustPopulation, 1), out ticket);
             empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, 100f);
             float stock = empire.GetPropertyValue("EmpireMoneyStock");
             float net = empire.GetPropertyValue("NetEmpireMoney");
@@ -129,7 +131,6 @@ namespace Tests
             stock += net;
             Assert.Equal(stock, empire.GetPropertyValue("EmpireMoneyStock"));
 
-            Ticket ticket;
             ConstructionResearchTests.Post(playerController, new OrderTransferResources(empire.Index, "EmpireMoney", -(stock + 1f)), out ticket);
             Assert.Equal(PostOrderResponse.PreprocessHasFailed, ticket.PostOrderResponse);
             ConstructionResearchTests.Post(playerController, new OrderTransferResources(empire.Index, "EmpireMoney", -1f), out ticket);

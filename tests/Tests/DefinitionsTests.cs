@@ -94,7 +94,7 @@ namespace Tests
 
             Assert.Equal(3f - 4f, city.GetPropertyValue("NetCityGrowth"));
             Assert.Equal(1f, city.GetPropertyValue("NetProduction"));
-            Assert.Equal(2f - 1f, empire.GetPropertyValue("NetEmpireMoney"));
+            Assert.Equal(2f + 1f - 1f, empire.GetPropertyValue("NetEmpireMoney"));
 
             // A trait's descriptor on the empire reaches its cities.
             empire.AddDescriptor(descriptors.GetValue("FactionTraitRiverfolkFarmers"));
