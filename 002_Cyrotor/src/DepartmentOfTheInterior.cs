@@ -36,6 +36,7 @@ using UnityEngine;
 [OrderProcessor(typeof(OrderSacrificePopulation), "SacrificePopulation")]
 [OrderProcessor(typeof(OrderBuyOutPopulation), "BuyOutPopulation")]
 [OrderProcessor(typeof(OrderToggleSiege), "ToggleSiege")]
+[OrderProcessor(typeof(OrderBailiffReport), "BailiffReport")]
 public class DepartmentOfTheInterior : Agency, IXmlSerializable
 {
 
@@ -3432,6 +3433,12 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 		{
 			PopulationRepartitionChanged(this, new PopulationRepartitionEventArgs(city));
 		}
+	}
+
+	private IEnumerator BailiffReportProcessor(OrderBailiffReport order)
+	{
+		this.EventService.Notify(new EventBailiffReport(base.Empire, order.AuctionInstructions));
+		yield break;
 	}
 
 	private bool ChangeEntityUserDefinedNamePreprocessor(OrderChangeEntityUserDefinedName order)

@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Cyrotor;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
@@ -350,6 +352,51 @@ public class DepartmentOfTheTreasury : Agency
 	{
 		yield return base.OnInitialize();
 		base.Empire.RegisterPass("GameClientState_Turn_End", "CollectResources", new Agency.Action(this.GameClientState_Turn_End_CollectResources), new string[0]);
+		base.Empire.RegisterPass("GameClientState_Turn_Begin", "BailiffWarning", new Agency.Action(this.GameClientState_Turn_Begin_BailiffWarning), new string[0]);
+		base.Empire.RegisterPass("GameServerState_Bailiff", "Seizure", new Agency.Action(this.GameServerState_Bailiff_Seizure), new string[0]);
+	}
+
+	/// <summary>
+	/// An empire whose money stock and net income fall short at the turn's start is warned: the bailiff seizes at its end.
+	/// </summary>
+	private IEnumerator GameClientState_Turn_Begin_BailiffWarning(string context, string name)
+	{
+		if (this.IsMoneyShort())
+		{
+			Services.GetService<IEventService>().Notify(new EventBailiffWarning(base.Empire));
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// While the money stock and net income fall short at the turn's end, the seizures sell the empire's assets, in their
+	/// priority order; the empire gets the report of what they sold.
+	/// </summary>
+	private IEnumerator GameServerState_Bailiff_Seizure(string context, string name)
+	{
+		if (!this.IsMoneyShort())
+		{
+			yield break;
+		}
+		global::Empire empire = (global::Empire)base.Empire;
+		List<AuctionInstruction> instructions = new List<AuctionInstruction>();
+		foreach (Seizure seizure in Databases.GetDatabase<Seizure>(false).OrderBy(seizure => seizure.Priority))
+		{
+			yield return seizure.Execute(empire, instructions);
+		}
+		if (instructions.Count > 0)
+		{
+			empire.PlayerControllers.Server.PostOrder(new OrderBailiffReport(empire.Index, instructions));
+		}
+	}
+
+	private bool IsMoneyShort()
+	{
+		float stock;
+		float net;
+		this.TryGetResourceStockValue(base.Empire, Resources.EmpireMoney, out stock, true);
+		this.TryGetNetResourceValue(base.Empire, Resources.EmpireMoney, out net, true);
+		return stock + net < 0f;
 	}
 
 	/// <summary>

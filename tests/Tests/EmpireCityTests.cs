@@ -130,6 +130,49 @@ namespace Tests
         }
 
         /// <summary>
+        /// C15: money 3 and a net income of -2 cover the first turn's costs: nothing is seized, nor is the other empire
+        /// warned. The next turn begins short (1 - 2), so the empire is warned, and at its end the bailiff sells its
+        /// settler: the money is covered again when its report is raised, and the report, which its panel shows, names
+        /// the unit.
+        /// </summary>
+        [Fact]
+        public void C15_AnEmpireShortOfMoneyIsWarnedThenItsUnitIsSold_OneWhoseMoneyCoversItsCostsIsNeither()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+            DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+            treasury.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, 3f);
+            empire.SetPropertyBaseValue(SimulationProperties.NetEmpireMoney, -2f);
+            empire.Refresh(true);
+            List<GameEvent> events = new List<GameEvent>();
+            float covered = -1f;
+            Services.GetService<IEventService>().EventRaise += (sender, e) =>
+            {
+                events.Add(e.RaisedEvent as GameEvent);
+                covered = (e.RaisedEvent is EventBailiffReport) ? EmpireCityTests.Money(treasury, empire) + empire.GetPropertyValue(SimulationProperties.NetEmpireMoney) : covered;
+            };
+
+            ArmyUnitTests.EndTurn(game);
+            Assert.Equal(1f, EmpireCityTests.Money(treasury, empire));
+            Assert.Single(defense.Armies.Single().StandardUnits);
+            Assert.DoesNotContain(events, raised => raised is EventBailiffReport);
+            Assert.Same(empire, events.OfType<EventBailiffWarning>().Single().Empire);
+
+            ArmyUnitTests.EndTurn(game);
+            Assert.Empty(defense.Armies);
+            Assert.True(covered >= 0f);
+            AuctionInstruction sold = Assert.Single(events.OfType<EventBailiffReport>().Single(report => report.Empire == empire).AuctionInstructions);
+            Assert.Equal(AuctionInstruction.AuctionType.Unit, sold.Priority);
+            Assert.Equal("UnitDesignSettler", sold.ItemName);
+            Assert.Equal(1, sold.Quantity);
+            Assert.Contains("\nSold Settler", Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<NotificationPanelBailiffReport>().Description.Text);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// Has the empire's starting settler army (spawned on its spawn location at the first turn) execute its
         /// colonization action.
         /// </summary>
