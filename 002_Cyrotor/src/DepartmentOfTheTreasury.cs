@@ -66,9 +66,10 @@ public class DepartmentOfTheTreasury : Agency
 
 	public static bool CheckConstructiblePrerequisites(SimulationObject context, ConstructibleElement constructibleElement, ref List<StaticString> failureFlags, params string[] flags)
 	{
+		// No constructible (a resource without a booster of its name, as ResourceGuiStock looks it up) meets none.
 		if (constructibleElement == null)
 		{
-			throw new ArgumentNullException("constructibleElement");
+			return false;
 		}
 		bool result = true;
 		Prerequisite[] prerequisites = constructibleElement.Prerequisites;

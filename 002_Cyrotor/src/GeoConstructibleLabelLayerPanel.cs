@@ -24,8 +24,6 @@ public class GeoConstructibleLabelLayerPanel : GuiPanel
 
 	private AgeTransform.RefreshTableItem<GeoConstructibleLabel.PointOfInterestPair> refreshLabelDelegate;
 
-	private IGlobalPositionningService globalPositionningService;
-
 	public City City { get; private set; }
 
 	public void Bind(City city)
@@ -84,7 +82,6 @@ public class GeoConstructibleLabelLayerPanel : GuiPanel
 	{
 		yield return base.OnLoadGame();
 		this.refreshLabelDelegate = new AgeTransform.RefreshTableItem<GeoConstructibleLabel.PointOfInterestPair>(this.RefreshLabel);
-		this.globalPositionningService = base.Game.Services.GetService<IGlobalPositionningService>();
 	}
 
 	protected override IEnumerator OnHide(bool instant)
@@ -97,7 +94,6 @@ public class GeoConstructibleLabelLayerPanel : GuiPanel
 	{
 		this.Unbind();
 		this.LabelsTable.DestroyAllChildren();
-		this.globalPositionningService = null;
 		this.refreshLabelDelegate = null;
 		base.OnUnloadGame(game);
 	}
@@ -107,12 +103,14 @@ public class GeoConstructibleLabelLayerPanel : GuiPanel
 		GeoConstructibleLabel component = tableitem.GetComponent<GeoConstructibleLabel>();
 		component.Bind(pair.PointOfInterest, pair.PointOfInterestImprovementDefinition, this.City, base.gameObject, base.GuiService.GuiPanelHelper);
 		tableitem.Visible = true;
+		// The positions are the world view technique's service (none in the game's services).
 		IViewService viewService = Services.GetService<IViewService>();
-		if (viewService != null && viewService.CurrentView != null && viewService.CurrentView.CameraController != null)
+		WorldView worldView = (viewService != null) ? viewService.CurrentView as WorldView : null;
+		if (worldView != null && worldView.CurrentWorldViewTechnique != null && worldView.CameraController != null)
 		{
 			// Screen y counts from the bottom while the label's Y counts from the top, so the label's
 			// bottom edge sits on the point and it is centred horizontally.
-			Vector3 position = viewService.CurrentView.CameraController.Camera.WorldToScreenPoint(this.globalPositionningService.Get3DPosition(pair.PointOfInterest.WorldPosition));
+			Vector3 position = worldView.CameraController.Camera.WorldToScreenPoint(worldView.CurrentWorldViewTechnique.Services.GetService<IGlobalPositionningService>().Get3DPosition(pair.PointOfInterest.WorldPosition));
 			tableitem.X = position.x - 0.5f * component.Width;
 			tableitem.Y = Screen.height - position.y - component.Height;
 		}
