@@ -2011,6 +2011,25 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 				}
 			}
 		}
+
+		// The deposits that the technology reveals: their resources are discovered (the notification lists the deposits of
+		// the empire's regions that it explored).
+		string resourceName;
+		ResourceDefinition resourceDefinition;
+		foreach (PointOfInterestTemplate pointOfInterestTemplate in Databases.GetDatabase<PointOfInterestTemplate>(false).GetValues())
+		{
+			if (pointOfInterestTemplate.Properties.TryGetValue("VisibilityTechnology", out technologyName) && (StaticString)technologyName == e.ConstructibleElement.Name && pointOfInterestTemplate.Properties.TryGetValue("ResourceName", out resourceName) && Databases.GetDatabase<ResourceDefinition>(false).TryGetValue(resourceName, out resourceDefinition))
+			{
+				if (resourceDefinition.ResourceType == ResourceDefinition.Type.Strategic)
+				{
+					this.EventService.Notify(new EventResourceTypeStrategicDiscovered(base.Empire as global::Empire, resourceDefinition));
+				}
+				else if (resourceDefinition.ResourceType == ResourceDefinition.Type.Luxury)
+				{
+					this.EventService.Notify(new EventResourceTypeLuxuryDiscovered(base.Empire as global::Empire, resourceDefinition));
+				}
+			}
+		}
 	}
 
 	private void ExtendCityAt(City city, District newExtension)

@@ -4,7 +4,8 @@
 // and "World/Atlas.bin" (the maps and tables that WorldAtlas registers, in the layout of Atlas.Serialize and of each
 // table row's Deserialize). The world is small and plain, made from the configuration's Width, Height and Seed
 // properties: ocean on the edges, prairie, forest and mountains inside, land regions around seed tiles, one spawn
-// location an empire (Empires/Empire), one village a region without a spawn, a river and a ridge. A failure exits
+// location an empire (Empires/Empire), one village a region without a spawn, one deposit of each ResourceDeposit
+// template (PointOfInterestTemplates) a region, a river and a ridge. A failure exits
 // with code 1 and its message on the error output.
 // The archive also holds the world's geometry, "World/Geometry/WorldMeshes.bin" and "World/Geometry/WorldData.bin" (GeometryMaker.cs).
 using System;
@@ -34,13 +35,18 @@ namespace WorldGenerator
                 }
 
                 List<string> empires = (configuration.Element("Empires")?.Elements("Empire") ?? Enumerable.Empty<XElement>()).Select(empire => (string)empire.Attribute("Name")).ToList();
-                string villageTemplate = "Village";
+                string villageTemplate = null;
+                List<string> depositTemplates = new List<string>();
                 foreach (XElement template in configuration.Element("PointOfInterestTemplates")?.Elements() ?? Enumerable.Empty<XElement>())
                 {
-                    if (template.Elements("Property").Any(property => (string)property.Attribute("Name") == "Type" && property.Value == "Village"))
+                    string type = template.Elements("Property").Where(property => (string)property.Attribute("Name") == "Type").Select(property => property.Value).FirstOrDefault();
+                    if (type == "ResourceDeposit")
+                    {
+                        depositTemplates.Add((string)template.Attribute("Name"));
+                    }
+                    else if (type == "Village" && villageTemplate == null)
                     {
                         villageTemplate = (string)template.Attribute("Name");
-                        break;
                     }
                 }
 
@@ -50,7 +56,8 @@ namespace WorldGenerator
                     Program.GetInt(properties, "Seed", 0),
                     empires.Count,
                     properties.TryGetValue("MinorFactions", out string minorFactions) ? minorFactions.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries) : new string[0],
-                    villageTemplate);
+                    villageTemplate ?? "Village",
+                    depositTemplates);
                 world.Make();
                 string outputPath = (string)configuration.Element("OutputPath");
                 world.Write(outputPath);

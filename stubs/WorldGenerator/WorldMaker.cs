@@ -30,6 +30,7 @@ namespace WorldGenerator
         private readonly string[] minorFactions;
         private readonly Random random;
         private readonly string villageTemplate;
+        private readonly List<string> depositTemplates;
 
         private byte[] terrain;
         private byte[] biomes;
@@ -39,9 +40,10 @@ namespace WorldGenerator
         private List<int> seeds = new List<int>();
         private List<int> river = new List<int>();
         private List<int> villages = new List<int>();
+        private List<KeyValuePair<string, int>> deposits = new List<KeyValuePair<string, int>>();
         private int riverMouth;
 
-        public WorldMaker(int columns, int rows, int seed, int empireCount, string[] minorFactions, string villageTemplate)
+        public WorldMaker(int columns, int rows, int seed, int empireCount, string[] minorFactions, string villageTemplate, List<string> depositTemplates)
         {
             if (columns < 8 || rows < 6 || columns > 256 || rows > 256)
             {
@@ -54,6 +56,7 @@ namespace WorldGenerator
             this.empireCount = empireCount;
             this.minorFactions = minorFactions;
             this.villageTemplate = villageTemplate;
+            this.depositTemplates = depositTemplates;
             this.random = new Random(seed);
         }
 
@@ -65,7 +68,7 @@ namespace WorldGenerator
 
         public int RegionCount { get { return this.seeds.Count + 1; } }
 
-        public int PointOfInterestCount { get { return this.villages.Count; } }
+        public int PointOfInterestCount { get { return this.villages.Count + this.deposits.Count; } }
 
         public void Make()
         {
@@ -133,6 +136,20 @@ namespace WorldGenerator
                 this.villages.Add(village);
             }
 
+            // In each region, a deposit of each ResourceDeposit template on the free land tile nearest the region's seed.
+            for (int region = 0; region < this.seeds.Count; region++)
+            {
+                foreach (string template in this.depositTemplates)
+                {
+                    int seed = this.seeds[region];
+                    int deposit = Enumerable.Range(0, count).Where(index => this.regions[index] == region + 1 && index != seed && !this.villages.Contains(index) && !this.deposits.Any(pair => pair.Value == index)).OrderBy(index => this.Distance(seed, index)).ThenBy(index => index).DefaultIfEmpty(-1).First();
+                    if (deposit >= 0)
+                    {
+                        this.deposits.Add(new KeyValuePair<string, int>(template, deposit));
+                    }
+                }
+            }
+
             // An anomaly on a forest tile.
             int anomaly = Enumerable.Range(0, count).Where(index => this.terrain[index] == Forest && !this.seeds.Contains(index) && !this.villages.Contains(index)).DefaultIfEmpty(-1).First();
             if (anomaly >= 0)
@@ -160,7 +177,7 @@ namespace WorldGenerator
                     () => this.WriteTable(writer, "Atlas/Tables/Anomalies", 2, index => this.WriteAnomaly(writer, index)),
                     () => this.WriteTable(writer, "Atlas/Tables/Regions", this.RegionCount, index => this.WriteRegion(writer, index)),
                     () => this.WriteTable(writer, "Atlas/Tables/SpawnLocations", this.empireCount, index => this.WritePosition(writer, this.seeds[index])),
-                    () => this.WriteTable(writer, "Atlas/Tables/PointOfInterestDefinitions", this.villages.Count, index => this.WriteVillage(writer, index)),
+                    () => this.WriteTable(writer, "Atlas/Tables/PointOfInterestDefinitions", this.PointOfInterestCount, index => this.WritePointOfInterest(writer, index)),
                     () => this.WriteTable(writer, "Atlas/Tables/Rivers", 1, index => { writer.Write(0); this.WritePositions(writer, this.river); }),
                     () => this.WriteTable(writer, "Atlas/Tables/Ridges", 1, index => this.WritePositions(writer, Enumerable.Range(0, this.terrain.Length).Where(tile => this.terrain[tile] == Mountain).ToList())),
                 };
@@ -273,9 +290,18 @@ namespace WorldGenerator
             writer.Write(tiles.Count == 0 ? 0 : tiles.Max(tile => this.Distance(tile, barycenter)));
         }
 
-        // PointOfInterestDefinition: template name, row and column (int32), then the overrides.
-        private void WriteVillage(BinaryWriter writer, int index)
+        // PointOfInterestDefinition: template name, row and column (int32), then the overrides (a village's Type; a
+        // deposit's properties are its template's).
+        private void WritePointOfInterest(BinaryWriter writer, int index)
         {
+            if (index >= this.villages.Count)
+            {
+                writer.Write(this.deposits[index - this.villages.Count].Key);
+                this.WritePosition(writer, this.deposits[index - this.villages.Count].Value);
+                writer.Write(0);
+                return;
+            }
+
             writer.Write(this.villageTemplate);
             this.WritePosition(writer, this.villages[index]);
             writer.Write(1);

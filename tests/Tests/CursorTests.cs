@@ -437,7 +437,7 @@ namespace Tests
         /// The sections that the tooltip manager shows (its features shown and in view), each with the lines of its
         /// labels in view that show a text, and checks that none shows a localization key or a placeholder title.
         /// </summary>
-        private static List<KeyValuePair<string, string[]>> ShownSections(global::GuiTooltipManager tooltips)
+        internal static List<KeyValuePair<string, string[]>> ShownSections(global::GuiTooltipManager tooltips)
         {
             List<KeyValuePair<string, string[]>> sections = new List<KeyValuePair<string, string[]>>();
             foreach (Cyrotor.Unity.Gui.GuiPanelFeature feature in tooltips.GetComponentsInChildren<Cyrotor.Unity.Gui.GuiPanelFeature>(true).Where(feature => feature.IsVisible && feature.AgeTransform.Visible))

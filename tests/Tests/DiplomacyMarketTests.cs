@@ -284,5 +284,43 @@ namespace Tests
             Assert.Equal(industry - 2f, city.GetPropertyValue(SimulationProperties.CityIndustry));
             EngineLoop.Reset();
         }
+
+        /// <summary>
+        /// C16 luxury: with Silk in stock, the empire screen's Silk stock shows its activate button; clicked and confirmed, it
+        /// posts OrderBuyoutAndActivateBooster for BoosterSilk, which takes its cost in Silk and activates the booster on the
+        /// empire. With less Silk than its cost, the order is refused and the button hidden.
+        /// </summary>
+        [Fact]
+        public void C16_TheLuxuryStockActivatesItsBoosterForItsCostInTheLuxury_TooLittleIsRefused()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire, "Silk", 7f);
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            guiService.Show(typeof(GameEmpireScreen), new object[0]);
+            EngineLoop.Run(3);
+            ResourceGuiStock silk = guiService.GetGuiPanel<GameEmpireScreen>().LuxuryResourcesEnumerator.GetComponentsInChildren<ResourceGuiStock>(false).Single(shown => !shown.Hidden);
+            Assert.True(silk.ActivateButton.AgeTransform.Visible);
+            silk.ActivateButton.OnActivateMethod = "OnActivateBooster";
+            silk.ActivateButton.OnActivateObject = silk.gameObject;
+            silk.ActivateButton.Click();
+            EngineLoop.Run(2);
+            AgeControlButton yes = MessagePanel.Instance.ButtonsProperties.ButtonProperties[0].Button;
+            yes.OnActivateMethod = "OnButton1CB";
+            yes.OnActivateObject = MessagePanel.Instance.gameObject;
+            yes.Click();
+            EngineLoop.Run(10);
+
+            Booster booster = Assert.Single(empire.GetAgency<DepartmentOfPlanificationAndDevelopment>().GetActiveBoosters());
+            Assert.Equal("BoosterSilk", booster.BoosterDefinition.Name.ToString());
+            Assert.Same(empire, booster.Target);
+            Assert.Equal(2f, empire.GetPropertyValue("SilkStock"));
+            Assert.False(silk.ActivateButton.AgeTransform.Visible);
+            Assert.False(ArmyUnitTests.Post(playerController, new OrderBuyoutAndActivateBooster(empire.Index, "BoosterSilk", 0UL)));
+            Assert.Equal(2f, empire.GetPropertyValue("SilkStock"));
+            EngineLoop.Reset();
+        }
     }
 }

@@ -130,6 +130,56 @@ namespace Tests
         }
 
         /// <summary>
+        /// C16: the city's region holds an Iron deposit (as every generated region holds one of each deposit); the city
+        /// builds its extraction improvement (bought out), and the empire's Iron stock then grows each turn by the mine's
+        /// yield. The empire screen's strategic enumerator shows the stock, with its StrategicResource tooltip (the
+        /// resource's title); Iron sold on the market is listed under the marketplace's Strategic filter.
+        /// </summary>
+        [Fact]
+        public void C16_ACityMinesTheIronDepositOfItsRegionTheEmpireScreenShowsItsStockAndTheMarketListsItUnderStrategic()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            PointOfInterest deposit = city.Region.PointOfInterests.Single(pointOfInterest => pointOfInterest.PointOfInterestDefinition.PointOfInterestTemplateName == "ResourceDepositIron");
+            DepartmentOfIndustry industry = empire.GetAgency<DepartmentOfIndustry>();
+            DepartmentOfIndustry.ConstructibleElement mine;
+            Assert.True(industry.TryGetValue("PointOfInterestImprovementResourceDepositIron", out mine));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderQueueConstruction(empire.Index, city.GUID, mine, deposit.WorldPosition, string.Empty)));
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, 1000f);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderBuyoutConstruction(empire.Index, city.GUID, industry.GetConstructionQueue(city).Peek().GUID)));
+            ArmyUnitTests.EndTurn(game);
+            Assert.Same(mine, deposit.PointOfInterestImprovement);
+            Assert.Equal(1f, empire.GetPropertyValue("NetIron"));
+            float iron = empire.GetPropertyValue("IronStock");
+            ArmyUnitTests.EndTurn(game);
+            Assert.Equal(iron + 1f, empire.GetPropertyValue("IronStock"));
+
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            guiService.Show(typeof(GameEmpireScreen), new object[0]);
+            EngineLoop.Run(3);
+            ResourceEnumerator strategic = guiService.GetGuiPanel<GameEmpireScreen>().StrategicResourcesEnumerator;
+            Assert.False(strategic.NoResourceDiscoveredLabel.AgeTransform.Visible);
+            ResourceGuiStock stock = strategic.GetComponentsInChildren<ResourceGuiStock>(false).Single(shown => !shown.Hidden);
+            Assert.Equal((iron + 1f).ToString(), stock.QuantityLabel.Text);
+            global::GuiTooltipManager tooltips = (global::GuiTooltipManager)Services.GetService<Cyrotor.Unity.Gui.IGuiTooltipService>();
+            tooltips.ShowTooltip(stock.AgeTransform.AgeTooltip.Class, stock.AgeTransform.AgeTooltip.Content, stock.AgeTransform.AgeTooltip.ClientData, tooltips.GetCursorTooltipAnchor(), tooltips.GetCursorTooltipAnchorMode(), 0f, false);
+            EngineLoop.Run(2);
+            Assert.Equal("StrategicResource", stock.AgeTransform.AgeTooltip.Class);
+            Assert.Equal(new[] { "Iron" }, CursorTests.ShownSections(tooltips).Single(section => section.Key == "PanelFeatureTitle").Value);
+
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSelloutTradableResource(empire.Index, "Iron", 1f)));
+            guiService.GetGuiPanel<ControlBanner>().ScreenToggles[(int)GameScreenType.Marketplace].Click();
+            EngineLoop.Run(3);
+            GameMarketplaceScreen marketplace = guiService.GetGuiPanel<GameMarketplaceScreen>();
+            Assert.Equal("Strategic", marketplace.FiltersContainer.SelectedCategory.ToString());
+            Assert.Equal("Iron", ((TradableResource)marketplace.TradablesContainer.GetComponentsInChildren<TradableLine>(false).Single().Tradable).ResourceName.ToString());
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// Has the empire's starting settler army (spawned on its spawn location at the first turn) execute its
         /// colonization action.
         /// </summary>

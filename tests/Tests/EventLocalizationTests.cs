@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using UnityEngine;
 using Xunit;
@@ -50,6 +53,41 @@ namespace Tests
             service.EventRaise -= second;
 
             Assert.Equal(new[] { "first 3", "second EventBeginTurn" }, heard);
+        }
+
+        /// <summary>
+        /// G7: researching the technology that reveals the deposits raises, for the researching empire,
+        /// EventResourceTypeStrategicDiscovered once for Iron (and the luxury's event once for Silk); its notification
+        /// lists the Iron deposit of the empire's city region.
+        /// </summary>
+        [Fact]
+        public void G7_ResearchingTheRevealingTechnologyRaisesTheResourceDiscoveredEventsOnce()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            List<string> discovered = new List<string>();
+            Services.GetService<IEventService>().EventRaise += (sender, e) =>
+            {
+                EventResourceDiscovered raised = e.RaisedEvent as EventResourceDiscovered;
+                if (raised != null && raised.Empire == empire)
+                {
+                    discovered.Add(raised.EventName + " " + raised.ResourceDefinition.Name);
+                }
+            };
+
+            DepartmentOfScience.ConstructibleElement technology;
+            Assert.True(DepartmentOfScience.TryGetTechnology("TechnologyDefinitionMapActionParley", out technology));
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireResearch, 20f);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderQueueResearch(empire.Index, technology)));
+            ArmyUnitTests.EndTurn(game);
+            Assert.Equal(DepartmentOfScience.ConstructibleElement.State.Researched, empire.GetAgency<DepartmentOfScience>().GetTechnologyState(technology.Name));
+            Assert.Equal(new[] { "EventResourceTypeStrategicDiscovered Iron", "EventResourceTypeLuxuryDiscovered Silk" }, discovered);
+            GuiNotificationResourceDiscovered notification = ((GuiNotificationManager)Services.GetService<IGuiNotificationService>()).GuiNotifications.OfType<GuiNotificationResourceTypeStrategicDiscovered>().Single();
+            Assert.Equal("Iron", notification.ResourcesByContext[city.GUID].Single().Name.ToString());
+            EngineLoop.Reset();
         }
 
         /// <summary>

@@ -283,8 +283,8 @@ namespace Tests
 
         /// <summary>
         /// G5: the empire screen, shown as the control banner shows it, shows its plan panel (a slider a plan class) and its
-        /// strategic, luxury and booster enumerators, which took the game with it (the data has no strategic or luxury
-        /// resource: each says so); its effects list an active booster's.
+        /// strategic, luxury and booster enumerators, which took the game with it (the empire holds no strategic or luxury
+        /// resource yet: each says so); its effects list an active booster's.
         /// </summary>
         [Fact]
         public void G5_TheEmpireScreenShowsItsPlanPanelAndItsResourceAndBoosterEnumerators()
