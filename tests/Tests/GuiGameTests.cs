@@ -318,8 +318,9 @@ namespace Tests
         /// <summary>
         /// C4/G5: the city governor's drop list, shown with the city's screen, offers no speciality and the two that the GUI
         /// shows; picking one sets the city's administration speciality (OrderChangeAdministrationSpeciality), an unknown one
-        /// is refused. The orders that the empire screen posts choose the empire's affinity strategic resource and remove it;
-        /// a resource that is not strategic is refused.
+        /// is refused. For an empire with the affinity faction trait, the empire screen's affinity drop list, confirmed, chooses
+        /// its affinity strategic resource (OrderSelectAffinityStrategicResource); the remove order takes it back; a resource
+        /// that is not strategic is refused.
         /// </summary>
         [Fact]
         public void G5_TheGovernorsDropListSetsTheCitysSpecialityAndTheAffinityResourceIsChosenAndRemoved()
@@ -341,8 +342,22 @@ namespace Tests
             GuiGameTests.Run(() => city.AdministrationSpeciality == "Enhance");
             Assert.False(ArmyUnitTests.Post(playerController, new OrderChangeAdministrationSpeciality(city.GUID, "Nothing")));
 
+            // The faction trait that offers the affinity choice on the empire screen (no shipped faction has it).
             DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
-            Assert.True(ArmyUnitTests.Post(playerController, new OrderSelectAffinityStrategicResource(empire.Index, "Iron")));
+            empire.SimulationObject.Tags.AddTag("FactionTraitAffinityStrategic");
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            GameEmpireScreen empireScreen = guiService.GetGuiPanel<GameEmpireScreen>();
+            guiService.Show(typeof(GameEmpireScreen), new object[0]);
+            EngineLoop.Run(3);
+            empireScreen.AffinityStrategicResourceDropList.OnSelectionMethod = "OnChooseAffinityStrategicResource";
+            empireScreen.AffinityStrategicResourceDropList.OnSelectionObject = empireScreen.gameObject;
+            empireScreen.AffinityStrategicResourceDropList.Select(0);
+            EngineLoop.Run(2);
+            AgeControlButton yes = MessagePanel.Instance.ButtonsProperties.ButtonProperties[0].Button;
+            yes.OnActivateMethod = "OnButton1CB";
+            yes.OnActivateObject = MessagePanel.Instance.gameObject;
+            yes.Click();
+            GuiGameTests.Run(() => treasury.GetAffinityStrategicResource() != null);
             Assert.Equal("Iron", treasury.GetAffinityStrategicResource().Name.ToString());
             Assert.True(ArmyUnitTests.Post(playerController, new OrderRemoveAffinityStrategicResource(empire.Index, "Iron")));
             Assert.Null(treasury.GetAffinityStrategicResource());
@@ -350,9 +365,6 @@ namespace Tests
             EngineLoop.Reset();
         }
 
-        /// <summary>
-        /// Runs frames until the condition holds (an order posted by a click is processed), at most 200.
-        /// </summary>
         /// <summary>
         /// G11: in a hosted network session the overlay shows the players-sync panel; at the turn's end the host's
         /// client reports its diagnostics to its server, and the panel lists the human player, synchronized.
@@ -428,6 +440,9 @@ namespace Tests
             EngineLoop.Reset();
         }
 
+        /// <summary>
+        /// Runs frames until the condition holds (an order posted by a click is processed), at most 200.
+        /// </summary>
         private static void Run(System.Func<bool> condition)
         {
             for (int frame = 0; frame < 200 && !condition(); frame++)
