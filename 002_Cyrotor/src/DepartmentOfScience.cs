@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
@@ -203,7 +204,8 @@ public class DepartmentOfScience : Agency
 	/// <summary>
 	/// Unlocks a technology: its descriptors apply to the empire, the research object takes its name as a tag, it
 	/// leaves the queue, and TechnologyUnlocked and EventTechnologyEnded are raised; an era past the current one raises
-	/// EventNewEra.
+	/// EventNewEra. The next era opens with the technology that meets its prerequisites (the research screen's era frames
+	/// count the technologies that open it).
 	/// </summary>
 	public void UnlockTechnology(global::ConstructibleElement constructibleElement)
 	{
@@ -242,6 +244,11 @@ public class DepartmentOfScience : Agency
 			{
 				eventService.Notify(new EventNewEra(base.Empire, (TechnologyEraDefinition)constructibleElement));
 			}
+		}
+		TechnologyEraDefinition nextEra = Databases.GetDatabase<global::ConstructibleElement>(false).GetValues().OfType<TechnologyEraDefinition>().FirstOrDefault(eraDefinition => eraDefinition.TechnologyEraNumber == this.CurrentTechnologyEraNumber + 1);
+		if (nextEra != null && DepartmentOfTheTreasury.CheckConstructiblePrerequisites(empire, nextEra, new string[] { ConstructionFlags.Prerequisite }))
+		{
+			this.UnlockTechnology(nextEra);
 		}
 	}
 

@@ -93,7 +93,7 @@ namespace Tests
         /// <summary>
         /// C5: a queued technology is researched with the empire's science at each turn's end (its research stock is
         /// spent on the head of the queue) and unlocked once paid (the granary it unlocks can be queued); a cancelled one leaves the queue.
-        /// G7: an era's technology, researched, raises EventNewEra once.
+        /// G7: the technology that opens the next era takes the empire into it, raising EventNewEra once.
         /// </summary>
         [Fact]
         public void C5_AQueuedTechnologyIsResearchedAndUnlocked()
@@ -124,23 +124,19 @@ namespace Tests
             ConstructionResearchTests.EndTurn(game);
             Assert.Equal(Math.Min(20f, net), research.CurrentConstructionStock[0].Stock);
             empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireResearch, 20f);
+            List<Event> events = new List<Event>();
+            Services.GetService<IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent);
+            Assert.Equal(1, science.CurrentTechnologyEraNumber);
             ConstructionResearchTests.EndTurn(game);
             Assert.Equal(DepartmentOfScience.ConstructibleElement.State.Researched, science.GetTechnologyState("TechnologyDefinitionGranary"));
+            // The granary's technology opens the second era: the empire enters it, once.
+            Assert.Equal(2, science.CurrentTechnologyEraNumber);
+            Assert.Equal("TechnologyEra2", Assert.Single(events.OfType<EventNewEra>(), raised => raised.Empire == empire).TechnologyEraDefinition.Name.ToString());
             ConstructionResearchTests.Post(playerController, new OrderQueueConstruction(empire.Index, city.GUID, granary, string.Empty), out ticket);
             Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
             Assert.Equal(0, science.ResearchQueue.Length);
             Assert.False(science.CanSacrificePopulation());
 
-            // The granary's technology opens the second era's: once researched, the empire enters the era, once.
-            List<Event> events = new List<Event>();
-            Services.GetService<IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent);
-            DepartmentOfScience.ConstructibleElement era;
-            Assert.True(DepartmentOfScience.TryGetTechnology("TechnologyEra2", out era));
-            ConstructionResearchTests.Post(playerController, new OrderQueueResearch(empire.Index, era), out ticket);
-            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireResearch, 40f);
-            ConstructionResearchTests.EndTurn(game);
-            Assert.Equal(2, science.CurrentTechnologyEraNumber);
-            Assert.Same(era, Assert.Single(events.OfType<EventNewEra>(), raised => raised.Empire == empire).TechnologyEraDefinition);
             EngineLoop.Reset();
         }
 
