@@ -65,7 +65,7 @@ public class NotificationPanelBailiffReport : NotificationPanelBase
 					// Falls back to the raw item name when no GUI element exists for it.
 					if (guiService.GuiPanelHelper.TryGetGuiElement(instruction.ItemName, out guiElement))
 					{
-						stringBuilder.Append(guiElement.Title);
+						stringBuilder.Append(AgeLocalizer.Instance.LocalizeString(guiElement.Title));
 					}
 					else
 					{

@@ -130,13 +130,16 @@ namespace Tests
         }
 
         /// <summary>
-        /// C15: money 3 and a net income of -2 cover the first turn's costs: nothing is seized, nor is the other empire
-        /// warned. The next turn begins short (1 - 2), so the empire is warned, and at its end the bailiff sells its
-        /// settler: the money is covered again when its report is raised, and the report, which its panel shows, names
-        /// the unit.
+        /// C15: an empire holding 3 Iron, with money 3 and a net income of -2, covers the first turn's costs: nothing is
+        /// seized, nor is the other empire warned. The next turn begins short (1 - 2), so the empire is warned, and at its
+        /// end the bailiff sells: once the empire has researched the resource trade (queued on the first turn), its Iron
+        /// before its units, else its settler while its Iron stays. The money is covered again when its report is raised,
+        /// and the report, which its panel shows, names what was sold.
         /// </summary>
-        [Fact]
-        public void C15_AnEmpireShortOfMoneyIsWarnedThenItsUnitIsSold_OneWhoseMoneyCoversItsCostsIsNeither()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void C15_AnEmpireShortOfMoneyIsWarnedThenItsIronIsSoldOnceItTradesResourcesElseItsUnit_OneWhoseMoneyCoversItsCostsIsNeither(bool researched)
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -144,6 +147,15 @@ namespace Tests
             global::Empire empire = (global::Empire)playerController.Empire;
             DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
             DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+            DepartmentOfScience.ConstructibleElement technology;
+            Assert.True(DepartmentOfScience.TryGetTechnology("TechnologyDefinitionMarketplaceResources", out technology));
+            if (researched)
+            {
+                treasury.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireResearch, 30f);
+                Assert.True(ArmyUnitTests.Post(playerController, new OrderQueueResearch(empire.Index, technology)));
+            }
+
+            Assert.True(treasury.TryTransferResources(empire, "Iron", 3f));
             treasury.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, 3f);
             empire.SetPropertyBaseValue(SimulationProperties.NetEmpireMoney, -2f);
             empire.Refresh(true);
@@ -156,19 +168,35 @@ namespace Tests
             };
 
             ArmyUnitTests.EndTurn(game);
+            Assert.Equal(researched, empire.GetAgency<DepartmentOfScience>().CanTradeResourcesAndBoosters());
             Assert.Equal(1f, EmpireCityTests.Money(treasury, empire));
             Assert.Single(defense.Armies.Single().StandardUnits);
             Assert.DoesNotContain(events, raised => raised is EventBailiffReport);
             Assert.Same(empire, events.OfType<EventBailiffWarning>().Single().Empire);
 
             ArmyUnitTests.EndTurn(game);
-            Assert.Empty(defense.Armies);
             Assert.True(covered >= 0f);
             AuctionInstruction sold = Assert.Single(events.OfType<EventBailiffReport>().Single(report => report.Empire == empire).AuctionInstructions);
-            Assert.Equal(AuctionInstruction.AuctionType.Unit, sold.Priority);
-            Assert.Equal("UnitDesignSettler", sold.ItemName);
-            Assert.Equal(1, sold.Quantity);
-            Assert.Contains("\nSold Settler", Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<NotificationPanelBailiffReport>().Description.Text);
+            string description = Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<NotificationPanelBailiffReport>().Description.Text;
+            if (researched)
+            {
+                Assert.Equal(0f, empire.GetPropertyValue("IronStock"));
+                Assert.Single(defense.Armies.Single().StandardUnits);
+                Assert.Equal(AuctionInstruction.AuctionType.Resource, sold.Priority);
+                Assert.Equal("Iron", sold.ItemName);
+                Assert.Equal(3, sold.Quantity);
+                Assert.Contains("\nSold 3 x Iron", description);
+            }
+            else
+            {
+                Assert.Equal(3f, empire.GetPropertyValue("IronStock"));
+                Assert.Empty(defense.Armies);
+                Assert.Equal(AuctionInstruction.AuctionType.Unit, sold.Priority);
+                Assert.Equal("UnitDesignSettler", sold.ItemName);
+                Assert.Equal(1, sold.Quantity);
+                Assert.Contains("\nSold Settler", description);
+            }
+
             EngineLoop.Reset();
         }
 
