@@ -423,6 +423,54 @@ namespace Tests
             EngineLoop.Reset();
         }
 
+        /// <summary>
+        /// A7: a human and an AI that have met (an AI soldier in sight of the human's first city) are in ColdWar; the AI's
+        /// diplomacy layer prepares war with its war layer and, once that is ready, proposes to the human a contract with
+        /// the ColdWarToWar term. The human signs it as its notification panel's accept button does: the relation is War
+        /// on both sides, and the AI's next turn engages the war.
+        /// </summary>
+        [Fact]
+        public void A7_TheAIProposesWarToAHumanItHasMetOnceReady_SignedItEngagesTheWar()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire human = (global::Empire)playerController.Empire;
+            global::MajorEmpire ai = game.Empires.OfType<global::MajorEmpire>().First(empire => empire != human);
+            WorldPosition sight = ArmyUnitTests.FindReachable(game, human.GetAgency<DepartmentOfDefense>().Armies.Single(), 2, 2, tile => DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(tile, PathfindingMovementCapacity.Ground));
+            Assert.True(ArmyUnitTests.Post(ai.PlayerControllers.Server, new OrderSpawnArmy(ai.Index, sight, "UnitDesignSoldier")));
+            EmpireCityTests.FoundCity(game, playerController);
+            AIPlayerTests.Meet(human, ai);
+            IDiplomacyService diplomacy = game.GetService<IDiplomacyService>();
+            DiplomaticContract contract = null;
+            for (int turn = 0; turn < 30 && (contract == null || contract.State != DiplomaticContractState.Proposed); turn++)
+            {
+                ArmyUnitTests.EndTurn(game);
+                diplomacy.TryGetActiveDiplomaticContract(ai, human, out contract);
+            }
+
+            global::AILayer_War war = AIPlayerTests.Player(ai).GetEntity<global::AIEntity_Empire>().GetLayer<global::AILayer_War>();
+            Assert.True(war.GetWarStatusWithEmpire(human.Index, global::AILayer_War.WarStatusType.Ready));
+            Assert.Equal(DiplomaticContractState.Proposed, contract.State);
+            Assert.Same(human, contract.EmpireWhichReceives);
+            Assert.Equal("ColdWarToWar", (string)Assert.Single(contract.Terms).Definition.Name);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Signed)));
+            Assert.Equal(DiplomaticRelationState.Names.War, human.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(ai).State.Name);
+            Assert.Equal(DiplomaticRelationState.Names.War, ai.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(human).State.Name);
+            ArmyUnitTests.EndTurn(game);
+            Assert.True(war.GetWarStatusWithEmpire(human.Index, global::AILayer_War.WarStatusType.Engaged));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// The two empires meet: the relation is ColdWar on both sides.
+        /// </summary>
+        private static void Meet(global::Empire empire, global::Empire other)
+        {
+            empire.GetAgency<DepartmentOfForeignAffairs>().SetDiplomaticRelationState(other, DiplomaticRelationState.Names.ColdWar);
+            other.GetAgency<DepartmentOfForeignAffairs>().SetDiplomaticRelationState(empire, DiplomaticRelationState.Names.ColdWar);
+        }
+
         private static global::AIPlayer_MajorEmpire Player(global::MajorEmpire empire)
         {
             return ((Dictionary<global::MajorEmpire, global::AIPlayer_MajorEmpire>)typeof(global::AIScheduler).GetField("majorEmpirePlayers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AIPlayerTests.Scheduler()))[empire];

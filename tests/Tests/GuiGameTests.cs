@@ -218,7 +218,7 @@ namespace Tests
             Assert.Equal(new[] { "Treaty", "Resource", "Booster", "City", "Technology" }, negotiation.EmpireTermOptionsPanel.FiltersContainer.Filters.Select(filter => (string)filter.Category));
             TermOptionsListPanel treaties = (TermOptionsListPanel)negotiation.EmpireTermOptionsPanel.SubPanelsContainer.SubPanels.Single(panel => panel.IsVisible);
             Assert.Equal("Treaty", (string)treaties.Category);
-            Assert.Equal(new[] { "DiplomaticTermPeace", "DiplomaticTermWar" }, treaties.TermOptionsTable.GetComponentsInChildren<TermOptionLine>(false).Select(line => (string)line.TermOption.Definition.Name).OrderBy(name => name));
+            Assert.Equal(new[] { "ColdWarToWar", "DiplomaticTermPeace" }, treaties.TermOptionsTable.GetComponentsInChildren<TermOptionLine>(false).Select(line => (string)line.TermOption.Definition.Name).OrderBy(name => name));
 
             // A hero on sale on the market, listed under the Hero filter (the settling quest, complete by now, gave one too).
             Assert.True(ArmyUnitTests.Post(playerController, new OrderGenerateHero(empire.Index)));
