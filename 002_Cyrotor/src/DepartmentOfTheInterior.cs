@@ -3777,7 +3777,7 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 			}
 		}
 
-		if (army.Hero != null)
+		if (army.Hero != null && armyAction.ExperienceReward > 0f)
 		{
 			army.Hero.GainXp(armyAction.ExperienceReward);
 		}

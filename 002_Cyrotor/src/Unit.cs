@@ -140,7 +140,7 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 
 	/// <summary>
 	/// Adds experience (times the gain modifier); each time the experience reaches the next level's threshold the
-	/// level goes up. A rise raises EventUnitLevelUp once.
+	/// level goes up. A rise raises EventHeroLevelUp once for a hero, EventUnitLevelUp once for another unit.
 	/// </summary>
 	public void GainXp(float experience)
 	{
@@ -161,7 +161,7 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 
 		if (base.GetPropertyBaseValue(SimulationProperties.Level) > level)
 		{
-			Services.GetService<Cyrotor.Unity.Event.IEventService>().Notify(new EventUnitLevelUp(this.Garrison.Empire, this));
+			Services.GetService<Cyrotor.Unity.Event.IEventService>().Notify((this.UnitDesign is UnitProfile profile && profile.IsHero) ? new EventHeroLevelUp(this.Garrison.Empire, this) : new EventUnitLevelUp(this.Garrison.Empire, this));
 		}
 	}
 

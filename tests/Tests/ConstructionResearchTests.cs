@@ -91,6 +91,40 @@ namespace Tests
         }
 
         /// <summary>
+        /// G7: a hero's army founds a city and the hero keeps his experience (the action sets no reward); assigned to the
+        /// city, he gains its experience at the turn's end and rises a level: EventHeroLevelUp is raised once, listed as
+        /// a notification, and no EventUnitLevelUp for him (a soldier's rise raises that one, as C4 sees).
+        /// </summary>
+        [Fact]
+        public void G7_AHeroInTheCityLevelsUpAndKeepsHisExperienceWhenHisArmyFoundsIt()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Single();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderGenerateHero(empire.Index)));
+            Unit hero = empire.GetAgency<DepartmentOfEducation>().Heroes.Single();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderChangeHeroAssignment(empire.Index, hero.GUID, army.GUID)));
+            hero.SetPropertyBaseValue(SimulationProperties.UnitExperience, 9f);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderColonize(empire.Index, army.GUID, "ArmyActionColonization")));
+            Assert.Equal(9f, hero.GetPropertyBaseValue(SimulationProperties.UnitExperience));
+
+            City city = empire.GetAgency<DepartmentOfTheInterior>().Cities.Single();
+            ConstructionResearchTests.EndTurn(game);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderChangeHeroAssignment(empire.Index, hero.GUID, city.GUID)));
+            List<Event> events = new List<Event>();
+            Services.GetService<IEventService>().EventRaise += (sender, e) => events.Add(e.RaisedEvent);
+            ConstructionResearchTests.EndTurn(game);
+            Assert.Equal(1, hero.Level);
+            Assert.Single(events.OfType<EventHeroLevelUp>(), raised => raised.GameEntityGUID == hero.GUID);
+            Assert.DoesNotContain(events.OfType<EventUnitLevelUp>(), raised => raised.UnitGuid == hero.GUID);
+            EngineLoop.Run(5);
+            Assert.Single(Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<NotificationListPanel>().NotificationTable.GetComponentsInChildren<NotificationItem>(), listed => listed.GuiNotification is GuiNotificationHeroLevelUp);
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// C5: a queued technology is researched with the empire's science at each turn's end (its research stock is
         /// spent on the head of the queue) and unlocked once paid (the granary it unlocks can be queued); a cancelled one leaves the queue.
         /// G7: the technology that opens the next era takes the empire into it, raising EventNewEra once.
