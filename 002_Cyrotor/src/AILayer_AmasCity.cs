@@ -135,7 +135,8 @@ using Cyrotor.Unity.AI.Amas.Simulation;
             float cityPopulation = aiEntityCity.City.GetPropertyValue(SimulationProperties.Population);
             // Each enabled agent's value is divided by the sum of the enabled values and scaled to
             // the population, while missing or disabled agents get zero. When the city has no
-            // agent group, the split from the previous pass is kept.
+            // agent group, the split from the previous pass is kept; when no agent scores, there is
+            // no split to post.
             if (cityAmasUnitGroup != null)
             {
                 float decreasingAgentValueSum = 0;
@@ -152,6 +153,11 @@ using Cyrotor.Unity.AI.Amas.Simulation;
 
                     idealPopulationRepartition[i] = agent.Value;
                     decreasingAgentValueSum += agent.Value;
+                }
+
+                if (decreasingAgentValueSum <= 0)
+                {
+                    return;
                 }
 
                 for (int i = 0; i < idealPopulationRepartition.Length; i++)

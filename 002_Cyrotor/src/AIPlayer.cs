@@ -81,12 +81,18 @@ public abstract class AIPlayer : IXmlSerializable
 	}
 
 	/// <summary>
-	/// Runs the player's turn, then its blackboard's (cancelled and timed-out messages leave it); a player that is not
-	/// Active does nothing.
+	/// Runs the player's turn, then its blackboard's (cancelled and timed-out messages leave it). A Silent player (a
+	/// human's) runs only its entities that are Active (a governed city), with the empire's AMAS that their layers read;
+	/// with none, as a NotLoaded or Dead player, it does nothing.
 	/// </summary>
 	public void Run()
 	{
-		if (this.AIState == AIPlayer.PlayerState.Active)
+		AIEntity amas = this.GetEntity<AIEntity_Amas>();
+		if (this.AIState == AIPlayer.PlayerState.Silent && amas != null)
+		{
+			amas.Active = this.AIEntities.Exists((AIEntity entity) => entity.Active && entity != amas);
+		}
+		if (this.AIState == AIPlayer.PlayerState.Active || (this.AIState == AIPlayer.PlayerState.Silent && amas != null && amas.Active))
 		{
 			this.OnRun();
 			this.Blackboard.Update();

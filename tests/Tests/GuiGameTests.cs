@@ -366,6 +366,71 @@ namespace Tests
         }
 
         /// <summary>
+        /// C4: my city of three workers takes a governor state from the city screen's drop list, as a click does: at each
+        /// following AI turn the AI places its workers (whole numbers that sum to the population, not as I placed them) and
+        /// the empire's stocks stay numbers, so a queued technology is researched. The empty entry leaves the workers as I
+        /// place them. (An unknown state is refused: G5.)
+        /// </summary>
+        [Fact]
+        public void C4_AGovernedCitysWorkersArePlacedByTheAIAndResearchGoesOn_NoGovernorLeavesThemAsPlaced()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
+            float growthMin, growthMax;
+            interior.GetGrowthLimits(3f, out growthMin, out growthMax);
+            treasury.TryTransferResources(city, DepartmentOfTheTreasury.Resources.CityGrowth, growthMin);
+            interior.ComputeCityPopulation(city);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderMovePopulation(empire.Index, city.GUID, SimulationProperties.FoodPopulation, SimulationProperties.DustPopulation, 3)));
+            float[] placed = AILayer_AmasCity.PopulationAgentNames.Select(name => city.GetPropertyValue(name)).ToArray();
+            DepartmentOfScience.ConstructibleElement technology;
+            Assert.True(DepartmentOfScience.TryGetTechnology("TechnologyDefinitionGranary", out technology));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderQueueResearch(empire.Index, technology)));
+
+            Services.GetService<global::IViewService>().SelectAndCenter(city, true);
+            EngineLoop.Run(5);
+            AIDropList dropList = Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<MetaPanelCity>().CityGovernorPanel.AIDropList;
+            dropList.AItype.OnSelectionMethod = "OnAIChoiceCB";
+            dropList.AItype.OnSelectionObject = dropList.gameObject;
+            dropList.AItype.Select(2);
+            GuiGameTests.Run(() => city.AdministrationSpeciality == "Increase_UnitProduction");
+            for (int turn = 0; turn < 2; turn++)
+            {
+                ArmyUnitTests.EndTurn(game);
+                float[] split = AILayer_AmasCity.PopulationAgentNames.Select(name => city.GetPropertyValue(name)).ToArray();
+                Assert.NotEqual(placed, split);
+                Assert.All(split, workers => Assert.Equal((float)System.Math.Floor(workers), workers));
+                Assert.Equal(3f, split.Sum());
+                foreach (Cyrotor.StaticString resource in new[] { DepartmentOfTheTreasury.Resources.EmpireMoney, DepartmentOfTheTreasury.Resources.EmpireResearch, DepartmentOfTheTreasury.Resources.EmpirePoint })
+                {
+                    float stock;
+                    Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, resource, out stock, false));
+                    Assert.False(float.IsNaN(stock));
+                }
+
+                if (turn == 0)
+                {
+                    treasury.TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireResearch, 20f);
+                }
+            }
+
+            Assert.Equal(DepartmentOfScience.ConstructibleElement.State.Researched, empire.GetAgency<DepartmentOfScience>().GetTechnologyState(technology));
+
+            // No governor: the workers stay where I place them.
+            dropList.AItype.Select(0);
+            GuiGameTests.Run(() => Cyrotor.StaticString.IsNullOrEmpty(city.AdministrationSpeciality));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderMovePopulation(empire.Index, city.GUID, AILayer_AmasCity.PopulationAgentNames.First(name => city.GetPropertyValue(name) > 0f), SimulationProperties.CityPointPopulation, 1)));
+            placed = AILayer_AmasCity.PopulationAgentNames.Select(name => city.GetPropertyValue(name)).ToArray();
+            ArmyUnitTests.EndTurn(game);
+            Assert.Equal(placed, AILayer_AmasCity.PopulationAgentNames.Select(name => city.GetPropertyValue(name)).ToArray());
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// G11: in a hosted network session the overlay shows the players-sync panel; at the turn's end the host's
         /// client reports its diagnostics to its server, and the panel lists the human player, synchronized.
         /// </summary>
