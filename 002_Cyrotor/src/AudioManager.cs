@@ -571,6 +571,11 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IAudioLayeredMusic
 			WorldView_WorldViewTechniqueChange(this,
 				new WorldViewTechniqueChangeEventArgs(WorldViewTechniqueChangeAction.Released, null));
 			worldView.WorldViewTechniqueChange -= WorldView_WorldViewTechniqueChange;
+			// The game's music (faction theme, ambiance, battle) ends with it, so that the menu music is heard again.
+			foreach (Audios.LayeredEvent music in base.LayeredEvents.FindAll(layeredEvent => layeredEvent.Name != MenuMusicName))
+			{
+				base.StopLayeredEvent(music.Name, false);
+			}
 
 			this.worldViewCameraController = null;
 

@@ -295,9 +295,9 @@ public class NotificationListPanel : GuiPanel
 		while (doUpdate)
 		{
 			yield return null;
-			// While refreshing is blocked or a delayed refresh is pending, the queue keeps growing
-			// and is processed later in order.
-			if (!canRefresh || doRefresh)
+			// A loop stopped while it waited (the panel hidden) ends. While refreshing is blocked or a
+			// delayed refresh is pending, the queue keeps growing and is processed later in order.
+			if (!doUpdate || !canRefresh || doRefresh)
 			{
 				continue;
 			}

@@ -14,7 +14,7 @@ using UnityEngine;
 namespace Player
 {
     /// <summary>
-    /// The menu's part: opens (or joins) the session once the session service is there, fills the slots as host,
+    /// The menu's part: opens (or joins) the session once the runtime is in its first (out-game) state, fills the slots as host,
     /// and readies the local player (the host once every human slot has its member).
     /// </summary>
     public class LobbyOptions : MonoBehaviour
@@ -67,8 +67,10 @@ namespace Player
         {
             if (this.session == null)
             {
+                // The menus are the out-game state's: the session opens once the runtime is in it (its start closes any).
                 ISessionService service = Services.GetService<ISessionService>();
-                if (service == null)
+                Cyrotor.Unity.Runtime.IRuntimeService runtimeService = Services.GetService<Cyrotor.Unity.Runtime.IRuntimeService>();
+                if (service == null || runtimeService == null || runtimeService.Runtime.FiniteStateMachine.CurrentState == null)
                 {
                     return;
                 }

@@ -441,6 +441,68 @@ namespace Tests
         }
 
         /// <summary>
+        /// G3: the pause screen's Quit, answered No, keeps the game; answered Yes, it leaves for the out-game state, which
+        /// closes the session: the game is released, no game screen or overlay stays shown, and the out-game view plays
+        /// the menu music. The game-ended panel's quit leaves the same way.
+        /// </summary>
+        [Fact]
+        public void G3_QuitClosesTheSessionReleasesTheGameAndLeavesForTheOutGameView()
+        {
+            // The engine logs an exception out of a message or handler to the standard error ("Error: ...").
+            System.IO.TextWriter standardError = System.Console.Error;
+            System.IO.StringWriter errors = new System.IO.StringWriter();
+            System.Console.SetError(errors);
+            try
+            {
+                foreach (bool paused in new[] { true, false })
+                {
+                    EngineLoop.Reset();
+                    TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+                    Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+                    if (paused)
+                    {
+                        GamePauseScreen pauseScreen = guiService.GetGuiPanel<GamePauseScreen>();
+                        pauseScreen.Show();
+                        foreach (string answer in new[] { "OnButton2CB", "OnButton1CB" })
+                        {
+                            EngineLoop.Run(2);
+                            AgeControlButton quit = pauseScreen.QuitButton.GetComponent<AgeControlButton>();
+                            quit.OnActivateMethod = "OnQuitCB";
+                            quit.OnActivateObject = pauseScreen.gameObject;
+                            quit.Click();
+                            EngineLoop.Run(2);
+                            AgeControlButton button = MessagePanel.Instance.ButtonsProperties.ButtonProperties[answer == "OnButton1CB" ? 0 : 1].Button;
+                            button.OnActivateMethod = answer;
+                            button.OnActivateObject = MessagePanel.Instance.gameObject;
+                            button.Click();
+                            EngineLoop.Run(2);
+                            Assert.Equal(answer == "OnButton2CB", Services.GetService<IGameService>().Game != null);
+                        }
+                    }
+                    else
+                    {
+                        guiService.GetGuiPanel<GameEndedModalPanel>().SendMessage("OnQuitCB", guiService.GetGuiPanel<GameEndedModalPanel>().gameObject);
+                    }
+
+                    EngineLoop.Run(60);
+                    Assert.DoesNotContain("Error:", errors.ToString());
+                    Assert.Null(Services.GetService<Cyrotor.Unity.Session.ISessionService>().Session);
+                    Assert.Null(Services.GetService<IGameService>().Game);
+                    Assert.Empty(typeof(global::GuiPanel).Assembly.GetTypes().Where(type => typeof(Cyrotor.Unity.Gui.GuiPanel).IsAssignableFrom(type) && guiService.GetGuiPanel(type) != null && guiService.GetGuiPanel(type).IsVisible));
+                    Assert.IsType<Cyrotor.Unity.View.OutGameView>(Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView);
+                    Cyrotor.Unity.Audio.AudioManager audio = (Cyrotor.Unity.Audio.AudioManager)Services.GetService<Cyrotor.Unity.Audio.IAudioLayeredMusicService>();
+                    Assert.Equal(new[] { "music/Menu" }, audio.EventSystem.Events.Where(soundEvent => soundEvent.IsPlaying && soundEvent.Name.StartsWith("music/")).Select(soundEvent => soundEvent.Name));
+                    Assert.Equal(1f, audio.EventSystem.Events.Single(soundEvent => soundEvent.IsPlaying && soundEvent.Name == "music/Menu").GetParameter("Volume"));
+                }
+            }
+            finally
+            {
+                System.Console.SetError(standardError);
+                EngineLoop.Reset();
+            }
+        }
+
+        /// <summary>
         /// Runs frames until the condition holds (an order posted by a click is processed), at most 200.
         /// </summary>
         private static void Run(System.Func<bool> condition)

@@ -11,7 +11,7 @@ namespace Cyrotor.Unity.Framework
     /// <summary>
     /// Starts the application from the first scene's one object: makes the managers, runs their
     /// BindServices until all are done, then posts the first runtime state. The services registry
-    /// starts empty with the bootloader and is emptied when it goes.
+    /// starts empty with the bootloader and is emptied when it goes, once its managers have released.
     /// The managers are the concrete Manager classes of the framework and of the game's assembly (the
     /// one of the bootloader in use); where the game subclasses a framework manager, only the subclass
     /// is made. Each gets an engine object of its own that lives for the whole run.
@@ -22,6 +22,8 @@ namespace Cyrotor.Unity.Framework
         /// The game's out-of-game runtime state, the first one; named as the code names its own types.
         /// </summary>
         private const string FirstRuntimeStateTypeName = "RuntimeState_OutGame, Assembly-CSharp";
+
+        private List<Manager> managers = new List<Manager>();
 
         protected override void Awake()
         {
@@ -36,7 +38,7 @@ namespace Cyrotor.Unity.Framework
             Diagnostics.Diagnostics.Log("[Bootloader] Starting {0} {1}.", Application.Name, Application.Version);
             Databases.Load(UnityEngine.Application.dataPath);
 
-            List<Manager> managers = this.CreateManagers();
+            List<Manager> managers = this.managers = this.CreateManagers();
             List<Coroutine> coroutines = managers.Select(manager => new Coroutine(manager.BindServices(), (sender, e) => manager.SetLastError(ManagerError.Exception, e.Exception.ToString()))).ToList();
             for (int remaining = managers.Count; remaining > 0; )
             {
@@ -62,6 +64,8 @@ namespace Cyrotor.Unity.Framework
 
         private void OnDestroy()
         {
+            // The managers release (the game with them) while the services they read are still there.
+            this.managers.ForEach(manager => UnityEngine.Object.DestroyImmediate(manager.gameObject));
             Services.Clear();
         }
 

@@ -148,7 +148,12 @@ namespace Cyrotor.Unity.Gui
                 this.Hide(true);
             }
 
-            this.OnUnloadGame(game);
+            // A sub-panel that took the game before it was ever loaded (not shown yet) has no OnLoad of its own to undo.
+            if (this.IsLoaded)
+            {
+                this.OnUnloadGame(game);
+            }
+
             this.Game = null;
             this.subPanels.RemoveAll(panel => panel == null);
             this.subPanels.ForEach(panel => panel.UnloadGame(game));

@@ -6,7 +6,8 @@ using Cyrotor.Unity.Session;
 namespace Cyrotor.Unity.Game
 {
 	/// <summary>
-	/// Gives IGameService: makes the game of the current session and holds it as the current game.
+	/// Gives IGameService: makes the game of the current session and holds it as the current game, until the session
+	/// is closed.
 	/// </summary>
 	public class GameService : Manager, IGameService
 	{
@@ -50,6 +51,8 @@ namespace Cyrotor.Unity.Game
 			GameSaveDescriptor gameSaveDescriptor = (gameSerializationService != null) ? gameSerializationService.GameSaveDescriptor : null;
 			global::Game game = new global::Game();
 			this.Game = game;
+			sessionService.Session.SessionChange -= this.Session_SessionChange;
+			sessionService.Session.SessionChange += this.Session_SessionChange;
 			this.creation = new Cyrotor.Coroutine(this.CreateGameAsync(game, sessionService.Session, (gameSaveDescriptor != null) ? gameSaveDescriptor.SourceFileName : null), this.Creation_Exception);
 		}
 
@@ -98,6 +101,15 @@ namespace Cyrotor.Unity.Game
 			if (this.CreateGameProgressChange != null)
 			{
 				this.CreateGameProgressChange(this, new CreateGameProgressChangeEventArgs(progress, step));
+			}
+		}
+
+		private void Session_SessionChange(object sender, SessionChangeEventArgs e)
+		{
+			if (e.Action == SessionChangeAction.Release)
+			{
+				((Cyrotor.Unity.Session.Session)sender).SessionChange -= this.Session_SessionChange;
+				this.ReleaseGame();
 			}
 		}
 
