@@ -35,7 +35,8 @@ public class GameMarketplaceScreen : GuiPlayerControllerScreen
 		base.Bind(empire);
 		this.FiltersContainer.SetContent(this.categories, "Marketplace", base.gameObject);
 		this.TradablesContainer.SetContent(this.categories, base.gameObject);
-		this.TradablesContainer.SubPanels.ForEach((CategorySubPanel subPanel) => ((TradablesListPanel)subPanel).Bind(empire));
+		// Each category's panel is loaded with the screen, as it lists and counts its offers while hidden too.
+		this.TradablesContainer.SubPanels.ForEach((CategorySubPanel subPanel) => { subPanel.Load(); ((TradablesListPanel)subPanel).Bind(empire); });
 	}
 
 	public override void Unbind()
@@ -53,11 +54,8 @@ public class GameMarketplaceScreen : GuiPlayerControllerScreen
 	public override void RefreshContent()
 	{
 		base.RefreshContent();
-		FilterToggle filter = this.FiltersContainer.GetFilter(this.FiltersContainer.SelectedCategory);
-		if (filter != null && filter.SubPanel.IsVisible)
-		{
-			filter.SubPanel.RefreshContent();
-		}
+		// Every category is counted: one with offers shows its filter and its count, an empty one hides it.
+		this.TradablesContainer.SubPanels.ForEach((CategorySubPanel subPanel) => subPanel.RefreshContent());
 		this.BuyButton.Enable = (this.selectedTradable != null);
 	}
 

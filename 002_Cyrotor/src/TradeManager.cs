@@ -301,11 +301,11 @@ public class TradeManager : GameAncillary, ITradeManagementService
 	}
 
 	/// <summary>
-	/// The tradables of a category, named by the category's name, or its category or sub-category attribute.
+	/// The tradables of a category, named by the category's name (a hero's category is not the unit category it derives from).
 	/// </summary>
 	public bool TryGetTradables(StaticString tradableCategoryName, out List<ITradable> tradables)
 	{
-		tradables = this.tradables.Values.Where(tradable => tradable.TradableCategoryDefinition.Name == tradableCategoryName || tradable.TradableCategoryDefinition.Category == tradableCategoryName || tradable.TradableCategoryDefinition.SubCategory == tradableCategoryName).Cast<ITradable>().ToList();
+		tradables = this.tradables.Values.Where(tradable => tradable.TradableCategoryDefinition.Name == tradableCategoryName).Cast<ITradable>().ToList();
 		return tradables.Count > 0;
 	}
 

@@ -248,6 +248,52 @@ namespace Tests
         }
 
         /// <summary>
+        /// C13 screen: Silk and a unit put on sale after the game began show their filters on the marketplace screen, with
+        /// their counts, while an empty category's filter stays hidden; the Luxury filter lists the Silk offer, which the
+        /// screen's Buy button buys. Silk is sold as the screen's SalablePanel posts it (the order asks for no technology).
+        /// </summary>
+        [Fact]
+        public void C13_TheMarketplaceScreenShowsTheFiltersOfOffersPutOnSaleAfterTheStart_ItsBuyButtonBuys()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+            treasury.TryTransferResources(empire, "Silk", 5f);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSelloutTradableResource(empire.Index, "Silk", 5f)));
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.First();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSelloutTradableUnits(empire.Index, new[] { army.StandardUnits.First().GUID })));
+
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            guiService.GetGuiPanel<ControlBanner>().ScreenToggles[(int)GameScreenType.Marketplace].Click();
+            EngineLoop.Run(3);
+            GameMarketplaceScreen marketplace = guiService.GetGuiPanel<GameMarketplaceScreen>();
+            FilterToggle luxury = marketplace.FiltersContainer.GetFilter("Luxury");
+            FilterToggle unit = marketplace.FiltersContainer.GetFilter("Unit");
+            Assert.True(luxury.AgeTransform.Visible && unit.AgeTransform.Visible);
+            Assert.Equal(new[] { "1", "1" }, new[] { luxury.CountLabel.Text, unit.CountLabel.Text });
+            Assert.False(marketplace.FiltersContainer.GetFilter("Hero").AgeTransform.Visible);
+
+            luxury.Toggle.Click();
+            EngineLoop.Run(2);
+            TradablesListPanel shown = (TradablesListPanel)marketplace.TradablesContainer.SubPanels.Single(panel => panel.IsVisible);
+            TradableLine line = shown.GetComponentsInChildren<TradableLine>(false).Single();
+            Assert.Equal("Silk", ((TradableResource)line.Tradable).ResourceName.ToString());
+            line.SelectionToggle.Click();
+            Assert.True(marketplace.BuyButton.Enable);
+            treasury.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, 500f);
+            AgeControlButton buy = marketplace.BuyButton.GetComponent<AgeControlButton>();
+            buy.OnActivateMethod = "OnBuyCB";
+            buy.OnActivateObject = marketplace.gameObject;
+            buy.Click();
+            EngineLoop.Run(10);
+            Assert.Equal(5f, empire.GetPropertyValue("SilkStock"));
+            Assert.Empty(shown.GetComponentsInChildren<TradableLine>(false).Where(bound => bound.Tradable != null));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// C14: a booster bought and activated on a city puts its descriptor on the city (its industry rises), counts
         /// down at each turn's end and leaves the city when it runs out.
         /// </summary>

@@ -227,7 +227,7 @@ namespace Tests
             EngineLoop.Run(3);
             GameMarketplaceScreen marketplace = guiService.GetGuiPanel<GameMarketplaceScreen>();
             Assert.True(marketplace.IsVisible);
-            // The Hero filter's button, hidden while its category was empty when the screen took the game, selects it.
+            // The Hero filter's button, shown as its category has an offer, selects it; no other category lists the hero.
             marketplace.FiltersContainer.GetFilter("Hero").SendMessage("OnSwitchFilterCB", marketplace.gameObject);
             EngineLoop.Run(2);
             Assert.Same(tradable, marketplace.TradablesContainer.GetComponentsInChildren<TradableLine>(false).Single().Tradable);
