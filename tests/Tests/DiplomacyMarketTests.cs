@@ -264,6 +264,7 @@ namespace Tests
             Assert.True(ArmyUnitTests.Post(playerController, new OrderSelloutTradableResource(empire.Index, "Silk", 5f)));
             Army army = empire.GetAgency<DepartmentOfDefense>().Armies.First();
             Assert.True(ArmyUnitTests.Post(playerController, new OrderSelloutTradableUnits(empire.Index, new[] { army.StandardUnits.First().GUID })));
+            game.GetService<ITradeManagementService>().CreateNewTradableBooster("BoosterSacrificePopulationVariableDuration", 1f);
 
             Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
             guiService.GetGuiPanel<ControlBanner>().ScreenToggles[(int)GameScreenType.Marketplace].Click();
@@ -271,8 +272,9 @@ namespace Tests
             GameMarketplaceScreen marketplace = guiService.GetGuiPanel<GameMarketplaceScreen>();
             FilterToggle luxury = marketplace.FiltersContainer.GetFilter("Luxury");
             FilterToggle unit = marketplace.FiltersContainer.GetFilter("Unit");
-            Assert.True(luxury.AgeTransform.Visible && unit.AgeTransform.Visible);
-            Assert.Equal(new[] { "1", "1" }, new[] { luxury.CountLabel.Text, unit.CountLabel.Text });
+            FilterToggle booster = marketplace.FiltersContainer.GetFilter("Booster");
+            Assert.True(luxury.AgeTransform.Visible && unit.AgeTransform.Visible && booster.AgeTransform.Visible);
+            Assert.Equal(new[] { "1", "1", "1" }, new[] { luxury.CountLabel.Text, unit.CountLabel.Text, booster.CountLabel.Text });
             Assert.False(marketplace.FiltersContainer.GetFilter("Hero").AgeTransform.Visible);
 
             luxury.Toggle.Click();
