@@ -171,13 +171,28 @@ namespace Tests
         /// <summary>
         /// V3: in a game, a settings group (as the new-game screen shows it) of the world generator's and the game's
         /// options keeps the items chosen on its rows under Settings/WorldGenerator/&lt;name&gt; and
-        /// Settings/Game/&lt;name&gt;; the next new game's world has the chosen size.
+        /// Settings/Game/&lt;name&gt;; the next new game's world has the chosen size. The options screen shows the current
+        /// tab's rows alone: the UI tab HighDefinitionUI, and Audio's rows come back with its tab.
         /// </summary>
         [Fact]
         public void Options_TheSettingsGroupsKeepTheChosenItemsInTheRegistryAndANewGameUsesThem()
         {
             EngineLoop.Reset();
             TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            OptionsModalPanel optionsPanel = Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<OptionsModalPanel>();
+            optionsPanel.Show();
+            EngineLoop.Run(2);
+            System.Func<string[]> shown = () => optionsPanel.TabPanelsContainer.GetComponentsInChildren<OptionAttributeItem>(true)
+                .Where(row => row.GetComponent<AgeTransform>().Visible && row.transform.parent.parent.GetComponent<AgeTransform>().Visible).Select(row => row.Option.PropertyName).ToArray();
+            string[] audioRows = new[] { "MasterVolume", "MusicVolume", "SoundVolume" };
+            Assert.Equal(audioRows, shown());
+            foreach (string category in new[] { "UI", "Audio" })
+            {
+                GuiTests.ClickOptionsTab(optionsPanel, category);
+                Assert.Equal(category == "UI" ? new[] { "HighDefinitionUI" } : audioRows, shown());
+            }
+
+            optionsPanel.Hide(true);
             MenuSettingsGroup group = new GameObject("SettingsGroup").AddComponent<MenuSettingsGroup>();
             GuiScene.Fill(group, group.transform, group.transform, 0);
             MenuSetting setting = new GameObject("SettingPrefab").AddComponent<MenuSetting>();

@@ -101,6 +101,7 @@ namespace Tests
             bool highDefinition = guiSettings.HighDefinitionUI;
             foreach (OptionAttributeCheckbox row in rows.OfType<OptionAttributeCheckbox>().Where(row => row.Option.PropertyName == "FullScreen" || row.Option.PropertyName == "HighDefinitionUI"))
             {
+                GuiTests.ClickOptionsTab(optionsPanel, row.Option.PropertyName == "FullScreen" ? "Video" : "UI");
                 row.Toggle.OnSwitchMethod = "OnSwitchCB";
                 row.Toggle.OnSwitchObject = row.gameObject;
                 row.Toggle.Click();
@@ -308,6 +309,18 @@ namespace Tests
             button.OnActivateMethod = method;
             button.OnActivateObject = target;
             button.Click();
+        }
+
+        /// <summary>
+        /// Picks the tab of the category on the options screen, as a click on its toggle does.
+        /// </summary>
+        internal static void ClickOptionsTab(OptionsModalPanel optionsPanel, string category)
+        {
+            OptionsTabToggle tab = optionsPanel.TabTogglesTable.GetComponentsInChildren<OptionsTabToggle>().Single(toggle => toggle.CategoryName == category);
+            tab.Toggle.OnSwitchMethod = "OnSwitchCB";
+            tab.Toggle.OnSwitchObject = tab.gameObject;
+            tab.Toggle.Click();
+            EngineLoop.Run(2);
         }
 
         private static Cyrotor.Unity.Gui.IGuiService StartGui()

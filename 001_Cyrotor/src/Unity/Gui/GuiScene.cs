@@ -274,6 +274,8 @@ namespace Cyrotor.Unity.Gui
                 }
 
                 Component component = gameObject.AddComponent(prefabType);
+                // A panel made from the prefab starts hidden, as the scene's panels do, until it is shown.
+                gameObject.GetComponent<AgeTransform>().Visible = !(component is GuiPanel);
                 if (!prefabType.Name.StartsWith("Age", StringComparison.Ordinal))
                 {
                     GuiScene.Fill(component, gameObject.transform, prefabs, depth + 1);
