@@ -62,6 +62,8 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 
 	private List<StaticString> encounteredMinorFaction = new List<StaticString>();
 
+	private int majorEmpiresDiscoveredBits;
+
 	private List<StaticString> alreadyNotifyForAssimilation = new List<StaticString>();
 
 	private List<City> cities = new System.Collections.Generic.List<City>();
@@ -942,6 +944,45 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 					minorEmpire.AlreadyEncounteredEmpires |= base.Empire.Bits;
 					this.encounteredMinorFaction.Add(minorEmpire.MinorFaction.Name);
 					this.EventService.Notify(new EventMinorFactionDiscovery(base.Empire, minorEmpire.MinorFaction, barbarianCouncil.Villages[villageIndex].WorldPosition));
+					break;
+				}
+			}
+		}
+
+		this.DiscoverMajorEmpires(game, empire);
+	}
+
+	/// <summary>
+	/// The first army, city or district of another major empire that the empire sees is their first contact: the
+	/// server's logic posts it once for the pair (OrderNotifyEmpireDiscovery), while they still hold no relation.
+	/// </summary>
+	private void DiscoverMajorEmpires(Game game, Empire empire)
+	{
+		if (empire.PlayerControllers.Server == null)
+		{
+			return;
+		}
+
+		DepartmentOfForeignAffairs foreignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+		foreach (MajorEmpire other in game.Empires.OfType<MajorEmpire>())
+		{
+			if (other == empire || (this.majorEmpiresDiscoveredBits & other.Bits) != 0 || foreignAffairs.GetDiplomaticRelation(other).State.Name != DiplomaticRelationState.Names.Unknown)
+			{
+				continue;
+			}
+
+			IEnumerable<WorldPosition> positions = other.GetAgency<DepartmentOfDefense>().Armies.Select(army => army.WorldPosition);
+			foreach (City city in other.GetAgency<DepartmentOfTheInterior>().Cities)
+			{
+				positions = positions.Concat(new[] { city.WorldPosition }).Concat(city.Districts.Select(district => district.WorldPosition));
+			}
+
+			foreach (WorldPosition position in positions)
+			{
+				if (position.IsValid && this.VisibilityService.IsWorldPositionVisibleFor(position, empire))
+				{
+					this.majorEmpiresDiscoveredBits |= other.Bits;
+					empire.PlayerControllers.Server.PostOrder(new OrderNotifyEmpireDiscovery(empire.Index, other.Index, position));
 					break;
 				}
 			}

@@ -46,6 +46,7 @@ using Cyrotor.Unity.Session;
 [OrderProcessor(typeof(OrderChangeAdministrationSpeciality), "ChangeAdministrationSpeciality")]
 [OrderProcessor(typeof(OrderSelectAffinityStrategicResource), "SelectAffinityStrategicResource")]
 [OrderProcessor(typeof(OrderRemoveAffinityStrategicResource), "RemoveAffinityStrategicResource")]
+[OrderProcessor(typeof(OrderNotifyEmpireDiscovery), "NotifyEmpireDiscovery")]
 public class GameClient : GameInterface, IGameClient
 {
 	private readonly Queue<IMessage> orderMessages = new Queue<IMessage>();
@@ -407,6 +408,24 @@ public class GameClient : GameInterface, IGameClient
 		Tags tags = this.Game.Empires[order.EmpireIndex].SimulationObject.Tags;
 		tags.RemoveTag("Affinity" + order.ResourceName);
 		tags.RemoveTag(OrderRemoveAffinityStrategicResource.AffinityResourceChosenDescriptor);
+		yield break;
+	}
+
+	/// <summary>
+	/// Two empires meet: their relation leaves Unknown for ColdWar on both sides, and each hears of the other
+	/// (EventMajorFactionDiscovery, at the place of the meeting). A pair met already keeps its relation.
+	/// </summary>
+	private IEnumerator NotifyEmpireDiscoveryProcessor(OrderNotifyEmpireDiscovery order)
+	{
+		global::Empire initiator = this.Game.Empires[order.InitiatorEmpireIndex];
+		global::Empire discovered = this.Game.Empires[order.DiscoveredEmpireIndex];
+		if (initiator.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(discovered).State.Name == DiplomaticRelationState.Names.Unknown)
+		{
+			((IDiplomacyControl)this.Game.Services.GetService<IDiplomacyService>()).SetDiplomaticRelationStateBetweenEmpires(initiator, discovered, DiplomaticRelationState.Names.ColdWar);
+			Cyrotor.Unity.Event.IEventService eventService = Services.GetService<Cyrotor.Unity.Event.IEventService>();
+			eventService.Notify(new EventMajorFactionDiscovery(initiator, discovered, order.DiscoveryPosition));
+			eventService.Notify(new EventMajorFactionDiscovery(discovered, initiator, order.DiscoveryPosition));
+		}
 		yield break;
 	}
 

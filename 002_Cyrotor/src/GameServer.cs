@@ -55,6 +55,7 @@ using Cyrotor.Unity.Simulation;
 [OrderProcessor(typeof(OrderChangeAdministrationSpeciality), "ChangeAdministrationSpeciality")]
 [OrderProcessor(typeof(OrderSelectAffinityStrategicResource), "SelectAffinityStrategicResource")]
 [OrderProcessor(typeof(OrderRemoveAffinityStrategicResource), "RemoveAffinityStrategicResource")]
+[OrderProcessor(typeof(OrderNotifyEmpireDiscovery), "NotifyEmpireDiscovery")]
 public class GameServer : GameInterface, IGameServer, IBattleEncounterRepositoryService
 {
 	private readonly Queue<GameServer.PendingOrder> pendingOrders = new Queue<GameServer.PendingOrder>();
@@ -710,6 +711,22 @@ public class GameServer : GameInterface, IGameServer, IBattleEncounterRepository
 	private bool IsEmpire(int empireIndex)
 	{
 		return this.Game != null && empireIndex >= 0 && empireIndex < this.Game.Empires.Length;
+	}
+
+	/// <summary>
+	/// A first contact names two empires of the game, each with its diplomacy, that have not met: their relation is
+	/// still Unknown.
+	/// </summary>
+	private bool NotifyEmpireDiscoveryPreprocessor(OrderNotifyEmpireDiscovery order)
+	{
+		if (!this.IsEmpire(order.InitiatorEmpireIndex) || !this.IsEmpire(order.DiscoveredEmpireIndex) || order.InitiatorEmpireIndex == order.DiscoveredEmpireIndex)
+		{
+			return false;
+		}
+
+		global::Empire discovered = this.Game.Empires[order.DiscoveredEmpireIndex];
+		DepartmentOfForeignAffairs foreignAffairs = this.Game.Empires[order.InitiatorEmpireIndex].GetAgency<DepartmentOfForeignAffairs>();
+		return foreignAffairs != null && discovered.GetAgency<DepartmentOfForeignAffairs>() != null && foreignAffairs.GetDiplomaticRelation(discovered).State.Name == DiplomaticRelationState.Names.Unknown;
 	}
 
 	/// <summary>

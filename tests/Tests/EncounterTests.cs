@@ -268,6 +268,9 @@ namespace Tests
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
             PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
             Army[] armies = EncounterTests.SpawnArmiesBeside(game, playerController);
+            // The two empires meet there: the player closes the meeting's notification, which shows first.
+            EngineLoop.Run(5);
+            Services.GetService<Cyrotor.Unity.Gui.IGuiService>().GetGuiPanel<NotificationPanelMajorFactionDiscovery>().Hide(true);
             Assert.Equal("BattleHasEnded", EncounterTests.Fight(game, playerController, new OrderAttack(playerController.Empire.Index, armies[0].GUID, armies[1].GUID)).Last());
             EngineLoop.Run(5);
 

@@ -91,6 +91,66 @@ namespace Tests
         }
 
         /// <summary>
+        /// G7: my army comes into sight of the other major empire's army: EventMajorFactionDiscovery is raised once for
+        /// each of the pair (not again the next turn), its panel names the empire met, the relation is ColdWar on both sides
+        /// and the diplomacy screen's ambassador slot shows its portrait. A third empire that has seen neither keeps Unknown
+        /// with both. The server refuses an unknown empire, the same empire twice and a pair that has met.
+        /// </summary>
+        [Fact]
+        public void G7_MyArmyMeetingTheOtherEmpiresArmyRaisesEventMajorFactionDiscoveryOnceAndTheirRelationIsColdWar()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main", thirdEmpire: true);
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire empire = (global::Empire)playerController.Empire;
+            global::Empire[] majors = game.Empires.OfType<MajorEmpire>().ToArray();
+            global::Empire rival = majors[1];
+            global::Empire third = majors[2];
+            // The third empire sees nothing and is seen by none: it has no army.
+            EncounterTests.DisbandStartingArmy(playerController, third);
+            List<string> discoveries = new List<string>();
+            Services.GetService<IEventService>().EventRaise += (sender, e) =>
+            {
+                EventMajorFactionDiscovery raised = e.RaisedEvent as EventMajorFactionDiscovery;
+                if (raised != null)
+                {
+                    discoveries.Add(raised.Empire.Index + " met " + raised.DiscoveredEmpire.Index);
+                }
+            };
+            Func<global::Empire, global::Empire, string> relation = (one, other) => one.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(other).State.Name.ToString();
+            Assert.Equal(DiplomaticRelationState.Names.Unknown.ToString(), relation(empire, rival));
+
+            WorldPosition rivalArmy = rival.GetAgency<DepartmentOfDefense>().Armies.Single().WorldPosition;
+            WorldPosition beside = Enumerable.Range(0, 6).Select(direction => game.GetService<IWorldPositionningService>().GetNeighbourTile(rivalArmy, (WorldOrientation)direction)).First(tile => DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(tile, PathfindingMovementCapacity.Ground));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, beside, "UnitDesignSoldier")));
+            EngineLoop.Run(10);
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            Assert.Single(guiService.GetGuiPanel<NotificationListPanel>().NotificationTable.GetComponentsInChildren<NotificationItem>(), listed => listed.GuiNotification is GuiNotificationMajorFactionDiscovery);
+            NotificationPanelMajorFactionDiscovery panel = guiService.GetGuiPanel<NotificationPanelMajorFactionDiscovery>();
+            Assert.True(panel.IsVisible);
+            Assert.Equal("Empire met : " + rival.LocalizedName, panel.Title.Text);
+
+            ArmyUnitTests.EndTurn(game);
+            Assert.Equal(new[] { empire.Index + " met " + rival.Index, rival.Index + " met " + empire.Index }, discoveries);
+            foreach (global::Empire[] pair in new[] { new[] { empire, rival }, new[] { rival, empire } })
+            {
+                Assert.Equal(DiplomaticRelationState.Names.ColdWar.ToString(), relation(pair[0], pair[1]));
+                Assert.Equal(DiplomaticRelationState.Names.Unknown.ToString(), relation(third, pair[0]));
+                Assert.Equal(DiplomaticRelationState.Names.Unknown.ToString(), relation(pair[0], third));
+            }
+
+            guiService.GetGuiPanel<ControlBanner>().ScreenToggles[(int)GameScreenType.Diplomacy].Click();
+            EngineLoop.Run(3);
+            AmbassadorGuiSlot[] slots = guiService.GetGuiPanel<GameDiplomacyScreen>().AmbassadorsTable.GetComponentsInChildren<AmbassadorGuiSlot>(false);
+            Assert.Equal(new[] { "Gui/DynamicBitmaps/Factions/" + rival.Faction.Name + "AmbassadorLarge", "Gui/DynamicBitmaps/Factions/ambassadorUnknownLarge" }, slots.Select(slot => slot.NormalImage.Image.name));
+
+            Assert.False(ArmyUnitTests.Post(playerController, new OrderNotifyEmpireDiscovery(empire.Index, rival.Index, beside)));
+            Assert.False(ArmyUnitTests.Post(playerController, new OrderNotifyEmpireDiscovery(empire.Index, empire.Index, beside)));
+            Assert.False(ArmyUnitTests.Post(playerController, new OrderNotifyEmpireDiscovery(empire.Index, game.Empires.Length, beside)));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// Runs the start as the player does, then finds the service as the game does.
         /// </summary>
         private static TService Start<TService>() where TService : class

@@ -121,9 +121,9 @@ namespace Tests
         /// <summary>
         /// Starts a new single-player game as the Player does (--new-game, --ai when allAI, and --turns when turns >= 0),
         /// recording the server and client states that begin; runs until the Player quits or the client reaches the named
-        /// state.
+        /// state. A third major empire when asked.
         /// </summary>
-        internal static global::Game StartNewGame(int turns, List<string> states, int maxFrames, string untilClientState = null, bool allAI = false, bool host = false)
+        internal static global::Game StartNewGame(int turns, List<string> states, int maxFrames, string untilClientState = null, bool allAI = false, bool host = false, bool thirdEmpire = false)
         {
             new GameObject("Bootloader").AddComponent<global::Bootloader>();
             player::Player.LobbyOptions lobby = new GameObject("Lobby").AddComponent<player::Player.LobbyOptions>();
@@ -152,6 +152,13 @@ namespace Tests
                     if (host && session.IsOpened && session.GameServer == null && string.IsNullOrEmpty(session.GetLobbyData<string>("Empire1")))
                     {
                         session.SetLobbyData("Empire1", "AI");
+                    }
+
+                    // A third major empire when asked: an AI slot of the first slot's faction.
+                    if (thirdEmpire && session.GameServer == null && !string.IsNullOrEmpty(session.GetLobbyData<string>("Faction0")) && string.IsNullOrEmpty(session.GetLobbyData<string>("Empire2")))
+                    {
+                        session.SetLobbyData("Faction2", session.GetLobbyData<string>("Faction0"));
+                        session.SetLobbyData("Empire2", "AI");
                     }
 
                     TurnLoopTests.Record(session.GameServer, recorded, states);
