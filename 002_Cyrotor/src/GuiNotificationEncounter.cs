@@ -4,7 +4,8 @@ using Cyrotor.Unity.Gui;
 /// <summary>
 /// Battle notification made from an encounter's state change: it opens the setup panel when the encounter is set up
 /// and the result panel once the battle has ended (an instant encounter bypasses the battle, so it has no snapshot to
-/// report); the other states give no notification.
+/// report); the other states give no notification. It goes with its encounter when the turn's end disposes it, as a
+/// disposed encounter has no contenders left to show.
 /// </summary>
 public class GuiNotificationEncounter : GuiNotification
 {
@@ -13,6 +14,8 @@ public class GuiNotificationEncounter : GuiNotification
 		this.Priority = GuiNotification.GuiNotificationPriority.High;
 		this.autoshow = Services.GetService<IGuiNotificationSettingsService>().AutoPopupNotificationEncounter;
 	}
+
+	private IEncounterRepositoryService encounterRepositoryService;
 
 	public Encounter Encounter { get; private set; }
 
@@ -35,6 +38,25 @@ public class GuiNotificationEncounter : GuiNotification
 			return false;
 		}
 		this.Encounter = eventEncounterStateChange.EventArgs.Encounter;
+		this.encounterRepositoryService = Services.GetService<Cyrotor.Unity.Game.IGameService>().Game.Services.GetService<IEncounterRepositoryService>();
+		this.encounterRepositoryService.EncounterDisposed += this.EncounterRepository_EncounterDisposed;
 		return base.LoadEvent(raisedEvent);
+	}
+
+	public override void ReleaseEvent()
+	{
+		if (this.encounterRepositoryService != null)
+		{
+			this.encounterRepositoryService.EncounterDisposed -= this.EncounterRepository_EncounterDisposed;
+		}
+		base.ReleaseEvent();
+	}
+
+	private void EncounterRepository_EncounterDisposed(object sender, EncounterDisposedEventArgs e)
+	{
+		if (e.EncounterGUID == this.Encounter.GUID)
+		{
+			Services.GetService<Cyrotor.Unity.Gui.IGuiNotificationService>().DestroyNotification(this);
+		}
 	}
 }

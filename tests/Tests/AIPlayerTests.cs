@@ -424,7 +424,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// A7: a human and an AI that have met (an AI soldier in sight of the human's first city) are in ColdWar; the AI's
+        /// A7: a human and an AI that have met (an AI soldier in sight of the human's settler and first city) are in ColdWar; the AI's
         /// diplomacy layer prepares war with its war layer and, once that is ready, proposes to the human a contract with
         /// the ColdWarToWar term. The human signs it as its notification panel's accept button does: the relation is War
         /// on both sides, and the AI's next turn engages the war.
@@ -440,7 +440,6 @@ namespace Tests
             WorldPosition sight = ArmyUnitTests.FindReachable(game, human.GetAgency<DepartmentOfDefense>().Armies.Single(), 2, 2, tile => DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(tile, PathfindingMovementCapacity.Ground));
             Assert.True(ArmyUnitTests.Post(ai.PlayerControllers.Server, new OrderSpawnArmy(ai.Index, sight, "UnitDesignSoldier")));
             EmpireCityTests.FoundCity(game, playerController);
-            AIPlayerTests.Meet(human, ai);
             IDiplomacyService diplomacy = game.GetService<IDiplomacyService>();
             DiplomaticContract contract = null;
             for (int turn = 0; turn < 30 && (contract == null || contract.State != DiplomaticContractState.Proposed); turn++)
@@ -460,15 +459,6 @@ namespace Tests
             ArmyUnitTests.EndTurn(game);
             Assert.True(war.GetWarStatusWithEmpire(human.Index, global::AILayer_War.WarStatusType.Engaged));
             EngineLoop.Reset();
-        }
-
-        /// <summary>
-        /// The two empires meet: the relation is ColdWar on both sides.
-        /// </summary>
-        private static void Meet(global::Empire empire, global::Empire other)
-        {
-            empire.GetAgency<DepartmentOfForeignAffairs>().SetDiplomaticRelationState(other, DiplomaticRelationState.Names.ColdWar);
-            other.GetAgency<DepartmentOfForeignAffairs>().SetDiplomaticRelationState(empire, DiplomaticRelationState.Names.ColdWar);
         }
 
         private static global::AIPlayer_MajorEmpire Player(global::MajorEmpire empire)

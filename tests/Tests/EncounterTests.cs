@@ -289,7 +289,7 @@ namespace Tests
         /// shows the battle panel with its deployment panel, whose Ready (as a click sends it) readies the contender at once;
         /// the targeting panel's Ready ends the targeting phase, and the battle plays to its end: the battle panel goes and
         /// the end-of-battle panel shows. The contender is readied once (the world encounter's ready timer, which ends in the
-        /// battle, does not take it out of its round).
+        /// battle, does not take it out of its round). The encounter's notifications go when the turn's end disposes it.
         /// </summary>
         [Fact]
         public void B4_TheSelectedArmysBattleGoesThroughItsBattlePanelsToItsEnd()
@@ -338,6 +338,10 @@ namespace Tests
             Assert.True(guiService.GetGuiPanel<NotificationPanelEncounterEnded>().IsVisible);
             Assert.Contains(ContenderState.RoundInProgress, states);
             Assert.Single(states, ContenderState.ReadyForBattle);
+            List<global::GuiNotification> notifications = Services.GetService<Cyrotor.Unity.Gui.IGuiNotificationService>().GuiNotifications;
+            Assert.Contains(notifications, notification => notification is GuiNotificationEncounter && ((GuiNotificationEncounter)notification).Encounter == encounter);
+            game.GetService<IEncounterRepositoryService>().OnEncounterDisposed(encounter.GUID);
+            Assert.DoesNotContain(notifications, notification => notification is GuiNotificationEncounter);
             EngineLoop.Reset();
         }
 
