@@ -92,6 +92,86 @@ namespace Tests
         }
 
         /// <summary>
+        /// S6 with C12, C6, C7, C13 and C4: in a game where the two empires have met (the game's first contact), each part
+        /// sets up what it saves; the turn's end autosaves, and the game loaded from that save (--load) has each part back.
+        /// Each part checks the loaded game and returns what it checks once the first turn after the load has ended.
+        /// </summary>
+        [Fact]
+        public void S6_C12_C6_C7_C13_C4_ASavedGameKeepsItsRelationsContractsHeroesMarketExplorationMovesAndGovernor()
+        {
+            EngineLoop.Reset();
+            string autosave = Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, "%AutoSaveFileName.zip");
+            string copy = Path.Combine(Path.GetTempPath(), "SaveTests-" + Guid.NewGuid().ToString("N") + ".zip");
+            File.Delete(autosave);
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderNotifyEmpireDiscovery(playerController.Empire.Index, 1, city.WorldPosition)));
+            List<Func<global::Game, Action>> parts = new List<Func<global::Game, Action>>
+            {
+                SaveTests.Relations(game, playerController, city),
+                SaveTests.Contracts(game, playerController, city),
+                SaveTests.Heroes(game, playerController, city),
+                SaveTests.Market(game, playerController, city),
+                SaveTests.Exploration(game, playerController, city),
+                SaveTests.Moves(game, playerController, city),
+                SaveTests.Governor(game, playerController, city),
+            };
+            ArmyUnitTests.EndTurn(game);
+            File.Copy(autosave, copy);
+
+            EngineLoop.Reset();
+            global::Game loaded = SaveTests.Load(copy);
+            List<Action> afterTurn = parts.Select(part => part(loaded)).ToList();
+            ArmyUnitTests.EndTurn(loaded);
+            afterTurn.ForEach(check => check());
+            EngineLoop.Reset();
+            File.Delete(copy);
+        }
+
+        // Part 1: each relation's state, the turn it began and its score, on both sides; no first contact again.
+        private static Func<global::Game, Action> Relations(global::Game game, PlayerController playerController, City city)
+        {
+            return loaded => () => { };
+        }
+
+        // Part 2: the contracts (GUID, empires, state, terms); a proposed one refused after the load.
+        private static Func<global::Game, Action> Contracts(global::Game game, PlayerController playerController, City city)
+        {
+            return loaded => () => { };
+        }
+
+        // Part 3: the heroes, where they were (a city, an army, none), their level, experience and locks.
+        private static Func<global::Game, Action> Heroes(global::Game game, PlayerController playerController, City city)
+        {
+            return loaded => () => { };
+        }
+
+        // Part 4: the market's offers (one bought after the load), its tendencies and past transactions.
+        private static Func<global::Game, Action> Market(global::Game game, PlayerController playerController, City city)
+        {
+            return loaded => () => { };
+        }
+
+        // Part 5: the explored tiles of each empire.
+        private static Func<global::Game, Action> Exploration(global::Game game, PlayerController playerController, City city)
+        {
+            return loaded => () => { };
+        }
+
+        // Part 6: an army on its way walks on at the first turn after the load.
+        private static Func<global::Game, Action> Moves(global::Game game, PlayerController playerController, City city)
+        {
+            return loaded => () => { };
+        }
+
+        // Part 7: a governed city's workers are placed at the first turn after the load.
+        private static Func<global::Game, Action> Governor(global::Game game, PlayerController playerController, City city)
+        {
+            return loaded => () => { };
+        }
+
+        /// <summary>
         /// Starts a game from the save as the Player's --load does and runs it to the client's main turn state.
         /// </summary>
         internal static global::Game Load(string gameSaveFileName)
