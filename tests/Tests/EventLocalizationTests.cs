@@ -151,6 +151,55 @@ namespace Tests
         }
 
         /// <summary>
+        /// G7: the AI proposes the human a peace contract: its notification panel is titled from its GuiElement, with the
+        /// proposer's name. The peace the human proposes, the AI sends back as its own: it is titled a counter-proposal.
+        /// </summary>
+        [Fact]
+        public void G7_AContractProposedToTheHumanIsTitledFromItsGuiElement_ACounterProposalLikewise()
+        {
+            EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            global::Empire human = (global::Empire)playerController.Empire;
+            MajorEmpire ai = game.Empires.OfType<MajorEmpire>().First(major => major != human);
+            DepartmentOfForeignAffairs.ConstructibleElement peace;
+            Assert.True(Databases.GetDatabase<DepartmentOfForeignAffairs.ConstructibleElement>(false).TryGetValue("DiplomaticTermPeace", out peace));
+            Cyrotor.Unity.Gui.IGuiService guiService = Services.GetService<Cyrotor.Unity.Gui.IGuiService>();
+            DiplomaticContract Propose(global::Empire proposer, global::Empire receiver, PlayerController controller)
+            {
+                DiplomaticContract contract;
+                Assert.True(ArmyUnitTests.Post(controller, new OrderCreateDiplomaticContract(proposer, receiver)));
+                Assert.True(game.GetService<IDiplomacyService>().TryGetActiveDiplomaticContract(proposer, receiver, out contract));
+                DiplomaticTerm term = new DiplomaticTermDiplomaticRelationState((DiplomaticTermDiplomaticRelationStateDefinition)peace, proposer, proposer, receiver);
+                Assert.True(ArmyUnitTests.Post(controller, new OrderChangeDiplomaticContractTermsCollection(contract, new[] { DiplomaticTermChange.Add(term) })));
+                Assert.True(ArmyUnitTests.Post(controller, new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Proposed)));
+                return contract;
+            }
+
+            string Open(DiplomaticContract contract)
+            {
+                EngineLoop.Run(5);
+                NotificationItem item = guiService.GetGuiPanel<NotificationListPanel>().NotificationTable.GetComponentsInChildren<NotificationItem>().Last(listed => (listed.GuiNotification.RaisedEvent as EventDiplomaticContractStateChange)?.DiplomaticContract == contract);
+                item.Toggle.OnSwitchMethod = "OnToggleEventCB";
+                item.Toggle.Click();
+                EngineLoop.Run(2);
+                NotificationPanelDiplomaticContractStateChange panel = guiService.GetGuiPanel<NotificationPanelDiplomaticContractStateChange>();
+                Assert.True(panel.IsVisible);
+                return panel.Title.Text;
+            }
+
+            DiplomaticContract proposed = Propose(ai, human, ai.PlayerControllers.AI);
+            Assert.Equal("Contract proposed : " + ai.LocalizedName, Open(proposed));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderChangeDiplomaticContractState(proposed, DiplomaticContractState.Refused)));
+
+            DiplomaticContract countered = Propose(human, ai, playerController);
+            Assert.True(ArmyUnitTests.Post(ai.PlayerControllers.AI, new OrderChangeDiplomaticContractState(countered, DiplomaticContractState.Negotiation)));
+            Assert.True(ArmyUnitTests.Post(ai.PlayerControllers.AI, new OrderChangeDiplomaticContractState(countered, DiplomaticContractState.Proposed)));
+            Assert.Equal("Counter-proposal : " + ai.LocalizedName, Open(countered));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// Runs the start as the player does, then finds the service as the game does.
         /// </summary>
         private static TService Start<TService>() where TService : class
