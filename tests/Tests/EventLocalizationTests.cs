@@ -152,7 +152,8 @@ namespace Tests
 
         /// <summary>
         /// G7: the AI proposes the human a peace contract: its notification panel is titled from its GuiElement, with the
-        /// proposer's name. The peace the human proposes, the AI sends back as its own: it is titled a counter-proposal.
+        /// proposer's name, and so is the human's refusal. The peace the human proposes, the AI sends back as its own: it is
+        /// titled a counter-proposal.
         /// </summary>
         [Fact]
         public void G7_AContractProposedToTheHumanIsTitledFromItsGuiElement_ACounterProposalLikewise()
@@ -191,6 +192,7 @@ namespace Tests
             DiplomaticContract proposed = Propose(ai, human, ai.PlayerControllers.AI);
             Assert.Equal("Contract proposed : " + ai.LocalizedName, Open(proposed));
             Assert.True(ArmyUnitTests.Post(playerController, new OrderChangeDiplomaticContractState(proposed, DiplomaticContractState.Refused)));
+            Assert.Equal("Contract refused : " + ai.LocalizedName, Open(proposed));
 
             DiplomaticContract countered = Propose(human, ai, playerController);
             Assert.True(ArmyUnitTests.Post(ai.PlayerControllers.AI, new OrderChangeDiplomaticContractState(countered, DiplomaticContractState.Negotiation)));
