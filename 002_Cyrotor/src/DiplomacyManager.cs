@@ -5,13 +5,15 @@ using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Xml;
+using Cyrotor.Xml.Serialization;
 
 /// <summary>
 /// The game's diplomacy: the repository of its diplomatic contracts, their state changes (a signed contract applies its
 /// terms' effects), the relation state set on both empires at once, and at the server's turn start the relation
-/// states' automatic transitions.
+/// states' automatic transitions. The contracts are saved with the game.
 /// </summary>
-public class DiplomacyManager : GameAncillary, IDiplomacyService, IDiplomacyControl, IDiplomaticContractRepositoryService, IDiplomaticContractRepositoryControl
+public class DiplomacyManager : GameAncillary, IDiplomacyService, IDiplomacyControl, IDiplomaticContractRepositoryService, IDiplomaticContractRepositoryControl, IXmlSerializable
 {
 	private readonly Dictionary<ulong, DiplomaticContract> diplomaticContracts = new Dictionary<ulong, DiplomaticContract>();
 
@@ -106,6 +108,23 @@ public class DiplomacyManager : GameAncillary, IDiplomacyService, IDiplomacyCont
 		}
 	}
 
+	/// <summary>
+	/// Reads the saved contracts into the repository.
+	/// </summary>
+	public virtual void ReadXml(XmlReader reader)
+	{
+		reader.ReadStartElement();
+		int count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("DiplomaticContracts");
+		for (int index = 0; index < count; index++)
+		{
+			DiplomaticContract diplomaticContract = null;
+			reader.ReadElementSerializable(ref diplomaticContract);
+			this.Register(diplomaticContract);
+		}
+		reader.ReadEndElement("DiplomaticContracts");
+	}
+
 	public void Register(DiplomaticContract diplomaticContract)
 	{
 		if (diplomaticContract == null)
@@ -173,6 +192,19 @@ public class DiplomacyManager : GameAncillary, IDiplomacyService, IDiplomacyCont
 		{
 			this.OnDiplomaticContractRepositoryChange(DiplomaticContractRepositoryChangeAction.Remove, guid);
 		}
+	}
+
+	public virtual void WriteXml(XmlWriter writer)
+	{
+		writer.WriteAttributeString("AssemblyQualifiedName", this.GetType().AssemblyQualifiedName);
+		writer.WriteStartElement("DiplomaticContracts");
+		writer.WriteAttributeString("Count", this.diplomaticContracts.Count);
+		foreach (DiplomaticContract contract in this.diplomaticContracts.Values)
+		{
+			DiplomaticContract diplomaticContract = contract;
+			writer.WriteElementSerializable(ref diplomaticContract);
+		}
+		writer.WriteEndElement();
 	}
 
 	protected override void Releasing()

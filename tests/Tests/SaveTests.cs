@@ -136,9 +136,53 @@ namespace Tests
         }
 
         // Part 2: the contracts (GUID, empires, state, terms); a proposed one refused after the load.
+        // The human proposes the AI war, which the AI signs at its turn; the AI proposes peace back, left unanswered.
         private static Func<global::Game, Action> Contracts(global::Game game, PlayerController playerController, City city)
         {
-            return loaded => () => { };
+            global::Empire human = (global::Empire)playerController.Empire;
+            MajorEmpire ai = (MajorEmpire)game.Empires[1];
+            DiplomaticContract war = null;
+            human.GetAgency<DepartmentOfForeignAffairs>().PreFillContract(ai, made => war = made, DiplomaticRelationState.Names.War);
+            for (int frame = 0; frame < 200 && war == null; frame++)
+            {
+                EngineLoop.Update();
+            }
+
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderChangeDiplomaticContractState(war, DiplomaticContractState.Proposed)));
+            ArmyUnitTests.EndTurn(game);
+            Assert.True(ArmyUnitTests.Post(ai.PlayerControllers.AI, new OrderCreateDiplomaticContract(ai, human)));
+            DiplomaticContract peace;
+            Assert.True(game.GetService<IDiplomacyService>().TryGetActiveDiplomaticContract(ai, human, out peace));
+            DiplomaticTermDiplomaticRelationStateDefinition definition = (DiplomaticTermDiplomaticRelationStateDefinition)Databases.GetDatabase<DepartmentOfForeignAffairs.ConstructibleElement>(false).GetValue("DiplomaticTermPeace");
+            Assert.True(ArmyUnitTests.Post(ai.PlayerControllers.AI, new OrderChangeDiplomaticContractTermsCollection(peace, new[] { DiplomaticTermChange.Add(new DiplomaticTermDiplomaticRelationState(definition, ai, ai, human)) })));
+            Assert.True(ArmyUnitTests.Post(ai.PlayerControllers.AI, new OrderChangeDiplomaticContractState(peace, DiplomaticContractState.Proposed)));
+            string[] saved = null;
+            IGameSerializationService serialization = Services.GetService<IGameSerializationService>();
+            EventHandler<GameSavingEventArgs> saving = (sender, e) => saved = SaveTests.Describe(game.GetService<IDiplomaticContractRepositoryService>());
+            serialization.GameSaving += saving;
+            return loaded =>
+            {
+                serialization.GameSaving -= saving;
+                Assert.Contains(war.GUID + " 0>0>1 Signed DiplomaticTermDiplomaticRelationState:ColdWarToWar:0:0>1", saved);
+                Assert.Contains(peace.GUID + " 1>1>0 Proposed DiplomaticTermDiplomaticRelationState:DiplomaticTermPeace:0:1>0", saved);
+                Assert.Equal(saved, SaveTests.Describe(loaded.GetService<IDiplomaticContractRepositoryService>()));
+                PlayerController loadedController = loaded.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+                DiplomaticContract loadedPeace;
+                Assert.True(loaded.GetService<IDiplomaticContractRepositoryService>().TryGetValue(peace.GUID, out loadedPeace));
+                Assert.True(ArmyUnitTests.Post(loadedController, new OrderChangeDiplomaticContractState(loadedPeace, DiplomaticContractState.Refused)));
+                Assert.Equal(DiplomaticContractState.Refused, loadedPeace.State);
+                Assert.False(ArmyUnitTests.Post(loadedController, new OrderChangeDiplomaticContractState(loadedPeace, DiplomaticContractState.Signed)));
+                return () => { };
+            };
+        }
+
+        /// <summary>
+        /// Each contract (GUID, the empires which initiated, proposes and receives, state) with its terms (class,
+        /// definition, index, the empires which provide and receive).
+        /// </summary>
+        private static string[] Describe(IDiplomaticContractRepositoryService contracts)
+        {
+            return contracts.FindAll(contract => true).OrderBy(contract => (ulong)contract.GUID).Select(contract => string.Format("{0} {1}>{2}>{3} {4} {5}", contract.GUID, contract.EmpireWhichInitiated.Index, contract.EmpireWhichProposes.Index, contract.EmpireWhichReceives.Index, contract.State, string.Join(" ", contract.Terms.Select(term => term.GetType().Name + ":" + term.Definition.Name + ":" + term.Index + ":" + term.EmpireWhichProvides.Index + ">" + term.EmpireWhichReceives.Index)))).ToArray();
         }
 
         // Part 3: the heroes, where they were (a city, an army, none), their level, experience and locks.
