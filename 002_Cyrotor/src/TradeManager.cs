@@ -6,13 +6,15 @@ using System.IO;
 using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Xml;
+using Cyrotor.Xml.Serialization;
 
 /// <summary>
 /// The game's market: the tradables on sale (resources, units, heroes, boosters) each with a UID, grouped by their
 /// category; each category's tendency, which buyouts raise, sellouts lower and every turn brings back toward zero; the
-/// units and designs held while their tradables are on sale; and the past transactions.
+/// units and designs held while their tradables are on sale; and the past transactions. A save holds them all.
 /// </summary>
-public class TradeManager : GameAncillary, ITradeManagementService
+public class TradeManager : GameAncillary, ITradeManagementService, IXmlSerializable
 {
 	private readonly Dictionary<ulong, Tradable> tradables = new Dictionary<ulong, Tradable>();
 
@@ -221,6 +223,58 @@ public class TradeManager : GameAncillary, ITradeManagementService
 		}
 	}
 
+	/// <summary>
+	/// Reads what WriteXml wrote. A unit on sale belongs to no empire: its design is the database's of its name, and is
+	/// the design of its tradable's barcode; each tradable is made of the class its element is named after.
+	/// </summary>
+	public virtual void ReadXml(XmlReader reader)
+	{
+		this.nextUID = reader.GetAttribute<ulong>("NextUID");
+		reader.ReadStartElement();
+		int count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("Tendencies");
+		for (int index = 0; index < count; index++)
+		{
+			TradableCategoryTendency tendency = this.GetOrCreateTendency(reader.GetAttribute("Name"));
+			tendency.Value = reader.GetAttribute<float>("Value");
+			tendency.Flags = reader.GetAttribute<int>("Flags");
+			reader.ReadStartElement("Tendency");
+		}
+		reader.ReadEndElement("Tendencies");
+		count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("Units");
+		for (int index = 0; index < count; index++)
+		{
+			Unit unit = new Unit(reader.GetAttribute<ulong>("GUID"));
+			unit.UnitDesign = Databases.GetDatabase<UnitDesign>(false).GetValue(reader.GetAttribute("UnitDesign"));
+			reader.ReadElementSerializable(ref unit);
+			this.ReplicateUnit(unit);
+		}
+		reader.ReadEndElement("Units");
+		count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("Tradables");
+		for (int index = 0; index < count; index++)
+		{
+			reader.Reader.MoveToContent();
+			Tradable tradable = (Tradable)Activator.CreateInstance(typeof(Tradable).Assembly.GetType(reader.Reader.Name));
+			reader.ReadElementSerializable(ref tradable);
+			this.tradables.Add(tradable.UID, tradable);
+			Unit unit;
+			if (tradable is TradableUnit && this.units.TryGetValue((ulong)((TradableUnit)tradable).GameEntityGUID, out unit))
+			{
+				this.unitDesigns[((TradableUnit)tradable).Barcode] = unit.UnitDesign;
+			}
+		}
+		reader.ReadEndElement("Tradables");
+		count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("PastTransactions");
+		for (int index = 0; index < count; index++)
+		{
+			this.pastTransactions.Add(reader.ReadElementSerializable<TradableTransaction>());
+		}
+		reader.ReadEndElement("PastTransactions");
+	}
+
 	public void ReplicateUnit(Unit unit)
 	{
 		this.units[(ulong)unit.GUID] = unit;
@@ -351,6 +405,30 @@ public class TradeManager : GameAncillary, ITradeManagementService
 		return state.Value;
 	}
 
+	/// <summary>
+	/// Writes the next UID, each category's tendency, the units on sale, the tradables (each by its own WriteXml, under
+	/// its class's name) and the past transactions.
+	/// </summary>
+	public virtual void WriteXml(XmlWriter writer)
+	{
+		writer.WriteAttributeString("AssemblyQualifiedName", this.GetType().AssemblyQualifiedName);
+		writer.WriteAttributeString<ulong>("NextUID", this.nextUID);
+		writer.WriteStartElement("Tendencies");
+		writer.WriteAttributeString("Count", this.tendencies.Count);
+		foreach (KeyValuePair<StaticString, TradableCategoryTendency> tendency in this.tendencies)
+		{
+			writer.WriteStartElement("Tendency");
+			writer.WriteAttributeString<string>("Name", tendency.Key);
+			writer.WriteAttributeString("Value", tendency.Value.Value);
+			writer.WriteAttributeString("Flags", tendency.Value.Flags);
+			writer.WriteEndElement();
+		}
+		writer.WriteEndElement();
+		TradeManager.WriteElements(writer, "Units", this.units.Values);
+		TradeManager.WriteElements(writer, "Tradables", this.tradables.Values);
+		TradeManager.WriteElements(writer, "PastTransactions", this.pastTransactions);
+	}
+
 	protected override void Releasing()
 	{
 		base.Releasing();
@@ -425,5 +503,17 @@ public class TradeManager : GameAncillary, ITradeManagementService
 		}
 		this.OnCollectionChange(tradable.TradableCategoryDefinition);
 		return true;
+	}
+
+	private static void WriteElements<T>(XmlWriter writer, string name, ICollection<T> values) where T : IXmlSerializable
+	{
+		writer.WriteStartElement(name);
+		writer.WriteAttributeString("Count", values.Count);
+		foreach (T value in values)
+		{
+			T element = value;
+			writer.WriteElementSerializable(ref element);
+		}
+		writer.WriteEndElement();
 	}
 }

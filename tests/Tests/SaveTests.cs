@@ -150,7 +150,64 @@ namespace Tests
         // Part 4: the market's offers (one bought after the load), its tendencies and past transactions.
         private static Func<global::Game, Action> Market(global::Game game, PlayerController playerController, City city)
         {
-            return loaded => () => { };
+            global::Empire empire = (global::Empire)playerController.Empire;
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireResearch, 3f);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSelloutTradableResource(empire.Index, "EmpireResearch", 3f)));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, city.WorldPosition, "UnitDesignSoldier")));
+            Unit unit = empire.GetAgency<DepartmentOfDefense>().Armies.Last().StandardUnits.Single();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSelloutTradableUnits(empire.Index, new[] { unit.GUID })));
+            // The save is written at the turn's end; the next turn's begin, in the game as in the loaded one, then moves
+            // each category's tendency toward zero: the loaded game is compared with the game at that begin.
+            List<string> saved = null;
+            Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaise += (sender, e) => saved = (e.RaisedEvent is EventBeginTurn) ? SaveTests.DescribeMarket(game) : saved;
+            return loaded =>
+            {
+                Assert.Equal(saved, SaveTests.DescribeMarket(loaded));
+                Assert.Contains(saved, line => line.StartsWith("TradableResource EmpireResearch x3 "));
+                Assert.Contains(saved, line => line.StartsWith("TradableUnit UnitDesignSoldier x1 "));
+                Assert.Equal(2, saved.Count(line => line.StartsWith("Sellout 0 ")));
+                global::Empire buyer = loaded.Empires[empire.Index];
+                ITradeManagementService market = loaded.GetService<ITradeManagementService>();
+                List<ITradable> tradables;
+                Assert.True(market.TryGetTradables("TradableUnit", out tradables));
+                buyer.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(buyer, DepartmentOfTheTreasury.Resources.EmpireMoney, 500f);
+                Assert.True(ArmyUnitTests.Post(loaded.GetService<IPlayerControllerRepositoryService>().ActivePlayerController, new OrderBuyoutTradable(empire.Index, tradables.Single().UID, 1f)));
+                ITradable gone;
+                Assert.False(market.TryGetTradableByUID(tradables.Single().UID, out gone));
+                Assert.Contains(buyer.GetAgency<DepartmentOfTheInterior>().Cities.Single().StandardUnits, bought => bought.GUID == unit.GUID);
+                return () => { };
+            };
+        }
+
+        /// <summary>
+        /// The market's offers (class, what, quantity, buyout price), the categories' tendencies and the past transactions.
+        /// </summary>
+        private static List<string> DescribeMarket(global::Game game)
+        {
+            ITradeManagementService market = game.GetService<ITradeManagementService>();
+            List<TradableCategoryDefinition> categories;
+            market.TryGetTradableCategories(out categories);
+            List<string> lines = new List<string>();
+            foreach (TradableCategoryDefinition category in categories)
+            {
+                List<ITradable> tradables;
+                TradableCategoryTendency tendency;
+                if (market.TryGetTradableCategoryState(category.Name, out tendency))
+                {
+                    lines.Add(string.Format("{0} tendency {1} {2}", category.Name, tendency.Value, tendency.Flags));
+                }
+
+                market.TryGetTradables(category.Name, out tradables);
+                foreach (ITradable tradable in tradables)
+                {
+                    string what;
+                    tradable.TryGuiElementName(game.Empires[0], out what);
+                    lines.Add(string.Format("{0} {1} x{2} {3} {4}", tradable.GetType().Name, what, tradable.Quantity, tradable.UID, tradable.GetPriceWithSalesTaxes(TradableTransactionType.Buyout, game.Empires[0], 1f)));
+                }
+            }
+
+            lines.AddRange(market.GetPastTransactions().Select(transaction => string.Format("{0} {1} {2} {3} x{4} {5}", transaction.Type, transaction.EmpireIndex, transaction.Turn, transaction.GuiElementReferenceName, transaction.Quantity, transaction.Price)));
+            return lines;
         }
 
         // Part 5: the explored tiles of each empire.
