@@ -2,7 +2,7 @@
  * Moves an army to a destination and, on arriving there, runs a named army action from the
  * ArmyAction database. The action gets the target entity when a valid target GUID was given, and
  * no arguments otherwise. The target is looked up by GUID on first use and cached, and the target
- * GUID is written to and read from XML after the base data.
+ * GUID, then the action name, are written to and read from XML after the base data.
  */
 using Cyrotor;
 using Cyrotor.Unity.Framework;
@@ -32,12 +32,14 @@ public class ArmyGoToAndExecuteInstruction : ArmyGoToInstruction, IXmlSerializab
     {
         base.ReadXml(reader);
         this.ActionTargetGUID = reader.ReadElementString<ulong>("ActionTargetGuid");
+        this.ArmyActionName = reader.ReadElementString("ArmyAction");
     }
 
     public override void WriteXml(XmlWriter writer)
     {
         base.WriteXml(writer);
         writer.WriteElementString<ulong>("ActionTargetGuid", this.ActionTargetGUID);
+        writer.WriteElementString<StaticString>("ArmyAction", this.ArmyActionName);
     }
 
     public StaticString ArmyActionName { get; set; }

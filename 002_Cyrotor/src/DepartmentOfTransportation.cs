@@ -7,6 +7,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
+using Cyrotor.Xml;
 #endregion
 
 /// <summary>
@@ -68,6 +69,55 @@ public class DepartmentOfTransportation : Agency
 		return index + 1 >= worldPath.Length;
 	}
 
+	/// <summary>
+	/// Reads the armies on their way (by GUID: DepartmentOfDefense, read before this agency, has read them with their
+	/// paths) and the pending instructions, each made again of the class it was written under.
+	/// </summary>
+	public override void ReadXml(XmlReader reader)
+	{
+		base.ReadXml(reader);
+		int count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("ArmiesOnTheirWay");
+		for (int index = 0; index < count; index++)
+		{
+			this.armiesOnTheirWay.Add(base.Empire.GetAgency<DepartmentOfDefense>().GetArmy(reader.ReadElementString<ulong>("ArmyGUID")));
+		}
+
+		reader.ReadEndElement("ArmiesOnTheirWay");
+		count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("ArmiesWithPendingGoToInstructions");
+		for (int index = 0; index < count; index++)
+		{
+			ArmyGoToInstruction armyGoToInstruction = (ArmyGoToInstruction)System.Activator.CreateInstance(System.Type.GetType(reader.Reader.Name), true);
+			reader.ReadElementSerializable(ref armyGoToInstruction);
+			this.ArmiesWithPendingGoToInstructions.Add(armyGoToInstruction);
+		}
+
+		reader.ReadEndElement("ArmiesWithPendingGoToInstructions");
+	}
+
+	/// <summary>
+	/// Writes the armies on their way (their GUIDs; each army saves its path) and the pending instructions, each under
+	/// its class name.
+	/// </summary>
+	public override void WriteXml(XmlWriter writer)
+	{
+		base.WriteXml(writer);
+		writer.WriteStartElement("ArmiesOnTheirWay");
+		writer.WriteAttributeString("Count", this.armiesOnTheirWay.Count);
+		this.armiesOnTheirWay.ForEach(army => writer.WriteElementString<ulong>("ArmyGUID", army.GUID));
+		writer.WriteEndElement();
+		writer.WriteStartElement("ArmiesWithPendingGoToInstructions");
+		writer.WriteAttributeString("Count", this.ArmiesWithPendingGoToInstructions.Count);
+		for (int index = 0; index < this.ArmiesWithPendingGoToInstructions.Count; index++)
+		{
+			ArmyGoToInstruction armyGoToInstruction = this.ArmiesWithPendingGoToInstructions[index];
+			writer.WriteElementSerializable(ref armyGoToInstruction);
+		}
+
+		writer.WriteEndElement();
+	}
+
 	protected override IEnumerator OnInitialize()
 	{
 		yield return base.OnInitialize();
@@ -90,6 +140,12 @@ public class DepartmentOfTransportation : Agency
 	private IEnumerator GameClientState_Turn_End_ArmyMovementPerTurn(string context, string name)
 	{
 		DepartmentOfDefense departmentOfDefense = base.Empire.GetAgency<DepartmentOfDefense>();
+		if (((global::Empire)base.Empire).PlayerControllers.Server != null)
+		{
+			// The instructions read from a save start moving again, for the armies still there (one moving already goes on).
+			this.ArmiesWithPendingGoToInstructions.FindAll(pending => pending.Army != null).ForEach(pending => pending.StartMoving());
+		}
+
 		foreach (Army army in departmentOfDefense.Armies.ToList())
 		{
 			army.SetPropertyBaseValue(SimulationProperties.Movement, army.GetPropertyValue(SimulationProperties.MaximumMovement));

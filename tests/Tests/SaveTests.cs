@@ -162,7 +162,39 @@ namespace Tests
         // Part 6: an army on its way walks on at the first turn after the load.
         private static Func<global::Game, Action> Moves(global::Game game, PlayerController playerController, City city)
         {
-            return loaded => () => { };
+            global::Empire empire = (global::Empire)playerController.Empire;
+            List<Army> armies = empire.GetAgency<DepartmentOfDefense>().Armies.ToList();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, city.WorldPosition, "UnitDesignSoldier")));
+            Army army = empire.GetAgency<DepartmentOfDefense>().Armies.Except(armies).Single();
+            GameEntityGUID guid = army.GUID;
+            WorldPosition destination = ArmyUnitTests.FindReachable(game, army, 12, 14);
+            // A go-to whose instruction guards on arrival: the army is on its way, and its instruction is pending.
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderGoToAndExecute(empire.Index, guid, "ArmyActionGuard", destination, GameEntityGUID.Zero)));
+            string[] saved = null;
+            Services.GetService<IGameSerializationService>().GameSaving += (sender, e) => saved = SaveTests.Moves(game, guid);
+            return loaded =>
+            {
+                Assert.Equal(saved, SaveTests.Moves(loaded, guid));
+                Army walking = loaded.Empires[0].GetAgency<DepartmentOfDefense>().GetArmy(guid);
+                int index = Array.IndexOf(walking.WorldPath.WorldPositions, walking.WorldPosition);
+                Assert.InRange(index, 1, walking.WorldPath.Length - 2);
+                ArmyGoToInstruction instruction = loaded.Empires[0].GetAgency<DepartmentOfTransportation>().ArmiesWithPendingGoToInstructions.Single(pending => pending.ArmyGUID == guid);
+                return () =>
+                {
+                    Assert.True(Array.IndexOf(walking.WorldPath.WorldPositions, walking.WorldPosition) > index);
+                    Assert.True(instruction.IsMoving);
+                };
+            };
+        }
+
+        /// <summary>
+        /// The army's tile and path, then each empire's pending go-to instructions (class, army, path).
+        /// </summary>
+        private static string[] Moves(global::Game game, GameEntityGUID guid)
+        {
+            Army army = game.Empires[0].GetAgency<DepartmentOfDefense>().GetArmy(guid);
+            IEnumerable<ArmyGoToInstruction> pending = game.Empires.Select(empire => empire.GetAgency<DepartmentOfTransportation>()).Where(agency => agency != null).SelectMany(agency => agency.ArmiesWithPendingGoToInstructions);
+            return new[] { army.WorldPosition + " " + string.Join(",", army.WorldPath.WorldPositions) }.Concat(pending.Select(instruction => instruction.GetType().Name + " " + instruction.ArmyGUID + " " + (instruction as ArmyGoToAndExecuteInstruction)?.ArmyActionName + " " + string.Join(",", instruction.WorldPath.WorldPositions))).ToArray();
         }
 
         // Part 7: a governed city's workers are placed at the first turn after the load.
