@@ -8,6 +8,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
+using Cyrotor.Xml;
 #endregion
 
 /// <summary>
@@ -195,6 +196,80 @@ public class DepartmentOfEducation : Agency
 	}
 
 	/// <summary>
+	/// Reads the heroes that WriteXml wrote, each on a hero design of its profile registered again (as a generated
+	/// hero's is), with the GUID of its garrison; OnLoad puts it back there once the cities are read.
+	/// </summary>
+	public override void ReadXml(XmlReader reader)
+	{
+		base.ReadXml(reader);
+		int count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("Heroes");
+		for (int index = 0; index < count; index++)
+		{
+			this.heroAssignments.Add(reader.GetAttribute<ulong>("Assignment"));
+			reader.ReadStartElement("Hero");
+			Unit hero = new Unit(reader.GetAttribute<ulong>("GUID"));
+			hero.UnitDesign = base.Empire.GetAgency<DepartmentOfDefense>().RegisterHeroUnitDesign(Databases.GetDatabase<UnitDesign>(false).GetValue(reader.GetAttribute("UnitDesign")));
+			reader.ReadElementSerializable(ref hero);
+			this.heroes.Add(hero);
+			reader.ReadEndElement("Hero");
+		}
+
+		reader.ReadEndElement("Heroes");
+	}
+
+	/// <summary>
+	/// Writes each hero with the GUID of its garrison (none: 0); a garrison writes its standard units only.
+	/// </summary>
+	public override void WriteXml(XmlWriter writer)
+	{
+		base.WriteXml(writer);
+		writer.WriteStartElement("Heroes");
+		writer.WriteAttributeString("Count", this.heroes.Count);
+		for (int index = 0; index < this.heroes.Count; index++)
+		{
+			Unit hero = this.heroes[index];
+			writer.WriteStartElement("Hero");
+			writer.WriteAttributeString<ulong>("Assignment", (hero.Garrison != null) ? hero.Garrison.GUID : GameEntityGUID.Zero);
+			writer.WriteElementSerializable(ref hero);
+			writer.WriteEndElement();
+		}
+
+		writer.WriteEndElement();
+	}
+
+	/// <summary>
+	/// Puts each loaded hero in its garrison, before the agencies' OnLoadGame register the garrisons' units.
+	/// </summary>
+	protected override IEnumerator OnLoad()
+	{
+		yield return base.OnLoad();
+		for (int index = 0; index < this.heroAssignments.Count; index++)
+		{
+			Garrison garrison = this.GetGarrisons().FirstOrDefault(candidate => candidate.GUID == this.heroAssignments[index]);
+			if (garrison != null)
+			{
+				garrison.SetHero(this.heroes[index]);
+			}
+		}
+
+		this.heroAssignments.Clear();
+	}
+
+	/// <summary>
+	/// Registers the loaded heroes that no garrison holds (DepartmentOfDefense and DepartmentOfTheInterior register
+	/// the others with their garrisons' units).
+	/// </summary>
+	protected override IEnumerator OnLoadGame(Cyrotor.Unity.Game.Game game)
+	{
+		yield return base.OnLoadGame(game);
+		foreach (Unit hero in this.heroes.Where(hero => hero.Garrison == null))
+		{
+			this.GameEntityRepositoryService.Register(hero);
+		}
+	}
+
+	/// <summary>
 	/// Each turn, the heroes' assignment locks count down.
 	/// </summary>
 	private IEnumerator GameClientState_Turn_End_HeroAssignmentCooldown(string context, string name)
@@ -326,6 +401,8 @@ public class DepartmentOfEducation : Agency
 	}
 
 	private readonly List<Unit> heroes = new List<Unit>();
+
+	private readonly List<GameEntityGUID> heroAssignments = new List<GameEntityGUID>();
 
 	private readonly List<VaultItem> vaultItems = new List<VaultItem>();
 }

@@ -142,9 +142,37 @@ namespace Tests
         }
 
         // Part 3: the heroes, where they were (a city, an army, none), their level, experience and locks.
+        // A hero in a garrison is saved once (a garrison writes its standard units only) and is locked there after the load.
         private static Func<global::Game, Action> Heroes(global::Game game, PlayerController playerController, City city)
         {
-            return loaded => () => { };
+            global::Empire empire = (global::Empire)playerController.Empire;
+            DepartmentOfEducation education = empire.GetAgency<DepartmentOfEducation>();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderGenerateHero(empire.Index)));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderGenerateHero(empire.Index)));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderChangeHeroAssignment(empire.Index, education.Heroes[0].GUID, city.GUID)));
+            education.Heroes[0].SetPropertyBaseValue(SimulationProperties.HeroAssignmentCooldown, 3f);
+            education.Heroes[1].SetPropertyBaseValue(SimulationProperties.Level, 2f);
+            education.Heroes[1].SetPropertyBaseValue(SimulationProperties.UnitExperience, 7f);
+            Func<Unit, string> describe = hero => string.Format("{0} in {1}: level {2}, experience {3}, locked {4}", hero.GUID, (hero.Garrison != null) ? hero.Garrison.GUID : GameEntityGUID.Zero, hero.Level, hero.GetPropertyValue(SimulationProperties.UnitExperience), DepartmentOfEducation.LockedRemainingTurns(hero));
+            List<string> saved = null;
+            Services.GetService<IGameSerializationService>().GameSaving += (sender, e) => saved = education.Heroes.Select(describe).ToList();
+            return loaded =>
+            {
+                global::Empire loadedEmpire = loaded.Empires[empire.Index];
+                List<Unit> heroes = loadedEmpire.GetAgency<DepartmentOfEducation>().Heroes;
+                City loadedCity = loadedEmpire.GetAgency<DepartmentOfTheInterior>().Cities.Single();
+                Assert.Equal(saved, heroes.Select(describe));
+                Assert.Same(heroes[0], loadedCity.Hero);
+                Assert.DoesNotContain(heroes[0], loadedCity.StandardUnits);
+                Assert.Null(heroes[1].Garrison);
+                Assert.Equal(2, heroes[1].Level);
+                Assert.All(heroes, hero => { IGameEntity registered; Assert.True(loaded.GetService<IGameEntityRepositoryService>().TryGetValue(hero.GUID, out registered)); Assert.Same(hero, registered); });
+                // The lock holds: the hero cannot leave the city; it counts down at the turn's end.
+                Assert.False(ArmyUnitTests.Post(loaded.GetService<IPlayerControllerRepositoryService>().ActivePlayerController, new OrderChangeHeroAssignment(empire.Index, heroes[0].GUID, GameEntityGUID.Zero)));
+                int locked = DepartmentOfEducation.LockedRemainingTurns(heroes[0]);
+                Assert.True(locked > 0);
+                return () => Assert.Equal(locked - 1, DepartmentOfEducation.LockedRemainingTurns(heroes[0]));
+            };
         }
 
         // Part 4: the market's offers (one bought after the load), its tendencies and past transactions.
