@@ -74,11 +74,12 @@ public class AIEntity_City : AIEntity, IXmlSerializable
     public override IEnumerator Load()
     {
         this.aiCityStateDatabase = Databases.GetDatabase<AICityState>(false);
-        // The speciality is used only when the database has it; an unknown speciality falls back
-        // to "FirstSteps".
+        // The speciality is used only when the database has it, and activates the entity as picking
+        // it does (a governed city of a loaded game); an unknown speciality falls back to "FirstSteps".
         if (!StaticString.IsNullOrEmpty(this.City.AdministrationSpeciality) && this.aiCityStateDatabase.ContainsKey(City.AdministrationSpeciality))
         {
             this.AICityState = this.aiCityStateDatabase.GetValue(City.AdministrationSpeciality);
+            this.Active = true;
         }
         else if (this.aiCityStateDatabase.ContainsKey(new StaticString("FirstSteps")))
         {

@@ -12,8 +12,9 @@ using Cyrotor.Xml;
 
 /// <summary>
 /// Gives IGameSerializationService: saves the current game as a zip archive (its descriptor, the game with its empires
-/// and their agencies, the world's entries, and what the GameSaving listeners add) and reads a save's descriptor back;
-/// the current descriptor names the save that the next game is loaded from and that joining clients download.
+/// and their agencies, the world's entries with the explored tiles, and what the GameSaving listeners add) and reads
+/// a save's descriptor back; the current descriptor names the save that the next game is loaded from and that joining
+/// clients download.
 /// </summary>
 public class GameSaveManager : Manager, IGameSerializationService
 {
@@ -92,13 +93,17 @@ public class GameSaveManager : Manager, IGameSerializationService
 			}));
 			using (Archive world = Archive.Open(game.World.ArchivePath, ArchiveMode.Open))
 			{
-				foreach (ICSharpCode.SharpZipLib.Zip.ZipEntry entry in world.Entries.Where(entry => entry.IsFile && entry.Name.StartsWith("World/")))
+				foreach (ICSharpCode.SharpZipLib.Zip.ZipEntry entry in world.Entries.Where(entry => entry.IsFile && entry.Name.StartsWith("World/") && entry.Name != World.ExplorationEntryName))
 				{
 					MemoryStream stream;
 					world.TryGet(entry.Name, out stream);
 					archive.Add(entry.Name, stream);
 				}
 			}
+
+			MemoryStream exploration = new MemoryStream();
+			game.World.Atlas.GetMap(WorldAtlas.Maps.Exploration).Serialize(new BinaryWriter(exploration));
+			archive.Add(World.ExplorationEntryName, exploration);
 
 			if (this.GameSaving != null)
 			{

@@ -23,6 +23,11 @@ public class World
 	public const string ParametersEntryName = "World/WorldParameters.xml";
 
 	/// <summary>
+	/// The entry of a save that holds the Exploration map (GridMap's binary layout), loaded in place of the atlas's.
+	/// </summary>
+	public const string ExplorationEntryName = "World/Exploration.bin";
+
+	/// <summary>
 	/// The generator program, beside the game's program (the build puts it there).
 	/// </summary>
 	public static string GeneratorPath = System.IO.Path.Combine(AppContext.BaseDirectory, "WorldGenerator.dll");
@@ -234,7 +239,7 @@ public class World
 	}
 
 	/// <summary>
-	/// Loads a world from the generator's output archive.
+	/// Loads a world from the generator's output archive, or from a save (its explored tiles included).
 	/// </summary>
 	public void Load(string outputPath)
 	{
@@ -263,6 +268,14 @@ public class World
 			using (BinaryReader reader = new BinaryReader(atlasStream))
 			{
 				atlas.Deserialize(reader);
+			}
+
+			MemoryStream explorationStream;
+			if (archive.TryGet(World.ExplorationEntryName, out explorationStream))
+			{
+				GridMap<short> exploration = new GridMap<short>(WorldAtlas.Maps.Exploration);
+				exploration.Deserialize(new BinaryReader(explorationStream));
+				atlas.AddMap(exploration);
 			}
 
 			this.Atlas = atlas;

@@ -461,7 +461,7 @@ namespace Tests
             EngineLoop.Reset();
         }
 
-        private static global::AIPlayer_MajorEmpire Player(global::MajorEmpire empire)
+        internal static global::AIPlayer_MajorEmpire Player(global::MajorEmpire empire)
         {
             return ((Dictionary<global::MajorEmpire, global::AIPlayer_MajorEmpire>)typeof(global::AIScheduler).GetField("majorEmpirePlayers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AIPlayerTests.Scheduler()))[empire];
         }

@@ -156,7 +156,13 @@ namespace Tests
         // Part 5: the explored tiles of each empire.
         private static Func<global::Game, Action> Exploration(global::Game game, PlayerController playerController, City city)
         {
-            return loaded => () => { };
+            short[] saved = null;
+            Services.GetService<IGameSerializationService>().GameSaving += (sender, e) => saved = game.World.GetMap<Cyrotor.Utilities.Maps.GridMap<short>>(WorldAtlas.Maps.Exploration).Data.ToArray();
+            return loaded =>
+            {
+                Assert.Equal(saved, loaded.World.GetMap<Cyrotor.Utilities.Maps.GridMap<short>>(WorldAtlas.Maps.Exploration).Data);
+                return () => { };
+            };
         }
 
         // Part 6: an army on its way walks on at the first turn after the load.
@@ -168,7 +174,33 @@ namespace Tests
         // Part 7: a governed city's workers are placed at the first turn after the load.
         private static Func<global::Game, Action> Governor(global::Game game, PlayerController playerController, City city)
         {
-            return loaded => () => { };
+            global::Empire empire = (global::Empire)playerController.Empire;
+            DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
+            float growthMin, growthMax;
+            interior.GetGrowthLimits(3f, out growthMin, out growthMax);
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(city, DepartmentOfTheTreasury.Resources.CityGrowth, growthMin);
+            interior.ComputeCityPopulation(city);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderChangeAdministrationSpeciality(city.GUID, "Increase_UnitProduction")));
+            return loaded =>
+            {
+                PlayerController loadedController = loaded.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+                City governed = loaded.Empires[empire.Index].GetAgency<DepartmentOfTheInterior>().Cities.Single();
+                Assert.Equal("Increase_UnitProduction", governed.AdministrationSpeciality.ToString());
+                Assert.True(AIPlayerTests.Player((global::MajorEmpire)loaded.Empires[empire.Index]).AIEntities.OfType<AIEntity_City>().Single().Active);
+                foreach (Cyrotor.StaticString name in AILayer_AmasCity.PopulationAgentNames.Where(name => name != SimulationProperties.DustPopulation && governed.GetPropertyValue(name) > 0f))
+                {
+                    Assert.True(ArmyUnitTests.Post(loadedController, new OrderMovePopulation(empire.Index, governed.GUID, name, SimulationProperties.DustPopulation, (int)governed.GetPropertyValue(name))));
+                }
+
+                float[] placed = AILayer_AmasCity.PopulationAgentNames.Select(name => governed.GetPropertyValue(name)).ToArray();
+                Assert.Equal(3f, governed.GetPropertyValue(SimulationProperties.DustPopulation));
+                return () =>
+                {
+                    float[] split = AILayer_AmasCity.PopulationAgentNames.Select(name => governed.GetPropertyValue(name)).ToArray();
+                    Assert.NotEqual(placed, split);
+                    Assert.Equal(3f, split.Sum());
+                };
+            };
         }
 
         /// <summary>
