@@ -8,6 +8,7 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Xml;
 
 /// <summary>
 /// The empire's diplomacy agency: its relation toward each empire of the game (state, abilities, score), and the
@@ -134,6 +135,28 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagment
 		}
 		DiplomaticRelation relation = this.GetDiplomaticRelation(empireWithWhichTheStatusChange);
 		DiplomaticRelationState previousState = relation.State;
+		this.ApplyDiplomaticRelationState(empireWithWhichTheStatusChange, state);
+		global::Game game = this.Game;
+		relation.TurnAtTheBeginningOfTheState = (game == null) ? 0 : game.Turn;
+		if (this.DiplomaticRelationStateChange != null)
+		{
+			this.DiplomaticRelationStateChange(this, new DiplomaticRelationStateChangeEventArgs(base.Empire as global::Empire, empireWithWhichTheStatusChange, state, previousState));
+		}
+		IEventService eventService = Services.GetService<IEventService>();
+		if (notify && eventService != null)
+		{
+			eventService.Notify(new EventDiplomaticRelationStateChange(base.Empire, empireWithWhichTheStatusChange, state.Name, (previousState == null) ? StaticString.Empty : previousState.Name));
+		}
+	}
+
+	/// <summary>
+	/// Puts the relation toward an empire in a state, raising nothing: the abilities of the state it leaves are undone,
+	/// those of the new one applied.
+	/// </summary>
+	private void ApplyDiplomaticRelationState(global::Empire empireWithWhichTheStatusChange, DiplomaticRelationState state)
+	{
+		DiplomaticRelation relation = this.GetDiplomaticRelation(empireWithWhichTheStatusChange);
+		DiplomaticRelationState previousState = relation.State;
 		if (previousState != null && previousState.DiplomaticAbilityChanges != null)
 		{
 			foreach (DiplomaticAbilityChange change in previousState.DiplomaticAbilityChanges)
@@ -156,17 +179,50 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagment
 			}
 		}
 		((IDiplomaticRelationManagment)relation).SetDiplomaticRelationState(state);
-		global::Game game = this.Game;
-		relation.TurnAtTheBeginningOfTheState = (game == null) ? 0 : game.Turn;
-		if (this.DiplomaticRelationStateChange != null)
+	}
+
+	/// <summary>
+	/// Reads the relations that WriteXml wrote: each one's state, put back with its abilities (nothing is raised), the
+	/// turn the state began, and the score.
+	/// </summary>
+	public override void ReadXml(XmlReader reader)
+	{
+		base.ReadXml(reader);
+		int count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("DiplomaticRelations");
+		for (int index = 0; index < count; index++)
 		{
-			this.DiplomaticRelationStateChange(this, new DiplomaticRelationStateChangeEventArgs(base.Empire as global::Empire, empireWithWhichTheStatusChange, state, previousState));
+			DiplomaticRelation relation = this.GetDiplomaticRelation(this.Game.Empires[index]);
+			string stateName = reader.GetAttribute("State");
+			relation.TurnAtTheBeginningOfTheState = reader.GetAttribute<int>("TurnAtTheBeginningOfTheState");
+			reader.ReadStartElement("DiplomaticRelation");
+			DiplomaticRelationState state;
+			if (stateName != null && Databases.GetDatabase<DiplomaticRelationState>(false).TryGetValue(stateName, out state))
+			{
+				this.ApplyDiplomaticRelationState(this.Game.Empires[index], state);
+			}
+			DiplomaticRelationScore score = relation.RelationScore;
+			reader.ReadElementSerializable("Score", ref score);
+			reader.ReadEndElement("DiplomaticRelation");
 		}
-		IEventService eventService = Services.GetService<IEventService>();
-		if (notify && eventService != null)
+		reader.ReadEndElement("DiplomaticRelations");
+	}
+
+	public override void WriteXml(XmlWriter writer)
+	{
+		base.WriteXml(writer);
+		writer.WriteStartElement("DiplomaticRelations");
+		writer.WriteAttributeString("Count", this.diplomaticRelations.Count);
+		foreach (DiplomaticRelation relation in this.diplomaticRelations)
 		{
-			eventService.Notify(new EventDiplomaticRelationStateChange(base.Empire, empireWithWhichTheStatusChange, state.Name, (previousState == null) ? StaticString.Empty : previousState.Name));
+			writer.WriteStartElement("DiplomaticRelation");
+			writer.WriteAttributeString("State", (relation.State != null) ? relation.State.Name.ToString() : null);
+			writer.WriteAttributeString("TurnAtTheBeginningOfTheState", relation.TurnAtTheBeginningOfTheState);
+			DiplomaticRelationScore score = relation.RelationScore;
+			writer.WriteElementSerializable("Score", ref score);
+			writer.WriteEndElement();
 		}
+		writer.WriteEndElement();
 	}
 
 	protected override IEnumerator OnLoadGame(Cyrotor.Unity.Game.Game game)

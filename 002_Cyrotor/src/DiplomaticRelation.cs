@@ -33,6 +33,14 @@ public class DiplomaticRelation : IDiplomaticRelationManagment
 		get { return this.score.Value; }
 	}
 
+	/// <summary>
+	/// The score with its modifiers, as the save writes and reads it.
+	/// </summary>
+	public DiplomaticRelationScore RelationScore
+	{
+		get { return this.score; }
+	}
+
 	public DiplomaticRelationState State { get; private set; }
 
 	/// <summary>

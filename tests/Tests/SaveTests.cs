@@ -132,7 +132,25 @@ namespace Tests
         // Part 1: each relation's state, the turn it began and its score, on both sides; no first contact again.
         private static Func<global::Game, Action> Relations(global::Game game, PlayerController playerController, City city)
         {
-            return loaded => () => { };
+            List<string> saved = null;
+            Services.GetService<IGameSerializationService>().GameSaving += (sender, e) => saved = SaveTests.DescribeRelations(game);
+            return loaded =>
+            {
+                Assert.Contains(saved, line => line.StartsWith("0-1 ") && !line.Contains(DiplomaticRelationState.Names.Unknown.ToString()));
+                Assert.Contains(saved, line => line.StartsWith("1-0 ") && !line.Contains(DiplomaticRelationState.Names.Unknown.ToString()));
+                Assert.Equal(saved, SaveTests.DescribeRelations(loaded));
+                int discoveries = 0;
+                Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaise += (sender, e) => discoveries += (e.RaisedEvent is EventMajorFactionDiscovery) ? 1 : 0;
+                return () => Assert.Equal(0, discoveries);
+            };
+        }
+
+        /// <summary>
+        /// Each major empire's relation toward each empire: its state, the turn the state began, its score and abilities.
+        /// </summary>
+        private static List<string> DescribeRelations(global::Game game)
+        {
+            return game.Empires.OfType<MajorEmpire>().SelectMany(empire => empire.GetAgency<DepartmentOfForeignAffairs>().DiplomaticRelations).Select(relation => string.Format("{0}-{1} {2}@{3} score={4} {5}", relation.OwnerEmpireIndex, relation.OtherEmpireIndex, (relation.State != null) ? relation.State.Name.ToString() : null, relation.TurnAtTheBeginningOfTheState, relation.Score, string.Join(" ", relation.DiplomaticAbilities.Select(ability => ability.Name)))).ToList();
         }
 
         // Part 2: the contracts (GUID, empires, state, terms); a proposed one refused after the load.
