@@ -139,6 +139,7 @@ namespace Tests
                 Assert.Contains(saved, line => line.StartsWith("0-1 ") && !line.Contains(DiplomaticRelationState.Names.Unknown.ToString()));
                 Assert.Contains(saved, line => line.StartsWith("1-0 ") && !line.Contains(DiplomaticRelationState.Names.Unknown.ToString()));
                 Assert.Equal(saved, SaveTests.DescribeRelations(loaded));
+                Assert.False(ArmyUnitTests.Post(loaded.GetService<IPlayerControllerRepositoryService>().ActivePlayerController, new OrderNotifyEmpireDiscovery(0, 1, city.WorldPosition)));
                 int discoveries = 0;
                 Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaise += (sender, e) => discoveries += (e.RaisedEvent is EventMajorFactionDiscovery) ? 1 : 0;
                 return () => Assert.Equal(0, discoveries);
