@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -99,11 +100,15 @@ public class BarbarianCouncil : Agency, IXmlSerializable
 		int count = reader.GetAttribute<int>("Count");
 		reader.ReadStartElement("Villages");
 		this.villages.Clear();
+		PointOfInterest[] pointOfInterests = ((global::Game)Services.GetService<IGameService>().Game).World.Regions.SelectMany(region => region.PointOfInterests ?? new PointOfInterest[0]).ToArray();
 		for (int index = 0; index < count; index++)
 		{
 			Village village = new Village((GameEntityGUID)reader.GetAttribute<ulong>("GUID"));
 			village.Empire = base.Empire as global::Empire;
 			reader.ReadElementSerializable<Village>(ref village);
+			// The regions are read before the empires: the village is on its point at once, as a major empire's city
+			// binds its pacified villages before this agency's OnLoadGame.
+			village.PointOfInterest = pointOfInterests.FirstOrDefault(pointOfInterest => pointOfInterest.Type == "Village" && pointOfInterest.WorldPosition == village.WorldPosition);
 			this.villages.Add(village);
 		}
 

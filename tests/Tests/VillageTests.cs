@@ -12,7 +12,8 @@ namespace Tests
 {
     /// <summary>
     /// Villages and minor factions (C9) in a game started as the Player starts it: bribe a village, then assimilate
-    /// and de-assimilate its faction, the orders posted through the human empire's player controller.
+    /// and de-assimilate its faction, the orders posted through the human empire's player controller; a save loads with
+    /// the village bound to the city.
     /// </summary>
     [Collection("Engine")]
     public class VillageTests
@@ -90,6 +91,16 @@ namespace Tests
             EmpireCityTests.WaitFor(ticket);
             Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
             Assert.DoesNotContain(interior.AssimilatedFactions, faction => faction.Name == minor.Faction.Name);
+
+            // Saved and loaded, the village is bound to the city again (it is on its point when the city loads).
+            string save = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "VillageTests-" + Guid.NewGuid().ToString("N") + ".zip");
+            ArmyUnitTests.EndTurn(game);
+            System.IO.File.Copy(System.IO.Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, "%AutoSaveFileName.zip"), save);
+            EngineLoop.Reset();
+            global::Game loaded = SaveTests.Load(save);
+            System.IO.File.Delete(save);
+            PointOfInterest loadedVillage = loaded.Empires[minor.Index].GetAgency<BarbarianCouncil>().Villages[0].PointOfInterest;
+            Assert.Same(loaded.Empires[empire.Index].GetAgency<DepartmentOfTheInterior>().Cities.Single().SimulationObject, loadedVillage.SimulationObject.Parent);
             EngineLoop.Reset();
         }
 
