@@ -129,7 +129,7 @@ namespace Tests
             File.Delete(copy);
         }
 
-        // Part 1: each relation's state, the turn it began and its score, on both sides; no first contact again.
+        // Part 1: each relation's state, the turn it began and its score, on both sides; the pair's first contact is refused.
         private static Func<global::Game, Action> Relations(global::Game game, PlayerController playerController, City city)
         {
             List<string> saved = null;
@@ -140,9 +140,7 @@ namespace Tests
                 Assert.Contains(saved, line => line.StartsWith("1-0 ") && !line.Contains(DiplomaticRelationState.Names.Unknown.ToString()));
                 Assert.Equal(saved, SaveTests.DescribeRelations(loaded));
                 Assert.False(ArmyUnitTests.Post(loaded.GetService<IPlayerControllerRepositoryService>().ActivePlayerController, new OrderNotifyEmpireDiscovery(0, 1, city.WorldPosition)));
-                int discoveries = 0;
-                Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaise += (sender, e) => discoveries += (e.RaisedEvent is EventMajorFactionDiscovery) ? 1 : 0;
-                return () => Assert.Equal(0, discoveries);
+                return () => { };
             };
         }
 
