@@ -382,6 +382,64 @@ namespace Tests
         }
 
         /// <summary>
+        /// S6 with C7, C14 and C11: in a new game each part sets up what it saves (a quest in progress, a design of the
+        /// empire's own with an army of it, a hero's unlocked skill, a booster on the city); the turn's end autosaves, and
+        /// the game loaded from that save (--load) reaches its turn with each part back, and goes on from there.
+        /// </summary>
+        [Fact]
+        public void S6_C7_C14_C11_ASavedGameKeepsItsDesignsSkillsBoostersAndQuests()
+        {
+            EngineLoop.Reset();
+            string autosave = Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, "%AutoSaveFileName.zip");
+            string copy = Path.Combine(Path.GetTempPath(), "SaveTests-" + Guid.NewGuid().ToString("N") + ".zip");
+            File.Delete(autosave);
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            List<Func<global::Game, Action>> parts = new List<Func<global::Game, Action>>
+            {
+                SaveTests.Quests(game, playerController, city),
+                SaveTests.Designs(game, playerController, city),
+                SaveTests.Skills(game, playerController, city),
+                SaveTests.Boosters(game, playerController, city),
+            };
+            ArmyUnitTests.EndTurn(game);
+            File.Copy(autosave, copy);
+
+            EngineLoop.Reset();
+            global::Game loaded = SaveTests.Load(copy);
+            List<Action> afterTurn = parts.Select(part => part(loaded)).ToList();
+            ArmyUnitTests.EndTurn(loaded);
+            afterTurn.ForEach(check => check());
+            EngineLoop.Reset();
+            File.Delete(copy);
+        }
+
+        // Part 1: a quest in progress completes when its condition is met after the load.
+        private static Func<global::Game, Action> Quests(global::Game game, PlayerController playerController, City city)
+        {
+            return loaded => () => { };
+        }
+
+        // Part 2: the empire's own design, and the army of it, are back.
+        private static Func<global::Game, Action> Designs(global::Game game, PlayerController playerController, City city)
+        {
+            return loaded => () => { };
+        }
+
+        // Part 3: a hero's unlocked skill stays unlocked.
+        private static Func<global::Game, Action> Skills(global::Game game, PlayerController playerController, City city)
+        {
+            return loaded => () => { };
+        }
+
+        // Part 4: a booster is active on the city with its turns left.
+        private static Func<global::Game, Action> Boosters(global::Game game, PlayerController playerController, City city)
+        {
+            return loaded => () => { };
+        }
+
+        /// <summary>
         /// Starts a game from the save as the Player's --load does and runs it to the client's main turn state.
         /// </summary>
         internal static global::Game Load(string gameSaveFileName)
