@@ -28,7 +28,7 @@ public class Booster : SimulationObjectWrapper, IGameEntity, IDescriptorEffectPr
 	/// <summary>
 	/// The empire or city the booster applies to (its simulation parent while active).
 	/// </summary>
-	public SimulationObjectWrapper Target { get; private set; }
+	public SimulationObjectWrapper Target { get; internal set; }
 
 	/// <summary>
 	/// The target type of the booster definition of that name (Empire when the definition is unknown).

@@ -37,6 +37,11 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable,
 
 	private readonly List<Booster> boosters = new List<Booster>();
 
+	/// <summary>
+	/// The GUIDs of the read boosters' targets (zero: the empire), by index, until OnLoadGame puts them under these.
+	/// </summary>
+	private readonly List<GameEntityGUID> boosterTargetGUIDs = new List<GameEntityGUID>();
+
 	private DepartmentOfTheTreasury departmentOfTheTreasury;
 
 	private IGameEntityRepositoryService gameEntityRepositoryService;
@@ -212,7 +217,8 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable,
 	}
 
 	/// <summary>
-	/// Reads the plans in force (applying them again), whether the choice is made, and the queued choices.
+	/// Reads the plans in force (applying them again), whether the choice is made, the queued choices, and the active
+	/// boosters with the descriptors and turns left they were saved with (OnLoadGame puts them under their targets).
 	/// </summary>
 	public override void ReadXml(XmlReader reader)
 	{
@@ -245,6 +251,18 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable,
 			}
 		}
 		this.RefreshEmpirePlanDescriptors();
+		count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("Boosters");
+		for (int index = 0; index < count; index++)
+		{
+			BoosterDefinition boosterDefinition = Databases.GetDatabase<BoosterDefinition>(false).GetValue(reader.GetAttribute("BoosterDefinitionName"));
+			Booster booster = new Booster(boosterDefinition, reader.GetAttribute<ulong>("GUID"), null, base.Empire as global::Empire);
+			this.boosterTargetGUIDs.Add(reader.GetAttribute<ulong>("TargetGUID"));
+			reader.ReadElementSerializable(ref booster);
+			this.boosters.Add(booster);
+		}
+
+		reader.ReadEndElement("Boosters");
 	}
 
 	public override void WriteXml(XmlWriter writer)
@@ -260,6 +278,19 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable,
 		writer.WriteEndElement();
 		writer.WriteStartElement("EmpirePlanQueue");
 		this.empirePlanQueue.WriteXml(writer);
+		writer.WriteEndElement();
+		writer.WriteStartElement("Boosters");
+		writer.WriteAttributeString<int>("Count", this.boosters.Count);
+		foreach (Booster booster in this.boosters)
+		{
+			writer.WriteStartElement("Booster");
+			writer.WriteAttributeString<StaticString>("BoosterDefinitionName", booster.BoosterDefinition.Name);
+			writer.WriteAttributeString<ulong>("GUID", booster.GUID);
+			writer.WriteAttributeString<ulong>("TargetGUID", (booster.Target is City) ? ((City)booster.Target).GUID : GameEntityGUID.Zero);
+			booster.WriteXml(writer);
+			writer.WriteEndElement();
+		}
+
 		writer.WriteEndElement();
 	}
 
@@ -281,6 +312,25 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable,
 		{
 			"CollectResources"
 		});
+	}
+
+	/// <summary>
+	/// Puts each read booster under its target (the empire, or its city that DepartmentOfTheInterior has read) and
+	/// registers it, as ActivateBooster does, without giving its transfers again or raising its events.
+	/// </summary>
+	protected override IEnumerator OnLoadGame(Cyrotor.Unity.Game.Game game)
+	{
+		yield return base.OnLoadGame(game);
+		for (int index = 0; index < this.boosterTargetGUIDs.Count; index++)
+		{
+			GameEntityGUID targetGUID = this.boosterTargetGUIDs[index];
+			Booster booster = this.boosters[index];
+			booster.Target = (targetGUID == GameEntityGUID.Zero) ? (SimulationObjectWrapper)base.Empire : base.Empire.GetAgency<DepartmentOfTheInterior>().Cities.First(city => city.GUID == targetGUID);
+			booster.Target.AddChild(booster.SimulationObject);
+			this.gameEntityRepositoryService.Register(booster);
+		}
+
+		this.boosterTargetGUIDs.Clear();
 	}
 
 	protected override void OnRelease()

@@ -433,10 +433,42 @@ namespace Tests
             return loaded => () => { };
         }
 
-        // Part 4: a booster is active on the city with its turns left.
+        // Part 4: a booster is active on the city with its turns left, and counts down from there until it ends.
         private static Func<global::Game, Action> Boosters(global::Game game, PlayerController playerController, City city)
         {
-            return loaded => () => { };
+            global::Empire empire = (global::Empire)playerController.Empire;
+            float industry = city.GetPropertyValue(SimulationProperties.CityIndustry);
+            OrderBuyoutAndActivateBooster order = new OrderBuyoutAndActivateBooster(empire.Index, "BoosterSacrificePopulation", 0UL);
+            order.TargetGUID = (ulong)city.GUID;
+            Assert.True(ArmyUnitTests.Post(playerController, order));
+            Booster booster = empire.GetAgency<DepartmentOfPlanificationAndDevelopment>().GetActiveBooster("BoosterSacrificePopulation");
+            float[] saved = null;
+            Services.GetService<IGameSerializationService>().GameSaving += (sender, e) => saved = new[] { booster.GetPropertyValue(SimulationProperties.RemainingTime), city.GetPropertyValue(SimulationProperties.CityIndustry) };
+            return loaded =>
+            {
+                Assert.Equal(new[] { 4f, industry + 2f }, saved);
+                DepartmentOfPlanificationAndDevelopment planification = loaded.Empires[empire.Index].GetAgency<DepartmentOfPlanificationAndDevelopment>();
+                City loadedCity = loaded.Empires[empire.Index].GetAgency<DepartmentOfTheInterior>().Cities.Single(candidate => candidate.GUID == city.GUID);
+                Booster active = planification.GetActiveBooster("BoosterSacrificePopulation");
+                IGameEntity registered;
+                Assert.True(loaded.GetService<IGameEntityRepositoryService>().TryGetValue(booster.GUID, out registered));
+                Assert.Same(active, registered);
+                Assert.Same(loadedCity, active.Target);
+                Assert.Equal(saved, new[] { active.GetPropertyValue(SimulationProperties.RemainingTime), loadedCity.GetPropertyValue(SimulationProperties.CityIndustry) });
+                return () =>
+                {
+                    Assert.Equal(saved[0] - 1f, active.GetPropertyValue(SimulationProperties.RemainingTime));
+                    for (float left = saved[0] - 1f; left > 1f; left--)
+                    {
+                        ArmyUnitTests.EndTurn(loaded);
+                    }
+
+                    industry = loadedCity.GetPropertyValue(SimulationProperties.CityIndustry);
+                    ArmyUnitTests.EndTurn(loaded);
+                    Assert.Empty(planification.GetActiveBoosters());
+                    Assert.Equal(industry - 2f, loadedCity.GetPropertyValue(SimulationProperties.CityIndustry));
+                };
+            };
         }
 
         /// <summary>
