@@ -1,26 +1,37 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
+using Cyrotor.Xml;
+using Cyrotor.Xml.Serialization;
 
 /// <summary>
 /// The quest manager (IQuestManagementService, IQuestRepositoryService): at the beginning of each turn (and when a
 /// quest it is triggered by ends) it begins, for each major empire, the quests whose prerequisites the empire meets;
 /// it executes each running quest's behaviour with every event raised, posts the instructions the behaviour pushed
 /// (OrderUpdateQuest) and, when the behaviour succeeds or fails, OrderCompleteQuest. The orders are processed by
-/// the initiator's DepartmentOfInternalAffairs. It holds the quests, their markers and the targets they lock.
+/// the initiator's DepartmentOfInternalAffairs. It holds the quests, their markers and the targets they lock. The
+/// behaviours of the running quests are saved with the game.
 /// </summary>
-public class QuestManager : GameAncillary, IService, IQuestManagementService, IQuestRepositoryService
+public class QuestManager : GameAncillary, IService, IQuestManagementService, IQuestRepositoryService, IXmlSerializable
 {
 	private readonly Dictionary<ulong, Quest> quests = new Dictionary<ulong, Quest>();
 
 	private readonly Dictionary<ulong, QuestBehaviour> questBehaviours = new Dictionary<ulong, QuestBehaviour>();
+
+	/// <summary>
+	/// The saved behaviours (their XML) by quest GUID, read with the game and made again when their quests are registered.
+	/// </summary>
+	private readonly Dictionary<ulong, string> savedQuestBehaviours = new Dictionary<ulong, string>();
 
 	private readonly List<QuestMarker> questMarkers = new List<QuestMarker>();
 
@@ -98,6 +109,12 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 		}
 
 		this.quests[quest.GUID] = quest;
+		string savedQuestBehaviour;
+		if (this.savedQuestBehaviours.TryGetValue(quest.GUID, out savedQuestBehaviour) && this.savedQuestBehaviours.Remove(quest.GUID))
+		{
+			this.LoadQuestBehaviour(quest, savedQuestBehaviour);
+		}
+
 		this.OnQuestRepositoryChange(QuestRepositoryChangeAction.Add, quest.GUID);
 	}
 
@@ -210,16 +227,7 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 		}
 
 		Dictionary<string, object> variables = new Dictionary<string, object>();
-		variables["Empire"] = empire;
-		variables["Empires"] = this.game.Empires;
-		List<QuestVariable> questVariables = new List<QuestVariable>();
-		foreach (QuestVariableDefinition variableDefinition in questDefinition.Variables ?? new QuestVariableDefinition[0])
-		{
-			object value = (variableDefinition.Query != null) ? (object)variableDefinition.Query.Execute(variables).ToList() : new QuestRegisterVariable(variableDefinition.Value);
-			variables[variableDefinition.VarName] = value;
-			questVariables.Add(new QuestVariable(variableDefinition.VarName, value));
-		}
-
+		List<QuestVariable> questVariables = this.CreateQuestVariables(questDefinition, empire, variables);
 		foreach (QuestPrerequisites prerequisites in questDefinition.Prerequisites ?? new QuestPrerequisites[0])
 		{
 			SimulationObjectWrapper target = empire;
@@ -286,6 +294,38 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 		return state;
 	}
 
+	/// <summary>
+	/// Reads the behaviours of the running quests; each is made again when its quest is registered again (by its
+	/// initiator's DepartmentOfInternalAffairs, as the empires load). A game that is not hosted runs no quest.
+	/// </summary>
+	public virtual void ReadXml(XmlReader reader)
+	{
+		reader.ReadStartElement();
+		int count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("QuestBehaviours");
+		ISessionService sessionService = Services.GetService<ISessionService>();
+		for (int index = 0; index < count; index++)
+		{
+			ulong questGUID = reader.GetAttribute<ulong>("QuestGUID");
+			string savedQuestBehaviour = reader.Reader.ReadOuterXml();
+			if (sessionService != null && sessionService.Session != null && sessionService.Session.IsHosting)
+			{
+				this.savedQuestBehaviours[questGUID] = savedQuestBehaviour;
+			}
+		}
+
+		reader.ReadEndElement("QuestBehaviours");
+	}
+
+	/// <summary>
+	/// Writes the behaviour of each running quest (QuestBehaviour.WriteXml).
+	/// </summary>
+	public virtual void WriteXml(XmlWriter writer)
+	{
+		writer.WriteAttributeString("AssemblyQualifiedName", this.GetType().AssemblyQualifiedName);
+		TradeManager.WriteElements(writer, "QuestBehaviours", this.questBehaviours.Values);
+	}
+
 	protected override void Releasing()
 	{
 		if (this.eventService != null)
@@ -300,6 +340,7 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 		}
 
 		this.questBehaviours.Clear();
+		this.savedQuestBehaviours.Clear();
 		this.quests.Clear();
 		this.questMarkers.Clear();
 		this.lockedQuestTargets.Clear();
@@ -337,6 +378,46 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 	private static bool IsTriggeredBy(QuestDefinitionTriggers.Collection collection, QuestDefinition endedQuestDefinition)
 	{
 		return collection != null && (collection.Tags == null || collection.Tags.IsNullOrEmpty || endedQuestDefinition.Tags.ToString().Split(',').Any(tag => collection.Tags.Contains(tag.Trim())));
+	}
+
+	/// <summary>
+	/// The quest's variables: what the definition's queries select (from the initiator "Empire", the game's "Empires"
+	/// and the variables before), else a register of the definition's value; variables holds them by name.
+	/// </summary>
+	private List<QuestVariable> CreateQuestVariables(QuestDefinition questDefinition, Empire empire, Dictionary<string, object> variables)
+	{
+		variables["Empire"] = empire;
+		variables["Empires"] = this.game.Empires;
+		List<QuestVariable> questVariables = new List<QuestVariable>();
+		foreach (QuestVariableDefinition variableDefinition in questDefinition.Variables ?? new QuestVariableDefinition[0])
+		{
+			object value = (variableDefinition.Query != null) ? (object)variableDefinition.Query.Execute(variables).ToList() : new QuestRegisterVariable(variableDefinition.Value);
+			variables[variableDefinition.VarName] = value;
+			questVariables.Add(new QuestVariable(variableDefinition.VarName, value));
+		}
+
+		return questVariables;
+	}
+
+	/// <summary>
+	/// Makes the saved behaviour of a registered quest again as TryBeginQuest makes it (its variables, its tree
+	/// initialized), then gives it its saved state, initiator and registers (QuestBehaviour.ReadXml, which keeps the
+	/// registers only: the other variables are put back before them).
+	/// </summary>
+	private void LoadQuestBehaviour(Quest quest, string savedQuestBehaviour)
+	{
+		using (XmlReader reader = XmlReader.Create(new MemoryStream(Encoding.UTF8.GetBytes(savedQuestBehaviour))))
+		{
+			Empire initiator = this.game.Empires[reader.GetAttribute<int>("InitiatorIndex")];
+			QuestBehaviour questBehaviour = new QuestBehaviour(quest, initiator, this.CreateQuestVariables(quest.QuestDefinition, initiator, new Dictionary<string, object>()).ToArray(), new QuestInstruction[0]);
+			if (questBehaviour.Root.Initialize(questBehaviour))
+			{
+				List<QuestVariable> questVariables = questBehaviour.QuestVariables.Where(variable => !(variable.Object is QuestRegisterVariable)).ToList();
+				questBehaviour.ReadXml(reader);
+				questBehaviour.QuestVariables.InsertRange(0, questVariables);
+				this.questBehaviours.Add(quest.GUID, questBehaviour);
+			}
+		}
 	}
 
 	private void TriggerQuests(Func<QuestDefinition, bool> match)

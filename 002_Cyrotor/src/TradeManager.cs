@@ -505,7 +505,7 @@ public class TradeManager : GameAncillary, ITradeManagementService, IXmlSerializ
 		return true;
 	}
 
-	private static void WriteElements<T>(XmlWriter writer, string name, ICollection<T> values) where T : IXmlSerializable
+	internal static void WriteElements<T>(XmlWriter writer, string name, ICollection<T> values) where T : IXmlSerializable
 	{
 		writer.WriteStartElement(name);
 		writer.WriteAttributeString("Count", values.Count);

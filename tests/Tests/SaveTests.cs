@@ -416,9 +416,36 @@ namespace Tests
         }
 
         // Part 1: a quest in progress completes when its condition is met after the load.
+        // The human researches the parley: QuestParley begins at the next turn's start; after the load an army parleys with a village.
         private static Func<global::Game, Action> Quests(global::Game game, PlayerController playerController, City city)
         {
-            return loaded => () => { };
+            global::Empire empire = (global::Empire)playerController.Empire;
+            DepartmentOfScience.ConstructibleElement technology;
+            Assert.True(DepartmentOfScience.TryGetTechnology("TechnologyDefinitionMapActionParley", out technology));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderQueueResearch(empire.Index, technology)));
+            empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireResearch, 20f);
+            ArmyUnitTests.EndTurn(game);
+            Assert.True(game.GetService<IQuestManagementService>().IsQuestRunningForEmpire("QuestParley", empire));
+            return loaded =>
+            {
+                global::Empire loadedEmpire = loaded.Empires[empire.Index];
+                PlayerController loadedController = loaded.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+                QuestJournal journal = loadedEmpire.GetAgency<DepartmentOfInternalAffairs>().QuestJournal;
+                Quest quest = journal.Read(QuestState.InProgress).Single(inProgress => (string)inProgress.QuestDefinition.Name == "QuestParley");
+                Village village = loaded.World.Regions.Where(region => region.MinorEmpire != null).SelectMany(region => region.MinorEmpire.GetAgency<BarbarianCouncil>().Villages).First();
+                List<Army> armies = loadedEmpire.GetAgency<DepartmentOfDefense>().Armies.ToList();
+                Assert.Contains(village.WorldPosition.GetNeighbours(loaded.World.WorldParameters), position => ArmyUnitTests.Post(loadedController, new OrderSpawnArmy(empire.Index, position, "UnitDesignSoldier")));
+                Army army = loadedEmpire.GetAgency<DepartmentOfDefense>().Armies.Except(armies).Single();
+                Ticket ticket;
+                ((ArmyAction_Parley)Databases.GetDatabase<ArmyAction>(false).GetValue("ArmyActionParley")).Execute(army, loadedController, out ticket, null, village.PointOfInterest);
+                EmpireCityTests.WaitFor(ticket);
+                Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
+                return () =>
+                {
+                    Assert.Contains(quest, journal.Read(QuestState.Completed));
+                    Assert.Equal(QuestState.Completed, quest.StepStates[0]);
+                };
+            };
         }
 
         // Part 2: the empire's own design, and the army of it, are back.
