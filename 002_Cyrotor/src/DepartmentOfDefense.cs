@@ -599,13 +599,39 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 	}
 
 	/// <summary>
-	/// Reads the armies that WriteXml wrote, each a simulation child of the empire on its saved tile (OnLoadGame
-	/// registers them).
+	/// Reads the designs that WriteXml wrote (an edited design of the database's is its copy; a revision takes the
+	/// place of the design of its name), then the armies, each a simulation child of the empire on its saved tile
+	/// (OnLoadGame registers them), their units on their designs.
 	/// </summary>
 	public override void ReadXml(XmlReader reader)
 	{
 		base.ReadXml(reader);
+		this.lastModel = Math.Max(this.lastModel, reader.GetAttribute<uint>("LastModel"));
 		int count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("UnitDesigns");
+		for (int index = 0; index < count; index++)
+		{
+			UnitDesign unitDesign;
+			StaticString name = reader.GetAttribute("Name");
+			unitDesign = Databases.GetDatabase<UnitDesign>(false).TryGetValue(name, out unitDesign) ? (UnitDesign)unitDesign.Clone() : new UnitDesign(name);
+			unitDesign.UnitBodyDefinitionReference = new Cyrotor.Unity.Xml.XmlNamedReference(reader.GetAttribute("UnitBodyDefinition"));
+			unitDesign.UserDefinedName = reader.GetAttribute("UserDefinedName");
+			unitDesign.Model = reader.GetAttribute<uint>("Model");
+			unitDesign.ModelRevision = reader.GetAttribute<uint>("ModelRevision");
+			bool outdated = reader.GetAttribute<bool>("Outdated");
+			unitDesign.UnitEquipmentSet = new UnitEquipmentSet { Slots = new UnitEquipmentSet.Slot[reader.GetAttribute<int>("Count")] };
+			reader.ReadStartElement("UnitDesign");
+			for (int slot = 0; slot < unitDesign.UnitEquipmentSet.Slots.Length; slot++)
+			{
+				unitDesign.UnitEquipmentSet.Slots[slot] = new UnitEquipmentSet.Slot { Name = reader.GetAttribute("Name"), ItemName = reader.GetAttribute("ItemName"), SlotType = reader.GetAttribute("SlotType") };
+				reader.ReadStartElement("Slot");
+			}
+			reader.ReadEndElement("UnitDesign");
+			this.availableUnitDesigns.RemoveAll(design => !outdated && design.Name == name);
+			(outdated ? this.outdatedUnitDesigns : this.availableUnitDesigns).Add(unitDesign);
+		}
+		reader.ReadEndElement("UnitDesigns");
+		count = reader.GetAttribute<int>("Count");
 		reader.ReadStartElement("Armies");
 		for (int index = 0; index < count; index++)
 		{
@@ -618,9 +644,39 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 		reader.ReadEndElement("Armies");
 	}
 
+	/// <summary>
+	/// Writes the last model number and the designs that the empire's orders made or changed (the created ones, which
+	/// the database has not, the revisions, and the outdated ones that units may still use), then the armies.
+	/// </summary>
 	public override void WriteXml(XmlWriter writer)
 	{
 		base.WriteXml(writer);
+		List<UnitDesign> unitDesigns = this.availableUnitDesigns.Where(design => design.ModelRevision > 0u || !Databases.GetDatabase<UnitDesign>(false).ContainsKey(design.Name)).Concat(this.outdatedUnitDesigns).ToList();
+		writer.WriteStartElement("UnitDesigns");
+		writer.WriteAttributeString("LastModel", this.lastModel);
+		writer.WriteAttributeString("Count", unitDesigns.Count);
+		foreach (UnitDesign unitDesign in unitDesigns)
+		{
+			writer.WriteStartElement("UnitDesign");
+			writer.WriteAttributeString<string>("Name", unitDesign.Name);
+			writer.WriteAttributeString<string>("UnitBodyDefinition", unitDesign.UnitBodyDefinitionReference);
+			writer.WriteAttributeString("UserDefinedName", unitDesign.UserDefinedName);
+			writer.WriteAttributeString("Model", unitDesign.Model);
+			writer.WriteAttributeString("ModelRevision", unitDesign.ModelRevision);
+			writer.WriteAttributeString("Outdated", this.outdatedUnitDesigns.Contains(unitDesign));
+			writer.WriteAttributeString("Count", unitDesign.UnitEquipmentSet.Slots.Length);
+			foreach (UnitEquipmentSet.Slot slot in unitDesign.UnitEquipmentSet.Slots)
+			{
+				writer.WriteStartElement("Slot");
+				writer.WriteAttributeString<string>("Name", slot.Name);
+				writer.WriteAttributeString<string>("ItemName", slot.ItemName);
+				writer.WriteAttributeString<string>("SlotType", slot.SlotType);
+				writer.WriteEndElement();
+			}
+			writer.WriteEndElement();
+		}
+
+		writer.WriteEndElement();
 		writer.WriteStartElement("Armies");
 		writer.WriteAttributeString("Count", this.armies.Count);
 		for (int index = 0; index < this.armies.Count; index++)
@@ -837,12 +893,13 @@ public class DepartmentOfDefense : Agency, IUnitDesignDatabase
 	}
 
 	/// <summary>
-	/// The design of the name that the empire registered, else the database's; null when there is none.
+	/// The design of the name that the empire registered, else the database's; null when there is none. A saved unit's
+	/// design is the one of its revision, outdated or not.
 	/// </summary>
-	internal UnitDesign FindUnitDesign(StaticString unitDesignName)
+	internal UnitDesign FindUnitDesign(StaticString unitDesignName, uint? modelRevision = null)
 	{
-		UnitDesign unitDesign;
-		if (this.TryGetValue(unitDesignName, out unitDesign, false))
+		UnitDesign unitDesign = this.Designs(modelRevision != null).FirstOrDefault(design => design.Name == unitDesignName && design.ModelRevision == (modelRevision ?? design.ModelRevision));
+		if (unitDesign != null)
 		{
 			return unitDesign;
 		}

@@ -242,7 +242,7 @@ public abstract class Garrison : SimulationObjectWrapper, IGarrison
 		for (int index = 0; index < count; index++)
 		{
 			Unit unit = new Unit(reader.GetAttribute<ulong>("GUID"));
-			unit.UnitDesign = this.Empire.GetAgency<DepartmentOfDefense>().FindUnitDesign(reader.GetAttribute("UnitDesign"));
+			unit.UnitDesign = this.Empire.GetAgency<DepartmentOfDefense>().FindUnitDesign(reader.GetAttribute("UnitDesign"), reader.GetAttribute<uint>("UnitDesignRevision"));
 			reader.ReadElementSerializable(ref unit);
 			this.AddUnit(unit);
 		}

@@ -269,6 +269,7 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 	{
 		writer.WriteAttributeString<ulong>("GUID", this.guid);
 		writer.WriteAttributeString("UnitDesign", (this.unitDesign != null) ? this.unitDesign.Name.ToString() : null);
+		writer.WriteAttributeString("UnitDesignRevision", (this.unitDesign != null) ? (uint?)this.unitDesign.ModelRevision : null);
 		base.WriteXml(writer);
 	}
 

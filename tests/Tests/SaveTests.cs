@@ -421,10 +421,43 @@ namespace Tests
             return loaded => () => { };
         }
 
-        // Part 2: the empire's own design, and the army of it, are back.
+        // Part 2: the empire's own design, and the army of it, are back; the loaded game reaches its turn.
         private static Func<global::Game, Action> Designs(global::Game game, PlayerController playerController, City city)
         {
-            return loaded => () => { };
+            global::Empire empire = (global::Empire)playerController.Empire;
+            DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+            // As the design screen posts it: a new design of a body, a sword in its accessory slot, named by the player.
+            UnitDesign editable = new UnitDesign("EditableUnitDesign") { UnitBodyDefinitionReference = new Cyrotor.Unity.Xml.XmlNamedReference("UnitBodySoldier"), UserDefinedName = "Pikeman" };
+            editable.UnitEquipmentSet.Slots = new[] { new UnitEquipmentSet.Slot { Name = "Accessory0", SlotType = UnitEquipmentSet.AccessoryType, ItemName = "ItemSword" } };
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderCreateUnitDesign(empire.Index, editable)));
+            UnitDesign pikeman = defense.UserDefinedUnitDesigns.Single(design => design.UserDefinedName == "Pikeman");
+            List<Army> armies = defense.Armies.ToList();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderSpawnArmy(empire.Index, city.WorldPosition, pikeman.Name, pikeman.Name)));
+            Army army = defense.Armies.Except(armies).Single();
+            // A revision of it: one unit is retrofitted, the other stays on the outdated design.
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderEditUnitDesign(empire.Index, pikeman)));
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderRetrofitUnit(empire.Index, army.StandardUnits[0].GUID)));
+            string revision = defense.UserDefinedUnitDesigns.Single(design => design.UserDefinedName == "Pikeman").ToString();
+            GameEntityGUID guid = army.GUID;
+            return loaded =>
+            {
+                Assert.IsType<GameClientState_Turn_Main>((Services.GetService<IEndTurnService>() as IEndTurnControl).LastGameClientState);
+                DepartmentOfDefense loadedDefense = loaded.Empires[empire.Index].GetAgency<DepartmentOfDefense>();
+                UnitDesign design = loadedDefense.UserDefinedUnitDesigns.Single(each => each.UserDefinedName == "Pikeman");
+                Assert.Equal(revision, design.ToString());
+                Assert.Equal(pikeman.UnitEquipmentSet.Slots, design.UnitEquipmentSet.Slots);
+                Army loadedArmy = loadedDefense.GetArmy(guid);
+                Assert.Same(design, loadedArmy.StandardUnits[0].UnitDesign);
+                UnitDesign outdated = loadedDefense.GetOutdatedUnitDesignsAsEnumerable().Single(each => each.Name == pikeman.Name);
+                Assert.Equal(pikeman.ToString(), outdated.ToString());
+                Assert.Same(outdated, loadedArmy.StandardUnits[1].UnitDesign);
+                // The next design gets a model number of its own, past the loaded one.
+                Assert.True(ArmyUnitTests.Post(loaded.GetService<IPlayerControllerRepositoryService>().ActivePlayerController, new OrderCreateUnitDesign(empire.Index, editable)));
+                uint model = loadedDefense.UserDefinedUnitDesigns.Last().Model;
+                Assert.True(model > design.Model);
+                Assert.Single(loadedDefense.GetRegisteredUnitDesignsAsEnumerable(), each => each.Model == model);
+                return () => { };
+            };
         }
 
         // Part 3: a hero's unlocked skill stays unlocked.
