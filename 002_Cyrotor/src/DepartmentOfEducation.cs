@@ -257,8 +257,8 @@ public class DepartmentOfEducation : Agency
 	}
 
 	/// <summary>
-	/// Registers the loaded heroes that no garrison holds (DepartmentOfDefense and DepartmentOfTheInterior register
-	/// the others with their garrisons' units).
+	/// Registers and refreshes the loaded heroes that no garrison holds (DepartmentOfDefense and DepartmentOfTheInterior
+	/// register the others with their garrisons' units).
 	/// </summary>
 	protected override IEnumerator OnLoadGame(Cyrotor.Unity.Game.Game game)
 	{
@@ -266,6 +266,7 @@ public class DepartmentOfEducation : Agency
 		foreach (Unit hero in this.heroes.Where(hero => hero.Garrison == null))
 		{
 			this.GameEntityRepositoryService.Register(hero);
+			hero.Refresh(false);
 		}
 	}
 

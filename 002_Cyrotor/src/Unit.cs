@@ -259,10 +259,21 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 		}
 	}
 
+	/// <summary>
+	/// Reads the skill levels without unlocking them again: the simulation object, read before them, holds their descriptors.
+	/// </summary>
 	public override void ReadXml(XmlReader reader)
 	{
 		this.guid = reader.GetAttribute<ulong>("GUID");
 		base.ReadXml(reader);
+		int count = reader.GetAttribute<int>("Count");
+		reader.ReadStartElement("SkillLevels");
+		for (int index = 0; index < count; index++)
+		{
+			this.skillLevels[reader.GetAttribute<StaticString>("Name")] = reader.GetAttribute<int>("Level");
+			reader.ReadStartElement("SkillLevel");
+		}
+		reader.ReadEndElement("SkillLevels");
 	}
 
 	public override void WriteXml(XmlWriter writer)
@@ -270,6 +281,16 @@ public class Unit : SimulationObjectWrapper, IGameEntity, IUnitAbilityController
 		writer.WriteAttributeString<ulong>("GUID", this.guid);
 		writer.WriteAttributeString("UnitDesign", (this.unitDesign != null) ? this.unitDesign.Name.ToString() : null);
 		base.WriteXml(writer);
+		writer.WriteStartElement("SkillLevels");
+		writer.WriteAttributeString("Count", this.skillLevels.Count);
+		foreach (KeyValuePair<StaticString, int> skill in this.skillLevels)
+		{
+			writer.WriteStartElement("SkillLevel");
+			writer.WriteAttributeString<string>("Name", skill.Key);
+			writer.WriteAttributeString("Level", skill.Value);
+			writer.WriteEndElement();
+		}
+		writer.WriteEndElement();
 	}
 
 	private void AddDesignDescriptors(IEnumerable<SimulationDescriptor> descriptors)

@@ -427,10 +427,34 @@ namespace Tests
             return loaded => () => { };
         }
 
-        // Part 3: a hero's unlocked skill stays unlocked.
+        // Part 3: a hero's unlocked skill stays unlocked, with its descriptors and spent points once; the same level is
+        // refused again, the next one is not (the hero has the points for both).
         private static Func<global::Game, Action> Skills(global::Game game, PlayerController playerController, City city)
         {
-            return loaded => () => { };
+            global::Empire empire = (global::Empire)playerController.Empire;
+            List<Unit> heroes = empire.GetAgency<DepartmentOfEducation>().Heroes;
+            List<GameEntityGUID> others = heroes.Select(other => other.GUID).ToList();
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderGenerateHero(empire.Index)));
+            Unit hero = heroes.Single(candidate => !others.Contains(candidate.GUID));
+            hero.SetPropertyBaseValue(SimulationProperties.MaximumSkillPoints, 2f);
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderUnlockUnitSkillLevel(empire.Index, hero.GUID, "UnitSkillCommander", 0)));
+            string saved = null;
+            Services.GetService<IGameSerializationService>().GameSaving += (sender, e) => saved = SaveTests.DescribeSkills(hero);
+            return loaded =>
+            {
+                PlayerController loadedController = loaded.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+                Unit loadedHero = loaded.Empires[empire.Index].GetAgency<DepartmentOfEducation>().Heroes.Single(candidate => candidate.GUID == hero.GUID);
+                Assert.Equal(0, loadedHero.GetSkillLevel("UnitSkillCommander"));
+                Assert.Equal(saved, SaveTests.DescribeSkills(loadedHero));
+                Assert.False(ArmyUnitTests.Post(loadedController, new OrderUnlockUnitSkillLevel(empire.Index, hero.GUID, "UnitSkillCommander", 0)));
+                Assert.True(ArmyUnitTests.Post(loadedController, new OrderUnlockUnitSkillLevel(empire.Index, hero.GUID, "UnitSkillCommander", 1)));
+                return () => Assert.Equal(1, loadedHero.GetSkillLevel("UnitSkillCommander"));
+            };
+        }
+
+        private static string DescribeSkills(Unit hero)
+        {
+            return string.Format("level {0}, spent {1}, {2}", hero.GetSkillLevel("UnitSkillCommander"), hero.GetPropertyValue(SimulationProperties.SkillPointsSpent), string.Join(" ", hero.SimulationObject.DescriptorHolders.Select(holder => holder.Descriptor.Name)));
         }
 
         // Part 4: a booster is active on the city with its turns left.
