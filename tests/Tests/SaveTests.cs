@@ -92,46 +92,19 @@ namespace Tests
         }
 
         /// <summary>
-        /// S6 with C12, C6, C7, C13 and C4: in a game where the two empires have met (the game's first contact), each part
-        /// sets up what it saves; the turn's end autosaves, and the game loaded from that save (--load) has each part back.
-        /// Each part checks the loaded game and returns what it checks once the first turn after the load has ended.
+        /// S6 with C12, C6, C7, C13 and C4: in a game where the two empires meet (the first part posts the game's first
+        /// contact), each part sets up what it saves, and the game loaded from the autosave (--load) has each part back.
         /// </summary>
         [Fact]
         public void S6_C12_C6_C7_C13_C4_ASavedGameKeepsItsRelationsContractsHeroesMarketExplorationMovesAndGovernor()
         {
-            EngineLoop.Reset();
-            string autosave = Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, "%AutoSaveFileName.zip");
-            string copy = Path.Combine(Path.GetTempPath(), "SaveTests-" + Guid.NewGuid().ToString("N") + ".zip");
-            File.Delete(autosave);
-            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
-            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
-            City city = EmpireCityTests.FoundCity(game, playerController);
-            Assert.True(ArmyUnitTests.Post(playerController, new OrderNotifyEmpireDiscovery(playerController.Empire.Index, 1, city.WorldPosition)));
-            List<Func<global::Game, Action>> parts = new List<Func<global::Game, Action>>
-            {
-                SaveTests.Relations(game, playerController, city),
-                SaveTests.Contracts(game, playerController, city),
-                SaveTests.Heroes(game, playerController, city),
-                SaveTests.Market(game, playerController, city),
-                SaveTests.Exploration(game, playerController, city),
-                SaveTests.Moves(game, playerController, city),
-                SaveTests.Governor(game, playerController, city),
-            };
-            ArmyUnitTests.EndTurn(game);
-            File.Copy(autosave, copy);
-
-            EngineLoop.Reset();
-            global::Game loaded = SaveTests.Load(copy);
-            List<Action> afterTurn = parts.Select(part => part(loaded)).ToList();
-            ArmyUnitTests.EndTurn(loaded);
-            afterTurn.ForEach(check => check());
-            EngineLoop.Reset();
-            File.Delete(copy);
+            SaveTests.SaveAndLoad(SaveTests.Relations, SaveTests.Contracts, SaveTests.Heroes, SaveTests.Market, SaveTests.Exploration, SaveTests.Moves, SaveTests.Governor);
         }
 
         // Part 1: each relation's state, the turn it began and its score, on both sides; the pair's first contact is refused.
         private static Func<global::Game, Action> Relations(global::Game game, PlayerController playerController, City city)
         {
+            Assert.True(ArmyUnitTests.Post(playerController, new OrderNotifyEmpireDiscovery(playerController.Empire.Index, 1, city.WorldPosition)));
             List<string> saved = null;
             Services.GetService<IGameSerializationService>().GameSaving += (sender, e) => saved = SaveTests.DescribeRelations(game);
             return loaded =>
@@ -389,30 +362,7 @@ namespace Tests
         [Fact]
         public void S6_C7_C14_C11_ASavedGameKeepsItsDesignsSkillsBoostersAndQuests()
         {
-            EngineLoop.Reset();
-            string autosave = Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, "%AutoSaveFileName.zip");
-            string copy = Path.Combine(Path.GetTempPath(), "SaveTests-" + Guid.NewGuid().ToString("N") + ".zip");
-            File.Delete(autosave);
-            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
-            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
-            City city = EmpireCityTests.FoundCity(game, playerController);
-            List<Func<global::Game, Action>> parts = new List<Func<global::Game, Action>>
-            {
-                SaveTests.Quests(game, playerController, city),
-                SaveTests.Designs(game, playerController, city),
-                SaveTests.Skills(game, playerController, city),
-                SaveTests.Boosters(game, playerController, city),
-            };
-            ArmyUnitTests.EndTurn(game);
-            File.Copy(autosave, copy);
-
-            EngineLoop.Reset();
-            global::Game loaded = SaveTests.Load(copy);
-            List<Action> afterTurn = parts.Select(part => part(loaded)).ToList();
-            ArmyUnitTests.EndTurn(loaded);
-            afterTurn.ForEach(check => check());
-            EngineLoop.Reset();
-            File.Delete(copy);
+            SaveTests.SaveAndLoad(SaveTests.Quests, SaveTests.Designs, SaveTests.Skills, SaveTests.Boosters);
         }
 
         // Part 1: a quest in progress completes when its condition is met after the load.
@@ -553,6 +503,33 @@ namespace Tests
                     Assert.Equal(industry - 2f, loadedCity.GetPropertyValue(SimulationProperties.CityIndustry));
                 };
             };
+        }
+
+        /// <summary>
+        /// Starts a new game with a city; each part sets up what it saves, in order, and the turn's end autosaves. The game
+        /// loaded from that save (--load) is given to each part, which checks it and returns what it checks once the first
+        /// turn after the load has ended.
+        /// </summary>
+        private static void SaveAndLoad(params Func<global::Game, PlayerController, City, Func<global::Game, Action>>[] setUps)
+        {
+            EngineLoop.Reset();
+            string autosave = Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, "%AutoSaveFileName.zip");
+            string copy = Path.Combine(Path.GetTempPath(), "SaveTests-" + Guid.NewGuid().ToString("N") + ".zip");
+            File.Delete(autosave);
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+            City city = EmpireCityTests.FoundCity(game, playerController);
+            List<Func<global::Game, Action>> parts = setUps.Select(setUp => setUp(game, playerController, city)).ToList();
+            ArmyUnitTests.EndTurn(game);
+            File.Copy(autosave, copy);
+
+            EngineLoop.Reset();
+            global::Game loaded = SaveTests.Load(copy);
+            List<Action> afterTurn = parts.Select(part => part(loaded)).ToList();
+            ArmyUnitTests.EndTurn(loaded);
+            afterTurn.ForEach(check => check());
+            EngineLoop.Reset();
+            File.Delete(copy);
         }
 
         /// <summary>
