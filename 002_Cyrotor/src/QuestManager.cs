@@ -110,7 +110,7 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 
 		this.quests[quest.GUID] = quest;
 		string savedQuestBehaviour;
-		if (this.savedQuestBehaviours.TryGetValue(quest.GUID, out savedQuestBehaviour) && this.savedQuestBehaviours.Remove(quest.GUID))
+		if (this.savedQuestBehaviours.Remove(quest.GUID, out savedQuestBehaviour))
 		{
 			this.LoadQuestBehaviour(quest, savedQuestBehaviour);
 		}
