@@ -160,6 +160,9 @@ namespace Tests
             byte[] bytes = file.ToArray();
 
             Assert.Equal(string.Empty, new RiffStreamReader(new MemoryStream(bytes)).Seek("empt").GetDataHasString());
+            MemoryStream checkedFile = new MemoryStream(file.ToArray());
+            Assert.True(RiffHelper.CheckStreamRiffCompliance(checkedFile));
+            Assert.Equal(string.Empty, new RiffStreamReader(checkedFile).Seek("empt").GetDataHasString());
             bytes[4]++;
             Assert.Throws<RiffStreamReaderException>(() => new RiffStreamReader(new MemoryStream(bytes)));
         }

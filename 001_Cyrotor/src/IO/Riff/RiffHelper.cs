@@ -187,9 +187,9 @@ namespace Cyrotor.IO.Riff
         {
             bool isValid = false;
 
-            // Disposing the BinaryReader also closes the caller's MemoryStream, so the stream
-            // cannot be reused after this check.
-            using (BinaryReader reader = new BinaryReader(stream))
+            // The BinaryReader leaves the caller's MemoryStream open, so the stream can be
+            // reused after this check.
+            using (BinaryReader reader = new BinaryReader(stream, Encoding.UTF8, true))
             {
                 isValid = CheckStreamRiffCompliance(reader);
             }
