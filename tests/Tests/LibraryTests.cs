@@ -67,6 +67,7 @@ namespace Tests
 
             Assert.True(packed.Length > 0 && packed.Length < original.Length);
             Assert.Equal(original, new MemoryStream(packed).Uncompress());
+            Assert.Throws<EndOfStreamException>(() => new MemoryStream(packed, 0, packed.Length / 2).Uncompress());
             MemoryStream copy = new MemoryStream();
             StreamExtension.CopyTo(new MemoryStream(original), copy);
             Assert.Equal(original, copy.ToArray());

@@ -29,9 +29,10 @@ namespace Cyrotor.IO
         public static void CopyTo(this Stream source, Stream destination)
         {
             int readLength;
-            while ((readLength = source.Read(buffer, 0, buffer.Length)) > 0)
+            byte[] chunk = new byte[buffer.Length];
+            while ((readLength = source.Read(chunk, 0, chunk.Length)) > 0)
             {
-                destination.Write(buffer, 0, readLength);
+                destination.Write(chunk, 0, readLength);
             }
         }
         #endregion Private Methode
@@ -58,6 +59,7 @@ namespace Cyrotor.IO
             }
             catch
             {
+                throw;
             }
 
             //Return the stream compressed convert in ba array of byte.
@@ -84,6 +86,7 @@ namespace Cyrotor.IO
             }
             catch
             {
+                throw;
             }
 
             //Return the stream ucompressed convert in ba array of byte.
