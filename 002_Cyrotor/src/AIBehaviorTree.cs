@@ -55,15 +55,15 @@ public class AIBehaviorTree : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 		return null;
 	}
 	/// <summary>
-	/// The whole tree is read or written through QuestBehaviour's serializer; with none set, the
+	/// The whole tree is read or written through this class's serializer; with none set, the
 	/// tree element is skipped on load and written empty on save.
 	/// </summary>
 	public void ReadXml(XmlReader reader)
 	{
 		reader.ReadStartElement();
-		if (QuestBehaviour.XmlSerializer != null)
+		if (AIBehaviorTree.XmlSerializer != null)
 		{
-			base.Root = (BehaviourTreeNode)QuestBehaviour.XmlSerializer.Deserialize(reader.Reader);
+			base.Root = (BehaviourTreeNode)AIBehaviorTree.XmlSerializer.Deserialize(reader.Reader);
 		}
 		else
 		{
@@ -72,9 +72,9 @@ public class AIBehaviorTree : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 	}
 	public void WriteXml(XmlWriter writer)
 	{
-		if (QuestBehaviour.XmlSerializer != null)
+		if (AIBehaviorTree.XmlSerializer != null)
 		{
-			QuestBehaviour.XmlSerializer.Serialize(writer.Writer, base.Root);
+			AIBehaviorTree.XmlSerializer.Serialize(writer.Writer, base.Root);
 		}
 		else
 		{
