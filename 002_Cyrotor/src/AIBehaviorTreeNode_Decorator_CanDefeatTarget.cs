@@ -38,8 +38,12 @@ public class AIBehaviorTreeNode_Decorator_CanDefeatTarget : AIBehaviorTreeNode_D
 		}
         Army myArmy = aiBehaviorTree.Variables["$Army"] as Army;
         // This is a direct cast, so a stored value of another type throws instead of reaching the
-        // null check, and only a stored null gives error 10.
-        Army target = (Army)aiBehaviorTree.Variables[TargetVarName];
+        // null check, and a missing key or stored null gives error 10.
+        Army target = null;
+        if (aiBehaviorTree.Variables.ContainsKey(TargetVarName))
+        {
+            target = (Army)aiBehaviorTree.Variables[TargetVarName];
+        }
         if (target == null)
         {
             aiBehaviorTree.ErrorCode = 10;

@@ -51,9 +51,9 @@ public class AIBehaviorTreeNode_Decorator_IsTargetBesieging : AIBehaviorTreeNode
     // Methods
     protected override State Execute(AIBehaviorTree aiBehaviorTree, params object[] parameters)
     {
-        // The as cast turns a value of another type into null, so a non-army and a null value both
-        // fail with code 10.
-        Army ennemyForce = aiBehaviorTree.Variables[TargetVarName] as Army;
+        // The as cast turns a value of another type into null, so a non-army, a null value and a
+        // missing key all fail with code 10.
+        Army ennemyForce = aiBehaviorTree.Variables.ContainsKey(TargetVarName) ? aiBehaviorTree.Variables[TargetVarName] as Army : null;
         if (ennemyForce == null)
         {
             aiBehaviorTree.ErrorCode = 10;
