@@ -88,17 +88,17 @@ public class AIBehaviorTreeNode_Decorator_MoveEnded : AIBehaviorTreeNode_Decorat
 			}
 		}
 		WorldPath worldPath = aiBehaviorTree.Variables[this.PathVarName] as WorldPath;
-		// Running when the army stands on the given path's destination.
+		// Success when the army stands on the given path's destination.
 		if (army.WorldPosition == worldPath.Destination)
 		{
-			return Cyrotor.Unity.AI.BehaviourTree.State.Running;
+			return Cyrotor.Unity.AI.BehaviourTree.State.Success;
 		}
-		// Also Running when the army has no path of its own, or its path ends where it stands.
+		// Running when the army has no path of its own, or its path ends where it stands.
 		if (army.WorldPath == null || army.WorldPath.Destination == army.WorldPosition)
 		{
 			return Cyrotor.Unity.AI.BehaviourTree.State.Running;
 		}
-		// Success only when none of the three Running tests matched.
+		// Otherwise Success only when none of the Running tests matched.
 		if (army.GetPropertyValue(SimulationProperties.Movement) == 0f)
 		{
 			return Cyrotor.Unity.AI.BehaviourTree.State.Running;
