@@ -31,7 +31,7 @@ public class AICommanderMission_AttackCityDefault : AICommanderMissionWithReques
             IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
             IGameEntity gameEntity;
             // If the entity is missing or is not a City, TargetCity ends up null, and
-            // TryComputeArmyMissionParameter then dereferences it.
+            // TryComputeArmyMissionParameter then returns false.
             gameEntityRepositoryService.TryGetValue(targetGUID, out gameEntity);
             TargetCity = gameEntity as City;
         }
@@ -91,6 +91,8 @@ public class AICommanderMission_AttackCityDefault : AICommanderMissionWithReques
             return false;
 
         City city = this.TargetCity;
+        if (city == null)
+            return false;
 
         // Another empire already besieges this city, so the army does not join its siege. A siege
         // by this empire is still allowed.
