@@ -79,7 +79,7 @@ public class AICommanderMission_DefaultMission :
         AIData_Army aidata = this.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
 
         // An army whose tag is 3 gets no new army mission, neither healing nor patrol.
-        if (aidata.Tag == 3u)
+        if (aidata == null || aidata.Tag == 3u)
         {
             return false;
         }
