@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -82,9 +83,9 @@ public class AICommanderMission_ExplorationDefault : AICommanderMissionWithReque
 		base.Load();
 		if (MissionDefinition.TryGetValue((StaticString)"RatioOfExplorationToReach", out var value))
 		{
-			// float.Parse uses the current culture, so the definition's decimal separator must
-			// match it.
-			RatioOfExplorationToReach = float.Parse(value);
+			// float.Parse uses the invariant culture, so the definition's dot decimal separator
+			// is read the same under every locale.
+			RatioOfExplorationToReach = float.Parse(value, CultureInfo.InvariantCulture);
 		}
 	}
 
