@@ -353,11 +353,9 @@ public class AICommanderMission_RegroupArmyDefault : AICommanderMission
             }
             else if (garrison is MinorEmpireGarrison)
             {
-                // A minor empire garrison has no position of its own here, so the search uses the
-                // six neighbours of the agency's first village, starting at a random orientation
-                // and rotating one step per try. This needs at least one village.
-                BarbarianCouncil agency = base.Commander.Empire.GetAgency<BarbarianCouncil>();
-                WorldPosition worldPosition = agency.Villages[0].WorldPosition;
+                // The search uses the six neighbours of the garrison's own village, starting at a
+                // random orientation and rotating one step per try.
+                WorldPosition worldPosition = ((Village)garrison).WorldPosition;
                 WorldOrientation worldOrientation = (WorldOrientation)UnityEngine.Random.Range(0, 6);
                 for (int k = 0; k < 6; k++)
                 {

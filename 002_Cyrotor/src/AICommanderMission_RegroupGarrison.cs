@@ -174,6 +174,12 @@ public class AICommanderMission_RegroupGarrison : AICommanderMission
 				BarbarianCouncil barbarianCouncil;
 				barbarianCouncil = this.Commander.Empire.GetAgency<BarbarianCouncil>();
 				WorldPosition villageWorldPosition = barbarianCouncil.Villages[0].WorldPosition;
+				foreach (var village in barbarianCouncil.Villages) {
+					if (village.GUID == this.SourceGameEntityGuid) {
+						villageWorldPosition = village.WorldPosition;
+						break;
+					}
+				}
 					WorldOrientation orientation = (WorldOrientation) UnityEngine.Random.Range(0, 6);
 				for (int i = 0; i < 6; i++) {
 					targetPosition = worldPositionningService.GetNeighbourTile(villageWorldPosition, orientation, 1);
@@ -229,6 +235,10 @@ public class AICommanderMission_RegroupGarrison : AICommanderMission
 			var parameters = new List<object>();
 			// Needs Destination to be set; SetParameters leaves it null when the request city
 			// could not be resolved.
+			if (this.Destination == null) {
+				this.Completion = AICommanderMissionCompletion.Fail;
+				return false;
+			}
 			parameters.Add(this.Destination.WorldPosition);
 			if (TryCreateArmyMission(this.AIDataArmyGUID, "RegroupArmyAt", parameters)) {
 				return true;
@@ -270,10 +280,9 @@ public class AICommanderMission_RegroupGarrison : AICommanderMission
 						aiDataArmy.ResetArmyMission();
 						this.State = TickableState.NoTick;
 
-						// Cast to RequestArmyMessage; if the stored message is a
-						// RequestGarrisonMessage that is not of that type, the cast gives null and
-						// the state is left as it was.
-						var message = (this.Commander.AIPlayer.Blackboard.GetMessage(this.CommanderRegroupArmy.RequestGarrisonMessageID) as RequestArmyMessage);
+						// Cast to RequestGarrisonMessage; if the stored message is not of that
+						// type, the cast gives null and the state is left as it was.
+						var message = (this.Commander.AIPlayer.Blackboard.GetMessage(this.CommanderRegroupArmy.RequestGarrisonMessageID) as RequestGarrisonMessage);
 						if (message != null) {
 							message.ExecutionState = RequestUnitListMessage.RequestUnitListState.RegroupingPending;
 						}
@@ -304,7 +313,7 @@ public class AICommanderMission_RegroupGarrison : AICommanderMission
 		if (this.currentTicket != null) {
 			return;
 		}
-		var message = (this.Commander.AIPlayer.Blackboard.GetMessage(this.CommanderRegroupArmy.RequestGarrisonMessageID) as RequestArmyMessage);
+		var message = (this.Commander.AIPlayer.Blackboard.GetMessage(this.CommanderRegroupArmy.RequestGarrisonMessageID) as RequestGarrisonMessage);
 		if (message != null) {
 			message.ExecutionState = RequestUnitListMessage.RequestUnitListState.RegroupingPending;
 		}
@@ -392,7 +401,8 @@ public class AICommanderMission_RegroupGarrison : AICommanderMission
 			this.Completion = AICommanderMissionCompletion.Pending;
 			if (aiDataArmy.CommanderMission == this) {
 				aiDataArmy.UnassignArmyMission();
-				aiDataArmy.Tag = 3;
+				aiDataArmy.UnassignCommanderMisison();
+				aiDataArmy.Tag = 0;
 			}
 		} else {
 			Completion = AICommanderMissionCompletion.Fail;
