@@ -226,6 +226,11 @@ public class AICommanderMission_RoamingDefault : AICommanderMission, IXmlSeriali
 			return !service.IsTilePassable(match, PathfindingMovementCapacity.Ground, default(PathfindingFlags));
 		});
 		
+		if (list.Count == 0)
+		{
+			toReach  =  WorldPosition.Invalid;
+			return false;
+		}
 		System.Random random  =  new System.Random();
 		WorldPosition worldPosition  =  list[random.Next(list.Count)];
 		toReach  =  worldPosition;
