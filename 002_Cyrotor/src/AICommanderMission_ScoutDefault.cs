@@ -15,6 +15,7 @@ using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 public class AICommanderMission_ScoutDefault : AICommanderMissionWithRequestArmy, IXmlSerializable
@@ -135,7 +136,7 @@ public class AICommanderMission_ScoutDefault : AICommanderMissionWithRequestArmy
 		string parameterValueString = string.Empty;
 		if (this.MissionDefinition.TryGetValue("RatioOfExplorationToReach", out parameterValueString))
 		{
-			this.RatioOfExplorationToReach = float.Parse(parameterValueString);
+			this.RatioOfExplorationToReach = float.Parse(parameterValueString, CultureInfo.InvariantCulture);
 		}
 	}
 
