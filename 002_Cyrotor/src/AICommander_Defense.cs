@@ -212,7 +212,7 @@ public class AICommander_Defense : AICommander, IXmlSerializable
 		// A siege takes precedence over enemy presence. A replacement is needed when the active
 		// mission is missing or of the wrong kind: a Roaming mission that is running when the city
 		// becomes besieged is replaced by a SiegeBreaker. With neither a siege nor enemies, the
-		// active mission is cancelled, but currentMission still refers to it and the counter is
+		// active mission is cancelled and currentMission is cleared, but the counter is
 		// not reset.
 		if (flag2)
 		{
@@ -225,6 +225,7 @@ public class AICommander_Defense : AICommander, IXmlSerializable
 		else if (this.currentMission != null)
 		{
 			this.CancelMission(this.currentMission);
+			this.currentMission = null;
 			return;
 		}
 		if (!flag3)
