@@ -28,8 +28,8 @@ public class AICommander_OffensiveWar : AICommander, IXmlSerializable
     public override void ReadXml(XmlReader reader)
     {
         int version = reader.ReadVersionAttribute();
-        // An index below zero leaves Enemy null. WriteXml writes 0 for a null enemy, so a missing
-        // enemy is restored as empire 0.
+        // An index below zero leaves Enemy null. WriteXml writes -1 for a null enemy, so a missing
+        // enemy is restored as null.
         int empireIndex = reader.GetAttribute<int>("EnemyEmpireIndex");
 
         this.Enemy = null;
@@ -98,7 +98,7 @@ public class AICommander_OffensiveWar : AICommander, IXmlSerializable
 
     public override void WriteXml(XmlWriter writer)
     {
-        writer.WriteAttributeString<int>("EnemyEmpireIndex", this.Enemy == null ? 0 : this.Enemy.Index);
+        writer.WriteAttributeString<int>("EnemyEmpireIndex", this.Enemy == null ? -1 : this.Enemy.Index);
         // The two flags are written here, but ReadXml never restores them, so both return as false
         // after loading.
         writer.WriteAttributeString<bool>("IsReadyToAttack", IsReadyToAttack);
@@ -311,9 +311,13 @@ public class AICommander_OffensiveWar : AICommander, IXmlSerializable
             else
             {
                 // While the assault is not authorized, the target follows the head of the list
-                // every refresh, even when a siege mission already exists.
-                this.currentCityTarget = this.CityToAttack[0];
-                if (!this.Missions.Exists(match => match is AICommanderMission_BesiegeCityDefault))
+                // only when no siege mission is running, so an ongoing siege keeps its city.
+                bool hasBesiegeMission = this.Missions.Exists(match => match is AICommanderMission_BesiegeCityDefault);
+                if (!hasBesiegeMission || this.currentCityTarget == null)
+                {
+                    this.currentCityTarget = this.CityToAttack[0];
+                }
+                if (!hasBesiegeMission)
                 {
                     // A new siege restarts the turn count, so the assault waits the full timer
                     // again.
