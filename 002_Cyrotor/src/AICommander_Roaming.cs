@@ -92,6 +92,7 @@ public class AICommander_Roaming : AICommander, IXmlSerializable
 				this.turnsSinceSiegeStarted++;
 				if (this.turnsSinceSiegeStarted >= this.CurrentStep.CitySiegeDuration)
 				{
+					this.turnsSinceSiegeStarted = -1;
 					if (this.CurrentStep.CityAttackAllowed)
 					{
 						category  =  "MinorAttackCity";
