@@ -21,7 +21,7 @@ public class AIDataRepositoryAIHelper : AIHelper, IAIDataRepositoryAIHelper, ISe
 	{
 		get
 		{
-			return aiDataTypeByGameEntityType.Values;
+			return gameEntityData.Values;
 		}
 	}
 
