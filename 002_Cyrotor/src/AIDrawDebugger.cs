@@ -1,7 +1,7 @@
 /*
  * Collects the AI entities of major-empire AI players that implement IAIDrawDebugger and asks each
- * of them to draw its debug output every frame. Awake must run before Initialize, since Awake
- * creates the list and sets the static Instance.
+ * of them to draw its debug output every frame while Activated. Awake must run before
+ * Initialize, since Awake creates the list and sets the static Instance.
  */
 using Cyrotor.Unity.AI.BehaviourTree;
 using Cyrotor.Unity.Framework;
@@ -43,8 +43,8 @@ public class AIDrawDebugger : Cyrotor.Unity.Framework.Behaviour
 
     public void Update()
     {
-        // Always passes true, so every Update draws regardless of Activated.
-        this.DrawDebug(true);
+        // Passes Activated, so Update draws only while Activated is true.
+        this.DrawDebug(this.Activated);
     }
 
     public void Release()
