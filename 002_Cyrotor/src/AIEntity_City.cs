@@ -42,7 +42,7 @@ public class AIEntity_City : AIEntity, IXmlSerializable
             AICityState aiCityState = aiCityStateDatabase.GetValue(this.City.AdministrationSpeciality);
             // Only GUI-compliant states are written; for any other state, no attribute is written
             // at all.
-            if (aiCityState.IsGuiCompliant)
+            if (aiCityState != null && aiCityState.IsGuiCompliant)
             {
                 writer.WriteAttributeString<StaticString>("PlayerCityState", this.City.AdministrationSpeciality);
             }
