@@ -302,7 +302,7 @@ public class AILayer_Colonization : AILayerCommanderController
 		if (aIEntityEmpire != null)
 		{
 			AILayer_Strategy layer = this.AIEntity.GetLayer<AILayer_Strategy>();
-			AIParameter.AIModifier aIModifier = Array.Find<AIParameter.AIModifier>(layer.GetParameterModiferByName(AILayer_Strategy.ColonizationParameterModifier), (AIParameter.AIModifier modifier) => (StaticString)modifier.Name == aiParameterName);
+			AIParameter.AIModifier aIModifier = Array.Find<AIParameter.AIModifier>(layer.GetParameterModiferByName(AILayer_Strategy.ColonizationParameterModifier) ?? new AIParameter.AIModifier[0], (AIParameter.AIModifier modifier) => (StaticString)modifier.Name == aiParameterName);
 			if (aIModifier != null)
 			{
 				return aIModifier.Value;
