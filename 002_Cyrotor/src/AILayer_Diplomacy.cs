@@ -15,8 +15,8 @@ public class AILayer_Diplomacy : AILayer
 {
         /// <summary>
         /// Target of the declaration chain. A non-null value means a chain is running, so
-        /// CreateLocalNeeds starts no second one. Only OnChangeDiplomaticContractStateSucceed sets
-        /// it back to null.
+        /// CreateLocalNeeds starts no second one. OnChangeDiplomaticContractStateSucceed sets it
+        /// back to null, as does DiplomaticContractCreationComplete when no contract is found.
         /// </summary>
         private Empire selectedEmpire;
 
@@ -72,6 +72,7 @@ public class AILayer_Diplomacy : AILayer
             // still missing, no further orders are posted.
             if (!diplomacyService.TryGetActiveDiplomaticContract(this.AIEntity.Empire, this.selectedEmpire, out diplomaticContract))
             {
+                this.selectedEmpire = null;
                 return;
             }
 
