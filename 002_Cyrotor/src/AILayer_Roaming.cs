@@ -178,7 +178,7 @@ public class AILayer_Roaming : AILayerCommanderController, IXmlSerializable
 		// A step with a Duration of int.MaxValue never ends, so the index stays on it.
 		// Skips every step that is already over. With durations 5 and 10, the steps start at 0 and
 		// 5. On turn 12 the index moves from 0 to 1, because 12 >= 0+5 but 12 < 5+10.
-		while (this.CurrentDeploymentStep.Duration != int.MaxValue && this.aiEntityMinorEmpire.Turn >= this.CurrentDeploymentStep.StartTurn + this.CurrentDeploymentStep.Duration)
+		while (this.currentDeploymentStepOrder < this.deploymentSteps.Count - 1 && this.CurrentDeploymentStep.Duration != int.MaxValue && this.aiEntityMinorEmpire.Turn >= this.CurrentDeploymentStep.StartTurn + this.CurrentDeploymentStep.Duration)
 		{
 			this.currentDeploymentStepOrder++;
 		}
