@@ -264,7 +264,7 @@ public class AILayer_Strategy : AILayer, IXmlSerializable                       
 		// Created empty here; Load adds the category keys.
 		this.currentCommanderMissionCountByCategory = new Dictionary<StaticString, int>();
 		this.AIEntity.RegisterPass((StaticString)global::AIEntity.Passes.CreateLocalNeeds.ToString(), (StaticString)"AILayer_Strategy_CreateLocalNeedsPass", this.CreateLocalNeeds, new StaticString[0]);
-		this.AIEntity.RegisterPass((StaticString)global::AIEntity.Passes.CreateLocalNeeds.ToString(), (StaticString)"AILayer_Strategy_ExecuteNeedsPass", this.ExecuteNeeds, new StaticString[0]);
+		this.AIEntity.RegisterPass((StaticString)global::AIEntity.Passes.ExecuteNeeds.ToString(), (StaticString)"AILayer_Strategy_ExecuteNeedsPass", this.ExecuteNeeds, new StaticString[0]);
 		AIEntity_Empire aiEmpire = this.AIEntity as AIEntity_Empire;
 		this.aiStrategicPlanDatabase = Databases.GetDatabase<AIStrategicPlanDefinition>(false);
 		this.plans.Add(new AIStrategicPlan_Start());
