@@ -226,11 +226,10 @@ public class AILayer_UnitProduction : AILayer, IXmlSerializable
             int maxArmy = numOfVillages * (int)(baseMaxArmyPerVillage * aiEntityMinorEmpire.GetDeploymentStep().MaxArmyPerVillageModifier);
 
             int currentArmyUnitCount = defense.Armies.Count;
-            // Turns negative once existing armies exceed the cap.
-            int spawnOrderUnitCount = maxArmy - currentArmyUnitCount;
+            // Stays at zero once existing armies reach or exceed the cap.
+            int spawnOrderUnitCount = Math.Max(0, maxArmy - currentArmyUnitCount);
 
-            // At most one army per living village; a negative value lowers the total carried from
-            // earlier turns.
+            // At most one army per living village, added to the total carried from earlier turns.
             NumberArmiesToCreateThisTurn += Math.Min(numOfVillages, spawnOrderUnitCount);
 
             // for speed
