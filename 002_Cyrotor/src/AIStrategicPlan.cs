@@ -20,7 +20,7 @@ public class AIStrategicPlan : FiniteState, IXmlSerializable, IDatatableElement
     protected AIEntity_Empire aiEmpire;
 
     /// <summary>
-    /// Set only by ReadXml. It keeps Begin from overwriting the saved BeginTurn with the current
+    /// Set by ReadXml and cleared by Begin. It keeps Begin from overwriting the saved BeginTurn with the current
     /// turn after a load.
     /// </summary>
     private bool loadedFromSerialization;
@@ -64,6 +64,7 @@ public class AIStrategicPlan : FiniteState, IXmlSerializable, IDatatableElement
             var game = gameService.Game as Game;
             this.BeginTurn = game.Turn;
         }
+        this.loadedFromSerialization = false;
         // Set the current plan
         var aiLayerAMAS = this.aiEmpire.GetLayer<AILayer_AmasEmpire>();
         aiLayerAMAS.ChangeAIStrategicPlan(this);
