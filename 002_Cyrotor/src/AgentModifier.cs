@@ -16,5 +16,5 @@ public class AgentModifier
     public string CurveReference { get; set; }
 
     [XmlElement("AmasPath")]
-    public AgentGroupPathDefinition[] AgentGroupPathDefinition { get; private set; }
+    public AgentGroupPathDefinition[] AgentGroupPathDefinition { get; set; }
 }
