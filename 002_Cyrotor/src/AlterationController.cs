@@ -100,14 +100,17 @@ public class AlterationController : Cyrotor.Unity.Framework.Behaviour
 						if (alteration2 != null)
 						{
 							// Copies every public instance field from the prefab's alteration onto
-							// this instance. A field that exists on the prefab's type must also
-							// exist there, or field is null.
+							// this instance. A field of the prefab's type that this instance's type
+							// lacks is skipped.
 							FieldInfo[] fields = alteration2.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy);
 							for (int i = 0; i < fields.Length; i++)
 							{
 								FieldInfo fieldInfo = fields[i];
-								FieldInfo field = alteration2.GetType().GetField(fieldInfo.Name, BindingFlags.Instance | BindingFlags.Public);
-								field.SetValue(alteration, fieldInfo.GetValue(alteration2));
+								FieldInfo field = alteration.GetType().GetField(fieldInfo.Name, BindingFlags.Instance | BindingFlags.Public);
+								if (field != null)
+								{
+									field.SetValue(alteration, fieldInfo.GetValue(alteration2));
+								}
 							}
 						}
 					}
