@@ -197,10 +197,13 @@ public class Alteration_DefaultFx : Alteration
             IDatabase<ItemDefinition> itemDefinitionDatabase = Databases.GetDatabase<ItemDefinition>(false);
             // Only the text before the first item separator is used as the item name for the
             // lookup.
-            StaticString itemName = (StaticString)slot.ItemName.ToString().Split(DepartmentOfDefense.ItemSeparators)[0];
-            if (itemDefinitionDatabase.TryGetValue(itemName, out itemDefinition) && !string.IsNullOrEmpty(itemDefinition.AudioID))
+            if (slot.ItemName != null)
             {
-                audioID = itemDefinition.AudioID;
+                StaticString itemName = (StaticString)slot.ItemName.ToString().Split(DepartmentOfDefense.ItemSeparators)[0];
+                if (itemDefinitionDatabase.TryGetValue(itemName, out itemDefinition) && !string.IsNullOrEmpty(itemDefinition.AudioID))
+                {
+                    audioID = itemDefinition.AudioID;
+                }
             }
 
             soundEventName = currentFx.SoundEventName.Replace("$(UnitMainSlotItemAudioID)", audioID);
