@@ -3,7 +3,7 @@
  * instantiates. Each footstep event names a foot, and the matching bone is searched under this
  * object. The next pooled effect is moved to that bone, emits one particle, and is then parented
  * either to the bone or to the world patch under it. OnDisable destroys the pool and sets it to
- * null, so later events do nothing until Awake builds it again.
+ * null, and the next footstep event builds it again.
  */
 using Cyrotor;
 using Cyrotor.Extensions;
@@ -49,6 +49,7 @@ public class Alteration_FootStep : Alteration
 			// Any side other than "right" falls back to the left foot bone.
 			empty = ((staticString != Right) ? LeftFootBoneName : RightFootBoneName);
 			Transform transform = base.gameObject.transform.Search(empty);
+			BuildPool();
 			// Skips silently when the bone is not found, the pool was never built, or the index is
 			// out of range, for example when EmiterCount is zero.
 			if (transform != null && instantiatedFxPrefabs != null && particuleSystems != null && currentEmiterIndex < EmiterCount)
@@ -104,6 +105,11 @@ public class Alteration_FootStep : Alteration
 	protected override void Awake()
 	{
 		base.Awake();
+		BuildPool();
+	}
+
+	private void BuildPool()
+	{
 		// Builds the pool only once, and only when a prefab is assigned.
 		if (!(FxPrefab != null) || instantiatedFxPrefabs != null)
 		{
