@@ -33,6 +33,11 @@ public class Alteration_Projectile : Alteration
 	private List<WorldBattleProjectile> runningProjectiles;
 
 	/// <summary>
+	/// Projectile data of each running projectile, as it was when that projectile was launched.
+	/// </summary>
+	private Dictionary<WorldBattleProjectile, BattleActionData_Projectile> runningProjectileData;
+
+	/// <summary>
 	/// True when the launch came from a whole unit, so positions use the units' barycenter dummies
 	/// instead of pawn bones.
 	/// </summary>
@@ -67,6 +72,7 @@ public class Alteration_Projectile : Alteration
 			WorldBattleUnit = base.gameObject.GetComponent<WorldBattleUnit>();
 		}
 		runningProjectiles = new List<WorldBattleProjectile>();
+		runningProjectileData = new Dictionary<WorldBattleProjectile, BattleActionData_Projectile>();
 	}
 
 	public override Response HandleEvent(StaticString eventName, params object[] parameters)
@@ -204,6 +210,7 @@ public class Alteration_Projectile : Alteration
 					}
 					// Tracked until its hit event fires or this alteration is destroyed.
 					runningProjectiles.Add(worldBattleProjectile);
+					runningProjectileData[worldBattleProjectile] = battleActionData_Projectile;
 				}
 			}
 		}
@@ -282,6 +289,11 @@ public class Alteration_Projectile : Alteration
 		{
 			return;
 		}
+		BattleActionData_Projectile hitData;
+		if (!runningProjectileData.TryGetValue(worldBattleProjectile, out hitData))
+		{
+			hitData = projectileData;
+		}
 		// Pawn-owned alterations pass the hit to the pawn and then to its alterations; otherwise
 		// the unit's alterations receive it.
 		if (WorldBattlePawn != null)
@@ -289,19 +301,20 @@ public class Alteration_Projectile : Alteration
 			WorldBattlePawn.OnProjectileHit(worldBattleProjectile);
 			WorldBattlePawn.AlterationController.NotifyEvent(Events.ProjectileHit, new object[]
 			{
-				projectileData
+				hitData
 			});
 		}
 		else
 		{
 			WorldBattleUnit.AlterationController.NotifyEvent(Events.ProjectileHit, new object[]
 			{
-				projectileData
+				hitData
 			});
 		}
 		// Removing and unsubscribing here keeps OnDestroy from touching projectiles that already
 		// landed.
 		runningProjectiles.Remove(worldBattleProjectile);
+		runningProjectileData.Remove(worldBattleProjectile);
 		worldBattleProjectile.ProjectileHit -= WorldBattleProjectile_ProjectileHit;
 	}
 }
