@@ -91,6 +91,7 @@ public class Alteration_UnitMove : Alteration
                         {
                             UpdatePosition();
                             isUnitMoving = true;
+                            estimatedArrivalTime = double.MinValue;
                             currentParticuleSystemIndex = prefabIndex;
                         }
                     }
