@@ -251,14 +251,13 @@ public class Alteration_UnitStatusFx : Alteration
             bool b = (visibilityMap.GetValue(WorldBattleUnit.WorldPosition) & bits) != 0;
             num *= (b ? 1 : 0);
         }
-        if (num < 1f)
+        if (statusFxLights != null)
         {
             for (int i = 0; i < statusFxLights.Length; i++)
             {
-                // This scales intensities that SetFadingValue rewrote this frame only while a fade
-                // runs. Outside a fade the factor compounds frame after frame, so a hidden
-                // marker's lights stay at zero.
-                statusFxLights[i].intensity *= num;
+                // The intensity is rebuilt each frame from the stored default, the current fade
+                // value and this factor, so it recovers once the unit is visible again.
+                statusFxLights[i].intensity = statusFxLightsDefaultIntensity[statusFxLights[i]] * fadeValueCurrent * num;
             }
         }
     }
@@ -287,11 +286,11 @@ public class Alteration_UnitStatusFx : Alteration
             float num;
             if (fadeValueCurrent < fadeStartValue)
             {
-                num = Mathf.Abs((fadeStartValue - fadeValueCurrent) / (fadeEndValue - fadeStartValue));
+                num = Mathf.Abs((fadeEndValue - fadeValueCurrent) / (fadeEndValue - fadeStartValue));
             }
             else
             {
-                num = Mathf.Abs((fadeValueCurrent - fadeStartValue) / (fadeEndValue - fadeStartValue));
+                num = Mathf.Abs((fadeEndValue - fadeValueCurrent) / (fadeEndValue - fadeStartValue));
             }
             fadeDurationCurrent = num * duration;
             fadeStartValue = fadeValueCurrent;
