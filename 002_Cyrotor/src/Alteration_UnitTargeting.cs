@@ -449,6 +449,7 @@ public class Alteration_UnitTargeting : Alteration
                 // Showing again must clear auto-deactivation, or the object would switch itself
                 // off after the next animation.
                 this.lineRenderer.AutoDeactivateGameObjectAtEndOfAnimation = false;
+                this.TargetingGameObject.SetActive(true);
             }
         }
     }
