@@ -158,7 +158,7 @@ public class Alteration_WeaponTrail : Alteration
             }
             
             // remove old samples
-            int firstIndexToKeep = 0;
+            int firstIndexToKeep = samples.Count;
             for (int i = 0; i < samples.Count; i++)
             {
                 Sample sample = samples[i];
@@ -177,6 +177,7 @@ public class Alteration_WeaponTrail : Alteration
                 // Only removes expired samples at the front, since samples are appended in time
                 // order.
                 samples.RemoveRange(0, firstIndexToKeep);
+                forceMeshUpdate = true;
             }
             
             // Update mesh if needed
