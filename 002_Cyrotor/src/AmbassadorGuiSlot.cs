@@ -69,6 +69,7 @@ public class AmbassadorGuiSlot : MonoBehaviour
         {
             this.NormalImage.Image = AgeManager.Instance.FindDynamicTexture("Gui/DynamicBitmaps/Factions/ambassadorUnknownLarge", false);
             this.InvertedImage.Image = this.NormalImage.Image;
+            this.existingContract = null;
         }
 
         this.ProposedContractImage.Visible = this.existingContract != null;
