@@ -79,6 +79,7 @@ public class Army : Garrison, Cyrotor.Xml.Serialization.IXmlSerializable, IPathf
 	protected override void Dispose(bool disposing)
 	{
 		base.Dispose(disposing);
+		bool placed = this.armiesMap != null;
 		// The map is looked up lazily. The Army(guid) constructor does not set it, and an army may
 		// be disposed before it ever moved.
 		if (this.armiesMap == null)
@@ -87,7 +88,10 @@ public class Army : Garrison, Cyrotor.Xml.Serialization.IXmlSerializable, IPathf
 			this.armiesMap = (game.World.Atlas.GetMap(WorldAtlas.Maps.Armies) as global::Cyrotor.Utilities.Maps.GridMap<Army>);
 		}
 		// Frees this army's cell in the grid map so the tile no longer points at a disposed army.
-		this.armiesMap.SetValue(this.worldPosition, null);
+		if (placed)
+		{
+			this.armiesMap.SetValue(this.worldPosition, null);
+		}
 		this.armiesMap = null;
 		this.guid = GameEntityGUID.Zero;
 	}
