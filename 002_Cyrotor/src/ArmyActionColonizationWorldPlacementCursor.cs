@@ -116,6 +116,11 @@ public class ArmyActionColonizationWorldPlacementCursor : WorldCursor, IWorldPla
 
             this.TemporaryWorldPath = null;
             this.WorldPath = null;
+            if (this.Army != null)
+            {
+                this.Army.WorldPathChange -= this.Army_WorldPathChange;
+                this.Army.WorldPositionChange -= this.Army_WorldPositionChange;
+            }
             this.Army = null;
         }
     }
@@ -153,14 +158,14 @@ public class ArmyActionColonizationWorldPlacementCursor : WorldCursor, IWorldPla
             this.TemporaryWorldPath = new WorldPath();
             this.GeneratePath();
             // These subscriptions are undone on deactivation only while Army is still set;
-            // GameChange(null) clears Army without unsubscribing.
+            // GameChange(null) unsubscribes before it clears Army.
             this.Army.WorldPathChange += this.Army_WorldPathChange;
             this.Army.WorldPositionChange += this.Army_WorldPositionChange;
             if (this.ResourceRendererService != null)
             {
                 this.ResourceRendererService.Clear();
                 // The highlight handler is hooked only when a resource renderer exists, and it is
-                // unhooked under the same check on deactivation, so the two stay paired.
+                // always unhooked on deactivation.
                 WorldCursor.HighlightedWorldPositionChange += this.WorldCursor_HighlightedWorldPositionChange;
             }
 
@@ -221,10 +226,10 @@ public class ArmyActionColonizationWorldPlacementCursor : WorldCursor, IWorldPla
         }
         else
         {
+            WorldCursor.HighlightedWorldPositionChange -= this.WorldCursor_HighlightedWorldPositionChange;
             if (this.ResourceRendererService != null)
             {
                 this.ResourceRendererService.Clear();
-                WorldCursor.HighlightedWorldPositionChange -= this.WorldCursor_HighlightedWorldPositionChange;
             }
 
             if (this.DistrictTypeCityCenterCursor != null)
