@@ -474,8 +474,9 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IAudioLayeredMusic
 
 					// The panoramic value is a weighted average by occupation share. With shares
 					// 0.2 and 0.6 and panoramic values 1 and 0, occupation is 0.8 and panoramic is
-					// 0.25. If occupation is zero the division yields NaN.
-					panoramic += (tempStat.OccupationPercent / occupationPercent) * tempStat.Panoramic;
+					// 0.25. If occupation is zero the panoramic value stays 0.
+					if (occupationPercent > 0f)
+						panoramic += (tempStat.OccupationPercent / occupationPercent) * tempStat.Panoramic;
 				}
 			}
 
@@ -493,8 +494,8 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IAudioLayeredMusic
 			var definition = layeredAmbiance.Definition;
 
 			// Occupation is scaled so that the busiest ambiance reaches 1. For example 0.3 against
-			// a maximum of 0.6 gives 0.5. A zero maximum gives NaN.
-			var screenOccupation = (layeredAmbiance.OccupationPercent/maximumOccupationPercent);
+			// a maximum of 0.6 gives 0.5. A zero maximum gives 0.
+			var screenOccupation = maximumOccupationPercent > 0f ? (layeredAmbiance.OccupationPercent/maximumOccupationPercent) : 0f;
 
 			base.SetLayerValue(definition.Name, LayerNames.ScreenOccupation, screenOccupation);
             base.SetLayerValue(definition.Name, LayerNames.Panoramic, layeredAmbiance.Panoramic);
@@ -508,7 +509,7 @@ public class AudioManager : Cyrotor.Unity.Audio.AudioManager, IAudioLayeredMusic
     {
         base.Update();
 
-        if (this.fmodSystemInitialized == false)
+        if (this.fmodSystemInitialized == false || this.battleMusicEvents == null)
             return;
 
         for (int i = 0; i < battleMusicEvents.Length; i++)
