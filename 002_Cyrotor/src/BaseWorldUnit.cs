@@ -127,7 +127,10 @@ public class BaseWorldUnit<T> : AlterableBehavior where T : WorldPawn
     {
       for (int i = 0; i < this.WorldPawns.Length; i++)
       {
-        this.WorldPawns[i].Translate(difference);
+        if (this.WorldPawns[i] != null)
+        {
+          this.WorldPawns[i].Translate(difference);
+        }
       }
 
       this.UpdatePawnBarycenter();
@@ -196,7 +199,7 @@ public class BaseWorldUnit<T> : AlterableBehavior where T : WorldPawn
     );
 
     // retrait des pawns morts
-    pawns.RemoveAll(match => !match.IsAlive);
+    pawns.RemoveAll(match => match == null || !match.IsAlive);
 
     // trie des WorldPawns par leur positions locales (rapport à cible)
     pawns.Sort(
@@ -207,7 +210,7 @@ public class BaseWorldUnit<T> : AlterableBehavior where T : WorldPawn
     );
 
     // trouve la distance maximum entre deux ensemble de places dans la formation
-    float maxPlaceDistance = float.MaxValue;
+    float maxPlaceDistance = 0f;
     for (int i = 0; i < formation.WorldFormationPositions.Length; i++)
     {
       for (int j = 0; j < formation.WorldFormationPositions.Length; j++)
@@ -228,7 +231,7 @@ public class BaseWorldUnit<T> : AlterableBehavior where T : WorldPawn
       if (pawns.Count > 0)
       {
         // le pawn à l'index correspond-il déjà à sa place ?
-        swapWorldPawn = this.WorldPawns.FirstOrDefault(match => match != pawns[0] && match.IsAlive && match.FormationIndex == currentWorldFormationPositionIndex);
+        swapWorldPawn = this.WorldPawns.FirstOrDefault(match => match != null && match != pawns[0] && match.IsAlive && match.FormationIndex == currentWorldFormationPositionIndex);
         if (swapWorldPawn != null)
         {
           // on fait pas l'échange s'ils sont du même côté dans la formation
@@ -265,6 +268,11 @@ public class BaseWorldUnit<T> : AlterableBehavior where T : WorldPawn
     for (int i = 0; i < this.WorldPawns.Length; i++)
     {
       T worldPawn = this.WorldPawns[i];
+      if (worldPawn == null)
+      {
+        continue;
+      }
+
       path.Clear();
       int formationIndex = this.WorldPawns[i].FormationIndex;
       path.Add(worldPawn.transform.localPosition);
@@ -522,7 +530,7 @@ public class BaseWorldUnit<T> : AlterableBehavior where T : WorldPawn
     for (int i = 0; i < this.WorldPawns.Length; i++)
     {
       T worldPawn = this.WorldPawns[i];
-      if (worldPawn.IsAlive)
+      if (worldPawn != null && worldPawn.IsAlive)
       {
         barycenter += worldPawn.transform.position;
         count++;
@@ -698,7 +706,7 @@ public class BaseWorldUnit<T> : AlterableBehavior where T : WorldPawn
     {
       for (int i = 0; i < this.WorldPawns.Length; i++)
       {
-        if (this.WorldPawns[i].IsAlive)
+        if (this.WorldPawns[i] != null && this.WorldPawns[i].IsAlive)
         {
           this.WorldPawns[i].transform.localPosition = this.WorldFormation.WorldFormationPositions[this.WorldPawns[i].FormationIndex];
           this.WorldPawns[i].transform.localRotation = this.WorldOrientation.ToQuaternion();
@@ -712,7 +720,10 @@ public class BaseWorldUnit<T> : AlterableBehavior where T : WorldPawn
   {
     for (int index = 0; index < this.WorldPawns.Length; index++)
     {
-      this.WorldPawns[index].ResetBodyStance();
+      if (this.WorldPawns[index] != null)
+      {
+        this.WorldPawns[index].ResetBodyStance();
+      }
     }
   }
 
