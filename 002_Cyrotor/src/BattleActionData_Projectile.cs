@@ -4,6 +4,7 @@
  * "x,y,z" text under the attribute names LocalOriginOffset and LocalTargetOffset.
  * IsValidForRangeType lets a caller filter projectiles by the requested range.
  */
+using System.Globalization;
 using System.Xml.Serialization;
 using UnityEngine;
 
@@ -89,7 +90,7 @@ public class BattleActionData_Projectile : BattleActionData
 	{
 		get
 		{
-			return string.Format("{0},{1},{2}", LocalOriginOffset.x, LocalOriginOffset.y, LocalOriginOffset.z);
+			return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", LocalOriginOffset.x, LocalOriginOffset.y, LocalOriginOffset.z);
 		}
 		set
 		{
@@ -105,15 +106,15 @@ public class BattleActionData_Projectile : BattleActionData
 
 					// TryParse yields 0 on failure, so a bad component becomes 0: "1,abc,2" gives
 					// (1, 0, 2).
-					float.TryParse(values[0], out temp);
+					float.TryParse(values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out temp);
 
 					var x = temp;
 
-					float.TryParse(values[1], out temp);
+					float.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out temp);
 
 					var y = temp;
 
-					float.TryParse(values[2], out temp);
+					float.TryParse(values[2], NumberStyles.Float, CultureInfo.InvariantCulture, out temp);
 
 					var z = temp;
 
@@ -128,7 +129,7 @@ public class BattleActionData_Projectile : BattleActionData
 	{
 		get
 		{
-			return string.Format("{0},{1},{2}", LocalTargetOffset.x, LocalTargetOffset.y, LocalTargetOffset.z);
+			return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", LocalTargetOffset.x, LocalTargetOffset.y, LocalTargetOffset.z);
 		}
 		set
 		{
@@ -141,15 +142,15 @@ public class BattleActionData_Projectile : BattleActionData
 				{
 					float temp;
 
-					float.TryParse(values[0], out temp);
+					float.TryParse(values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out temp);
 
 					var x = temp;
 
-					float.TryParse(values[1], out temp);
+					float.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out temp);
 
 					var y = temp;
 
-					float.TryParse(values[2], out temp);
+					float.TryParse(values[2], NumberStyles.Float, CultureInfo.InvariantCulture, out temp);
 
 					var z = temp;
 
