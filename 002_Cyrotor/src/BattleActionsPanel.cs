@@ -132,11 +132,10 @@ public class BattleActionsPanel : GuiPanel
 
                 // Check if the action is a user battle action.
                 BattleActionUser battleActionUser = battleAction as BattleActionUser;
-                // This return, unlike the continues above, stops the whole scan, so units after
-                // the first non-user action get no button and the table is left unrefreshed.
+                // A body whose action is not a user action gets no button; the scan goes on.
                 if (battleActionUser == null)
                 {
-                    return;
+                    continue;
                 }
 
                 // Create data.
