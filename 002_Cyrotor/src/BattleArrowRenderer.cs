@@ -270,6 +270,7 @@ public class BattleArrowRenderer : Cyrotor.Unity.Framework.Behaviour
 	private void DrawOneMesh(Mesh mesh, Matrix4x4 matrix, float visibilityStatus ) {
 		// Visibility reaches the shader through _Status.x; one property block is reused for every
 		// draw.
+		materialPropertyBlock.Clear();
 		materialPropertyBlock.AddVector(arrowStatusShaderParamId, new Vector4(visibilityStatus, 0.0f, 0.0f, 0.0f));
 
 		for(int i = 0 ; i < meshRenderer.sharedMaterials.Length ; i++) {
@@ -423,7 +424,7 @@ public class BattleArrowRenderer : Cyrotor.Unity.Framework.Behaviour
 		float widthOtherExtremity = widthToUse * (textureWidth - textureSecondPart) / (textureHeight);
 
 		// Perpendicular to dir in the XZ plane, giving the arrow its width.
-		Vector3 perpDir = new Vector3(-dir.z, dir.y, dir.x);
+		Vector3 perpDir = new Vector3(-dir.z, 0f, dir.x).normalized;
 
 		for (int i = 0; i < vertexCount; i++) {
 

@@ -16,6 +16,11 @@ namespace UnityEngine
             this.vectors[nameID] = value;
         }
 
+        public void Clear()
+        {
+            this.vectors.Clear();
+        }
+
         public void AddColor(int nameID, Color value)
         {
             this.vectors[nameID] = value;
