@@ -67,8 +67,7 @@ public class BattleDeploymentPanel : GuiPlayerControllerPanel
     {
         this.Unbind();
 
-        // Stopping by name only stops coroutines started by the same name string, not from an
-        // IEnumerator.
+        // StartCountdown starts the countdown by name, so it stops by the same name.
         this.StopCoroutine("RunCountdown");
 
         yield return base.OnHide(instant);
@@ -94,7 +93,7 @@ public class BattleDeploymentPanel : GuiPlayerControllerPanel
         if (this.Encounter.DeployementPhaseTime.EndTime > global::Game.Time)
         {
             this.DurationProgress.Visible = true;
-            this.StartCoroutine(this.RunCountdown(this.Encounter.DeployementPhaseTime));
+            this.StartCoroutine("RunCountdown", this.Encounter.DeployementPhaseTime);
         }
         else
         {

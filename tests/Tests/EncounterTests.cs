@@ -371,6 +371,11 @@ namespace Tests
             Assert.InRange(global::Game.Time - shown, 19.5, 21.0);
             Assert.True(global::Game.Time < encounter.DeployementPhaseTime.EndTime);
             EncounterTests.RunUntil(() => encounter.EncounterState == EncounterState.BattleIsPending);
+            // Once the panel is hidden, its countdown no longer writes the bar.
+            EncounterTests.RunUntil(() => !battlePanel.BattleDeploymentPanel.IsVisible);
+            battlePanel.BattleDeploymentPanel.DurationProgress.PercentLeft = -1f;
+            EngineLoop.Run(2);
+            Assert.Equal(-1f, battlePanel.BattleDeploymentPanel.DurationProgress.PercentLeft);
             EngineLoop.Reset();
         }
 
