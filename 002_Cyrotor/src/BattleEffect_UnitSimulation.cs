@@ -79,7 +79,7 @@ public class BattleEffect_UnitSimulation : BattleEffect
 			SimulationDescriptor descriptor = descriptorDatabase.GetValue(descriptorReference);
 			if (descriptor == null)
 			{
-				return;
+				continue;
 			}
 
 			battleEffectContext.Target.Unit.RemoveDescriptor(descriptor);
