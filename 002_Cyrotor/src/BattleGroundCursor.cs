@@ -83,10 +83,30 @@ public class BattleGroundCursor : WorldCursor
 
 		// Old overlays are destroyed before new ones are made, so only one set is shown at any
 		// time.
+		BattleGroundCursor.DestroyOverlayAssets(this.battleZoneGameObject);
+		BattleGroundCursor.DestroyOverlayAssets(this.battleGround1GameObject);
+		BattleGroundCursor.DestroyOverlayAssets(this.battleGround2GameObject);
 		UnityEngine.Object.DestroyImmediate(this.battleZoneGameObject);
 		UnityEngine.Object.DestroyImmediate(this.battleGround1GameObject);
 		UnityEngine.Object.DestroyImmediate(this.battleGround2GameObject);
 		this.GenerateGeometry();
+	}
+	private static void DestroyOverlayAssets(GameObject overlay)
+	{
+		if (overlay == null)
+		{
+			return;
+		}
+		Mesh mesh = overlay.GetComponent<MeshFilter>().sharedMesh;
+		if (mesh != null)
+		{
+			UnityEngine.Object.DestroyImmediate(mesh);
+		}
+		Material material = overlay.GetComponent<MeshRenderer>().sharedMaterial;
+		if (material != null)
+		{
+			UnityEngine.Object.DestroyImmediate(material);
+		}
 	}
 	private void GenerateGeometry()
 	{
