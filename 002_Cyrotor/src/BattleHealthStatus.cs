@@ -310,7 +310,7 @@ public class BattleHealthStatus : Cyrotor.Unity.Framework.Behaviour
 
 			// Goes from globalAlphaMultiplier at the start toward 0 as displayedValue reaches
 			// nextValue. The label fades with the bar's visibility.
-			float animationStatus = globalAlphaMultiplier * (nextValue - displayedValue) / healthVariation;
+			float animationStatus = healthVariation != 0 ? globalAlphaMultiplier * (nextValue - displayedValue) / healthVariation : 0f;
 
 			float health_Move  = fullHealthMove * displayedValue / maxHealth;
 
