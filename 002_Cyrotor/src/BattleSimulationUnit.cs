@@ -63,9 +63,9 @@ public class BattleSimulationUnit : SimulationObjectWrapper, IPathfindingContext
 		this.elevationMap = worldAtlas.GetMap(WorldAtlas.Maps.Relief) as Cyrotor.Utilities.Maps.GridMap<sbyte>;
 		this.battleTargetingUnitBehaviorWeights = new List<BattleTargetingUnitBehaviorWeight>();
 		this.battleTargetingUnitBehaviorWeightsOverride = new List<BattleTargetingUnitBehaviorWeight>();
-		// The distance grid is a square of side 2 * RangeToComputeDistanceToPosition cells around
-		// the unit. With a range of 4, rows are 8 cells long and the list holds 64 entries.
-		this.distanceToPositionRowLength = this.RangeToComputeDistanceToPosition * 2;
+		// The distance grid is a square of side 2 * RangeToComputeDistanceToPosition + 1 cells around
+		// the unit. With a range of 4, rows are 9 cells long and the list holds 81 entries.
+		this.distanceToPositionRowLength = this.RangeToComputeDistanceToPosition * 2 + 1;
 		var listSize = this.distanceToPositionRowLength * this.distanceToPositionRowLength;
 		this.distanceToPosition = new List<int>(listSize);
 		for (var i = 0; i < listSize; i++)
@@ -759,15 +759,15 @@ public class BattleSimulationUnit : SimulationObjectWrapper, IPathfindingContext
 
 		reportedInstruction.Value = value;
 
-		// This test reads the health from before the new value is applied.
-		if (this.IsDead)
-		{
-			this.BattleSimulationArmy.RefreshAttachment(this);
-		}
-
 		if (updateSimulation)
 		{
 			this.UpdateSimulation();
+		}
+
+		// When the simulation was updated above, this test reads the newly applied health.
+		if (this.IsDead)
+		{
+			this.BattleSimulationArmy.RefreshAttachment(this);
 		}
 	}
 
@@ -816,7 +816,7 @@ public class BattleSimulationUnit : SimulationObjectWrapper, IPathfindingContext
 	public void Spread()
 	{
 		// The grid origin sits Range cells back on both axes, in the contender's orientation. With
-		// a range of 4, local offsets -4 to 3 fall inside the grid, and offset +4 falls outside.
+		// a range of 4, local offsets -4 to 4 fall inside the grid.
 		var transform = new WorldTransform(this.position, this.BattleSimulationArmy.Contender.WorldOrientation);
 		var topLeftPosition = transform.LocalToWorld(new WorldPosition(-this.RangeToComputeDistanceToPosition, -this.RangeToComputeDistanceToPosition));
 		this.distanceByGroundAreaWorldTransform = new WorldTransform(topLeftPosition, this.BattleSimulationArmy.Contender.WorldOrientation);
@@ -1044,7 +1044,7 @@ public struct BattleSimulationTarget : IEquatable<BattleSimulationTarget>
 	{
 		if (this.Unit != null)
 		{
-			return this.Unit.UnitGUID.GetHashCode();
+			return this.Unit.Position.GetHashCode();
 		}
 
 		return this.position.GetHashCode();
