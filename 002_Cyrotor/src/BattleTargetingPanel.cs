@@ -84,7 +84,11 @@ public class BattleTargetingPanel : GuiPlayerControllerPanel
     {
         this.Unbind();
 
-        this.StopCoroutine("RunCountdown");
+        if (this.countdownCoroutine != null)
+        {
+            this.StopCoroutine(this.countdownCoroutine);
+            this.countdownCoroutine = null;
+        }
 
         yield return base.OnHide(instant);
     }
@@ -102,7 +106,11 @@ public class BattleTargetingPanel : GuiPlayerControllerPanel
     {
         // Stops the previous countdown before starting one for the new phase, so two never write
         // the bar at once.
-        this.StopCoroutine("RunCountdown");
+        if (this.countdownCoroutine != null)
+        {
+            this.StopCoroutine(this.countdownCoroutine);
+            this.countdownCoroutine = null;
+        }
         this.StartCountdown();
     }
 
@@ -111,7 +119,7 @@ public class BattleTargetingPanel : GuiPlayerControllerPanel
         if (this.Encounter.TargetingPhaseTime.EndTime > global::Game.Time)
         {
             this.DurationProgress.Visible = true;
-            this.StartCoroutine(this.RunCountdown(this.Encounter.TargetingPhaseTime));
+            this.countdownCoroutine = this.StartCoroutine(this.RunCountdown(this.Encounter.TargetingPhaseTime));
         }
         else
         {
@@ -194,6 +202,8 @@ public class BattleTargetingPanel : GuiPlayerControllerPanel
     public AgeTransform DurationProgress;
 
     private Encounter encounter;
+
+    private Coroutine countdownCoroutine;
 
     #endregion
 }

@@ -64,6 +64,11 @@ namespace UnityEngine
             }
         }
 
+        internal void Stop()
+        {
+            this.done = true;
+        }
+
         /// <summary>
         /// Resumes the coroutines whose wait is over: those waiting for the end of the frame, or the others.
         /// </summary>

@@ -64,6 +64,14 @@ namespace UnityEngine
             Coroutine.Stop(this, methodName);
         }
 
+        /// <summary>
+        /// Stops the coroutine that StartCoroutine returned.
+        /// </summary>
+        public void StopCoroutine(Coroutine routine)
+        {
+            routine.Stop();
+        }
+
         public void StopAllCoroutines()
         {
             Coroutine.Stop(this, null);
