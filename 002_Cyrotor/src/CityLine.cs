@@ -145,45 +145,7 @@ public class CityLine : MonoBehaviour
         {
             this.ConstructionQueue.CollectionChanged += this.ConstructionQueue_CollectionChanged;
         }
-        // A city without a hero keeps the inspect button enabled only outside an encounter, so a
-        // hero can be assigned; the tooltip explains either case.
-        if (this.HeroCard != null)
-        {
-            if (this.City.Hero != null)
-            {
-                this.guiHero = new GuiHero(this.City.Hero);
-                this.HeroCard.HeroInspectionButton.AgeTransform.Enable = true;
-            }
-            else
-            {
-                this.guiHero = null;
-                this.HeroCard.HeroInspectionButton.AgeTransform.Enable = !this.City.IsInEncounter;
-            }
-            this.HeroCard.Bind(this.guiHero, base.gameObject);
-
-            AgeTooltip tooltip = this.HeroCard.HeroInspectionButton.AgeTransform.AgeTooltip;
-            if (tooltip != null)
-            {
-                if (this.guiHero != null)
-                {
-                    tooltip.Class = "Unit";
-                    tooltip.ClientData = this.guiHero;
-                    tooltip.Content = this.guiHero.Title;
-                }
-                else
-                {
-                    tooltip.Class = string.Empty;
-                    if (!this.City.IsInEncounter)
-                    {
-                        tooltip.Content = "%HeroAssignDescription";
-                    }
-                    else
-                    {
-                        tooltip.Content = "%CityLockedInBattleDescription";
-                    }
-                }
-            }
-        }
+        this.RefreshHeroCard();
         this.selectionClient = client;
         if (this.ConstructionShortcutButton != null)
         {
@@ -515,8 +477,53 @@ public class CityLine : MonoBehaviour
     /// </summary>
     private void City_Refreshed(object sender)
     {
-        this.HeroCard.Bind(this.City.Hero, null);
+        this.RefreshHeroCard();
         this.RefreshContent();
+    }
+
+    /// <summary>
+    /// A city without a hero keeps the inspect button enabled only outside an encounter, so a
+    /// hero can be assigned; the tooltip explains either case.
+    /// </summary>
+    private void RefreshHeroCard()
+    {
+        if (this.HeroCard != null)
+        {
+            if (this.City.Hero != null)
+            {
+                this.guiHero = new GuiHero(this.City.Hero);
+                this.HeroCard.HeroInspectionButton.AgeTransform.Enable = true;
+            }
+            else
+            {
+                this.guiHero = null;
+                this.HeroCard.HeroInspectionButton.AgeTransform.Enable = !this.City.IsInEncounter;
+            }
+            this.HeroCard.Bind(this.guiHero, base.gameObject);
+
+            AgeTooltip tooltip = this.HeroCard.HeroInspectionButton.AgeTransform.AgeTooltip;
+            if (tooltip != null)
+            {
+                if (this.guiHero != null)
+                {
+                    tooltip.Class = "Unit";
+                    tooltip.ClientData = this.guiHero;
+                    tooltip.Content = this.guiHero.Title;
+                }
+                else
+                {
+                    tooltip.Class = string.Empty;
+                    if (!this.City.IsInEncounter)
+                    {
+                        tooltip.Content = "%HeroAssignDescription";
+                    }
+                    else
+                    {
+                        tooltip.Content = "%CityLockedInBattleDescription";
+                    }
+                }
+            }
+        }
     }
 
     private void Garrison_Refreshed(object sender, System.ComponentModel.CollectionChangeEventArgs e)
