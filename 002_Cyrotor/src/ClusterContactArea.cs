@@ -39,13 +39,13 @@ public class ClusterContactArea {
                 }
             }
         }
-        // This mirrors the input pass, with cost measured from output back to input. Passability
-        // can differ by direction, so the two lists can differ in length.
+        // This mirrors the input pass, with cost measured from the input neighbour into the output
+        // tile. The two lists can differ in length.
         for (int outputIndex = 0; outputIndex < Output.Tiles.Count; outputIndex++) {
             WorldPosition outputPosition = Output.Tiles[outputIndex];
             for (int orientationIndex = 0; orientationIndex < 6; orientationIndex++) {
                 WorldPosition inputNeighbourPosition = WorldPosition.GetValidPosition(WorldPosition.GetNeighbourTile(outputPosition, (WorldOrientation)orientationIndex, 1), world.WorldParameters);
-                if (Input.Contains(inputNeighbourPosition) && !float.IsInfinity(this.pathfindingService.GetTransitionCost(outputPosition, inputNeighbourPosition, MovementCapacity))) {
+                if (Input.Contains(inputNeighbourPosition) && !float.IsInfinity(this.pathfindingService.GetTransitionCost(inputNeighbourPosition, outputPosition, MovementCapacity))) {
                     outputTiles.Add(outputPosition);
                     break;
                 }
