@@ -67,8 +67,8 @@ public class ConstructibleElementEvaluation : AIHelper, IConstructibleElementEva
 				throw new ArgumentNullException("element");
 			}
 
-			// Non-float values still add a null entry, so the result keeps the row's length and
-			// order but callers may see null slots.
+			// Non-float values become expression parameters, so the result keeps the row's length
+			// and order.
 			List<IAIParameter> result = new List<IAIParameter>();
 			for (int index = 0; index < unitDesignAIParameterDatatableElement.AIParameters.Length; index++)
 			{
@@ -76,6 +76,10 @@ public class ConstructibleElementEvaluation : AIHelper, IConstructibleElementEva
 				if (unitDesignAIParameterDatatableElement.AIParameters[index].Value is float)
 				{
 					aiParameter = new AIParameterDefinition { Name = unitDesignAIParameterDatatableElement.AIParameters[index].Name, Value = (float)unitDesignAIParameterDatatableElement.AIParameters[index].Value };
+				}
+				else
+				{
+					aiParameter = new AIParameterInterpreterDefinition { Name = unitDesignAIParameterDatatableElement.AIParameters[index].Name, InterpreterExpression = unitDesignAIParameterDatatableElement.AIParameters[index].Value as string };
 				}
 				result.Add(aiParameter);
 			}
