@@ -76,7 +76,7 @@ using Cyrotor.Unity.Simulation;
 
         public IConstructionCost Clone()
         {
-            return new ConstructionCost(this.ResourceName, this.Value, this.Instant);
+            return new ConstructionCost(this.ResourceName, this.Value, this.Instant) { InstantOnCompletion = this.InstantOnCompletion };
         }
 
         public float GetValue()
