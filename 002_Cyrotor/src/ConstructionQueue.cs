@@ -4,8 +4,8 @@
  * CollectionChanged with an Add, Remove or Refresh action. Lookups match either by GUID or by the
  * name of the construction's ConstructibleElement. Within this class only ReadXml calls
  * UpdateConstructionsProgress, so after a dequeue, move or removal the IsInProgress flags stay as
- * they were until a caller refreshes them. Dispose and the finalizer both dispose every queued
- * construction and then empty the list.
+ * they were until a caller refreshes them. Dispose disposes every queued construction; both
+ * Dispose and the finalizer then empty the list.
  */
 using System;
 using System.Collections.Generic;
@@ -404,11 +404,14 @@ public class ConstructionQueue : IXmlSerializable
    protected virtual void Dispose(bool disposing)
    {
       // Dispose the constructions in the queue
+      if (disposing)
+      {
       for (int index = 0; index < this.pendingConstructions.Count; index++)
       {
         // The queue disposes the constructions it holds, so a construction still referenced
-        // elsewhere is disposed along with the queue. This also runs from the finalizer path.
+        // elsewhere is disposed along with the queue. This does not run from the finalizer path.
         this.pendingConstructions[index].Dispose();
+      }
       }
 
       // Clear the queue
