@@ -232,8 +232,8 @@ public class Contender : IDisposable, IVisibilityArea
     }
 
     /// <summary>
-    /// The finalizer goes through the same cleanup path, so the units are unhooked and disposed
-    /// even when Dispose was never called.
+    /// The finalizer calls Dispose(false), which leaves the units and the garrison untouched, so
+    /// they are only released when Dispose is called.
     /// </summary>
     ~Contender()
     {
@@ -474,7 +474,7 @@ public class Contender : IDisposable, IVisibilityArea
     }
 
     /// <summary>
-    /// The same cleanup runs whether or not the call came from the finalizer. A second call finds
+    /// Cleanup only runs when the call did not come from the finalizer. A second call finds
     /// EncounterUnits and Garrison already null and skips them.
     /// </summary>
     protected virtual void Dispose(bool disposing)
@@ -482,6 +482,11 @@ public class Contender : IDisposable, IVisibilityArea
         if (disposing)
         {
             // Nothing to free here.
+        }
+
+        if (disposing == false)
+        {
+            return;
         }
 
         // Clearing the encounter makes VisibleWorldPositions yield nothing from now on.
