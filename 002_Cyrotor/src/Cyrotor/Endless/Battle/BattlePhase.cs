@@ -51,11 +51,11 @@ namespace Cyrotor.Endless.Battle
             {
                 if (Realization == null)
                 {
-                    // Without a Realization the phase lasts zero time. The value is a single
-                    // round's duration, the same one RoundDuration returns.
+                    // Without a Realization the phase lasts zero time. The value is the
+                    // round duration multiplied by the number of rounds.
                     return 0f;
                 }
-                return Realization.RoundDuration;
+                return this.NumberOfRounds * Realization.RoundDuration;
             }
         }
 
