@@ -261,6 +261,10 @@ namespace Cyrotor.Endless.Battle
                 this.DeploymentArea = new DeploymentArea(worldPosition, forward, worldParameters);
                 this.DeploymentArea.Unpack(reader);
             }
+            else
+            {
+                this.DeploymentArea = null;
+            }
 
             // The lists are always replaced, never merged, so anything present before Unpack is
             // discarded.
