@@ -21,7 +21,7 @@ namespace Cyrotor.Unity.Game.Orders
 		{
 			get
 			{
-				return OrderCancelConstruction.AuthenticationPath;
+				return OrderCancelResearch.AuthenticationPath;
 			}
 		}
 
