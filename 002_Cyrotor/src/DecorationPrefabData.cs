@@ -355,12 +355,12 @@ using Object = UnityEngine.Object;
 					Vector3 direction2D = matrix.MultiplyVector(new Vector3(1f, 0f, 0f));
 					Vector3 scale = matrix.MultiplyVector(new Vector3(0f, 1f, 0f));
 					// The length along the transformed Y axis is stored as the instance scale.
-					float height = scale.y;
+					float height = scale.magnitude;
 
 					for (int m = 0; m < mesh.subMeshCount; m++)
 					{
-						// When sharedMaterials is present, submesh index m must be within it.
-						Material material = (renderer.sharedMaterials != null) ? renderer.sharedMaterials[m] : renderer.sharedMaterial;
+						// Submeshes beyond the assigned materials use the renderer's main material.
+						Material material = (renderer.sharedMaterials != null && m < renderer.sharedMaterials.Length) ? renderer.sharedMaterials[m] : renderer.sharedMaterial;
 						int instanceMeshIndex = getOrCreateInstanciedMeshIndexDelegate(mesh, InstanciedMeshHelpers.PositionForwardScaleZPixelsPerInstance, m, instanciedMeshBaseTransformationMatrix, material, additionalMaxPerBatchSmallMeshInstance);
 						instancingMeshInfos[lastInstancingMeshInfoIndex] = new InstancingMeshInfo(
 							instanceMeshIndex,

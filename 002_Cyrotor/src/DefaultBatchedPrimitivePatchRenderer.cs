@@ -108,7 +108,7 @@ using Cyrotor.Unity.Framework;
 							subMeshIndex = subMeshIndex,
 							transform = matrixOfTheGameObject * transformOfMashFilterTransform.localToWorldMatrix
 						};
-						List<CombineInstance> listOfCombineInstances = this.GetOrCreateListOfCombineInstance(renderer.sharedMaterials[subMeshIndex]);
+						List<CombineInstance> listOfCombineInstances = this.GetOrCreateListOfCombineInstance((subMeshIndex < renderer.sharedMaterials.Length) ? renderer.sharedMaterials[subMeshIndex] : renderer.sharedMaterial);
 						listOfCombineInstances.Add(combineInstance);
 					}
 
@@ -229,7 +229,7 @@ using Cyrotor.Unity.Framework;
 						subMeshIndex = subMeshIndex,
 						transform = meshFilterLocalToWorldTransform
 					};
-					List<CombineInstance> listOfCombineInstances = this.GetOrCreateListOfCombineInstance(renderer.sharedMaterials[subMeshIndex]);
+					List<CombineInstance> listOfCombineInstances = this.GetOrCreateListOfCombineInstance((subMeshIndex < renderer.sharedMaterials.Length) ? renderer.sharedMaterials[subMeshIndex] : renderer.sharedMaterial);
 					listOfCombineInstances.Add(combineInstance);
 				}
 			}
