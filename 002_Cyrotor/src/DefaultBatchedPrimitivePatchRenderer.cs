@@ -115,7 +115,7 @@ using Cyrotor.Unity.Framework;
 					// Children are moved up to the parent before the node is destroyed, so
 					// DestroyImmediate does not take unmerged children with it.
 					if (meshFilterComponents [i].transform.childCount != 0) {
-						for (int j = 0; j < meshFilterComponents [i].transform.childCount; j++) {
+						for (int j = meshFilterComponents [i].transform.childCount - 1; j >= 0; j--) {
 							Transform t = meshFilterComponents [i].transform.GetChild(j);
 							t.parent = meshFilterComponents [i].transform.parent;
 						}
@@ -360,7 +360,7 @@ using Cyrotor.Unity.Framework;
 				Matrix4x4 mtx = Matrix4x4.identity;
 				bool bypass = false;
 				// Si il n'y a qu'un seul de ces combineInstance on ne réitère pas l'oppération de combine meshes
-				if (kvp.Value.Count == 1)
+				if (kvp.Value.Count == 1 && kvp.Value[0].mesh.subMeshCount == 1)
 				{
 					combinedMesh = kvp.Value[0].mesh;
 					mtx = kvp.Value[0].transform;
