@@ -119,14 +119,23 @@ public class DefaultCityscapePatchRenderer : DefaultBatchedPrimitivePatchRendere
 		for (int i = 0; i < values.Length; i++)
 		{
 			MeshRenderer meshRenderer = values[i];
-			for (int j = 0; j < meshRenderer.materials.Length; j++)
+			Material[] sharedMaterials = meshRenderer.sharedMaterials;
+			for (int j = 0; j < sharedMaterials.Length; j++)
 			{
-				Material material = meshRenderer.materials[j];
+				Material material = sharedMaterials[j];
 				if (material.HasProperty(DefaultCityscapePatchRenderer.factionColorShaderPropertyId))
 				{
-					material.SetColor(DefaultCityscapePatchRenderer.factionColorShaderPropertyId, color);
+					Material coloredMaterial;
+					if (!fromToMaterial.TryGetValue(material, out coloredMaterial))
+					{
+						coloredMaterial = new Material(material);
+						coloredMaterial.SetColor(DefaultCityscapePatchRenderer.factionColorShaderPropertyId, color);
+						fromToMaterial.Add(material, coloredMaterial);
+					}
+					sharedMaterials[j] = coloredMaterial;
 				}
 			}
+			meshRenderer.sharedMaterials = sharedMaterials;
 		}
 	}
 

@@ -32,6 +32,11 @@ namespace UnityEngine
         public Material[] sharedMaterials
         {
             get { return (Material[])this.shared.Clone(); }
+            set
+            {
+                this.shared = value == null ? new Material[0] : (Material[])value.Clone();
+                this.ownMaterials = false;
+            }
         }
 
         /// <summary>
