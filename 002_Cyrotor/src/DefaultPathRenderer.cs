@@ -241,10 +241,12 @@ public class DefaultPathRenderer : WorldViewTechniqueAncillary, IService, IPathR
 
 	private void WorldPathRepresentation_Refresh_ExceptionHandler(object sender, CoroutineExceptionEventArgs e)
 	{
+		Cyrotor.Diagnostics.Diagnostics.LogError("{0}", e.Exception);
 	}
 
 	private void WorldPathRepresentation_Release_ExceptionHandler(object sender, CoroutineExceptionEventArgs e)
 	{
+		Cyrotor.Diagnostics.Diagnostics.LogError("{0}", e.Exception);
 	}
 	#endregion
 }

@@ -148,6 +148,7 @@ public class DefaultWorldEntityFactory : WorldViewTechniqueAncillary, Cyrotor.Un
         }
     }
     private void InstanciateWorldEntity_ExceptionCallback(object sender, Cyrotor.CoroutineExceptionEventArgs e) {
+        Cyrotor.Diagnostics.Diagnostics.LogError("{0}", e.Exception);
     }
     private void DestroyWorldEntity(ulong gameEntityGuid) {
         if (worldEntities.ContainsKey(gameEntityGuid)) {
