@@ -105,14 +105,14 @@ public class DefaultResourceRenderer : WorldViewTechniqueAncillary, Cyrotor.Unit
 		{
 			if (this.positions[i] == worldPosition)
 			{
-				// Swap-remove makes removal fast but breaks ordering. The loop does not step back,
-				// so the element swapped into slot i is skipped. A duplicate that follows may stay
-				// in the list.
+				// Swap-remove makes removal fast but breaks ordering. The loop steps back so the
+				// element swapped into slot i is checked too.
 				this.positions[i] = this.positions[this.positions.Count - 1];
 				this.positions.RemoveAt(this.positions.Count - 1);
 				// Each removed copy drops one visibility enhancement, matching the one added per
 				// Add.
 				this.visibilityRendererService.RemoveFidsEnhanceVisibilityHex(worldPosition);
+				i--;
 			}
 		}
 	}
