@@ -65,14 +65,18 @@ public class DefaultWorldEntityFactory : WorldViewTechniqueAncillary, Cyrotor.Un
     }
     public override System.Collections.IEnumerator Load() {
         yield return base.Load();
-        // Existing entities are built one at a time before the change event is subscribed.
-        // Entities created while this loop yields raise no event to this handler.
+        // Existing GUIDs are captured and the change event is subscribed before the entities are
+        // built one at a time, so entities created while this loop yields still reach the handler.
+        System.Collections.Generic.List<ulong> existingGuids = new System.Collections.Generic.List<ulong>();
         if (gameEntityRepository.Count > 0) {
             foreach (System.Collections.Generic.KeyValuePair<ulong, IGameEntity> kvp in (System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<ulong, IGameEntity>>)gameEntityRepository) {
-                yield return InstanciateWorldEntity(kvp.Value);
+                existingGuids.Add(kvp.Key);
             }
         }
         gameEntityRepository.GameEntityRepositoryChange += new System.EventHandler<GameEntityRepositoryChangeEventArgs>(GameEntityRepository_GameEntityRepositoryChange);
+        foreach (ulong existingGuid in existingGuids) {
+            yield return InstanciateWorldEntity(existingGuid);
+        }
     }
     public bool TryGetValue(GameEntityGUID guid, out UnityEngine.GameObject gameObject) {
         return worldEntities.TryGetValue((ulong)guid, out gameObject);
@@ -98,6 +102,7 @@ public class DefaultWorldEntityFactory : WorldViewTechniqueAncillary, Cyrotor.Un
         worldEntityCulling = null;
         worldEntityMapping = null;
         gameService = null;
+        base.Unload();
     }
     private void GameEntityRepository_GameEntityRepositoryChange(object sender, GameEntityRepositoryChangeEventArgs e) {
         if (e.Action == GameEntityRepositoryChangeAction.Add) {
