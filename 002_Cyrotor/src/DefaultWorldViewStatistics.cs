@@ -43,6 +43,10 @@ public class DefaultWorldViewStatistics : WorldViewTechniqueAncillary, IService,
 		base.Unload();
 
 		worldController = null;
+		if (playerControllerRepositoryService != null)
+		{
+			playerControllerRepositoryService.ActivePlayerControllerChange -= PlayerControllerRepositoryService_ActivePlayerControllerChange;
+		}
 		playerControllerRepositoryService = null;
 		renderStatistics.Clear();
 	}
