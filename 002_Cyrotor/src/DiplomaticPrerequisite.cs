@@ -19,12 +19,26 @@ public abstract class DiplomaticPrerequisite
     [XmlIgnore]
     public string[] Flags { get; set; }
 
-    [XmlAttribute]
+    [XmlIgnore]
     public bool Inverted { get; private set; }
 
     #endregion
 
     #region Serialization Properties
+
+    [XmlAttribute("Inverted")]
+    public bool XmlSerializableInverted
+    {
+        get
+        {
+            return this.Inverted;
+        }
+
+        set
+        {
+            this.Inverted = value;
+        }
+    }
 
     [XmlAttribute("Flags")]
     public string XmlSerializableFlags
