@@ -73,8 +73,8 @@ public class DiplomaticRelationScoreModifier : IXmlSerializable
 		this.CurveProgressionPercent = ((this.Definition.MinimumTurnDuration <= 0) ? 1f : 0f);
 		this.Multiplier = multiplier;
 		this.Id = id;
-		// Unlike the per-turn values, this initial value is not scaled by Multiplier.
-		this.Value = ((this.Definition.Curve == null) ? 0f : this.Definition.Curve.EvaluateAndUnnormalize((!this.IsProgressionFinished) ? 0f : 1f, this.Definition.ScoreAxisMinimumValue, this.Definition.ScoreAxisMaximumValue));
+		// Like the per-turn values, this initial value is scaled by Multiplier.
+		this.Value = ((this.Definition.Curve == null) ? 0f : this.Definition.Curve.EvaluateAndUnnormalize((!this.IsProgressionFinished) ? 0f : 1f, this.Definition.ScoreAxisMinimumValue, this.Definition.ScoreAxisMaximumValue) * this.Multiplier);
 		this.Trend = 0f;
 	}
 	public void ReadXml(XmlReader reader)
@@ -120,8 +120,8 @@ public class DiplomaticRelationScoreModifier : IXmlSerializable
 		this.RefreshTrend(trendRatio);
 		if (this.IsProgressionFinished)
 		{
-			// Once complete, the value snaps to the curve's end and is not scaled by Multiplier.
-			this.Value = this.Definition.Curve.EvaluateAndUnnormalize(1f, this.Definition.ScoreAxisMinimumValue, this.Definition.ScoreAxisMaximumValue);
+			// Once complete, the value snaps to the curve's end, scaled by Multiplier.
+			this.Value = this.Definition.Curve.EvaluateAndUnnormalize(1f, this.Definition.ScoreAxisMinimumValue, this.Definition.ScoreAxisMaximumValue) * this.Multiplier;
 		}
 		else
 		{
