@@ -40,7 +40,7 @@ public class DroppableArmyDefinition : Droppable
 	public override void WriteXml(XmlWriter writer)
 	{
 		writer.WriteStartElement("UnitDesigns");
-        string[] plans = UnitDesigns;
+        string[] plans = UnitDesigns ?? new string[0];
         for (int i = 0; i < plans.Length; i = i + 1)
 		{
 			string value = plans[i];
@@ -51,10 +51,10 @@ public class DroppableArmyDefinition : Droppable
 
 	public override string ToString()
 	{
-		string text = string.Empty;
+		string text = string.Format("Droppable Army definition (UnitTypes.Length: {0})", this.UnitDesigns.Length);
 		for (int i = 0; i < this.UnitDesigns.Length; i++)
 		{
-			text += string.Format("Droppable Army definition (UnitTypes.Length: {0})", this.UnitDesigns[i]);
+			text += " " + this.UnitDesigns[i];
 		}
 		return text;
 	}
