@@ -131,8 +131,8 @@ public class EmpirePlanModalPanel : GuiPlayerControllerModalPanel
 	{
 		yield return base.OnLoad();
 		this.planAreaPanel = GuiPanel.Instanciate<PlanAreaPanel>(this.PlanAreaContainer, this.PlanAreaPanelPrefab, null);
-		AgeTransform planArea = this.PlanAreaContainer.GetComponent<AgeTransform>();
-		// The container's own AgeTransform is given its own width and height.
+		AgeTransform planArea = this.planAreaPanel.GetComponent<AgeTransform>();
+		// The child panel's AgeTransform is given the container's width and height.
 		planArea.Width = this.PlanAreaContainer.Width;
 		planArea.Height = this.PlanAreaContainer.Height;
 		this.planAreaPanel.Interactive = true;

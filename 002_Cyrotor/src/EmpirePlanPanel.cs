@@ -92,7 +92,7 @@ public class EmpirePlanPanel : GuiPanel
 	{
 		yield return base.OnLoad();
 		this.planAreaPanel = GuiPanel.Instanciate<PlanAreaPanel>(this.PlanAreaContainer, this.PlanAreaPanelPrefab, null);
-		AgeTransform component = this.PlanAreaContainer.GetComponent<AgeTransform>();
+		AgeTransform component = this.planAreaPanel.GetComponent<AgeTransform>();
 		component.Width = this.PlanAreaContainer.Width;
 		component.Height = this.PlanAreaContainer.Height;
 		// The child gets no interaction and no effect breakdown, so it only displays the plan.
