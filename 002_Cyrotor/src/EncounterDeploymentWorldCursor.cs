@@ -215,7 +215,7 @@ public class EncounterDeploymentWorldCursor : EncounterWorldCursor
 		}
 		else
 		{
-			this.PathfindingService = null;
+			this.PathRendererService = null;
 		}
 	}
 
@@ -250,10 +250,14 @@ public class EncounterDeploymentWorldCursor : EncounterWorldCursor
 			{
 				// A unit with a contender may only path to tiles in its deployment area, over that
 				// deployment's walkable tiles; outside it the search is skipped and the previous
-				// WorldPath object is kept, its render already removed.
+				// WorldPath is dropped, its render already removed.
 				if (this.Contender.Deployment.DeploymentArea.Contains(this.WorldPosition))
 				{
 					lastPath = this.PathfindingService.FindPath(this.Selection.WorldBattleUnit.Unit, this.Selection.WorldBattleUnit.WorldPosition, this.WorldPosition, PathfindingManager.RequestMode.Default, new PathfindingWorldContext(this.Contender.Deployment.WalkablePositions, null), PathfindingFlags.IgnoreArmies | PathfindingFlags.IgnoreCities | PathfindingFlags.IgnoreClosedBorders | PathfindingFlags.IgnoreEncounterAreas | PathfindingFlags.IgnoreFogOfWar | PathfindingFlags.IgnoreZoneOfControl | PathfindingFlags.IgnorePOI, null);
+				}
+				else
+				{
+					this.WorldPath = null;
 				}
 			}
 			else
