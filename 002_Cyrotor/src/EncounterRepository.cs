@@ -25,9 +25,8 @@ public class EncounterRepository : GameAncillary, IEnumerable<Encounter>, IEncou
 
 	IEnumerator IEnumerable.GetEnumerator()
 	{
-		// The non-generic enumerator yields key/value pairs, while the generic one yields
-		// encounters.
-		return this.encounters.GetEnumerator();
+		// The non-generic enumerator yields encounters, like the generic one.
+		return this.encounters.Values.GetEnumerator();
 	}
 
 	public int Count
