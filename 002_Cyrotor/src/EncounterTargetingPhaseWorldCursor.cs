@@ -175,7 +175,7 @@ public class EncounterTargetingPhaseWorldCursor : EncounterWorldCursor
 		{
 			// Alt-release on the selected unit itself posts a targeting order with no target unit
 			// or position.
-			if (this.HighlightedBattleUnit == Selection && Input.GetKey(KeyCode.LeftAlt))
+			if (Selection != null && this.HighlightedBattleUnit == Selection && Input.GetKey(KeyCode.LeftAlt))
 			{
 				OrderChangeUnitTargeting order2 = new OrderChangeUnitTargeting(this.Encounter.GUID, this.Contender.GUID, Selection.WorldBattleUnit.Unit.GUID);
 				PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order2);
