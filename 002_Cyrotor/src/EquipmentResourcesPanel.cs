@@ -152,13 +152,13 @@ public class EquipmentResourcesPanel : GuiPanel
     }
 
     /// <summary>
-    /// Only the strategic list is refreshed here; the money text is updated in RefreshContent.
+    /// The money text and the strategic list are both refreshed here through RefreshContent.
     /// </summary>
     private void DepartmentOfTheTreasury_ResourcePropertyChange(object sender, ResourcePropertyChangeEventArgs e)
     {
         if (base.IsVisible)
         {
-            this.ResourceEnumerator.RefreshContent();
+            this.RefreshContent();
         }
     }
 }
