@@ -7,7 +7,7 @@ public class EventSwapCity : GameEvent
     /// <summary>
     /// Old and new owners are given as empire indexes rather than as empire objects.
     /// </summary>
-    public EventSwapCity(Cyrotor.Unity.Game.Empire empire, City city, int oldOwnerEmpireIndex, int newOwnerEmpireIndex) : base(empire, EventColonize.Name)
+    public EventSwapCity(Cyrotor.Unity.Game.Empire empire, City city, int oldOwnerEmpireIndex, int newOwnerEmpireIndex) : base(empire, EventSwapCity.Name)
 	{
 		this.City = city;
 		this.OldOwnerEmpireIndex = oldOwnerEmpireIndex;
