@@ -323,7 +323,7 @@ public class FidsPatchRenderer : DefaultBatchedPrimitivePatchRenderer
                 GameObject go = Object.Instantiate(prefabData.GameObject) as GameObject;
                 go.transform.parent = this.WorldPatch.RootedTransform;
                 go.transform.position = Vector3.zero;
-                go.transform.localPosition = offset + new Vector3(0f, altitude - absPosition.y, 0f);
+                go.transform.position = new Vector3(absPosition.x, altitude, absPosition.z);
                 go.transform.localScale = Vector3.one;
                 go.transform.forward = new Vector3(1f, 0f, 0f);
                 AddGameObject(worldRow, worldColumn, go, true, PrimitiveLayerMask.Fids);
