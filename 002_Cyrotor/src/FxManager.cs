@@ -83,8 +83,8 @@ public class FxManager : WorldViewTechniqueAncillary, IService, IFxService
    #region IFxService implementation
 
    /// <summary>
-   /// Reuses the most recently pooled instance of this name, keeping its old id, or builds a new
-   /// one with a fresh id; returns 0 if the name is unknown or the prefab fails its checks.
+   /// Reuses the most recently pooled instance of this name, or builds a new one, and gives it a
+   /// fresh id; returns 0 if the name is unknown or the prefab fails its checks.
    /// </summary>
    ulong IFxService.Get(string fxName, AudioEmitter audioEmitter)
    {
@@ -97,6 +97,7 @@ public class FxManager : WorldViewTechniqueAncillary, IService, IFxService
          // Taking the last element leaves older entries at the front, where they expire first.
          instantiatedFx = availablesInstantiatedFx.ElementAt(availablesInstantiatedFx.Count - 1);
          availablesInstantiatedFx.Remove(instantiatedFx);
+         instantiatedFx.FxId = this.GenerateFxId();
       }
 
       if (instantiatedFx == null)
@@ -178,8 +179,8 @@ public class FxManager : WorldViewTechniqueAncillary, IService, IFxService
    }
 
    /// <summary>
-   /// Stopping moves the instance back to the pool, so the id is no longer valid afterwards until
-   /// Get hands the same instance out again.
+   /// Stopping moves the instance back to the pool, so the id is no longer valid afterwards; Get
+   /// hands the same instance out again under a new id.
    /// </summary>
    void IFxService.Stop(ulong fxID)
    {
@@ -376,12 +377,14 @@ public class FxManager : WorldViewTechniqueAncillary, IService, IFxService
 
          if (instantiatedFx.ParticuleSystems.Length == 0)
          {
+            UnityEngine.Object.DestroyImmediate(instantiatedFx.InstantiatedFxPrefab);
             return null;
          }
             
          // you need a particle system on each child
          if (instantiatedFx.ParticuleSystems.Count(match => match.particleSystem == null) > 0)
          {
+            UnityEngine.Object.DestroyImmediate(instantiatedFx.InstantiatedFxPrefab);
             return null;
          }
       }

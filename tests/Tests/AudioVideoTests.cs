@@ -237,7 +237,7 @@ namespace Tests
             Assert.False(fxService.IsLooping(hit));
             Assert.NotNull(AudioVideoTests.Playing(audio, "sfx/Fx/Hit"));
             fxService.Stop(hit);
-            Assert.Equal(hit, fxService.Get("FxHit", emitter));
+            Assert.Equal(hit + 1, fxService.Get("FxHit", emitter));
 
             ulong fire = fxService.Get("FxFire", emitter);
             fxService.Play(fire);
@@ -247,7 +247,7 @@ namespace Tests
             Assert.True(fireEvent.Looping);
             fxService.Stop(fire);
             Assert.False(fireEvent.IsPlaying);
-            Assert.Equal(fire, fxService.Get("FxFire", emitter));
+            Assert.Equal(++fire, fxService.Get("FxFire", emitter));
             fxService.Stop(fire);
 
             EngineLoop.Run(31 * 30);
