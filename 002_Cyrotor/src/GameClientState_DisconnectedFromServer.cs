@@ -58,6 +58,7 @@ public class GameClientState_DisconnectedFromServer : GameClientState
 			case GameDisconnectionReason.Default:
 			case GameDisconnectionReason.ClientLeft:
 				this.guiRedirection = GameClientState_DisconnectedFromServer.GuiRedirection.MainMenu;
+				this.acknowledged = true;
 				break;
 
 			case GameDisconnectionReason.HostLeft:
