@@ -510,13 +510,17 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
     for (int index = 0; index < this.strategicResourceDefinitions.Count; ++index)
     {
       string strategicResourceIconAndTitle = this.GetStrategicResourceIconAndTitle(this.strategicResourceDefinitions[index], (SimulationObject) (SimulationObjectWrapper) this.Empire);
-      // A resource with no GUI element adds no title here. It may still add a tooltip below, so
-      // the title and tooltip tables can end up with different lengths.
+      // A resource with no GUI element falls back to its name as title and an empty tooltip, so
+      // both tables keep one entry per strategic resource definition.
       if (!string.IsNullOrEmpty(strategicResourceIconAndTitle))
         stringList1.Add(strategicResourceIconAndTitle);
+      else
+        stringList1.Add(this.strategicResourceDefinitions[index].Name.ToString());
       GuiElement tooltipData;
       if (this.GuiService.GuiPanelHelper.TryGetGuiElement(this.strategicResourceDefinitions[index].Name, out tooltipData))
         stringList2.Add(AgeLocalizer.Instance.LocalizeString(tooltipData.Description));
+      else
+        stringList2.Add(string.Empty);
     }
     // The placeholder entry is added last, after all strategic resources. Other methods rely on it
     // being at index ItemTable.Length - 1.
