@@ -210,7 +210,7 @@ public abstract class GameInterface : IDisposable, IPlayerControllerRepositoryCo
 								{
 									list2[i].Reset(gameScoreDefinition2.Name);
 								}
-								list2.Sort((GameScoreComparer left, GameScoreComparer right) => left.Score.CompareTo(right.Score));
+								list2.Sort((GameScoreComparer left, GameScoreComparer right) => right.Score.CompareTo(left.Score));
 								for (int i = 0; i < list2.Count; i++)
 								{
 									int num4 = i;
