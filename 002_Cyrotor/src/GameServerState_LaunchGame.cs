@@ -44,6 +44,7 @@ public class GameServerState_LaunchGame : GameServerState
 			{
 				service.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame), new object[0]);
 			}
+			return;
 		}
 		else if (e.Exception != null)
 		{
