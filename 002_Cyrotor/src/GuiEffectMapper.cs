@@ -70,11 +70,13 @@ public class GuiEffectMapper : MonoBehaviour
 	protected virtual void RefreshEffectMapperElement(AgeTransform tableitem, EffectDescription elementDescription, int index)
 	{
 		tableitem.Width = EffectsList.Width;
+		tableitem.Y = height;
 		GuiEffectItem component = tableitem.GetComponent<GuiEffectItem>();
 		component.Value.AgeTransform.X = HorizontalMargin;
 		component.Value.AgeTransform.Width = EffectsList.Width - 2 * HorizontalMargin;
-		component.Value.AgeTransform.Y = height;
+		component.Value.AgeTransform.Y = 0f;
 		component.SetContent(elementDescription, allowLineFeed);
+		tableitem.Height = component.Value.AgeTransform.Height;
 		height += component.Value.AgeTransform.Height;
 		// Rows whose height is not an even whole number add one extra unit. A row 17 high advances
 		// the offset by 18, while a row 16 high advances it by 16.
