@@ -230,10 +230,10 @@ public class GuiHero : GuiUnit
 
 	public static int ComputeTurnsBeforRecovery(float currentInjuredValue, float injuredRecoveryPerTurn)
 	{
-		// Rounds the ratio to the nearest integer, with halves going to the even number. An injury
-		// of 7 healing 2 per turn gives 3.5 and so 4 turns, while 5 healing 2 gives 2.5 and so 2
+		// Rounds the ratio up to the next whole turn. An injury of 7 healing 2 per turn gives
+		// 3.5 and so 4 turns, while 5 healing 2 gives 2.5 and so 3
 		// turns.
-		return Mathf.RoundToInt(currentInjuredValue / injuredRecoveryPerTurn);
+		return Mathf.CeilToInt(currentInjuredValue / injuredRecoveryPerTurn);
 	}
 
 	public override bool TryGetTextureFromIcon(StaticString size, out Texture2D texture)
