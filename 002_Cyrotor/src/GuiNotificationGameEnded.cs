@@ -34,11 +34,13 @@ public class GuiNotificationGameEnded : GuiNotification
 	public override string FormatDescription(string baseFormat, IGuiService guiService)
 	{
 		bool flag = false;
-		// The text reads as a victory when the first victory condition of any empire, not only the
-		// active player's, has the ReadOnlyVictory category.
+		IGameService service = Services.GetService<IGameService>();
+		IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
+		// The text reads as a victory when the first victory condition of the active player's
+		// empire has the ReadOnlyVictory category.
 		for (int i = 0; i < this.EmpireInfo.Length; i++)
 		{
-			if (this.EmpireInfo[i].VictoryConditions != null && this.EmpireInfo[i].VictoryConditions.Length > 0 && this.EmpireInfo[i].VictoryConditions[0].Category == VictoryCondition.ReadOnlyVictory)
+			if (service2 != null && service2.ActivePlayerController != null && i == service2.ActivePlayerController.Empire.Index && this.EmpireInfo[i].VictoryConditions != null && this.EmpireInfo[i].VictoryConditions.Length > 0 && this.EmpireInfo[i].VictoryConditions[0].Category == VictoryCondition.ReadOnlyVictory)
 			{
 				flag = true;
 			}
