@@ -269,9 +269,15 @@ public class GuiScreen : Cyrotor.Unity.Gui.GuiScreen
     private IEnumerator CoCaptureBackgroundTexture()
     {
         OnStartCaptureBackground();
+        if (captureBackgroundTexture != null && (captureBackgroundTexture.width != Screen.width / imageReduction || captureBackgroundTexture.height != Screen.height / imageReduction))
+        {
+            UnityEngine.Object.Destroy(captureBackgroundTexture);
+            captureBackgroundTexture = null;
+        }
+
         if (captureBackgroundTexture == null)
         {
-            // Created once and reused by later captures; the format has no alpha.
+            // Created once and reused by later captures of the same size; the format has no alpha.
             captureBackgroundTexture = new Texture2D(Screen.width / imageReduction, Screen.height / imageReduction, TextureFormat.RGB24, false);
             if (captureBackgroundTexture == null)
             {
