@@ -165,6 +165,11 @@ public class GuiStackedBooster : ICategoryProvider, IDescriptorEffectProvider
     {
         get
         {
+            if (this.boosterGuiElement == null)
+            {
+                return this.BoosterDefinition.Name.ToString();
+            }
+
             return AgeLocalizer.Instance.LocalizeString(this.boosterGuiElement.Title);
         }
     }
