@@ -36,6 +36,8 @@ public class HeroInfoPanel : GuiPanel
 		UnitProfile unitProfile = this.Hero.UnitDesign as UnitProfile;
 		if (unitProfile == null)
 		{
+			this.HeroDescriptionLabel.AgeTransform.Height = 0f;
+			this.HeroDescriptionLabel.Text = string.Empty;
 			return;
 		}
 		GuiElement guiElement;
