@@ -72,6 +72,11 @@ public class HierarchicalPathfindingAStar
         }
         // The search runs on the top built level. With 3 levels, b is 2.
         byte b = (byte)(this.numberOfAbstractionLevel - 1);
+        return this.FindAbstractPath(searchZone, start, goal, b, pathfindingContext);
+    }
+
+    private PathfindingResult FindAbstractPath(WorldRect searchZone, WorldPosition start, WorldPosition goal, byte b, PathfindingContext pathfindingContext)
+    {
         List<PathFindingNode> nodes = this.worldAbstractions[(int)b].GetClusterFromWorldPosition(start).Nodes;
         PathFindingNode startNode = nodes.Find((PathFindingNode node) => node.Position.Row == start.Row && node.Position.Column == start.Column);
         List<PathFindingNode> nodes2 = this.worldAbstractions[(int)b].GetClusterFromWorldPosition(goal).Nodes;
@@ -128,11 +133,7 @@ public class HierarchicalPathfindingAStar
             return this.FindPath(cluster.ClusterWorldRect, start, goal, pathfindingContext);
         }
         byte b = (byte)(cluster.Level - 1);
-        List<PathFindingNode> nodes = this.worldAbstractions[(int)b].GetClusterFromWorldPosition(start).Nodes;
-        PathFindingNode startNode = nodes.Find((PathFindingNode node) => node.Position.Row == start.Row && node.Position.Column == start.Column);
-        List<PathFindingNode> nodes2 = this.worldAbstractions[(int)b].GetClusterFromWorldPosition(goal).Nodes;
-        PathFindingNode goalNode = nodes2.Find((PathFindingNode node) => node.Position.Row == goal.Row && node.Position.Column == goal.Column);
-        return this.FindAbstractPath(cluster.ClusterWorldRect, startNode, goalNode, b, pathfindingContext);
+        return this.FindAbstractPath(cluster.ClusterWorldRect, start, goal, b, pathfindingContext);
     }
 
     public void Load()
