@@ -167,7 +167,7 @@ public class HxCliffPatchRenderer : DefaultBatchedPrimitivePatchRenderer
                                 }
                                 // Advance the pseudo-random value so that neighbouring pieces on
                                 // one segment can pick different variants.
-                                randomValue = randomValue * 23 + randomValue;
+                                randomValue = randomValue * 23 + cliffToAddIndex + 1;
                             }
                         }
                     }
