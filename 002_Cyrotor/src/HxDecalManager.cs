@@ -285,7 +285,7 @@ public class HxDecalManager
     private void FillMeshCache(List<Polygon> clippedPolygons, Matrix4x4 positionTransformMatrix, Matrix4x4 normalAndTangentTransformMatrix)
     {
         float inverseScaleX = 1.0f / decalSize.x;
-        float inverseScaleY = 1.0f / decalSize.y;
+        float inverseScaleY = 1.0f / decalSize.z;
 
         float angle = 0.0f;
         // With angle at 0, cos is 1 and sin is 0, so the rotation below leaves u and v unchanged
@@ -311,7 +311,7 @@ public class HxDecalManager
 
                 Vector3 pointDelta = (tempPoly.Vertices[j] - decalCenter);
                 // u is the distance along decalTangent over the X size, and v is the distance
-                // along decalNormal over the Y size. For example, 0.25 with a size of 1 gives 0.75
+                // along decalNormal over the Z size. For example, 0.25 with a size of 1 gives 0.75
                 // after the shift, then 1.6 after a tiling of 2 and an offset of 0.1.
                 float u = Vector3.Dot(pointDelta, decalTangent) * inverseScaleX;
                 float v = Vector3.Dot(pointDelta, decalNormal) * inverseScaleY;
@@ -614,11 +614,11 @@ public class HxDecalManager
                         // the normal at 0.5 gives 1.
                         float tempLenght = -(Vector3.Dot(normal, point0) + plane.w) / Vector3.Dot(normal, tempNormal);
                         // Tangent and normal move from the outside vertex's value toward the
-                        // inside one's by that same length, along the unit direction of their
-                        // difference.
-                        newPolygon.Tangents[newPolygon.NumberOfVertices] = polygon.Tangents[i] + (polygon.Tangents[previa] - polygon.Tangents[i]).normalized * tempLenght;
+                        // inside one's by the same fraction of the edge.
+                        float tempFraction = tempLenght / (point1 - point0).magnitude;
+                        newPolygon.Tangents[newPolygon.NumberOfVertices] = Vector4.Lerp(polygon.Tangents[i], polygon.Tangents[previa], tempFraction);
                         newPolygon.Vertices[newPolygon.NumberOfVertices] = point0 + tempNormal * tempLenght;
-                        newPolygon.Normals[newPolygon.NumberOfVertices] = polygon.Normals[i] + (polygon.Normals[previa] - polygon.Normals[i]).normalized * tempLenght;
+                        newPolygon.Normals[newPolygon.NumberOfVertices] = Vector3.Lerp(polygon.Normals[i], polygon.Normals[previa], tempFraction);
                         newPolygon.NumberOfVertices++;
                     }
                 }
@@ -633,9 +633,10 @@ public class HxDecalManager
                         Vector3 point1 = polygon.Vertices[i];
                         Vector3 tempNormal = (point1 - point0).normalized;
                         float tempLenght = -(Vector3.Dot(normal, point0) + plane.w) / Vector3.Dot(normal, tempNormal);
-                        newPolygon.Tangents[newPolygon.NumberOfVertices] = polygon.Tangents[previa] + (polygon.Tangents[i] - polygon.Tangents[previa]).normalized * tempLenght;
+                        float tempFraction = tempLenght / (point1 - point0).magnitude;
+                        newPolygon.Tangents[newPolygon.NumberOfVertices] = Vector4.Lerp(polygon.Tangents[previa], polygon.Tangents[i], tempFraction);
                         newPolygon.Vertices[newPolygon.NumberOfVertices] = point0 + (point1 - point0).normalized * tempLenght;
-                        newPolygon.Normals[newPolygon.NumberOfVertices] = polygon.Normals[previa] + (polygon.Normals[i] - polygon.Normals[previa]).normalized * tempLenght;
+                        newPolygon.Normals[newPolygon.NumberOfVertices] = Vector3.Lerp(polygon.Normals[previa], polygon.Normals[i], tempFraction);
                         newPolygon.NumberOfVertices++;
                     }
 
