@@ -238,14 +238,14 @@ using Cyrotor.Unity.Framework;
 
 		/// <summary>
 		/// Only prefabs that keep a mesh-less copy (animated, or not fully described) get an object
-		/// here; it always uses the AnomalyFx layer, whatever layerMask is passed.
+		/// here, on the layerMask passed.
 		/// </summary>
 		protected void AddGameObjectWithoutMeshIFN(int globalRow, int globalCol, DecorationPrefabData prefabData, Vector3 offsetFromPatch, PrimitiveLayerMask layerMask)
 		{
 			if (prefabData.GameObjectWithoutMesh)
 			{
 				GameObject instantiatedGameObject = UnityEngine.Object.Instantiate(prefabData.GameObjectWithoutMesh) as GameObject;
-				this.AttachGameObjectAt(globalRow, globalCol, instantiatedGameObject, offsetFromPatch, PrimitiveLayerMask.AnomalyFx, false);
+				this.AttachGameObjectAt(globalRow, globalCol, instantiatedGameObject, offsetFromPatch, layerMask, false);
 			}
 			return;
 		}

@@ -238,7 +238,7 @@ public class HxVegetationPatchRenderer : DefaultBatchedPrimitivePatchRenderer
 				GameObject gameObject = (UnityEngine.Object.Instantiate(prefabData.GameObject) as GameObject);
 				// Shifts the object vertically by the gap between the ground height and the
 				// transformed position, so it sits on the terrain.
-				this.AttachGameObjectAt(worldRow, worldColumn, gameObject, offset + new Vector3(0f, y - worldPosition.y, 0f), PrimitiveLayerMask.AnomalyFx, false);
+				this.AttachGameObjectAt(worldRow, worldColumn, gameObject, offset + new Vector3(0f, y - worldPosition.y, 0f), meshLayerMask, false);
 			}
 		}
 	}
