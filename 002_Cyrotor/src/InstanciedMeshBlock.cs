@@ -214,6 +214,9 @@ public class InstanciedMeshBlock {
   public void InsertIn(InstanciedMeshBlock next) {
     if (next != null) {
       this.previous = next.previous;
+      if (this.previous != null) {
+        this.previous.next = this;
+      }
       next.previous = this;
       this.next = next;
     } else {
