@@ -132,6 +132,7 @@ public class MessagePanel : GuiModalPanel
 	/// </summary>
 	public void Show(string message, string caption, MessagePanelButtons buttons, MessagePanel.EventHandler eventHandler, MessagePanelType type, params MessagePanelButton[] messagePanelButtons)
 	{
+		base.StopCoroutine("RefreshTimeout");
 		this.ActiveButtons = buttons;
 		this.ActiveEventHandler = eventHandler;
 		// Hide every slot first so a two-button layout left from an earlier call does not leak

@@ -119,6 +119,16 @@ namespace Tests
             Assert.Equal(!highDefinition, guiSettings.HighDefinitionUI);
             Assert.Equal(!highDefinition, Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>("Settings/UI/HighDefinitionUI"));
             Assert.False(optionsPanel.IsVisible);
+
+            // A message shown while a timed one counts down keeps its text, and the old countdown answers nothing.
+            List<MessagePanelResult> answers = new List<MessagePanelResult>();
+            MessagePanel.Instance.ShowWithTimeout("Timed", (sender, e) => answers.Add(e.Result), MessagePanelType.INFORMATIVE, 1);
+            MessagePanel.Instance.Show("Question", string.Empty, MessagePanelButtons.YesNo, (sender, e) => answers.Add(e.Result), MessagePanelType.INFORMATIVE);
+            EngineLoop.Run(60);
+            Assert.True(MessagePanel.Instance.IsVisible);
+            Assert.Equal("Question", MessagePanel.Instance.TextProperties.Label.Text);
+            Assert.Empty(answers);
+            MessagePanel.Instance.Hide(true);
             guiSettings.HighDefinitionUI = highDefinition;
             videoSettings.FullScreen = fullScreen;
             videoSettings.ChangeDisplaySettings();
