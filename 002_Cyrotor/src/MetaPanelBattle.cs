@@ -78,12 +78,13 @@ public class MetaPanelBattle : MetaPanel
         }
 
         // Before a game exists the bind is deferred: BindAsync waits for Game and replays Bind
-        // with the stored encounter. Only one deferred bind runs at a time.
+        // with the latest stored encounter and world encounter. Only one deferred bind runs at a time.
         if (Game == null)
         {
+            bindingEncounter = encounter;
+            bindingWorldEncounter = parameters.Length > 2 ? parameters[2] as WorldEncounter : null;
             if (binding == null)
             {
-                bindingEncounter = encounter;
                 binding = UnityCoroutine.StartCoroutine(this, BindAsync());
                 // A coroutine that finished synchronously never reaches its own reset of binding,
                 // so it is cleared here.
@@ -410,8 +411,9 @@ public class MetaPanelBattle : MetaPanel
 
         if (bindingEncounter != null)
         {
-            Bind(bindingEncounter);
+            Bind(bindingEncounter, null, bindingWorldEncounter);
             bindingEncounter = null;
+            bindingWorldEncounter = null;
         }
     }
 
@@ -656,6 +658,7 @@ public class MetaPanelBattle : MetaPanel
     private Encounter encounter;
     private UnityCoroutine binding;
     private Encounter bindingEncounter;
+    private WorldEncounter bindingWorldEncounter;
 
     private IPlayerControllerRepositoryService playerControllerRepositoryService;
     #endregion
