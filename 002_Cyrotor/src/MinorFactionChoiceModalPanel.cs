@@ -378,9 +378,13 @@ public class MinorFactionChoiceModalPanel : GuiPlayerControllerModalPanel
 					Texture2D texture2;
 					if (guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Large, out texture2))
 					{
-						// When no icon is found, the previous portrait image is left in place,
-						// unlike the faction portrait, which is cleared.
+						// When no icon is found, the portrait image is cleared, like the
+						// faction portrait.
 						this.UnlockPortrait.Image = texture2;
+					}
+					else
+					{
+						this.UnlockPortrait.Image = null;
 					}
 					AgeTooltip ageTooltip = this.UnlockPortrait.AgeTransform.AgeTooltip;
 					if (ageTooltip != null)
