@@ -110,6 +110,10 @@ public class MinorFactionSlot : MonoBehaviour
 				{
 					this.UnlockPortrait.Image = icon;
 				}
+				else
+				{
+					this.UnlockPortrait.Image = null;
+				}
 
 				if (guiPanelHelper.TryGetGuiElement(unitBodyDefinition.SubCategory, out guiElement))
 				{
