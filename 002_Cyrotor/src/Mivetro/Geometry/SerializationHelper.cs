@@ -361,7 +361,7 @@ namespace Mivetro.Geometry
             }
             else if (compressionType == EncodingValues.Quantization16BitDeltaEncoding16Bit)
             {
-                Vector3 vector = vectors[0];
+                Vector3 vector = Vector3.Zero;
                 // Each axis keeps its own chain starting at 0. Deltas are taken between quantized
                 // integers, not floats, so the decoded result is exact up to quantization.
                 int previousValueX = 0;
@@ -380,7 +380,7 @@ namespace Mivetro.Geometry
             }
             else if (compressionType == EncodingValues.Quantization8BitDeltaEncoding8Bit)
             {
-                Vector3 vector = vectors[0];
+                Vector3 vector = Vector3.Zero;
                 int previousValueX = 0;
                 int previousValueY = 0;
                 int previousValueZ = 0;
@@ -540,7 +540,7 @@ namespace Mivetro.Geometry
             }
             else if (compressionType == EncodingValues.Quantization16BitDeltaEncoding16Bit)
             {
-                Vector2 vector = vectors[0];
+                Vector2 vector = Vector2.Zero;
                 int previousValueX = 0;
                 int previousValueY = 0;
                 for (int i = 0; i < vectors.Length; i++)
@@ -554,7 +554,7 @@ namespace Mivetro.Geometry
             }
             else if (compressionType == EncodingValues.Quantization8BitDeltaEncoding8Bit)
             {
-                Vector2 vector = vectors[0];
+                Vector2 vector = Vector2.Zero;
                 int previousValueX = 0;
                 int previousValueY = 0;
                 for (int i = 0; i < vectors.Length; i++)
@@ -662,7 +662,7 @@ namespace Mivetro.Geometry
 
             if (compressionType == EncodingValues.Quantization8BitDeltaEncoding8Bit)
             {
-                Byte4 vector = vectors[0];
+                Byte4 vector = Byte4.Zero;
                 int previousValueX = 0;
                 int previousValueY = 0;
                 int previousValueZ = 0;
@@ -852,7 +852,7 @@ namespace Mivetro.Geometry
                 byteNeededForEncoding8Bit += sizeof(sbyte) + sizeof(int);
             }
             short valueDiff16Bit = (short)valueDiff;
-            if ((valueDiff == valueDiff16Bit) && (valueDiff8Bit != EncodingValues.EscapeValue16Bit))
+            if ((valueDiff == valueDiff16Bit) && (valueDiff16Bit != EncodingValues.EscapeValue16Bit))
             {
                 byteNeededForEncoding16Bit += sizeof(short);
             }
@@ -880,7 +880,7 @@ namespace Mivetro.Geometry
                 byteNeededForEncoding8Bit += sizeof(sbyte) + sizeof(ushort);
             }
             short valueDiff16Bit = (short)valueDiff;
-            if ((valueDiff == valueDiff16Bit) && (valueDiff8Bit != EncodingValues.EscapeValue16Bit))
+            if ((valueDiff == valueDiff16Bit) && (valueDiff16Bit != EncodingValues.EscapeValue16Bit))
             {
                 byteNeededForEncoding16Bit += sizeof(short);
             }
