@@ -7,13 +7,13 @@ namespace Mivetro.Geometry
         public static void ApplyHxGeometryMeshDataToUnityMesh(UnityEngine.Mesh unityMesh, Mivetro.Geometry.Mesh geometryMesh, float offsetX, float offsetZ, byte[] idToIdMap)
         {
             unityMesh.vertices = ConvertHxGeometryVector3ArrayToUnityEngineVector3Array(ref geometryMesh.Vertices, offsetX, offsetZ);
-            unityMesh.normals = ConvertHxGeometryVector3ArrayToUnityEngineVector3Array(ref geometryMesh.Normals, 0.0f, 0.0f);
-            unityMesh.uv = ConvertHxGeometryVector2ArrayToUnityEngineVector2Array(ref geometryMesh.UVs);
-            if ((geometryMesh.OptionMasks & WorldMeshes.EncodingValues.ColorContainTerrainIndexMeshOptionMask) != 0)
+            if (geometryMesh.Normals != null) unityMesh.normals = ConvertHxGeometryVector3ArrayToUnityEngineVector3Array(ref geometryMesh.Normals, 0.0f, 0.0f);
+            if (geometryMesh.UVs != null) unityMesh.uv = ConvertHxGeometryVector2ArrayToUnityEngineVector2Array(ref geometryMesh.UVs);
+            if (geometryMesh.Colors != null && (geometryMesh.OptionMasks & WorldMeshes.EncodingValues.ColorContainTerrainIndexMeshOptionMask) != 0)
             {
                 unityMesh.colors = ConvertHxGeometryByte4ArrayToUnityEngineColorArrayWithIdToIdMapConversion(ref geometryMesh.Colors, idToIdMap);
             }
-            else
+            else if (geometryMesh.Colors != null)
             {
                 unityMesh.colors = ConvertHxGeometryByte4ArrayToUnityEngineColorArray(ref geometryMesh.Colors);
             }
