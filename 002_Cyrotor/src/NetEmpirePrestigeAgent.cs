@@ -119,8 +119,12 @@ public class NetEmpirePrestigeAgent : SimulationNormalizedAgent
 		}
 		float propertyValue2 = this.empire.GetPropertyValue(SimulationProperties.NetEmpirePoint);
 		float num2 = propertyValue2 + num;
-		// No zero check here, so a zero range from ComputeInitValue gives a division by zero.
+		// A zero or near-zero range from ComputeInitValue leaves the value as the base set it.
 		float num3 = base.MaximumValue - base.MinimumValue;
+		if (Math.Abs(num3) <= 1.401298E-45f)
+		{
+			return;
+		}
 		base.Value = Mathf.Clamp((num2 - base.MinimumValue) / num3, base.ValueMin, base.ValueMax);
 	}
 }
