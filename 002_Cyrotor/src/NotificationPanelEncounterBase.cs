@@ -76,8 +76,8 @@ public class NotificationPanelEncounterBase : NotificationPanelBase
 			{
 				// Any change in the contender set redraws the whole panel.
 				Encounter.ContenderCollectionChange += Encounter_ContenderCollectionChange;
+				Encounter.LogLastSnapShot();
 			}
-			Encounter.LogLastSnapShot();
 			GameEvent gameEvent = guiNotificationEncounter.RaisedEvent as GameEvent;
 			playerEmpire = gameEvent.Empire as Empire;
 		}
@@ -155,7 +155,7 @@ public class NotificationPanelEncounterBase : NotificationPanelBase
 			unitSnapShots.RemoveAll((UnitSnapShot unitSnapshot) => unitSnapshot.GetPropertyValue(SimulationProperties.Health) <= 0f);
 			if (unitSnapShots.Count == 0)
 			{
-				return 0f;
+				continue;
 			}
 			for (int i = 0; i < unitSnapShots.Count; i++)
 			{
