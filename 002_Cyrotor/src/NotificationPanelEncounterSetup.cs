@@ -216,7 +216,7 @@ public class NotificationPanelEncounterSetup : NotificationPanelEncounterBase
 
 	private void Encounter_EncounterStateChange(object sender, EncounterStateChangeEventArgs e)
 	{
-		if (e.EncounterState == EncounterState.Setup || e.EncounterState == EncounterState.Deployment)
+		if (e.EncounterState == EncounterState.Deployment)
 		{
 			// Started by name, so the coroutine name must match TryToFocusOnEncounter exactly.
 			StartCoroutine("TryToFocusOnEncounter");
