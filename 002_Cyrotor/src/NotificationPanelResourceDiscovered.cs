@@ -78,10 +78,11 @@ public class NotificationPanelResourceDiscovered : NotificationPanelBase
 				}
 			}
 
-			// Rows left over from a longer list are hidden by setting their alpha to zero.
+			// Rows left over from a longer list are hidden by setting their alpha to zero and disabled.
 			for (int l = num; l < this.ResourceDiscoveredTable.GetChildren().Count; l++)
 			{
 				this.ResourceDiscoveredTable.GetChildren()[l].Alpha = 0f;
+				this.ResourceDiscoveredTable.GetChildren()[l].Enable = false;
 			}
 
 			this.ResourceDiscoveredTable.ArrangeChildren();
