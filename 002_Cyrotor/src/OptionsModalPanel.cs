@@ -155,7 +155,7 @@ public class OptionsModalPanel : GuiModalPanel
         {
             foreach (KeyValuePair<string, OptionsTabToggle> tabToggleEntry in this.tabToggles)
             {
-                Destroy(tabToggleEntry.Value);
+                Destroy(tabToggleEntry.Value.gameObject);
             }
         }
 
@@ -163,7 +163,7 @@ public class OptionsModalPanel : GuiModalPanel
         {
             foreach (KeyValuePair<string, OptionsTabPanel> tabPanelEntry in this.tabPanels)
             {
-                Destroy(tabPanelEntry.Value);
+                Destroy(tabPanelEntry.Value.gameObject);
             }
         }
     }
