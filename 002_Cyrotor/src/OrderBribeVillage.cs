@@ -22,7 +22,7 @@ using Cyrotor.Unity.Simulation;
         {
             get
             {
-                return OrderAssignPopulation.AuthenticationPath;
+                return OrderBribeVillage.AuthenticationPath;
             }
         }
 
