@@ -40,7 +40,7 @@ public class OrderCancelMove : Order
     {
         get
         {
-            return OrderMoveTo.AuthenticationPath;
+            return OrderCancelMove.AuthenticationPath;
         }
     }
 
