@@ -44,7 +44,7 @@ public class OrderChangeUnitTargeting : Order
     {
         get
         {
-            return OrderChangeUnitDeployment.AuthenticationPath;
+            return OrderChangeUnitTargeting.AuthenticationPath;
         }
     }
 
