@@ -30,7 +30,7 @@ public class OrderCityEncounterEnd : Order
 	{
 		get
 		{
-			return OrderBeginEncounter.AuthenticationPath;
+			return OrderCityEncounterEnd.AuthenticationPath;
 		}
 	}
 
