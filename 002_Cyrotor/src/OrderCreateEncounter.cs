@@ -34,7 +34,7 @@ public class OrderCreateEncounter : Order
 
     public override Cyrotor.StaticString Path
     {
-        get { return OrderBeginEncounter.AuthenticationPath; }
+        get { return OrderCreateEncounter.AuthenticationPath; }
     }
 
     /// <summary>
