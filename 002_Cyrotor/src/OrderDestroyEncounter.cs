@@ -21,7 +21,7 @@ public class OrderDestroyEncounter : Order
     {
         get
         {
-            return OrderBeginEncounter.AuthenticationPath;
+            return OrderDestroyEncounter.AuthenticationPath;
         }
     }
 
