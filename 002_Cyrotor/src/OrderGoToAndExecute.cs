@@ -15,7 +15,7 @@ public class OrderGoToAndExecute : OrderGoTo
     [Order.Flow(Order.Control.Server)]
     public GameEntityGUID TargetGUID { get; set; }
 
-    public static StaticString AuthenticationPath = "DepartmentOfTransportation/OrderGoToAndColonize";
+    public static StaticString AuthenticationPath = "DepartmentOfTransportation/OrderGoToAndExecute";
 
     public OrderGoToAndExecute(Int32 empireIndex, GameEntityGUID armyGuid, StaticString armyActionName, WorldPosition destination, GameEntityGUID targetGuid)
         : base(empireIndex, armyGuid, destination)
