@@ -26,7 +26,7 @@ public class OrderRazePointOfInterest : Order
     {
         get
         {
-            return OrderInteractWith.AuthenticationPath;
+            return OrderRazePointOfInterest.AuthenticationPath;
         }
     }
 
