@@ -21,7 +21,7 @@ public class OrderReadyForNextPhase : Order
 	{
 		get
 		{
-			return OrderReadyForBattle.AuthenticationPath;
+			return OrderReadyForNextPhase.AuthenticationPath;
 		}
 	}
 
