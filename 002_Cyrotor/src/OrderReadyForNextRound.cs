@@ -21,7 +21,7 @@ public class OrderReadyForNextRound : Order
 	{
 		get
 		{
-			return OrderReadyForBattle.AuthenticationPath;
+			return OrderReadyForNextRound.AuthenticationPath;
 		}
 	}
 
