@@ -7,7 +7,7 @@ using Cyrotor.Unity.Game.Orders;
 /// </summary>
 public class OrderSelectAffinityStrategicResource : Order
 {
-    public OrderSelectAffinityStrategicResource(int empireIndex, string resourceName)
+    public OrderSelectAffinityStrategicResource(int empireIndex, string resourceName) : base(empireIndex)
     {
         this.ResourceName = resourceName;
         this.EmpireIndex = empireIndex;
