@@ -73,7 +73,7 @@ public abstract class OrderSelloutTradable : Order
 			{
 				// Only types deriving from Tradable are created, and nonpublic constructors are
 				// allowed. An unknown or unrelated type name, or an exception while creating or
-				// reading the tradable, leaves null in that slot.
+				// reading the tradable, is reported as invalid data.
 				Type type = Type.GetType(name);
 				if (type != null && typeof(Tradable).IsAssignableFrom(type))
 				{
@@ -84,10 +84,14 @@ public abstract class OrderSelloutTradable : Order
 						this.Tradables[i] = tradable;
 					}
 				}
+				else
+				{
+					throw new InvalidDataException("Unknown tradable type.");
+				}
 			}
-			catch
+			catch (Exception ex)
 			{
-				continue;
+				throw new InvalidDataException("Invalid tradable entry.", ex);
 			}
 		}
 	}

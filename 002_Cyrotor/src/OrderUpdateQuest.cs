@@ -106,6 +106,10 @@ public class OrderUpdateQuest : Order
 						list.Add(questInstruction);
 					}
 				}
+				if (list.Count <= i)
+				{
+					throw new InvalidDataException("Unknown quest instruction type.");
+				}
 			}
 			catch (Exception)
 			{

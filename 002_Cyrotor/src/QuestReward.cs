@@ -42,7 +42,7 @@ public class QuestReward : IBinarySerializable
             {
                 Type type = Type.GetType(typeName);
                 // A type name that does not resolve, or that resolves to something that is not an
-                // IDroppable, leaves its slot in the array null.
+                // IDroppable, is reported as invalid data.
                 if (type != null)
                 {
                     // No constructor runs here, so field initializers are skipped and the
@@ -54,6 +54,10 @@ public class QuestReward : IBinarySerializable
                         ((IBinarySerializable)droppable).Deserialize(reader);
                         this.Droppables[i] = droppable;
                     }
+                }
+                if (this.Droppables[i] == null)
+                {
+                    throw new InvalidDataException("Unknown droppable type.");
                 }
             }
             catch (Exception)
