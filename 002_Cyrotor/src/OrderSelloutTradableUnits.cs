@@ -36,10 +36,11 @@ public class OrderSelloutTradableUnits : OrderSelloutTradable
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
-		writer.Write(this.GameEntityGUIDs.Length);
-		for (int index = 0; index < this.GameEntityGUIDs.Length; index++)
+		GameEntityGUID[] gameEntityGUIDs = this.GameEntityGUIDs ?? new GameEntityGUID[0];
+		writer.Write(gameEntityGUIDs.Length);
+		for (int index = 0; index < gameEntityGUIDs.Length; index++)
 		{
-			writer.Write((ulong)this.GameEntityGUIDs[index]);
+			writer.Write((ulong)gameEntityGUIDs[index]);
 		}
 	}
 
