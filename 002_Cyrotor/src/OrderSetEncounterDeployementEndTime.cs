@@ -35,7 +35,7 @@ public class OrderSetEncounterDeployementEndTime : Order
 	{
 		get
 		{
-			return OrderNotifyEncounter.AuthenticationPath;
+			return OrderSetEncounterDeployementEndTime.AuthenticationPath;
 		}
 	}
 
