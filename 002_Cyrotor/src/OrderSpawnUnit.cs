@@ -32,7 +32,7 @@ public class OrderSpawnUnit : Order
 	{
 		get
 		{
-			return OrderGenerateHero.AuthenticationPath;
+			return OrderSpawnUnit.AuthenticationPath;
 		}
 	}
 
