@@ -15,13 +15,13 @@ public class OrderUpdateArmyObjective : Order
 	}
 
 	/// <summary>
-	/// This returns OrderDestroyArmy's path, not this class's own AuthenticationPath.
+	/// This returns this class's own AuthenticationPath.
 	/// </summary>
 	public override StaticString Path
 	{
 		get
 		{
-			return OrderDestroyArmy.AuthenticationPath;
+			return OrderUpdateArmyObjective.AuthenticationPath;
 		}
 	}
 
