@@ -23,7 +23,7 @@ public class OrderUpdateQuest : Order
 	{
 		get
 		{
-			return OrderBeginQuest.AuthenticationPath;
+			return OrderUpdateQuest.AuthenticationPath;
 		}
 	}
 
