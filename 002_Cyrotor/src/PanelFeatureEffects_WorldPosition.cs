@@ -92,13 +92,9 @@ public class PanelFeatureEffects_WorldPosition : PanelFeatureEffects
         TerrainTypeMapping terrainTypeMapping;
 		if (this.TerrainTypeMappingDatabase.TryGetValue(terrainTypeMappingName, out terrainTypeMapping))
 		{
-			if (terrainTypeMapping.Layers == null)
-			{
-				// A terrain mapping with no layers returns from the whole method, so the biome
-				// effects are skipped as well.
-				return;
-			}
-			for (int i = 0; i < terrainTypeMapping.Layers.Length; i++)
+			// A terrain mapping with no layers adds no effects; the biome effects are still
+			// collected.
+			for (int i = 0; terrainTypeMapping.Layers != null && i < terrainTypeMapping.Layers.Length; i++)
 			{
 				// Only layers whose name and type both match the interior simulation layer
 				// contribute effects.
