@@ -24,15 +24,16 @@ public class PanelFeaturePropertiesValue : GuiPanelFeature
 	protected override void DeserializeFeatureDescription(XmlElement featureDescription)
 	{
 		base.DeserializeFeatureDescription(featureDescription);
-		// Each Property element adds a symbol even when its Name is empty, so properties and
-		// symbols can differ in length; the symbol falls back to the name.
+		// A Property element with an empty Name is skipped, so properties and
+		// symbols keep the same length; the symbol falls back to the name.
 		if (featureDescription.Name == "Property")
 		{
 			string attribute = featureDescription.GetAttribute("Name");
-			if (!string.IsNullOrEmpty(attribute))
+			if (string.IsNullOrEmpty(attribute))
 			{
-				this.properties.Add(attribute);
+				return;
 			}
+			this.properties.Add(attribute);
 			string attribute2 = featureDescription.GetAttribute("Symbol");
 			if (!string.IsNullOrEmpty(attribute2))
 			{
