@@ -322,7 +322,7 @@ public class PatchRenderer
                 for (int index = 0; index < this.primitives.Count; index++)
                 {
                     Primitive primitive = this.primitives[index];
-                    if (primitive == null)
+                    if (primitive == null || ((uint)primitive.PrimitiveLayerMask & primitiveLayerMask) == 0)
                     {
                         continue;
                     }
