@@ -219,10 +219,14 @@ public class PathFindingGraph {
             if (destination == null) {
                 continue;
             }
-            // The node is appended again even though Find just took it from this list, so repeated
-            // levels can leave duplicates in Nodes.
-            inputCluster.Nodes.Add(source);
-            outputCluster.Nodes.Add(destination);
+            // The node is appended only when it is not already in the list, so repeated
+            // levels leave no duplicates in Nodes.
+            if (!inputCluster.Nodes.Contains(source)) {
+                inputCluster.Nodes.Add(source);
+            }
+            if (!outputCluster.Nodes.Contains(destination)) {
+                outputCluster.Nodes.Add(destination);
+            }
             source.SetLevel(level, destination);
             destination.SetLevel(level, source);
         }
