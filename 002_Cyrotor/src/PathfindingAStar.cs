@@ -179,11 +179,12 @@ public class PathfindingAStar
 								if (!float.IsPositiveInfinity(transitionCost))
 								{
 									float num4 = transitionCost;
+									num2 = node3.CurrentMovementPoints;
 									bool flag2 = this.pathfindingService.IsTileStopable(node6.Position, pathfindingContext, flags, null);
 									// Entering a non-stop tile without enough points left costs
 									// the unused remainder too, and the budget restarts at a full
 									// turn. Example: 2 left, cost 3, max 5 gives a step of 5 and 5
-									// - 5 = 0 left.
+									// - 3 = 2 left.
 									if (!flag2 && pathfindingContext.CurrentMovementPoints <= num4)
 									{
 										num4 += pathfindingContext.CurrentMovementPoints;
@@ -210,7 +211,7 @@ public class PathfindingAStar
 											node6.State = PathfindingAStar.Node.NodeEvaluationState.Open;
 											node6.Previous = node3;
 											node6.Dist = num5;
-											node6.CurrentMovementPoints = num2 - num4;
+											node6.CurrentMovementPoints = num2 - transitionCost;
 											bool flag3 = this.pathfindingService.IsTileStopable(validPosition, pathfindingContext, flags, null);
 											// Arriving on a stoppable tile with no points left
 											// starts the next turn there with a full budget.
@@ -311,9 +312,9 @@ public class PathfindingAStar
 				PathfindingRule pathfindingRule;
 				if (worldContext != null && worldContext.AdditionalRules != null)
 				{
-					// The rule for the expanded tile is also used for the neighbour's stop check
-					// below, and is only replaced by the neighbour's own rule after a relaxation
-					// succeeds.
+					// The rule for the expanded tile is used for its own stop check; each neighbour's
+					// stop check below looks up that neighbour's own rule, which also replaces this
+					// one after a relaxation succeeds.
 					pathfindingRule = worldContext.AdditionalRules[node3.Position];
 				}
 				else
@@ -352,7 +353,8 @@ public class PathfindingAStar
 								if (!float.IsPositiveInfinity(transitionCost))
 								{
 									float num4 = transitionCost;
-									bool flag2 = this.pathfindingService.IsTileStopable(node6.Position, pathfindingContext, flags, rule);
+									num2 = node3.CurrentMovementPoints;
+									bool flag2 = this.pathfindingService.IsTileStopable(node6.Position, pathfindingContext, flags, (worldContext != null && worldContext.AdditionalRules != null) ? worldContext.AdditionalRules[validPosition] : null);
 									if (!flag2 && pathfindingContext.CurrentMovementPoints <= num4)
 									{
 										num4 += pathfindingContext.CurrentMovementPoints;
@@ -374,7 +376,7 @@ public class PathfindingAStar
 											node6.State = PathfindingAStar.Node.NodeEvaluationState.Open;
 											node6.Previous = node3;
 											node6.Dist = num5;
-											// Unlike FindLocation, the remaining points subtract
+											// As in FindLocation, the remaining points subtract
 											// the raw transition cost, not the step cost that
 											// includes any lost remainder.
 											node6.CurrentMovementPoints = num2 - transitionCost;
