@@ -60,7 +60,7 @@ public class PathfindingResult : IDisposable
 		{
 			if (this.path.Count > 0)
 			{
-				return this.path[this.path.Count - 1].Start;
+				return this.path[this.path.Count - 1].End;
 			}
 			if (this.refinedPath.Count > 0)
 			{
@@ -247,9 +247,9 @@ public class PathfindingResult : IDisposable
 		float buildLimitCost = startMovementPoint;
 		while(currentTurn < numberOfTurns)
 		{
-			// Past the expanded tiles: expand one more transition and retry this index, or stop
-			// when none remain.
-			if(currentIndex > refinedPath.Count - 1)
+			// At the last expanded tile or past it: expand one more transition and retry this
+			// index, or stop when none remain.
+			if(currentIndex > refinedPath.Count - 1 || (currentIndex == refinedPath.Count - 1 && path.Count > 0))
 			{
 				if(path.Count > 0)
 				{
@@ -378,6 +378,8 @@ public class PathfindingResult : IDisposable
 			Cluster cluster = hierarchicalPathfinding.FindCluster(transition.Start, this.path[0].Level);
 			if (cluster == null)
 			{
+				this.refinedPath.Add(transition.Start);
+				this.path.Clear();
 				return;
 			}
 			PathfindingResult result = hierarchicalPathfinding.FindPathInCluster(cluster, transition.Start, transition.End, this.PathfindingContext);
@@ -385,6 +387,7 @@ public class PathfindingResult : IDisposable
 			{
 				this.path.RemoveAt(0);
 				this.path.InsertRange(0, result.path);
+				return;
 			}
 			// The last tile is left out: the next transition supplies the tile it starts from, and
 			// the final transition adds its End below.
@@ -398,6 +401,8 @@ public class PathfindingResult : IDisposable
 			// An inter edge is one step between clusters, so only its Start is added.
 			if(this.pathfindingService.GetTransitionCost(transition.Start, transition.End, this.PathfindingContext) == float.PositiveInfinity)
 			{
+				this.refinedPath.Add(transition.Start);
+				this.path.Clear();
 				return;
 			}
 			this.refinedPath.Add(transition.Start);
