@@ -84,7 +84,7 @@ public class Quest : IXmlSerializable, IGameEntity
     /// </summary>
     public int GetStepIndexByName(StaticString stepName)
     {
-        if (StaticString.IsNullOrEmpty(stepName))
+        if (StaticString.IsNullOrEmpty(stepName) || this.QuestDefinition.Steps == null)
         {
             return -1;
         }
