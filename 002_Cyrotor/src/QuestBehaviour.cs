@@ -208,6 +208,9 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 		if (StaticString.IsNullOrEmpty(stepName)) {
 			return -1;
 		}
+		if (this.Quest.QuestDefinition.Steps == null) {
+			return -1;
+		}
 		for (int i = 0; i < this.Quest.QuestDefinition.Steps.Length; i++) {
 			if (stepName == this.Quest.QuestDefinition.Steps[i].Name) {
 				return i;
