@@ -42,7 +42,7 @@ public class QuestSorterRegionByDistance
 			return null;
 		}
 		// Sorting a new list leaves the caller's sequence untouched.
-		List<Region> result = new List<Region>(regions);
+		List<Region> result = new List<Region>(regions.Where((Region match) => match != null));
 		if (this.SortBy == QuestSorterRegionByDistance.SortingType.Farest)
 		{
 			// Negating the comparison reverses the order: distances 2, 7, 4 come out as 7, 4, 2.
