@@ -34,6 +34,7 @@ public class QuestTargetEmpire : QuestTarget
 	{
 		base.ReadXml(reader);
 		this.EmpireIndex = reader.GetAttribute<int>("EmpireIndex");
+		reader.ReadStartElement();
 	}
 
 	public override void WriteXml(XmlWriter writer)
