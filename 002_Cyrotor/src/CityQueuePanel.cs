@@ -273,6 +273,7 @@ public class CityQueuePanel : GuiCollapsingPanel
     private void OnOrderResponse(object sender, TicketRaisedEventArgs args)
     {
         this.isWaitingForOrderAnswer = false;
+        this.QueueTable.Enable = !this.IsOtherEmpire;
         this.RefreshContent();
     }
 

@@ -120,8 +120,8 @@ public class QueueDragPanel : GuiPanel
 	{
 		if (newRank != this.referenceQueueItem.Rank)
 		{
-			// Enables the locked table when a move order is about to be posted.
-			lockedTable.Enable = true;
+			// Disables the locked table when a move order is about to be posted.
+			lockedTable.Enable = false;
 			IGameService service = Services.GetService<IGameService>();
 			IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
 			if (service2 != null)
