@@ -147,9 +147,9 @@ public class QueueGuiItem : MonoBehaviour
 						num4 = 0;
 						if (constructionResourceStock != null)
 						{
-							// num5 is zero or negative here, so subtracting it grows the surplus
-							// entry by the excess left after this cost.
-							constructionResourceStock.Stock -= num5;
+							// num5 is zero or negative here, so its negation is the excess left
+							// after this cost, which becomes the surplus entry's stock.
+							constructionResourceStock.Stock = -num5;
 						}
 					}
 					else

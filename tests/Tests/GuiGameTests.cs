@@ -79,6 +79,12 @@ namespace Tests
             GuiGameTests.Run(() => queue.Length > 0);
             Assert.Same(option.OnActivateDataObject, queue.PeekAt(0).ConstructibleElement);
             Assert.Equal(queue.PeekAt(0).GUID, panel.GetComponentsInChildren<QueueGuiItem>(false).Single().ConstructionGUID);
+            // The queue's turn estimate passes on what is left of a stock after an entry it covers.
+            IConstructionCost cost = queue.PeekAt(0).ConstructibleElement.Costs.First(each => !each.Instant && !each.InstantOnCompletion);
+            List<ConstructionResourceStock> surplus = new List<ConstructionResourceStock> { new ConstructionResourceStock(cost.ResourceName) { Stock = 1000f } };
+            int turns; float stock, total; bool prerequisites;
+            QueueGuiItem.GetConstructionTurnInfos(city, queue.PeekAt(0), surplus, out turns, out stock, out total, out prerequisites);
+            Assert.Equal(1000f + stock - total, surplus[0].Stock);
 
             // The region panel's rename button, as the scene wires it.
             AgeControlButton rename = new GameObject("RenameButton").AddComponent<AgeControlButton>();
