@@ -7,6 +7,8 @@ public class QuickWarningPanel : GuiPanel
 {
     public AgePrimitiveLabel WarningLabel;
 
+    private Coroutine autoHideCoroutine;
+
     public QuickWarningPanel()
     {
     }
@@ -36,9 +38,13 @@ public class QuickWarningPanel : GuiPanel
                 {
                     guiPanel.Show(new object[0]);
                 }
-                // Each call starts another auto-hide coroutine, and earlier ones are not stopped,
-                // so an earlier timer can hide newer text before its 3 seconds are up.
-                guiPanel.StartCoroutine(guiPanel.AutoHide());
+                // Each call stops any earlier auto-hide coroutine and starts a new one,
+                // so the newest text stays for its full 3 seconds.
+                if (guiPanel.autoHideCoroutine != null)
+                {
+                    guiPanel.StopCoroutine(guiPanel.autoHideCoroutine);
+                }
+                guiPanel.autoHideCoroutine = guiPanel.StartCoroutine(guiPanel.AutoHide());
             }
         }
     }
