@@ -25,6 +25,7 @@ public class RegionRenderer : WorldViewTechniqueAncillary, Cyrotor.Unity.Framewo
 
 	private Material regionColorAndNeutralUpdateMaterial;
 	private Material regionHighLightUpdateMaterial;
+	private bool updateMaterialsCopied = false;
 
 	public override IEnumerator BindServices(Cyrotor.Unity.Framework.IServiceContainer serviceContainer)
 	{
@@ -80,6 +81,7 @@ public class RegionRenderer : WorldViewTechniqueAncillary, Cyrotor.Unity.Framewo
 		{
 			this.regionColorAndNeutralUpdateMaterial = new Material(this.regionColorAndNeutralUpdateMaterial);
 			this.regionHighLightUpdateMaterial = new Material(this.regionHighLightUpdateMaterial);
+			this.updateMaterialsCopied = true;
 		}
 		
 		// _PreviousTex is the render texture that the material's blit itself writes to. This lets
@@ -128,6 +130,15 @@ public class RegionRenderer : WorldViewTechniqueAncillary, Cyrotor.Unity.Framewo
 			this.regionHighLightTexture = null;
 		}
 
+		if (this.updateMaterialsCopied)
+		{
+			UnityEngine.Object.DestroyImmediate(this.regionColorAndNeutralUpdateMaterial);
+			UnityEngine.Object.DestroyImmediate(this.regionHighLightUpdateMaterial);
+			this.updateMaterialsCopied = false;
+		}
+
+		this.regionColorAndNeutralUpdateMaterial = null;
+		this.regionHighLightUpdateMaterial = null;
 		this.worldController = null;
 	}
 
