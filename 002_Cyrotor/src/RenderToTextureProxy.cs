@@ -70,6 +70,10 @@ public class RenderToTextureProxy
         this.instigator = instigator;
 
         Graphics.SetRenderTarget(this.renderTexture);
+        if (clear)
+        {
+            GL.Clear(true, true, this.renderCamera.backgroundColor);
+        }
         return true;
     }
 
@@ -86,7 +90,7 @@ public class RenderToTextureProxy
             // ReadPixels copies from the active render texture, which is why it is assigned just
             // before.
             result.ReadPixels(new Rect(0, 0, this.Width, this.Height), 0, 0, false);
-            result.Apply(false, false);
+            result.Apply(useMipmaps, false);
 
             if (compress)
             {
@@ -116,7 +120,7 @@ public class RenderToTextureProxy
     {
         texture = null;
 
-        if (this.instigator != null)
+        if (this.instigator != null && instigator == this.instigator)
         {
             texture = this.GetCurrentRenderTexture(instigator, format, wrapMode, useMipmaps, compress);
             this.instigator = null;
@@ -127,7 +131,7 @@ public class RenderToTextureProxy
 
     public void Unlock(object instigator)
     {
-        if (this.instigator != null)
+        if (this.instigator != null && instigator == this.instigator)
         {
             this.instigator = null;
 
