@@ -84,13 +84,18 @@ public class ResourceEvaluationAmas
 
 	public System.Collections.IEnumerator Load()
 	{
+		if (this.amas == null)
+			yield break;
+
 		yield return this.amas.Load();
 	}
 
 	public void Release()
 	{
-		this.amas.Release();
-		this.cityAgentsGroupDefinition.Release();
+		if (this.amas != null)
+			this.amas.Release();
+		if (this.cityAgentsGroupDefinition != null)
+			this.cityAgentsGroupDefinition.Release();
 
 		if (this.departmentOfTheInterior != null)
 		{
@@ -103,6 +108,9 @@ public class ResourceEvaluationAmas
 
 	public void Run()
 	{
+		if (this.amas == null)
+			return;
+
 		this.amas.Reset();
 		this.amas.Run();
 	}
