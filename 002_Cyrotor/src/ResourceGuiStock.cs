@@ -62,10 +62,15 @@ public class ResourceGuiStock : MonoBehaviour
 		}
 		this.empire = empire;
 		this.departmentOfTheTreasury = this.empire.GetAgency<DepartmentOfTheTreasury>();
+		this.departmentOfTheTreasury.ResourcePropertyChange += this.DepartmentOfTheTreasury_ResourcePropertyChange;
 	}
 
 	public void Unbind()
 	{
+		if (this.departmentOfTheTreasury != null)
+		{
+			this.departmentOfTheTreasury.ResourcePropertyChange -= this.DepartmentOfTheTreasury_ResourcePropertyChange;
+		}
 		this.departmentOfTheTreasury = null;
 		this.empire = null;
 	}
@@ -84,16 +89,19 @@ public class ResourceGuiStock : MonoBehaviour
 			// only refreshes when alpha is above zero, so a hidden stock still updates when it
 			// refills.
 			this.AgeTransform.Alpha = 0.005f;
-			this.AgeTransform.AgeTooltip.Class = string.Empty;
-			this.AgeTransform.AgeTooltip.Content = string.Empty;
-			this.AgeTransform.AgeTooltip.ClientData = null;
+			if (this.AgeTransform.AgeTooltip != null)
+			{
+				this.AgeTransform.AgeTooltip.Class = string.Empty;
+				this.AgeTransform.AgeTooltip.Content = string.Empty;
+				this.AgeTransform.AgeTooltip.ClientData = null;
+			}
 		}
 		else
 		{
 			this.AgeTransform.Enable = true;
 			this.AgeTransform.Alpha = 1f;
-			// The hidden branch above uses AgeTooltip without this null check, so a transform with
-			// no tooltip only works while the stock is shown.
+			// Both branches check AgeTooltip for null, so a transform with no tooltip works whether
+			// the stock is shown or hidden.
 			if (this.AgeTransform.AgeTooltip != null)
 			{
 				ResourceTooltipData resourceTooltipData = new ResourceTooltipData(this.resourceDefinition, this.empire);
@@ -181,7 +189,7 @@ public class ResourceGuiStock : MonoBehaviour
 	{
 		// Only a visible stock with alpha above zero refreshes, and only when the change concerns
 		// its own resource.
-		if (this.AgeTransform.Visible && this.AgeTransform.Alpha > 0f && e.ResourcePropertyName == this.resourceName)
+		if (this.AgeTransform.Visible && this.AgeTransform.Alpha > 0f && e.ResourceDefinition.Name == this.resourceName)
 		{
 			this.RefreshContent();
 		}
