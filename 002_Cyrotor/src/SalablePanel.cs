@@ -240,6 +240,7 @@ public class SalablePanel : GuiPlayerControllerPanel
 		// Any previous selection is dropped each time the panel opens, which also resets the
 		// quantity to 0.
 		this.SelectedResourceStock = null;
+		this.SelectedBoosterStock = null;
 		// This assumes Bind has run. subCategories is null after Unbind.
 		if (StaticString.IsNullOrEmpty(this.FiltersContainer.SelectedCategory) && (this.subCategories.Count > 0))
 		{
