@@ -247,11 +247,18 @@ namespace Tests
             Assert.True(fireEvent.Looping);
             fxService.Stop(fire);
             Assert.False(fireEvent.IsPlaying);
-            Assert.Equal(++fire, fxService.Get("FxFire", emitter));
-            fxService.Stop(fire);
+            ulong pooled = fxService.Get("FxFire", emitter);
+            Assert.Equal(fire + 1, pooled);
+            fxService.SetSoundEventName(pooled, "sfx/Fx/Hit");
+            fxService.Stop(pooled);
+            ulong again = fxService.Get("FxFire", emitter);
+            fxService.Play(again);
+            Assert.NotNull(AudioVideoTests.Playing(audio, "sfx/Fx/Hit"));
+            fxService.Stop(again);
 
             EngineLoop.Run(31 * 30);
-            Assert.NotEqual(fire, fxService.Get("FxFire", emitter));
+            fxService.Play(fxService.Get("FxFire", emitter));
+            Assert.NotNull(AudioVideoTests.Playing(audio, "sfx/Fx/Fire"));
             EngineLoop.Reset();
         }
 
