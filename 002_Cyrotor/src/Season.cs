@@ -73,7 +73,7 @@ public class Season : IDescriptorEffectProvider
 		{
 			this.startTurn = value;
                 this.CurrentDuration = ComputeDuration(value);
-			this.EndTurn = this.startTurn + this.CurrentDuration + 1;
+			this.EndTurn = (int)Math.Min((long)this.startTurn + this.CurrentDuration + 1, int.MaxValue);
 		}
 	}
 	public int CurrentDuration { get; set; }
