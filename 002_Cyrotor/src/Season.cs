@@ -85,7 +85,7 @@ public class Season : IDescriptorEffectProvider
 	public int ComputeDuration(int startingTurn)
 	{
 		if (this.DurationCurve == null) return int.MaxValue;
-		System.Random rand = new System.Random();
+		System.Random rand = Season.durationRandom;
 		// rand.Next(2R) - R lies in [-R, R-1] before scaling, so Randomness 10 gives a factor
 		// offset from -0.10 to 0.09.
 		float rnd = (float)(rand.Next(this.SeasonDefinition.Randomness * 2) - this.SeasonDefinition.Randomness) / 100f;
@@ -96,4 +96,6 @@ public class Season : IDescriptorEffectProvider
 	}
 
 	protected int startTurn;
+
+	private static readonly System.Random durationRandom = new System.Random();
 }

@@ -36,6 +36,8 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
 
 	protected IEventService eventService;
 
+	private static readonly System.Random estimateRandom = new System.Random();
+
 	public event EventHandler<SeasonChangeEventArgs> SeasonChange;
 
 	#region ISeasonService Implementation
@@ -532,9 +534,9 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
 				}
 			}
 		}
-		System.Random random = new System.Random();
+		System.Random random = SeasonManager.estimateRandom;
 		// The offset lies in [-error, error - 1]. An error of 0 gives Next(0), which returns 0, so
-		// the estimate equals the real start. A new unseeded Random is made on each call, so the
+		// the estimate equals the real start. A shared unseeded Random is used, so the
 		// result varies between machines, and only the broadcasting side should compute it.
 		int offset = random.Next(maximumSeasonPredictabilityError * 2) - maximumSeasonPredictabilityError;
 		season.EstimatedStartTurn = season.StartTurn + offset;
