@@ -47,7 +47,7 @@ public class SimulationPropertyTooltipData
 
     public bool IsPropertyInverted(int index)
     {
-        // Bit 31 makes the value negative, so index 31 always reports false here.
-        return (this.inverted & 1 << index) > 0;
+        // Bit 31 makes the value negative, so the masked value is compared against zero.
+        return (this.inverted & 1 << index) != 0;
     }
 }
