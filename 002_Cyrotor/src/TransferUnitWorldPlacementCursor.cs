@@ -329,6 +329,7 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
     protected virtual void ResetHightlights()
     {
         DestroyHighlights();
+        this.UpdateGarrisonByWorldPosition();
         GenerateTargets();
     }
 	
