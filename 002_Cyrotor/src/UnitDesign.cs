@@ -374,7 +374,11 @@ public class UnitDesign : DepartmentOfIndustry.ConstructibleElement, IUnitAbilit
         {
             var goodBonuses = new List<CostReductionReference>();
             goodBonuses.AddRange(base.CostReductionReferences);
-            goodBonuses.AddRange(this.UnitBodyDefinition.CostReductionReferences);
+            if (this.UnitBodyDefinition != null)
+            {
+                goodBonuses.AddRange(this.UnitBodyDefinition.CostReductionReferences);
+            }
+
             return goodBonuses.ToArray();
         }
     }
