@@ -314,6 +314,7 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 		this.forgePanel.Unload();
 		this.unitEquipmentPanel.Unload();
 		this.unitStatsPanel.Unload();
+		UnityEngine.Object.Destroy(this.equipmentResourcesPanel);
 		UnityEngine.Object.Destroy(this.forgePanel);
 		UnityEngine.Object.Destroy(this.unitStatsPanel);
 		UnityEngine.Object.Destroy(this.unitEquipmentPanel);
