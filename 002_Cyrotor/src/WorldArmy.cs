@@ -38,6 +38,11 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
     /// unit change arrives.
     /// </summary>
     private Unit currentLeaderUnit;
+    /// <summary>
+    /// Incremented whenever the shown leader is torn down; an ignition started under an older
+    /// value stops once it resumes.
+    /// </summary>
+    private int leaderIgnitionVersion;
     #region Services
     /// <summary>
     /// The world entity culling service, if exists.
@@ -255,6 +260,8 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
     private void Army_HeroChange(object sender, HeroChangeEventArgs e)
     {
         this.currentLeaderUnit = null;
+        this.leaderIgnitionVersion++;
+        this.coroutine = null;
 
         if (this.WorldUnit != null)
         {
@@ -287,6 +294,8 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
             if (e.Element == this.currentLeaderUnit)
             {
                 this.currentLeaderUnit = null;
+                this.leaderIgnitionVersion++;
+                this.coroutine = null;
 
                 if (this.WorldUnit != null)
                 {
@@ -399,6 +408,8 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
 
     private System.Collections.IEnumerator IgniteLeaderUnit()
     {
+        int version = this.leaderIgnitionVersion;
+
         // 1) Get the leader unit.
         Unit leaderUnit = this.army.Hero;
         // Without a hero, the first standard unit with health above zero leads; if all are at
@@ -455,6 +466,10 @@ public class WorldArmy : WorldEntity, IWorldEntityWithCulling, IWorldEntityWithI
 
             // The leader is yielded on so culling is prepared only after its children exist.
             yield return this.WorldUnit.Ignite(this.currentLeaderUnit, this.serviceProvider);
+            if (version != this.leaderIgnitionVersion)
+            {
+                yield break;
+            }
             // Should be initialized now ...
         }
 
