@@ -53,6 +53,7 @@ public class WorldBattlePawn : WorldPawn, IWorldBattleEventQueue<WorldBattlePawn
 		{
 			this.worldBattleEventQueue.Dequeue().Clean();
 		}
+		this.CurrentRunningEvent = null;
 	}
 
 	public void Enqueue(WorldBattleEvent<WorldBattlePawn> worldBattleEvent)
@@ -196,6 +197,7 @@ public class WorldBattlePawn : WorldPawn, IWorldBattleEventQueue<WorldBattlePawn
 	public void RoundStart()
 	{
 		this.worldBattleEventQueue.Clear();
+		this.CurrentRunningEvent = null;
 		if (this.AlterationController != null)
 		{
 			this.AlterationController.NotifyEvent(Alteration.Events.RoundStart, new object[0]);

@@ -668,6 +668,7 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
         IsActive = true;
         RoundActionsFinished = false;
         worldBattleEventQueue.Clear();
+        CurrentRunningEvent = null;
         MainStatesDoneThisRoundCount = 0;
         MainStatesToPlayThisRoundCount = 0;
         // Subscribers to these two events are dropped at each round start, so listeners have to

@@ -130,6 +130,29 @@ namespace Tests
             Assert.Equal(new[] { back, move.Path.Last() }, onTheMap.Take(2));
             EngineLoop.Reset();
         }
+
+        /// <summary>
+        /// A pawn's event queued in a new round runs even if the last round's event was still running when the round
+        /// started.
+        /// </summary>
+        [Fact]
+        public void APawnsEventQueuedAtTheRoundStartRunsWhileTheLastRoundsEventWasRunning()
+        {
+            EngineLoop.Reset();
+            GameObject body = new GameObject("Pawn");
+            body.AddComponent<Animator>();
+            body.AddComponent<WorldPawnAnimatorConstraint>();
+            WorldBattlePawn pawn = body.AddComponent<WorldBattlePawn>();
+            // The battle pawn takes its animator constraint before its base set-up, which needs a unit.
+            pawn.Ignite(null, 0, false, null).MoveNext();
+            pawn.Enqueue(new WorldBattleEventPawnFlags(pawn, WorldPawnAnimatorConstraint.PawnFlags.Attack, 100f));
+            pawn.EventUpdate();
+            pawn.RoundStart();
+            pawn.Enqueue(new WorldBattleEventPawnFlags(pawn, WorldPawnAnimatorConstraint.PawnFlags.Reserve));
+            pawn.EventUpdate();
+            Assert.Equal(WorldPawnAnimatorConstraint.PawnFlags.Reserve, pawn.WorldPawnAnimatorConstraint.Flags);
+            EngineLoop.Reset();
+        }
     }
 
     /// <summary>
