@@ -195,7 +195,10 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
     ~WorldBattleUnit()
     {
         this.WorldEncounter = null;
-        this.finiteStateMachine.Clear();
+        if (this.finiteStateMachine != null)
+        {
+            this.finiteStateMachine.Clear();
+        }
     }
 
     #endregion //  Unity Editor Part
@@ -407,7 +410,7 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
     }
 
     /// <summary>
-    /// Resolves every stored hit, including ones already marked applied, and then empties the list.
+    /// Resolves every stored hit not yet marked applied, and then empties the list.
     /// </summary>
     public void ApplyHitInformationGiven()
     {
@@ -415,6 +418,10 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
         {
             for (int i = 0; i < HitInformationGiven.Count; i++)
             {
+                if (HitInformationGiven[i].HasBeenApplied)
+                {
+                    continue;
+                }
                 AlterationController.NotifyEvent(Alteration.Events.AlterationResolveHit, HitInformationGiven[i]);
             }
             HitInformationGiven.Clear();
@@ -480,7 +487,7 @@ public class WorldBattleUnit : BaseWorldUnit<WorldBattlePawn>, IWorldBattleEvent
 
         // Once defence is fully worn down, further defence reduction is dropped so the running
         // total stops growing past the maximum defence.
-        if (maxDefense - overallDefenseReductionGet <= 0.0f)
+        if (maxDefense - overallDefenseReductionGet <= 0.0f && hitInformation.DefenseReduction > 0.0f)
         {
             hitInformation.DefenseReduction = 0.0f;
         }
