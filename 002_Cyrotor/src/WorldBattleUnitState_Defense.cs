@@ -215,6 +215,12 @@ public class WorldBattleUnitState_Defense : WorldBattleUnitState
     {
         base.End(abort);
 
+        this.Attacker.AttackEnded -= WorldBattleUnit_AttackEnded;
+        for (int i = 0; i < this.BattleUnit.WorldPawns.Length; i++)
+        {
+            this.BattleUnit.WorldPawns[i].ActionsFinished -= this.WorldBattlePawn_ActionsFinished;
+        }
+
         if (this.counterAttack)
         {
             this.BattleUnit.OnAttackEnd();
