@@ -56,10 +56,11 @@ public class WorldCone : IPathfindingArea, IWorldArea
 		if (worldParameters.IsCyclicWorld)
 		{
 			// When the column gap exceeds the radius, the point can only be in range across the
-			// wrap, so the cone is re-tested from a center moved one map width to the right.
+			// wrap, so the cone is re-tested from a center moved one map width towards the point.
 			if(Mathf.Abs(this.center.Column - positionInWorldReference.Column) > this.radius)
 			{
-				WorldPosition newCenter = new WorldPosition ((int)this.center.Row, this.center.Column + worldParameters.Columns);
+				int columnShift = this.center.Column > positionInWorldReference.Column ? -worldParameters.Columns : worldParameters.Columns;
+				WorldPosition newCenter = new WorldPosition ((int)this.center.Row, this.center.Column + columnShift);
 				WorldTransform tempWorldTransformMinAngle = new WorldTransform (newCenter, orientation.Rotate (-1));
 				WorldTransform tempWorldTransformMaxAngle = new WorldTransform (newCenter, orientation.Rotate (1));
 				short tempMinX = tempWorldTransformMinAngle.WorldToLocal (positionInWorldReference).Row;
