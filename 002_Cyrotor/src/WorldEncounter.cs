@@ -610,7 +610,7 @@ public class WorldEncounter : WorldEntity
 				worldBattleUnit.WorldOrientation = contender.WorldOrientation;
 				worldBattleUnit.OnWorldPositionChange(contender.Deployment.UnitDeployment[i].WorldPosition);
 			}
-			base.gameObject.SetActive(worldBattleUnit.gameObject.activeSelf && (isLocalPlayer || isSpectator));
+			worldBattleUnit.gameObject.SetActive(worldBattleUnit.gameObject.activeSelf && (isLocalPlayer || isSpectator));
 		}
 	}
 
