@@ -119,8 +119,8 @@ public static class WorldEntityHelper
 					if (holder.GameObject.IsAlive)
 					{
 						GameObject gameObject = holder.GameObject.Target as GameObject;
-						// Show does not call SetActive(true), so an object deactivated by Hide
-						// stays inactive after being re-added.
+						// Reactivates an object deactivated by Hide before it is re-added.
+						gameObject.SetActive(true);
 						patchRenderer.AddGameObject(holder.Row, holder.Column, gameObject, false, holder.LayerMask);
 					}
 				}
@@ -434,6 +434,10 @@ public static class WorldEntityHelper
 			{
 				Transform meshTransform = sourceMeshFilter.transform;
 				MeshRenderer meshRenderer = meshTransform.GetComponent<MeshRenderer>();
+				if (meshRenderer == null)
+				{
+					continue;
+				}
 				int subMeshCount = sourceMeshFilter.sharedMesh.subMeshCount;
 				// A renderer with fewer materials than submeshes would make sharedMaterials[l] run
 				// out of range. The extra submeshes are dropped, and extra materials are ignored.
@@ -489,7 +493,7 @@ public static class WorldEntityHelper
 					// whole GameObject can go.
 					int maxComponentCount = ((remainingRenderer == null) ? 2 : 3);
 					int childCount = remainingMeshFilter.transform.childCount;
-					if (componentCount <= maxComponentCount && childCount == 0)
+					if (componentCount <= maxComponentCount && childCount == 0 && remainingMeshFilter.transform != transform)
 					{
 						meshFilters[m] = null;
 						UnityEngine.Object.DestroyImmediate(remainingMeshFilter.gameObject);
@@ -549,9 +553,8 @@ public static class WorldEntityHelper
 				{
 					int childCount = worldPatch2DViewIcon.transform.childCount;
 					// The root itself is never destroyed, even when it carries an icon and has no
-					// children. The check compares only against gameObject, so a component
-					// caller's root is not excluded by it.
-					if (childCount == 0 && worldPatch2DViewIcon.gameObject != gameObject)
+					// children. The check compares against the root transform, for both callers.
+					if (childCount == 0 && worldPatch2DViewIcon.transform != transform)
 					{
 						icons[i] = null;
 						UnityEngine.Object.DestroyImmediate(worldPatch2DViewIcon.gameObject);
