@@ -723,7 +723,7 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
     /// </summary>
     public static bool Equals(AmbienceState a, AmbienceState b)
     {
-      return a.AmbientColor == b.AmbientColor && a.SunColor == b.SunColor && a.SunIntensity == b.SunIntensity && a.SunRotation == b.SunRotation && a.BacklightColor == b.BacklightColor && a.BacklightIntensity == b.BacklightIntensity && a.BacklightRotation == b.BacklightRotation && a.CameraLightColor == b.CameraLightColor && a.CameraLightIntensity == b.CameraLightIntensity && a.CameraLightRange == b.CameraLightRange && a.CameraLightPosition == b.CameraLightPosition && a.GlobalFogColor == b.GlobalFogColor && a.GlobalFogParameter == b.GlobalFogParameter && a.BloomParameter == b.BloomParameter && a.WinterShaderParameter == b.WinterShaderParameter;
+      return a.AmbientColor == b.AmbientColor && a.SunColor == b.SunColor && a.SunIntensity == b.SunIntensity && a.SunRotation == b.SunRotation && a.SunShadowStrength == b.SunShadowStrength && a.BacklightColor == b.BacklightColor && a.BacklightIntensity == b.BacklightIntensity && a.BacklightRotation == b.BacklightRotation && a.CameraLightColor == b.CameraLightColor && a.CameraLightIntensity == b.CameraLightIntensity && a.CameraLightRange == b.CameraLightRange && a.CameraLightPosition == b.CameraLightPosition && a.GlobalFogColor == b.GlobalFogColor && a.GlobalFogParameter == b.GlobalFogParameter && a.BloomParameter == b.BloomParameter && a.WinterShaderParameter == b.WinterShaderParameter;
     }
 
     public override bool Equals(object a)
