@@ -35,7 +35,8 @@ public class WorldLine : IPathfindingArea, IWorldArea
 	public bool Contains(WorldPosition positionInWorldReference, WorldParameters worldParameters)
 	{
 		// Get the valid position into the new reference
-		return this.transform.WorldToLocal(positionInWorldReference).Row < lenght;
+		WorldPosition localPosition = this.transform.WorldToLocal(positionInWorldReference);
+		return localPosition.Row == 0 && localPosition.Column >= 0 && localPosition.Column < lenght;
 	}
 
 	/// <summary>
