@@ -80,8 +80,11 @@ public class WorldAbstraction : IDisposable, IWorldAbstraction
 
     protected virtual void Dispose(bool disposing)
     {
-        foreach(Cluster cluster in this.Clusters)
-            cluster.Dispose();
+        if(disposing && this.Clusters != null)
+        {
+            foreach(Cluster cluster in this.Clusters)
+                cluster.Dispose();
+        }
 
         this.Clusters = new Cluster[0, 0];
         this.HierarchicalPathfinding = null;

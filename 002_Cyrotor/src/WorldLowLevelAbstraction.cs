@@ -83,8 +83,11 @@ public class WorldLowLevelAbstraction : IDisposable, IWorldAbstraction
     {
         // Clusters is replaced by an empty array afterwards, so a second Dispose call loops over
         // nothing.
-        foreach(Cluster cluster in this.Clusters)
-            cluster.Dispose();
+        if(disposing && this.Clusters != null)
+        {
+            foreach(Cluster cluster in this.Clusters)
+                cluster.Dispose();
+        }
 
         this.Clusters = new Cluster[0, 0];
         this.HierarchicalPathfinding = null;

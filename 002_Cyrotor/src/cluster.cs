@@ -152,9 +152,11 @@ public class Cluster {
     }
 
     /// <summary>
-    /// The disposing flag is not read, so the finalizer and Dispose() clear the same state.
+    /// Only Dispose() clears the state: after a failed constructor the finalizer would find no lists.
     /// </summary>
     protected virtual void Dispose(bool disposing) {
+        if (!disposing)
+            return;
         this.World = null;
         this.ClearEntrances();
         this.Nodes.Clear();
