@@ -531,7 +531,7 @@ public class WorldPawn : AlterableBehavior
     /// <summary>
     /// Collects every material under the pawn into one flat array used for tinting. With enhanced
     /// visibility on, each MeshRenderer gets an extra material appended. The count pass reserves
-    /// one slot for it whether or not it loads.
+    /// one slot for it; the slots left empty when it fails to load are trimmed.
     /// </summary>
     private void ExtractMaterials()
     {
@@ -585,6 +585,10 @@ public class WorldPawn : AlterableBehavior
                     materials[num2] = rendererMaterials[i];
                     num2++;
                 }
+            }
+            if (num2 < this.materials.Length)
+            {
+                Array.Resize(ref this.materials, num2);
             }
         }
         if (isInEquipmentPanel)
@@ -832,15 +836,15 @@ public class WorldPawn : AlterableBehavior
                     double estimatedTimeOfArrival = this.EstimatedTimeOfArrival - Game.Time;
                     if (this.FinalWorldOrientation != WorldOrientation.Undefined)
                     {
-                        if (TeleportOnHalfTurn)
+                        Vector3 targetFinaltDirection = WorldOrientationExtension.ToQuaternion(this.FinalWorldOrientation) * Vector3.forward;
+                        var arc = this.MotionSpline.GetArcByIndex(this.MotionSpline.GetArcsCount() - 1);
+                        float endAngle = Vector3.Angle(arc.Direction, targetFinaltDirection);
+                        if (TeleportOnHalfTurn && endAngle > 160f)
                         {
                             FinalRotationSpeed = -1f;
                         }
                         else
                         {
-                            Vector3 targetFinaltDirection = WorldOrientationExtension.ToQuaternion(this.FinalWorldOrientation) * Vector3.forward;
-                            var arc = this.MotionSpline.GetArcByIndex(this.MotionSpline.GetArcsCount() - 1);
-                            float endAngle = Vector3.Angle(arc.Direction, targetFinaltDirection);
                             if (endAngle > 160f)
                             {
                                 FinalRotationSpeed *= HalfTurnRotationSpeedFactor;
