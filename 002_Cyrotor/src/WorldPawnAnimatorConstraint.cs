@@ -394,7 +394,7 @@ public class WorldPawnAnimatorConstraint : MonoBehaviour
 
    protected virtual void LateUpdate()
    {
-      if (this.autoYPlacement == null || this.autoYPlacement.Length == 0)
+      if (this.autoYPlacement == null || this.autoYPlacement.Length == 0 || this.globalPositionningService == null)
       {
          return;
       }
