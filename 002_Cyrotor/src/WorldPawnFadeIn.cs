@@ -66,6 +66,7 @@ public class WorldPawnFadeIn : MonoBehaviour
                                 replacements.Add(new KeyValuePair<Material, Shader>(renderer.materials[j], renderer.materials[j].shader));
                                 renderer.materials[j].shader = replacementShader;
                             }
+                            Destroy(material);
                         }
                     }
                 }
