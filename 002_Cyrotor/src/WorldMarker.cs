@@ -108,7 +108,7 @@ public class WorldMarker : WorldEntity
         {
             // The bit masks must be exactly equal: a quest with bits 4 is shown when the active
             // empire's bits are 4 and hidden when they are 2.
-            if (quest.EmpireBits == this.PlayerControllerRepositoryService.ActivePlayerController.Empire.Bits)
+            if (this.PlayerControllerRepositoryService.ActivePlayerController != null && quest.EmpireBits == this.PlayerControllerRepositoryService.ActivePlayerController.Empire.Bits)
             {
                 this.worldEntityHelperContent.SetVisible(true);
                 return;

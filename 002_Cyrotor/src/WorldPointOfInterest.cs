@@ -395,9 +395,8 @@ public class WorldPointOfInterest : WorldEntity, IWorldEntityWithCulling, IWorld
 			string visibilityTechnology = string.Empty;
 			if (this.PointOfInterest.PointOfInterestDefinition.TryGetValue("VisibilityTechnology", out visibilityTechnology))
 			{
-				// departmentOfScience is used without a null check, so this path needs an active
-				// player.
-				if (this.departmentOfScience.GetTechnologyState(visibilityTechnology) != DepartmentOfScience.ConstructibleElement.State.Researched)
+				// With no active player there is no science department, so the point stays hidden.
+				if (this.departmentOfScience == null || this.departmentOfScience.GetTechnologyState(visibilityTechnology) != DepartmentOfScience.ConstructibleElement.State.Researched)
 				{
 					this.HideBasicPointOfInterest();
 					return;
