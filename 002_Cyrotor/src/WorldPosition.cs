@@ -253,7 +253,7 @@ public struct WorldPosition : IXmlSerializable, IBinarySerializable, IEquatable<
         bool flag = direction == WorldOrientation.Undefined;
         if (flag)
         {
-            throw new System.ArgumentException("direction", "Direction is undefined.");
+            throw new System.ArgumentException("Direction is undefined.", "direction");
         }
         bool flag2 = distance < 0;
         if (flag2)
