@@ -169,9 +169,9 @@ public class WorldRect : IPathfindingArea, IWorldArea {
 	}
 
 	public WorldPosition[] GetNeighbourTiles(WorldParameters worldParameters) {
-		// A rectangle two larger in each dimension around the same origin. Its border is the ring
-		// of tiles just outside this rectangle, but only if the orientation centres it.
-		WorldRect worldRect = new WorldRect(this.transform.Origin, this.transform.Orientation, (short)((int)this.rows + 2), (short)((int)this.columns + 2), worldParameters);
+		// A rectangle two larger in each dimension, extended by one tile on every side. Its border
+		// is the ring of tiles just outside this rectangle.
+		WorldRect worldRect = new WorldRect(this.transform.Origin, this.transform.Orientation, 1, this.rows, this.columns, 1, worldParameters);
 		return worldRect.GetBorderTiles(worldParameters);
 	}
 
@@ -183,7 +183,7 @@ public class WorldRect : IPathfindingArea, IWorldArea {
 	public List<WorldPosition[]> GetTransitions(WorldParameters worldParameters) {
 		List<WorldPosition[]> list = new List<WorldPosition[]>();
 		WorldPosition[] borderTiles = this.GetBorderTiles(worldParameters);
-		WorldRect worldRect = new WorldRect(this.transform.Origin, this.transform.Orientation, (short)((int)this.rows + 2), (short)((int)this.columns + 2), worldParameters);
+		WorldRect worldRect = new WorldRect(this.transform.Origin, this.transform.Orientation, 1, this.rows, this.columns, 1, worldParameters);
 		WorldPosition[] borderTiles2 = worldRect.GetBorderTiles(worldParameters);
 		for (int i = 0; i < borderTiles.Length; i++) {
 			for (int j = 0; j < borderTiles2.Length; j++) {
@@ -244,12 +244,11 @@ public class WorldRect : IPathfindingArea, IWorldArea {
 			int num2 = Math.Min((int)worldPosition.Row, (int)worldPosition2.Row);
 			int num3 = Math.Max((int)worldPosition.Column, (int)worldPosition2.Column);
 			int num4 = Math.Min((int)worldPosition.Column, (int)worldPosition2.Column);
-			// True when either end of the other rectangle's row span lies inside this rectangle's
-			// row range, and the same holds for columns. Each range is checked against both the
-			// min-anchored and the max-anchored extent. Only endpoints are checked, so a rectangle
-			// that fully encloses this one in a dimension does not register on that axis.
-			return ((num2 >= this.minPoint.Row && num2 <= this.virtualMaxPoint.Row) || ((num >= this.minPoint.Row && num <= this.virtualMaxPoint.Row)) || ((num2 >= this.virtualMinPoint.Row && num2 <= this.maxPoint.Row) || ((num >= this.virtualMinPoint.Row && num <= this.maxPoint.Row))))
-			       && ((num4 >= this.minPoint.Column && num4 <= this.virtualMaxPoint.Column) || ((num3 >= this.minPoint.Column && num3 <= this.virtualMaxPoint.Column)) || ((num4 >= this.virtualMinPoint.Column && num4 <= this.maxPoint.Column) || ((num3 >= this.virtualMinPoint.Column && num3 <= this.maxPoint.Column))));
+			// True when the other rectangle's row span overlaps this rectangle's row range, and the
+			// same holds for columns. Each range is checked against both the min-anchored and the
+			// max-anchored extent.
+			return ((num2 <= this.virtualMaxPoint.Row && num >= this.minPoint.Row) || (num2 <= this.maxPoint.Row && num >= this.virtualMinPoint.Row))
+			       && ((num4 <= this.virtualMaxPoint.Column && num3 >= this.minPoint.Column) || (num4 <= this.maxPoint.Column && num3 >= this.virtualMinPoint.Column));
 		}
 		throw new NotSupportedException();
 	}
@@ -260,7 +259,7 @@ public class WorldRect : IPathfindingArea, IWorldArea {
 			WorldRect worldRect = otherArea as WorldRect;
 			// Adjacent means the other rectangle touches the enlarged ring but not this rectangle
 			// itself.
-			WorldRect sectorOutside = new WorldRect(this.transform.Origin, this.transform.Orientation, (short)((int)this.rows + 2), (short)((int)this.columns + 2), worldParameters);
+			WorldRect sectorOutside = new WorldRect(this.transform.Origin, this.transform.Orientation, 1, this.rows, this.columns, 1, worldParameters);
 			return !this.Intersects(worldRect, worldParameters) && sectorOutside.Intersects(worldRect, worldParameters);
 		}
 		throw new NotSupportedException();
