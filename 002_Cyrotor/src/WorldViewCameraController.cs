@@ -122,9 +122,9 @@ public class WorldViewCameraController : Cyrotor.Unity.Framework.Behaviour, ICam
             // the inner-rectangle test alone would not be enough.
             if (!forceCenter && viewportPosition.z > 0.05f)
             {
-                // Rect takes x, y, width and height, so this rectangle spans 0.05 to 1.0 on each
-                // axis. The margin is only on the low side.
-                Rect rectangle = new Rect(0.05f, 0.05f, 0.95f, 0.95f);
+                // Rect takes x, y, width and height, so this rectangle spans 0.05 to 0.95 on each
+                // axis. The margin is on both sides.
+                Rect rectangle = new Rect(0.05f, 0.05f, 0.9f, 0.9f);
                 if (rectangle.Contains(viewportPosition))
                 {
                     return;
@@ -347,15 +347,16 @@ public class WorldViewCameraController : Cyrotor.Unity.Framework.Behaviour, ICam
         else if (Input.GetMouseButtonUp((int)this.worldMovementSettings.DragButton))
         {
             // A release with no real drag counts as a click and selects the highlighted region.
-            this.canDrag = false;
             if (this.hasDrag)
             {
                 this.hasDrag = false;
             }
-            else
+            else if (this.canDrag)
             {
                 WorldCursor.SelectedRegion = WorldCursor.HighlightedRegion;
             }
+
+            this.canDrag = false;
         }
 
         if (this.canDrag && Input.GetMouseButton((int)this.worldMovementSettings.DragButton))

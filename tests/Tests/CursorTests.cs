@@ -324,7 +324,8 @@ namespace Tests
         /// <summary>
         /// W7: the view service centres the camera on a city (with the city's district cursor), on an army on the other
         /// empire's spawn, out of view (selecting its cursor target: the army cursor), and on a position (the world cursor
-        /// on the cursor target that stands there: the city's district); each is then in the camera's view.
+        /// on the cursor target that stands there: the city's district); each is then in the camera's view. Focused without
+        /// centring, a tile at the right edge of the view is brought in from the edge.
         /// </summary>
         [Fact]
         public void W7_SelectAndCenterFocusesTheCameraOnACityOnAFarArmyAndOnAPositionAndSelectsTheirCursors()
@@ -353,6 +354,18 @@ namespace Tests
             CursorTests.InAFrame(() => viewService.SelectAndCenter(city.WorldPosition));
             Assert.Equal(city.WorldPosition, ((IWorldPositionable)Assert.IsType<WorldCursor>(cursorService.CurrentCursor).CursorTarget).WorldPosition);
             CursorTests.AssertInView(camera, positionning.Get3DPosition(city.WorldPosition));
+
+            WorldParameters parameters = game.World.WorldParameters;
+            ((IWorldViewCameraController)worldView.CameraController).FocusCameraAt(new WorldPosition(parameters.Rows / 2, parameters.Columns / 4), true, false);
+            EngineLoop.Run(2);
+            WorldPosition edge = Enumerable.Range(0, parameters.Rows * parameters.Columns).Select(tile => new WorldPosition(tile / parameters.Columns, tile % parameters.Columns)).First(position =>
+            {
+                Vector3 viewport = camera.WorldToViewportPoint(positionning.Get3DPosition(position));
+                return viewport.z > 0.05f && viewport.x > 0.95f && viewport.x < 1f && viewport.y > 0.1f && viewport.y < 0.9f;
+            });
+            ((IWorldViewCameraController)worldView.CameraController).FocusCameraAt(edge);
+            EngineLoop.Run(30);
+            Assert.InRange(camera.WorldToViewportPoint(positionning.Get3DPosition(edge)).x, 0.05f, 0.95f);
             EngineLoop.Reset();
         }
 
