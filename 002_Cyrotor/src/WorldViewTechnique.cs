@@ -116,6 +116,10 @@ public class WorldViewTechnique : Cyrotor.Unity.Framework.Behaviour, IDisposable
 				}
 				yield return null;
 			}
+			if (coroutines[index].LastException != null)
+			{
+				throw new Exception("The world view technique has encountered an error while igniting one of its ancillaries.", coroutines[index].LastException);
+			}
 		}
 		yield return this.OnIgnite();
 		this.HasBeenInitialized = true;
@@ -136,6 +140,7 @@ public class WorldViewTechnique : Cyrotor.Unity.Framework.Behaviour, IDisposable
 			// 0.5 and 0.75.
 			Progress.SetProgress((float)index / (float)this.ancillaries.Length, "Load rendering technique ancillaries.");
 		}
+		this.HasBeenLoaded = true;
 		yield break;
 	}
 
@@ -214,7 +219,7 @@ public class WorldViewTechnique : Cyrotor.Unity.Framework.Behaviour, IDisposable
 		{
 			for (int row = 0; row < this.WorldController.WorldColumns[column].WorldPatches.Length; row++)
 			{
-				Progress.SetProgress((float)column * (float)row / (float)overall, "Parse patch renderers");
+				Progress.SetProgress((float)(column * this.WorldController.WorldColumns[0].WorldPatches.Length + row) / (float)overall, "Parse patch renderers");
 				this.AddPatchRenderersToWorldPatch(this.WorldController.WorldColumns[column].WorldPatches[row]);
 			}
 		}
