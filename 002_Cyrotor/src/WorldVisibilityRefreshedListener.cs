@@ -93,7 +93,10 @@ public class WorldVisibilityRefreshedListener : MonoBehaviour
                 }
             }
 
-            this.PlayerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+            if (gameService.Game != null)
+            {
+                this.PlayerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+            }
         }
 
         // Without an exploration map or a world view technique, the component removes itself.
