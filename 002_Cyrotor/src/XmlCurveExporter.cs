@@ -171,6 +171,9 @@ public class XmlCurveExporter : MonoBehaviour
 		catch (FileNotFoundException)
 		{
 		}
+		catch (DirectoryNotFoundException)
+		{
+		}
 	}
 
 	/// <summary>
