@@ -96,14 +96,17 @@ public class Cluster {
                 else {
                     // Tiles is non-empty only after a tile was added, so index2 is at least 1 and
                     // index2 - 1 is valid.
-                    float transitionCost = this.pathfindingService.GetTransitionCost(borderTiles[index2], borderTiles[index2 - 1], movementCapacities[index1], PathfindingFlags.None);
-                    // An infinite step closes the current gate and the current tile opens the next
-                    // one: for border tiles A, B, C with B to C blocked, gates are {A, B} and {C}.
+                    float transitionCost = this.pathfindingService.GetTransitionCost(borderTiles[index2 - 1], borderTiles[index2], movementCapacities[index1], PathfindingFlags.None);
+                    // An infinite step closes the current gate and the current tile, if passable, opens
+                    // the next one: for border tiles A, B, C with B to C blocked, gates are {A, B} and {C}.
                     if (float.IsInfinity(transitionCost)) {
                         this.clusterGates.Add(clusterGate);
                         clusterGate = new ClusterGate(this, movementCapacities[index1]);
+                        if (this.pathfindingService.IsTilePassable(borderTiles[index2], movementCapacities[index1], PathfindingFlags.None))
+                            clusterGate.AddTile(borderTiles[index2]);
                     }
-                    clusterGate.AddTile(borderTiles[index2]);
+                    else
+                        clusterGate.AddTile(borderTiles[index2]);
                 }
             }
             // The last open gate is only saved here.
