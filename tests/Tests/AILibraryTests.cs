@@ -13,7 +13,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs of the framework's AI library: behaviour trees, the decision maker, the AMAS and the blackboard.
+    /// The framework's AI library: behaviour trees, the decision maker, the AMAS and the blackboard.
     /// </summary>
     public class AILibraryTests
     {
