@@ -54,13 +54,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// A1: in a started game the AI plays the major empire whose lobby slot is AI: once the empire has a city, its
+        /// In a started game the AI plays the major empire whose lobby slot is AI: once the empire has a city, its
         /// turn scores the tiles around the city (the expansion layer, through the world position evaluation helper)
         /// and queues a district extension on the best one through its AI player controller; the empire of the human
         /// slot stays Silent.
         /// </summary>
         [Fact]
-        public void A1_TheAIOfAMajorEmpireQueuesAnExtensionAndTheHumanSlotStaysSilent()
+        public void TheAIOfAMajorEmpireQueuesAnExtensionAndTheHumanSlotStaysSilent()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -82,14 +82,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// A2: the minor empires' AI (threat level, deployment step, unit production) runs each turn: its unit
+        /// The minor empires' AI (threat level, deployment step, unit production) runs each turn: its unit
         /// production layer queues synchronous jobs that post a roaming army next to a village and a unit into a
         /// village's garrison, both of the villagers' design. The roaming layer's commander gives the army its roaming
         /// mission (MinorRoaming: the army mission MinorFactionRoaming), so it moves from turn to turn; a major empire's
         /// army that stands beside it becomes its target (MinorAttackArmy: AttackArmy), and the army attacks it.
         /// </summary>
         [Fact]
-        public void A2_TheMinorEmpiresAIProducesRoamingArmiesAndVillageGarrisons()
+        public void TheMinorEmpiresAIProducesRoamingArmiesAndVillageGarrisons()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -129,12 +129,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// A6: the save archive holds the AI (the AI helpers' data, each AI player's blackboard messages and its
+        /// The save archive holds the AI (the AI helpers' data, each AI player's blackboard messages and its
         /// entities' layers); a game loaded from it reads them back before its first AI turn: a minor empire's unit
         /// production timer goes on from its saved value and a blackboard message keeps its ID and content.
         /// </summary>
         [Fact]
-        public void A6_TheAIsLayersAndBlackboardAreSavedWithTheGameAndReadBackOnLoad()
+        public void TheAIsLayersAndBlackboardAreSavedWithTheGameAndReadBackOnLoad()
         {
             EngineLoop.Reset();
             string autosave = Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, "%AutoSaveFileName.zip");
@@ -160,13 +160,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// A5: each AI turn the AI empire's AMAS run: the resource AMAS gives its city a population split (which the
+        /// Each AI turn the AI empire's AMAS run: the resource AMAS gives its city a population split (which the
         /// population layer assigns through the AI player controller) and production weights, and the empire its
         /// research weights; the diplomacy AMAS scores the relation with the other empire. The AI's city proxy (the
         /// positions it scores) costs the empire nothing: its money is its city's.
         /// </summary>
         [Fact]
-        public void A5_TheResourceAmasSplitsACitysPopulationAndTheDiplomacyAmasScoresTheRelations()
+        public void TheResourceAmasSplitsACitysPopulationAndTheDiplomacyAmasScoresTheRelations()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -188,12 +188,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// A4: each AI turn ends with its blackboard's: a cancelled message is gone after the AI's next turn, one whose
+        /// Each AI turn ends with its blackboard's: a cancelled message is gone after the AI's next turn, one whose
         /// time-out no layer resets is gone once it has counted down, and the city data message, whose AMAS layer resets
         /// its time-out each pass, stays.
         /// </summary>
         [Fact]
-        public void A4_ACancelledBlackboardMessageIsGoneAfterTheNextAITurnAndARefreshedOneStays()
+        public void ACancelledBlackboardMessageIsGoneAfterTheNextAITurnAndARefreshedOneStays()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -217,14 +217,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// A3: a new game has the lesser (quest) empire, of the quest faction that the lobby does not offer, whose AI
+        /// A new game has the lesser (quest) empire, of the quest faction that the lobby does not offer, whose AI
         /// player runs the encounter and quest-manager layers. An objective posted for its army, as a quest's action
         /// would (OrderUpdateArmyObjective), makes a quest commander whose mission (Quest, Offense, Army:
         /// QuestAttackArmy) moves the army toward the targeted army, also once the game is saved and loaded; an
         /// objective for an army of another empire, or one without a target, is refused.
         /// </summary>
         [Fact]
-        public void A3_TheLesserEmpiresQuestCommanderMovesItsArmyTowardItsTargetAndAnotherEmpiresArmyIsRefused()
+        public void TheLesserEmpiresQuestCommanderMovesItsArmyTowardItsTargetAndAnotherEmpiresArmyIsRefused()
         {
             EngineLoop.Reset();
             string autosave = Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, "%AutoSaveFileName.zip");
@@ -297,14 +297,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// A1: with every slot AI, each empire founds its first city with its starting settler (colonization mission,
+        /// With every slot AI, each empire founds its first city with its starting settler (colonization mission,
         /// ColonizeAt), queues a research through its research layer, builds units in its city (unit requests that its
         /// production layer queues), gathers a soldier out of the garrison into an army (a regroup commander) that an
         /// exploration mission moves (ExploreAt), and builds a settler that founds its second city (in another region
         /// when an other empire colonized its first target: its pacification commander of that region ends).
         /// </summary>
         [Fact]
-        public void A1_EveryAIEmpireResearchesBuildsExploresAndFoundsASecondCity()
+        public void EveryAIEmpireResearchesBuildsExploresAndFoundsASecondCity()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main", true);
@@ -339,12 +339,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// A4: a war commander creates its siege mission by category (War, Offense, City: BesiegeCityDefault); the mission
+        /// A war commander creates its siege mission by category (War, Offense, City: BesiegeCityDefault); the mission
         /// binds an army, whose army mission (BesiegeCity) moves it beside the enemy city and lays the siege. An exploration
         /// mission whose army cannot reach its target (the ocean region) fails with PathNotFound.
         /// </summary>
         [Fact]
-        public void A4_ASiegeMissionMovesItsArmyToLaySiegeAndAnUnreachableTargetFailsTheMission()
+        public void ASiegeMissionMovesItsArmyToLaySiegeAndAnUnreachableTargetFailsTheMission()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main", true);
@@ -384,12 +384,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// A4: an AI army's lock on a human army (OrderLockTarget) locks it, its unlock unlocks it, and the human empire
+        /// An AI army's lock on a human army (OrderLockTarget) locks it, its unlock unlocks it, and the human empire
         /// cannot lock on the AI army's behalf. The AI army sent to attack the human army (OrderGoToAndAttack, as the AI's
         /// GotoAndAttack action posts it, with its path to the tile beside) walks there and attacks: the encounter starts.
         /// </summary>
         [Fact]
-        public void A4_AnAIArmysGoToAndAttackOnAHumanArmyEndsInAnEncounterAndItsLockTargetLocksThenUnlocks()
+        public void AnAIArmysGoToAndAttackOnAHumanArmyEndsInAnEncounterAndItsLockTargetLocksThenUnlocks()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -424,13 +424,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// A7: a human and an AI that have met (an AI soldier in sight of the human's settler and first city) are in ColdWar; the AI's
+        /// A human and an AI that have met (an AI soldier in sight of the human's settler and first city) are in ColdWar; the AI's
         /// diplomacy layer prepares war with its war layer and, once that is ready, proposes to the human a contract with
         /// the ColdWarToWar term. The human signs it as its notification panel's accept button does: the relation is War
         /// on both sides, and the AI's next turn engages the war.
         /// </summary>
         [Fact]
-        public void A7_TheAIProposesWarToAHumanItHasMetOnceReady_SignedItEngagesTheWar()
+        public void TheAIProposesWarToAHumanItHasMetOnceReady_SignedItEngagesTheWar()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
