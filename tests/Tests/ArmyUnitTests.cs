@@ -12,20 +12,20 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs C6 (armies and movement) and C7 (units, designs and heroes) in a game started as the Player starts it, the
+    /// Armies and movement, and units, designs and heroes, in a game started as the Player starts it, the
     /// orders posted through the human empire's player controller.
     /// </summary>
     [Collection("Engine")]
     public class ArmyUnitTests
     {
         /// <summary>
-        /// C6: a settler army spawned at the empire's spawn location founds a city; its soldiers join the city's garrison
+        /// A settler army spawned at the empire's spawn location founds a city; its soldiers join the city's garrison
         /// (OrderTransferUnits: the emptied army goes) and leave it as a new army (OrderTransferGarrisonToNewArmy), which
         /// disbands a unit and walks a path found by pathfinding (OrderGoTo): its movement points are spent, the Armies
         /// map follows it, and the rest of the path is walked at the turn's end.
         /// </summary>
         [Fact]
-        public void C6_AnArmyFromACityGarrisonDisbandsAUnitAndMovesAlongItsPathOverTurns()
+        public void AnArmyFromACityGarrisonDisbandsAUnitAndMovesAlongItsPathOverTurns()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -73,12 +73,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// C7: a user-defined design is created and removed; a design edited to a new revision leaves its units
+        /// A user-defined design is created and removed; a design edited to a new revision leaves its units
         /// outdated until they are retrofitted; wounded units are healed for money; a generated hero is assigned to an
         /// army (OrderChangeHeroAssignment) and unlocks a skill level with its skill points.
         /// </summary>
         [Fact]
-        public void C7_DesignsAreCreatedEditedAndRemovedUnitsRetrofittedAndHealedAndAHeroAssignedAndSkilled()
+        public void DesignsAreCreatedEditedAndRemovedUnitsRetrofittedAndHealedAndAHeroAssignedAndSkilled()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
