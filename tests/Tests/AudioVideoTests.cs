@@ -14,13 +14,13 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs of the sound, video and options layers in a started game.
+    /// The sound, video and options layers in a started game.
     /// </summary>
     [Collection("Engine")]
     public class AudioVideoTests
     {
         /// <summary>
-        /// V1: at the out-game view the menu music plays, faded in, with its Menu layer on.
+        /// At the out-game view the menu music plays, faded in, with its Menu layer on.
         /// </summary>
         [Fact]
         public void Audio_TheOutGameViewPlaysTheMenuMusic()
@@ -36,7 +36,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// V1: in a started game the faction theme of the player's empire plays over the menu music (faded out), with
+        /// In a started game the faction theme of the player's empire plays over the menu music (faded out), with
         /// the ambiance music and ambiance of the season (led by the share of its biomes on screen); a season change
         /// swaps the ambiance; a screen with the menu layer sets it on the layered events and lowers the ambiances; the
         /// music volume setting reaches its category.
@@ -85,7 +85,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// V1: the player's army attacks; once the battle is pending its world encounter becomes the cursor's (as the
+        /// The player's army attacks; once the battle is pending its world encounter becomes the cursor's (as the
         /// world encounter sets it), and the battle music plays over the faction theme with its Fight layer on while the
         /// rounds are fought; once the battle has ended it fades out and stops, and the faction theme is back.
         /// </summary>
@@ -132,7 +132,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// V2: in a game, the advanced options and the quality level are kept under Settings/Video/...; a lower quality
+        /// In a game, the advanced options and the quality level are kept under Settings/Video/...; a lower quality
         /// raises the change, caps the post-processing level and switches the world view camera's effects.
         /// </summary>
         [Fact]
@@ -169,7 +169,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// V3: in a game, a settings group (as the new-game screen shows it) of the world generator's and the game's
+        /// In a game, a settings group (as the new-game screen shows it) of the world generator's and the game's
         /// options keeps the items chosen on its rows under Settings/WorldGenerator/&lt;name&gt; and
         /// Settings/Game/&lt;name&gt;; the next new game's world has the chosen size. The options screen shows the current
         /// tab's rows alone: the UI tab HighDefinitionUI, and Audio's rows come back with its tab.
@@ -218,7 +218,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// V4: in a game, the effect service (the world view's fallback FxManager, as an alteration adds it) plays an
+        /// In a game, the effect service (the world view's fallback FxManager, as an alteration adds it) plays an
         /// effect with its sound event at the emitter, gives a stopped instance again, keeps a looping one playing until
         /// it is stopped, and destroys an instance left idle longer than its time.
         /// </summary>
