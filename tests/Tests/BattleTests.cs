@@ -49,7 +49,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// B3: a unit's round report crosses the wire unchanged: a move with no final orientation, a targeting intention
+        /// A unit's round report crosses the wire unchanged: a move with no final orientation, a targeting intention
         /// change (its unit named) and an effect with its realization data.
         /// </summary>
         [Fact]
@@ -75,12 +75,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// B4: a soldier deployed at the back of its area (as the deployment cursor moves it), out of its target's range,
+        /// A soldier deployed at the back of its area (as the deployment cursor moves it), out of its target's range,
         /// walks toward it before it strikes: the round reports its move from its tile to one in range, then its attack,
         /// and the battlefield moves its battle unit there.
         /// </summary>
         [Fact]
-        public void B4_AUnitOutOfItsTargetsRangeMovesBeforeItAttacks()
+        public void AUnitOutOfItsTargetsRangeMovesBeforeItAttacks()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
