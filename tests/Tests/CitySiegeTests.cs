@@ -12,14 +12,14 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// C8, sieges and cities, in a game started as the Player starts it, the orders posted through the human empire's
+    /// Sieges and cities in a game started as the Player starts it, the orders posted through the human empire's
     /// player controller.
     /// </summary>
     [Collection("Engine")]
     public class CitySiegeTests
     {
         [Fact]
-        public void C8_AnImprovementIsDestroyedTheCityGivenAwayBesiegedLosesDefenceThenRazedAndDestroyed()
+        public void AnImprovementIsDestroyedTheCityGivenAwayBesiegedLosesDefenceThenRazedAndDestroyed()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
