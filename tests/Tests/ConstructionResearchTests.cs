@@ -11,22 +11,22 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Issue 8 C4, C5, C10 in a game started as the Player starts it, on a city that a settler army spawned for the
+    /// Constructions, research and the treasury in a game started as the Player starts it, on a city that a settler army spawned for the
     /// human empire founds, with orders posted through the empire's player controller.
     /// </summary>
     [Collection("Engine")]
     public class ConstructionResearchTests
     {
         /// <summary>
-        /// C4: constructions are queued, moved and cancelled; the city's industry advances the head of the queue; a
+        /// Constructions are queued, moved and cancelled; the city's industry advances the head of the queue; a
         /// bought-out improvement is applied (its descriptor adds to the city's industry) and a bought-out unit joins
         /// the city's garrison and a bought-out district extension extends the city at the turn's end.
-        /// G7: each completed construction raises EventConstructionEnded once, listed as its owner's notification, whose
+        /// Each completed construction raises EventConstructionEnded once, listed as its owner's notification, whose
         /// panel names the constructibles; a cancelled one raises none. The soldier gains two levels at once when its
         /// experience passes two thresholds: EventUnitLevelUp is raised once.
         /// </summary>
         [Fact]
-        public void C4_TheCityBuildsItsQueue()
+        public void TheCityBuildsItsQueue()
         {
             EngineLoop.Reset();
             global::Game game;
@@ -91,12 +91,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// G7: a hero's army founds a city and the hero keeps his experience (the action sets no reward); assigned to the
+        /// A hero's army founds a city and the hero keeps his experience (the action sets no reward); assigned to the
         /// city, he gains its experience at the turn's end and rises a level: EventHeroLevelUp is raised once, listed as
-        /// a notification, and no EventUnitLevelUp for him (a soldier's rise raises that one, as C4 sees).
+        /// a notification, and no EventUnitLevelUp for him (a soldier's rise raises that one, as TheCityBuildsItsQueue sees).
         /// </summary>
         [Fact]
-        public void G7_AHeroInTheCityLevelsUpAndKeepsHisExperienceWhenHisArmyFoundsIt()
+        public void AHeroInTheCityLevelsUpAndKeepsHisExperienceWhenHisArmyFoundsIt()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -125,12 +125,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// C5: a queued technology is researched with the empire's science at each turn's end (its research stock is
+        /// A queued technology is researched with the empire's science at each turn's end (its research stock is
         /// spent on the head of the queue) and unlocked once paid (the granary it unlocks can be queued); a cancelled one leaves the queue.
-        /// G7: the technology that opens the next era takes the empire into it, raising EventNewEra once.
+        /// The technology that opens the next era takes the empire into it, raising EventNewEra once.
         /// </summary>
         [Fact]
-        public void C5_AQueuedTechnologyIsResearchedAndUnlocked()
+        public void AQueuedTechnologyIsResearchedAndUnlocked()
         {
             EngineLoop.Reset();
             global::Game game;
@@ -175,11 +175,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// C10: the empire's money changes at the turn's end by its net (the city's output, a dust worker's too, less
+        /// The empire's money changes at the turn's end by its net (the city's output, a dust worker's too, less
         /// upkeep); a transfer within the stock is made, one beyond it refused.
         /// </summary>
         [Fact]
-        public void C10_TheTreasuryCollectsAndRefusesATransferBeyondItsStock()
+        public void TheTreasuryCollectsAndRefusesATransferBeyondItsStock()
         {
             EngineLoop.Reset();
             global::Game game;
