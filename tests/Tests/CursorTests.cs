@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs W6 (cursors), W7 (camera) and W9 (ambience and effects) in a game started as the Player starts it. No mouse is attached: a click is
+    /// Cursors, the camera, and the ambience and effects in a game started as the Player starts it. No mouse is attached: a click is
     /// handed to the cursor service as the current cursor's LateUpdate hands it on, in a frame (an exception that a
     /// listener of the cursor change throws is logged by the engine and the frame goes on), and the mouse is put over a
     /// tile on screen (the stand-in's Input.mousePosition) for the terrain to pick it.
@@ -20,13 +20,13 @@ namespace Tests
     public class CursorTests
     {
         /// <summary>
-        /// W6: the colonization placement cursor settles a settler army where it stands (OrderColonize); the district
+        /// The colonization placement cursor settles a settler army where it stands (OrderColonize); the district
         /// improvement cursor queues an improvement where it is clicked (OrderQueueConstruction); a click on the new
         /// city's district gives the district cursor; a click on the army gives the army cursor, which shows the path to
         /// the highlighted tile and sends the army there on a right click (OrderGoTo).
         /// </summary>
         [Fact]
-        public void W6_PlacementCursorsSettleACityAndQueueAnImprovementTheDistrictCursorSelectsItAndTheArmyCursorMovesTheArmy()
+        public void PlacementCursorsSettleACityAndQueueAnImprovementTheDistrictCursorSelectsItAndTheArmyCursorMovesTheArmy()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -98,12 +98,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// G3: the settler's colonization cursor, on an explored tile beyond the moves left in its turn, sends it there
+        /// The settler's colonization cursor, on an explored tile beyond the moves left in its turn, sends it there
         /// (OrderGoToAndColonize): it walks over the turns and founds the city on that tile. A tile of that city's region,
         /// where no city can be founded, is refused.
         /// </summary>
         [Fact]
-        public void G3_TheColonizationCursorSendsTheSettlerToFoundTheCityOnAFarTileAndARegionWithACityIsRefused()
+        public void TheColonizationCursorSendsTheSettlerToFoundTheCityOnAFarTileAndARegionWithACityIsRefused()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -148,12 +148,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// G3: the army cursor's right click on a village two tiles away opens the army actions, to be executed from the
+        /// The army cursor's right click on a village two tiles away opens the army actions, to be executed from the
         /// tile beside it; the parley picked there is held with the village once the army has walked there
         /// (OrderGoToAndExecute). A right click on a minor army beside the army attacks it: the encounter starts.
         /// </summary>
         [Fact]
-        public void G3_ARightClickOnAFarVillageExecutesThePickedActionOnArrivalAndOnAMinorArmyBesideStartsTheEncounter()
+        public void ARightClickOnAFarVillageExecutesThePickedActionOnArrivalAndOnAMinorArmyBesideStartsTheEncounter()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -206,11 +206,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// W6: the army-action cursor of a parley marks the village beside the army; a click on the mark hands the parley
+        /// The army-action cursor of a parley marks the village beside the army; a click on the mark hands the parley
         /// on to the village (OrderInteractWith). The transfer action's cursor sends a unit to a marked neighbour.
         /// </summary>
         [Fact]
-        public void W6_TheArmyActionCursorsHandTheParleyOnToTheClickedVillageAndAUnitToTheClickedNeighbour()
+        public void TheArmyActionCursorsHandTheParleyOnToTheClickedVillageAndAUnitToTheClickedNeighbour()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -254,13 +254,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// W6: a click on the tiles of an encounter selects its cursor target: the encounter cursor, which follows the
+        /// A click on the tiles of an encounter selects its cursor target: the encounter cursor, which follows the
         /// encounter to its deployment cursor, where a selected battle unit is moved in the deployment area
         /// (OrderChangeUnitDeployment), and, once the contender is ready, to its targeting cursor, where the selected unit
         /// is aimed at a tile of the battle (OrderChangeUnitTargeting, which the server's contender keeps).
         /// </summary>
         [Fact]
-        public void W6_TheEncounterCursorFollowsTheBattleAndHandsTheDeploymentAndAimOfTheSelectedUnitOn()
+        public void TheEncounterCursorFollowsTheBattleAndHandsTheDeploymentAndAimOfTheSelectedUnitOn()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -322,13 +322,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// W7: the view service centres the camera on a city (with the city's district cursor), on an army on the other
+        /// The view service centres the camera on a city (with the city's district cursor), on an army on the other
         /// empire's spawn, out of view (selecting its cursor target: the army cursor), and on a position (the world cursor
         /// on the cursor target that stands there: the city's district); each is then in the camera's view. Focused without
         /// centring, a tile at the right edge of the view is brought in from the edge.
         /// </summary>
         [Fact]
-        public void W7_SelectAndCenterFocusesTheCameraOnACityOnAFarArmyAndOnAPositionAndSelectsTheirCursors()
+        public void SelectAndCenterFocusesTheCameraOnACityOnAFarArmyAndOnAPositionAndSelectsTheirCursors()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -370,11 +370,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// W6, G8: with the mouse over a city on screen, the terrain of the patches in view picks the city's tile under
+        /// With the mouse over a city on screen, the terrain of the patches in view picks the city's tile under
         /// it: the world cursor highlights that tile and shows the tooltip of the district that stands there.
         /// </summary>
         [Fact]
-        public void W6_G8_TheMouseOverACityHighlightsItsTileAndShowsItsDistrictTooltip()
+        public void TheMouseOverACityHighlightsItsTileAndShowsItsDistrictTooltip()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -393,12 +393,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// G8: with the mouse over an army on screen, then over a bare tile beside it (the world cursor), over a row of the
+        /// With the mouse over an army on screen, then over a bare tile beside it (the world cursor), over a row of the
         /// research screen and over a unit queued in the city panel (the GUI's tooltip manager), each tooltip shows the
         /// sections that Gui/Tooltips.xml gives its class, with their texts localized.
         /// </summary>
         [Fact]
-        public void G8_HoveringAnArmyABareTileAResearchRowAndAQueuedUnitShowsTheirTooltipsSections()
+        public void HoveringAnArmyABareTileAResearchRowAndAQueuedUnitShowsTheirTooltipsSections()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -478,11 +478,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// G8: each other tooltip class shows its sections, localized, for the content and context that the code that sets
+        /// Each other tooltip class shows its sections, localized, for the content and context that the code that sets
         /// the class gives it (a section that reads its context wrongly throws as the tooltip shows).
         /// </summary>
         [Fact]
-        public void G8_EachTooltipClassShowsItsSectionsForTheContentItsCallerGives()
+        public void EachTooltipClassShowsItsSectionsForTheContentItsCallerGives()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -530,10 +530,10 @@ namespace Tests
         }
 
         /// <summary>
-        /// W9: the winter's coming turns the ambience to its winter state (the technique's effect service: AudioVideoTests).
+        /// The winter's coming turns the ambience to its winter state (the technique's effect service: AudioVideoTests).
         /// </summary>
         [Fact]
-        public void W9_TheWinterChangesTheAmbience()
+        public void TheWinterChangesTheAmbience()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
