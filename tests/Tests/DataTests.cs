@@ -16,7 +16,7 @@ using XmlWriter = Cyrotor.Xml.XmlWriter;
 namespace Tests
 {
     /// <summary>
-    /// Jobs of the data layer: databases filled from the Data folder, and objects saved and loaded through Cyrotor.Xml.
+    /// The data layer: databases filled from the Data folder, and objects saved and loaded through Cyrotor.Xml.
     /// </summary>
     [Collection("Engine")]
     public class DataTests
