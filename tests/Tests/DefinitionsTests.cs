@@ -12,7 +12,7 @@ namespace Tests
 {
     /// <summary>
     /// The game's definitions read from Data/: every database file loads at the start, the rows the code names are
-    /// there, and the rules the jobs rest on hold with the shipped rows.
+    /// there, and the rules the game rests on hold with the shipped rows.
     /// </summary>
     [Collection("Engine")]
     public class DefinitionsTests
