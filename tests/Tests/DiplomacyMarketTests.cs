@@ -10,19 +10,19 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs of the diplomacy and the market (C12, C13) in a game started as the Player starts it, the orders posted
+    /// The diplomacy and the market in a game started as the Player starts it, the orders posted
     /// through the empires' player controllers.
     /// </summary>
     [Collection("Engine")]
     public class DiplomacyMarketTests
     {
         /// <summary>
-        /// C12: the human empire makes a contract with the peace term (as the negotiation screen does) and proposes it;
+        /// The human empire makes a contract with the peace term (as the negotiation screen does) and proposes it;
         /// the other major empire, an AI, signs it by itself on its turn (the relation score is not below zero): the term
         /// applies, the relation state changes on both sides. A contract proposed twice is refused.
         /// </summary>
         [Fact]
-        public void C12_AContractProposedToTheAIIsSignedByItAndChangesTheRelationState()
+        public void AContractProposedToTheAIIsSignedByItAndChangesTheRelationState()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -55,14 +55,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// C12 terms and refusal: the AI empire makes a contract with the human (as its diplomacy layer does) holding the
+        /// Terms and refusal: the AI empire makes a contract with the human (as its diplomacy layer does) holding the
         /// terms that the negotiation screen lists with the human as provider (GetDiplomaticTerms), peace left out: war,
         /// 10 money, the human's technology, its city; it proposes it and the human signs it: the relation is war on both
         /// sides and the money, the technology and the city go to the AI. The peace the AI proposes next, the human
         /// refuses: the relation stays war, and the refused contract cannot be signed.
         /// </summary>
         [Fact]
-        public void C12_EachTermOfASignedContractApplies_ARefusedContractChangesNothing()
+        public void EachTermOfASignedContractApplies_ARefusedContractChangesNothing()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -116,13 +116,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// C13: an empire sells research on the market and buys part of it back; buying it all back costs more than the
+        /// An empire sells research on the market and buys part of it back; buying it all back costs more than the
         /// sale brought (the taxes) and is refused; at the next turn's start the category's tendency goes back toward zero;
         /// the market's bytes (OrderRefreshMarketplace) make the same market on a peer. Units sold go on the market; a
         /// booster on sale, once bought, is active.
         /// </summary>
         [Fact]
-        public void C13_AnEmpireSellsAResourceAndBuysItBack_OneBeyondTheMoneyIsRefused()
+        public void AnEmpireSellsAResourceAndBuysItBack_OneBeyondTheMoneyIsRefused()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -177,11 +177,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// C13 hero: a hero sold goes on the market; bought back (as the marketplace screen's Buy button posts it), its price is
+        /// A hero sold goes on the market; bought back (as the marketplace screen's Buy button posts it), its price is
         /// taken, it is the empire's hero again, registered once, and the next turns come.
         /// </summary>
         [Fact]
-        public void C13_AnEmpireBuysAHeroBackFromTheMarket_TheNextTurnsCome()
+        public void AnEmpireBuysAHeroBackFromTheMarket_TheNextTurnsCome()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -215,12 +215,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// C13 booster: a booster of the empire's vault sold (as the marketplace's SalablePanel posts it, with the vault
+        /// A booster of the empire's vault sold (as the marketplace's SalablePanel posts it, with the vault
         /// boosters' GUIDs) leaves the vault for the market, and its price is paid; it cannot be sold twice. Nothing in
         /// the game fills a vault yet, so the test puts the booster there.
         /// </summary>
         [Fact]
-        public void C13_AnEmpireSellsABoosterOfItsVault()
+        public void AnEmpireSellsABoosterOfItsVault()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -248,12 +248,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// C13 screen: Silk and a unit put on sale after the game began show their filters on the marketplace screen, with
+        /// Silk and a unit put on sale after the game began show their filters on the marketplace screen, with
         /// their counts, while an empty category's filter stays hidden; the Luxury filter lists the Silk offer, which the
         /// screen's Buy button buys. Silk is sold as the screen's SalablePanel posts it (the order asks for no technology).
         /// </summary>
         [Fact]
-        public void C13_TheMarketplaceScreenShowsTheFiltersOfOffersPutOnSaleAfterTheStart_ItsBuyButtonBuys()
+        public void TheMarketplaceScreenShowsTheFiltersOfOffersPutOnSaleAfterTheStart_ItsBuyButtonBuys()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -296,11 +296,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// C14: a booster bought and activated on a city puts its descriptor on the city (its industry rises), counts
+        /// A booster bought and activated on a city puts its descriptor on the city (its industry rises), counts
         /// down at each turn's end and leaves the city when it runs out.
         /// </summary>
         [Fact]
-        public void C14_ABoosterBoughtOnACityAppliesForItsDurationThenExpires()
+        public void ABoosterBoughtOnACityAppliesForItsDurationThenExpires()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -334,12 +334,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// C16 luxury: with Silk in stock, the empire screen's Silk stock shows its activate button; clicked and confirmed, it
+        /// With Silk in stock, the empire screen's Silk stock shows its activate button; clicked and confirmed, it
         /// posts OrderBuyoutAndActivateBooster for BoosterSilk, which takes its cost in Silk and activates the booster on the
         /// empire. With less Silk than its cost, the order is refused and the button hidden.
         /// </summary>
         [Fact]
-        public void C16_TheLuxuryStockActivatesItsBoosterForItsCostInTheLuxury_TooLittleIsRefused()
+        public void TheLuxuryStockActivatesItsBoosterForItsCostInTheLuxury_TooLittleIsRefused()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
