@@ -12,14 +12,14 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs of empires, cities and population (C1, C2, C3) in a game started as the Player starts it, the orders
+    /// Empires, cities and population in a game started as the Player starts it, the orders
     /// posted through the human empire's player controller.
     /// </summary>
     [Collection("Engine")]
     public class EmpireCityTests
     {
         [Fact]
-        public void C1_ANewGameMakesAMajorEmpireALobbySlotAndAMinorEmpireAVillageWithTheirAgencies()
+        public void ANewGameMakesAMajorEmpireALobbySlotAndAMinorEmpireAVillageWithTheirAgencies()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -42,7 +42,7 @@ namespace Tests
         }
 
         [Fact]
-        public void C2_ASettlerArmyFoundsACityWithDistrictsAndGoes_AColonizationInATakenRegionIsRefused()
+        public void ASettlerArmyFoundsACityWithDistrictsAndGoes_AColonizationInATakenRegionIsRefused()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -80,7 +80,7 @@ namespace Tests
         }
 
         [Fact]
-        public void C3_WorkersMoveThePopulationGrowsEachTurnAndABuyOutSpendsMoney_TooLittleMoneyIsRefused()
+        public void WorkersMoveThePopulationGrowsEachTurnAndABuyOutSpendsMoney_TooLittleMoneyIsRefused()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -130,7 +130,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// C15: an empire holding 3 Iron, with money 3 and a net income of -2, covers the first turn's costs: nothing is
+        /// An empire holding 3 Iron, with money 3 and a net income of -2, covers the first turn's costs: nothing is
         /// seized, nor is the other empire warned. The next turn begins short (1 - 2), so the empire is warned, and at its
         /// end the bailiff sells: once the empire has researched the resource trade (queued on the first turn), its Iron
         /// before its units, else its settler while its Iron stays. The money is covered again when its report is raised,
@@ -139,7 +139,7 @@ namespace Tests
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void C15_AnEmpireShortOfMoneyIsWarnedThenItsIronIsSoldOnceItTradesResourcesElseItsUnit_OneWhoseMoneyCoversItsCostsIsNeither(bool researched)
+        public void AnEmpireShortOfMoneyIsWarnedThenItsIronIsSoldOnceItTradesResourcesElseItsUnit_OneWhoseMoneyCoversItsCostsIsNeither(bool researched)
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -201,13 +201,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// C16: the city's region holds an Iron deposit (as every generated region holds one of each deposit); the city
+        /// The city's region holds an Iron deposit (as every generated region holds one of each deposit); the city
         /// builds its extraction improvement (bought out), and the empire's Iron stock then grows each turn by the mine's
         /// yield. The empire screen's strategic enumerator shows the stock, with its StrategicResource tooltip (the
         /// resource's title); Iron sold on the market is listed under the marketplace's Strategic filter.
         /// </summary>
         [Fact]
-        public void C16_ACityMinesTheIronDepositOfItsRegionTheEmpireScreenShowsItsStockAndTheMarketListsItUnderStrategic()
+        public void ACityMinesTheIronDepositOfItsRegionTheEmpireScreenShowsItsStockAndTheMarketListsItUnderStrategic()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
