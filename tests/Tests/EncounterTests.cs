@@ -17,13 +17,13 @@ namespace Tests
     public class EncounterTests
     {
         /// <summary>
-        /// B1: an army attacks the other empire's army beside it; an instant encounter ends without a battle; else the
+        /// An army attacks the other empire's army beside it; an instant encounter ends without a battle; else the
         /// contenders join and acknowledge, deploy, count down, fight the rounds of the sequence's phases after their
         /// targeting, and the encounter reports and ends: the units' health comes back to them, the dead defender's
         /// army goes, and the attacker stays on its tile out of any encounter.
         /// </summary>
         [Fact]
-        public void B1_AnArmyAttacksAnArmyBesideItAndTheWinnerKeepsTheField()
+        public void AnArmyAttacksAnArmyBesideItAndTheWinnerKeepsTheField()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -56,11 +56,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// B1: orders of one frame do not tear an encounter: a settler army whose city founding is under way cannot be
+        /// Orders of one frame do not tear an encounter: a settler army whose city founding is under way cannot be
         /// attacked, and a settler army under attack cannot found a city (the armies are locked until the encounter ends).
         /// </summary>
         [Fact]
-        public void B1_AnArmyFoundingACityCannotBeAttackedNorCanAnAttackedArmyFoundACity()
+        public void AnArmyFoundingACityCannotBeAttackedNorCanAnAttackedArmyFoundACity()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -96,12 +96,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// B2: an army on a district of the other empire's besieged city assaults it through the city's centre: the city's
+        /// An army on a district of the other empire's besieged city assaults it through the city's centre: the city's
         /// garrison fights as the defender, and once its defenders have fallen OrderCityEncounterEnd gives the city to the
         /// attacking empire.
         /// </summary>
         [Fact]
-        public void B2_AnArmyAssaultsABesiegedCityAndTakesItOnceItsDefendersFall()
+        public void AnArmyAssaultsABesiegedCityAndTakesItOnceItsDefendersFall()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -131,11 +131,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// B5: in the targeting phase the human contender aims its units (as its targeting cursor aims them) at the second
+        /// In the targeting phase the human contender aims its units (as its targeting cursor aims them) at the second
         /// of the defender's two units; the simulation has them strike it in the first round, not the first, the nearest.
         /// </summary>
         [Fact]
-        public void B5_TheTargetingChosenInTheTargetingPhaseReachesTheSimulation()
+        public void TheTargetingChosenInTheTargetingPhaseReachesTheSimulation()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -169,12 +169,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// B5: each contender joins deployed on its area, facing the other, its units on the template's front line; the
+        /// Each contender joins deployed on its area, facing the other, its units on the template's front line; the
         /// deployment panel's Backward and Forward move the human contender's units one column back and forth, a unit moved
         /// as the deployment cursor moves it goes to its tile, and the simulation spawns the units where they were left.
         /// </summary>
         [Fact]
-        public void B5_TheDeploymentChangedInTheDeploymentPhaseReachesTheSimulation()
+        public void TheDeploymentChangedInTheDeploymentPhaseReachesTheSimulation()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -218,12 +218,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// B5: in the targeting phase the human contender changes its army's strategy (as its strategy panel does), one
+        /// In the targeting phase the human contender changes its army's strategy (as its strategy panel does), one
         /// unit's (as its unit card does) and plays a user battle action of its soldiers (as its actions panel does): the
         /// simulation reports the army's strategy and the action's states in the rounds, and the unit's strategy comes back.
         /// </summary>
         [Fact]
-        public void B5_TheStrategiesAndTheBattleActionSentDuringTheBattleReachTheSimulation()
+        public void TheStrategiesAndTheBattleActionSentDuringTheBattleReachTheSimulation()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -258,11 +258,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// B5: once the battle has ended its notification opens the end-of-battle panel, whose unit lists show each side's
+        /// Once the battle has ended its notification opens the end-of-battle panel, whose unit lists show each side's
         /// units with what they have left: the attacker's wounded soldier and the defender's fallen one.
         /// </summary>
         [Fact]
-        public void B5_TheEndOfBattlePanelListsEachSidesUnitsWithTheirLosses()
+        public void TheEndOfBattlePanelListsEachSidesUnitsWithTheirLosses()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -283,7 +283,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// B4: the human's army, selected with a click, attacks a minor army beside it: once the contenders have joined, the
+        /// The human's army, selected with a click, attacks a minor army beside it: once the contenders have joined, the
         /// human's empire is told of the encounter's setup, whose notification opens the setup panel, and its automatic
         /// battle (as a click sends it) closes it; the cursor becomes the encounter's deployment cursor and the world screen
         /// shows the battle panel with its deployment panel, whose Ready (as a click sends it) readies the contender at once;
@@ -292,7 +292,7 @@ namespace Tests
         /// battle, does not take it out of its round). The encounter's notifications go when the turn's end disposes it.
         /// </summary>
         [Fact]
-        public void B4_TheSelectedArmysBattleGoesThroughItsBattlePanelsToItsEnd()
+        public void TheSelectedArmysBattleGoesThroughItsBattlePanelsToItsEnd()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -346,12 +346,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// B4: in a timed encounter (Settings/Game/TimedEncounter) the deployment panel counts the phase down; a human
+        /// In a timed encounter (Settings/Game/TimedEncounter) the deployment panel counts the phase down; a human
         /// contender that does not ready itself is readied by its world encounter once its 20 seconds have passed, before
         /// the server's deadline, and the battle goes on.
         /// </summary>
         [Fact]
-        public void B4_ATimedEncounterReadiesTheHumanContenderAfterItsTime()
+        public void ATimedEncounterReadiesTheHumanContenderAfterItsTime()
         {
             EngineLoop.Reset();
             Registry registry = Cyrotor.Unity.Framework.Application.Registry;
