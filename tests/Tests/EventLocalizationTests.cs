@@ -12,7 +12,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs of the event and localization services, found as the game finds them after the start. The start and the
+    /// The event and localization services, found as the game finds them after the start. The start and the
     /// engine are static: tests that drive them share one collection, so none runs beside another.
     /// </summary>
     [Collection("Engine")]
@@ -56,12 +56,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// G7: researching the technology that reveals the deposits raises, for the researching empire,
+        /// Researching the technology that reveals the deposits raises, for the researching empire,
         /// EventResourceTypeStrategicDiscovered once for Iron (and the luxury's event once for Silk); its notification
         /// lists the Iron deposit of the empire's city region.
         /// </summary>
         [Fact]
-        public void G7_ResearchingTheRevealingTechnologyRaisesTheResourceDiscoveredEventsOnce()
+        public void ResearchingTheRevealingTechnologyRaisesTheResourceDiscoveredEventsOnce()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -91,13 +91,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// G7: my army comes into sight of the other major empire's army: EventMajorFactionDiscovery is raised once for
+        /// My army comes into sight of the other major empire's army: EventMajorFactionDiscovery is raised once for
         /// each of the pair (not again the next turn), its panel names the empire met, the relation is ColdWar on both sides
         /// and the diplomacy screen's ambassador slot shows its portrait. A third empire that has seen neither keeps Unknown
         /// with both. The server refuses an unknown empire, the same empire twice and a pair that has met.
         /// </summary>
         [Fact]
-        public void G7_MyArmyMeetingTheOtherEmpiresArmyRaisesEventMajorFactionDiscoveryOnceAndTheirRelationIsColdWar()
+        public void MyArmyMeetingTheOtherEmpiresArmyRaisesEventMajorFactionDiscoveryOnceAndTheirRelationIsColdWar()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main", thirdEmpire: true);
@@ -151,12 +151,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// G7: the AI proposes the human a peace contract: its notification panel is titled from its GuiElement, with the
+        /// The AI proposes the human a peace contract: its notification panel is titled from its GuiElement, with the
         /// proposer's name, and so is the human's refusal. The peace the human proposes, the AI sends back as its own: it is
         /// titled a counter-proposal.
         /// </summary>
         [Fact]
-        public void G7_AContractProposedToTheHumanIsTitledFromItsGuiElement_ACounterProposalLikewise()
+        public void AContractProposedToTheHumanIsTitledFromItsGuiElement_ACounterProposalLikewise()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
