@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs of the game model's framework layer: an empire's agencies and the passes they register, and orders on
+    /// The game model's framework layer: an empire's agencies and the passes they register, and orders on
     /// the wire and to their processors.
     /// </summary>
     public class GameModelTests
