@@ -8,18 +8,18 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// GUI jobs in a game started as the Player starts it: panels shown as the game shows them, controls clicked as
+    /// The GUI in a game started as the Player starts it: panels shown as the game shows them, controls clicked as
     /// the scene wires them, the orders they post processed in the game.
     /// </summary>
     [Collection("Engine")]
     public class GuiGameTests
     {
         /// <summary>
-        /// G3: the starting settler army's panel, shown as the world screen shows it for the army cursor, lists its unit;
+        /// The starting settler army's panel, shown as the world screen shows it for the army cursor, lists its unit;
         /// the colonization action is offered and its button founds the city.
         /// </summary>
         [Fact]
-        public void G3_TheArmyPanelListsTheSettlerAndItsColonizeButtonFoundsACity()
+        public void TheArmyPanelListsTheSettlerAndItsColonizeButtonFoundsACity()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -43,12 +43,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// G2: selecting a city shows its city screen with its population, worker split and queue; a drag of its worker
+        /// Selecting a city shows its city screen with its population, worker split and queue; a drag of its worker
         /// to the industry group moves it (OrderMovePopulation), a construction clicked in the options list is queued
         /// (OrderQueueConstruction) and listed, and the rename box renames the city's region.
         /// </summary>
         [Fact]
-        public void G2_TheCityScreenShowsTheCityItsWorkersMoveAConstructionIsQueuedAndTheCityIsRenamed()
+        public void TheCityScreenShowsTheCityItsWorkersMoveAConstructionIsQueuedAndTheCityIsRenamed()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -105,11 +105,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// G5: the research screen, shown as the control banner shows it, lists the technologies not researched yet by title;
+        /// The research screen, shown as the control banner shows it, lists the technologies not researched yet by title;
         /// a technology's toggle selects it and the Research button queues it (OrderQueueResearch), which its row shows.
         /// </summary>
         [Fact]
-        public void G5_TheResearchScreenListsTheTechnologiesAndItsButtonQueuesTheSelectedOne()
+        public void TheResearchScreenListsTheTechnologiesAndItsButtonQueuesTheSelectedOne()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -137,11 +137,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// G4: a generated hero is listed, by his body's title, by the hero selection panel that the army's commander slot opens; choosing him
+        /// A generated hero is listed, by his body's title, by the hero selection panel that the army's commander slot opens; choosing him
         /// assigns him to the army (OrderChangeHeroAssignment), and his card's button opens his inspection.
         /// </summary>
         [Fact]
-        public void G4_TheCommanderSlotListsTheHeroAssignsHimAndOpensHisInspection()
+        public void TheCommanderSlotListsTheHeroAssignsHimAndOpensHisInspection()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -185,19 +185,19 @@ namespace Tests
         }
 
         /// <summary>
-        /// G6: the control banner's toggles open the diplomacy screen (an ambassador slot a rival empire, drawn from the
+        /// The control banner's toggles open the diplomacy screen (an ambassador slot a rival empire, drawn from the
         /// relation's state, named by its faction's title), whose slot opens the negotiation screen with that rival and the
         /// terms each side can provide, the marketplace screen (a line a
         /// tradable of the shown category) and the quest screen (a row a quest of the journal).
         /// </summary>
         [Fact]
-        public void G6_TheBannerOpensTheDiplomacyNegotiationMarketplaceAndQuestScreensWithTheirData()
+        public void TheBannerOpensTheDiplomacyNegotiationMarketplaceAndQuestScreensWithTheirData()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
             PlayerController playerController = game.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
             global::Empire empire = (global::Empire)playerController.Empire;
-            // A quest in the journal: the settling quest begins at the turn start after a research (as QuestTests.C11).
+            // A quest in the journal: the settling quest begins at the turn start after a research (as QuestTests.AQuestBeginsAtTheTurnStartItsStepAdvancesOnAGameEventAndItsRewardIsGiven).
             DepartmentOfScience.ConstructibleElement technology;
             Assert.True(DepartmentOfScience.TryGetTechnology("TechnologyDefinitionPopulationSacrifice", out technology));
             empire.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireResearch, 30f);
@@ -253,11 +253,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// G3: the unit design modal, opened over the army panel for the army's unit, closes on its Close button
+        /// The unit design modal, opened over the army panel for the army's unit, closes on its Close button
         /// (OnCloseCB) and on Escape held for a frame (the GUI service's cancel request reaches the topmost modal).
         /// </summary>
         [Fact]
-        public void G3_TheUnitDesignModalClosesOnItsCloseButtonAndOnEscape()
+        public void TheUnitDesignModalClosesOnItsCloseButtonAndOnEscape()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -288,12 +288,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// G5: the empire screen, shown as the control banner shows it, shows its plan panel (a slider a plan class) and its
+        /// The empire screen, shown as the control banner shows it, shows its plan panel (a slider a plan class) and its
         /// strategic, luxury and booster enumerators, which took the game with it (the empire holds no strategic or luxury
         /// resource yet: each says so); its effects list an active booster's.
         /// </summary>
         [Fact]
-        public void G5_TheEmpireScreenShowsItsPlanPanelAndItsResourceAndBoosterEnumerators()
+        public void TheEmpireScreenShowsItsPlanPanelAndItsResourceAndBoosterEnumerators()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -322,14 +322,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// C4/G5: the city governor's drop list, shown with the city's screen, offers no speciality and the two that the GUI
+        /// The city governor's drop list, shown with the city's screen, offers no speciality and the two that the GUI
         /// shows; picking one sets the city's administration speciality (OrderChangeAdministrationSpeciality), an unknown one
         /// is refused. For an empire with the affinity faction trait, the empire screen's affinity drop list, confirmed, chooses
         /// its affinity strategic resource (OrderSelectAffinityStrategicResource); the remove order takes it back; a resource
         /// that is not strategic is refused.
         /// </summary>
         [Fact]
-        public void G5_TheGovernorsDropListSetsTheCitysSpecialityAndTheAffinityResourceIsChosenAndRemoved()
+        public void TheGovernorsDropListSetsTheCitysSpecialityAndTheAffinityResourceIsChosenAndRemoved()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -372,13 +372,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// C4: my city of three workers takes a governor state from the city screen's drop list, as a click does: at each
+        /// My city of three workers takes a governor state from the city screen's drop list, as a click does: at each
         /// following AI turn the AI places its workers (whole numbers that sum to the population, not as I placed them) and
         /// the empire's stocks stay numbers, so a queued technology is researched. The empty entry leaves the workers as I
-        /// place them. (An unknown state is refused: G5.)
+        /// place them. (An unknown state is refused: TheGovernorsDropListSetsTheCitysSpecialityAndTheAffinityResourceIsChosenAndRemoved.)
         /// </summary>
         [Fact]
-        public void C4_AGovernedCitysWorkersArePlacedByTheAIAndResearchGoesOn_NoGovernorLeavesThemAsPlaced()
+        public void AGovernedCitysWorkersArePlacedByTheAIAndResearchGoesOn_NoGovernorLeavesThemAsPlaced()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -437,11 +437,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// G11: in a hosted network session the overlay shows the players-sync panel; at the turn's end the host's
+        /// In a hosted network session the overlay shows the players-sync panel; at the turn's end the host's
         /// client reports its diagnostics to its server, and the panel lists the human player, synchronized.
         /// </summary>
         [Fact]
-        public void G11_TheHostsPlayersSyncPanelListsTheHumanPlayerWithItsState()
+        public void TheHostsPlayersSyncPanelListsTheHumanPlayerWithItsState()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main", false, true);
@@ -458,12 +458,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// G8: a tooltip is built from the sections that Gui/Tooltips.xml gives its class: a city's district as the
+        /// A tooltip is built from the sections that Gui/Tooltips.xml gives its class: a city's district as the
         /// world cursor shows it (its title and the effects of its tile), a unit (the hero's portrait in the army's
         /// commander slot) and a constructible (hovering the city queue's item: its title and cost).
         /// </summary>
         [Fact]
-        public void G8_HoveringACityAUnitAndAConstructibleBuildsTheirTooltipsFromTheirSections()
+        public void HoveringACityAUnitAndAConstructibleBuildsTheirTooltipsFromTheirSections()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -512,12 +512,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// G3: the pause screen's Quit, answered No, keeps the game; answered Yes, it leaves for the out-game state, which
+        /// The pause screen's Quit, answered No, keeps the game; answered Yes, it leaves for the out-game state, which
         /// closes the session: the game is released, no game screen or overlay stays shown, and the out-game view plays
         /// the menu music. The game-ended panel's quit leaves the same way.
         /// </summary>
         [Fact]
-        public void G3_QuitClosesTheSessionReleasesTheGameAndLeavesForTheOutGameView()
+        public void QuitClosesTheSessionReleasesTheGameAndLeavesForTheOutGameView()
         {
             // The engine logs an exception out of a message or handler to the standard error ("Error: ...").
             System.IO.TextWriter standardError = System.Console.Error;
