@@ -291,11 +291,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// G2: the city screen's info panel shows the city's food, industry, science, dust and city points, the largest
+        /// The city screen's info panel shows the city's food, industry, science, dust and city points, the largest
         /// filling its gauge.
         /// </summary>
         [Fact]
-        public void G2_TheCityInfoPanelShowsTheCitysYields()
+        public void TheCityInfoPanelShowsTheCitysYields()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
