@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs of part 001: the save archive, BZip2 streams, RIFF files and the topological list.
+    /// The framework's library: the save archive, BZip2 streams, RIFF files and the topological list.
     /// </summary>
     public class LibraryTests
     {
