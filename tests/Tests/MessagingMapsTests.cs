@@ -17,7 +17,7 @@ using BinaryWriter = System.IO.BinaryWriter;
 namespace Tests
 {
     /// <summary>
-    /// D5: network messages, the world atlas maps, and the grid, heap, tag and path rules they rest on.
+    /// Network messages, the world atlas maps, and the grid, heap, tag and path rules they rest on.
     /// </summary>
     public class MessagingMapsTests
     {
