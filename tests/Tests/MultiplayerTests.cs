@@ -22,7 +22,7 @@ namespace Tests
     public class MultiplayerTests
     {
         /// <summary>
-        /// S4: a --host Player on a free loopback port, joined by this process as a --join Player would: the client
+        /// A --host Player on a free loopback port, joined by this process as a --join Player would: the client
         /// authenticates with its ticket, downloads and loads the host's game (with the host's starting army), founds
         /// a city with its empire's settler through its player controller, and both play two turns; the host's
         /// autosave after the second turn holds the joiner's city.
