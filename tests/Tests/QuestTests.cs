@@ -13,20 +13,20 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Quests (C11) in a game started as the Player starts it; the queries that quest variable definitions run.
+    /// Quests in a game started as the Player starts it; the queries that quest variable definitions run.
     /// </summary>
     [Collection("Engine")]
     public class QuestTests
     {
         /// <summary>
-        /// C11: the data's settle quest waits for its prerequisite (a technology); once the empire has researched it, the
+        /// The data's settle quest waits for its prerequisite (a technology); once the empire has researched it, the
         /// quest manager begins the quest at the next turn's start and its step is in progress; when the empire founds a
         /// city the step completes, its rewards (money, a hero, an item's blueprint) are given and the journal files the quest as
         /// completed; its completion triggers the side quest QuestSettleLost, which fails (EventQuestFailed) and is filed as
         /// failed; the turns go on.
         /// </summary>
         [Fact]
-        public void C11_AQuestBeginsAtTheTurnStartItsStepAdvancesOnAGameEventAndItsRewardIsGiven()
+        public void AQuestBeginsAtTheTurnStartItsStepAdvancesOnAGameEventAndItsRewardIsGiven()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -68,14 +68,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// C11: a quest whose tree holds a DestroyArmy action, begun by the quest manager (its nodes initialized: the action
+        /// A quest whose tree holds a DestroyArmy action, begun by the quest manager (its nodes initialized: the action
         /// finds the game's lesser empire), runs at the next event; the action posts OrderDestroyArmy through that empire's
         /// server controller for the army whose GUID its variable holds (here the lesser empire's army, its GUID stored as a
         /// quest step that spawned it would); the army and its units leave the game as a defeated army does, the quest
         /// completes and the turns go on. The same order again names no army and is refused.
         /// </summary>
         [Fact]
-        public void C11_AQuestsDestroyArmyActionDestroysTheNamedArmy()
+        public void AQuestsDestroyArmyActionDestroysTheNamedArmy()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -116,13 +116,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// C11: quests whose trees wait on a city's capture, a village's pacification and destruction and a hero's skill move
+        /// Quests whose trees wait on a city's capture, a village's pacification and destruction and a hero's skill move
         /// on when that happens in the game, each event raised once: the city given to the other empire (EventSwapCity)
         /// completes the other's capture quest while its old owner's waits on; a bribe (EventVillagePacified), the village's
         /// improvement destroyed (EventVillageDestroyed) and the skill unlocked (EventUnitSkillUnlocked) complete theirs.
         /// </summary>
         [Fact]
-        public void C11_QuestsWaitingOnACaptureAVillageOrASkillMoveOnWhenItHappens()
+        public void QuestsWaitingOnACaptureAVillageOrASkillMoveOnWhenItHappens()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -160,14 +160,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// C11: a quest of the AI empire whose tree holds, in sequence, a LockInteraction, a RemoveHero and an Elimination
+        /// A quest of the AI empire whose tree holds, in sequence, a LockInteraction, a RemoveHero and an Elimination
         /// action runs at the next event: the parley is locked for the empire on a village, its hero leaves it, and the
         /// empire is out of play: EventEmpireEliminated is raised once, its notification names the empire, and its AI
         /// player is dead after its next turn. The unlock frees the village; the removed hero, an unknown interaction and
         /// an unknown empire are refused.
         /// </summary>
         [Fact]
-        public void C11_AQuestsActionsLockAnInteractionRemoveAHeroAndEliminateTheEmpire()
+        public void AQuestsActionsLockAnInteractionRemoveAHeroAndEliminateTheEmpire()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -211,11 +211,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// G7: a quest whose tree completes its first step and starts its second moves on to its next step:
+        /// A quest whose tree completes its first step and starts its second moves on to its next step:
         /// EventQuestStepChanged is raised once, from the completed step to the new one.
         /// </summary>
         [Fact]
-        public void G7_AQuestMovingToItsNextStepRaisesEventQuestStepChangedOnce()
+        public void AQuestMovingToItsNextStepRaisesEventQuestStepChangedOnce()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
