@@ -14,13 +14,13 @@ namespace Tests
     public class SaveTests
     {
         /// <summary>
-        /// S6 and S9: a new game started as the Player does, with a city and an army, writes its autosave at the end of
+        /// A new game started as the Player does, with a city and an army, writes its autosave at the end of
         /// each turn (the game, its empires with their cities and armies, the world, the statistics recording); a game
         /// started from the save of the second turn (--load) resumes at that turn with the same empires, cities, armies
         /// and statistics snapshots; a unit in the city's construction queue is read back with its design.
         /// </summary>
         [Fact]
-        public void S6_S9_AGameWithACityAndAnArmySavedAfterTwoTurnsLoadsBackTheSame()
+        public void AGameWithACityAndAnArmySavedAfterTwoTurnsLoadsBackTheSame()
         {
             EngineLoop.Reset();
             string autosave = Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, "%AutoSaveFileName.zip");
@@ -59,11 +59,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// A6: an all-AI game (--new-game --ai) saved after two turns loads (--load) and plays on two turns with no
+        /// An all-AI game (--new-game --ai) saved after two turns loads (--load) and plays on two turns with no
         /// exception logged (a minor empire's roaming commander read back from the save takes its layer's step).
         /// </summary>
         [Fact]
-        public void A6_AnAllAIGameSavedAfterTwoTurnsLoadsAndPlaysOnWithNoException()
+        public void AnAllAIGameSavedAfterTwoTurnsLoadsAndPlaysOnWithNoException()
         {
             EngineLoop.Reset();
             string autosave = Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, "%AutoSaveFileName.zip");
@@ -92,11 +92,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// S6 with C12, C6, C7, C13 and C4: in a game where the two empires meet (the first part posts the game's first
+        /// In a game where the two empires meet (the first part posts the game's first
         /// contact), each part sets up what it saves, and the game loaded from the autosave (--load) has each part back.
         /// </summary>
         [Fact]
-        public void S6_C12_C6_C7_C13_C4_ASavedGameKeepsItsRelationsContractsHeroesMarketExplorationMovesAndGovernor()
+        public void ASavedGameKeepsItsRelationsContractsHeroesMarketExplorationMovesAndGovernor()
         {
             SaveTests.SaveAndLoad(SaveTests.Relations, SaveTests.Contracts, SaveTests.Heroes, SaveTests.Market, SaveTests.Exploration, SaveTests.Moves, SaveTests.Governor);
         }
@@ -355,12 +355,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// S6 with C7, C14 and C11: in a new game each part sets up what it saves (a quest in progress, a design of the
+        /// In a new game each part sets up what it saves (a quest in progress, a design of the
         /// empire's own with an army of it, a hero's unlocked skill, a booster on the city); the turn's end autosaves, and
         /// the game loaded from that save (--load) reaches its turn with each part back, and goes on from there.
         /// </summary>
         [Fact]
-        public void S6_C7_C14_C11_ASavedGameKeepsItsDesignsSkillsBoostersAndQuests()
+        public void ASavedGameKeepsItsDesignsSkillsBoostersAndQuests()
         {
             SaveTests.SaveAndLoad(SaveTests.Quests, SaveTests.Designs, SaveTests.Skills, SaveTests.Boosters);
         }
