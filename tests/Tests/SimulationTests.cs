@@ -17,7 +17,7 @@ using Operation = Cyrotor.Unity.Simulation.SimulationModifierDescriptor.Modifier
 namespace Tests
 {
     /// <summary>
-    /// Jobs of the simulation: properties from descriptors along the tree, prerequisites and formulas, effect texts.
+    /// The simulation: properties from descriptors along the tree, prerequisites and formulas, effect texts.
     /// </summary>
     public class SimulationTests
     {
@@ -31,7 +31,7 @@ namespace Tests
         }
 
         [Fact]
-        public void M1_PropertiesComeFromTheDescriptorsOfTheTreeAndFollowDescriptorChanges()
+        public void PropertiesComeFromTheDescriptorsOfTheTreeAndFollowDescriptorChanges()
         {
             SimulationObjectWrapper empire, city, district;
             SimulationTests.MakeEmpireCityDistrict(out empire, out city, out district);
@@ -49,7 +49,7 @@ namespace Tests
         }
 
         [Fact]
-        public void M2_PrerequisitesCheckTheTreeAndFormulasReadProperties()
+        public void PrerequisitesCheckTheTreeAndFormulasReadProperties()
         {
             SimulationObjectWrapper empire, city, district;
             SimulationTests.MakeEmpireCityDistrict(out empire, out city, out district);
@@ -71,7 +71,7 @@ namespace Tests
         }
 
         [Fact]
-        public void M3_TheEffectParserWritesALineForEachModifierAndBreaksPropertiesDown()
+        public void TheEffectParserWritesALineForEachModifierAndBreaksPropertiesDown()
         {
             SimulationObjectWrapper empire, city, district;
             SimulationTests.MakeEmpireCityDistrict(out empire, out city, out district);
