@@ -14,7 +14,7 @@ namespace Tests
     public class TurnLoopTests
     {
         /// <summary>
-        /// S3: a new single-player game with --turns 2: each turn runs the server and client turn states in order and
+        /// A new single-player game with --turns 2: each turn runs the server and client turn states in order and
         /// Game.Turn counts the turns.
         /// </summary>
         [Fact]
@@ -48,7 +48,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// S5: an order posted with a ticket by the active player controller is preprocessed on the server, processed,
+        /// An order posted with a ticket by the active player controller is preprocessed on the server, processed,
         /// and its ticket raised as processed; an order its preprocessor refuses raises its ticket as refused and is
         /// never processed.
         /// </summary>
@@ -79,7 +79,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// S7: the data's turn limit (VictoryConditionTurnLimit, $(Turn) &gt;= 100) met at the turn's begin: the server
+        /// The data's turn limit (VictoryConditionTurnLimit, $(Turn) &gt;= 100) met at the turn's begin: the server
         /// deals with the game's end, the client raises EventGameEnded, its notification shows the game-ended panel, and
         /// once the end is dealt with (the panel's Continue, pressed by the --turns player) play goes on to the next turn.
         /// </summary>
