@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Villages and minor factions (C9) in a game started as the Player starts it: bribe a village, then assimilate
+    /// Villages and minor factions in a game started as the Player starts it: bribe a village, then assimilate
     /// and de-assimilate its faction, the orders posted through the human empire's player controller; a save loads with
     /// the village bound to the city.
     /// </summary>
@@ -19,7 +19,7 @@ namespace Tests
     public class VillageTests
     {
         [Fact]
-        public void C9_ABribePaysPacifiesAndBindsTheVillageToTheCity_ItsFactionIsAssimilatedThenDeassimilated()
+        public void ABribePaysPacifiesAndBindsTheVillageToTheCity_ItsFactionIsAssimilatedThenDeassimilated()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -105,12 +105,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// C9 parley: hidden until its technology is researched; then an army beside a village talks to it through
+        /// The parley: hidden until its technology is researched; then an army beside a village talks to it through
         /// the army action (OrderInteractWith): the village is marked as met by the empire, the interaction is told,
         /// and a second talk is refused. The quest QuestParley, begun at the turn's start, completes its step on the talk.
         /// </summary>
         [Fact]
-        public void C9_AnArmyParleysWithAVillageOnceItsTechnologyIsResearched()
+        public void AnArmyParleysWithAVillageOnceItsTechnologyIsResearched()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
