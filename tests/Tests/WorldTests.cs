@@ -71,13 +71,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// W3: the river and the relief on the map. The generated world's river rises on a mountain in its middle; once an
+        /// The river and the relief on the map. The generated world's river rises on a mountain in its middle; once an
         /// army explores the source, its patch shows the river's line and the level lines of its relief (primitives that
         /// the region renderer makes from the geometry's line meshes), and the cliff renderer puts the waterfall's top and
         /// bottom on the edge where the river falls from the mountain to its next tile.
         /// </summary>
         [Fact]
-        public void W3_AnExploredPatchShowsTheRiverItsWaterfallAndTheLevelLinesOfItsRelief()
+        public void AnExploredPatchShowsTheRiverItsWaterfallAndTheLevelLinesOfItsRelief()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
