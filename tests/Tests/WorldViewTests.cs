@@ -60,7 +60,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// S13: a new game started as the Player does reaches the world view: the client's first turn switches to it, it
+        /// A new game started as the Player does reaches the world view: the client's first turn switches to it, it
         /// loads its Default technique, makes a column of patches for each 10 hexes across the world (each patch
         /// 10x10 hexes), and draws a first frame (Ready); no reload fails and sends the runtime back out of the game.
         /// </summary>
@@ -97,12 +97,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// W1: reloading the world view's technique in a started game releases it (Releasing, then Released) and loads a new
+        /// Reloading the world view's technique in a started game releases it (Releasing, then Released) and loads a new
         /// one (Loaded, then Ready at its first frame); the patches are made again with their renderers, and those in view
         /// generate their content again.
         /// </summary>
         [Fact]
-        public void W1_ReloadingTheTechniqueReleasesItAndLoadsANewOneWithNewPatches()
+        public void ReloadingTheTechniqueReleasesItAndLoadsANewOneWithNewPatches()
         {
             UnityEngine.EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -127,11 +127,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// W5 fog of war: an empire sees the tiles within the vision range of its armies and of its city's districts; when
+        /// Fog of war: an empire sees the tiles within the vision range of its armies and of its city's districts; when
         /// its army moves (OrderGoTo) its view follows it, and the tiles left behind stay explored but are no longer seen.
         /// </summary>
         [Fact]
-        public void W5_AnEmpireSeesAroundItsArmiesAndCitiesAndItsViewFollowsAMovingArmy()
+        public void AnEmpireSeesAroundItsArmiesAndCitiesAndItsViewFollowsAMovingArmy()
         {
             UnityEngine.EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -164,12 +164,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// W8 labels and entities: in a started game the world view makes a world entity, placed on its tile, for a new
+        /// Labels and entities: in a started game the world view makes a world entity, placed on its tile, for a new
         /// city's centre district, an army and a village; with the camera on them, the city, army and village label layer
         /// panels bind a label to each and place it over its entity's anchor on the screen.
         /// </summary>
         [Fact]
-        public void W8_EachCityArmyAndVillageInViewGetsItsEntityOnTheMapAndItsLabel()
+        public void EachCityArmyAndVillageInViewGetsItsEntityOnTheMapAndItsLabel()
         {
             UnityEngine.EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -199,14 +199,14 @@ namespace Tests
         }
 
         /// <summary>
-        /// W2 and W3: each patch of the world view gets the patch renderers that the Default technique names. Each frame
+        /// Each patch of the world view gets the patch renderers that the Default technique names. Each frame
         /// the world renderer culls the patches against the camera and asks the visibility renderer for each patch's
         /// exploration: the renderers of an explored patch in view generate their content (a new city's separations by
         /// the cityscape renderer), those of an unexplored patch stay hidden and ungenerated, and a patch out of view is
         /// not updated until it comes back into view.
         /// </summary>
         [Fact]
-        public void W2_W3_ThePatchesInViewGenerateTheContentOfTheirRenderersAndAPatchOutOfViewIsNotUpdated()
+        public void ThePatchesInViewGenerateTheContentOfTheirRenderersAndAPatchOutOfViewIsNotUpdated()
         {
             UnityEngine.EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -243,7 +243,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// W3: the renderers of the patch of a new city generate its content from the generated world: the region renderer
+        /// The renderers of the patch of a new city generate its content from the generated world: the region renderer
         /// its region lines (a primitive of the geometry's line meshes) and a region's name (letters), the cliff renderer
         /// the pieces along the mountains' cliffs, the vegetation renderer a decoration on the tiles, the cityscape
         /// renderer the city's walls, and, with the resource markers shown everywhere (an option), the resource renderer
@@ -251,7 +251,7 @@ namespace Tests
         /// renderer puts the ruins' piece on their tile.
         /// </summary>
         [Fact]
-        public void W3_ThePatchRenderersGenerateTheirContentFromTheWorldAndAgainWhenDirty()
+        public void ThePatchRenderersGenerateTheirContentFromTheWorldAndAgainWhenDirty()
         {
             UnityEngine.EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -302,12 +302,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// G10: in a Dev build, Alt+F1 opens the world view's cheat keys; F4 then changes the season through the command
+        /// In a Dev build, Alt+F1 opens the world view's cheat keys; F4 then changes the season through the command
         /// service (/WinterIsComing in summer: the change of season is ordered and the empires take the winter's
         /// descriptor) and shows the output in the console, and F4 again brings the summer back (/LetTheSunshineIn).
         /// </summary>
         [Fact]
-        public void G10_InADevBuildAltF1ThenF4ChangesTheSeason()
+        public void InADevBuildAltF1ThenF4ChangesTheSeason()
         {
             UnityEngine.EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -340,12 +340,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// G10: in a Dev build, commands typed into the console's text field run when validated: /LightMeUp gives the
+        /// In a Dev build, commands typed into the console's text field run when validated: /LightMeUp gives the
         /// player's empire every technology (and era); /ShowMeTheWay and /IAmACheater report that the game has no edicts
         /// and no cheaters' shortcuts.
         /// </summary>
         [Fact]
-        public void G10_TheCommandsTypedIntoTheConsoleRun()
+        public void TheCommandsTypedIntoTheConsoleRun()
         {
             UnityEngine.EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -456,11 +456,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// W3: in a battle of a started game the world encounter finds the art it loads by path (no missing prefab is
+        /// In a battle of a started game the world encounter finds the art it loads by path (no missing prefab is
         /// logged): the battle area's boundary stands on the area's patch, its mesh filled along the area's edge.
         /// </summary>
         [Fact]
-        public void W3_ABattleFindsItsBoundaryAndReinforcementPointArt()
+        public void ABattleFindsItsBoundaryAndReinforcementPointArt()
         {
             UnityEngine.EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
