@@ -183,7 +183,7 @@ namespace Tests
             Assert.All(cityData.ProductionWeights.Concat(researchWeights), weight => Assert.InRange(weight, 0f, 1f));
             Assert.Equal(city.GetPropertyValue(SimulationProperties.NetEmpireMoney), ai.GetPropertyValue(SimulationProperties.NetEmpireMoney));
             Cyrotor.Unity.AI.Amas.Agent score = aiPlayer.GetEntity<global::AIEntity_Amas>().GetLayer<global::AILayer_DiplomacyAmas>().GetAgentGroupForEmpire(human).GetAgent("DiplomaticRelationScore");
-            Assert.Equal((float)ai.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(human).Score, score.Value);
+            Assert.Equal(ai.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(human).Score, score.Value);
             EngineLoop.Reset();
         }
 
