@@ -305,8 +305,8 @@ public class HxDecalManager
                 normalsCache.Add(normalAndTangentTransformMatrix.MultiplyVector(tempPoly.Normals[j]));
                 Vector4 tangent = tempPoly.Tangents[j];
 
-                Vector3 tngt3 = new Vector3(tangent.x, tangent.y, tangent.z);
-                Vector3 transformTangetn = normalAndTangentTransformMatrix.MultiplyVector(tngt3);
+                Vector3 tangentXyz = new Vector3(tangent.x, tangent.y, tangent.z);
+                Vector3 transformTangetn = normalAndTangentTransformMatrix.MultiplyVector(tangentXyz);
                 tangentsCache.Add(new Vector4(transformTangetn.x, transformTangetn.y, transformTangetn.z, tangent.w));
 
                 Vector3 pointDelta = (tempPoly.Vertices[j] - decalCenter);
