@@ -119,9 +119,9 @@ public abstract class GameInterface : IDisposable, IPlayerControllerRepositoryCo
 		{
 			return;
 		}
-		IDatabase<GameStatisticDefinition> database = Databases.GetDatabase<GameStatisticDefinition>(false);
-		IDatabase<GameScoreDefinition> database2 = Databases.GetDatabase<GameScoreDefinition>(false);
-		if (database != null)
+		IDatabase<GameStatisticDefinition> statisticDatabase = Databases.GetDatabase<GameStatisticDefinition>(false);
+		IDatabase<GameScoreDefinition> scoreDatabase = Databases.GetDatabase<GameScoreDefinition>(false);
+		if (statisticDatabase != null)
 		{
 			string name = string.Format("Turn #{0}", this.Game.Turn);
 			Snapshot snapshot = service.TakeSnapshot(name);
@@ -129,8 +129,8 @@ public abstract class GameInterface : IDisposable, IPlayerControllerRepositoryCo
 			{
 				snapshot.Write("Turn", this.Game.Turn, Snapshot.WriteMode.Overwrite);
 				StaticString tagEmpire = new StaticString("Empire");
-				List<GameStatisticDefinition> list = Enumerable.ToList<GameStatisticDefinition>(Enumerable.Where<GameStatisticDefinition>(database, (GameStatisticDefinition iterator) => iterator.Tags.Contains(tagEmpire)));
-				if (list.Count > 0)
+				List<GameStatisticDefinition> empireStatistics = Enumerable.ToList<GameStatisticDefinition>(Enumerable.Where<GameStatisticDefinition>(statisticDatabase, (GameStatisticDefinition iterator) => iterator.Tags.Contains(tagEmpire)));
+				if (empireStatistics.Count > 0)
 				{
 					foreach (Empire empire in this.Game.Empires)
 					{
@@ -140,89 +140,89 @@ public abstract class GameInterface : IDisposable, IPlayerControllerRepositoryCo
 							break;
 						}
 						name = (string)majorEmpire.Name;
-						Snapshot snapshot2 = snapshot.TakeSnapshot(name);
-						if (snapshot2 != null)
+						Snapshot empireSnapshot = snapshot.TakeSnapshot(name);
+						if (empireSnapshot != null)
 						{
-							for (int i = 0; i < list.Count; i++)
+							for (int i = 0; i < empireStatistics.Count; i++)
 							{
-								GameStatisticDefinition gameStatisticDefinition = list[i];
+								GameStatisticDefinition gameStatisticDefinition = empireStatistics[i];
 								float value;
 								if (gameStatisticDefinition.TryGetValue(this.Game, majorEmpire, out value))
 								{
 									Snapshot.WriteMode writeMode = Snapshot.WriteMode.Overwrite;
-									snapshot2.Write((string)gameStatisticDefinition.Name, value, writeMode);
+									empireSnapshot.Write((string)gameStatisticDefinition.Name, value, writeMode);
 								}
 							}
 						}
 					}
 				}
-				if (database2 != null)
+				if (scoreDatabase != null)
 				{
 					StaticString tagRanked = new StaticString("Ranked");
-					List<GameScoreComparer> list2 = new List<GameScoreComparer>();
-					foreach (Empire empire2 in this.Game.Empires)
+					List<GameScoreComparer> scoreComparers = new List<GameScoreComparer>();
+					foreach (Empire empire in this.Game.Empires)
 					{
-						MajorEmpire majorEmpire2 = empire2 as MajorEmpire;
-						if (majorEmpire2 == null)
+						MajorEmpire majorEmpire = empire as MajorEmpire;
+						if (majorEmpire == null)
 						{
 							break;
 						}
-						name = (string)majorEmpire2.Name;
-						Snapshot snapshot3 = snapshot.TakeSnapshot(name);
-						if (snapshot3 != null)
+						name = (string)majorEmpire.Name;
+						Snapshot empireSnapshot = snapshot.TakeSnapshot(name);
+						if (empireSnapshot != null)
 						{
-							list2.Add(new GameScoreComparer(majorEmpire2, snapshot3));
-							foreach (GameScoreDefinition gameScoreDefinition in database2)
+							scoreComparers.Add(new GameScoreComparer(majorEmpire, empireSnapshot));
+							foreach (GameScoreDefinition gameScoreDefinition in scoreDatabase)
 							{
-								float num = 0f;
+								float score = 0f;
 								if (gameScoreDefinition.WeighedGameStatisticReferences != null)
 								{
 									for (int i = 0; i < gameScoreDefinition.WeighedGameStatisticReferences.Length; i++)
 									{
 										name = (string)gameScoreDefinition.WeighedGameStatisticReferences[i];
-										float num2;
-										if (snapshot3.TryRead(name, out num2))
+										float statisticValue;
+										if (empireSnapshot.TryRead(name, out statisticValue))
 										{
-											num += num2 * gameScoreDefinition.WeighedGameStatisticReferences[i].Weight;
+											score += statisticValue * gameScoreDefinition.WeighedGameStatisticReferences[i].Weight;
 										}
 									}
 								}
-								Snapshot.WriteMode writeMode2 = Snapshot.WriteMode.Overwrite;
-								snapshot3.Write((string)gameScoreDefinition.Name, num, writeMode2);
-								float num3 = 0f;
+								Snapshot.WriteMode writeMode = Snapshot.WriteMode.Overwrite;
+								empireSnapshot.Write((string)gameScoreDefinition.Name, score, writeMode);
+								float highestScore = 0f;
 								name = "Highest" + (string)gameScoreDefinition.Name;
-								snapshot.TryRead(name, out num3);
-								if (num > num3)
+								snapshot.TryRead(name, out highestScore);
+								if (score > highestScore)
 								{
-									num3 = num;
-									snapshot.Write(name, num3, Snapshot.WriteMode.Overwrite);
+									highestScore = score;
+									snapshot.Write(name, highestScore, Snapshot.WriteMode.Overwrite);
 								}
 							}
 						}
 					}
-					if (list2.Count > 0)
+					if (scoreComparers.Count > 0)
 					{
-						foreach (GameScoreDefinition gameScoreDefinition2 in database2)
+						foreach (GameScoreDefinition gameScoreDefinition in scoreDatabase)
 						{
-							if (gameScoreDefinition2.Tags.Contains(tagRanked))
+							if (gameScoreDefinition.Tags.Contains(tagRanked))
 							{
-								for (int i = 0; i < list2.Count; i++)
+								for (int i = 0; i < scoreComparers.Count; i++)
 								{
-									list2[i].Reset(gameScoreDefinition2.Name);
+									scoreComparers[i].Reset(gameScoreDefinition.Name);
 								}
-								list2.Sort((GameScoreComparer left, GameScoreComparer right) => right.Score.CompareTo(left.Score));
-								for (int i = 0; i < list2.Count; i++)
+								scoreComparers.Sort((GameScoreComparer left, GameScoreComparer right) => right.Score.CompareTo(left.Score));
+								for (int i = 0; i < scoreComparers.Count; i++)
 								{
-									int num4 = i;
-									while (num4 > 0)
+									int rank = i;
+									while (rank > 0)
 									{
-										if (list2[i].Score != list2[num4 - 1].Score)
+										if (scoreComparers[i].Score != scoreComparers[rank - 1].Score)
 										{
 											break;
 										}
-										num4--;
+										rank--;
 									}
-									list2[i].MajorEmpire.GameScores.Set(gameScoreDefinition2.Name, list2[i].Score, num4);
+									scoreComparers[i].MajorEmpire.GameScores.Set(gameScoreDefinition.Name, scoreComparers[i].Score, rank);
 								}
 							}
 						}
