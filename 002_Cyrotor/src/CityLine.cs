@@ -293,10 +293,10 @@ public class CityLine : MonoBehaviour
         else
         {
             this.GarrisonSize.TintColor = Color.white;
-            AgeTooltip tooltip2 = this.GarrisonShortcutButton.AgeTransform.AgeTooltip;
-            if (tooltip2 != null)
+            AgeTooltip tooltip = this.GarrisonShortcutButton.AgeTransform.AgeTooltip;
+            if (tooltip != null)
             {
-                tooltip2.Content = null;
+                tooltip.Content = null;
             }
         }
     }
@@ -326,10 +326,10 @@ public class CityLine : MonoBehaviour
         else
         {
             this.HeroCard.HeroPortrait.TintColor = Color.white;
-            AgeTooltip tooltip2 = this.HeroCard.HeroInspectionButton.AgeTransform.AgeTooltip;
-            if (tooltip2 != null)
+            AgeTooltip tooltip = this.HeroCard.HeroInspectionButton.AgeTransform.AgeTooltip;
+            if (tooltip != null)
             {
-                tooltip2.Content = AgeLocalizer.Instance.LocalizeString("%HeroInspectDescription");
+                tooltip.Content = AgeLocalizer.Instance.LocalizeString("%HeroInspectDescription");
             }
         }
     }
@@ -345,29 +345,29 @@ public class CityLine : MonoBehaviour
             IGuiPanelHelper guiPanelHelper = Services.GetService<IGuiService>().GuiPanelHelper;
             Region region = this.City.Region;
             this.CityTitle.Text = region.LocalizedName;
-            float propertyValue = this.City.GetPropertyValue(SimulationProperties.Population);
-            float propertyValue2 = this.City.GetPropertyValue(SimulationProperties.CityGrowthStock);
-            float propertyValue3 = this.City.GetPropertyValue(SimulationProperties.NetCityGrowth);
-            float t;
-            float t2;
-            DepartmentOfTheInterior agency = this.City.Empire.GetAgency<DepartmentOfTheInterior>();
-            // t2 and t are the lower and upper growth limits for the current population; the turn
+            float population = this.City.GetPropertyValue(SimulationProperties.Population);
+            float growthStock = this.City.GetPropertyValue(SimulationProperties.CityGrowthStock);
+            float netGrowth = this.City.GetPropertyValue(SimulationProperties.NetCityGrowth);
+            float maximumGrowth;
+            float minimumGrowth;
+            DepartmentOfTheInterior departmentOfTheInterior = this.City.Empire.GetAgency<DepartmentOfTheInterior>();
+            // minimumGrowth and maximumGrowth are the lower and upper growth limits for the current population; the turn
             // counts below measure the stock's distance to one of them.
-            agency.GetGrowthLimits(propertyValue, out t2, out t);
-            this.PopulationValue.Text = GuiFormater.FormatGui(propertyValue, false, false, false, 1);
-            this.PopulationGainImage.Alpha = (propertyValue3 > 0f) ? 1f : 0f;
-            this.PopulationLossImage.Alpha = (propertyValue3 < 0f) ? 1f : 0f;
-            this.PopulationStableImage.Alpha = (propertyValue3 == 0f) ? 1f : 0f;
+            departmentOfTheInterior.GetGrowthLimits(population, out minimumGrowth, out maximumGrowth);
+            this.PopulationValue.Text = GuiFormater.FormatGui(population, false, false, false, 1);
+            this.PopulationGainImage.Alpha = (netGrowth > 0f) ? 1f : 0f;
+            this.PopulationLossImage.Alpha = (netGrowth < 0f) ? 1f : 0f;
+            this.PopulationStableImage.Alpha = (netGrowth == 0f) ? 1f : 0f;
             // Turns to grow = ceil((upper - stock) / net growth), e.g. (100 - 40) / 25 = 2.4 -> 3.
             // When shrinking, the distance is to the lower limit, divided by the positive loss.
             // Zero growth shows "-" to avoid a division by zero.
-            if (propertyValue3 > 0f)
+            if (netGrowth > 0f)
             {
-                this.PopulationTurnsValue.Text = GuiFormater.FormatGui(Mathf.CeilToInt((t - propertyValue2) / propertyValue3));
+                this.PopulationTurnsValue.Text = GuiFormater.FormatGui(Mathf.CeilToInt((maximumGrowth - growthStock) / netGrowth));
             }
-            else if (propertyValue3 < 0f)
+            else if (netGrowth < 0f)
             {
-                this.PopulationTurnsValue.Text = GuiFormater.FormatGui(Mathf.CeilToInt((propertyValue2 - t2) / -propertyValue3));
+                this.PopulationTurnsValue.Text = GuiFormater.FormatGui(Mathf.CeilToInt((growthStock - minimumGrowth) / -netGrowth));
             }
             else
             {
@@ -398,8 +398,8 @@ public class CityLine : MonoBehaviour
             }
             this.ShowResources();
             Construction construction = null;
-            DepartmentOfIndustry agency2 = this.City.Empire.GetAgency<DepartmentOfIndustry>();
-            ConstructionQueue constructionQueue = agency2.GetConstructionQueue(this.City);
+            DepartmentOfIndustry departmentOfIndustry = this.City.Empire.GetAgency<DepartmentOfIndustry>();
+            ConstructionQueue constructionQueue = departmentOfIndustry.GetConstructionQueue(this.City);
             if (constructionQueue != null)
             {
                 construction = constructionQueue.Peek();
@@ -425,14 +425,14 @@ public class CityLine : MonoBehaviour
                     this.ConstructionName.AgeTransform.AgeTooltip.Content = this.ConstructionImage.AgeTransform.AgeTooltip.Content;
                     this.ConstructionName.AgeTransform.AgeTooltip.ClientData = this.ConstructionImage.AgeTransform.AgeTooltip.ClientData;
                 }
-                int num;
-                float num2;
-                float num3;
-                bool flag;
-                QueueGuiItem.GetConstructionTurnInfos(this.City, construction, null, out num, out num2, out num3, out flag);
+                int worstNumberOfTurn;
+                float worstStock;
+                float worstCost;
+                bool checkPrerequisites;
+                QueueGuiItem.GetConstructionTurnInfos(this.City, construction, null, out worstNumberOfTurn, out worstStock, out worstCost, out checkPrerequisites);
                 // Clamped so a construction finishing this turn (0 turns) still reads as 1.
-                int num4 = Mathf.Max(1, num);
-                this.ConstructionTurns.Text = QueueGuiItem.FormatNumberOfTurns(num4);
+                int numberOfTurns = Mathf.Max(1, worstNumberOfTurn);
+                this.ConstructionTurns.Text = QueueGuiItem.FormatNumberOfTurns(numberOfTurns);
             }
             else
             {
@@ -650,18 +650,18 @@ public class CityLine : MonoBehaviour
         if (this.City.Region.MinorEmpire != null)
         {
             BarbarianCouncil agency = this.City.Region.MinorEmpire.GetAgency<BarbarianCouncil>();
-            bool flag = false;
+            bool villageExplored = false;
             for (int i = 0; i < agency.Villages.Count; i++)
             {
                 // Exploration bits are a per-empire mask; a non-zero AND with the player's bits
                 // means this player has seen the tile.
                 if ((this.WorldPositionningService.GetExplorationBits(agency.Villages[i].WorldPosition) & this.PlayerController.Empire.Bits) > 0)
                 {
-                    flag = true;
+                    villageExplored = true;
                     break;
                 }
             }
-            if (flag)
+            if (villageExplored)
             {
                 if (this.City.Region.MinorEmpire.Faction != null)
                 {
@@ -701,12 +701,12 @@ public class CityLine : MonoBehaviour
     }
     private void ValidateHeroChoice(Unit hero)
     {
-        IGameService service = Services.GetService<IGameService>();
-        IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
+        IGameService gameService = Services.GetService<IGameService>();
+        IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
         Ticket ticket;
         // The assignment happens through an order; the row refreshes when the ticket response
         // arrives, not at posting time.
         OrderChangeHeroAssignment orderChangeHeroAssignment = new OrderChangeHeroAssignment(this.City.Empire.Index, hero.GUID, this.City.GUID);
-        service2.ActivePlayerController.PostOrder(orderChangeHeroAssignment, out ticket, new System.EventHandler<TicketRaisedEventArgs>(this.OnOrderResponse));
+        playerControllerRepositoryService.ActivePlayerController.PostOrder(orderChangeHeroAssignment, out ticket, new System.EventHandler<TicketRaisedEventArgs>(this.OnOrderResponse));
     }
 }
