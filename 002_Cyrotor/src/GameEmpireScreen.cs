@@ -154,11 +154,11 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
     this.RefreshBankAccount();
     this.RefreshEmpirePoints();
     GuiElement guiElement = (GuiElement) null;
-    float propertyValue1 = ((SimulationObjectWrapper) this.Empire).GetPropertyValue(SimulationProperties.NetEmpireApproval);
+    float netApproval = ((SimulationObjectWrapper) this.Empire).GetPropertyValue(SimulationProperties.NetEmpireApproval);
     // The gauge is clamped to 0..100. The text below uses the unclamped value scaled by 0.01, so
     // it can read past the gauge ends.
-    this.ApprovalGauge.PercentRight = Mathf.Clamp(propertyValue1, 0.0f, 100f);
-    this.ApprovalGaugeValue.Text = GuiFormater.FormatGui(propertyValue1 * 0.01f, true, false, false, 1);
+    this.ApprovalGauge.PercentRight = Mathf.Clamp(netApproval, 0.0f, 100f);
+    this.ApprovalGaugeValue.Text = GuiFormater.FormatGui(netApproval * 0.01f, true, false, false, 1);
     // The approval status comes from whichever descriptor of type "ApprovalStatus" the empire
     // carries. If there is none, or it has no GUI element, the label shows "-" and the tint is
     // left as it was.
@@ -189,12 +189,12 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
     {
       ((AgePrimitive) this.NoMinorFactionLabel).AgeTransform.Visible = false;
       this.MinorFactionsTable.Visible = true;
-      int num1 = this.availableMinorEmpires.Count;
-      float propertyValue2 = ((SimulationObjectWrapper) this.Empire).GetPropertyValue(SimulationProperties.MinorFactionSlotCount);
+      int availableMinorEmpireCount = this.availableMinorEmpires.Count;
+      float minorFactionSlotCount = ((SimulationObjectWrapper) this.Empire).GetPropertyValue(SimulationProperties.MinorFactionSlotCount);
       // The number of slots is the smaller of the assimilable minor empires and the rounded slot
       // property. With 3 assimilable empires and a slot count of 2.6, rounding gives 3, so 3 slots
       // are shown. With a slot count of 1.4, only 1 slot is shown.
-      this.maxAssimilableFactions = Math.Min(num1, (int) Mathf.RoundToInt(propertyValue2));
+      this.maxAssimilableFactions = Math.Min(availableMinorEmpireCount, Mathf.RoundToInt(minorFactionSlotCount));
       ReadOnlyCollection<Faction> assimilatedFactions = this.DepartmentOfTheInterior.AssimilatedFactions;
       this.factionList.Clear();
       // Assimilated factions fill the first slots in order. The remaining slots get null, which
@@ -443,9 +443,9 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
     GuiElement tooltipData;
     if (!this.GuiService.GuiPanelHelper.TryGetGuiElement(resourceDefinition.Name, out tooltipData))
       return;
-    string str1 = AgeLocalizer.Instance.LocalizeString(tooltipData.Title);
-    string str2 = AgeLocalizer.Instance.LocalizeString("%EmpireConfirmAffinityStrategicChoice").Replace("$strategicLabel", str1);
-    MessagePanel.Instance.Show(str2, "%Confirmation", MessagePanelButtons.YesNo, new MessagePanel.EventHandler(this.OnChooseAffinityStrategicResourceConfirmation), MessagePanelType.INFORMATIVE);
+    string resourceTitle = AgeLocalizer.Instance.LocalizeString(tooltipData.Title);
+    string confirmationMessage = AgeLocalizer.Instance.LocalizeString("%EmpireConfirmAffinityStrategicChoice").Replace("$strategicLabel", resourceTitle);
+    MessagePanel.Instance.Show(confirmationMessage, "%Confirmation", MessagePanelButtons.YesNo, new MessagePanel.EventHandler(this.OnChooseAffinityStrategicResourceConfirmation), MessagePanelType.INFORMATIVE);
   }
 
   private void OnChooseAffinityStrategicResourceConfirmation(object sender, MessagePanelResultEventArgs e)
@@ -537,17 +537,17 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
     // the empire, unlike the tooltip lookup that uses Name.
     if (this.GuiService.GuiPanelHelper.TryGetGuiElement(strategicResourceDefinition.GetName(context), out tooltipData))
     {
-      string str1 = AgeLocalizer.Instance.LocalizeString(tooltipData.Title);
+      string title = AgeLocalizer.Instance.LocalizeString(tooltipData.Title);
       ExtendedGuiElement extendedGuiElement = tooltipData as ExtendedGuiElement;
       if (extendedGuiElement != null)
       {
-        string str2;
-        AgeUtils.ColorToHexaKey((Color) extendedGuiElement.Color, out str2);
+        string colorKey;
+        AgeUtils.ColorToHexaKey((Color) extendedGuiElement.Color, out colorKey);
         // When the element has a color, the title is prefixed with that color key and the resource
         // symbol. "#REVERT#" ends the coloring before the localized title.
-        str1 = str2 + extendedGuiElement.SymbolString + "#REVERT# " + str1;
+        title = colorKey + extendedGuiElement.SymbolString + "#REVERT# " + title;
       }
-      return str1;
+      return title;
     }
     return string.Empty;
   }
@@ -576,13 +576,13 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 
   private void RefreshCadaversCounter()
   {
-    float propertyValue1 = ((SimulationObjectWrapper) this.Empire).GetPropertyValue(SimulationProperties.CadaverStock);
-    float propertyValue2 = ((SimulationObjectWrapper) this.Empire).GetPropertyValue(SimulationProperties.CadaverCountNeededToObtainBooster);
+    float cadaverStock = ((SimulationObjectWrapper) this.Empire).GetPropertyValue(SimulationProperties.CadaverStock);
+    float cadaversNeeded = ((SimulationObjectWrapper) this.Empire).GetPropertyValue(SimulationProperties.CadaverCountNeededToObtainBooster);
     // The fill is the stock as a percentage of the cadavers needed for a booster, clamped to
     // 0..100. For example, 15 of 20 fills 75 percent.
-    this.CadaversCounterGauge.PercentRight = Mathf.Clamp(100f * propertyValue1 / propertyValue2, 0.0f, 100f);
-    this.CadaversCounterGaugeValue.Text = GuiFormater.FormatGui(propertyValue1, false, false, false, 1) + "/" + GuiFormater.FormatGui(propertyValue2, false, false, false, 1);
-    this.CadaversCounterGaugeAndValue.AgeTooltip.Content = string.Format(AgeLocalizer.Instance.LocalizeString("%EmpireCadaversCounterValueDescription"), (object) propertyValue1, (object) propertyValue2);
+    this.CadaversCounterGauge.PercentRight = Mathf.Clamp(100f * cadaverStock / cadaversNeeded, 0.0f, 100f);
+    this.CadaversCounterGaugeValue.Text = GuiFormater.FormatGui(cadaverStock, false, false, false, 1) + "/" + GuiFormater.FormatGui(cadaversNeeded, false, false, false, 1);
+    this.CadaversCounterGaugeAndValue.AgeTooltip.Content = string.Format(AgeLocalizer.Instance.LocalizeString("%EmpireCadaversCounterValueDescription"), (object) cadaverStock, (object) cadaversNeeded);
   }
 
   private void RefreshAffinityStrategicResource()
@@ -608,42 +608,42 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 
   private void ShowHideAffinityStrategicResource()
   {
-    bool flag = this.CanUseAffinityStrategicResource();
+    bool canUse = this.CanUseAffinityStrategicResource();
     // The group's height plus its bottom margin is added to or taken from the overview panel. The
     // check on the current visibility makes repeated calls, such as each Bind, change the panel
     // height only once per state change.
-    float num = this.AffinityStrategicResourceChoiceGroup.Height + this.AffinityStrategicResourceChoiceGroup.PixelMarginBottom;
-    if (flag && !this.AffinityStrategicResourceChoiceGroup.Visible)
+    float groupHeight = this.AffinityStrategicResourceChoiceGroup.Height + this.AffinityStrategicResourceChoiceGroup.PixelMarginBottom;
+    if (canUse && !this.AffinityStrategicResourceChoiceGroup.Visible)
     {
       this.AffinityStrategicResourceChoiceGroup.Visible = true;
-      this.EmpireOverviewPanel.Height += num;
+      this.EmpireOverviewPanel.Height += groupHeight;
     }
     else
     {
-      if (flag || !this.AffinityStrategicResourceChoiceGroup.Visible)
+      if (canUse || !this.AffinityStrategicResourceChoiceGroup.Visible)
         return;
       this.AffinityStrategicResourceChoiceGroup.Visible = false;
-      this.EmpireOverviewPanel.Height -= num;
+      this.EmpireOverviewPanel.Height -= groupHeight;
     }
   }
 
   private void ShowHideAffinityCadaversCounter()
   {
-    bool flag = this.CanUseCadaversCounter();
+    bool canUse = this.CanUseCadaversCounter();
     // This follows the same rule as the strategic choice group: the panel height only changes when
     // the group's visibility actually flips.
-    float num = this.AffinityCadaversCounterGroup.Height + this.AffinityCadaversCounterGroup.PixelMarginBottom;
-    if (flag && !this.AffinityCadaversCounterGroup.Visible)
+    float groupHeight = this.AffinityCadaversCounterGroup.Height + this.AffinityCadaversCounterGroup.PixelMarginBottom;
+    if (canUse && !this.AffinityCadaversCounterGroup.Visible)
     {
       this.AffinityCadaversCounterGroup.Visible = true;
-      this.EmpireOverviewPanel.Height += num;
+      this.EmpireOverviewPanel.Height += groupHeight;
     }
     else
     {
-      if (flag || !this.AffinityCadaversCounterGroup.Visible)
+      if (canUse || !this.AffinityCadaversCounterGroup.Visible)
         return;
       this.AffinityCadaversCounterGroup.Visible = false;
-      this.EmpireOverviewPanel.Height -= num;
+      this.EmpireOverviewPanel.Height -= groupHeight;
     }
   }
 }
