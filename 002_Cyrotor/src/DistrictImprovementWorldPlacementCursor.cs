@@ -69,9 +69,9 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
                     //建造队列的的位置
 					ReadOnlyCollection<Construction> pendingConstructions = this.ConstructionQueue.PendingConstructions;
                     //check 单位上无排队建造
-					bool flag = pendingConstructions.Any((Construction construction) => construction.WorldPosition == districtExploitation.WorldPosition);
+					bool hasPendingConstruction = pendingConstructions.Any((Construction construction) => construction.WorldPosition == districtExploitation.WorldPosition);
                     
-					if (flag)
+					if (hasPendingConstruction)
 					{
 						continue;
 					}
@@ -144,21 +144,21 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 			// neighbour cursors are mapped, then restored so later lookups get the plain placement
 			// cursor.
 			this.InterpreterContext.Register("PlacementCursorClass", this.GetType().ToString() + "_Exploitation");
-			GameObject original2 = this.WorldEntityMappingService.Instantiate(null, "PlacementCursor", this.InterpreterContext);
-			if (original2 != null)
+			GameObject original = this.WorldEntityMappingService.Instantiate(null, "PlacementCursor", this.InterpreterContext);
+			if (original != null)
 			{
 				// Six cursors, one per hex neighbour; index i is used as the WorldOrientation in
 				// OnHighlightChanged.
 				this.DistrictTypeExploitationCursors = new GameObject[6];
 				for (int i = 0; i < 6; i++)
 				{
-					this.DistrictTypeExploitationCursors[i] = (UnityEngine.Object.Instantiate(original2) as GameObject);
+					this.DistrictTypeExploitationCursors[i] = (UnityEngine.Object.Instantiate(original) as GameObject);
 					if (this.DistrictTypeExploitationCursors[i] != null)
 					{
 						this.DistrictTypeExploitationCursors[i].SetActive(false);
 					}
 				}
-				UnityEngine.Object.Destroy(original2);
+				UnityEngine.Object.Destroy(original);
 			}
 			this.InterpreterContext.Register("PlacementCursorClass", this.GetType().ToString());
 		}
@@ -180,17 +180,17 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
             if (this.HighlightedCursorTarget != null)
             {
                 //获取游戏服务
-                global::Cyrotor.Unity.Game.IGameService service = global::Cyrotor.Unity.Framework.Services.GetService<global::Cyrotor.Unity.Game.IGameService>();
+                global::Cyrotor.Unity.Game.IGameService gameService = global::Cyrotor.Unity.Framework.Services.GetService<global::Cyrotor.Unity.Game.IGameService>();
                 //获取player控制服务
-                IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-                if (service2 != null)
+                IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+                if (playerControllerRepositoryService != null)
                 {
                     //获取点击位置
                     WorldPosition worldPosition = base.GlobalPositionningService.GetWorldPosition(this.HighlightedCursorTarget.transform.position);
 
                     //创建活动区建造订单
                     OrderQueueConstruction order = new OrderQueueConstruction(this.City.Empire.Index, this.City.GUID, (DepartmentOfIndustry.ConstructibleElement)this.ConstructibleElement, worldPosition, string.Empty);
-                    service2.ActivePlayerController.PostOrder(order);
+                    playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
                 }
                 // Back is called whether or not an order could be posted.
                 base.Back();
@@ -281,16 +281,16 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 						if (!(this.DistrictTypeExploitationCursors[j] == null))
 						{
 							bool isValidAroundForUnit = false;
-							bool flag2 = false;
-							bool flag3 = false;
+							bool neighbourExplored = false;
+							bool neighbourExploitable = false;
                             //获取目标周围相邻的位置
 							WorldPosition districtTypeExploitationPosition = this.WorldPositionningService.GetNeighbourTile(worldPosition, (WorldOrientation)j,1);
 							if (districtTypeExploitationPosition.IsValid)
 							{
                                 //查询位置周围是否有区域
-								isValidAroundForUnit = this.AcceptDistrictTypeExploitation(districtTypeExploitationPosition, worldPosition, out flag3, out flag2);
-								isValidAroundForUnit &= flag2;
-								isValidAroundForUnit &= flag3;
+								isValidAroundForUnit = this.AcceptDistrictTypeExploitation(districtTypeExploitationPosition, worldPosition, out neighbourExploitable, out neighbourExplored);
+								isValidAroundForUnit &= neighbourExplored;
+								isValidAroundForUnit &= neighbourExploitable;
 							}
                             //获取目标周围位置的区域块
 							WorldPatch worldPatch = base.GlobalPositionningService.GetWorldPatch(districtTypeExploitationPosition);
@@ -307,7 +307,7 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 									// Exploitable neighbours join the resource area and take tint
 									// 0, others take tint 1. The add sits inside the renderer
 									// loop, so a tile can be added once per renderer.
-									if (flag3)
+									if (neighbourExploitable)
 									{
                                         //区域内的位置添加进去
 										this.worldArea.WorldPositions.Add(districtTypeExploitationPosition);
@@ -322,8 +322,8 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 									{
 										if (componentsInChildren[k].material.HasProperty("_TintColor1"))
 										{
-                                            Color color2 = componentsInChildren[k].material.GetColor("_TintColor1");
-											componentsInChildren[k].material.SetColor("_TintColor", color2);
+                                            Color color = componentsInChildren[k].material.GetColor("_TintColor1");
+											componentsInChildren[k].material.SetColor("_TintColor", color);
 										}
 									}
 								}
@@ -337,10 +337,10 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 					// resources also show; Accept then filters the whole set.
 					for (int l = 0; l < this.City.Districts.Count; l++)
 					{
-						WorldPosition worldPosition2 = this.City.Districts[l].WorldPosition;
-						if (!this.worldArea.Contains(worldPosition2))
+						WorldPosition districtPosition = this.City.Districts[l].WorldPosition;
+						if (!this.worldArea.Contains(districtPosition))
 						{
-							this.worldArea.WorldPositions.Add(worldPosition2);
+							this.worldArea.WorldPositions.Add(districtPosition);
 						}
 					}
 					this.ResourceRendererService.Add(from iterator in this.worldArea
@@ -382,8 +382,8 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
             //获取服务区域号
 			int regionIndex = this.WorldPositionningService.GetRegionIndex(worldPosition);
             //获取世界光标当前的位置
-            int regionIndex2 = this.WorldPositionningService.GetRegionIndex(WorldCursor.HighlightedWorldPosition);
-			if (regionIndex != regionIndex2)
+            int highlightedRegionIndex = this.WorldPositionningService.GetRegionIndex(WorldCursor.HighlightedWorldPosition);
+			if (regionIndex != highlightedRegionIndex)
 			{
 				return false;
 			}
@@ -397,8 +397,8 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
 		{
 			// flag is always false here, so the outcome rests on IsExploitable alone.
 			bool flag = false;
-			bool flag2 = this.WorldPositionningService.IsExploitable(worldPosition, 0);
-			if (!flag && !flag2)
+			bool isExploitable = this.WorldPositionningService.IsExploitable(worldPosition, 0);
+			if (!flag && !isExploitable)
 			{
 				return false;
 			}
@@ -430,8 +430,8 @@ public class DistrictImprovementWorldPlacementCursor : WorldPlacementCursor, IWo
             //获取服务区域号
 			int regionIndex = this.WorldPositionningService.GetRegionIndex(districtTypeExploitationPosition);
             //获取区域中心的区域号 如果区域中心和位置不一样
-            int regionIndex2 = this.WorldPositionningService.GetRegionIndex(districtTypeCenterPosition);
-			if (regionIndex != regionIndex2)
+            int centerRegionIndex = this.WorldPositionningService.GetRegionIndex(districtTypeCenterPosition);
+			if (regionIndex != centerRegionIndex)
 			{
 				return false;
 			}
