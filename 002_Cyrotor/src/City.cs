@@ -128,7 +128,7 @@ public class ArmyPattern : IXmlSerializable
 	{
 		// Every attribute must be read before ReadStartElement below, because once the reader
 		// moves into the content the ArmyPattern element's attributes can no longer be reached.
-		int num = reader.ReadVersionAttribute();
+		int version = reader.ReadVersionAttribute();
 		Power = reader.GetAttribute<float>("Power");
 		AvailabilityTime = reader.GetAttribute<int>("AvailabilityTime");
 		IsSpecificUnitPattern = reader.GetAttribute<bool>("IsSpecificUnitPattern");
@@ -136,15 +136,15 @@ public class ArmyPattern : IXmlSerializable
 		reader.ReadStartElement();
 		// Count sits on the UnitPatterns element itself, so it is read while that element is still
 		// current and before stepping into it.
-		int attribute = reader.GetAttribute<int>("Count");
-		if (attribute > 0)
+		int unitPatternCount = reader.GetAttribute<int>("Count");
+		if (unitPatternCount > 0)
 		{
 			reader.ReadStartElement("UnitPatterns");
-			for (int i = 0; i < attribute; i++)
+			for (int i = 0; i < unitPatternCount; i++)
 			{
-				UnitPattern obj = new UnitPattern();
-				UnitPatternList.Add(obj);
-				reader.ReadElementSerializable(ref obj);
+				UnitPattern unitPattern = new UnitPattern();
+				UnitPatternList.Add(unitPattern);
+				reader.ReadElementSerializable(ref unitPattern);
 			}
 			reader.ReadEndElement();
 		}
@@ -156,19 +156,19 @@ public class ArmyPattern : IXmlSerializable
 		}
 		// Saves below version 2 have no PreferedUnitPatterns element; its list keeps the empty
 		// default.
-		if (num < 2)
+		if (version < 2)
 		{
 			return;
 		}
-		int attribute2 = reader.GetAttribute<int>("Count");
-		if (attribute2 > 0)
+		int preferedUnitPatternCount = reader.GetAttribute<int>("Count");
+		if (preferedUnitPatternCount > 0)
 		{
 			reader.ReadStartElement("PreferedUnitPatterns");
-			for (int j = 0; j < attribute2; j++)
+			for (int j = 0; j < preferedUnitPatternCount; j++)
 			{
-				UnitPattern obj2 = new UnitPattern();
-				PreferedUnitPatternList.Add(obj2);
-				reader.ReadElementSerializable(ref obj2);
+				UnitPattern unitPattern = new UnitPattern();
+				PreferedUnitPatternList.Add(unitPattern);
+				reader.ReadElementSerializable(ref unitPattern);
 			}
 			reader.ReadEndElement();
 		}
@@ -182,7 +182,7 @@ public class ArmyPattern : IXmlSerializable
 	{
 		// The write order of elements must match ReadXml: UnitPatterns first, then
 		// PreferedUnitPatterns.
-		int num = writer.WriteVersionAttribute(2);
+		int version = writer.WriteVersionAttribute(2);
 		writer.WriteAttributeString("Power", Power);
 		writer.WriteAttributeString("AvailabilityTime", AvailabilityTime);
 		writer.WriteAttributeString("MaximumUnitSlot", MaximumUnitSlot);
@@ -195,14 +195,14 @@ public class ArmyPattern : IXmlSerializable
 			writer.WriteElementSerializable(ref value);
 		}
 		writer.WriteEndElement();
-		if (num >= 2)
+		if (version >= 2)
 		{
 			writer.WriteStartElement("PreferedUnitPatterns");
 			writer.WriteAttributeString("Count", PreferedUnitPatternList.Count);
 			for (int j = 0; j < PreferedUnitPatternList.Count; j++)
 			{
-				IXmlSerializable value2 = PreferedUnitPatternList[j];
-				writer.WriteElementSerializable(ref value2);
+				IXmlSerializable value = PreferedUnitPatternList[j];
+				writer.WriteElementSerializable(ref value);
 			}
 			writer.WriteEndElement();
 		}
@@ -274,10 +274,10 @@ public class UnitPattern : IXmlSerializable
 
 	public void ReadXml(XmlReader reader)
 	{
-		int num = reader.ReadVersionAttribute();
+		int version = reader.ReadVersionAttribute();
 		Ability = (StaticString)reader.GetAttribute("Ability");
 		// Class is written only from version 2 on, so older saves keep the empty default.
-		if (num >= 2)
+		if (version >= 2)
 		{
 			Class = (StaticString)reader.GetAttribute("Class");
 		}
