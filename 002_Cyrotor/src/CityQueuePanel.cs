@@ -74,11 +74,11 @@ public class CityQueuePanel : GuiCollapsingPanel
     public void Bind(City city)
     {
         this.City = city;
-        IGameService service = Services.GetService<IGameService>();
-        IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
+        IGameService gameService = Services.GetService<IGameService>();
+        IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
         // Queue editing is disabled when the viewed city is not owned by the active player's
         // empire.
-        this.IsOtherEmpire = (service2.ActivePlayerController.Empire != this.City.Empire);
+        this.IsOtherEmpire = (playerControllerRepositoryService.ActivePlayerController.Empire != this.City.Empire);
 
         this.QueueTable.Enable = !this.IsOtherEmpire;
         this.DepartmentOfTheTreasury = this.City.Empire.GetAgency<DepartmentOfTheTreasury>();
@@ -233,15 +233,15 @@ public class CityQueuePanel : GuiCollapsingPanel
     {
         AgeControlButton component = obj.GetComponent<AgeControlButton>();
         Construction construction = component.OnActivateDataObject as Construction;
-        IGameService service = Services.GetService<IGameService>();
-        Cyrotor.Unity.Game.IGame game = service.Game;
-        IPlayerControllerRepositoryService service2 = game.Services.GetService<IPlayerControllerRepositoryService>();
-        if (service2 != null && construction != null)
+        IGameService gameService = Services.GetService<IGameService>();
+        Cyrotor.Unity.Game.IGame game = gameService.Game;
+        IPlayerControllerRepositoryService playerControllerRepositoryService = game.Services.GetService<IPlayerControllerRepositoryService>();
+        if (playerControllerRepositoryService != null && construction != null)
         {
             this.isWaitingForOrderAnswer = true;
             OrderCancelConstruction order = new OrderCancelConstruction(this.City.Empire.Index, this.City.GUID, construction.GUID);
             Ticket ticket;
-            service2.ActivePlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnOrderResponse));
+            playerControllerRepositoryService.ActivePlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnOrderResponse));
         }
     }
 
@@ -252,21 +252,21 @@ public class CityQueuePanel : GuiCollapsingPanel
         DepartmentOfTheTreasury agency = this.City.Empire.GetAgency<DepartmentOfTheTreasury>();
         // The cost is negated because the transfer check takes the amount to add; a check that
         // fails stops before any order is posted.
-        float num = (float) -DepartmentOfTheTreasury.GetBuyoutCostWithBonus(this.City, construction);
-        if (!agency.IsTransferOfResourcePossible(this.City.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref num))
+        float amount = (float) -DepartmentOfTheTreasury.GetBuyoutCostWithBonus(this.City, construction);
+        if (!agency.IsTransferOfResourcePossible(this.City.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref amount))
         {
             return;
         }
 
-        IGameService service = Services.GetService<IGameService>();
-        Cyrotor.Unity.Game.IGame game = service.Game;
-        IPlayerControllerRepositoryService service2 = game.Services.GetService<IPlayerControllerRepositoryService>();
-        if (service2 != null && construction != null)
+        IGameService gameService = Services.GetService<IGameService>();
+        Cyrotor.Unity.Game.IGame game = gameService.Game;
+        IPlayerControllerRepositoryService playerControllerRepositoryService = game.Services.GetService<IPlayerControllerRepositoryService>();
+        if (playerControllerRepositoryService != null && construction != null)
         {
             this.isWaitingForOrderAnswer = true;
             OrderBuyoutConstruction order = new OrderBuyoutConstruction(this.City.Empire.Index, this.City.GUID, construction.GUID);
             Ticket ticket;
-            service2.ActivePlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnOrderResponse));
+            playerControllerRepositoryService.ActivePlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnOrderResponse));
         }
     }
 
@@ -320,19 +320,19 @@ public class CityQueuePanel : GuiCollapsingPanel
 
                     if (AgeManager.Instance.ActiveControl != null)
                     {
-                        AgeTransform ageTransform2 = AgeManager.Instance.ActiveControl.AgeTransform;
+                        AgeTransform ageTransform = AgeManager.Instance.ActiveControl.AgeTransform;
                         Rect rect = default(Rect);
-                        ageTransform2.ComputeGlobalPosition(ref rect);
-                        while (ageTransform2 != null)
+                        ageTransform.ComputeGlobalPosition(ref rect);
+                        while (ageTransform != null)
                         {
-                            QueueGuiItem component2 = ageTransform2.GetComponent<QueueGuiItem>();
-                            if (component2 != null)
+                            QueueGuiItem component = ageTransform.GetComponent<QueueGuiItem>();
+                            if (component != null)
                             {
-                                rank = component2.Rank;
+                                rank = component.Rank;
                                 break;
                             }
 
-                            ageTransform2 = ageTransform2.GetParent();
+                            ageTransform = ageTransform.GetParent();
                         }
                     }
 
@@ -341,10 +341,10 @@ public class CityQueuePanel : GuiCollapsingPanel
             }
             else if (this.previousMousePosition.x != AgeManager.Instance.Cursor.x || this.previousMousePosition.y != AgeManager.Instance.Cursor.y)
             {
-                Rect rect2 = default(Rect);
-                this.QueueScrollView.AgeTransform.ComputeGlobalPosition(ref rect2);
+                Rect scrollViewRect = default(Rect);
+                this.QueueScrollView.AgeTransform.ComputeGlobalPosition(ref scrollViewRect);
                 // Leaving the scroll view's area cancels the drag.
-                if (!rect2.Contains(AgeManager.Instance.Cursor))
+                if (!scrollViewRect.Contains(AgeManager.Instance.Cursor))
                 {
                     base.GuiService.GetGuiPanel<QueueDragPanel>().CancelDrag();
                 }
