@@ -203,14 +203,14 @@ public class Construction : SimulationObjectWrapper, IXmlSerializable, IGameEnti
 				context = new InterpreterContext(null);
                 context.Register("ConstructibleElementName", this.ConstructibleElement.Name);
                 context.Register("ConstructibleElementCategory", this.ConstructibleElement.Category);
-				string text = "AffinityMapping";
-				string text2 = this.AffinityMappingName;
+				string affinityMappingKey = "AffinityMapping";
+				string affinityMapping = this.AffinityMappingName;
 				// The prefix is removed so the value matches the key it is registered under.
-				if (text2.StartsWith(text))
+				if (affinityMapping.StartsWith(affinityMappingKey))
 				{
-					text2 = text2.Substring(text.Length);
+					affinityMapping = affinityMapping.Substring(affinityMappingKey.Length);
 				}
-				context.Register(text, text2);
+				context.Register(affinityMappingKey, affinityMapping);
 				if (this.ConstructibleElement is PointOfInterestImprovementDefinition)
 				{
                     // Loaded on first use and cached for all constructions.
@@ -251,22 +251,22 @@ public class Construction : SimulationObjectWrapper, IXmlSerializable, IGameEnti
             this.ConstructibleElement = constructibleElement;
         }
 		this.WorldPosition = reader.ReadElementSerializable<WorldPosition>();
-		int attribute = reader.GetAttribute<int>("Count");
+		int stockCount = reader.GetAttribute<int>("Count");
 		reader.ReadStartElement("Resources");
 		// A count of zero or less keeps the stock the constructor made, which is null after the
 		// default constructor.
-		if (attribute > 0)
+		if (stockCount > 0)
 		{
-            this.CurrentConstructionStock = new ConstructionResourceStock[attribute];
-			for (int i = 0; i < attribute; i++)
+            this.CurrentConstructionStock = new ConstructionResourceStock[stockCount];
+			for (int i = 0; i < stockCount; i++)
 			{
-				string attribute2 = reader.GetAttribute("PropertyName");
-				float attribute3 = reader.GetAttribute<float>("Value");
+				string propertyName = reader.GetAttribute("PropertyName");
+				float stockValue = reader.GetAttribute<float>("Value");
 				reader.ReadStartElement("Stock");
 				reader.ReadEndElement("Stock");
-                this.CurrentConstructionStock[i] = new ConstructionResourceStock(attribute2)
+                this.CurrentConstructionStock[i] = new ConstructionResourceStock(propertyName)
 				{
-					Stock = attribute3
+					Stock = stockValue
 				};
 			}
 		}
@@ -281,8 +281,8 @@ public class Construction : SimulationObjectWrapper, IXmlSerializable, IGameEnti
 		// Unit designs save their full name, and ReadXml looks that name up in the database.
 		string value = ((this.ConstructibleElement as UnitDesign) != null) ? (this.ConstructibleElement as UnitDesign).FullName : this.ConstructibleElement.Name;
 		writer.WriteElementString("ConstructibleElementName", value);
-		IXmlSerializable value2 = this.WorldPosition;
-		writer.WriteElementSerializable<IXmlSerializable>(ref value2);
+		IXmlSerializable worldPosition = this.WorldPosition;
+		writer.WriteElementSerializable<IXmlSerializable>(ref worldPosition);
 		writer.WriteStartElement("Resources");
         // A null stock is saved as a count of 0, so a loaded construction keeps that as null.
         if (this.CurrentConstructionStock == null)
