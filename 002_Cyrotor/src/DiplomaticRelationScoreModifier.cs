@@ -111,9 +111,9 @@ public class DiplomaticRelationScoreModifier : IXmlSerializable
 		{
 			return 0f;
 		}
-		float num = (this.Definition.MinimumTurnDuration <= 0) ? 0f : (1f / (float)this.Definition.MinimumTurnDuration);
-		float num2 = this.Definition.Curve.EvaluateAndUnnormalize(this.CurveProgressionPercent + num, this.Definition.ScoreAxisMinimumValue, this.Definition.ScoreAxisMaximumValue) * this.Multiplier;
-		return num2 - this.Value;
+		float progressionStep = (this.Definition.MinimumTurnDuration <= 0) ? 0f : (1f / (float)this.Definition.MinimumTurnDuration);
+		float nextValue = this.Definition.Curve.EvaluateAndUnnormalize(this.CurveProgressionPercent + progressionStep, this.Definition.ScoreAxisMinimumValue, this.Definition.ScoreAxisMaximumValue) * this.Multiplier;
+		return nextValue - this.Value;
 	}
 	public void EndTurnUpdate(float trendRatio)
 	{
@@ -125,24 +125,24 @@ public class DiplomaticRelationScoreModifier : IXmlSerializable
 		}
 		else
 		{
-			float num = (this.Definition.MinimumTurnDuration <= 0) ? 0f : (1f / (float)this.Definition.MinimumTurnDuration);
-			float num2 = 0f;
+			float progressionStep = (this.Definition.MinimumTurnDuration <= 0) ? 0f : (1f / (float)this.Definition.MinimumTurnDuration);
+			float progressionDelta = 0f;
 			// A partial trend moves the value less than a full step, so progression is set back to
 			// the curve x whose value matches the new value, searched inside the current step.
 			if (trendRatio < 1f)
 			{
-				float num3 = (this.Value + this.Trend) / this.Multiplier;
+				float unscaledValue = (this.Value + this.Trend) / this.Multiplier;
 				// Maps the unscaled value to 0..1 on the score axis. Example: axis -10..10 with
 				// value 5 gives 0.75.
-				float percent = (num3 - this.Definition.ScoreAxisMinimumValue) / (this.Definition.ScoreAxisMaximumValue - this.Definition.ScoreAxisMinimumValue);
-				num2 = this.Definition.Curve.FindNearestXValue(percent, this.CurveProgressionPercent, this.CurveProgressionPercent + num, 0.002f) - this.CurveProgressionPercent;
+				float percent = (unscaledValue - this.Definition.ScoreAxisMinimumValue) / (this.Definition.ScoreAxisMaximumValue - this.Definition.ScoreAxisMinimumValue);
+				progressionDelta = this.Definition.Curve.FindNearestXValue(percent, this.CurveProgressionPercent, this.CurveProgressionPercent + progressionStep, 0.002f) - this.CurveProgressionPercent;
 			}
 			else
 			{
-				num2 = num;
+				progressionDelta = progressionStep;
 			}
 			// Clamped so progression never goes back and never moves more than one step per turn.
-			this.CurveProgressionPercent += Mathf.Clamp(num2, 0f, num);
+			this.CurveProgressionPercent += Mathf.Clamp(progressionDelta, 0f, progressionStep);
 			this.Value += this.Trend;
 		}
 	}
@@ -154,8 +154,8 @@ public class DiplomaticRelationScoreModifier : IXmlSerializable
 		}
 		else
 		{
-			float num = this.ComputeTheoricalTrend();
-			this.Trend = num * trendRatio;
+			float theoricalTrend = this.ComputeTheoricalTrend();
+			this.Trend = theoricalTrend * trendRatio;
 		}
 	}
 }
