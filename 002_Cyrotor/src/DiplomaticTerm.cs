@@ -65,28 +65,28 @@ public class DiplomaticTerm : IXmlSerializable, IDiplomaticTermManagement, IEqua
 	/// </summary>
 	void IDiplomaticTermManagement.ApplyEffects()
 	{
-		IForeignAffairsManagment agency = this.EmpireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
-		IForeignAffairsManagment agency2 = this.EmpireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
+		IForeignAffairsManagment providerForeignAffairs = this.EmpireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
+		IForeignAffairsManagment receiverForeignAffairs = this.EmpireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
 		// A definition with no ability changes skips straight to the score modifier.
 		if (this.Definition.DiplomaticAbilityChanges != null)
 		{
 			for (int i = 0; i < this.Definition.DiplomaticAbilityChanges.Length; i++)
 			{
 				DiplomaticAbilityChange change = this.Definition.DiplomaticAbilityChanges[i];
-				agency2.ApplyDiplomaticRelationAbilityChange(this.EmpireWhichProvides, change);
+				receiverForeignAffairs.ApplyDiplomaticRelationAbilityChange(this.EmpireWhichProvides, change);
 				if (this.Definition.Symetric)
 				{
-					agency.ApplyDiplomaticRelationAbilityChange(this.EmpireWhichReceives, change);
+					providerForeignAffairs.ApplyDiplomaticRelationAbilityChange(this.EmpireWhichReceives, change);
 				}
 			}
 		}
 		StaticString diplomaticRelationScoreModifierReference = this.Definition.DiplomaticRelationScoreModifierReference;
 		if (!StaticString.IsNullOrEmpty(diplomaticRelationScoreModifierReference))
 		{
-			agency.AddDiplomaticRelationScoreModifier(this.EmpireWhichReceives, diplomaticRelationScoreModifierReference);
+			providerForeignAffairs.AddDiplomaticRelationScoreModifier(this.EmpireWhichReceives, diplomaticRelationScoreModifierReference);
 			if (this.Definition.Symetric)
 			{
-				agency2.AddDiplomaticRelationScoreModifier(this.EmpireWhichProvides, diplomaticRelationScoreModifierReference);
+				receiverForeignAffairs.AddDiplomaticRelationScoreModifier(this.EmpireWhichProvides, diplomaticRelationScoreModifierReference);
 			}
 		}
 	}
@@ -120,14 +120,14 @@ public class DiplomaticTerm : IXmlSerializable, IDiplomaticTermManagement, IEqua
 		// Definition ends up null rather than throwing.
 		Databases.GetDatabase<DepartmentOfForeignAffairs.ConstructibleElement>(false).TryGetValue(name, out constructibleElement);
 		this.Definition = (constructibleElement as DiplomaticTermDefinition);
-		int index = IPAddress.NetworkToHostOrder(reader.ReadInt32());
-		int index2 = IPAddress.NetworkToHostOrder(reader.ReadInt32());
-		int index3 = IPAddress.NetworkToHostOrder(reader.ReadInt32());
+		int proposerIndex = IPAddress.NetworkToHostOrder(reader.ReadInt32());
+		int providerIndex = IPAddress.NetworkToHostOrder(reader.ReadInt32());
+		int receiverIndex = IPAddress.NetworkToHostOrder(reader.ReadInt32());
 		Game game = Services.GetService<Cyrotor.Unity.Game.IGameService>().Game as Game;
 		Empire[] empires = game.Empires;
-		this.EmpireWhichProposes = DiplomaticTerm.GetEmpireAt(empires, index);
-		this.EmpireWhichProvides = DiplomaticTerm.GetEmpireAt(empires, index2);
-		this.EmpireWhichReceives = DiplomaticTerm.GetEmpireAt(empires, index3);
+		this.EmpireWhichProposes = DiplomaticTerm.GetEmpireAt(empires, proposerIndex);
+		this.EmpireWhichProvides = DiplomaticTerm.GetEmpireAt(empires, providerIndex);
+		this.EmpireWhichReceives = DiplomaticTerm.GetEmpireAt(empires, receiverIndex);
 		// The term's own Index comes last, after the three empire indices, mirroring Pack.
 		this.Index = IPAddress.NetworkToHostOrder(reader.ReadInt32());
 	}
@@ -144,12 +144,12 @@ public class DiplomaticTerm : IXmlSerializable, IDiplomaticTermManagement, IEqua
 		this.Definition = (constructibleElement as DiplomaticTermDefinition);
 		Game game = Services.GetService<Cyrotor.Unity.Game.IGameService>().Game as Game;
 		Empire[] empires = game.Empires;
-		int index = reader.ReadElementString<int>("EmpireWhichProposesIndex");
-		int index2 = reader.ReadElementString<int>("EmpireWhichProvidesIndex");
-		int index3 = reader.ReadElementString<int>("EmpireWhichReceivesIndex");
-		this.EmpireWhichProposes = DiplomaticTerm.GetEmpireAt(empires, index);
-		this.EmpireWhichProvides = DiplomaticTerm.GetEmpireAt(empires, index2);
-		this.EmpireWhichReceives = DiplomaticTerm.GetEmpireAt(empires, index3);
+		int proposerIndex = reader.ReadElementString<int>("EmpireWhichProposesIndex");
+		int providerIndex = reader.ReadElementString<int>("EmpireWhichProvidesIndex");
+		int receiverIndex = reader.ReadElementString<int>("EmpireWhichReceivesIndex");
+		this.EmpireWhichProposes = DiplomaticTerm.GetEmpireAt(empires, proposerIndex);
+		this.EmpireWhichProvides = DiplomaticTerm.GetEmpireAt(empires, providerIndex);
+		this.EmpireWhichReceives = DiplomaticTerm.GetEmpireAt(empires, receiverIndex);
 	}
 
 	/// <summary>
