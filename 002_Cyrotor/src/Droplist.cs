@@ -114,10 +114,10 @@ public class Droplist : DatatableElement, IDatatableElementWithCategory
 					{
 						// Eras count from one, so era 1 picks the first entry; a missing agency or
 						// an era past the end leaves no pick.
-						int num = agency.CurrentTechnologyEraNumber - 1;
-						if (0 <= num && num < this.droppables.Length)
+						int eraIndex = agency.CurrentTechnologyEraNumber - 1;
+						if (0 <= eraIndex && eraIndex < this.droppables.Length)
 						{
-							droppable = this.droppables[num];
+							droppable = this.droppables[eraIndex];
 						}
 					}
 				}
@@ -128,15 +128,15 @@ public class Droplist : DatatableElement, IDatatableElementWithCategory
 				// Draws from 0 up to total weight minus one and subtracts each weight until the
 				// draw falls inside an entry. With weights 1, 3, 6 and a draw of 5, the first
 				// entry fails (left 4), the second fails (left 1) and the third is chosen.
-				int num = UnityEngine.Random.Range(0, this.DroppablesWeight);
+				int draw = UnityEngine.Random.Range(0, this.DroppablesWeight);
 				for (int i = 0; i < this.droppables.Length; i++)
 				{
-					if (num < this.droppables[i].Weight)
+					if (draw < this.droppables[i].Weight)
 					{
 						droppable = this.droppables[i];
 						break;
 					}
-					num -= this.droppables[i].Weight;
+					draw -= this.droppables[i].Weight;
 				}
 				break;
 			}
@@ -157,8 +157,8 @@ public class Droplist : DatatableElement, IDatatableElementWithCategory
 		// entry is dropped and the fallback can take over.
 		if (droppable is IDroppableWithConstraint && (droppable as IDroppableWithConstraint).Constrained)
 		{
-			bool flag = (droppable as IDroppableWithConstraint).CheckAvailability(empire, parameters);
-			if (!flag)
+			bool isAvailable = (droppable as IDroppableWithConstraint).CheckAvailability(empire, parameters);
+			if (!isAvailable)
 			{
 				droppable = null;
 			}
@@ -167,10 +167,10 @@ public class Droplist : DatatableElement, IDatatableElementWithCategory
 		if (droppable == null && !StaticString.IsNullOrEmpty(this.Fallback))
 		{
 			IDatabase<Droplist> database = Databases.GetDatabase<Droplist>(false);
-			Droplist droplist2;
-			if (database != null && database.TryGetValue(this.Fallback, out droplist2))
+			Droplist fallbackDroplist;
+			if (database != null && database.TryGetValue(this.Fallback, out fallbackDroplist))
 			{
-				droppable = droplist2.Pick(empire, parameters);
+				droppable = fallbackDroplist.Pick(empire, parameters);
 			}
 		}
 		return droppable;
