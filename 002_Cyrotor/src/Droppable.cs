@@ -31,18 +31,18 @@ public abstract class Droppable : IXmlSerializable, IBinarySerializable, IDroppa
 	public string ToGuiString()
 	{
         Type type = this.GetType();
-		string text = "%" + type.Name;
-		string text2 = AgeLocalizer.Instance.LocalizeString(text);
-		int num = text2.IndexOf('{');
-		while (num != -1)
+		string localizationKey = "%" + type.Name;
+		string localizedText = AgeLocalizer.Instance.LocalizeString(localizationKey);
+		int openIndex = localizedText.IndexOf('{');
+		while (openIndex != -1)
 		{
-			int num2 = text2.IndexOf('}', num);
-			if (num2 == -1)
+			int closeIndex = localizedText.IndexOf('}', openIndex);
+			if (closeIndex == -1)
 			{
 				break;
 			}
-			string oldValue = text2.Substring(num, num2 - num + 1);
-			string name = text2.Substring(num + 1, num2 - num - 1);
+			string oldValue = localizedText.Substring(openIndex, closeIndex - openIndex + 1);
+			string name = localizedText.Substring(openIndex + 1, closeIndex - openIndex - 1);
 			string newValue = string.Empty;
 			PropertyInfo property = type.GetProperty(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase);
 			if (property != null)
@@ -53,15 +53,15 @@ public abstract class Droppable : IXmlSerializable, IBinarySerializable, IDroppa
 					newValue = value.ToString();
 				}
 			}
-			text2 = text2.Replace(oldValue, newValue);
-			num = text2.IndexOf('{');
+			localizedText = localizedText.Replace(oldValue, newValue);
+			openIndex = localizedText.IndexOf('{');
 		}
 		// An empty localization falls back to the "%TypeName" key.
-		if (string.IsNullOrEmpty(text2))
+		if (string.IsNullOrEmpty(localizedText))
 		{
-			text2 += text;
+			localizedText += localizationKey;
 		}
-		return text2;
+		return localizedText;
 	}
 
 	public virtual string TooltipClass { get; set; }
