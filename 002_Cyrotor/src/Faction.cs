@@ -77,8 +77,8 @@ public class Faction : IDisposable, IDatatableElement, ICloneable, IDescriptorEf
 		}
 		// Assumes TraitReferences is not null, unlike the getter.
 		protected set {
-			bool flag = this.TraitReferences.Any((XmlNamedReference iterator) => iterator.Name == Faction.RandomFaction);
-			if (!flag) {
+			bool hasRandomFaction = this.TraitReferences.Any((XmlNamedReference iterator) => iterator.Name == Faction.RandomFaction);
+			if (!hasRandomFaction) {
 				List<XmlNamedReference> list = new List<XmlNamedReference>();
 				list.AddRange(this.TraitReferences);
 				XmlNamedReference item = new XmlNamedReference(Faction.RandomFaction.ToString());
@@ -255,9 +255,9 @@ public class Faction : IDisposable, IDatatableElement, ICloneable, IDescriptorEf
 		}
 		if (faction.AffinityMapping != null)
 		{
-			IDatabase<FactionTrait> database2 = Databases.GetDatabase<FactionTrait>(true);
+			IDatabase<FactionTrait> traitDatabase = Databases.GetDatabase<FactionTrait>(true);
 			FactionTrait factionTrait = null;
-			if (database2.TryGetValue(faction.AffinityMapping, out factionTrait))
+			if (traitDatabase.TryGetValue(faction.AffinityMapping, out factionTrait))
 			{
 				list.Add(factionTrait);
 			}
@@ -272,31 +272,31 @@ public class Faction : IDisposable, IDatatableElement, ICloneable, IDescriptorEf
 		}
 		// Deduplicating before expansion stops one trait being expanded twice.
 		list = list.Distinct<FactionTrait>().ToList<FactionTrait>();
-		int num = 0;
-		List<FactionTrait> list2 = new List<FactionTrait>();
-		// num keeps its position across passes, so each pass expands only traits added by the
+		int nextIndex = 0;
+		List<FactionTrait> subTraits = new List<FactionTrait>();
+		// nextIndex keeps its position across passes, so each pass expands only traits added by the
 		// previous pass; the loop ends when a pass adds nothing, which also stops on cycles.
 		do
 		{
-			list2.Clear();
-			while (num < list.Count)
+			subTraits.Clear();
+			while (nextIndex < list.Count)
 			{
-				FactionTrait factionTrait2 = list[num];
-				if (factionTrait2 != null)
+				FactionTrait factionTrait = list[nextIndex];
+				if (factionTrait != null)
 				{
-					if (factionTrait2.SubTraitReferences != null && factionTrait2.SubTraitReferences.Length > 0)
+					if (factionTrait.SubTraitReferences != null && factionTrait.SubTraitReferences.Length > 0)
 					{
-						list2.AddRange(factionTrait2.SubTraits);
+						subTraits.AddRange(factionTrait.SubTraits);
 					}
 				}
-				num++;
+				nextIndex++;
 			}
-			list2 = list2.Distinct<FactionTrait>().ToList<FactionTrait>();
-			list.AddRange(from iterator in list2
+			subTraits = subTraits.Distinct<FactionTrait>().ToList<FactionTrait>();
+			list.AddRange(from iterator in subTraits
 			where !list.Contains(iterator)
 			select iterator);
 		}
-		while (list2.Count != 0);
+		while (subTraits.Count != 0);
 		return list;
 	}
 	/// <summary>
