@@ -186,29 +186,29 @@ public class FactionTrait : IDatatableElement, ICategoryProvider, IDescriptorEff
         List<FactionTrait> list = new List<FactionTrait>(factionTraits);
         // The index is never reset, so each pass expands only the traits appended by the previous
         // pass.
-        int num = 0;
-        List<FactionTrait> list2 = new List<FactionTrait>();
+        int nextIndex = 0;
+        List<FactionTrait> subTraits = new List<FactionTrait>();
         do
         {
-            list2.Clear();
-            while (num < list.Count)
+            subTraits.Clear();
+            while (nextIndex < list.Count)
             {
-                FactionTrait factionTrait = list[num];
+                FactionTrait factionTrait = list[nextIndex];
                 if (factionTrait != null)
                 {
                     if (factionTrait.SubTraitReferences != null && factionTrait.SubTraitReferences.Length > 0)
                     {
-                        list2.AddRange(factionTrait.SubTraits);
+                        subTraits.AddRange(factionTrait.SubTraits);
                     }
                 }
-                num++;
+                nextIndex++;
             }
             // Duplicates within a pass, and traits already in the list, are dropped. Cycles
             // between sub-traits therefore end once no new trait turns up.
-            list2 = list2.Distinct<FactionTrait>().ToList<FactionTrait>();
-            list.AddRange(list2.Except<FactionTrait>(list));
+            subTraits = subTraits.Distinct<FactionTrait>().ToList<FactionTrait>();
+            list.AddRange(subTraits.Except<FactionTrait>(list));
         }
-        while (list2.Count != 0);
+        while (subTraits.Count != 0);
         return list;
     }
 
