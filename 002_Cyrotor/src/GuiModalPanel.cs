@@ -73,26 +73,26 @@ public class GuiModalPanel : Cyrotor.Unity.Gui.GuiModalPanel
 		// found wins. "TOPCLIPPER" and "BOTTOMCLIPPER" are tested before "PANEL" only by the else
 		// order, so a child named "XPanel" is never taken as a clipper.
 		AgeTransform[] allChildren = ((Component)this).GetComponentsInChildren<AgeTransform>();
-		int num = 0;
-		while (num < allChildren.Length)
+		int index = 0;
+		while (index < allChildren.Length)
 		{
-			if (((Object)allChildren[num]).name.ToUpper().EndsWith("PANEL"))
+			if (((Object)allChildren[index]).name.ToUpper().EndsWith("PANEL"))
 			{
-				mainPanelTransform = allChildren[num];
+				mainPanelTransform = allChildren[index];
 			}
-			else if (((Object)allChildren[num]).name.ToUpper().EndsWith("TOPCLIPPER"))
+			else if (((Object)allChildren[index]).name.ToUpper().EndsWith("TOPCLIPPER"))
 			{
-				topClipper = allChildren[num];
+				topClipper = allChildren[index];
 			}
-			else if (((Object)allChildren[num]).name.ToUpper().EndsWith("BOTTOMCLIPPER"))
+			else if (((Object)allChildren[index]).name.ToUpper().EndsWith("BOTTOMCLIPPER"))
 			{
-				bottomClipper = allChildren[num];
+				bottomClipper = allChildren[index];
 			}
-			else if (((Object)allChildren[num]).name.ToUpper().EndsWith("BACKDROP"))
+			else if (((Object)allChildren[index]).name.ToUpper().EndsWith("BACKDROP"))
 			{
-				backdrop = allChildren[num];
+				backdrop = allChildren[index];
 			}
-			num++;
+			index++;
 		}
 	}
 
@@ -102,11 +102,11 @@ public class GuiModalPanel : Cyrotor.Unity.Gui.GuiModalPanel
 		// Button alignment runs at load, after initialization has resolved the children, so
 		// aligners see final layout.
 		ButtonAligner[] buttonAligners = ((Component)this).GetComponentsInChildren<ButtonAligner>();
-		int num = 0;
-		while (num < buttonAligners.Length)
+		int index = 0;
+		while (index < buttonAligners.Length)
 		{
-			buttonAligners[num].Align();
-			num++;
+			buttonAligners[index].Align();
+			index++;
 		}
 		// The backdrop is optional; a panel with no child ending in "BACKDROP" keeps its own tint.
 		if ((Object)backdrop != (Object)null)
