@@ -70,18 +70,18 @@ public class HierarchicalPathfindingAStar
         {
             return null;
         }
-        // The search runs on the top built level. With 3 levels, b is 2.
-        byte b = (byte)(this.numberOfAbstractionLevel - 1);
-        return this.FindAbstractPath(searchZone, start, goal, b, pathfindingContext);
+        // The search runs on the top built level. With 3 levels, level is 2.
+        byte level = (byte)(this.numberOfAbstractionLevel - 1);
+        return this.FindAbstractPath(searchZone, start, goal, level, pathfindingContext);
     }
 
     private PathfindingResult FindAbstractPath(WorldRect searchZone, WorldPosition start, WorldPosition goal, byte b, PathfindingContext pathfindingContext)
     {
-        List<PathFindingNode> nodes = this.worldAbstractions[(int)b].GetClusterFromWorldPosition(start).Nodes;
-        PathFindingNode startNode = nodes.Find((PathFindingNode node) => node.Position.Row == start.Row && node.Position.Column == start.Column);
-        List<PathFindingNode> nodes2 = this.worldAbstractions[(int)b].GetClusterFromWorldPosition(goal).Nodes;
-        PathFindingNode goalNode = nodes2.Find((PathFindingNode node) => node.Position.Row == goal.Row && node.Position.Column == goal.Column);
-        bool flag = false;
+        List<PathFindingNode> startClusterNodes = this.worldAbstractions[(int)b].GetClusterFromWorldPosition(start).Nodes;
+        PathFindingNode startNode = startClusterNodes.Find((PathFindingNode node) => node.Position.Row == start.Row && node.Position.Column == start.Column);
+        List<PathFindingNode> goalClusterNodes = this.worldAbstractions[(int)b].GetClusterFromWorldPosition(goal).Nodes;
+        PathFindingNode goalNode = goalClusterNodes.Find((PathFindingNode node) => node.Position.Row == goal.Row && node.Position.Column == goal.Column);
+        bool startNodeInserted = false;
         if (startNode == null)
         {
             // A start or goal that is not already a node is added for this search only, joined to
@@ -89,21 +89,21 @@ public class HierarchicalPathfindingAStar
             // unchanged.
             startNode = new PathFindingNode(0, start);
             this.InsertNode(startNode, b, pathfindingContext);
-            flag = true;
+            startNodeInserted = true;
         }
-        bool flag2 = false;
+        bool goalNodeInserted = false;
         if (goalNode == null)
         {
             goalNode = new PathFindingNode(0, goal);
             this.InsertNode(goalNode, b, pathfindingContext);
-            flag2 = true;
+            goalNodeInserted = true;
         }
         PathfindingResult result = this.FindAbstractPath(searchZone, startNode, goalNode, b, pathfindingContext);
-        if (flag)
+        if (startNodeInserted)
         {
             this.RemoveNode(startNode, b);
         }
-        if (flag2)
+        if (goalNodeInserted)
         {
             this.RemoveNode(goalNode, b);
         }
@@ -255,7 +255,7 @@ public class HierarchicalPathfindingAStar
             closedSet.Add(pathFindingNode);
             for (int i = 0; i < pathFindingNode.Edges.Count; i++)
             {
-                bool flag = false;
+                bool shouldUpdate = false;
                 // Keeps only edges at or below the search level and destinations at or above it,
                 // so the search stays on one level's node set.
                 if (pathFindingNode.Edges[i].Level <= level)
@@ -276,27 +276,27 @@ public class HierarchicalPathfindingAStar
                                         float weigth = pathFindingNode.Edges[i].Weigth;
                                         if (!float.IsPositiveInfinity(weigth))
                                         {
-                                            float num = pathFindingNode.Dist + weigth;
+                                            float newDist = pathFindingNode.Dist + weigth;
                                             // A node already in the open set is updated only when
                                             // the new distance is strictly shorter. On an equal
                                             // cost the first parent is kept.
                                             if (!openSet.Contains(destination))
                                             {
                                                 openSet.Add(destination);
-                                                flag = true;
+                                                shouldUpdate = true;
                                             }
-                                            else if (num < destination.Dist)
+                                            else if (newDist < destination.Dist)
                                             {
-                                                flag = true;
+                                                shouldUpdate = true;
                                             }
                                             else
                                             {
-                                                flag = false;
+                                                shouldUpdate = false;
                                             }
-                                            if (flag)
+                                            if (shouldUpdate)
                                             {
                                                 destination.Previous = pathFindingNode;
-                                                destination.Dist = num;
+                                                destination.Dist = newDist;
                                                 destination.Score = destination.Dist + this.Heuristic(destination.Position, goal.Position);
                                             }
                                         }
