@@ -89,16 +89,16 @@ public class BattleUnitActionController : IDisposable
 		}
 		// BattleRange is truncated toward zero, so 2.9 becomes 2 and a target at distance 3 is
 		// rejected.
-		int num = (int)Math.Truncate((double)unit.GetPropertyValue(SimulationProperties.BattleRange));
+		int battleRange = (int)Math.Truncate((double)unit.GetPropertyValue(SimulationProperties.BattleRange));
 		int distance = this.worldPositionningService.GetDistance(unit.Position, target.Position);
-		if (distance > num)
+		if (distance > battleRange)
 		{
 			return false;
 		}
-		// Past the previous check distance is never above num, so num2 equals distance; for
+		// Past the previous check distance is never above battleRange, so effectiveDistance equals distance; for
 		// example, BattleRange 3, distance 2 and action Range 1 is rejected here.
-		int num2 = Math.Min(num, distance);
-		if (num2 > unitAction.Range)
+		int effectiveDistance = Math.Min(battleRange, distance);
+		if (effectiveDistance > unitAction.Range)
 		{
 			return false;
 		}
@@ -117,8 +117,8 @@ public class BattleUnitActionController : IDisposable
 			// The height difference is the target's height minus the unit's, so attacking downhill
 			// gives a negative value that never rejects. For example, at distance 2, unit height 0
 			// and target height 3 fail because 2 < 3.
-			int num3 = (int)(this.heightMap.GetValue(target.Position) - this.heightMap.GetValue(unit.Position));
-			if (distance < num3)
+			int heightDifference = (int)(this.heightMap.GetValue(target.Position) - this.heightMap.GetValue(unit.Position));
+			if (distance < heightDifference)
 			{
 				return false;
 			}
@@ -141,9 +141,9 @@ public class BattleUnitActionController : IDisposable
 		float propertyValue = unit.GetPropertyValue(SimulationProperties.Critical);
 		// Computes Critical / (Critical + 100). For example, Critical 50 gives 50 * 100 / 150 /
 		// 100 ≈ 0.333, and Critical 0 gives 0.
-		float num = propertyValue * 100f / (propertyValue + 100f) / 100f;
+		float criticalChance = propertyValue * 100f / (propertyValue + 100f) / 100f;
 		// One roll per call, so every action added to this state shares the same critical result.
-		bool isCritical = this.battleSimulation.BattleSimulationRandom.NextDouble() <= (double)num;
+		bool isCritical = this.battleSimulation.BattleSimulationRandom.NextDouble() <= (double)criticalChance;
 		IEnumerable<BattleUnitActionController.UnitAction> availableActions = this.GetAvailableActions(unit, actionType);
 		foreach (BattleUnitActionController.UnitAction unitAction in availableActions)
 		{
