@@ -172,29 +172,29 @@ public class CityLabelLayerPanel : GuiPlayerControllerPanel
         }
         // Content is refreshed on every tenth FixedUpdate tick (counter 20 refreshes, counter 21
         // does not) and whenever the label is rebound below.
-        bool flag = this.counter % 10 == 0;
+        bool needsRefresh = this.counter % 10 == 0;
         // Labels are reused in list order, so a label can hold another city from an earlier
         // update. In that case it is rebound, shown and refreshed at once.
         if (component.City != worldDistrict.District.City)
         {
             component.Bind(worldDistrict.District.City, base.GuiService.GuiPanelHelper);
             tableitem.Visible = true;
-            flag = true;
+            needsRefresh = true;
         }
-        Vector3 vector = ((IWorldEntityWithInterfaceConstraintCulling)worldDistrict).AnchorPosition;
-        Vector3 vector2 = cameraController.Camera.WorldToScreenPoint(vector);
-        Vector3 vector3 = cameraController.Camera.WorldToScreenPoint(worldDistrict.Transform.position);
+        Vector3 anchorPosition = ((IWorldEntityWithInterfaceConstraintCulling)worldDistrict).AnchorPosition;
+        Vector3 anchorScreenPosition = cameraController.Camera.WorldToScreenPoint(anchorPosition);
+        Vector3 districtScreenPosition = cameraController.Camera.WorldToScreenPoint(worldDistrict.Transform.position);
         // WorldToScreenPoint counts y from the bottom of the screen, while the label's Y counts
         // from the top. With a screen height of 1080, an anchor at y 700 and a label height of 40,
         // Y becomes 340, which puts the label's bottom edge on the anchor. X is moved left by
         // LeftOffset.
-        Vector2 vector4 = new Vector3(vector2.x - component.LeftOffset, Screen.height - vector2.y - component.Height);
-        component.AgeTransform.X = vector4.x;
-        component.AgeTransform.Y = vector4.y;
+        Vector2 labelPosition = new Vector3(anchorScreenPosition.x - component.LeftOffset, Screen.height - anchorScreenPosition.y - component.Height);
+        component.AgeTransform.X = labelPosition.x;
+        component.AgeTransform.Y = labelPosition.y;
         // The pin line spans the screen distance from the anchor down to the district itself. An
         // anchor at y 700 and a base at y 640 give a height of 60.
-        component.PinLine.AgeTransform.Height = vector2.y - vector3.y;
-        if (flag)
+        component.PinLine.AgeTransform.Height = anchorScreenPosition.y - districtScreenPosition.y;
+        if (needsRefresh)
         {
             component.RefreshContent();
         }
