@@ -510,11 +510,11 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 	public override void ReadXml(XmlReader reader)
 	{
 		base.ReadXml(reader);
-		int attribute = reader.GetAttribute<int>("Count");
+		int cityCount = reader.GetAttribute<int>("Count");
 		var mainCityGuid = reader.GetAttribute<ulong>("MainCityGuid");
 		reader.ReadStartElement("Cities");
 		this.cities.Clear();
-		for (int index = 0; index < attribute; index++)
+		for (int index = 0; index < cityCount; index++)
 		{
 			var guid = reader.GetAttribute<ulong>("GUID");
 			var city = new City((GameEntityGUID)guid) { Empire = base.Empire as Empire };
@@ -529,10 +529,10 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 		}
 		reader.ReadEndElement("Cities");
 
-		int attribute2 = reader.GetAttribute<int>("Count");
+		int assimilatedFactionCount = reader.GetAttribute<int>("Count");
 		reader.ReadStartElement("AssimilatedFactions");
 		this.assimilatedFactions.Clear();
-		for (int index2 = 0; index2 < attribute2; index2++)
+		for (int factionIndex = 0; factionIndex < assimilatedFactionCount; factionIndex++)
 		{
 			string factionName = reader.ReadElementString("AssimilatedFaction");
 
@@ -645,8 +645,8 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 
 	public bool CanAffordAssimilation()
 	{
-		float num = -DepartmentOfTheInterior.GetAssimilationCost(this.Empire);
-		return this.departmentOfTheTreasury.IsTransferOfResourcePossible(this.Empire, "EmpirePoint", ref num);
+		float amount = -DepartmentOfTheInterior.GetAssimilationCost(this.Empire);
+		return this.departmentOfTheTreasury.IsTransferOfResourcePossible(this.Empire, "EmpirePoint", ref amount);
 	}
 
 	public void GetAssimilableMinorEmpires(ref List<MinorEmpire> assimilableMinorEmpires)
@@ -3292,16 +3292,16 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 		}
 
 		float propertyValue = villageAt.Empire.GetPropertyValue(SimulationProperties.BribeCost);
-		float num = DepartmentOfTheTreasury.ConvertCostsTo(DepartmentOfTheTreasury.Resources.EmpireMoney, "Bribe", propertyValue, base.Empire);
-		num = DepartmentOfTheTreasury.ComputeCostWithReduction(Empire, num, "Bribe", CostReduction.ReductionType.Buyout);
-		num *= -1f;
+		float bribeCost = DepartmentOfTheTreasury.ConvertCostsTo(DepartmentOfTheTreasury.Resources.EmpireMoney, "Bribe", propertyValue, base.Empire);
+		bribeCost = DepartmentOfTheTreasury.ComputeCostWithReduction(Empire, bribeCost, "Bribe", CostReduction.ReductionType.Buyout);
+		bribeCost *= -1f;
 
-		if (!this.departmentOfTheTreasury.IsTransferOfResourcePossible(this.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref num))
+		if (!this.departmentOfTheTreasury.IsTransferOfResourcePossible(this.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref bribeCost))
 		{
 			return false;
 		}
 
-		order.BribeCost = num;
+		order.BribeCost = bribeCost;
 
 		return true;
 	}
