@@ -115,10 +115,10 @@ public class EntityInfoAIHelper : AIHelper, IEntityInfoAIHelper, IService
 
 	public float GetCityLevelOfImprovment(City city)
 	{
-		// num sums the production cost of every improvement the empire can currently build, and
-		// num2 sums the cost of those the city already has.
-		float num = 0f;
-		float num2 = 0f;
+		// availableCost sums the production cost of every improvement the empire can currently build, and
+		// builtCost sums the cost of those the city already has.
+		float availableCost = 0f;
+		float builtCost = 0f;
 		DepartmentOfIndustry agency = city.Empire.GetAgency<DepartmentOfIndustry>();
 		DepartmentOfIndustry.ConstructibleElement[] availableConstructibleElements = ((IConstructibleElementDatabase)agency).GetAvailableConstructibleElements(new StaticString[]
 		{
@@ -128,22 +128,22 @@ public class EntityInfoAIHelper : AIHelper, IEntityInfoAIHelper, IService
 		for (int i = 0; i < availableConstructibleElements.Length; i++)
 		{
 			DepartmentOfIndustry.ConstructibleElement constructibleElement = availableConstructibleElements[i];
-			num += DepartmentOfTheTreasury.GetProductionCostWithBonus(city.SimulationObject, constructibleElement, DepartmentOfTheTreasury.Resources.Production);
+			availableCost += DepartmentOfTheTreasury.GetProductionCostWithBonus(city.SimulationObject, constructibleElement, DepartmentOfTheTreasury.Resources.Production);
 			for (int j = 0; j < city.CityImprovements.Count; j++)
 			{
 				if (city.CityImprovements[j].CityImprovementDefinition.Name == constructibleElement.Name)
 				{
-					num2 += DepartmentOfTheTreasury.GetProductionCostWithBonus(city.SimulationObject, constructibleElement, DepartmentOfTheTreasury.Resources.Production);
+					builtCost += DepartmentOfTheTreasury.GetProductionCostWithBonus(city.SimulationObject, constructibleElement, DepartmentOfTheTreasury.Resources.Production);
 				}
 			}
 		}
 		// With nothing available the city counts as fully improved; otherwise costs of 100 and 50,
 		// with only the 50 built, give 50 / 150, about 0.33.
-		if (num == 0f)
+		if (availableCost == 0f)
 		{
 			return 1f;
 		}
-		return num2 / num;
+		return builtCost / availableCost;
 	}
 
 	public bool GetListOfDistrictToInteractWith(WorldPosition position, City city, out List<GameEntityGUID> list)
