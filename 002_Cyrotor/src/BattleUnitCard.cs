@@ -87,10 +87,10 @@ public class BattleUnitCard : GuiPanel
             this.StrategiesContainer.Visible = true;
             // Strategies can be changed only during a battle in progress and its targeting phase.
             // Outside that the toggles show the current strategy but are disabled.
-            bool flag = this.WorldBattleUnit.WorldEncounter.Encounter.EncounterState == EncounterState.BattleIsInProgress && this.WorldBattleUnit.WorldEncounter.Encounter.IsInTargetingPhase();
-            this.OffensiveToggle.AgeTransform.Enable = flag;
-            this.DefensiveToggle.AgeTransform.Enable = flag;
-            this.HoldPositionToggle.AgeTransform.Enable = flag;
+            bool canChangeStrategy = this.WorldBattleUnit.WorldEncounter.Encounter.EncounterState == EncounterState.BattleIsInProgress && this.WorldBattleUnit.WorldEncounter.Encounter.IsInTargetingPhase();
+            this.OffensiveToggle.AgeTransform.Enable = canChangeStrategy;
+            this.DefensiveToggle.AgeTransform.Enable = canChangeStrategy;
+            this.HoldPositionToggle.AgeTransform.Enable = canChangeStrategy;
             this.OffensiveToggle.State = (this.WorldBattleUnit.EncounterUnit.Strategy == "BattleTargetingStrategyOffense");
             this.DefensiveToggle.State = (this.WorldBattleUnit.EncounterUnit.Strategy == "BattleTargetingStrategyDefense");
             this.HoldPositionToggle.State = (this.WorldBattleUnit.EncounterUnit.Strategy == "BattleTargetingStrategyHoldPosition");
@@ -123,12 +123,12 @@ public class BattleUnitCard : GuiPanel
         }
         // A two-pixel gap scaled by the UI upscale factor. The card height is the sum of its four
         // sub-panels plus three gaps, and the strategies row and one more gap when visible.
-        float num = 2f * AgeUtils.CurrentUpscaleFactor();
-        this.panelFeatureExperience.AgeTransform.Y = this.panelFeatureCapacities.AgeTransform.Y + this.panelFeatureCapacities.AgeTransform.Height + num;
-        base.AgeTransform.Height = this.panelFeatureHeader.AgeTransform.Height + this.panelFeatureAttributes.AgeTransform.Height + this.panelFeatureCapacities.AgeTransform.Height + this.panelFeatureExperience.AgeTransform.Height + 3f * num;
+        float gap = 2f * AgeUtils.CurrentUpscaleFactor();
+        this.panelFeatureExperience.AgeTransform.Y = this.panelFeatureCapacities.AgeTransform.Y + this.panelFeatureCapacities.AgeTransform.Height + gap;
+        base.AgeTransform.Height = this.panelFeatureHeader.AgeTransform.Height + this.panelFeatureAttributes.AgeTransform.Height + this.panelFeatureCapacities.AgeTransform.Height + this.panelFeatureExperience.AgeTransform.Height + 3f * gap;
         if (this.StrategiesContainer.Visible)
         {
-            base.AgeTransform.Height += this.StrategiesContainer.Height + num;
+            base.AgeTransform.Height += this.StrategiesContainer.Height + gap;
         }
     }
 
