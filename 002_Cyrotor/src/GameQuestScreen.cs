@@ -475,13 +475,13 @@ public class GameQuestScreen : GuiPlayerControllerScreen
 					QuestStepItem currentQuestStepItem = this.activeQuestSteps[j];
 					// The flag is true when no known step matches this row's StepIndex. Such a row
 					// is drawn at half alpha.
-					bool flag = knownSteps.FirstOrDefault((QuestStep match) => this.CurrentQuest.GetStepIndexByName(match.Name) == currentQuestStepItem.StepIndex) == null;
-					currentQuestStepItem.AgeTransform.Alpha = ((!flag) ? 1f : 0.5f);
+					bool isUnknownStep = knownSteps.FirstOrDefault((QuestStep match) => this.CurrentQuest.GetStepIndexByName(match.Name) == currentQuestStepItem.StepIndex) == null;
+					currentQuestStepItem.AgeTransform.Alpha = ((!isUnknownStep) ? 1f : 0.5f);
 					bool alwaysVisible = currentQuestStepItem.QuestStep.AlwaysVisible;
 					// Unknown steps that are not AlwaysVisible show "?" with the "current" status
 					// icon and color, no tooltip, and an unknown reward. AlwaysVisible steps stay
 					// dimmed but keep their text.
-					if (flag && !alwaysVisible)
+					if (isUnknownStep && !alwaysVisible)
 					{
 						if (guiPanelHelper.TryGetGuiElement("QuestStatusCurrent", out guiElement))
 						{
@@ -525,8 +525,8 @@ public class GameQuestScreen : GuiPlayerControllerScreen
 		component.State = true;
 		for (int i = 0; i < this.QuestTable.GetChildren().Count; i++)
 		{
-			QuestItem component2 = this.QuestTable.GetChildren()[i].GetComponent<QuestItem>();
-			component2.SelectionHighlight.State = (component2.Quest == this.CurrentQuest && component2.AgeTransform.Alpha > 0f);
+			QuestItem questItem = this.QuestTable.GetChildren()[i].GetComponent<QuestItem>();
+			questItem.SelectionHighlight.State = (questItem.Quest == this.CurrentQuest && questItem.AgeTransform.Alpha > 0f);
 		}
 
 		this.RefreshQuestInformation();
