@@ -281,17 +281,17 @@ public abstract class GarrisonWorldCursor : WorldCursor
 			}
 			else
 			{
-				IGarrison garrison2 = this.garrisonByWorldPosition[highlightedWorldPosition];
+				IGarrison garrison = this.garrisonByWorldPosition[highlightedWorldPosition];
 				// Free slots are clamped at zero. For example, MaximumUnitSlot 8 and
 				// CurrentUnitSlot 6 give 2, so a selection needing 3 slots shows the warning with
 				// 2. The warning appears only if the target is an Army.
-				int num = Mathf.Max(garrison2.MaximumUnitSlot - garrison2.CurrentUnitSlot, 0);
-				if (this.NewUnitSlotCount > num)
+				int freeSlotCount = Mathf.Max(garrison.MaximumUnitSlot - garrison.CurrentUnitSlot, 0);
+				if (this.NewUnitSlotCount > freeSlotCount)
 				{
-					Army army = garrison2 as Army;
+					Army army = garrison as Army;
 					if (army != null)
 					{
-						string text = string.Format(AgeLocalizer.Instance.LocalizeString("%UnitsTransferNotEnoughSlotsInTargetArmy"), num);
+						string text = string.Format(AgeLocalizer.Instance.LocalizeString("%UnitsTransferNotEnoughSlotsInTargetArmy"), freeSlotCount);
 						QuickWarningPanel.Show(text);
 					}
 				}
@@ -301,8 +301,8 @@ public abstract class GarrisonWorldCursor : WorldCursor
 		{
 			// The empty neighbour passed IsTransferable, so the selected units leave the garrison
 			// to form a new army on that tile.
-			OrderTransferGarrisonToNewArmy order2 = new OrderTransferGarrisonToNewArmy(this.Garrison.Empire.Index, this.Garrison.GUID, this.TransferedUnitGuids, highlightedWorldPosition, StaticString.Empty, false);
-			this.Garrison.Empire.PlayerControllers.Client.PostOrder(order2);
+			OrderTransferGarrisonToNewArmy order = new OrderTransferGarrisonToNewArmy(this.Garrison.Empire.Index, this.Garrison.GUID, this.TransferedUnitGuids, highlightedWorldPosition, StaticString.Empty, false);
+			this.Garrison.Empire.PlayerControllers.Client.PostOrder(order);
 		}
 		else if (this.SelectedUnits.Length < this.Garrison.StandardUnits.Count && (!this.PathfindingService.IsTilePassable(highlightedWorldPosition, this.pathfindingContext, default(PathfindingFlags)) || !this.PathfindingService.IsTransitionPassable(this.GarrisonPosition, highlightedWorldPosition, this.pathfindingContext, default(PathfindingFlags), null)))
 		{
