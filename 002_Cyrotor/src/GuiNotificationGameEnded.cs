@@ -33,19 +33,19 @@ public class GuiNotificationGameEnded : GuiNotification
 
 	public override string FormatDescription(string baseFormat, IGuiService guiService)
 	{
-		bool flag = false;
-		IGameService service = Services.GetService<IGameService>();
-		IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
+		bool isVictory = false;
+		IGameService gameService = Services.GetService<IGameService>();
+		IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
 		// The text reads as a victory when the first victory condition of the active player's
 		// empire has the ReadOnlyVictory category.
 		for (int i = 0; i < this.EmpireInfo.Length; i++)
 		{
-			if (service2 != null && service2.ActivePlayerController != null && i == service2.ActivePlayerController.Empire.Index && this.EmpireInfo[i].VictoryConditions != null && this.EmpireInfo[i].VictoryConditions.Length > 0 && this.EmpireInfo[i].VictoryConditions[0].Category == VictoryCondition.ReadOnlyVictory)
+			if (playerControllerRepositoryService != null && playerControllerRepositoryService.ActivePlayerController != null && i == playerControllerRepositoryService.ActivePlayerController.Empire.Index && this.EmpireInfo[i].VictoryConditions != null && this.EmpireInfo[i].VictoryConditions.Length > 0 && this.EmpireInfo[i].VictoryConditions[0].Category == VictoryCondition.ReadOnlyVictory)
 			{
-				flag = true;
+				isVictory = true;
 			}
 		}
-		if (flag)
+		if (isVictory)
 		{
 			return AgeLocalizer.Instance.LocalizeString("%NotificationGameEndedVictoryDescription");
 		}
@@ -54,13 +54,13 @@ public class GuiNotificationGameEnded : GuiNotification
 
 	public override string GetGuiElementName()
 	{
-		IGameService service = Services.GetService<IGameService>();
-		IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-		if (service2 != null && service2.ActivePlayerController != null)
+		IGameService gameService = Services.GetService<IGameService>();
+		IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+		if (playerControllerRepositoryService != null && playerControllerRepositoryService.ActivePlayerController != null)
 		{
 			// The active empire's Index is used directly as an array index; LoadEvent sized the
 			// array from the NumberOfMajorFactions lobby value.
-			EmpireInfo empireInfo = this.EmpireInfo[service2.ActivePlayerController.Empire.Index];
+			EmpireInfo empireInfo = this.EmpireInfo[playerControllerRepositoryService.ActivePlayerController.Empire.Index];
 			// Any victory condition, whatever its category, selects the Victory name.
 			if (empireInfo.VictoryConditions.Length > 0)
 			{
