@@ -83,7 +83,7 @@ public class BattleUnitsListPanel : GuiPanel
 
     protected override IEnumerator OnLoad()
     {
-        yield return (object)base.OnLoad();
+        yield return base.OnLoad();
 
         // Created at load; Bind before load or after unload would hit a null list.
         this.guiUnits = new List<GuiUnit>();
