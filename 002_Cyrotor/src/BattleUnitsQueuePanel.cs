@@ -258,9 +258,9 @@ public class BattleUnitsQueuePanel : GuiPanel
     {
         public int Compare(AgeTransform left, AgeTransform right)
         {
-            BattleUnitItem component = left.GetComponent<BattleUnitItem>();
-            BattleUnitItem component2 = right.GetComponent<BattleUnitItem>();
-            return component.CompareTo(component2);
+            BattleUnitItem leftItem = left.GetComponent<BattleUnitItem>();
+            BattleUnitItem rightItem = right.GetComponent<BattleUnitItem>();
+            return leftItem.CompareTo(rightItem);
         }
     }
 }
