@@ -19,7 +19,7 @@ public class CommanderMessage : BlackboardMessage
 
 	public CommanderMessage() : base(BlackboardLayerID.Empire)
 	{
-		base.TimeOut = -2147483648;
+		base.TimeOut = int.MinValue;
 	}
 
 	public override void ReadXml(XmlReader reader)
