@@ -140,8 +140,8 @@ public class ContractPanel : GuiPanel
 		{
 			// The height assumes every row is as tall as the first one: rows of 30 with margin 4
 			// and spacing 6 take 40 each, so 3 terms give 120.
-			float num2 = BilateralTermsTable.GetChildren()[0].Height + BilateralTermsTable.VerticalMargin + BilateralTermsTable.VerticalSpacing;
-			BilateralTermsTable.Height = num2 * (float)terms.Count;
+			float rowHeight = BilateralTermsTable.GetChildren()[0].Height + BilateralTermsTable.VerticalMargin + BilateralTermsTable.VerticalSpacing;
+			BilateralTermsTable.Height = rowHeight * (float)terms.Count;
 		}
 		else
 		{
@@ -157,8 +157,8 @@ public class ContractPanel : GuiPanel
 		termsTable.RefreshChildrenIList(terms, refreshTermLineDelegate, true, false);
 		if (termsTable.GetChildren().Count > 0)
 		{
-			float num2 = termsTable.GetChildren()[0].Height + termsTable.VerticalMargin + termsTable.VerticalSpacing;
-			termsTable.Height = num2 * (float)terms.Count;
+			float rowHeight = termsTable.GetChildren()[0].Height + termsTable.VerticalMargin + termsTable.VerticalSpacing;
+			termsTable.Height = rowHeight * (float)terms.Count;
 		}
 		else
 		{
