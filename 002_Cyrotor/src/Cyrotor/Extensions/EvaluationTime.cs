@@ -16,8 +16,7 @@ namespace Cyrotor.Extensions
 			this.lastTime += 1;
 			// Wraps before reaching ushort.MaxValue, so Increase keeps values in 1–65534 and never
 			// yields 0. default(EvaluationTime) still starts at 0.
-			bool flag = this.lastTime == 65535;
-			if (flag)
+			if (this.lastTime == ushort.MaxValue)
 			{
 				this.lastTime = 1;
 			}
