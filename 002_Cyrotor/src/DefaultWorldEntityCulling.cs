@@ -178,7 +178,7 @@ public class DefaultWorldEntityCulling : WorldViewTechniqueAncillary, Cyrotor.Un
         }
         // Raised every frame after visibility is decided, using one shared args instance.
         if ((object)WorldEntityCullingUpdate != null) {
-            WorldEntityCullingUpdate.Invoke((object)this, worldEntityCullingUpdateEventArgs);
+            WorldEntityCullingUpdate.Invoke(this, worldEntityCullingUpdateEventArgs);
         }
     }
 }
