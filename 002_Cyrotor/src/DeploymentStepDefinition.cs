@@ -64,7 +64,7 @@ public class DeploymentStepDefinition : IDatatableElement
 	{
 		get
 		{
-			if (this.BaseDuration == 2147483647)
+			if (this.BaseDuration == int.MaxValue)
 			{
 				return "Infinity";
 			}
