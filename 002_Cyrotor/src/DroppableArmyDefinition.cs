@@ -61,20 +61,20 @@ public class DroppableArmyDefinition : Droppable
 
 	public override void Deserialize(System.IO.BinaryReader reader)
 	{
-		int num = reader.ReadInt32();
-		if (num < 0)
+		int unitDesignCount = reader.ReadInt32();
+		if (unitDesignCount < 0)
 		{
 			throw new System.IO.InvalidDataException("Negative element count.");
 		}
 		System.IO.Stream stream = reader.BaseStream;
 		// Each string takes at least one byte for its length prefix, so the count can be no larger
 		// than the remaining bytes.
-		if (stream.CanSeek && num > stream.Length - stream.Position)
+		if (stream.CanSeek && unitDesignCount > stream.Length - stream.Position)
 		{
 			throw new System.IO.EndOfStreamException();
 		}
-		this.UnitDesigns = new string[num];
-        for (int i = 0; i < num; i++)
+		this.UnitDesigns = new string[unitDesignCount];
+        for (int i = 0; i < unitDesignCount; i++)
 		{
 			this.UnitDesigns[i] = reader.ReadString();
 		}
