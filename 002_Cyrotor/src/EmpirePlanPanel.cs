@@ -106,10 +106,10 @@ public class EmpirePlanPanel : GuiPanel
 		yield return base.OnLoadGame();
 		this.initialPlanTurn = 0;
 		string empirePlanPeriodString = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue("Gameplay/Agencies/DepartmentOfPlanificationAndDevelopment/EmpirePlanPeriod");
-		int num;
-		if(int.TryParse(empirePlanPeriodString, out num))
+		int planPeriod;
+		if(int.TryParse(empirePlanPeriodString, out planPeriod))
 		{ 
-			this.initialPlanTurn = num;
+			this.initialPlanTurn = planPeriod;
 		}
 
 		yield break;
