@@ -177,8 +177,8 @@ public class EncounterTargetingPhaseWorldCursor : EncounterWorldCursor
 			// or position.
 			if (Selection != null && this.HighlightedBattleUnit == Selection && Input.GetKey(KeyCode.LeftAlt))
 			{
-				OrderChangeUnitTargeting order2 = new OrderChangeUnitTargeting(this.Encounter.GUID, this.Contender.GUID, Selection.WorldBattleUnit.Unit.GUID);
-				PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order2);
+				OrderChangeUnitTargeting order = new OrderChangeUnitTargeting(this.Encounter.GUID, this.Contender.GUID, Selection.WorldBattleUnit.Unit.GUID);
+				PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order);
 				break;
 			}
 			// A planned path wins over a hovered unit: the order carries the remembered position
@@ -196,8 +196,8 @@ public class EncounterTargetingPhaseWorldCursor : EncounterWorldCursor
 			// unit with an encounter unit.
 			if (this.HighlightedBattleUnit != null && this.HighlightedBattleUnit.WorldBattleUnit != null && Selection != null && Selection.WorldBattleUnit != null && Selection.WorldBattleUnit.EncounterUnit != null && Selection.WorldBattleUnit.EncounterUnit.IsUnitValidAsTarget(this.HighlightedBattleUnit.WorldBattleUnit.EncounterUnit))
 			{
-				OrderChangeUnitTargeting order3 = new OrderChangeUnitTargeting(this.Encounter.GUID, this.Contender.GUID, Selection.WorldBattleUnit.Unit.GUID, this.HighlightedBattleUnit.WorldBattleUnit.Unit.GUID, WorldCursor.HighlightedWorldPosition);
-				PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order3);
+				OrderChangeUnitTargeting order = new OrderChangeUnitTargeting(this.Encounter.GUID, this.Contender.GUID, Selection.WorldBattleUnit.Unit.GUID, this.HighlightedBattleUnit.WorldBattleUnit.Unit.GUID, WorldCursor.HighlightedWorldPosition);
+				PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order);
 			}
 			break;
 		}
