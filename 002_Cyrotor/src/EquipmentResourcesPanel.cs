@@ -80,12 +80,12 @@ public class EquipmentResourcesPanel : GuiPanel
         // Money is read fresh from the agency each refresh and shows 0 when there is no treasury
         // or no stock value.
         DepartmentOfTheTreasury agency = this.Empire.GetAgency<DepartmentOfTheTreasury>();
-        float num = 0f;
+        float moneyStock = 0f;
         if (agency != null)
         {
-            agency.TryGetResourceStockValue(this.Empire.SimulationObject, global::DepartmentOfTheTreasury.Resources.EmpireMoney, out num, false);
+            agency.TryGetResourceStockValue(this.Empire.SimulationObject, global::DepartmentOfTheTreasury.Resources.EmpireMoney, out moneyStock, false);
         }
-        this.DustValue.Text = GuiFormater.FormatStock(num, global::DepartmentOfTheTreasury.Resources.EmpireMoney, 1);
+        this.DustValue.Text = GuiFormater.FormatStock(moneyStock, global::DepartmentOfTheTreasury.Resources.EmpireMoney, 1);
         this.ResourceEnumerator.RefreshContent();
         base.RefreshContent();
     }
