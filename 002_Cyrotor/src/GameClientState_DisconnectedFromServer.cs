@@ -24,7 +24,7 @@ public class GameClientState_DisconnectedFromServer : GameClientState
 		this.acknowledged = false;
 		
 		string text = String.Empty;
-		int num = 0;
+		int errorCode = 0;
 		GameDisconnectionReason gameDisconnectionReason = GameDisconnectionReason.Default;
 		
 		// Parameters are read only when exactly three are given, in the order state, reason, error
@@ -44,12 +44,12 @@ public class GameClientState_DisconnectedFromServer : GameClientState
 				",reason=",
 				gameDisconnectionReason
 			});
-			num = (int)parameters[2];
+			errorCode = (int)parameters[2];
 			text = string.Concat(new object[]
 			{
 				text,
 				",errcode=",
-				num
+				errorCode
 			});
 		}
 		
@@ -73,7 +73,7 @@ public class GameClientState_DisconnectedFromServer : GameClientState
 					{
 						gameDisconnectionReason,
 						(int)gameDisconnectionReason,
-						num
+						errorCode
 					}), "Error", MessagePanelButtons.Ok, new MessagePanel.EventHandler(this.DisconnectionNotified), MessagePanelType.IMPORTANT, new MessagePanelButton[0]);
 				}
 				else
@@ -95,7 +95,7 @@ public class GameClientState_DisconnectedFromServer : GameClientState
 					{
 						gameDisconnectionReason,
 						(int)gameDisconnectionReason,
-						num
+						errorCode
 					}), "Error", MessagePanelButtons.Ok, new MessagePanel.EventHandler(this.DisconnectionNotified), MessagePanelType.IMPORTANT, new MessagePanelButton[0]);
 				}
 				else
