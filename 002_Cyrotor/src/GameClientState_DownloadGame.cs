@@ -63,8 +63,8 @@ public class GameClientState_DownloadGame : GameClientState
 			// Resends once at least 1.0 of Session.Time has passed since the last send. For
 			// example, after a send at 10.0 there is no resend at 10.6, and a resend happens at
 			// 11.0.
-			double num = base.Session.Time - this.TimeWhenLastMessageWasSentToServer;
-			if (num >= 1.0)
+			double elapsedTime = base.Session.Time - this.TimeWhenLastMessageWasSentToServer;
+			if (elapsedTime >= 1.0)
 			{
 				this.SendDownloadGameMessageToServer();
 			}
@@ -97,18 +97,18 @@ public class GameClientState_DownloadGame : GameClientState
 			var gameServerDownloadGameResponseMessage = e.Message as GameServerDownloadGameResponseMessage;
 			if (gameServerDownloadGameResponseMessage != null && gameServerDownloadGameResponseMessage.Binary != null)
 			{
-				string text = "Quicksave";
+				string fileName = "Quicksave";
 			var service = Cyrotor.Unity.Framework.Services.GetService<ILocalizationService>();
 			if (service != null)
 				{
 					// The file name falls back to "Quicksave" when no localization service exists;
 					// the ".zip" extension is added afterwards.
-					text = (string)service.Localize(DownloadSaveFileName, text);
+					fileName = (string)service.Localize(DownloadSaveFileName, fileName);
 				}
-				string text2 = System.IO.Path.Combine(Cyrotor.Unity.Framework.Application.TempDirectory, text) + ".zip";
-				System.IO.File.WriteAllBytes(text2, gameServerDownloadGameResponseMessage.Binary);
+				string filePath = System.IO.Path.Combine(Cyrotor.Unity.Framework.Application.TempDirectory, fileName) + ".zip";
+				System.IO.File.WriteAllBytes(filePath, gameServerDownloadGameResponseMessage.Binary);
 			GameSaveDescriptor gameSaveDescriptor;
-			this.GameSerializationService.TryExtractGameSaveDescriptorFromFile(text2, out gameSaveDescriptor, true);
+			this.GameSerializationService.TryExtractGameSaveDescriptorFromFile(filePath, out gameSaveDescriptor, true);
 		}
 	}
 }
