@@ -69,18 +69,18 @@ public class GuiNotificationCitySiegeUpdate : GuiNotification
 
 	private void CitiesCollectionChanged(object sender, global::System.ComponentModel.CollectionChangeEventArgs e)
 	{
-		bool flag = false;
+		bool cityFound = false;
 		for (int i = 0; i < this.departmentOfTheInterior.Cities.Count; i++)
 		{
 			if (this.departmentOfTheInterior.Cities[i].GUID == this.CityGuid)
 			{
-				flag = true;
+				cityFound = true;
 				break;
 			}
 		}
 		// The scan runs again on every change, so the notification becomes visible again if the
 		// city reappears in the list.
-		base.Visible = flag;
+		base.Visible = cityFound;
 		if (!base.Visible && base.Open)
 		{
 			base.Open = false;
