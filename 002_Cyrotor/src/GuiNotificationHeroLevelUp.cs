@@ -33,8 +33,8 @@ public class GuiNotificationHeroLevelUp : GuiNotificationHeroBase
 			Unit unit = gameEntity as Unit;
 			// The displayed level is stored as a float and rounded to the nearest integer, so 3.6
 			// shows as 4.
-			int num = Mathf.RoundToInt(unit.GetPropertyValue(SimulationProperties.LevelDisplayed));
-			return string.Format(AgeLocalizer.Instance.LocalizeString(baseFormat), unit.UnitDesign.LocalizedName, num);
+			int level = Mathf.RoundToInt(unit.GetPropertyValue(SimulationProperties.LevelDisplayed));
+			return string.Format(AgeLocalizer.Instance.LocalizeString(baseFormat), unit.UnitDesign.LocalizedName, level);
 		}
 		return "Invalid hero";
 	}
