@@ -45,15 +45,15 @@ public class GuiNotificationMinorFactionAssimilable : GuiNotification
 
 	public override void OnItemClick(object itemDataUnused)
 	{
-		IGameService service = Services.GetService<IGameService>();
-		IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-		Empire empire = service2.ActivePlayerController.Empire as Empire;
+		IGameService gameService = Services.GetService<IGameService>();
+		IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+		Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
 		// The slot count is a float property rounded to an integer.
-		int num = Mathf.RoundToInt(empire.GetPropertyValue(SimulationProperties.MinorFactionSlotCount));
+		int slotCount = Mathf.RoundToInt(empire.GetPropertyValue(SimulationProperties.MinorFactionSlotCount));
 		ReadOnlyCollection<Faction> assimilatedFactions = empire.GetAgency<DepartmentOfTheInterior>().AssimilatedFactions;
 		// With 3 slots and 2 assimilated factions, the choice panel opens on slot 2, the first
 		// free one. When every slot is taken, the empire screen opens instead.
-		if (num > assimilatedFactions.Count)
+		if (slotCount > assimilatedFactions.Count)
 		{
 			MinorFactionChoiceModalPanel guiPanel = base.GuiService.GetGuiPanel<MinorFactionChoiceModalPanel>();
 			guiPanel.OriginSlot = assimilatedFactions.Count;
