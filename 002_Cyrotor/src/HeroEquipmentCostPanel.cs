@@ -50,10 +50,10 @@ public class HeroEquipmentCostPanel : GuiPanel
 		ConstructionCost[] retrofitCosts = agency2.GetRetrofitCosts(this.Hero, this.NewDesign);
 		for (int i = 0; i < retrofitCosts.Length; i++)
 		{
-			float num = 0f;
-			if (agency.TryGetResourceStockValue(this.Empire.SimulationObject, retrofitCosts[i].ResourceName, out num, true))
+			float stockValue = 0f;
+			if (agency.TryGetResourceStockValue(this.Empire.SimulationObject, retrofitCosts[i].ResourceName, out stockValue, true))
 			{
-				if (retrofitCosts[i].Value > num)
+				if (retrofitCosts[i].Value > stockValue)
 				{
 					// Red markup starts at the first cost over stock and is never closed, so every
 					// later cost is also shown red.
