@@ -232,8 +232,8 @@ namespace Cyrotor.Unity.Gui
                 last--;
             }
 
-            Type item = last > 0 ? GuiScene.FindBehaviour(owner.Name.Substring(0, last) + "Item") : null;
-            return item == owner ? null : item;
+            Type itemType = last > 0 ? GuiScene.FindBehaviour(owner.Name.Substring(0, last) + "Item") : null;
+            return itemType == owner ? null : itemType;
         }
 
         private static GameObject MakePrefab(string name, Transform prefabs, int depth, Type owner = null, Transform holder = null)
