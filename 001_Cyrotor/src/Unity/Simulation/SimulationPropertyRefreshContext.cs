@@ -284,14 +284,14 @@ namespace Cyrotor.Unity.Simulation
                             int pathEnd = SimulationPropertyRefreshContext.GetPathEnd(modifier.Path, chain, holderIndex);
                             if (pathEnd >= 0 && SimulationPropertyRefreshContext.Reaches(chain, pathEnd))
                             {
-                                List<SimulationModifierProvider> list;
-                                if (!byProperty.TryGetValue(modifier.TargetPropertyName, out list))
+                                List<SimulationModifierProvider> propertyProviders;
+                                if (!byProperty.TryGetValue(modifier.TargetPropertyName, out propertyProviders))
                                 {
-                                    list = new List<SimulationModifierProvider>();
-                                    byProperty.Add(modifier.TargetPropertyName, list);
+                                    propertyProviders = new List<SimulationModifierProvider>();
+                                    byProperty.Add(modifier.TargetPropertyName, propertyProviders);
                                 }
 
-                                list.Add(new SimulationModifierProvider(modifier, holder, System.Math.Max(0, modifier.Path.Length - 1)));
+                                propertyProviders.Add(new SimulationModifierProvider(modifier, holder, System.Math.Max(0, modifier.Path.Length - 1)));
                             }
                         }
                     }
@@ -308,14 +308,14 @@ namespace Cyrotor.Unity.Simulation
                             int pathEnd = chain.FindIndex(simulationObject => Array.IndexOf(selected, simulationObject) >= 0);
                             if (pathEnd >= 0 && SimulationPropertyRefreshContext.Reaches(chain, pathEnd))
                             {
-                                List<SimulationModifierProvider> list;
-                                if (!byProperty.TryGetValue(modifier.TargetPropertyName, out list))
+                                List<SimulationModifierProvider> propertyProviders;
+                                if (!byProperty.TryGetValue(modifier.TargetPropertyName, out propertyProviders))
                                 {
-                                    list = new List<SimulationModifierProvider>();
-                                    byProperty.Add(modifier.TargetPropertyName, list);
+                                    propertyProviders = new List<SimulationModifierProvider>();
+                                    byProperty.Add(modifier.TargetPropertyName, propertyProviders);
                                 }
 
-                                list.Add(new SimulationModifierProvider(modifier, holder, System.Math.Max(0, modifier.Path.Length - 1)));
+                                propertyProviders.Add(new SimulationModifierProvider(modifier, holder, System.Math.Max(0, modifier.Path.Length - 1)));
                             }
                         }
                     }
