@@ -55,17 +55,17 @@ namespace Cyrotor.Unity.Xml
                 return new T[0];
             }
 
-            List<T> list = new List<T>();
+            List<T> found = new List<T>();
             for (int index = 0; references != null && index < references.Length; index++)
             {
                 TDatabase value;
                 if (database.TryGetValue(references[index], out value) && value is T)
                 {
-                    list.Add(value as T);
+                    found.Add(value as T);
                 }
             }
 
-            instances = list.ToArray();
+            instances = found.ToArray();
             return instances;
         }
 
