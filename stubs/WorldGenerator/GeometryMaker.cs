@@ -280,13 +280,13 @@ namespace WorldGenerator
             worldData.SubPartCountWidth = (int)Math.Ceiling(Math.Max(width, worldData.BBoxMax.X) / cellSize.X);
             worldData.SubPartCountHeight = (int)Math.Ceiling(Math.Max(height, worldData.BBoxMax.Z) / cellSize.Y);
             worldData.PosToSubPartBBoxMax = new Vector2(worldData.SubPartCountWidth * cellSize.X, worldData.SubPartCountHeight * cellSize.Y);
-            List<WorldData.SubPartData> datas = new List<WorldData.SubPartData>();
+            List<WorldData.SubPartData> subParts = new List<WorldData.SubPartData>();
             List<int> offsets = new List<int>();
             for (int cellRow = 0; cellRow < worldData.SubPartCountHeight; cellRow++)
             {
                 for (int cellColumn = 0; cellColumn < worldData.SubPartCountWidth; cellColumn++)
                 {
-                    offsets.Add(datas.Count);
+                    offsets.Add(subParts.Count);
                     Vector2 cellMin = new Vector2(cellColumn * cellSize.X, cellRow * cellSize.Y);
                     Vector2 cellMax = cellMin + cellSize;
                     for (int meshIndex = 0; meshIndex < worldMeshes.MeshList.Count; meshIndex++)
@@ -296,15 +296,15 @@ namespace WorldGenerator
                         {
                             if (Vector2.BBoxTouch(cellMin, cellMax, subMeshes[subMeshIndex].SubPartBBox[0].XZ(), subMeshes[subMeshIndex].SubPartBBox[1].XZ()))
                             {
-                                datas.Add(new WorldData.SubPartData(meshIndex, subMeshIndex, 0));
+                                subParts.Add(new WorldData.SubPartData(meshIndex, subMeshIndex, 0));
                             }
                         }
                     }
                 }
             }
 
-            offsets.Add(datas.Count);
-            worldData.PosToSubPartDatas = datas.ToArray();
+            offsets.Add(subParts.Count);
+            worldData.PosToSubPartDatas = subParts.ToArray();
             worldData.PosToSubPartDataIndex = offsets.ToArray();
         }
 
