@@ -62,13 +62,13 @@ namespace Player
                 }
 
                 GuiPrinter printer = options.Contains("--gui") ? new GameObject("GuiPrinter").AddComponent<GuiPrinter>() : null;
-                int run = EngineLoop.Run(frames);
+                int framesRun = EngineLoop.Run(frames);
                 if (printer != null)
                 {
                     printer.Print();
                 }
 
-                Console.WriteLine("Player: {0} frames run{1}.", run, EngineLoop.IsQuitting ? ", quit" : string.Empty);
+                Console.WriteLine("Player: {0} frames run{1}.", framesRun, EngineLoop.IsQuitting ? ", quit" : string.Empty);
                 return 0;
             }
             catch (Exception exception)
