@@ -63,7 +63,7 @@ namespace Cyrotor.Math
             {
                 Vector3 delta = samples[index] - samples[index - 1];
                 float length = delta.magnitude;
-                if (length <= 1E-05f)
+                if (length <= Vector3.kEpsilon)
                 {
                     continue;
                 }
