@@ -100,8 +100,8 @@ public class GeoConstructibleLabelLayerPanel : GuiPanel
 
 	private void RefreshLabel(AgeTransform tableitem, GeoConstructibleLabel.PointOfInterestPair pair, int index)
 	{
-		GeoConstructibleLabel component = tableitem.GetComponent<GeoConstructibleLabel>();
-		component.Bind(pair.PointOfInterest, pair.PointOfInterestImprovementDefinition, this.City, base.gameObject, base.GuiService.GuiPanelHelper);
+		GeoConstructibleLabel label = tableitem.GetComponent<GeoConstructibleLabel>();
+		label.Bind(pair.PointOfInterest, pair.PointOfInterestImprovementDefinition, this.City, base.gameObject, base.GuiService.GuiPanelHelper);
 		tableitem.Visible = true;
 		// The positions are the world view technique's service (none in the game's services).
 		IViewService viewService = Services.GetService<IViewService>();
@@ -111,8 +111,8 @@ public class GeoConstructibleLabelLayerPanel : GuiPanel
 			// Screen y counts from the bottom while the label's Y counts from the top, so the label's
 			// bottom edge sits on the point and it is centred horizontally.
 			Vector3 position = worldView.CameraController.Camera.WorldToScreenPoint(worldView.CurrentWorldViewTechnique.Services.GetService<IGlobalPositionningService>().Get3DPosition(pair.PointOfInterest.WorldPosition));
-			tableitem.X = position.x - 0.5f * component.Width;
-			tableitem.Y = Screen.height - position.y - component.Height;
+			tableitem.X = position.x - 0.5f * label.Width;
+			tableitem.Y = Screen.height - position.y - label.Height;
 		}
 	}
 }
