@@ -51,7 +51,7 @@ public class ArmyListPanel : GuiPanel
 	{
 		base.RefreshContent();
 		this.UnbindLines();
-		IList<Army> armies = (this.departmentOfDefense != null) ? (IList<Army>)this.departmentOfDefense.Armies : new Army[0];
+		IList<Army> armies = (this.departmentOfDefense != null) ? this.departmentOfDefense.Armies : new Army[0];
 		this.ArmiesTable.ReserveChildren(armies.Count, this.ArmyLinePrefab, "Army");
 		this.ArmiesTable.RefreshChildrenIList<Army>(armies, this.RefreshArmyLine, true, true);
 	}
