@@ -123,7 +123,7 @@ public class ArmyWorldCursor : GarrisonWorldCursor
 		Army army = target as Army;
 		if (army != null && army.Empire != this.Army.Empire)
 		{
-			this.Army.Empire.PlayerControllers.Client.PostOrder((besidePath.Length == 0) ? (Order)new OrderAttack(this.Army.Empire.Index, this.Army.GUID, army.GUID) : new OrderGoToAndAttack(this.Army.Empire.Index, this.Army.GUID, army.GUID, besidePath));
+			this.Army.Empire.PlayerControllers.Client.PostOrder((besidePath.Length == 0) ? new OrderAttack(this.Army.Empire.Index, this.Army.GUID, army.GUID) : new OrderGoToAndAttack(this.Army.Empire.Index, this.Army.GUID, army.GUID, besidePath));
 		}
 		else
 		{
