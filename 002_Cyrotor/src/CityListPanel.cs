@@ -55,7 +55,7 @@ public class CityListPanel : GuiPanel
 	{
 		base.RefreshContent();
 		this.UnbindLines();
-		IList<City> cities = (this.FilteredCities != null) ? (IList<City>)this.FilteredCities : ((this.departmentOfTheInterior != null) ? (IList<City>)this.departmentOfTheInterior.Cities : new City[0]);
+		IList<City> cities = (this.FilteredCities != null) ? this.FilteredCities : ((this.departmentOfTheInterior != null) ? this.departmentOfTheInterior.Cities : new City[0]);
 		this.CitiesTable.ReserveChildren(cities.Count, this.CityLinePrefab, "City");
 		this.CitiesTable.RefreshChildrenIList<City>(cities, this.RefreshCityLine, true, true);
 	}
