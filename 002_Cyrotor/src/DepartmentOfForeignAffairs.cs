@@ -68,7 +68,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagment
 	/// </summary>
 	public bool CanBesiegeCity(City city)
 	{
-		global::Empire owner = city.Empire as global::Empire;
+		global::Empire owner = city.Empire;
 		if (owner == null || owner == base.Empire || owner.GetAgency<DepartmentOfForeignAffairs>() == null)
 		{
 			return owner != base.Empire;
