@@ -325,7 +325,7 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable,
 		{
 			GameEntityGUID targetGUID = this.boosterTargetGUIDs[index];
 			Booster booster = this.boosters[index];
-			booster.Target = (targetGUID == GameEntityGUID.Zero) ? (SimulationObjectWrapper)base.Empire : base.Empire.GetAgency<DepartmentOfTheInterior>().Cities.First(city => city.GUID == targetGUID);
+			booster.Target = (targetGUID == GameEntityGUID.Zero) ? base.Empire : base.Empire.GetAgency<DepartmentOfTheInterior>().Cities.First(city => city.GUID == targetGUID);
 			booster.Target.AddChild(booster.SimulationObject);
 			this.gameEntityRepositoryService.Register(booster);
 		}
