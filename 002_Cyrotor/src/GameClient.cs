@@ -580,7 +580,7 @@ public class GameClient : GameInterface, IGameClient
 		City city = this.Game.GetService<IGameEntityRepositoryService>().TryGetValue(order.CityGUID, out gameEntity) ? gameEntity as City : null;
 		if (city != null && city.Empire.Index != order.AttackerEmpireIndex && !city.Units.Any())
 		{
-			((Empire)city.Empire).GetAgency<DepartmentOfTheInterior>().SwapCityOwner(city, this.Game.Empires[order.AttackerEmpireIndex]);
+			city.Empire.GetAgency<DepartmentOfTheInterior>().SwapCityOwner(city, this.Game.Empires[order.AttackerEmpireIndex]);
 		}
 		yield break;
 	}
