@@ -49,7 +49,7 @@ public class IntelligenceAIHelper : AIHelper, IIntelligenceAIHelper
 	{
 		get
 		{
-			return ((Game)this.Game).Empires;
+			return this.Game.Empires;
 		}
 	}
 
