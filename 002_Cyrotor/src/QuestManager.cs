@@ -391,7 +391,7 @@ public class QuestManager : GameAncillary, IService, IQuestManagementService, IQ
 		List<QuestVariable> questVariables = new List<QuestVariable>();
 		foreach (QuestVariableDefinition variableDefinition in questDefinition.Variables ?? new QuestVariableDefinition[0])
 		{
-			object value = (variableDefinition.Query != null) ? (object)variableDefinition.Query.Execute(variables).ToList() : new QuestRegisterVariable(variableDefinition.Value);
+			object value = (variableDefinition.Query != null) ? variableDefinition.Query.Execute(variables).ToList() : new QuestRegisterVariable(variableDefinition.Value);
 			variables[variableDefinition.VarName] = value;
 			questVariables.Add(new QuestVariable(variableDefinition.VarName, value));
 		}
