@@ -45,7 +45,7 @@ public class VictoryManager : GameAncillary, IVictoryManagementService
 		VictoryCondition[] victoryConditions = database.GetValues();
 		for (int empireIndex = 0; empireIndex < base.Game.Empires.Length; empireIndex++)
 		{
-			global::Empire empire = base.Game.Empires[empireIndex] as global::Empire;
+			global::Empire empire = base.Game.Empires[empireIndex];
 			if (!(empire is MajorEmpire))
 			{
 				continue;
