@@ -156,7 +156,7 @@ public class WorldAtlasAIHelper : AIHelper, IWorldAtlasAIHelper
 
 	public bool IsRegionExploredBySomeone(Region region, float explorationRatioToReach)
 	{
-		return Array.Exists(((Game)this.Game).Empires, (Empire empire) => empire is MajorEmpire && this.IsRegionExplored(empire, region, explorationRatioToReach));
+		return Array.Exists(this.Game.Empires, (Empire empire) => empire is MajorEmpire && this.IsRegionExplored(empire, region, explorationRatioToReach));
 	}
 
 	public bool IsRegionColonized(Empire empire, Region region)
@@ -205,7 +205,7 @@ public class WorldAtlasAIHelper : AIHelper, IWorldAtlasAIHelper
 		float[] preferences;
 		if (!this.colonizationPreferences.TryGetValue(region, out preferences))
 		{
-			preferences = new float[((Game)this.Game).Empires.Length];
+			preferences = new float[this.Game.Empires.Length];
 			this.colonizationPreferences.Add(region, preferences);
 		}
 		preferences[empire.Index] = preference;
