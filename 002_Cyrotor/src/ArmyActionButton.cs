@@ -43,10 +43,10 @@ public class ArmyActionButton : MonoBehaviour
 		this.ActionButton.OnActivateData = index.ToString();
 		IGuiPanelHelper helper = Services.GetService<IGuiService>().GuiPanelHelper;
 		GuiElement guiElement;
-		Texture2D texture2D;
-		if (helper.TryGetGuiElement(armyAction.Name, out guiElement) && helper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out texture2D))
+		Texture2D image;
+		if (helper.TryGetGuiElement(armyAction.Name, out guiElement) && helper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out image))
 		{
-			this.ActionImage.Image = texture2D;
+			this.ActionImage.Image = image;
 		}
 		this.failures.Clear();
 		this.ActionButton.AgeTransform.Enable = armyAction.CanExecute(army, ref this.failures, this.Parameters());
