@@ -36,13 +36,13 @@ public class ArmyActionSelector : MonoBehaviour
 		this.ActionButton.OnActivateData = index.ToString();
 		IGuiPanelHelper helper = Services.GetService<IGuiService>().GuiPanelHelper;
 		GuiElement guiElement;
-		Texture2D texture2D;
+		Texture2D image;
 		if (helper.TryGetGuiElement(armyAction.Name, out guiElement))
 		{
 			this.ActionLabel.Text = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
-			if (helper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out texture2D))
+			if (helper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out image))
 			{
-				this.ActionImage.Image = texture2D;
+				this.ActionImage.Image = image;
 			}
 		}
 		else
