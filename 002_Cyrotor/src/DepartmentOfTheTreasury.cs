@@ -73,20 +73,20 @@ public class DepartmentOfTheTreasury : Agency
 		{
 			return false;
 		}
-		bool result = true;
+		bool prerequisitesMet = true;
 		Prerequisite[] prerequisites = constructibleElement.Prerequisites;
 		for (int index = 0; prerequisites != null && index < prerequisites.Length; index++)
 		{
 			if (!prerequisites[index].Check(context))
 			{
-				result = false;
+				prerequisitesMet = false;
 				if (failureFlags != null)
 				{
 					failureFlags.Add(ConstructionFlags.Prerequisite);
 				}
 			}
 		}
-		return result;
+		return prerequisitesMet;
 	}
 
 	/// <summary>
