@@ -127,13 +127,13 @@ public class ItemDefinition : ConstructibleElement, IUnitAbilityController
             }
             set
             {
-                string[] array = value.Split(Cyrotor.StringHelper.Separators);
-                this.SlotTypes = new StaticString[array.Length];
-                if (array.Length > 0)
+                string[] slotTypeNames = value.Split(Cyrotor.StringHelper.Separators);
+                this.SlotTypes = new StaticString[slotTypeNames.Length];
+                if (slotTypeNames.Length > 0)
                 {
-                    for (int i = 0; i < array.Length; i++)
+                    for (int i = 0; i < slotTypeNames.Length; i++)
                     {
-                        this.SlotTypes[i] = array[i];
+                        this.SlotTypes[i] = slotTypeNames[i];
                     }
                 }
             }
@@ -148,15 +148,15 @@ public class ItemDefinition : ConstructibleElement, IUnitAbilityController
         {
             if (parentSlot.SimulationPathPrerequisites != null && parentSlot.SimulationPathPrerequisites.Length > 0)
             {
-                int num = this.simulationPathPrerequisites.Length;
-                Array.Resize<SimulationPathPrerequisite>(ref this.simulationPathPrerequisites, num + parentSlot.SimulationPathPrerequisites.Length);
-                Array.Copy(parentSlot.SimulationPathPrerequisites, 0, this.simulationPathPrerequisites, num, parentSlot.SimulationPathPrerequisites.Length);
+                int prerequisiteCount = this.simulationPathPrerequisites.Length;
+                Array.Resize<SimulationPathPrerequisite>(ref this.simulationPathPrerequisites, prerequisiteCount + parentSlot.SimulationPathPrerequisites.Length);
+                Array.Copy(parentSlot.SimulationPathPrerequisites, 0, this.simulationPathPrerequisites, prerequisiteCount, parentSlot.SimulationPathPrerequisites.Length);
             }
             if (parentSlot.SimulationDescriptorReferences != null && parentSlot.SimulationDescriptorReferences.Length > 0)
             {
-                int num2 = this.simulationDescriptorReferences.Length;
-                Array.Resize<SimulationDescriptorReference>(ref this.simulationDescriptorReferences, num2 + parentSlot.SimulationDescriptorReferences.Length);
-                Array.Copy(parentSlot.SimulationDescriptorReferences, 0, this.simulationDescriptorReferences, num2, parentSlot.SimulationDescriptorReferences.Length);
+                int descriptorReferenceCount = this.simulationDescriptorReferences.Length;
+                Array.Resize<SimulationDescriptorReference>(ref this.simulationDescriptorReferences, descriptorReferenceCount + parentSlot.SimulationDescriptorReferences.Length);
+                Array.Copy(parentSlot.SimulationDescriptorReferences, 0, this.simulationDescriptorReferences, descriptorReferenceCount, parentSlot.SimulationDescriptorReferences.Length);
             }
         }
 
@@ -259,11 +259,11 @@ public class ItemDefinition : ConstructibleElement, IUnitAbilityController
         {
             return array;
         }
-        List<Slot> list = new List<Slot>();
+        List<Slot> inheritedSlots = new List<Slot>();
         if (this.XmlSerializableSlots != null)
         {
             // The item's own slots come first and keep their order.
-            list.AddRange(this.XmlSerializableSlots);
+            inheritedSlots.AddRange(this.XmlSerializableSlots);
         }
         if (this.ConstructibleElementReferencesToInheritFrom != null)
         {
@@ -288,26 +288,26 @@ public class ItemDefinition : ConstructibleElement, IUnitAbilityController
                         // or is appended if there is none. For example, own slot A and parent
                         // slots A and B give two slots: A holding both sets of prerequisites and
                         // descriptors, then B.
-                        int num = list.FindIndex((Slot slot) => slot.SlotType == parentSlot.SlotType);
-                        if (num >= 0)
+                        int matchingSlotIndex = inheritedSlots.FindIndex((Slot slot) => slot.SlotType == parentSlot.SlotType);
+                        if (matchingSlotIndex >= 0)
                         {
                             // The list holds struct copies, so the slot is taken out, merged and
-                            // written back; calling MergeSlot on list[num] directly would change
+                            // written back; calling MergeSlot on the list entry directly would change
                             // only a temporary copy.
-                            Slot mergedSlot = list[num];
+                            Slot mergedSlot = inheritedSlots[matchingSlotIndex];
                             mergedSlot.MergeSlot(parentSlot);
-                            list[num] = mergedSlot;
+                            inheritedSlots[matchingSlotIndex] = mergedSlot;
                         }
                         else
                         {
-                            list.Add(parentSlot);
+                            inheritedSlots.Add(parentSlot);
                         }
                     }
                 }
             }
         }
         // Assigns through the ref parameter so the result is cached in slots.
-        array = list.ToArray();
+        array = inheritedSlots.ToArray();
         return array;
     }
 
