@@ -93,16 +93,16 @@ public class MinorFactionChoiceModalPanel : GuiPlayerControllerModalPanel
 		}
 		if (this.EmpirePointsValue != null)
 		{
-			float num;
+			float empirePointStock;
 			DepartmentOfTheTreasury agency = base.Empire.GetAgency<DepartmentOfTheTreasury>();
-			// A failed lookup is ignored here, and the display then uses whatever value num came
+			// A failed lookup is ignored here, and the display then uses whatever stock value came
 			// back with.
-			if (!agency.TryGetResourceStockValue(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out num, false))
+			if (!agency.TryGetResourceStockValue(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out empirePointStock, false))
 			{
 			}
-			float num2;
-			agency.TryGetNetResourceValue(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out num2, false);
-			this.EmpirePointsValue.Text = GuiFormater.FormatStockAndNet(num, num2, SimulationProperties.EmpirePoint, 1);
+			float empirePointNet;
+			agency.TryGetNetResourceValue(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out empirePointNet, false);
+			this.EmpirePointsValue.Text = GuiFormater.FormatStockAndNet(empirePointStock, empirePointNet, SimulationProperties.EmpirePoint, 1);
 		}
 		this.availableMinorEmpires.Clear();
 		// GetAssimilableMinorEmpires fills the list passed by ref, so it is cleared first to keep
@@ -276,13 +276,13 @@ public class MinorFactionChoiceModalPanel : GuiPlayerControllerModalPanel
 	{
 		for (int i = 0; i < this.MinorFactionTable.GetChildren().Count; i++)
 		{
-			MinorFactionItem component = this.MinorFactionTable.GetChildren()[i].GetComponent<MinorFactionItem>();
+			MinorFactionItem minorFactionItem = this.MinorFactionTable.GetChildren()[i].GetComponent<MinorFactionItem>();
 			// Exactly one toggle ends up on: the one whose game object was clicked. The selection
 			// follows the data object carried by that toggle.
-			component.Toggle.State = (obj == component.Toggle.gameObject);
-			if (component.Toggle.State)
+			minorFactionItem.Toggle.State = (obj == minorFactionItem.Toggle.gameObject);
+			if (minorFactionItem.Toggle.State)
 			{
-				this.SelectedMinorFaction = (component.Toggle.OnSwitchDataObject as MinorEmpire).MinorFaction;
+				this.SelectedMinorFaction = (minorFactionItem.Toggle.OnSwitchDataObject as MinorEmpire).MinorFaction;
 			}
 		}
 		this.RefreshButtons();
@@ -375,12 +375,12 @@ public class MinorFactionChoiceModalPanel : GuiPlayerControllerModalPanel
 				if (guiPanelHelper.TryGetGuiElement(unitBodyDefinition.Name, out guiElement))
 				{
 					this.UnlockName.Text = guiElement.Title;
-					Texture2D texture2;
-					if (guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Large, out texture2))
+					Texture2D unlockTexture;
+					if (guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Large, out unlockTexture))
 					{
 						// When no icon is found, the portrait image is cleared, like the
 						// faction portrait.
-						this.UnlockPortrait.Image = texture2;
+						this.UnlockPortrait.Image = unlockTexture;
 					}
 					else
 					{
@@ -426,7 +426,7 @@ public class MinorFactionChoiceModalPanel : GuiPlayerControllerModalPanel
 	/// </summary>
 	private void SetupMinorEmpireSlot(AgeTransform tableitem, MinorEmpire minorEmpire, int index)
 	{
-		bool flag = false;
+		bool isAssimilated = false;
 		int originSlot = -1;
 		ReadOnlyCollection<Faction> assimilatedFactions = this.departmentOfTheInterior.AssimilatedFactions;
 		// There is no break, so if names were ever duplicated, the last match would win.
@@ -434,15 +434,15 @@ public class MinorFactionChoiceModalPanel : GuiPlayerControllerModalPanel
 		{
 			if (this.departmentOfTheInterior.AssimilatedFactions[i].Name == minorEmpire.Name)
 			{
-				flag = true;
+				isAssimilated = true;
 				originSlot = i;
 			}
 		}
-		MinorFactionItem component = tableitem.GetComponent<MinorFactionItem>();
-		component.SetupFactionItem(minorEmpire, flag, this.OriginSlot, originSlot, base.gameObject);
+		MinorFactionItem minorFactionItem = tableitem.GetComponent<MinorFactionItem>();
+		minorFactionItem.SetupFactionItem(minorEmpire, isAssimilated, this.OriginSlot, originSlot, base.gameObject);
 		// Every row starts unselected. TryToReselectMinorFaction restores the one that should be
 		// selected.
-		component.Toggle.State = false;
+		minorFactionItem.Toggle.State = false;
 	}
 
 	private void TryToReselectMinorFaction()
