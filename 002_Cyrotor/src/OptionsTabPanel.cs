@@ -34,8 +34,8 @@ public class OptionsTabPanel : GuiPanel
 	{
 		for (int i = 0; i < OptionsTable.GetChildren().Count; i++)
 		{
-			OptionAttributeItem component = OptionsTable.GetChildren()[i].GetComponent<OptionAttributeItem>();
-			component.Option.Store();
+			OptionAttributeItem optionItem = OptionsTable.GetChildren()[i].GetComponent<OptionAttributeItem>();
+			optionItem.Option.Store();
 		}
 	}
 
@@ -45,24 +45,24 @@ public class OptionsTabPanel : GuiPanel
 	/// </summary>
 	public bool CommitSettings()
 	{
-		bool flag = false;
+		bool committed = false;
 		for (int i = 0; i < OptionsTable.GetChildren().Count; i++)
 		{
-			OptionAttributeItem component = OptionsTable.GetChildren()[i].GetComponent<OptionAttributeItem>();
-			if (component.Option.OptionTypeAttribute.Latent)
+			OptionAttributeItem optionItem = OptionsTable.GetChildren()[i].GetComponent<OptionAttributeItem>();
+			if (optionItem.Option.OptionTypeAttribute.Latent)
 			{
-				flag |= component.Option.Commit();
+				committed |= optionItem.Option.Commit();
 			}
 		}
-		return flag;
+		return committed;
 	}
 
 	public void RestoreSettings()
 	{
 		for (int i = 0; i < OptionsTable.GetChildren().Count; i++)
 		{
-			OptionAttributeItem component = OptionsTable.GetChildren()[i].GetComponent<OptionAttributeItem>();
-			component.Option.Restore();
+			OptionAttributeItem optionItem = OptionsTable.GetChildren()[i].GetComponent<OptionAttributeItem>();
+			optionItem.Option.Restore();
 		}
 	}
 
@@ -81,22 +81,22 @@ public class OptionsTabPanel : GuiPanel
 		// empty.
 		Options = Option.GetOptions(service, typeOfServiceProvider, true, true);
 		this.parent = parent;
-		// num counts every option, including those that get no row, so the index prefixes in row
+		// optionIndex counts every option, including those that get no row, so the index prefixes in row
 		// names can have gaps.
-		int num = 0;
+		int optionIndex = 0;
 		Option[] options = Options;
 		foreach (Option option in options)
 		{
-			AddOptionTypeAttribute(num, option);
-			num++;
+			AddOptionTypeAttribute(optionIndex, option);
+			optionIndex++;
 		}
 		if (OptionsTable.GetChildren().Count > 0)
 		{
 			// The row height comes from the first child only, so all rows are taken to be the same
 			// height. For example, height 30 with margin 4 and spacing 2 gives 36 per row, and 5
 			// rows give a table height of 180.
-			float num3 = OptionsTable.GetChildren()[0].Height + OptionsTable.VerticalMargin + OptionsTable.VerticalSpacing;
-			float height = num3 * OptionsTable.GetChildren().Count;
+			float rowHeight = OptionsTable.GetChildren()[0].Height + OptionsTable.VerticalMargin + OptionsTable.VerticalSpacing;
+			float height = rowHeight * OptionsTable.GetChildren().Count;
 			OptionsTable.Height = height;
 		}
 		// Sorting runs once, after all rows exist.
@@ -160,8 +160,8 @@ public class OptionsTabPanel : GuiPanel
 			name = index + option.PropertyName + "Checkbox";
 		}
 		AgeTransform ageTransform = OptionsTable.InstanciateChild(transform, name);
-		OptionAttributeItem component = ageTransform.GetComponent<OptionAttributeItem>();
-		component.Initialize(option, parent);
+		OptionAttributeItem optionItem = ageTransform.GetComponent<OptionAttributeItem>();
+		optionItem.Initialize(option, parent);
 	}
 
 	public OptionsTabPanel()
@@ -173,18 +173,18 @@ public class OptionsTabPanel : GuiPanel
 	{
 		public int Compare(AgeTransform left, AgeTransform right)
 		{
-			OptionAttributeItem component = ((Component)left).GetComponent<OptionAttributeItem>();
-			OptionAttributeItem component2 = ((Component)right).GetComponent<OptionAttributeItem>();
+			OptionAttributeItem leftItem = left.GetComponent<OptionAttributeItem>();
+			OptionAttributeItem rightItem = right.GetComponent<OptionAttributeItem>();
 			// A row with a null Option sorts first. Other rows are ordered by ascending Priority.
-			if (component.Option == null)
+			if (leftItem.Option == null)
 			{
 				return -1;
 			}
-			if (component2.Option == null)
+			if (rightItem.Option == null)
 			{
 				return 1;
 			}
-			return component.Option.OptionTypeAttribute.Priority.CompareTo(component2.Option.OptionTypeAttribute.Priority);
+			return leftItem.Option.OptionTypeAttribute.Priority.CompareTo(rightItem.Option.OptionTypeAttribute.Priority);
 		}
 	}
 }
