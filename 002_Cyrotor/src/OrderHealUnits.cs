@@ -16,13 +16,13 @@ public class OrderHealUnits : Order
 	/// </summary>
 	public OrderHealUnits(int empireIndex, IEnumerable<Unit> units) : base(empireIndex)
 	{
-		int num = units.Count<Unit>();
-		this.UnitGUIDs = new GameEntityGUID[num];
-		int num2 = 0;
+		int unitCount = units.Count<Unit>();
+		this.UnitGUIDs = new GameEntityGUID[unitCount];
+		int unitIndex = 0;
 		foreach (Unit unit in units)
 		{
-			this.UnitGUIDs[num2] = unit.GUID;
-			num2++;
+			this.UnitGUIDs[unitIndex] = unit.GUID;
+			unitIndex++;
 		}
 	}
 
@@ -57,12 +57,12 @@ public class OrderHealUnits : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = reader.ReadInt32();
+		int unitCount = reader.ReadInt32();
 		// Each GUID takes 8 bytes; a count larger than the remaining bytes divided by 8 throws
 		// before the array is allocated.
-		OrderHealUnits.CheckCount(reader, num, sizeof(ulong));
-		this.UnitGUIDs = new GameEntityGUID[num];
-		for (int i = 0; i < num; i++)
+		OrderHealUnits.CheckCount(reader, unitCount, sizeof(ulong));
+		this.UnitGUIDs = new GameEntityGUID[unitCount];
+		for (int i = 0; i < unitCount; i++)
 		{
 			this.UnitGUIDs[i] = reader.ReadUInt64();
 		}
