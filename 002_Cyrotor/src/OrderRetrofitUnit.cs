@@ -74,17 +74,17 @@ public class OrderRetrofitUnit : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = reader.ReadInt32();
-		OrderRetrofitUnit.CheckCount(reader, num, sizeof(ulong));
-		this.UnitGuids = new GameEntityGUID[num];
+		int unitCount = reader.ReadInt32();
+		OrderRetrofitUnit.CheckCount(reader, unitCount, sizeof(ulong));
+		this.UnitGuids = new GameEntityGUID[unitCount];
 		for (int i = 0; i < this.UnitGuids.Length; i++)
 		{
 			this.UnitGuids[i] = reader.ReadUInt64();
 		}
-		int num2 = reader.ReadInt32();
+		int costCount = reader.ReadInt32();
 		// Costs and stocks have a variable size, so the check assumes at least 1 byte per element.
-		OrderRetrofitUnit.CheckCount(reader, num2, 1);
-		this.RetrofitCosts = new IConstructionCost[num2];
+		OrderRetrofitUnit.CheckCount(reader, costCount, 1);
+		this.RetrofitCosts = new IConstructionCost[costCount];
 		for (int j = 0; j < this.RetrofitCosts.Length; j++)
 		{
 			string typeName = reader.ReadString();
@@ -101,9 +101,9 @@ public class OrderRetrofitUnit : Order
 			this.RetrofitCosts[j] = (Activator.CreateInstance(type) as IConstructionCost);
 			this.RetrofitCosts[j].Deserialize(reader);
 		}
-		int num3 = reader.ReadInt32();
-		OrderRetrofitUnit.CheckCount(reader, num3, 1);
-		this.ResourceStocks = new ConstructionResourceStock[num3];
+		int stockCount = reader.ReadInt32();
+		OrderRetrofitUnit.CheckCount(reader, stockCount, 1);
+		this.ResourceStocks = new ConstructionResourceStock[stockCount];
 		for (int k = 0; k < this.ResourceStocks.Length; k++)
 		{
 			// Each stock is created with an empty name and then filled in by Deserialize.
