@@ -66,19 +66,19 @@ public class OrderTransferGarrisonToNewArmy : Order
 	{
 		base.Unpack(reader);
 		this.ArmyGuid = reader.ReadUInt64();
-		short num = reader.ReadInt16();
-		short num2 = reader.ReadInt16();
-		this.ArmyWorldPosition = new WorldPosition(num, num2);
+		short row = reader.ReadInt16();
+		short column = reader.ReadInt16();
+		this.ArmyWorldPosition = new WorldPosition(row, column);
 		this.GarrisonGuid = reader.ReadUInt64();
 		this.GenerateArmyLeader = reader.ReadBoolean();
-		int num3 = reader.ReadInt32();
+		int unitCount = reader.ReadInt32();
 		// The same bound as the count check in OrderTransferUnits: at 8 bytes per GUID, a count
 		// above the remaining bytes divided by 8 is rejected before the array is allocated.
-		if (num3 < 0 || (reader.BaseStream.CanSeek && num3 > (reader.BaseStream.Length - reader.BaseStream.Position) / 8L))
+		if (unitCount < 0 || (reader.BaseStream.CanSeek && unitCount > (reader.BaseStream.Length - reader.BaseStream.Position) / 8L))
 		{
-			throw new EndOfStreamException("Invalid transfered unit count: " + num3);
+			throw new EndOfStreamException("Invalid transfered unit count: " + unitCount);
 		}
-		this.TransferedUnitGUIDs = new GameEntityGUID[num3];
+		this.TransferedUnitGUIDs = new GameEntityGUID[unitCount];
 		for (int i = 0; i < this.TransferedUnitGUIDs.Length; i++)
 		{
 			this.TransferedUnitGUIDs[i] = reader.ReadUInt64();
