@@ -116,114 +116,114 @@ public class PathfindingAStar
 			}
 		}
 		this.openSet.Clear();
-		PathfindingAStar.Node node2 = this.astar[(int)start.Row, (int)start.Column];
+		PathfindingAStar.Node startNode = this.astar[(int)start.Row, (int)start.Column];
 		// A non-positive current budget is read as a full turn, so a unit with 0 points left is
 		// searched as if starting a new turn.
-		node2.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints <= 0f) ? pathfindingContext.MaximumMovementPoints : pathfindingContext.CurrentMovementPoints);
-		node2.Dist = 0f;
-		node2.Previous = null;
-		node2.PathfindingRequestId = this.pathfindingRequestId;
-		node2.Score = node2.Dist;
-		node2.State = PathfindingAStar.Node.NodeEvaluationState.Open;
-		this.openSet.Add(node2);
+		startNode.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints <= 0f) ? pathfindingContext.MaximumMovementPoints : pathfindingContext.CurrentMovementPoints);
+		startNode.Dist = 0f;
+		startNode.Previous = null;
+		startNode.PathfindingRequestId = this.pathfindingRequestId;
+		startNode.Score = startNode.Dist;
+		startNode.State = PathfindingAStar.Node.NodeEvaluationState.Open;
+		this.openSet.Add(startNode);
 		PathfindingResult result = null;
 		while (this.openSet.Count > 0)
 		{
-			PathfindingAStar.Node node3 = this.openSet.Remove();
+			PathfindingAStar.Node currentNode = this.openSet.Remove();
 			// Nodes can sit in the heap more than once after a cheaper relaxation; later copies of
 			// an already closed node are skipped here.
-			if (node3.State != PathfindingAStar.Node.NodeEvaluationState.Close)
+			if (currentNode.State != PathfindingAStar.Node.NodeEvaluationState.Close)
 			{
-				node3.State = PathfindingAStar.Node.NodeEvaluationState.Close;
-				if (stopPredicate(start, WorldPosition.Invalid, pathfindingContext, node3.Position, flags))
+				currentNode.State = PathfindingAStar.Node.NodeEvaluationState.Close;
+				if (stopPredicate(start, WorldPosition.Invalid, pathfindingContext, currentNode.Position, flags))
 				{
-					result = this.BuildWorldPath(node2, node3, pathfindingContext, flags);
+					result = this.BuildWorldPath(startNode, currentNode, pathfindingContext, flags);
 					break;
 				}
 				// The shared context carries the expanded node's remaining points so the service
 				// calls below judge costs against that budget.
-				pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-				bool flag = this.pathfindingService.IsTileStopable(node3.Position, pathfindingContext, flags, null);
-				float num = 0f;
+				pathfindingContext.CurrentMovementPoints = currentNode.CurrentMovementPoints;
+				bool currentStopable = this.pathfindingService.IsTileStopable(currentNode.Position, pathfindingContext, flags, null);
+				float costSinceLastStop = 0f;
 				// When the unit cannot stop here, sum the cost back to the last tile it could stop
 				// on; a chain of non-stop tiles longer than one turn's points is then not extended
 				// further.
-				if (!flag && node3.Previous != null)
+				if (!currentStopable && currentNode.Previous != null)
 				{
-					PathfindingAStar.Node node4 = node3;
-					PathfindingAStar.Node node5 = node3.Previous;
+					PathfindingAStar.Node stepNode = currentNode;
+					PathfindingAStar.Node stepPreviousNode = currentNode.Previous;
 					do
 					{
-						num += this.pathfindingService.GetTransitionCost(node5.Position, node4.Position, pathfindingContext, flags, null);
-						node4 = node5;
-						node5 = node4.Previous;
+						costSinceLastStop += this.pathfindingService.GetTransitionCost(stepPreviousNode.Position, stepNode.Position, pathfindingContext, flags, null);
+						stepNode = stepPreviousNode;
+						stepPreviousNode = stepNode.Previous;
 					}
-					while (node4 != null && node5 != null && !this.pathfindingService.IsTileStopable(node4.Position, pathfindingContext, flags, null));
+					while (stepNode != null && stepPreviousNode != null && !this.pathfindingService.IsTileStopable(stepNode.Position, pathfindingContext, flags, null));
 				}
-				float num2 = node3.CurrentMovementPoints;
-				int num3 = node3.Position.Row % 2;
+				float movementPoints = currentNode.CurrentMovementPoints;
+				int rowParity = currentNode.Position.Row % 2;
 				for (int k = 0; k < 6; k += 1)
 				{
-					int[] array = WorldPosition.NeighborOffsets[num3][k];
-					WorldPosition validPosition = WorldPosition.GetValidPosition(new WorldPosition(node3.Position.Row + array[0], node3.Position.Column + array[1]), this.world.WorldParameters);
+					int[] offset = WorldPosition.NeighborOffsets[rowParity][k];
+					WorldPosition validPosition = WorldPosition.GetValidPosition(new WorldPosition(currentNode.Position.Row + offset[0], currentNode.Position.Column + offset[1]), this.world.WorldParameters);
 					if (validPosition.IsValid)
 					{
-						PathfindingAStar.Node node6 = this.astar[(int)validPosition.Row, (int)validPosition.Column];
+						PathfindingAStar.Node neighbourNode = this.astar[(int)validPosition.Row, (int)validPosition.Column];
 						// A Close state left by an older request does not block the node, because
 						// the id differs.
-						if (node6.PathfindingRequestId != this.pathfindingRequestId || node6.State != PathfindingAStar.Node.NodeEvaluationState.Close)
+						if (neighbourNode.PathfindingRequestId != this.pathfindingRequestId || neighbourNode.State != PathfindingAStar.Node.NodeEvaluationState.Close)
 						{
 							if (searchZone == null || searchZone.Contains(validPosition, this.world.WorldParameters))
 							{
-								float transitionCost = this.pathfindingService.GetTransitionCost(node3.Position, validPosition, pathfindingContext, flags, null);
+								float transitionCost = this.pathfindingService.GetTransitionCost(currentNode.Position, validPosition, pathfindingContext, flags, null);
 								if (!float.IsPositiveInfinity(transitionCost))
 								{
-									float num4 = transitionCost;
-									num2 = node3.CurrentMovementPoints;
-									bool flag2 = this.pathfindingService.IsTileStopable(node6.Position, pathfindingContext, flags, null);
+									float stepCost = transitionCost;
+									movementPoints = currentNode.CurrentMovementPoints;
+									bool neighbourStopable = this.pathfindingService.IsTileStopable(neighbourNode.Position, pathfindingContext, flags, null);
 									// Entering a non-stop tile without enough points left costs
 									// the unused remainder too, and the budget restarts at a full
 									// turn. Example: 2 left, cost 3, max 5 gives a step of 5 and 5
 									// - 3 = 2 left.
-									if (!flag2 && pathfindingContext.CurrentMovementPoints <= num4)
+									if (!neighbourStopable && pathfindingContext.CurrentMovementPoints <= stepCost)
 									{
-										num4 += pathfindingContext.CurrentMovementPoints;
-										num2 = pathfindingContext.MaximumMovementPoints;
+										stepCost += pathfindingContext.CurrentMovementPoints;
+										movementPoints = pathfindingContext.MaximumMovementPoints;
 									}
-									if (flag || pathfindingContext.MaximumMovementPoints > num)
+									if (currentStopable || pathfindingContext.MaximumMovementPoints > costSinceLastStop)
 									{
 										// A node last touched by an older request carries stale
 										// data and is reset before being compared.
-										if (node6.PathfindingRequestId < this.pathfindingRequestId)
+										if (neighbourNode.PathfindingRequestId < this.pathfindingRequestId)
 										{
-											node6.Previous = null;
-											node6.Dist = float.PositiveInfinity;
-											node6.Score = float.PositiveInfinity;
-											node6.PathfindingRequestId = 255;
-											node6.State = PathfindingAStar.Node.NodeEvaluationState.None;
+											neighbourNode.Previous = null;
+											neighbourNode.Dist = float.PositiveInfinity;
+											neighbourNode.Score = float.PositiveInfinity;
+											neighbourNode.PathfindingRequestId = 255;
+											neighbourNode.State = PathfindingAStar.Node.NodeEvaluationState.None;
 										}
-										float num5 = node3.Dist + num4;
+										float neighbourDist = currentNode.Dist + stepCost;
 										// A node is (re)queued when it is not already open or this
 										// route is cheaper; the old heap entry is left in place
 										// and skipped later once closed.
-										if (node6.State != PathfindingAStar.Node.NodeEvaluationState.Open || num5 < node6.Dist)
+										if (neighbourNode.State != PathfindingAStar.Node.NodeEvaluationState.Open || neighbourDist < neighbourNode.Dist)
 										{
-											node6.State = PathfindingAStar.Node.NodeEvaluationState.Open;
-											node6.Previous = node3;
-											node6.Dist = num5;
-											node6.CurrentMovementPoints = num2 - transitionCost;
-											bool flag3 = this.pathfindingService.IsTileStopable(validPosition, pathfindingContext, flags, null);
+											neighbourNode.State = PathfindingAStar.Node.NodeEvaluationState.Open;
+											neighbourNode.Previous = currentNode;
+											neighbourNode.Dist = neighbourDist;
+											neighbourNode.CurrentMovementPoints = movementPoints - transitionCost;
+											bool stopableOnArrival = this.pathfindingService.IsTileStopable(validPosition, pathfindingContext, flags, null);
 											// Arriving on a stoppable tile with no points left
 											// starts the next turn there with a full budget.
-											if (node6.CurrentMovementPoints <= 0f && flag3)
+											if (neighbourNode.CurrentMovementPoints <= 0f && stopableOnArrival)
 											{
-												node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+												neighbourNode.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
 											}
 											// No heuristic here, so expansion is in plain cost
 											// order.
-											node6.Score = node6.Dist;
-											node6.PathfindingRequestId = this.pathfindingRequestId;
-											this.openSet.Add(node6);
+											neighbourNode.Score = neighbourNode.Dist;
+											neighbourNode.PathfindingRequestId = this.pathfindingRequestId;
+											this.openSet.Add(neighbourNode);
 										}
 									}
 								}
@@ -288,98 +288,98 @@ public class PathfindingAStar
 			}
 		}
 		this.openSet.Clear();
-		PathfindingAStar.Node node2 = this.astar[(int)start.Row, (int)start.Column];
-		node2.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints <= 0f) ? pathfindingContext.MaximumMovementPoints : pathfindingContext.CurrentMovementPoints);
-		node2.Dist = 0f;
-		node2.Previous = null;
-		node2.PathfindingRequestId = this.pathfindingRequestId;
-		node2.Score = node2.Dist + this.Heuristic(start, goal);
-		node2.State = PathfindingAStar.Node.NodeEvaluationState.Open;
-		this.openSet.Add(node2);
+		PathfindingAStar.Node startNode = this.astar[(int)start.Row, (int)start.Column];
+		startNode.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints <= 0f) ? pathfindingContext.MaximumMovementPoints : pathfindingContext.CurrentMovementPoints);
+		startNode.Dist = 0f;
+		startNode.Previous = null;
+		startNode.PathfindingRequestId = this.pathfindingRequestId;
+		startNode.Score = startNode.Dist + this.Heuristic(start, goal);
+		startNode.State = PathfindingAStar.Node.NodeEvaluationState.Open;
+		this.openSet.Add(startNode);
 		PathfindingResult result = null;
 		while (this.openSet.Count > 0)
 		{
-			PathfindingAStar.Node node3 = this.openSet.Remove();
-			if (node3.State != PathfindingAStar.Node.NodeEvaluationState.Close)
+			PathfindingAStar.Node currentNode = this.openSet.Remove();
+			if (currentNode.State != PathfindingAStar.Node.NodeEvaluationState.Close)
 			{
-				node3.State = PathfindingAStar.Node.NodeEvaluationState.Close;
-				if (stopPredicate(start, goal, pathfindingContext, node3.Position, flags))
+				currentNode.State = PathfindingAStar.Node.NodeEvaluationState.Close;
+				if (stopPredicate(start, goal, pathfindingContext, currentNode.Position, flags))
 				{
-					result = this.BuildWorldPath(node2, node3, pathfindingContext, flags);
+					result = this.BuildWorldPath(startNode, currentNode, pathfindingContext, flags);
 					break;
 				}
-				pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
+				pathfindingContext.CurrentMovementPoints = currentNode.CurrentMovementPoints;
 				PathfindingRule pathfindingRule;
 				if (worldContext != null && worldContext.AdditionalRules != null)
 				{
 					// The rule for the expanded tile is used for its own stop check; each neighbour's
 					// stop check below looks up that neighbour's own rule, which also replaces this
 					// one after a relaxation succeeds.
-					pathfindingRule = worldContext.AdditionalRules[node3.Position];
+					pathfindingRule = worldContext.AdditionalRules[currentNode.Position];
 				}
 				else
 				{
 					pathfindingRule = null;
 				}
 				PathfindingRule rule = pathfindingRule;
-				bool flag = this.pathfindingService.IsTileStopable(node3.Position, pathfindingContext, flags, rule);
-				float num = 0f;
-				if (!flag && node3.Previous != null)
+				bool currentStopable = this.pathfindingService.IsTileStopable(currentNode.Position, pathfindingContext, flags, rule);
+				float costSinceLastStop = 0f;
+				if (!currentStopable && currentNode.Previous != null)
 				{
-					PathfindingAStar.Node node4 = node3;
-					PathfindingAStar.Node node5 = node3.Previous;
+					PathfindingAStar.Node stepNode = currentNode;
+					PathfindingAStar.Node stepPreviousNode = currentNode.Previous;
 					do
 					{
-						num += this.pathfindingService.GetTransitionCost(node5.Position, node4.Position, pathfindingContext, flags, worldContext);
-						node4 = node5;
-						node5 = node4.Previous;
+						costSinceLastStop += this.pathfindingService.GetTransitionCost(stepPreviousNode.Position, stepNode.Position, pathfindingContext, flags, worldContext);
+						stepNode = stepPreviousNode;
+						stepPreviousNode = stepNode.Previous;
 					}
-					while (node4 != null && node5 != null && !this.pathfindingService.IsTileStopable(node4.Position, pathfindingContext, flags, rule));
+					while (stepNode != null && stepPreviousNode != null && !this.pathfindingService.IsTileStopable(stepNode.Position, pathfindingContext, flags, rule));
 				}
-				float num2 = node3.CurrentMovementPoints;
-				int num3 = node3.Position.Row % 2;
+				float movementPoints = currentNode.CurrentMovementPoints;
+				int rowParity = currentNode.Position.Row % 2;
 				for (int k = 0; k < 6; k += 1)
 				{
-					int[] array = WorldPosition.NeighborOffsets[num3][k];
-					WorldPosition validPosition = WorldPosition.GetValidPosition(new WorldPosition(node3.Position.Row + array[0], node3.Position.Column + array[1]), this.world.WorldParameters);
+					int[] offset = WorldPosition.NeighborOffsets[rowParity][k];
+					WorldPosition validPosition = WorldPosition.GetValidPosition(new WorldPosition(currentNode.Position.Row + offset[0], currentNode.Position.Column + offset[1]), this.world.WorldParameters);
 					if (validPosition.IsValid)
 					{
-						PathfindingAStar.Node node6 = this.astar[(int)validPosition.Row, (int)validPosition.Column];
-						if (node6.PathfindingRequestId != this.pathfindingRequestId || node6.State != PathfindingAStar.Node.NodeEvaluationState.Close)
+						PathfindingAStar.Node neighbourNode = this.astar[(int)validPosition.Row, (int)validPosition.Column];
+						if (neighbourNode.PathfindingRequestId != this.pathfindingRequestId || neighbourNode.State != PathfindingAStar.Node.NodeEvaluationState.Close)
 						{
 							if (worldContext == null || worldContext.SearchArea == null || worldContext.SearchArea.Contains(validPosition, this.world.WorldParameters))
 							{
-								float transitionCost = this.pathfindingService.GetTransitionCost(node3.Position, validPosition, pathfindingContext, flags, worldContext);
+								float transitionCost = this.pathfindingService.GetTransitionCost(currentNode.Position, validPosition, pathfindingContext, flags, worldContext);
 								if (!float.IsPositiveInfinity(transitionCost))
 								{
-									float num4 = transitionCost;
-									num2 = node3.CurrentMovementPoints;
-									bool flag2 = this.pathfindingService.IsTileStopable(node6.Position, pathfindingContext, flags, (worldContext != null && worldContext.AdditionalRules != null) ? worldContext.AdditionalRules[validPosition] : null);
-									if (!flag2 && pathfindingContext.CurrentMovementPoints <= num4)
+									float stepCost = transitionCost;
+									movementPoints = currentNode.CurrentMovementPoints;
+									bool neighbourStopable = this.pathfindingService.IsTileStopable(neighbourNode.Position, pathfindingContext, flags, (worldContext != null && worldContext.AdditionalRules != null) ? worldContext.AdditionalRules[validPosition] : null);
+									if (!neighbourStopable && pathfindingContext.CurrentMovementPoints <= stepCost)
 									{
-										num4 += pathfindingContext.CurrentMovementPoints;
-										num2 = pathfindingContext.MaximumMovementPoints;
+										stepCost += pathfindingContext.CurrentMovementPoints;
+										movementPoints = pathfindingContext.MaximumMovementPoints;
 									}
-									if (flag || pathfindingContext.MaximumMovementPoints > num)
+									if (currentStopable || pathfindingContext.MaximumMovementPoints > costSinceLastStop)
 									{
-										if (node6.PathfindingRequestId < this.pathfindingRequestId)
+										if (neighbourNode.PathfindingRequestId < this.pathfindingRequestId)
 										{
-											node6.Previous = null;
-											node6.Dist = float.PositiveInfinity;
-											node6.Score = float.PositiveInfinity;
-											node6.PathfindingRequestId = 255;
-											node6.State = PathfindingAStar.Node.NodeEvaluationState.None;
+											neighbourNode.Previous = null;
+											neighbourNode.Dist = float.PositiveInfinity;
+											neighbourNode.Score = float.PositiveInfinity;
+											neighbourNode.PathfindingRequestId = 255;
+											neighbourNode.State = PathfindingAStar.Node.NodeEvaluationState.None;
 										}
-										float num5 = node3.Dist + num4;
-										if (node6.State != PathfindingAStar.Node.NodeEvaluationState.Open || num5 < node6.Dist)
+										float neighbourDist = currentNode.Dist + stepCost;
+										if (neighbourNode.State != PathfindingAStar.Node.NodeEvaluationState.Open || neighbourDist < neighbourNode.Dist)
 										{
-											node6.State = PathfindingAStar.Node.NodeEvaluationState.Open;
-											node6.Previous = node3;
-											node6.Dist = num5;
+											neighbourNode.State = PathfindingAStar.Node.NodeEvaluationState.Open;
+											neighbourNode.Previous = currentNode;
+											neighbourNode.Dist = neighbourDist;
 											// As in FindLocation, the remaining points subtract
 											// the raw transition cost, not the step cost that
 											// includes any lost remainder.
-											node6.CurrentMovementPoints = num2 - transitionCost;
+											neighbourNode.CurrentMovementPoints = movementPoints - transitionCost;
 											if (worldContext != null && worldContext.AdditionalRules != null)
 											{
 												rule = worldContext.AdditionalRules[validPosition];
@@ -388,14 +388,14 @@ public class PathfindingAStar
 											{
 												rule = null;
 											}
-											bool flag3 = this.pathfindingService.IsTileStopable(validPosition, pathfindingContext, flags, rule);
-											if (node6.CurrentMovementPoints <= 0f && flag3)
+											bool stopableOnArrival = this.pathfindingService.IsTileStopable(validPosition, pathfindingContext, flags, rule);
+											if (neighbourNode.CurrentMovementPoints <= 0f && stopableOnArrival)
 											{
-												node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+												neighbourNode.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
 											}
-											node6.Score = node6.Dist + this.Heuristic(node6.Position, goal);
-											node6.PathfindingRequestId = this.pathfindingRequestId;
-											this.openSet.Add(node6);
+											neighbourNode.Score = neighbourNode.Dist + this.Heuristic(neighbourNode.Position, goal);
+											neighbourNode.PathfindingRequestId = this.pathfindingRequestId;
+											this.openSet.Add(neighbourNode);
 										}
 									}
 								}
@@ -425,14 +425,14 @@ public class PathfindingAStar
 	public void Load()
 	{
 		this.astar = new PathfindingAStar.Node[(int)this.world.WorldParameters.Rows, (int)this.world.WorldParameters.Columns];
-		short num = 0;
-		while (num < this.world.WorldParameters.Rows)
+		short row = 0;
+		while (row < this.world.WorldParameters.Rows)
 		{
-			for (short num2 = 0; num2 < this.world.WorldParameters.Columns; num2 += 1)
+			for (short column = 0; column < this.world.WorldParameters.Columns; column += 1)
 			{
-				this.astar[(int)num, (int)num2] = new PathfindingAStar.Node(new WorldPosition(num, num2));
+				this.astar[(int)row, (int)column] = new PathfindingAStar.Node(new WorldPosition(row, column));
 			}
-			num += 1;
+			row += 1;
 		}
 		this.UpdateGraphConnectivity();
 	}
@@ -471,34 +471,34 @@ public class PathfindingAStar
 	/// </summary>
 	private void UpdateGraphConnectivity()
 	{
-		byte b = 1;
+		byte regionLabel = 1;
 		short rows = this.world.WorldParameters.Rows;
 		short columns = this.world.WorldParameters.Columns;
-		int num = (int)(rows * columns);
-		bool[] array = new bool[num];
-		Queue<WorldPosition> queue = new Queue<WorldPosition>(num);
+		int tileCount = rows * columns;
+		bool[] visited = new bool[tileCount];
+		Queue<WorldPosition> queue = new Queue<WorldPosition>(tileCount);
 		this.groundCapacityConnectivityGraph = new byte[(int)rows, (int)columns];
-		for (short num2 = 0; num2 < rows; num2 += 1)
+		for (short rowIndex = 0; rowIndex < rows; rowIndex += 1)
 		{
-			for (short num3 = 0; num3 < columns; num3 += 1)
+			for (short columnIndex = 0; columnIndex < columns; columnIndex += 1)
 			{
-				this.groundCapacityConnectivityGraph[(int)num2, (int)num3] = byte.MaxValue;
-				array[(int)(num2 * columns + num3)] = false;
+				this.groundCapacityConnectivityGraph[(int)rowIndex, (int)columnIndex] = byte.MaxValue;
+				visited[rowIndex * columns + columnIndex] = false;
 			}
 		}
 		int i = 0;
-		while (i < num)
+		while (i < tileCount)
 		{
 			int row = i / (int)columns;
 			int column = i % (int)columns;
 			WorldPosition worldPosition = new WorldPosition(row, column);
 			i++;
 			queue.Enqueue(worldPosition);
-			bool flag = false;
+			bool regionFound = false;
 			while (queue.Count > 0)
 			{
 				worldPosition = queue.Dequeue();
-				array[(int)(worldPosition.Row * columns + worldPosition.Column)] = true;
+				visited[worldPosition.Row * columns + worldPosition.Column] = true;
 				// A seed that is impassable gets 0 and ends this fill at once; because fills only
 				// enqueue passable neighbours, only seeds reach this break.
 				if (!this.pathfindingService.IsTilePassable(worldPosition, PathfindingMovementCapacity.Ground, (PathfindingFlags)0))
@@ -506,13 +506,13 @@ public class PathfindingAStar
 					this.groundCapacityConnectivityGraph[(int)worldPosition.Row, (int)worldPosition.Column] = 0;
 					break;
 				}
-				flag = true;
-				this.groundCapacityConnectivityGraph[(int)worldPosition.Row, (int)worldPosition.Column] = b;
-				int num4 = worldPosition.Row % 2;
+				regionFound = true;
+				this.groundCapacityConnectivityGraph[(int)worldPosition.Row, (int)worldPosition.Column] = regionLabel;
+				int rowParity = worldPosition.Row % 2;
 				for (int j = 0; j < 6; j += 1)
 				{
-					int[] array2 = WorldPosition.NeighborOffsets[num4][j];
-					WorldPosition validPosition = WorldPosition.GetValidPosition(new WorldPosition(worldPosition.Row + array2[0], worldPosition.Column + array2[1]), this.world.WorldParameters);
+					int[] offset = WorldPosition.NeighborOffsets[rowParity][j];
+					WorldPosition validPosition = WorldPosition.GetValidPosition(new WorldPosition(worldPosition.Row + offset[0], worldPosition.Column + offset[1]), this.world.WorldParameters);
 					if (validPosition.IsValid)
 					{
 						float transitionCost = this.pathfindingService.GetTransitionCost(worldPosition, validPosition, PathfindingMovementCapacity.Ground, (PathfindingFlags)0);
@@ -522,16 +522,16 @@ public class PathfindingAStar
 							// prevents the same tile being queued twice.
 							if (this.groundCapacityConnectivityGraph[(int)validPosition.Row, (int)validPosition.Column] == 255)
 							{
-								bool flag2 = false;
+								bool alreadyQueued = false;
 								foreach (WorldPosition current in queue)
 								{
 									if (current == validPosition)
 									{
-										flag2 = true;
+										alreadyQueued = true;
 										break;
 									}
 								}
-								if (!flag2)
+								if (!alreadyQueued)
 								{
 									queue.Enqueue(validPosition);
 								}
@@ -540,12 +540,12 @@ public class PathfindingAStar
 					}
 				}
 			}
-			if (flag)
+			if (regionFound)
 			{
-				b += 1;
+				regionLabel += 1;
 			}
 			// Skip tiles already visited so each new seed starts a new region.
-			while (i < array.Length && array[i])
+			while (i < visited.Length && visited[i])
 			{
 				i++;
 			}
