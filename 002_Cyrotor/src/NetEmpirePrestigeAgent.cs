@@ -67,65 +67,65 @@ public class NetEmpirePrestigeAgent : SimulationNormalizedAgent
 	protected override void ComputeInitValue()
 	{
 		base.ComputeInitValue();
-		float propertyValue = this.empire.GetPropertyValue(SimulationProperties.NetEmpirePoint);
-		float num = 0f;
-		float num2 = 0f;
-		float num3 = 0f;
+		float netEmpirePoint = this.empire.GetPropertyValue(SimulationProperties.NetEmpirePoint);
+		float minimumNetEmpirePoint = 0f;
+		float citiesNetEmpirePoint = 0f;
+		float maximumNetEmpirePoint = 0f;
 		for (int i = 0; i < this.netEmpirePointAgents.Length; i++)
 		{
 			SimulationNormalizedAgent simulationNormalizedAgent = this.netEmpirePointAgents[i];
 			City city = simulationNormalizedAgent.ContextObject as City;
-			float propertyValue2 = city.GetPropertyValue(SimulationProperties.NetCityEmpirePoint);
-			float propertyValue3 = city.GetPropertyValue(SimulationProperties.CityPointPopulation);
-			float propertyValue4 = city.GetPropertyValue(SimulationProperties.BaseCityPointPerPopulation);
-			float propertyValue5 = city.GetPropertyValue(SimulationProperties.Population);
+			float netCityEmpirePoint = city.GetPropertyValue(SimulationProperties.NetCityEmpirePoint);
+			float cityPointPopulation = city.GetPropertyValue(SimulationProperties.CityPointPopulation);
+			float baseCityPointPerPopulation = city.GetPropertyValue(SimulationProperties.BaseCityPointPerPopulation);
+			float population = city.GetPropertyValue(SimulationProperties.Population);
 			// Minimum assumes no population works on empire points. Example: net 10, 2 workers at
 			// 3 each gives 4.
-			num += propertyValue2 - propertyValue3 * propertyValue4;
-			num2 += propertyValue2;
+			minimumNetEmpirePoint += netCityEmpirePoint - cityPointPopulation * baseCityPointPerPopulation;
+			citiesNetEmpirePoint += netCityEmpirePoint;
 			// Maximum assumes all population works on empire points. Example: net 10, 2 of 5
 			// workers at 3 each gives 19.
-			num3 += propertyValue2 + (propertyValue5 - propertyValue3) * propertyValue4;
+			maximumNetEmpirePoint += netCityEmpirePoint + (population - cityPointPopulation) * baseCityPointPerPopulation;
 		}
 		// Income that does not come from cities, such as empire-wide bonuses, is added to both
 		// ends of the range.
-		float num4 = propertyValue - num2;
-		base.MinimumValue = num + num4;
-		base.MaximumValue = num3 + num4;
-		float num5 = base.MaximumValue - base.MinimumValue;
+		float otherNetEmpirePoint = netEmpirePoint - citiesNetEmpirePoint;
+		base.MinimumValue = minimumNetEmpirePoint + otherNetEmpirePoint;
+		base.MaximumValue = maximumNetEmpirePoint + otherNetEmpirePoint;
+		float range = base.MaximumValue - base.MinimumValue;
 		// A range of zero or near zero (no cities, or no population to move) would divide by zero,
 		// so the initial value is left as the base set it.
-		if (Math.Abs(num5) <= 1.401298E-45f)
+		if (Math.Abs(range) <= float.Epsilon)
 		{
 			return;
 		}
 		// Example: a range of 4..19 and a current income of 10 give 0.4.
-		float num6 = (propertyValue - base.MinimumValue) / num5;
-		base.ValueInit = Mathf.Clamp(num6, base.ValueMin, base.ValueMax);
+		float normalizedValue = (netEmpirePoint - base.MinimumValue) / range;
+		base.ValueInit = Mathf.Clamp(normalizedValue, base.ValueMin, base.ValueMax);
 	}
 
 	protected override void ComputeValue()
 	{
 		base.ComputeValue();
-		float num = 0f;
+		float proposedIncomeChange = 0f;
 		// Each city agent's unnormalized value is its proposed income, so the difference from its
 		// current income shifts the empire total.
 		for (int i = 0; i < this.netEmpirePointAgents.Length; i++)
 		{
 			SimulationNormalizedAgent simulationNormalizedAgent = this.netEmpirePointAgents[i];
 			City city = simulationNormalizedAgent.ContextObject as City;
-			float propertyValue = city.GetPropertyValue(SimulationProperties.NetCityEmpirePoint);
-			num += simulationNormalizedAgent.UnnormalizedValue - propertyValue;
+			float netCityEmpirePoint = city.GetPropertyValue(SimulationProperties.NetCityEmpirePoint);
+			proposedIncomeChange += simulationNormalizedAgent.UnnormalizedValue - netCityEmpirePoint;
 		}
-		float propertyValue2 = this.empire.GetPropertyValue(SimulationProperties.NetEmpirePoint);
-		float num2 = propertyValue2 + num;
+		float netEmpirePoint = this.empire.GetPropertyValue(SimulationProperties.NetEmpirePoint);
+		float proposedNetEmpirePoint = netEmpirePoint + proposedIncomeChange;
 		// A zero or near-zero range from ComputeInitValue leaves the value as the base set it.
-		float num3 = base.MaximumValue - base.MinimumValue;
-		if (Math.Abs(num3) <= 1.401298E-45f)
+		float range = base.MaximumValue - base.MinimumValue;
+		if (Math.Abs(range) <= float.Epsilon)
 		{
 			return;
 		}
-		base.Value = Mathf.Clamp((num2 - base.MinimumValue) / num3, base.ValueMin, base.ValueMax);
+		base.Value = Mathf.Clamp((proposedNetEmpirePoint - base.MinimumValue) / range, base.ValueMin, base.ValueMax);
 	}
 }
 
@@ -181,23 +181,23 @@ public class PopulationBuyoutReferenceRatioAgent : SimulationAgent
 	protected override void ComputeInitValue()
 	{
 		base.ComputeInitValue();
-		float propertyValue = this.city.GetPropertyValue(SimulationProperties.NetCityMoney);
+		float netCityMoney = this.city.GetPropertyValue(SimulationProperties.NetCityMoney);
 		float populationBuyOutCost = DepartmentOfTheTreasury.GetPopulationBuyOutCost(this.city);
-		float num = PopulationBuyoutReferenceRatioAgent.MoneyIncomeBuyoutPercent * populationBuyOutCost;
+		float referenceIncome = PopulationBuyoutReferenceRatioAgent.MoneyIncomeBuyoutPercent * populationBuyOutCost;
 		// Zero or negative income rates as 0 instead of a negative ratio. Example: income 20
 		// against a cost of 120 gives 20 / 39.6, about 0.5.
-		float num2 = (propertyValue > 0f) ? (propertyValue / num) : 0f;
-		base.ValueInit = Math.Max(base.ValueMin, Math.Min(num2, base.ValueMax));
+		float ratio = (netCityMoney > 0f) ? (netCityMoney / referenceIncome) : 0f;
+		base.ValueInit = Math.Max(base.ValueMin, Math.Min(ratio, base.ValueMax));
 	}
 
 	protected override void ComputeValue()
 	{
 		base.ComputeValue();
-		float num = this.netCityMoneyAgent.UnnormalizedValue;
+		float netCityMoney = this.netCityMoneyAgent.UnnormalizedValue;
 		float populationBuyOutCost = DepartmentOfTheTreasury.GetPopulationBuyOutCost(this.city);
-		float num2 = PopulationBuyoutReferenceRatioAgent.MoneyIncomeBuyoutPercent * populationBuyOutCost;
-		float num3 = (num > 0f) ? (num / num2) : 0f;
-		base.Value = Math.Max(base.ValueMin, Math.Min(num3, base.ValueMax));
+		float referenceIncome = PopulationBuyoutReferenceRatioAgent.MoneyIncomeBuyoutPercent * populationBuyOutCost;
+		float ratio = (netCityMoney > 0f) ? (netCityMoney / referenceIncome) : 0f;
+		base.Value = Math.Max(base.ValueMin, Math.Min(ratio, base.ValueMax));
 	}
 }
 
@@ -274,36 +274,36 @@ public class PopulationReferenceTurnCountAgent : SimulationAgent
 	protected override void ComputeInitValue()
 	{
 		base.ComputeInitValue();
-		float num = this.ComputeSimulationValue(this.interpreterContext, base.AgentDefinition as PopulationReferenceTurnCountAgentDefinition);
-		float propertyValue = this.contextSimulationObject.GetPropertyValue(SimulationProperties.NetCityGrowth);
+		float referencePopulation = this.ComputeSimulationValue(this.interpreterContext, base.AgentDefinition as PopulationReferenceTurnCountAgentDefinition);
+		float netCityGrowth = this.contextSimulationObject.GetPropertyValue(SimulationProperties.NetCityGrowth);
         float max, min;
-		this.departmentOfTheInterior.GetGrowthLimits(num, out min, out max);
-		float num2 = max - min;
+		this.departmentOfTheInterior.GetGrowthLimits(referencePopulation, out min, out max);
+		float growthGap = max - min;
 		// The division runs before the sign check, so a zero growth gives infinity but is replaced
 		// on the next line.
-		float num3 = Math.Max(base.ValueMin, Math.Min(num2 / propertyValue, base.ValueMax));
+		float turnCount = Math.Max(base.ValueMin, Math.Min(growthGap / netCityGrowth, base.ValueMax));
         // Zero or negative growth means the city never grows, so it rates as the maximum turn
         // count.
-        base.ValueInit = (propertyValue > 0f) ? num3 : base.ValueMax;
+        base.ValueInit = (netCityGrowth > 0f) ? turnCount : base.ValueMax;
 	}
 
 	protected override void ComputeValue()
 	{
 		base.ComputeValue();
-		float num = this.ComputeSimulationValue(this.interpreterContext, base.AgentDefinition as PopulationReferenceTurnCountAgentDefinition);
-		float num2 = this.foodPopulationAgent.UnnormalizedValue * num;
-		float propertyValue = this.contextSimulationObject.GetPropertyValue(SimulationProperties.FoodPopulation);
+		float referencePopulation = this.ComputeSimulationValue(this.interpreterContext, base.AgentDefinition as PopulationReferenceTurnCountAgentDefinition);
+		float proposedFoodPopulation = this.foodPopulationAgent.UnnormalizedValue * referencePopulation;
+		float foodPopulation = this.contextSimulationObject.GetPropertyValue(SimulationProperties.FoodPopulation);
 		// Population the proposed food share would add or remove compared with the current split.
-		float num3 = num2 - propertyValue;
-		float propertyValue2 = this.contextSimulationObject.GetPropertyValue(SimulationProperties.BaseFoodPerPopulation);
-		float propertyValue3 = this.contextSimulationObject.GetPropertyValue(SimulationProperties.NetCityGrowth);
+		float foodPopulationChange = proposedFoodPopulation - foodPopulation;
+		float baseFoodPerPopulation = this.contextSimulationObject.GetPropertyValue(SimulationProperties.BaseFoodPerPopulation);
+		float netCityGrowth = this.contextSimulationObject.GetPropertyValue(SimulationProperties.NetCityGrowth);
 		// Each moved worker changes growth by the base food per population.
-		float num4 = propertyValue3 + num3 * propertyValue2;
+		float proposedNetCityGrowth = netCityGrowth + foodPopulationChange * baseFoodPerPopulation;
         float max, min;
-		this.departmentOfTheInterior.GetGrowthLimits(num, out min, out max);
-		float num5 = max - min;
-		float num6 = Math.Max(base.ValueMin, Math.Min(num5 / num4, base.ValueMax));
-		base.Value = (num4 > 0f) ? num6 : base.ValueMax;
+		this.departmentOfTheInterior.GetGrowthLimits(referencePopulation, out min, out max);
+		float growthGap = max - min;
+		float turnCount = Math.Max(base.ValueMin, Math.Min(growthGap / proposedNetCityGrowth, base.ValueMax));
+		base.Value = (proposedNetCityGrowth > 0f) ? turnCount : base.ValueMax;
 	}
 
 	/// <summary>
@@ -316,11 +316,11 @@ public class PopulationReferenceTurnCountAgent : SimulationAgent
         {
 			return 0f;
         }
-		object obj = Interpreter.Execute(simulationInterpreterValueDefinition.InterpreterTokensValue, context);
-		if (obj == null || !(obj is float))
+		object value = Interpreter.Execute(simulationInterpreterValueDefinition.InterpreterTokensValue, context);
+		if (value == null || !(value is float))
 		{
 			return 0f;
 		}
-		return (float)obj;
+		return (float)value;
 	}
 }
