@@ -323,10 +323,10 @@ public class MessagePanel : GuiModalPanel
 			{
 				// Text height is one line more than the line count; if it exceeds half the panel,
 				// the panel becomes twice the text, e.g. 5 lines at 20 px give 120, panel 240.
-				float num = (float)(this.TextProperties.Label.TextLines.Count + 1) * this.TextProperties.Label.Font.LineHeight;
-				if (num > base.mainPanelTransform.Height * 0.5f)
+				float textHeight = (this.TextProperties.Label.TextLines.Count + 1) * this.TextProperties.Label.Font.LineHeight;
+				if (textHeight > base.mainPanelTransform.Height * 0.5f)
 				{
-					base.mainPanelTransform.Height = 2f * num;
+					base.mainPanelTransform.Height = 2f * textHeight;
 				}
 			}
 			// Offsets by half the size keep the panel centred on its anchor after resizing.
