@@ -144,11 +144,11 @@ public class NotificationPanelEncounterBase : NotificationPanelBase
 
 	private float GetContendersMilitaryPower(IEnumerable<Contender> oneSideContenders)
 	{
-		float num = 0f;
+		float totalMilitaryPower = 0f;
 		foreach (Contender oneSideContender in oneSideContenders)
 		{
 			ContenderSnapShot contenderSnapShot = oneSideContender.ContenderSnapShots[oneSideContender.ContenderSnapShots.Count - 1];
-			float num2 = 0f;
+			float contenderMilitaryPower = 0f;
 			List<UnitSnapShot> unitSnapShots = contenderSnapShot.UnitSnapShots;
 			// Removes dead units from the latest snapshot's own list, so that snapshot loses them
 			// for later readers too.
@@ -159,17 +159,17 @@ public class NotificationPanelEncounterBase : NotificationPanelBase
 			}
 			for (int i = 0; i < unitSnapShots.Count; i++)
 			{
-				num2 += unitSnapShots[i].GetPropertyValue(SimulationProperties.MilitaryPower);
+				contenderMilitaryPower += unitSnapShots[i].GetPropertyValue(SimulationProperties.MilitaryPower);
 			}
 			// When the first snapshot starts with a reinforcement unit, this contender counts its
 			// average unit power instead of the sum: 3 living units of power 10, 20 and 30 give
 			// 20.
 			if (oneSideContender.ContenderSnapShots.Count > 0 && oneSideContender.ContenderSnapShots[0].UnitSnapShots != null && oneSideContender.ContenderSnapShots[0].UnitSnapShots.Count > 0 && oneSideContender.ContenderSnapShots[0].UnitSnapShots[0].IsReinforcement)
 			{
-				num2 /= (float)unitSnapShots.Count;
+				contenderMilitaryPower /= unitSnapShots.Count;
 			}
-			num += num2;
+			totalMilitaryPower += contenderMilitaryPower;
 		}
-		return num;
+		return totalMilitaryPower;
 	}
 }
