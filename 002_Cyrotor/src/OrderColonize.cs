@@ -139,18 +139,18 @@ public class OrderColonize : Order
 		this.BiomeTypeName = reader.ReadString();
 		this.RiverTypeName = reader.ReadString();
 		this.SettlerGUID = reader.ReadUInt64();
-		int num = (int)reader.ReadInt16();
+		int districtCount = reader.ReadInt16();
 		// The array is always allocated, even when the count is 0, so callers can read Length
 		// without checking for null.
-		this.DistrictDescriptors = new OrderCreateCity.DistrictDescriptor[num];
+		this.DistrictDescriptors = new OrderCreateCity.DistrictDescriptor[districtCount];
 		for (int i = 0; i < this.DistrictDescriptors.Length; i++)
 		{
 			this.DistrictDescriptors[i].GameEntityGUID = reader.ReadUInt64();
 			this.DistrictDescriptors[i].DistrictType = (DistrictType)reader.ReadInt16();
 			// Row and column are read as 16-bit values and rebuilt into a new WorldPosition for
 			// each district.
-			int row = (int)reader.ReadInt16();
-			int column = (int)reader.ReadInt16();
+			int row = reader.ReadInt16();
+			int column = reader.ReadInt16();
 			this.DistrictDescriptors[i].WorldPosition = new WorldPosition(row, column);
 			this.DistrictDescriptors[i].TerrainTypeName = reader.ReadString();
 			this.DistrictDescriptors[i].AnomalyTypeName = reader.ReadString();
@@ -159,8 +159,8 @@ public class OrderColonize : Order
 		}
 		// The improvement count comes right after the last district record, so reading the wrong
 		// number of districts would shift it.
-		int num2 = (int)reader.ReadInt16();
-		this.FreeCityImprovements = new OrderCreateCity.FreeCityImprovement[num2];
+		int improvementCount = reader.ReadInt16();
+		this.FreeCityImprovements = new OrderCreateCity.FreeCityImprovement[improvementCount];
 		for (int j = 0; j < this.FreeCityImprovements.Length; j++)
 		{
 			this.FreeCityImprovements[j].GameEntityGUID = reader.ReadUInt64();
