@@ -105,15 +105,15 @@ public class OrderChangeEmpirePlan : Order
 		this.ConstructionGameEntityGUID = reader.ReadUInt64();
 		this.EmpirePlanClass = reader.ReadString();
 		this.EmpirePlanLevel = reader.ReadInt32();
-		int num = reader.ReadInt32();
+		int stockCount = reader.ReadInt32();
 		// Each stock takes at least 5 bytes: a 1-byte string length prefix plus a 4-byte float. If
 		// 23 bytes remain, the count can be at most 4. This keeps a bad count from allocating a
 		// huge array. On streams that cannot seek, only negative counts are caught.
-		if (num < 0 || (reader.BaseStream.CanSeek && (long)num > (reader.BaseStream.Length - reader.BaseStream.Position) / 5L))
+		if (stockCount < 0 || (reader.BaseStream.CanSeek && stockCount > (reader.BaseStream.Length - reader.BaseStream.Position) / 5L))
 		{
 			throw new System.IO.EndOfStreamException("Resource stock count exceeds the remaining data.");
 		}
-		this.ResourceStocks = new ConstructionResourceStock[num];
+		this.ResourceStocks = new ConstructionResourceStock[stockCount];
 		for (int i = 0; i < this.ResourceStocks.Length; i++)
 		{
 			this.ResourceStocks[i] = new ConstructionResourceStock(reader.ReadString())
