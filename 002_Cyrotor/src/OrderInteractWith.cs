@@ -111,16 +111,16 @@ public class OrderInteractWith : Order
 		this.Rewarding = reader.ReadBoolean();
 		if (this.Rewarding)
 		{
-			int num = reader.ReadInt32();
+			int rewardCount = reader.ReadInt32();
 			// The count is checked before the array is allocated: a negative count, or one larger
 			// than the bytes left in a seekable stream, throws. Example: with 20 bytes left, a
 			// count of 50 is rejected; a non-seekable stream skips the size check.
-			if (num < 0 || (reader.BaseStream.CanSeek && (long)num > reader.BaseStream.Length - reader.BaseStream.Position))
+			if (rewardCount < 0 || (reader.BaseStream.CanSeek && rewardCount > reader.BaseStream.Length - reader.BaseStream.Position))
 			{
 				throw new InvalidDataException("Invalid quest reward count.");
 			}
-			this.QuestRewards = new QuestReward[num];
-			for (int i = 0; i < num; i++)
+			this.QuestRewards = new QuestReward[rewardCount];
+			for (int i = 0; i < rewardCount; i++)
 			{
 				this.QuestRewards[i] = new QuestReward();
 				this.QuestRewards[i].Deserialize(reader);
