@@ -77,8 +77,7 @@ public class OrderChangeUnitTargeting : Order
         this.UnitGUID = (GameEntityGUID)reader.ReadUInt64();
         // When the flag is false, TargetingIntention is not assigned and keeps the value it
         // already had on this instance.
-        bool flag = reader.ReadBoolean();
-        if (flag)
+        if (reader.ReadBoolean())
         {
             // The intention is created empty and then fills itself from the reader, so its own
             // Unpack must consume exactly what its Pack wrote.
