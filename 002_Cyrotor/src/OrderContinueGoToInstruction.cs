@@ -65,8 +65,7 @@ public class OrderContinueGoToInstruction : Order
 	{
 		base.Unpack(reader);
 		this.GameEntityGUID = (GameEntityGUID)reader.ReadUInt64();
-		bool flag = reader.ReadBoolean();
-		if (flag)
+		if (reader.ReadBoolean())
 		{
 			this.WorldPath = new WorldPath();
 			this.WorldPath.Unpack(reader);
