@@ -235,10 +235,10 @@ public class HxVegetationPatchRenderer : DefaultBatchedPrimitivePatchRenderer
 			bool worldInfoFromAbsoluteWorldPosition = GlobalPositionningService.GetWorldInfoFromAbsoluteWorldPosition(new Vector3(worldPosition.x, 0f, worldPosition.z), pickMask, false, ref y, ref hitMask);
 			if (worldInfoFromAbsoluteWorldPosition && (hitMask & includePickMask) != 0)
 			{
-				GameObject gameObject = (UnityEngine.Object.Instantiate(prefabData.GameObject) as GameObject);
+				GameObject instance = (UnityEngine.Object.Instantiate(prefabData.GameObject) as GameObject);
 				// Shifts the object vertically by the gap between the ground height and the
 				// transformed position, so it sits on the terrain.
-				this.AttachGameObjectAt(worldRow, worldColumn, gameObject, offset + new Vector3(0f, y - worldPosition.y, 0f), meshLayerMask, false);
+				this.AttachGameObjectAt(worldRow, worldColumn, instance, offset + new Vector3(0f, y - worldPosition.y, 0f), meshLayerMask, false);
 			}
 		}
 	}
@@ -337,8 +337,8 @@ public class HxVegetationPatchRenderer : DefaultBatchedPrimitivePatchRenderer
 		/// </summary>
 		public bool AcceptObject(Matrix4x4 containerLocalToWorldMatrix, Vector3 translation)
 		{
-			Vector4 vector = containerLocalToWorldMatrix.MultiplyVector(translation);
-			return translation.sqrMagnitude >= this.ProtectionRadius * this.ProtectionRadius && (!this.RemoveFrontObject || (double)vector.z >= -(double)Math.Abs(vector.x));
+			Vector4 worldTranslation = containerLocalToWorldMatrix.MultiplyVector(translation);
+			return translation.sqrMagnitude >= this.ProtectionRadius * this.ProtectionRadius && (!this.RemoveFrontObject || (double)worldTranslation.z >= -(double)Math.Abs(worldTranslation.x));
 		}
 	}
 }
