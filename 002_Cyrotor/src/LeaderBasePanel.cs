@@ -235,14 +235,14 @@ public abstract class LeaderBasePanel : GuiPanel
             }
             else
             {
-                int num = DepartmentOfEducation.LockedRemainingTurns(this.Hero);
-                if (num > 1)
+                int remainingTurns = DepartmentOfEducation.LockedRemainingTurns(this.Hero);
+                if (remainingTurns > 1)
                 {
-                    this.AssignmentButton.AgeTransform.AgeTooltip.Content = string.Format(AgeLocalizer.Instance.LocalizeString("%HeroUnassignImpossibleFormatPlural"), num.ToString());
+                    this.AssignmentButton.AgeTransform.AgeTooltip.Content = string.Format(AgeLocalizer.Instance.LocalizeString("%HeroUnassignImpossibleFormatPlural"), remainingTurns.ToString());
                 }
                 else
                 {
-                    this.AssignmentButton.AgeTransform.AgeTooltip.Content = string.Format(AgeLocalizer.Instance.LocalizeString("%HeroUnassignImpossibleFormatSingle"), num.ToString());
+                    this.AssignmentButton.AgeTransform.AgeTooltip.Content = string.Format(AgeLocalizer.Instance.LocalizeString("%HeroUnassignImpossibleFormatSingle"), remainingTurns.ToString());
                 }
             }
         }
