@@ -50,17 +50,17 @@ public class NotificationListPanel : GuiPanel
 	{
 		for (int i = 0; i < NotificationTable.GetChildren().Count; i++)
 		{
-			NotificationItem component = NotificationTable.GetChildren()[i].GetComponent<NotificationItem>();
+			NotificationItem notificationItem = NotificationTable.GetChildren()[i].GetComponent<NotificationItem>();
 			// Only one notification may auto-open: the scan stops at the first already open item,
 			// or after opening the first unread autoshow item.
-			if (component.GuiNotification.Open)
+			if (notificationItem.GuiNotification.Open)
 			{
 				break;
 			}
-			if (component.GuiNotification.Autoshow && component.GuiNotification.Unread)
+			if (notificationItem.GuiNotification.Autoshow && notificationItem.GuiNotification.Unread)
 			{
-				component.GuiNotification.Open = true;
-				component.SendMessage("OnToggleEventCB", component.Toggle.gameObject, SendMessageOptions.RequireReceiver);
+				notificationItem.GuiNotification.Open = true;
+				notificationItem.SendMessage("OnToggleEventCB", notificationItem.Toggle.gameObject, SendMessageOptions.RequireReceiver);
 				break;
 			}
 		}
@@ -222,14 +222,14 @@ public class NotificationListPanel : GuiPanel
 
 	private void OnToggleExpandCB(GameObject obj)
 	{
-		AgeControlToggle component = obj.GetComponent<AgeControlToggle>();
-		base.AgeTransform.StartAllModifiers(component.State);
+		AgeControlToggle toggle = obj.GetComponent<AgeControlToggle>();
+		base.AgeTransform.StartAllModifiers(toggle.State);
 		for (int i = 0; i < NotificationTable.GetChildren().Count; i++)
 		{
 			AgeTransform ageTransform = NotificationTable.GetChildren()[i];
 			if (ageTransform.Visible && !(ageTransform.Alpha <= 0f))
 			{
-				ageTransform.GetComponent<NotificationItem>().AnimateExpand(component.State);
+				ageTransform.GetComponent<NotificationItem>().AnimateExpand(toggle.State);
 			}
 		}
 	}
@@ -242,13 +242,13 @@ public class NotificationListPanel : GuiPanel
 		{
 			for (int i = 0; i < NotificationTable.GetChildren().Count; i++)
 			{
-				NotificationItem component2 = NotificationTable.GetChildren()[i].GetComponent<NotificationItem>();
+				NotificationItem notificationItem = NotificationTable.GetChildren()[i].GetComponent<NotificationItem>();
 				// Hidden items have zero alpha and are skipped, so they neither animate nor play
 				// their sound.
-				if (component2.AgeTransform.Alpha > 0f && component2.GuiNotification == e.Element)
+				if (notificationItem.AgeTransform.Alpha > 0f && notificationItem.GuiNotification == e.Element)
 				{
-					component2.AnimateHorizontal(true);
-					if (base.GuiService.GuiPanelHelper.TryGetGuiElement(component2.GuiNotification.RaisedEvent.EventName, out var guiElement))
+					notificationItem.AnimateHorizontal(true);
+					if (base.GuiService.GuiPanelHelper.TryGetGuiElement(notificationItem.GuiNotification.RaisedEvent.EventName, out var guiElement))
 					{
 						ExtendedGuiElement extendedGuiElement = guiElement as ExtendedGuiElement;
 						// A sound plays only when the notification's GUI element defines a
@@ -266,10 +266,10 @@ public class NotificationListPanel : GuiPanel
 		{
 			for (int j = 0; j < NotificationTable.GetChildren().Count; j++)
 			{
-				NotificationItem component = NotificationTable.GetChildren()[j].GetComponent<NotificationItem>();
-				if (component.AgeTransform.Alpha > 0f && component.GuiNotification == e.Element)
+				NotificationItem notificationItem = NotificationTable.GetChildren()[j].GetComponent<NotificationItem>();
+				if (notificationItem.AgeTransform.Alpha > 0f && notificationItem.GuiNotification == e.Element)
 				{
-					component.AnimateHorizontal(false);
+					notificationItem.AnimateHorizontal(false);
 				}
 			}
 			break;
@@ -279,8 +279,8 @@ public class NotificationListPanel : GuiPanel
 
 	private void SetupEvent(AgeTransform eventItem, GuiNotification guiEvent, int index)
 	{
-		NotificationItem component = eventItem.GetComponent<NotificationItem>();
-		component.InitContent(guiEvent, base.gameObject, ExpandToggle.State);
+		NotificationItem notificationItem = eventItem.GetComponent<NotificationItem>();
+		notificationItem.InitContent(guiEvent, base.gameObject, ExpandToggle.State);
 		// Invisible notifications keep their slot but are disabled and fully transparent.
 		eventItem.Enable = guiEvent.Visible;
 		if (!guiEvent.Visible)
@@ -321,8 +321,8 @@ public class NotificationListPanel : GuiPanel
 				// before the rebuild.
 				if (firstActionType == CollectionChangeAction.Remove && NotificationTable.GetChildren().Count > 0)
 				{
-					NotificationItem component = NotificationTable.GetChildren()[0].GetComponent<NotificationItem>();
-					UnityCoroutine.StartCoroutine(this, DoRefresh(component.HorizontalModifier.Duration), null);
+					NotificationItem firstItem = NotificationTable.GetChildren()[0].GetComponent<NotificationItem>();
+					UnityCoroutine.StartCoroutine(this, DoRefresh(firstItem.HorizontalModifier.Duration), null);
 				}
 			}
 			CheckAutoshow();
