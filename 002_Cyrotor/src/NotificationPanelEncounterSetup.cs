@@ -97,20 +97,20 @@ public class NotificationPanelEncounterSetup : NotificationPanelEncounterBase
 			TimeLimitGauge.Visible = true;
 			StartCoroutine(RunCountdown());
 		}
-		int num = 0;
+		int alliedUnitCount = 0;
 		if (alliesContenders != null)
 		{
 			for (int i = 0; i < alliesContenders.Count; i++)
 			{
 				if (alliesContenders[i] != null && alliesContenders[i].Garrison != null)
 				{
-					num += alliesContenders[i].Garrison.UnitsCount;
+					alliedUnitCount += alliesContenders[i].Garrison.UnitsCount;
 				}
 			}
 		}
 		// Manual battle needs at least one allied unit; with zero units only the automatic battle
 		// stays available.
-		ButtonManual.AgeTransform.Enable = num > 0;
+		ButtonManual.AgeTransform.Enable = alliedUnitCount > 0;
 		// The toggles start from the player's own contender strategy, so reopening the panel keeps
 		// an earlier choice.
 		selectedGlobalStrategy = FirstPlayerContender.Strategy;
@@ -203,12 +203,12 @@ public class NotificationPanelEncounterSetup : NotificationPanelEncounterBase
 
 	private void ApplyGlobalStrategy()
 	{
-		foreach (Contender item in base.Encounter.GetOwnContenderFromEmpire(playerControllerRepositoryService.ActivePlayerController.Empire as Empire))
+		foreach (Contender contender in base.Encounter.GetOwnContenderFromEmpire(playerControllerRepositoryService.ActivePlayerController.Empire as Empire))
 		{
 			// Only contenders whose strategy differs get an order, avoiding redundant orders.
-			if (item.Strategy != selectedGlobalStrategy)
+			if (contender.Strategy != selectedGlobalStrategy)
 			{
-				OrderChangeStrategy order = new OrderChangeStrategy(base.Encounter.GUID, item.GUID, selectedGlobalStrategy);
+				OrderChangeStrategy order = new OrderChangeStrategy(base.Encounter.GUID, contender.GUID, selectedGlobalStrategy);
 				playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
 			}
 		}
