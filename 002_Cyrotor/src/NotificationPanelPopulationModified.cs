@@ -50,12 +50,12 @@ public class NotificationPanelPopulationModified : NotificationPanelBase
 			// Cleared first so a refresh triggered by a city change does not add rows twice.
 			this.validCities.Clear();
 			IGameService service = Services.GetService<IGameService>();
-			IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
+			IGameEntityRepositoryService gameEntityRepositoryService = service.Game.Services.GetService<IGameEntityRepositoryService>();
 			IGameEntity gameEntity = null;
 			foreach (KeyValuePair<GameEntityGUID, GuiNotificationPopulationModified.PopulationEvolution> keyValuePair in guiNotificationPopulationModified.EvolutionByContext)
 			{
 				// Entries whose GUID no longer resolves, or that are not cities, are skipped.
-				if (service2.TryGetValue(keyValuePair.Key, out gameEntity))
+				if (gameEntityRepositoryService.TryGetValue(keyValuePair.Key, out gameEntity))
 				{
 					City city = gameEntity as City;
 					// Entries with no net change are dropped; for example, old 5 and new 5 gets no
@@ -75,10 +75,10 @@ public class NotificationPanelPopulationModified : NotificationPanelBase
 			for (int i = 0; i < this.validCities.Count; i++)
 			{
 				AgeTransform ageTransform = this.PopulationModifiedTable.GetChildren()[i] as AgeTransform;
-				PopulationModifiedLine component = ageTransform.GetComponent<PopulationModifiedLine>();
+				PopulationModifiedLine populationModifiedLine = ageTransform.GetComponent<PopulationModifiedLine>();
 				// Old and new values are read again from the map by the city's GUID, and the
 				// panel's game object is passed to the row.
-				component.RefreshContent(this.validCities[i], guiNotificationPopulationModified.EvolutionByContext[this.validCities[i].GUID].OldValue, guiNotificationPopulationModified.EvolutionByContext[this.validCities[i].GUID].NewValue, base.gameObject);
+				populationModifiedLine.RefreshContent(this.validCities[i], guiNotificationPopulationModified.EvolutionByContext[this.validCities[i].GUID].OldValue, guiNotificationPopulationModified.EvolutionByContext[this.validCities[i].GUID].NewValue, base.gameObject);
 			}
 			// Leftover rows from an earlier, longer list are hidden. With 5 children and 3 cities,
 			// children 3 and 4 get alpha 0.
@@ -149,9 +149,9 @@ public class NotificationPanelPopulationModified : NotificationPanelBase
 
 	private void OnSelectCB(GameObject obj)
 	{
-		AgeControlButton component = obj.GetComponent<AgeControlButton>();
+		AgeControlButton button = obj.GetComponent<AgeControlButton>();
 		// The button's data object is expected to be the row's city.
-		City city = component.OnActivateDataObject as City;
+		City city = button.OnActivateDataObject as City;
 		IViewService service = Services.GetService<IViewService>();
 		if (service != null)
 		{
