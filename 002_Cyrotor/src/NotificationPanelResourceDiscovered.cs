@@ -40,7 +40,7 @@ public class NotificationPanelResourceDiscovered : NotificationPanelBase
 			GuiNotificationResourceDiscovered guiNotificationResourceDiscovered = this.guiNotification as GuiNotificationResourceDiscovered;
 			// The first pass counts every resource across all cities, so that all rows can be
 			// reserved at once. Cities with no entry in the dictionary add nothing.
-			int num = 0;
+			int rowCount = 0;
 			IGameService service = global::Cyrotor.Unity.Framework.Services.GetService<IGameService>();
 			// The cities come from the empire named in the raised event. The change subscription
 			// in OnShow is on the active player's empire.
@@ -49,16 +49,16 @@ public class NotificationPanelResourceDiscovered : NotificationPanelBase
 			{
 				if (guiNotificationResourceDiscovered.ResourcesByContext.ContainsKey(cities[i].GUID))
 				{
-					num += guiNotificationResourceDiscovered.ResourcesByContext[cities[i].GUID].Count;
+					rowCount += guiNotificationResourceDiscovered.ResourcesByContext[cities[i].GUID].Count;
 				}
 			}
 
 			this.ResourceDiscoveredTable.Height = 0f;
-			this.ResourceDiscoveredTable.ReserveChildren(num, this.ResourceDiscoveredPrefab, "Item");
+			this.ResourceDiscoveredTable.ReserveChildren(rowCount, this.ResourceDiscoveredPrefab, "Item");
 			// The second pass resets the counter and uses it as the running row index. For
 			// example, city A with two resources, B with none and C with one fills rows 0 and 1
 			// for A and row 2 for C.
-			num = 0;
+			rowCount = 0;
 			for (int j = 0; j < cities.Count; j++)
 			{
 				City city = cities[j];
@@ -66,20 +66,20 @@ public class NotificationPanelResourceDiscovered : NotificationPanelBase
 				{
 					for (int k = 0; k < guiNotificationResourceDiscovered.ResourcesByContext[city.GUID].Count; k++)
 					{
-						AgeTransform ageTransform = this.ResourceDiscoveredTable.GetChildren()[num];
+						AgeTransform ageTransform = this.ResourceDiscoveredTable.GetChildren()[rowCount];
 						ageTransform.Alpha = 1f;
 						// Rows are made visible and enabled here, because an earlier refresh may
 						// have hidden them.
 						ageTransform.Enable = true;
-						ResourceDiscoveredLine component = ageTransform.GetComponent<ResourceDiscoveredLine>();
-						component.RefreshContent(city, guiNotificationResourceDiscovered.ResourcesByContext[city.GUID][k], base.gameObject);
-						num++;
+						ResourceDiscoveredLine resourceDiscoveredLine = ageTransform.GetComponent<ResourceDiscoveredLine>();
+						resourceDiscoveredLine.RefreshContent(city, guiNotificationResourceDiscovered.ResourcesByContext[city.GUID][k], base.gameObject);
+						rowCount++;
 					}
 				}
 			}
 
 			// Rows left over from a longer list are hidden by setting their alpha to zero and disabled.
-			for (int l = num; l < this.ResourceDiscoveredTable.GetChildren().Count; l++)
+			for (int l = rowCount; l < this.ResourceDiscoveredTable.GetChildren().Count; l++)
 			{
 				this.ResourceDiscoveredTable.GetChildren()[l].Alpha = 0f;
 				this.ResourceDiscoveredTable.GetChildren()[l].Enable = false;
@@ -146,8 +146,8 @@ public class NotificationPanelResourceDiscovered : NotificationPanelBase
 	/// </summary>
 	private void OnSelectCB(GameObject obj)
 	{
-		AgeControlButton component = obj.GetComponent<AgeControlButton>();
-		City city = component.OnActivateDataObject as City;
+		AgeControlButton button = obj.GetComponent<AgeControlButton>();
+		City city = button.OnActivateDataObject as City;
 		IViewService viewService = global::Cyrotor.Unity.Framework.Services.GetService<IViewService>();
 		if (viewService != null)
 		{
