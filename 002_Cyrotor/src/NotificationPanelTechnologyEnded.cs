@@ -45,8 +45,8 @@ public class NotificationPanelTechnologyEnded : NotificationPanelBase
 			// Peek leaves the queue untouched; a null result means nothing is queued and takes the
 			// "nothing queued" branch below.
 			Construction construction = agency.ResearchQueue.Peek();
-			bool flag = construction != null;
-			if (flag)
+			bool hasQueuedResearch = construction != null;
+			if (hasQueuedResearch)
 			{
 				TechnologyDefinition technologyDefinition = construction.ConstructibleElement as TechnologyDefinition;
 				// The title, icon and tooltip are only rebuilt for technology definitions; any
@@ -124,23 +124,23 @@ public class NotificationPanelTechnologyEnded : NotificationPanelBase
 	private void OnTechnologyEndedClickCB(GameObject obj)
 	{
 		this.Hide(false);
-		AgeControlButton component = obj.GetComponent<AgeControlButton>();
+		AgeControlButton button = obj.GetComponent<AgeControlButton>();
 		base.GuiService.GetGuiPanel<GameResearchScreen>().ShowOrRefresh(new object[]
 		{
-			component.OnActivateData
+			button.OnActivateData
 		});
 	}
 
 	private void OnNextTechnologyClickCB(GameObject obj)
 	{
 		this.Hide(false);
-		AgeControlButton component = obj.GetComponent<AgeControlButton>();
+		AgeControlButton button = obj.GetComponent<AgeControlButton>();
 		// An empty target opens the research screen without a technology argument.
-		if (!string.IsNullOrEmpty(component.OnActivateData))
+		if (!string.IsNullOrEmpty(button.OnActivateData))
 		{
 			base.GuiService.GetGuiPanel<GameResearchScreen>().ShowOrRefresh(new object[]
 			{
-				component.OnActivateData
+				button.OnActivateData
 			});
 		}
 		else
@@ -151,7 +151,7 @@ public class NotificationPanelTechnologyEnded : NotificationPanelBase
 
 	private void RefreshCompletedResearch(AgeTransform tableitem, ConstructibleElement constructible, int index)
 	{
-		TechnologyEndedLine component = tableitem.GetComponent<TechnologyEndedLine>();
-		component.RefreshContent(constructible, this.playerControllerRepository.ActivePlayerController.Empire as Empire, base.gameObject, this.playerControllerRepository.ActivePlayerController.Empire.GetAgency<DepartmentOfScience>());
+		TechnologyEndedLine technologyEndedLine = tableitem.GetComponent<TechnologyEndedLine>();
+		technologyEndedLine.RefreshContent(constructible, this.playerControllerRepository.ActivePlayerController.Empire as Empire, base.gameObject, this.playerControllerRepository.ActivePlayerController.Empire.GetAgency<DepartmentOfScience>());
 	}
 }
