@@ -369,11 +369,11 @@ public class OptionsModalPanel : GuiModalPanel
             // Cleared before the box opens, so the flag does not stay set between validations.
             this.ConfirmationRequired = false;
 
-            string text = AgeLocalizer.Instance.LocalizeString("%YouHaveNSecondsToValidate");
+            string message = AgeLocalizer.Instance.LocalizeString("%YouHaveNSecondsToValidate");
             // The answer, including Cancel, is handled by OnValidateConfirmation; the final
             // argument is the timeout given to the box.
             MessagePanel.Instance.ShowWithTimeout(
-                text,
+                message,
                 "%Confirmation",
                 MessagePanelButtons.OkCancel,
                 this.OnValidateConfirmation,
