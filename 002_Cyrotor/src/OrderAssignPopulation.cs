@@ -69,15 +69,15 @@ public class OrderAssignPopulation : Order
 		// One byte is the smallest possible encoded string (an empty length prefix), so a count
 		// larger than the bytes left is rejected early. For example, a count of 100 with 40 bytes
 		// left throws.
-		int num = ReadCount(reader, 1);
-		PopulationNames = new StaticString[num];
-		for (int i = 0; i < num; i++)
+		int count = ReadCount(reader, 1);
+		PopulationNames = new StaticString[count];
+		for (int i = 0; i < count; i++)
 		{
 			PopulationNames[i] = reader.ReadString();
 		}
-		num = ReadCount(reader, 4);
-		PopulationValues = new float[num];
-		for (int i = 0; i < num; i++)
+		count = ReadCount(reader, 4);
+		PopulationValues = new float[count];
+		for (int i = 0; i < count; i++)
 		{
 			PopulationValues[i] = reader.ReadSingle();
 		}
