@@ -60,24 +60,24 @@ public class OrderAssimilateFaction : Order
 	}
 	public override string ToString()
 	{
-		string text = base.ToString();
+		string result = base.ToString();
 		for (int i = 0; i < this.Instructions.Length; i++)
 		{
-			text += string.Format(",[Faction Name: {0}, Assimilate: {1}]", this.Instructions[i].FactionName, this.Instructions[i].AssimilationState);
+			result += string.Format(",[Faction Name: {0}, Assimilate: {1}]", this.Instructions[i].FactionName, this.Instructions[i].AssimilationState);
 		}
-		return text;
+		return result;
 	}
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = reader.ReadInt32();
+		int instructionCount = reader.ReadInt32();
 		// Each instruction takes at least one byte, so a count larger than the remaining stream is
 		// rejected before allocating.
-		if (num < 0 || (reader.BaseStream.CanSeek && num > reader.BaseStream.Length - reader.BaseStream.Position))
+		if (instructionCount < 0 || (reader.BaseStream.CanSeek && instructionCount > reader.BaseStream.Length - reader.BaseStream.Position))
 		{
 			throw new InvalidDataException("Invalid assimilation instruction count.");
 		}
-		this.Instructions = new OrderAssimilateFaction.AssimilationInstruction[num];
+		this.Instructions = new OrderAssimilateFaction.AssimilationInstruction[instructionCount];
 		for (int i = 0; i < this.Instructions.Length; i++)
 		{
 			this.Instructions[i] = new OrderAssimilateFaction.AssimilationInstruction
