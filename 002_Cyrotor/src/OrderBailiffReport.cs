@@ -48,9 +48,9 @@ public class OrderBailiffReport : Order
     public override void Unpack(System.IO.BinaryReader reader)
     {
         base.Unpack(reader);
-        int num = reader.ReadInt32();
+        int instructionCount = reader.ReadInt32();
         AuctionInstructions = new List<AuctionInstruction>();
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < instructionCount; i++)
         {
             AuctionInstruction instruction = new AuctionInstruction();
             instruction.Action = (AuctionInstruction.AuctionAction)reader.ReadInt32();
