@@ -91,9 +91,9 @@ public class OrderBeginQuest : Order
 		this.EmpireIndex = reader.ReadInt32();
 		this.QuestGUID = reader.ReadUInt64();
 		this.QuestDefinition = reader.ReadString();
-		int num = reader.ReadInt32();
-		this.QuestRewards = new QuestReward[num];
-		for (int i = 0; i < num; i++)
+		int rewardCount = reader.ReadInt32();
+		this.QuestRewards = new QuestReward[rewardCount];
+		for (int i = 0; i < rewardCount; i++)
 		{
 			// Each reward is built with the default constructor and then fills itself from the
 			// stream.
