@@ -61,8 +61,8 @@ public class OrderChangeDiplomaticContractTermsCollection : Order
 			throw new ArgumentNullException("reader");
 		}
 		this.ContractGUID = (GameEntityGUID)reader.ReadUInt64();
-		int num = reader.ReadInt32();
-		this.DiplomaticTermChanges = new DiplomaticTermChange[num];
+		int termChangeCount = reader.ReadInt32();
+		this.DiplomaticTermChanges = new DiplomaticTermChange[termChangeCount];
 		for (int i = 0; i < this.DiplomaticTermChanges.Length; i++)
 		{
 			this.DiplomaticTermChanges[i] = new DiplomaticTermChange();
