@@ -61,21 +61,21 @@ public class OrderCreateEncounter : Order
 
         this.EncounterGUID = (GameEntityGUID)reader.ReadUInt64();
         // A negative count is rejected before anything is read or allocated.
-        Int32 num = reader.ReadInt32();
-        if (num < 0)
+        Int32 contenderCount = reader.ReadInt32();
+        if (contenderCount < 0)
         {
             throw new InvalidDataException("Invalid contender count.");
         }
 
         // On a seekable stream, a count larger than the remaining bytes can hold at 8 bytes each
         // fails early; for example, 24 bytes left allow at most 3 GUIDs.
-        if (reader.BaseStream.CanSeek && num > (reader.BaseStream.Length - reader.BaseStream.Position) / sizeof(ulong))
+        if (reader.BaseStream.CanSeek && contenderCount > (reader.BaseStream.Length - reader.BaseStream.Position) / sizeof(ulong))
         {
             throw new EndOfStreamException();
         }
 
         List<GameEntityGUID> contenderGUIDs = new List<GameEntityGUID>();
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < contenderCount; i++)
         {
             contenderGUIDs.Add((GameEntityGUID)reader.ReadUInt64());
         }
