@@ -90,9 +90,9 @@ public class OrderDeploy : Order
         for (int i = 0; i < deploymentlength; i++)
         {
             GameEntityGUID unitGUID = reader.ReadUInt64();
-            short num = reader.ReadInt16();
-            short num2 = reader.ReadInt16();
-            deploymentDescriptor.DeployedUnits[i] = new UnitDeployment(unitGUID, new WorldPosition(num, num2));
+            short row = reader.ReadInt16();
+            short column = reader.ReadInt16();
+            deploymentDescriptor.DeployedUnits[i] = new UnitDeployment(unitGUID, new WorldPosition(row, column));
         }
         return deploymentDescriptor;
     }
