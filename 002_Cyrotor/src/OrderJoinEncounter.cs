@@ -117,10 +117,10 @@ public class OrderJoinEncounter : Order
     {
         base.Unpack(reader);
         this.EncounterGUID = reader.ReadUInt64();
-        int num = reader.ReadInt32();
+        int contenderCount = reader.ReadInt32();
         // Replaces any existing list, so unpacking an order never appends to stale contenders.
         this.ContenderInfos = new List<OrderJoinEncounter.ContenderInfo>();
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < contenderCount; i++)
         {
             OrderJoinEncounter.ContenderInfo contenderInfo = new OrderJoinEncounter.ContenderInfo();
             contenderInfo.ContenderGUID = reader.ReadUInt64();
