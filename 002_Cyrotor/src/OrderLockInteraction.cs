@@ -64,8 +64,8 @@ public class OrderLockInteraction : Order
         this.EmpireIndex = reader.ReadInt32();
         // Each GUID takes 8 bytes, so the count is checked against the bytes remaining before the
         // array is allocated.
-        int num = OrderLockInteraction.ReadCount(reader, 8);
-        this.TargetsGUID = new ulong[num];
+        int targetCount = OrderLockInteraction.ReadCount(reader, 8);
+        this.TargetsGUID = new ulong[targetCount];
         for (int i = 0; i < this.TargetsGUID.Length; i++)
         {
             this.TargetsGUID[i] = reader.ReadUInt64();
