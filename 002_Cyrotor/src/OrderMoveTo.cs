@@ -110,14 +110,14 @@ public class OrderMoveTo : Order
 
 	public override string ToString()
 	{
-		string text = string.Empty;
+		string intermediatePositionsText = string.Empty;
 		if (this.IntermediatesPositions != null)
 		{
 			for (int i = 0; i < this.IntermediatesPositions.Length; i++)
 			{
-				text = string.Concat(new object[]
+				intermediatePositionsText = string.Concat(new object[]
 				{
-					text,
+					intermediatePositionsText,
 					this.IntermediatesPositions[i],
 					","
 				});
@@ -131,7 +131,7 @@ public class OrderMoveTo : Order
 			this.To,
 			this.EstimatedTimeOfArrival,
 			this.MovementCost,
-			text
+			intermediatePositionsText
 		});
 	}
 
@@ -152,11 +152,11 @@ public class OrderMoveTo : Order
 		row = reader.ReadInt16();
 		col = reader.ReadInt16();
 		this.To = new WorldPosition(row, col);
-		int num = reader.ReadInt32();
-		if (num > 0)
+		int positionCount = reader.ReadInt32();
+		if (positionCount > 0)
 		{
 			List<WorldPosition> positions = new List<WorldPosition>();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < positionCount; i++)
 			{
 				row = reader.ReadInt16();
 				col = reader.ReadInt16();
