@@ -117,8 +117,8 @@ public class OrderQueueConstruction : Order
 		this.ConstructibleElementName = reader.ReadString();
 		// Each stock takes at least 5 bytes: one for an empty string prefix and four for the
 		// float. For example, a count of 3 needs at least 15 bytes left.
-		int num = ReadCount(reader, 5);
-		this.ResourceStocks = new ConstructionResourceStock[num];
+		int stockCount = ReadCount(reader, 5);
+		this.ResourceStocks = new ConstructionResourceStock[stockCount];
 		for (int i = 0; i < this.ResourceStocks.Length; i++)
 		{
 			ConstructionResourceStock constructionResourceStock = new ConstructionResourceStock(reader.ReadString());
