@@ -35,9 +35,9 @@ public class OrderRefreshMarketplace : Order
     public override void Unpack(BinaryReader reader)
     {
         base.Unpack(reader);
-        int num = reader.ReadInt32();
+        int byteCount = reader.ReadInt32();
         // A zero or negative count yields an empty array, never null.
-        if (num > 0)
+        if (byteCount > 0)
         {
             Stream stream = reader.BaseStream;
             if (stream.CanSeek)
@@ -46,12 +46,12 @@ public class OrderRefreshMarketplace : Order
                 // On a seekable stream, a count larger than the bytes left is clamped to what
                 // remains. ReadBytes also returns fewer bytes at end of stream, so Bytes can be
                 // shorter than the count that was sent.
-                if (num > remaining)
+                if (byteCount > remaining)
                 {
-                    num = (int)System.Math.Max(0L, remaining);
+                    byteCount = (int)System.Math.Max(0L, remaining);
                 }
             }
-            this.Bytes = reader.ReadBytes(num);
+            this.Bytes = reader.ReadBytes(byteCount);
             return;
         }
         this.Bytes = new byte[0];
