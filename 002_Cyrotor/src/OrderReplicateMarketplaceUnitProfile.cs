@@ -107,9 +107,9 @@ public class OrderReplicateMarketplaceUnitProfile : Order
         // 5 bytes is the smallest ability entry: a 1-byte length prefix for an empty name plus a
         // 4-byte level. Using the minimum never rejects valid data while still bounding the
         // allocation; for example, 50 bytes left allow at most 10 entries.
-        int num = OrderReplicateMarketplaceUnitProfile.ReadCount(reader, 5);
-        this.ProfileAbilityReferences = new UnitAbilityReference[num];
-        for (int i = 0; i < num; i++)
+        int abilityCount = OrderReplicateMarketplaceUnitProfile.ReadCount(reader, 5);
+        this.ProfileAbilityReferences = new UnitAbilityReference[abilityCount];
+        for (int i = 0; i < abilityCount; i++)
         {
             // C# evaluates arguments left to right, so the name is read before the level, matching
             // Pack.
