@@ -60,10 +60,10 @@ public class OrderReplicateMarketplaceUnits : Order
     {
         base.Unpack(reader);
         // Each entry is two ulongs, 16 bytes in all.
-        int num = OrderReplicateMarketplaceUnits.ReadCount(reader, 16);
-        this.Barcodes = new ulong[num];
-        this.GameEntityGUIDs = new ulong[num];
-        for (int i = 0; i < num; i++)
+        int unitCount = OrderReplicateMarketplaceUnits.ReadCount(reader, 16);
+        this.Barcodes = new ulong[unitCount];
+        this.GameEntityGUIDs = new ulong[unitCount];
+        for (int i = 0; i < unitCount; i++)
         {
             this.Barcodes[i] = reader.ReadUInt64();
             this.GameEntityGUIDs[i] = reader.ReadUInt64();
