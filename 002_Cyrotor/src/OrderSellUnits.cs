@@ -37,12 +37,12 @@ public class OrderSellUnits : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = reader.ReadInt32();
+		int unitCount = reader.ReadInt32();
 		// Guards the allocation: a negative count, or one larger than the remaining bytes divided
 		// by 8, throws EndOfStreamException.
-		OrderSellUnits.CheckCount(reader, num, sizeof(ulong));
-		this.UnitGUIDs = new GameEntityGUID[num];
-		for (int i = 0; i < num; i++)
+		OrderSellUnits.CheckCount(reader, unitCount, sizeof(ulong));
+		this.UnitGUIDs = new GameEntityGUID[unitCount];
+		for (int i = 0; i < unitCount; i++)
 		{
 			this.UnitGUIDs[i] = reader.ReadUInt64();
 		}
