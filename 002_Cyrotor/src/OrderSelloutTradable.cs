@@ -56,16 +56,16 @@ public abstract class OrderSelloutTradable : Order
 		this.Quantity = reader.ReadSingle();
 		this.Price = reader.ReadSingle();
 		this.UpdatedTradableCategoryTendency = reader.ReadSingle();
-		int num = reader.ReadInt32();
+		int tradableCount = reader.ReadInt32();
 		// Rejects a negative count, and on a seekable stream a count larger than the bytes left,
 		// since each entry takes at least one byte; this stops a corrupt count from allocating a
 		// huge array.
-		if (num < 0 || (reader.BaseStream.CanSeek && num > reader.BaseStream.Length - reader.BaseStream.Position))
+		if (tradableCount < 0 || (reader.BaseStream.CanSeek && tradableCount > reader.BaseStream.Length - reader.BaseStream.Position))
 		{
 			throw new InvalidDataException("Invalid tradable count.");
 		}
-		this.Tradables = new ITradable[num];
-		for (int i = 0; i < num; i++)
+		this.Tradables = new ITradable[tradableCount];
+		for (int i = 0; i < tradableCount; i++)
 		{
 			string name = reader.ReadString();
 
