@@ -55,15 +55,15 @@ public class OrderTransferUnits : Order
 		// conversion from ulong.
 		this.SourceGuid = reader.ReadUInt64();
 		this.DestinationGuid = reader.ReadUInt64();
-		int num = reader.ReadInt32();
+		int unitCount = reader.ReadInt32();
 		// Each GUID takes 8 bytes, so a seekable stream with 20 bytes left allows at most 2. A
 		// negative count is always rejected, and on a stream that cannot seek only the negative
 		// check applies.
-		if (num < 0 || (reader.BaseStream.CanSeek && num > (reader.BaseStream.Length - reader.BaseStream.Position) / 8L))
+		if (unitCount < 0 || (reader.BaseStream.CanSeek && unitCount > (reader.BaseStream.Length - reader.BaseStream.Position) / 8L))
 		{
-			throw new EndOfStreamException("Invalid transfered unit count: " + num);
+			throw new EndOfStreamException("Invalid transfered unit count: " + unitCount);
 		}
-		this.TransferedUnitGuids = new GameEntityGUID[num];
+		this.TransferedUnitGuids = new GameEntityGUID[unitCount];
 		for (int i = 0; i < this.TransferedUnitGuids.Length; i++)
 		{
 			this.TransferedUnitGuids[i] = reader.ReadUInt64();
