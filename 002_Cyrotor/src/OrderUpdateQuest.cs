@@ -87,9 +87,9 @@ public class OrderUpdateQuest : Order
 	{
 		base.Unpack(reader);
 		this.QuestGUID = reader.ReadUInt64();
-		int num = reader.ReadInt32();
-		List<QuestInstruction> list = new List<QuestInstruction>();
-		for (int i = 0; i < num; i++)
+		int instructionCount = reader.ReadInt32();
+		List<QuestInstruction> instructions = new List<QuestInstruction>();
+		for (int i = 0; i < instructionCount; i++)
 		{
 			string typeName = reader.ReadString();
 			try
@@ -103,10 +103,10 @@ public class OrderUpdateQuest : Order
 					if (questInstruction != null)
 					{
 						questInstruction.Deserialize(reader);
-						list.Add(questInstruction);
+						instructions.Add(questInstruction);
 					}
 				}
-				if (list.Count <= i)
+				if (instructions.Count <= i)
 				{
 					throw new InvalidDataException("Unknown quest instruction type.");
 				}
@@ -116,6 +116,6 @@ public class OrderUpdateQuest : Order
 				throw;
 			}
 		}
-		this.QuestInstructions = list.ToArray();
+		this.QuestInstructions = instructions.ToArray();
 	}
 }
