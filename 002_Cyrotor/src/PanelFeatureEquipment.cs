@@ -33,8 +33,8 @@ public class PanelFeatureEquipment : GuiPanelFeature
             IEquipmentProvider equipmentProvider = this.context as IEquipmentProvider;
 			if (equipmentProvider.UnitEquipmentSet.Slots != null)
 			{
-				string value = string.Empty;
-				string value2 = string.Empty;
+				string itemName = string.Empty;
+				string slotName = string.Empty;
 				for (int i = 0; i < equipmentProvider.UnitEquipmentSet.Slots.Length; i++)
 				{
 					// Empty slots are skipped; the separator is added only before the second and
@@ -49,21 +49,21 @@ public class PanelFeatureEquipment : GuiPanelFeature
 						// unlocalized.
 						if (base.GuiService.GuiPanelHelper.TryGetGuiElement(equipmentProvider.UnitEquipmentSet.Slots[i].ItemName, out guiElement))
 						{
-							value = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
+							itemName = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
 						}
 						else
 						{
-							value = equipmentProvider.UnitEquipmentSet.Slots[i].ItemName;
+							itemName = equipmentProvider.UnitEquipmentSet.Slots[i].ItemName;
 						}
 						if (base.GuiService.GuiPanelHelper.TryGetGuiElement(equipmentProvider.UnitEquipmentSet.Slots[i].Name, out guiElement))
 						{
-							value2 = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
+							slotName = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
 						}
 						else
 						{
-							value2 = equipmentProvider.UnitEquipmentSet.Slots[i].Name;
+							slotName = equipmentProvider.UnitEquipmentSet.Slots[i].Name;
 						}
-						this.equipmentListString.AppendFormat("{0}:{1}", value2, value);
+						this.equipmentListString.AppendFormat("{0}:{1}", slotName, itemName);
 					}
 				}
 			}
