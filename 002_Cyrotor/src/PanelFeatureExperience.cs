@@ -28,15 +28,15 @@ public class PanelFeatureExperience : GuiPanelFeature
 	protected override IEnumerator OnShow(params object[] parameters)
 	{
 		// Contexts without attributes show the gauge at one third full.
-		float num = 0.33f;
+		float experienceRatio = 0.33f;
 		if (this.context is IAttributeFeatureProvider)
 		{
             IAttributeFeatureProvider attributeFeatureProvider = this.context as IAttributeFeatureProvider;
-			float attributeValue = attributeFeatureProvider.GetAttributeValue(SimulationProperties.UnitExperience);
-			float attributeValue2 = attributeFeatureProvider.GetAttributeValue(SimulationProperties.UnitNextLevelExperience);
+			float experience = attributeFeatureProvider.GetAttributeValue(SimulationProperties.UnitExperience);
+			float nextLevelExperience = attributeFeatureProvider.GetAttributeValue(SimulationProperties.UnitNextLevelExperience);
 			// The ratio is experience over the next-level threshold, e.g. 30 of 120 gives 0.25 and
 			// a gauge at 25.
-			num = attributeValue / attributeValue2;
+			experienceRatio = experience / nextLevelExperience;
 		}
 		if (this.context is IUnitRankController)
 		{
@@ -52,10 +52,10 @@ public class PanelFeatureExperience : GuiPanelFeature
 		// once on each side.
 		this.LevelValue.AgeTransform.PixelMarginLeft = 2f * this.LevelTitle.AgeTransform.PixelMarginLeft + this.LevelTitle.Font.ComputeTextWidth(AgeLocalizer.Instance.LocalizeString(this.LevelTitle.Text), this.LevelTitle.ForceCaps, false);
 		// A zero ratio hides the gauge instead of drawing an empty bar.
-		if (num != 0f)
+		if (experienceRatio != 0f)
 		{
 			this.ExperienceGauge.Alpha = 1f;
-			this.ExperienceGauge.PercentRight = num * 100f;
+			this.ExperienceGauge.PercentRight = experienceRatio * 100f;
 		}
 		else
 		{
