@@ -82,15 +82,15 @@ public class PanelFeatureRelationScore : GuiPanelFeature
 
 	private void RefreshModifiersDataReference(AgeTransform tableitem, DiplomaticRelationScore.ModifiersData modifiersData, int index)
 	{
-		FeatureItemRelationScoreModifier component = tableitem.GetComponent<FeatureItemRelationScoreModifier>();
-		component.SetContent(modifiersData, base.GuiService.GuiPanelHelper);
+		FeatureItemRelationScoreModifier modifierItem = tableitem.GetComponent<FeatureItemRelationScoreModifier>();
+		modifierItem.SetContent(modifiersData, base.GuiService.GuiPanelHelper);
 		// Each row is placed at the running height, so the rows are stacked in list order.
-		component.GetComponent<AgeTransform>().Y = this.height;
-		this.height += component.Title.AgeTransform.Height;
+		modifierItem.GetComponent<AgeTransform>().Y = this.height;
+		this.height += modifierItem.Title.AgeTransform.Height;
 		// An odd title height adds one extra pixel, e.g. a height of 21 advances 22, so that rows
 		// start on even offsets.
-		float num = Mathf.Floor(component.Title.AgeTransform.Height * 0.5f);
-		if (num * 2f != component.Title.AgeTransform.Height)
+		float halfTitleHeight = Mathf.Floor(modifierItem.Title.AgeTransform.Height * 0.5f);
+		if (halfTitleHeight * 2f != modifierItem.Title.AgeTransform.Height)
 		{
 			this.height += 1f;
 		}
