@@ -40,10 +40,10 @@ public class PanelFeatureTechnology : GuiPanelFeature
 			{
 				this.CostTitle.Text = "%FeatureResearchCostTitle";
 				this.CostValue.AgeTransform.Visible = true;
-				string text;
-				int num;
-				PanelFeatureCost.ComputeCostAndTurn(base.GuiService, constructible, empire.GetAgency<DepartmentOfTheTreasury>(), empire, out text, out num);
-				this.CostValue.Text = text;
+				string costString;
+				int turns;
+				PanelFeatureCost.ComputeCostAndTurn(base.GuiService, constructible, empire.GetAgency<DepartmentOfTheTreasury>(), empire, out costString, out turns);
+				this.CostValue.Text = costString;
 				// When the value shares a row with the title, it is shifted right by twice the
 				// title's left margin plus the width of the localized title text.
 				if (this.CostValue.AgeTransform.PixelMarginTop == this.CostTitle.AgeTransform.PixelMarginTop)
