@@ -138,7 +138,7 @@ public class Layer : global::Cyrotor.Unity.Framework.Behaviour
 		{
 			// Time moves at one unit per second in the current direction, so a full fade takes
 			// transitionDuration seconds.
-			this.time += Time.deltaTime * (float)this.Direction;
+			this.time += Time.deltaTime * this.Direction;
 			if (this.Direction > 0)
 			{
 				if (this.time >= this.transitionDuration)
