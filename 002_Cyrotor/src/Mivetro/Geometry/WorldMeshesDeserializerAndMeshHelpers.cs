@@ -40,20 +40,20 @@ namespace Mivetro.Geometry
         private static UnityEngine.Color ConvertHxGeometryByte4ToUnityEngineColor(Byte4 value)
         {
             UnityEngine.Color unityEngineColor = new UnityEngine.Color();
-            unityEngineColor.r = (float)value.X / 255.0f;
-            unityEngineColor.g = (float)value.Y / 255.0f;
-            unityEngineColor.b = (float)value.Z / 255.0f;
-            unityEngineColor.a = (float)value.W / 255.0f;
+            unityEngineColor.r = value.X / 255.0f;
+            unityEngineColor.g = value.Y / 255.0f;
+            unityEngineColor.b = value.Z / 255.0f;
+            unityEngineColor.a = value.W / 255.0f;
             return unityEngineColor;
         }
 
         private static UnityEngine.Color ConvertHxGeometryByte4ToUnityEngineColorWithIdToIdMapConversion(Byte4 value, byte[] idToIdMap)
         {
             UnityEngine.Color unityEngineColor = new UnityEngine.Color();
-            unityEngineColor.r = (float)idToIdMap[(int)value.X] / 255.0f;
-            unityEngineColor.g = (float)idToIdMap[(int)value.Y] / 255.0f;
-            unityEngineColor.b = (float)idToIdMap[(int)value.Z] / 255.0f;
-            unityEngineColor.a = (float)value.W / 255.0f;
+            unityEngineColor.r = idToIdMap[value.X] / 255.0f;
+            unityEngineColor.g = idToIdMap[value.Y] / 255.0f;
+            unityEngineColor.b = idToIdMap[value.Z] / 255.0f;
+            unityEngineColor.a = value.W / 255.0f;
             return unityEngineColor;
         }
 
