@@ -25,10 +25,10 @@ public class OrderSelloutTradableBooster : OrderSelloutTradable
 		// Cloning means later changes to the caller's array don't reach the order; three GUIDs
 		// give a quantity of 3.
 		this.GameEntityGUIDs = (GameEntityGUID[])gameEntityGUIDs.Clone();
-		this.Quantity = (float)gameEntityGUIDs.Length;
+		this.Quantity = gameEntityGUIDs.Length;
 		// Kept as a plain string so BinaryWriter.Write(string) can write it and ReadString can
 		// read it back.
-		this.BoosterDefinitionName = (string)boosterDefinitionName;
+		this.BoosterDefinitionName = boosterDefinitionName;
 	}
 
 	[Flow(Order.Control.Core)]
