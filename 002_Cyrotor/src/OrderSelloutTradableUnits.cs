@@ -16,7 +16,7 @@ public class OrderSelloutTradableUnits : OrderSelloutTradable
 		this.Quantity = 0f;
 		if (this.GameEntityGUIDs != null)
 		{
-			this.Quantity = (float)this.GameEntityGUIDs.Length;
+			this.Quantity = this.GameEntityGUIDs.Length;
 		}
 	}
 
