@@ -137,7 +137,7 @@ public class PathfindingContext : IPathfindingContextProvider
             throw new ArgumentNullException("movementCapacityDescriptor");
         }
         // Descriptor names not listed here add no capacity.
-        string name = (string)movementCapacityDescriptor.Name;
+        string name = movementCapacityDescriptor.Name;
         switch (name)
         {
             case "MovementCapacityWalk":
