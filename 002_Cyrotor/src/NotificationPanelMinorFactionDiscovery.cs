@@ -65,12 +65,12 @@ public class NotificationPanelMinorFactionDiscovery : NotificationPanelBase
 					// ", then the faction name.
 					this.Title.Text = this.Title.Text + " : " + this.eventMinorFactionDiscovery.MinorFaction.LocalizedName;
 					IGameService service = Services.GetService<IGameService>();
-					IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
+					IPlayerControllerRepositoryService playerControllerRepositoryService = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
 					// Without the player controller repository the slot is not set up, though the
 					// title already names the faction.
-					if (service2 != null)
+					if (playerControllerRepositoryService != null)
 					{
-						this.MinorFactionSlot.SetupFactionSlot(this.eventMinorFactionDiscovery.MinorFaction, 0, null, service2.ActivePlayerController.Empire as Empire);
+						this.MinorFactionSlot.SetupFactionSlot(this.eventMinorFactionDiscovery.MinorFaction, 0, null, playerControllerRepositoryService.ActivePlayerController.Empire as Empire);
 					}
 				}
 			}
