@@ -162,10 +162,10 @@ public class NotificationPanelUnitLevelUp : NotificationPanelBase
 			else if (unit.Garrison is City)
 			{
 				City city = unit.Garrison as City;
-				IViewService service2 = Services.GetService<IViewService>();
-				if (service2 != null)
+				IViewService service = Services.GetService<IViewService>();
+				if (service != null)
 				{
-					service2.SelectAndCenter(city, true);
+					service.SelectAndCenter(city, true);
 				}
 			}
 		}
