@@ -55,10 +55,10 @@ public class PanelFeatureHeader : GuiPanelFeature
 				else if (base.GuiService.GuiPanelHelper.TryGetGuiElement(this.content, out guiElement))
 				{
 				}
-				Texture2D image2;
-				if (guiElement != null && base.GuiService.GuiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Large, out image2))
+				Texture2D image;
+				if (guiElement != null && base.GuiService.GuiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Large, out image))
 				{
-					this.Image.Image = image2;
+					this.Image.Image = image;
 				}
 			}
 		}
@@ -101,11 +101,11 @@ public class PanelFeatureHeader : GuiPanelFeature
 		if (guiElement != null)
 		{
 			this.format = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
-			Texture2D image3;
-			if (base.GuiService.GuiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out image3))
+			Texture2D categoryImage;
+			if (base.GuiService.GuiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out categoryImage))
 			{
 				this.CategoryIcon.AgeTransform.Visible = true;
-				this.CategoryIcon.Image = image3;
+				this.CategoryIcon.Image = categoryImage;
 				this.CategoryTitle.AgeTransform.AttachLeft = true;
 				this.CategoryTitle.AgeTransform.AttachRight = true;
 			}
