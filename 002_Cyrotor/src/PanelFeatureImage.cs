@@ -46,10 +46,10 @@ public class PanelFeatureImage : GuiPanelFeature
 				else if (base.GuiService.GuiPanelHelper.TryGetGuiElement(this.content, out guiElement))
 				{
 				}
-				Texture2D image2;
-				if (guiElement != null && base.GuiService.GuiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Large, out image2))
+				Texture2D image;
+				if (guiElement != null && base.GuiService.GuiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Large, out image))
 				{
-					this.Image.Image = image2;
+					this.Image.Image = image;
 				}
 			}
 		}
