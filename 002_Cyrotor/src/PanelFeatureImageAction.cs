@@ -47,10 +47,10 @@ public class PanelFeatureImageAction : PanelFeatureImage
 				else if (base.GuiService.GuiPanelHelper.TryGetGuiElement(this.content, out guiElement))
 				{
 				}
-				Texture2D image2;
-				if (guiElement != null && base.GuiService.GuiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out image2))
+				Texture2D image;
+				if (guiElement != null && base.GuiService.GuiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out image))
 				{
-					this.Icon.Image = image2;
+					this.Icon.Image = image;
 				}
 			}
 		}
