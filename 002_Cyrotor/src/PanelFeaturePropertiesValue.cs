@@ -34,10 +34,10 @@ public class PanelFeaturePropertiesValue : GuiPanelFeature
 				return;
 			}
 			this.properties.Add(attribute);
-			string attribute2 = featureDescription.GetAttribute("Symbol");
-			if (!string.IsNullOrEmpty(attribute2))
+			string symbol = featureDescription.GetAttribute("Symbol");
+			if (!string.IsNullOrEmpty(symbol))
 			{
-				this.symbols.Add(attribute2);
+				this.symbols.Add(symbol);
 			}
 			else
 			{
