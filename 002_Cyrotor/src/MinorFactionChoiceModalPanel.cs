@@ -94,14 +94,14 @@ public class MinorFactionChoiceModalPanel : GuiPlayerControllerModalPanel
 		if (this.EmpirePointsValue != null)
 		{
 			float empirePointStock;
-			DepartmentOfTheTreasury agency = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+			DepartmentOfTheTreasury departmentOfTheTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
 			// A failed lookup is ignored here, and the display then uses whatever stock value came
 			// back with.
-			if (!agency.TryGetResourceStockValue(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out empirePointStock, false))
+			if (!departmentOfTheTreasury.TryGetResourceStockValue(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out empirePointStock, false))
 			{
 			}
 			float empirePointNet;
-			agency.TryGetNetResourceValue(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out empirePointNet, false);
+			departmentOfTheTreasury.TryGetNetResourceValue(base.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out empirePointNet, false);
 			this.EmpirePointsValue.Text = GuiFormater.FormatStockAndNet(empirePointStock, empirePointNet, SimulationProperties.EmpirePoint, 1);
 		}
 		this.availableMinorEmpires.Clear();
