@@ -41,10 +41,10 @@ public class NotificationPanelTechnologyEnded : NotificationPanelBase
 			this.ResearchCompleteTable.ReserveChildren(guiNotificationTechnologyEnded.Constructibles.Count, this.ResearchCompletePrefab, "Item");
 			this.ResearchCompleteTable.RefreshChildrenIList<ConstructibleElement>(guiNotificationTechnologyEnded.Constructibles, this.refreshCompletedResearchDelegate, true, false);
 			Empire empire = this.playerControllerRepository.ActivePlayerController.Empire as Empire;
-			DepartmentOfScience agency = empire.GetAgency<DepartmentOfScience>();
+			DepartmentOfScience departmentOfScience = empire.GetAgency<DepartmentOfScience>();
 			// Peek leaves the queue untouched; a null result means nothing is queued and takes the
 			// "nothing queued" branch below.
-			Construction construction = agency.ResearchQueue.Peek();
+			Construction construction = departmentOfScience.ResearchQueue.Peek();
 			bool hasQueuedResearch = construction != null;
 			if (hasQueuedResearch)
 			{
