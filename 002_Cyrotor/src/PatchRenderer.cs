@@ -446,10 +446,10 @@ public class PatchRenderer
                     GameObject gameObject = weakReference.Target as GameObject;
                     if (gameObject != null)
                     {
-                        MeshFilter component = gameObject.GetComponent<MeshFilter>();
-                        MeshRenderer component2 = gameObject.GetComponent<MeshRenderer>();
-                        UnityEngine.Object.DestroyImmediate(component, destroyAsset);
-                        UnityEngine.Object.DestroyImmediate(component2, destroyAsset);
+                        MeshFilter meshFilter = gameObject.GetComponent<MeshFilter>();
+                        MeshRenderer meshRenderer = gameObject.GetComponent<MeshRenderer>();
+                        UnityEngine.Object.DestroyImmediate(meshFilter, destroyAsset);
+                        UnityEngine.Object.DestroyImmediate(meshRenderer, destroyAsset);
                         UnityEngine.Object.DestroyImmediate(gameObject, destroyAsset);
                         this.primitiveHolders[index] = null;
                     }
