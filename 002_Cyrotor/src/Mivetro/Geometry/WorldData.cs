@@ -687,13 +687,12 @@ namespace Mivetro.Geometry
 			int subPartIndex1_0 = Math.Min(SubPartCountWidth - 1, (int)Math.Floor(subPartFIndex1.X));
 			int subPartIndex1_1 = Math.Min(SubPartCountHeight - 1, (int)Math.Floor(subPartFIndex1.Y));
 
-			// The outer loop runs over rows (Y) and the inner one over columns (X), in spite of
-			// the variable names.
-			for (int subPartIndex0 = subPartIndex0_1; subPartIndex0 <= subPartIndex1_1; subPartIndex0++)
+			// The outer loop runs over rows (Y) and the inner one over columns (X).
+			for (int subPartRow = subPartIndex0_1; subPartRow <= subPartIndex1_1; subPartRow++)
 			{
-				for (int subPartIndex1 = subPartIndex0_0; subPartIndex1 <= subPartIndex1_0; subPartIndex1++)
+				for (int subPartColumn = subPartIndex0_0; subPartColumn <= subPartIndex1_0; subPartColumn++)
 				{
-					int cellId = subPartIndex1 + subPartIndex0 * SubPartCountWidth;
+					int cellId = subPartColumn + subPartRow * SubPartCountWidth;
 					int cellSubPartListBegin = PosToSubPartDataIndex[cellId];
 					int cellSubPartListEnd = PosToSubPartDataIndex[cellId + 1];
 
