@@ -288,8 +288,8 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 		worldRowCount = worldParameters.Rows;
 		firstLookupTextureHandler = new LookupTextureHandler("_FirstHexaTextureLookup", worldColumnCount, worldRowCount);
 		secondLookupTextureHandler = new LookupTextureHandler("_SecondHexaTextureLookup", worldColumnCount, worldRowCount);
-		Int2 int2 = FilteredFirstLookupTextureSize(worldColumnCount, worldRowCount);
-		firstLookupTextureHandler.AddARenderLookupRenderTexture("_FilteredFirstHexaTexture", int2.X, int2.Y, "Materials/Environment/FirstLookupTextureUpdateMat");
+		Int2 filteredTextureSize = FilteredFirstLookupTextureSize(worldColumnCount, worldRowCount);
+		firstLookupTextureHandler.AddARenderLookupRenderTexture("_FilteredFirstHexaTexture", filteredTextureSize.X, filteredTextureSize.Y, "Materials/Environment/FirstLookupTextureUpdateMat");
 		visibilityMap = (worldController.World.Atlas.GetMap(WorldAtlas.Maps.Visibility) as GridMap<short>);
 		explorationMap = (worldController.World.Atlas.GetMap(WorldAtlas.Maps.Exploration) as GridMap<short>);
 		regionsMap = (worldController.World.Atlas.GetMap(WorldAtlas.Maps.Regions) as GridMap<short>);
@@ -330,8 +330,8 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 		UpdateHexaGridVisibilityStatus(applyImmediatly: true);
 		UpdateFidsVisibilityStatus(applyImmediatly: true);
 		UpdateVisibilityRenderer();
-		WorldRenderer component = worldController.GetComponent<WorldRenderer>();
-		component.PostDraw += PostDraw;
+		WorldRenderer worldRenderer = worldController.GetComponent<WorldRenderer>();
+		worldRenderer.PostDraw += PostDraw;
 		// Only pending winter protections are replayed here; pending battle-zone and FIDS
 		// positions stay in their queues.
 		for (int m = 0; m < pendingWinterProtection.Count; m++)
@@ -345,37 +345,37 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 	{
 		// Doubles each side from 256 until it reaches 5 texels per tile or the 2048 cap. Example:
 		// 150 columns need 750, so the width grows 256, 512, 1024 and stops at 1024.
-		Int2 int2 = new Int2(2048, 2048);
-		Int2 int3 = new Int2(256, 256);
-		int num = 5;
-		while (int3.X < worldWidth * num && int3.X < int2.X)
+		Int2 maximumSize = new Int2(2048, 2048);
+		Int2 size = new Int2(256, 256);
+		int texelsPerTile = 5;
+		while (size.X < worldWidth * texelsPerTile && size.X < maximumSize.X)
 		{
-			int3.X *= 2;
+			size.X *= 2;
 		}
-		while (int3.Y < worldHeight * num && int3.Y < int2.Y)
+		while (size.Y < worldHeight * texelsPerTile && size.Y < maximumSize.Y)
 		{
-			int3.Y *= 2;
+			size.Y *= 2;
 		}
-		return int3;
+		return size;
 	}
 
 	public uint GetLayerMaskWithCurrentPlayerView()
 	{
 		// A layer that is still partly transparent lets the view below it show through, so more
 		// than one set of bits can be combined. A missing 2D view counts as fully transparent.
-		bool flag = layer2DView == null || layer2DView.Opacity < 1f;
-		bool flag2 = layer2DView != null && layer2DView.Opacity > 0f && layer2DViewEmpire.Opacity < 1f;
-		bool flag3 = layer2DViewEmpire != null && layer2DViewEmpire.Opacity > 0f;
-		uint num = 4294967231u;
-		uint num2 = 4227833815u;
-		uint num3 = 4210958103u;
-		uint num4 = (flag ? num : 0) | (flag2 ? num2 : 0) | (flag3 ? num3 : 0);
-		uint num5 = uint.MaxValue;
-		bool flag4 = fidsVisibilityStatus.x > 0f || fidsVisibilityStatus.y > 0f;
+		bool worldViewShown = layer2DView == null || layer2DView.Opacity < 1f;
+		bool view2DShown = layer2DView != null && layer2DView.Opacity > 0f && layer2DViewEmpire.Opacity < 1f;
+		bool view2DEmpireShown = layer2DViewEmpire != null && layer2DViewEmpire.Opacity > 0f;
+		uint worldViewMask = 4294967231u;
+		uint view2DMask = 4227833815u;
+		uint view2DEmpireMask = 4210958103u;
+		uint viewMask = (worldViewShown ? worldViewMask : 0) | (view2DShown ? view2DMask : 0) | (view2DEmpireShown ? view2DEmpireMask : 0);
+		uint fullMask = uint.MaxValue;
+		bool fidsShown = fidsVisibilityStatus.x > 0f || fidsVisibilityStatus.y > 0f;
 		// Clearing only bit 26 hides the layer on that bit while both FIDS fade values are zero;
 		// once either value starts fading in, the full mask is kept.
-		uint num6 = (uint)(flag4 ? (-1) : (-67108865));
-		return num5 & num4 & num6;
+		uint fidsMask = (uint)(fidsShown ? (-1) : (-67108865));
+		return fullMask & viewMask & fidsMask;
 	}
 
 	public void PatchEploredByCurrentPlayer(int patchColumn, int patchRow, ref bool explored, ref bool explorationChanged, ref bool visibilityChanged)
@@ -434,8 +434,8 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 		}
 		int numberOfHexagonsPerPatchAlongY = WorldView.NumberOfHexagonsPerPatchAlongY;
 		int numberOfHexagonsPerPatchAlongX = WorldView.NumberOfHexagonsPerPatchAlongX;
-		int num = position.Row / numberOfHexagonsPerPatchAlongY;
-		int index = position.Column / numberOfHexagonsPerPatchAlongX + num * exploredPatchWidth;
+		int patchRow = position.Row / numberOfHexagonsPerPatchAlongY;
+		int index = position.Column / numberOfHexagonsPerPatchAlongX + patchRow * exploredPatchWidth;
 		patchVisibilityEventHandlers[index].Add(action);
 	}
 
@@ -452,8 +452,8 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 		// a wrapped tile instead of overflowing the array. The value is a reference count:
 		// overlapping sources add up, and the tile stays protected until every add has been
 		// matched by a remove.
-		int num = position.Column % worldColumnCount + position.Row % worldRowCount * worldColumnCount;
-		winterProtection[num]++;
+		int index = position.Column % worldColumnCount + position.Row % worldRowCount * worldColumnCount;
+		winterProtection[index]++;
 		textureLookupMapDirty = true;
 	}
 
@@ -474,8 +474,8 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 			}
 			return;
 		}
-		int num = position.Column % worldColumnCount + position.Row % worldRowCount * worldColumnCount;
-		winterProtection[num]--;
+		int index = position.Column % worldColumnCount + position.Row % worldRowCount * worldColumnCount;
+		winterProtection[index]--;
 		textureLookupMapDirty = true;
 	}
 
@@ -486,8 +486,8 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 			pendingBattleZoneHex.Add(position);
 			return;
 		}
-		int num = position.Column % worldColumnCount + position.Row % worldRowCount * worldColumnCount;
-		battleZoneHex[num]++;
+		int index = position.Column % worldColumnCount + position.Row % worldRowCount * worldColumnCount;
+		battleZoneHex[index]++;
 		textureLookupMapDirty = true;
 	}
 
@@ -506,8 +506,8 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 			}
 			return;
 		}
-		int num = position.Column % worldColumnCount + position.Row % worldRowCount * worldColumnCount;
-		battleZoneHex[num]--;
+		int index = position.Column % worldColumnCount + position.Row % worldRowCount * worldColumnCount;
+		battleZoneHex[index]--;
 		textureLookupMapDirty = true;
 	}
 
@@ -518,8 +518,8 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 			pendingFidsEnhanceVisibilityHex.Add(position);
 			return;
 		}
-		int num = position.Column % worldColumnCount + position.Row % worldRowCount * worldColumnCount;
-		fidsEnhanceVisibilityHex[num]++;
+		int index = position.Column % worldColumnCount + position.Row % worldRowCount * worldColumnCount;
+		fidsEnhanceVisibilityHex[index]++;
 		// The global count drives the FIDS fade target in UpdateFidsVisibilityStatus: any positive
 		// count fades the second FIDS component toward 1.
 		fidsEnhanceVisibilityHexCount++;
@@ -541,8 +541,8 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 			}
 			return;
 		}
-		int num = position.Column % worldColumnCount + position.Row % worldRowCount * worldColumnCount;
-		fidsEnhanceVisibilityHex[num]--;
+		int index = position.Column % worldColumnCount + position.Row % worldRowCount * worldColumnCount;
+		fidsEnhanceVisibilityHex[index]--;
 		fidsEnhanceVisibilityHexCount--;
 		textureLookupMapDirty = true;
 	}
@@ -555,13 +555,13 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 		UnbindTexturesAndKeyWords();
 		firstLookupTextureHandler.Unload();
 		secondLookupTextureHandler.Unload();
-		IGameService service = Services.GetService<IGameService>();
-		if (service != null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService != null)
 		{
-			service.CreateGameComplete -= GameService_CreateGameComplete;
+			gameService.CreateGameComplete -= GameService_CreateGameComplete;
 		}
-		IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-		service2.ActivePlayerControllerChange -= PlayerControllerRepository_ActivePlayerControllerChange;
+		IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+		playerControllerRepositoryService.ActivePlayerControllerChange -= PlayerControllerRepository_ActivePlayerControllerChange;
 		visibilityService.VisibilityRefreshed -= VisibilityService_VisibilityRefreshed;
 		visibilityService = null;
 		worldController = null;
@@ -580,8 +580,8 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 		}
 		int numberOfHexagonsPerPatchAlongY = WorldView.NumberOfHexagonsPerPatchAlongY;
 		int numberOfHexagonsPerPatchAlongX = WorldView.NumberOfHexagonsPerPatchAlongX;
-		int num = position.Row / numberOfHexagonsPerPatchAlongY;
-		int index = position.Column / numberOfHexagonsPerPatchAlongX + num * exploredPatchWidth;
+		int patchRow = position.Row / numberOfHexagonsPerPatchAlongY;
+		int index = position.Column / numberOfHexagonsPerPatchAlongX + patchRow * exploredPatchWidth;
 		patchVisibilityEventHandlers[index].Remove(action);
 	}
 
@@ -642,11 +642,11 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 
 	private void GameService_CreateGameComplete(object sender, CreateGameCompleteEventArgs e)
 	{
-		IPlayerControllerRepositoryService service = e.Game.Services.GetService<IPlayerControllerRepositoryService>();
-		service.ActivePlayerControllerChange += PlayerControllerRepository_ActivePlayerControllerChange;
-		if (service.ActivePlayerController != null)
+		IPlayerControllerRepositoryService playerControllerRepositoryService = e.Game.Services.GetService<IPlayerControllerRepositoryService>();
+		playerControllerRepositoryService.ActivePlayerControllerChange += PlayerControllerRepository_ActivePlayerControllerChange;
+		if (playerControllerRepositoryService.ActivePlayerController != null)
 		{
-			empireToDisplay = (service.ActivePlayerController.Empire as Empire);
+			empireToDisplay = (playerControllerRepositoryService.ActivePlayerController.Empire as Empire);
 		}
 		visibilityService = e.Game.Services.GetService<IVisibilityService>();
 		if (visibilityService == null)
@@ -678,63 +678,63 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 		int numberOfHexagonsPerPatchAlongY = WorldView.NumberOfHexagonsPerPatchAlongY;
 		int numberOfHexagonsPerPatchAlongX = WorldView.NumberOfHexagonsPerPatchAlongX;
 		FillExploratedPatch(false);
-		GridMap<byte> gridMap = WorldViewTechnique.WorldController.WorldAtlas.GetMap(WorldAtlas.Maps.Anomalies) as GridMap<byte>;
+		GridMap<byte> anomaliesMap = WorldViewTechnique.WorldController.WorldAtlas.GetMap(WorldAtlas.Maps.Anomalies) as GridMap<byte>;
 		bool enableFogOfWar = GameManager.Preferences.GameplayGraphicOptions.EnableFogOfWar;
-		Color32[] colorBuffer = firstLookupTextureHandler.ColorBuffer;
-		Color32[] colorBuffer2 = secondLookupTextureHandler.ColorBuffer;
+		Color32[] firstColorBuffer = firstLookupTextureHandler.ColorBuffer;
+		Color32[] secondColorBuffer = secondLookupTextureHandler.ColorBuffer;
 		for (int i = 0; i < worldRowCount; i++)
 		{
-			int num = i / numberOfHexagonsPerPatchAlongY;
+			int patchRow = i / numberOfHexagonsPerPatchAlongY;
 			for (int j = 0; j < worldColumnCount; j++)
 			{
-				int num2 = j / numberOfHexagonsPerPatchAlongX;
-				int num3 = num2 + num * exploredPatchWidth;
-				short value = visibilityMap.GetValue(i, j);
-				bool flag = (value & empireToDisplay.Bits) != empireToDisplay.Bits && enableFogOfWar;
-				short value2 = explorationMap.GetValue(i, j);
-				bool flag2 = (value2 & empireToDisplay.Bits) != empireToDisplay.Bits && enableFogOfWar;
+				int patchColumn = j / numberOfHexagonsPerPatchAlongX;
+				int patchIndex = patchColumn + patchRow * exploredPatchWidth;
+				short visibility = visibilityMap.GetValue(i, j);
+				bool notVisible = (visibility & empireToDisplay.Bits) != empireToDisplay.Bits && enableFogOfWar;
+				short exploration = explorationMap.GetValue(i, j);
+				bool unexplored = (exploration & empireToDisplay.Bits) != empireToDisplay.Bits && enableFogOfWar;
 				// A patch counts as explored as soon as any one of its tiles is explored;
 				// FillExploratedPatch(false) above resets it so the OR starts fresh each pass.
-				exploredPatch[num3] |= !flag2;
-				short value3 = regionsMap.GetValue(i, j);
+				exploredPatch[patchIndex] |= !unexplored;
+				short regionIndex = regionsMap.GetValue(i, j);
 				// The region map value is used directly as an index into World.Regions, so every
 				// value in that map must be a valid region index.
-				bool flag3 = (worldController.World.Regions[value3].EmpireBitsForNeighbourhood & empireToDisplay.Bits) != 0;
-				bool flag4 = gridMap.GetValue(i, j) != 0;
-				bool flag5 = winterProtection[i * worldColumnCount + j] > 0;
-				bool flag6 = battleZoneHex[i * worldColumnCount + j] > 0;
-				bool flag7 = fidsEnhanceVisibilityHex[i * worldColumnCount + j] > 0;
+				bool inEmpireNeighbourhood = (worldController.World.Regions[regionIndex].EmpireBitsForNeighbourhood & empireToDisplay.Bits) != 0;
+				bool hasAnomaly = anomaliesMap.GetValue(i, j) != 0;
+				bool winterProtected = winterProtection[i * worldColumnCount + j] > 0;
+				bool inBattleZone = battleZoneHex[i * worldColumnCount + j] > 0;
+				bool fidsEnhanced = fidsEnhanceVisibilityHex[i * worldColumnCount + j] > 0;
 				int pixelIndex = GetPixelIndex(j, i, worldColumnCount, worldRowCount);
-				Color32 color = colorBuffer[pixelIndex];
+				Color32 previousColor = firstColorBuffer[pixelIndex];
 				// The red value written on the previous pass is 0 only for unexplored tiles, so
 				// comparing it with the new unexplored flag detects tiles whose exploration state
 				// changed since the last generation.
-				bool flag8 = color.r == 0;
-				Color32 value4 = default(Color32);
+				bool wasUnexplored = previousColor.r == 0;
+				Color32 firstColor = default(Color32);
 				// Red encodes three fog states: 255 when the tile is visible to the displayed
 				// empire, 127 when it is explored but not visible, 0 when it is unexplored. With
 				// fog of war disabled, both flags are false, so every tile gets 255.
-				value4.r = (byte)((!flag) ? 255 : ((!flag2) ? 127 : 0));
-				value4.g = (byte)((!flag6) ? 255 : 0);
-				value4.b = (byte)((!flag4 || flag5) ? 255 : 0);
+				firstColor.r = (byte)((!notVisible) ? 255 : ((!unexplored) ? 127 : 0));
+				firstColor.g = (byte)((!inBattleZone) ? 255 : 0);
+				firstColor.b = (byte)((!hasAnomaly || winterProtected) ? 255 : 0);
 				// Alpha carries the region index, clamped to 255, so region indices above 254 all
 				// read as 255 in the shader.
-				value4.a = (byte)Math.Min((short)255, value3);
-				colorBuffer[pixelIndex] = value4;
+				firstColor.a = (byte)Math.Min((short)255, regionIndex);
+				firstColorBuffer[pixelIndex] = firstColor;
 				// Only red (fog) and green (battle zone) changes flag the patch for visibility
 				// listeners; blue and alpha changes do not.
-				if (value4.r != color.r || value4.g != color.g)
+				if (firstColor.r != previousColor.r || firstColor.g != previousColor.g)
 				{
-					patchVisibilityChanged[num3] = true;
+					patchVisibilityChanged[patchIndex] = true;
 				}
-				if (flag8 != flag2)
+				if (wasUnexplored != unexplored)
 				{
-					patchExplorationChanged[num3] = true;
+					patchExplorationChanged[patchIndex] = true;
 				}
-				Color32 value5 = default(Color32);
-				value5.r = (byte)((!flag3) ? 255 : 0);
-				value5.b = (byte)((!flag7) ? 255 : 0);
-				colorBuffer2[pixelIndex] = value5;
+				Color32 secondColor = default(Color32);
+				secondColor.r = (byte)((!inEmpireNeighbourhood) ? 255 : 0);
+				secondColor.b = (byte)((!fidsEnhanced) ? 255 : 0);
+				secondColorBuffer[pixelIndex] = secondColor;
 			}
 		}
 		if (empireToDisplay != null)
@@ -747,13 +747,13 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 				{
 					District district = city.Districts[l];
 					WorldPosition worldPosition = district.WorldPosition;
-					int pixelIndex2 = GetPixelIndex(worldPosition.Column, worldPosition.Row, worldColumnCount, worldRowCount);
-					Color32 value6 = colorBuffer2[pixelIndex2];
+					int districtPixelIndex = GetPixelIndex(worldPosition.Column, worldPosition.Row, worldColumnCount, worldRowCount);
+					Color32 districtColor = secondColorBuffer[districtPixelIndex];
 					// Green in the second texture marks tiles that hold a district of the
 					// displayed empire's cities. It is set after the main loop, which rewrote
 					// every pixel with green 0.
-					value6.g = byte.MaxValue;
-					colorBuffer2[pixelIndex2] = value6;
+					districtColor.g = byte.MaxValue;
+					secondColorBuffer[districtPixelIndex] = districtColor;
 				}
 			}
 		}
@@ -761,10 +761,10 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 		// loop, so these writes are not overwritten by the per-tile pass.
 		for (int m = 0; m < worldRowCount; m++)
 		{
-			int pixelIndex3 = GetPixelIndex(0, m, worldColumnCount, worldRowCount);
-			Color32 value7 = colorBuffer2[pixelIndex3];
-			value7.a = byte.MaxValue;
-			colorBuffer2[pixelIndex3] = value7;
+			int firstColumnPixelIndex = GetPixelIndex(0, m, worldColumnCount, worldRowCount);
+			Color32 firstColumnColor = secondColorBuffer[firstColumnPixelIndex];
+			firstColumnColor.a = byte.MaxValue;
+			secondColorBuffer[firstColumnPixelIndex] = firstColumnColor;
 		}
 		firstLookupTextureHandler.MarkAsDirty();
 		secondLookupTextureHandler.MarkAsDirty();
@@ -782,29 +782,29 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 
 	private void UpdateHexaGridVisibilityStatus(bool applyImmediatly)
 	{
-		float a = (!GameManager.Preferences.GameplayGraphicOptions.DisplayHexaGrid) ? 0f : 1f;
-		float b = (!GameManager.Preferences.GameplayGraphicOptions.DisplayFidsEverywhere) ? 0f : 1.3f;
-		float a2 = Math.Max(a, b);
-		bool flag = false;
+		float hexaGridTarget = (!GameManager.Preferences.GameplayGraphicOptions.DisplayHexaGrid) ? 0f : 1f;
+		float fidsTarget = (!GameManager.Preferences.GameplayGraphicOptions.DisplayFidsEverywhere) ? 0f : 1.3f;
+		float target = Math.Max(hexaGridTarget, fidsTarget);
+		bool changed = false;
 		if (applyImmediatly)
 		{
-			hexaGridVisibilityStatus = a2;
-			flag = true;
+			hexaGridVisibilityStatus = target;
+			changed = true;
 		}
 		else
 		{
-			float num = hexaGridVisibilityStatus;
-			float num2 = 0.1f;
-			float a3 = num + num2;
-			float b2 = num - num2;
+			float current = hexaGridVisibilityStatus;
+			float step = 0.1f;
+			float maximum = current + step;
+			float minimum = current - step;
 			// Moves the status at most 0.1 per PostDraw toward the target, so the grid fades over
 			// several frames. The target can be 1.3 when FIDS are shown everywhere. A shader
 			// update is sent only when the value actually moved.
-			float num3 = Math.Min(a3, Math.Max(b2, a2));
-			flag = (hexaGridVisibilityStatus != num3);
-			hexaGridVisibilityStatus = num3;
+			float newStatus = Math.Min(maximum, Math.Max(minimum, target));
+			changed = (hexaGridVisibilityStatus != newStatus);
+			hexaGridVisibilityStatus = newStatus;
 		}
-		if (flag)
+		if (changed)
 		{
 			Shader.SetGlobalFloat("_HexaGridStatus", hexaGridVisibilityStatus);
 		}
@@ -812,33 +812,33 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 
 	private void UpdateFidsVisibilityStatus(bool applyImmediatly)
 	{
-		bool flag = false;
-		float b = (!GameManager.Preferences.GameplayGraphicOptions.DisplayFidsEverywhere) ? 0f : 1f;
-		float b2 = (fidsEnhanceVisibilityHexCount <= 0) ? 0f : 1f;
+		bool changed = false;
+		float everywhereTarget = (!GameManager.Preferences.GameplayGraphicOptions.DisplayFidsEverywhere) ? 0f : 1f;
+		float enhanceTarget = (fidsEnhanceVisibilityHexCount <= 0) ? 0f : 1f;
 		if (applyImmediatly)
 		{
-			fidsVisibilityStatus.x = b;
-			fidsVisibilityStatus.y = b2;
-			flag = true;
+			fidsVisibilityStatus.x = everywhereTarget;
+			fidsVisibilityStatus.y = enhanceTarget;
+			changed = true;
 		}
 		else
 		{
-			float num = fidsVisibilityStatus.x;
-			float num2 = fidsVisibilityStatus.y;
-			float num3 = 0.1f;
+			float everywhereStatus = fidsVisibilityStatus.x;
+			float enhanceStatus = fidsVisibilityStatus.y;
+			float step = 0.1f;
 			// Each component steps at most 0.1 per frame toward its 0 or 1 target and stays
 			// clamped to [0, 1].
-			float a = Math.Min(1f, num + num3);
-			float b3 = Math.Max(0f, num - num3);
-			float a2 = Math.Min(1f, num2 + num3);
-			float b4 = Math.Max(0f, num2 - num3);
-			float num4 = Math.Min(a, Math.Max(b3, b));
-			float num5 = Math.Min(a2, Math.Max(b4, b2));
-			flag = (fidsVisibilityStatus.x != num4 || fidsVisibilityStatus.y != num5);
-			fidsVisibilityStatus.x = num4;
-			fidsVisibilityStatus.y = num5;
+			float everywhereMaximum = Math.Min(1f, everywhereStatus + step);
+			float everywhereMinimum = Math.Max(0f, everywhereStatus - step);
+			float enhanceMaximum = Math.Min(1f, enhanceStatus + step);
+			float enhanceMinimum = Math.Max(0f, enhanceStatus - step);
+			float newEverywhereStatus = Math.Min(everywhereMaximum, Math.Max(everywhereMinimum, everywhereTarget));
+			float newEnhanceStatus = Math.Min(enhanceMaximum, Math.Max(enhanceMinimum, enhanceTarget));
+			changed = (fidsVisibilityStatus.x != newEverywhereStatus || fidsVisibilityStatus.y != newEnhanceStatus);
+			fidsVisibilityStatus.x = newEverywhereStatus;
+			fidsVisibilityStatus.y = newEnhanceStatus;
 		}
-		if (flag)
+		if (changed)
 		{
 			Shader.SetGlobalVector("_FidsVisibilityStatus", fidsVisibilityStatus);
 		}
@@ -849,19 +849,19 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 		int numberOfHexagonsPerPatchAlongY = WorldView.NumberOfHexagonsPerPatchAlongY;
 		int numberOfHexagonsPerPatchAlongX = WorldView.NumberOfHexagonsPerPatchAlongX;
 		WorldParameters worldParameters = worldController.World.WorldParameters;
-		int num = worldParameters.Columns / numberOfHexagonsPerPatchAlongX;
-		int num2 = worldParameters.Rows / numberOfHexagonsPerPatchAlongY;
-		for (int i = 0; i < num2; i++)
+		int patchColumnCount = worldParameters.Columns / numberOfHexagonsPerPatchAlongX;
+		int patchRowCount = worldParameters.Rows / numberOfHexagonsPerPatchAlongY;
+		for (int i = 0; i < patchRowCount; i++)
 		{
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < patchColumnCount; j++)
 			{
 				int index = j + i * exploredPatchWidth;
 				if (patchVisibilityChanged[index])
 				{
-					List<Action> list = patchVisibilityEventHandlers[index];
-					for (int k = 0; k < list.Count; k++)
+					List<Action> handlers = patchVisibilityEventHandlers[index];
+					for (int k = 0; k < handlers.Count; k++)
 					{
-						list[k]();
+						handlers[k]();
 					}
 					// Flags are cleared only for patches inside the loop bounds; callbacks run
 					// synchronously in registration order.
@@ -883,11 +883,11 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 
 	private void PlayerControllerRepository_ActivePlayerControllerChange(object sender, ActivePlayerControllerChangeEventArgs eventArgs)
 	{
-		IGameService service = Services.GetService<IGameService>();
-		IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-		if (service2.ActivePlayerController != null)
+		IGameService gameService = Services.GetService<IGameService>();
+		IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+		if (playerControllerRepositoryService.ActivePlayerController != null)
 		{
-			empireToDisplay = (service2.ActivePlayerController.Empire as Empire);
+			empireToDisplay = (playerControllerRepositoryService.ActivePlayerController.Empire as Empire);
 		}
 		// Rebuild even when no controller is active, in which case the previous empire stays
 		// displayed.
