@@ -158,31 +158,30 @@ public struct WorldPosition : IXmlSerializable, IBinarySerializable, IEquatable<
     public static WorldPosition GetValidPosition(WorldPosition positionInWorldReference, WorldParameters worldParameters)
     {
         // Adds a whole multiple of Columns so the sum below is never negative before %. Example:
-        // Columns 40, Column -3 gives num 40, and (-3+40)%40 = 37.
-        int num = (System.Math.Abs((int)positionInWorldReference.Column / (int)worldParameters.Columns) + 1) * (int)worldParameters.Columns;
-        short num2 = -1;
-        bool isCyclicWorld = worldParameters.IsCyclicWorld;
-        if (isCyclicWorld)
+        // Columns 40, Column -3 gives columnOffset 40, and (-3+40)%40 = 37.
+        int columnOffset = (System.Math.Abs(positionInWorldReference.Column / worldParameters.Columns) + 1) * worldParameters.Columns;
+        short column = -1;
+        if (worldParameters.IsCyclicWorld)
         {
             // Wraps any column, including negative ones, into 0..Columns-1.
-            num2 = (short)(((int)positionInWorldReference.Column + num) % (int)worldParameters.Columns);
+            column = (short)((positionInWorldReference.Column + columnOffset) % worldParameters.Columns);
         }
         else
         {
             // Negative columns pass through unchanged here, and IsValid later rejects them.
-            num2 = ((positionInWorldReference.Column < worldParameters.Columns) ? positionInWorldReference.Column : (short)-1);
+            column = ((positionInWorldReference.Column < worldParameters.Columns) ? positionInWorldReference.Column : (short)-1);
         }
         // Only the upper bound is checked, so a negative row survives as it is.
-        short num3 = (positionInWorldReference.Row < worldParameters.Rows) ? positionInWorldReference.Row : (short)-1;
-        bool flag = num3 == -1 || num2 == -1;
+        short row = (positionInWorldReference.Row < worldParameters.Rows) ? positionInWorldReference.Row : (short)-1;
+        bool invalid = row == -1 || column == -1;
         WorldPosition result;
-        if (flag)
+        if (invalid)
         {
             result = WorldPosition.Invalid;
         }
         else
         {
-            result = new WorldPosition(num3, num2);
+            result = new WorldPosition(row, column);
         }
         return result;
     }
@@ -194,12 +193,11 @@ public struct WorldPosition : IXmlSerializable, IBinarySerializable, IEquatable<
     public static WorldPosition TryGetValidPosition(WorldPosition positionInWorldReference, WorldParameters worldParameters)
     {
         // Same offset as in GetValidPosition, which keeps the modulo result non-negative.
-        int num = (System.Math.Abs((int)positionInWorldReference.Column / (int)worldParameters.Columns) + 1) * (int)worldParameters.Columns;
+        int columnOffset = (System.Math.Abs(positionInWorldReference.Column / worldParameters.Columns) + 1) * worldParameters.Columns;
         short column = positionInWorldReference.Column;
-        bool isCyclicWorld = worldParameters.IsCyclicWorld;
-        if (isCyclicWorld)
+        if (worldParameters.IsCyclicWorld)
         {
-            column = (short)(((int)positionInWorldReference.Column + num) % (int)worldParameters.Columns);
+            column = (short)((positionInWorldReference.Column + columnOffset) % worldParameters.Columns);
         }
         short row = positionInWorldReference.Row;
         return new WorldPosition(row, column);
@@ -210,11 +208,11 @@ public struct WorldPosition : IXmlSerializable, IBinarySerializable, IEquatable<
         // On a cyclic map a gap of half the width or more is measured the short way around, by
         // shifting the larger column down one map width. Both parameters are copies, so the
         // callers' values stay the same.
-        bool flag = worldIsCyclic && System.Math.Abs((int)right.Column - (int)left.Column) >= numberOfColumns / 2;
-        if (flag)
+        bool wrapAround = worldIsCyclic && System.Math.Abs(right.Column - left.Column) >= numberOfColumns / 2;
+        if (wrapAround)
         {
-            bool flag2 = right.Column > left.Column;
-            if (flag2)
+            bool rightIsGreater = right.Column > left.Column;
+            if (rightIsGreater)
             {
                 right.Column -= numberOfColumns;
             }
@@ -225,21 +223,21 @@ public struct WorldPosition : IXmlSerializable, IBinarySerializable, IEquatable<
         }
         // Turns offset coordinates into an axial column, which removes the half-step that each
         // pair of rows adds. Row 5, Column 3 gives 3 - 2 = 1.
-        int num = (int)(left.Column - left.Row / 2);
-        int num2 = (int)(right.Column - right.Row / 2);
-        int num3 = num2 - num;
-        int num4 = (int)(right.Row - left.Row);
+        int leftAxialColumn = left.Column - left.Row / 2;
+        int rightAxialColumn = right.Column - right.Row / 2;
+        int axialColumnDelta = rightAxialColumn - leftAxialColumn;
+        int rowDelta = right.Row - left.Row;
         // Row and axial-column deltas with the same sign add up. Otherwise the larger of the two
         // gives the hex distance.
-        bool flag3 = System.Math.Sign(num4) == System.Math.Sign(num3);
+        bool sameSign = System.Math.Sign(rowDelta) == System.Math.Sign(axialColumnDelta);
         int result;
-        if (flag3)
+        if (sameSign)
         {
-            result = System.Math.Abs(num4 + num3);
+            result = System.Math.Abs(rowDelta + axialColumnDelta);
         }
         else
         {
-            result = System.Math.Max(System.Math.Abs(num4), System.Math.Abs(num3));
+            result = System.Math.Max(System.Math.Abs(rowDelta), System.Math.Abs(axialColumnDelta));
         }
         return result;
     }
@@ -250,19 +248,19 @@ public struct WorldPosition : IXmlSerializable, IBinarySerializable, IEquatable<
     /// </summary>
     public static WorldPosition GetNeighbourTile(WorldPosition positionInWorldReference, WorldOrientation direction, int distance = 1)
     {
-        bool flag = direction == WorldOrientation.Undefined;
-        if (flag)
+        bool undefinedDirection = direction == WorldOrientation.Undefined;
+        if (undefinedDirection)
         {
             throw new System.ArgumentException("Direction is undefined.", "direction");
         }
-        bool flag2 = distance < 0;
-        if (flag2)
+        bool negativeDistance = distance < 0;
+        if (negativeDistance)
         {
             throw new System.ArgumentOutOfRangeException("distance");
         }
-        bool flag3 = distance == 0;
+        bool zeroDistance = distance == 0;
         WorldPosition result;
-        if (flag3)
+        if (zeroDistance)
         {
             result = positionInWorldReference;
         }
@@ -276,47 +274,46 @@ public struct WorldPosition : IXmlSerializable, IBinarySerializable, IEquatable<
 
     public static Vector2 GetDirection(WorldPosition worldPosition, WorldPosition lookAtWorldPosition, bool worldIsCyclic, short numberOfColumns)
     {
-        bool flag = worldIsCyclic;
-        if (flag)
+        if (worldIsCyclic)
         {
-            int num = (int)(lookAtWorldPosition.Column - worldPosition.Column);
-            // C# % keeps the sign of the dividend, so num stays in -(Columns-1)..Columns-1 and
+            int columnDelta = lookAtWorldPosition.Column - worldPosition.Column;
+            // C# % keeps the sign of the dividend, so columnDelta stays in -(Columns-1)..Columns-1 and
             // both shift branches are needed.
-            num %= (int)numberOfColumns;
-            short num2 = (short)(numberOfColumns / 2);
-            bool flag2 = num > (int)num2;
-            if (flag2)
+            columnDelta %= numberOfColumns;
+            short halfColumnCount = (short)(numberOfColumns / 2);
+            bool beyondHalfRight = columnDelta > halfColumnCount;
+            if (beyondHalfRight)
             {
                 lookAtWorldPosition.Column -= numberOfColumns;
             }
             else
             {
-                bool flag3 = num < -(int)num2;
-                if (flag3)
+                bool beyondHalfLeft = columnDelta < -halfColumnCount;
+                if (beyondHalfLeft)
                 {
                     lookAtWorldPosition.Column += numberOfColumns;
                 }
             }
         }
-        Vector2 vector = default(Vector2);
+        Vector2 center = default(Vector2);
         // Tile centre in hex units. Odd rows are pushed right by one apothem because rows are
         // staggered.
-        vector.x = vector.x + (float)((int)worldPosition.Column * Hexagon.One.Apothem * 2f + (float)Hexagon.One.Apothem);
-        vector.y = vector.y + (float)((int)worldPosition.Row * Hexagon.One.Side + Hexagon.One.Radius);
-        bool flag4 = worldPosition.Row % 2 != 0;
-        if (flag4)
+        center.x = center.x + (float)((int)worldPosition.Column * Hexagon.One.Apothem * 2f + (float)Hexagon.One.Apothem);
+        center.y = center.y + (float)((int)worldPosition.Row * Hexagon.One.Side + Hexagon.One.Radius);
+        bool oddRow = worldPosition.Row % 2 != 0;
+        if (oddRow)
         {
-            vector.x = vector.x + (float)Hexagon.One.Apothem;
+            center.x = center.x + (float)Hexagon.One.Apothem;
         }
-        Vector2 vector2 = default(Vector2);
-        vector2.x = vector2.x + (float)((int)lookAtWorldPosition.Column * Hexagon.One.Apothem * 2f + (float)Hexagon.One.Apothem);
-        vector2.y = vector2.y + (float)((int)lookAtWorldPosition.Row * Hexagon.One.Side + Hexagon.One.Radius);
-        bool flag5 = lookAtWorldPosition.Row % 2 != 0;
-        if (flag5)
+        Vector2 lookAtCenter = default(Vector2);
+        lookAtCenter.x = lookAtCenter.x + (float)((int)lookAtWorldPosition.Column * Hexagon.One.Apothem * 2f + (float)Hexagon.One.Apothem);
+        lookAtCenter.y = lookAtCenter.y + (float)((int)lookAtWorldPosition.Row * Hexagon.One.Side + Hexagon.One.Radius);
+        bool lookAtOddRow = lookAtWorldPosition.Row % 2 != 0;
+        if (lookAtOddRow)
         {
-            vector2.x = vector2.x + (float)Hexagon.One.Apothem;
+            lookAtCenter.x = lookAtCenter.x + (float)Hexagon.One.Apothem;
         }
-        return (vector2 - vector).normalized;
+        return (lookAtCenter - center).normalized;
     }
 
     public static WorldOrientation GetOrientation(WorldPosition worldPosition, WorldPosition lookAtWorldPosition, bool worldIsCyclic, short numberOfColumns)
@@ -324,9 +321,9 @@ public struct WorldPosition : IXmlSerializable, IBinarySerializable, IEquatable<
         Vector2 direction = WorldPosition.GetDirection(worldPosition, lookAtWorldPosition, worldIsCyclic, numberOfColumns);
         // Converts radians to whole degrees. The +30 then centres each 60° sector on its facing,
         // so 0–29° and 330–359° both map to facing 0.
-        int num = Mathf.RoundToInt(Cyrotor.Extensions.Vector2Extension.PositiveAngle(direction) * 57.29578f);
-        int num2 = (num + 30) / 60 % 6;
-        return (WorldOrientation)num2;
+        int degrees = Mathf.RoundToInt(Cyrotor.Extensions.Vector2Extension.PositiveAngle(direction) * 57.29578f);
+        int facing = (degrees + 30) / 60 % 6;
+        return (WorldOrientation)facing;
     }
 
     /// <summary>
@@ -334,10 +331,10 @@ public struct WorldPosition : IXmlSerializable, IBinarySerializable, IEquatable<
     /// </summary>
     public static float GetRealAngleBetween(WorldPosition referencePosition, WorldPosition position)
     {
-        Vector2 geometryPosition = Hexagon.GetGeometryPosition(referencePosition.Row, referencePosition.Column);
-        Vector2 geometryPosition2 = Hexagon.GetGeometryPosition(position.Row, position.Column);
-        Vector2 vector = geometryPosition2 - geometryPosition;
-        return Cyrotor.Unity.Math.Helper.GetPositiveAngle(Mathf.Atan2(vector.y, vector.x));
+        Vector2 referencePoint = Hexagon.GetGeometryPosition(referencePosition.Row, referencePosition.Column);
+        Vector2 point = Hexagon.GetGeometryPosition(position.Row, position.Column);
+        Vector2 offset = point - referencePoint;
+        return Cyrotor.Unity.Math.Helper.GetPositiveAngle(Mathf.Atan2(offset.y, offset.x));
     }
 
     /// <summary>
@@ -346,13 +343,13 @@ public struct WorldPosition : IXmlSerializable, IBinarySerializable, IEquatable<
     /// </summary>
     public static WorldPosition[] GetTilesInRange(WorldPosition centerPosition, int range, WorldParameters worldParameters)
     {
-        bool flag = !centerPosition.IsValid;
-        if (flag)
+        bool invalidCenter = !centerPosition.IsValid;
+        if (invalidCenter)
         {
             throw new System.ArgumentOutOfRangeException("centerPosition", "The center position is an invalid position (" + centerPosition + ").");
         }
-        bool flag2 = range < 0;
-        if (flag2)
+        bool negativeRange = range < 0;
+        if (negativeRange)
         {
             throw new System.ArgumentOutOfRangeException("range");
         }
@@ -362,14 +359,14 @@ public struct WorldPosition : IXmlSerializable, IBinarySerializable, IEquatable<
 
     public static WorldPosition Random(System.Random random, WorldParameters worldParameters)
     {
-        bool flag = random == null;
-        if (flag)
+        bool nullRandom = random == null;
+        if (nullRandom)
         {
             throw new System.ArgumentNullException("random");
         }
         // Next(n) returns 0..n-1, so the result always lies on the map, provided Rows and Columns
         // are positive.
-        return new WorldPosition(random.Next((int)worldParameters.Rows), random.Next((int)worldParameters.Columns));
+        return new WorldPosition(random.Next(worldParameters.Rows), random.Next(worldParameters.Columns));
     }
 
     public void Deserialize(BinaryReader reader)
@@ -407,19 +404,19 @@ public struct WorldPosition : IXmlSerializable, IBinarySerializable, IEquatable<
 
     public List<WorldPosition> GetNeighbours(WorldParameters worldParameters)
     {
-        List<WorldPosition> list = new List<WorldPosition>();
+        List<WorldPosition> neighbours = new List<WorldPosition>();
         for (int i = 0; i < 6; i++)
         {
             // Off-map neighbours are dropped. On cyclic maps, edge neighbours wrap, so the list
             // may hold fewer than six tiles.
             WorldPosition validPosition = WorldPosition.GetValidPosition(WorldPosition.GetNeighbourTile(this, (WorldOrientation)i, 1), worldParameters);
-            bool flag = !validPosition.IsValid;
-            if (!flag)
+            bool invalid = !validPosition.IsValid;
+            if (!invalid)
             {
-                list.Add(validPosition);
+                neighbours.Add(validPosition);
             }
         }
-        return list;
+        return neighbours;
     }
 
     public void Serialize(BinaryWriter writer)
@@ -433,7 +430,7 @@ public struct WorldPosition : IXmlSerializable, IBinarySerializable, IEquatable<
         WorldPosition worldPosition = transform.WorldToLocal(this);
         // The index is taken in the transform's local frame, with Row as the fast axis. rowLength
         // is the stride per column.
-        return (int)(worldPosition.Row + rowLength * worldPosition.Column);
+        return worldPosition.Row + rowLength * worldPosition.Column;
     }
 
     public override string ToString()
