@@ -298,16 +298,16 @@ public struct WorldPosition : IXmlSerializable, IBinarySerializable, IEquatable<
         Vector2 center = default(Vector2);
         // Tile centre in hex units. Odd rows are pushed right by one apothem because rows are
         // staggered.
-        center.x = center.x + (float)((int)worldPosition.Column * Hexagon.One.Apothem * 2f + (float)Hexagon.One.Apothem);
-        center.y = center.y + (float)((int)worldPosition.Row * Hexagon.One.Side + Hexagon.One.Radius);
+        center.x = center.x + (float)(worldPosition.Column * Hexagon.One.Apothem * 2f + (float)Hexagon.One.Apothem);
+        center.y = center.y + (float)(worldPosition.Row * Hexagon.One.Side + Hexagon.One.Radius);
         bool oddRow = worldPosition.Row % 2 != 0;
         if (oddRow)
         {
             center.x = center.x + (float)Hexagon.One.Apothem;
         }
         Vector2 lookAtCenter = default(Vector2);
-        lookAtCenter.x = lookAtCenter.x + (float)((int)lookAtWorldPosition.Column * Hexagon.One.Apothem * 2f + (float)Hexagon.One.Apothem);
-        lookAtCenter.y = lookAtCenter.y + (float)((int)lookAtWorldPosition.Row * Hexagon.One.Side + Hexagon.One.Radius);
+        lookAtCenter.x = lookAtCenter.x + (float)(lookAtWorldPosition.Column * Hexagon.One.Apothem * 2f + (float)Hexagon.One.Apothem);
+        lookAtCenter.y = lookAtCenter.y + (float)(lookAtWorldPosition.Row * Hexagon.One.Side + Hexagon.One.Radius);
         bool lookAtOddRow = lookAtWorldPosition.Row % 2 != 0;
         if (lookAtOddRow)
         {
