@@ -155,13 +155,13 @@ public class WorldPawn : AlterableBehavior
         }
         else
         {
-            IGameService service = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
-            if (service != null && service.Game != null)
+            IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
+            if (gameService != null && gameService.Game != null)
             {
-                IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-                if (service2 != null && service2.ActivePlayerController != null)
+                IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+                if (playerControllerRepositoryService != null && playerControllerRepositoryService.ActivePlayerController != null)
                 {
-                    Empire empire = service2.ActivePlayerController.Empire as Empire;
+                    Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
                     if (empire != null)
                     {
                         color = empire.Color;
@@ -538,39 +538,39 @@ public class WorldPawn : AlterableBehavior
         Renderer[] renderers = base.gameObject.GetComponentsInChildren<Renderer>();
         if (renderers != null && renderers.Length > 0)
         {
-            int num = 0;
+            int materialCount = 0;
             for (int i = 0; i < renderers.Length; i++)
             {
                 Renderer renderer = renderers[i];
-                num += renderer.materials.Length;
+                materialCount += renderer.materials.Length;
                 if (GameManager.Preferences.GameplayGraphicOptions.EnableEnhanceVisibility)
                 {
                     if (renderer as MeshRenderer != null)
-                        num += 1;
+                        materialCount += 1;
                 }
             }
-            this.materials = new Material[num];
+            this.materials = new Material[materialCount];
 
-            int num2 = 0;
+            int materialIndex = 0;
             for (int j = 0; j < renderers.Length; j++)
             {
-                Renderer renderer2 = renderers[j];
+                Renderer childRenderer = renderers[j];
 
                 if (GameManager.Preferences.GameplayGraphicOptions.EnableEnhanceVisibility)
                 {
-                    if (renderer2 as MeshRenderer != null)
+                    if (childRenderer as MeshRenderer != null)
                     {
                         Material material = Resources.Load(WorldPawn.EnhanceVisibilityMaterialName, typeof(Material)) as Material;
                         if (material != null)
                         {
-                            Material[] currentMaterials = renderer2.materials;
+                            Material[] currentMaterials = childRenderer.materials;
                             Material[] newMaterials = new Material[currentMaterials.Length + 1];
                             for (int k = 0; k < currentMaterials.Length; k++)
                             {
                                 newMaterials[k] = currentMaterials[k];
                             }
                             newMaterials[currentMaterials.Length] = material;
-                            renderer2.materials = newMaterials;
+                            childRenderer.materials = newMaterials;
                         }
                         else
                         {
@@ -579,16 +579,16 @@ public class WorldPawn : AlterableBehavior
                 }
 
                 // Reading back from the renderer includes any appended material in the array.
-                Material[] rendererMaterials = renderer2.materials;
+                Material[] rendererMaterials = childRenderer.materials;
                 for (int i = 0; i < rendererMaterials.Length; i++)
                 {
-                    materials[num2] = rendererMaterials[i];
-                    num2++;
+                    materials[materialIndex] = rendererMaterials[i];
+                    materialIndex++;
                 }
             }
-            if (num2 < this.materials.Length)
+            if (materialIndex < this.materials.Length)
             {
-                Array.Resize(ref this.materials, num2);
+                Array.Resize(ref this.materials, materialIndex);
             }
         }
         if (isInEquipmentPanel)
@@ -607,12 +607,12 @@ public class WorldPawn : AlterableBehavior
         {
             Material material = materials[i];
             string name = material.shader.name;
-            string text = "NoFOW/" + name;
-            Shader shader = Shader.Find(text);
+            string noFowShaderName = "NoFOW/" + name;
+            Shader shader = Shader.Find(noFowShaderName);
             if (shader == null)
             {
-                string format = string.Format("Unable to find no Fow shader [{0}] in material [{1}]", text, material.name);
-                Debug.LogWarning(format);
+                string message = string.Format("Unable to find no Fow shader [{0}] in material [{1}]", noFowShaderName, material.name);
+                Debug.LogWarning(message);
             }
             else
             {
@@ -714,10 +714,10 @@ public class WorldPawn : AlterableBehavior
         }
 
         int direction = 0;
-        Vector3 direction2 = TargetPosition - this.myTransform.localPosition;
-        direction2.y = 0f;
-        float magnitude = direction2.magnitude;
-        float dot = Vector3.Dot(this.myTransform.forward.normalized, direction2.normalized);
+        Vector3 toTarget = TargetPosition - this.myTransform.localPosition;
+        toTarget.y = 0f;
+        float magnitude = toTarget.magnitude;
+        float dot = Vector3.Dot(this.myTransform.forward.normalized, toTarget.normalized);
 
         targetLean = 0;
 
@@ -725,13 +725,13 @@ public class WorldPawn : AlterableBehavior
         {
             if (magnitude > 0.1f)
             {
-                Turn(direction2.normalized, ref direction);
+                Turn(toTarget.normalized, ref direction);
                 dot = -1f;
             }
         }
         else
         {
-            Vector3 cross = Vector3.Cross(this.myTransform.forward, direction2.normalized);
+            Vector3 cross = Vector3.Cross(this.myTransform.forward, toTarget.normalized);
             if (cross.y > 0f)
             {
                 targetLean = cross.y * 2f;
@@ -740,10 +740,10 @@ public class WorldPawn : AlterableBehavior
             {
                 targetLean = cross.y * 2f;
             }
-            float num = 4f * Mathf.PI / 3f;
+            float turnSpeed = 4f * Mathf.PI / 3f;
             if (magnitude > 0.1f)
             {
-                this.myTransform.forward = Vector3.RotateTowards(this.myTransform.forward, direction2.normalized, num * Time.deltaTime, 0f).normalized;
+                this.myTransform.forward = Vector3.RotateTowards(this.myTransform.forward, toTarget.normalized, turnSpeed * Time.deltaTime, 0f).normalized;
             }
         }
         if (this.MaxSpeed < float.MaxValue)
@@ -754,17 +754,17 @@ public class WorldPawn : AlterableBehavior
         // Speed is scaled by how well the facing aligns with the target, so sideways movement
         // slows the figure.
         this.Speed *= Math.Max(0f, dot);
-        this.velocity = this.Speed * direction2.normalized;
-        Vector3 vector3 = this.velocity * Time.deltaTime;
+        this.velocity = this.Speed * toTarget.normalized;
+        Vector3 displacement = this.velocity * Time.deltaTime;
         // Clamped so the figure never overshoots the target in one frame.
-        if (vector3.magnitude > magnitude)
+        if (displacement.magnitude > magnitude)
         {
-            vector3 = vector3.normalized * magnitude;
-            this.velocity = vector3 / Time.deltaTime;
+            displacement = displacement.normalized * magnitude;
+            this.velocity = displacement / Time.deltaTime;
         }
-        this.myTransform.localPosition += vector3;
+        this.myTransform.localPosition += displacement;
 
-        if (vector3.sqrMagnitude > 0f)
+        if (displacement.sqrMagnitude > 0f)
         {
             if (GlobalPositionningService != null)
             {
@@ -807,8 +807,8 @@ public class WorldPawn : AlterableBehavior
             {
                 turnDirection = -1;
             }
-            float num = 4f * Mathf.PI / 3f;
-            this.myTransform.forward = Vector3.RotateTowards(this.myTransform.forward, direction, num * Time.deltaTime, 0f).normalized;
+            float turnSpeed = 4f * Mathf.PI / 3f;
+            this.myTransform.forward = Vector3.RotateTowards(this.myTransform.forward, direction, turnSpeed * Time.deltaTime, 0f).normalized;
         }
     }
 
@@ -851,8 +851,8 @@ public class WorldPawn : AlterableBehavior
                             }
 
                             float estimatedFinalTurnTime = endAngle / FinalRotationSpeed;
-                            double num2 = (double)estimatedFinalTurnTime;
-                            estimatedTimeOfArrival -= num2;
+                            double finalTurnTime = estimatedFinalTurnTime;
+                            estimatedTimeOfArrival -= finalTurnTime;
                         }
 
                     }
@@ -864,21 +864,21 @@ public class WorldPawn : AlterableBehavior
             {
                 return;
             }
-            float num3 = 1f;
+            float speedCoefficient = 1f;
             if (this.CurrentMotionSplineArc != null)
             {
-                num3 = this.CurrentMotionSplineArc.SpeedCoef;
+                speedCoefficient = this.CurrentMotionSplineArc.SpeedCoef;
             }
 
-            float num4 = this.SpeedMaxOnMotionSpline * num3;
-            this.DistanceOnMotionSpline += num4 * Time.deltaTime;
+            float speed = this.SpeedMaxOnMotionSpline * speedCoefficient;
+            this.DistanceOnMotionSpline += speed * Time.deltaTime;
             Vector3 position = Vector3.zero;
             Quaternion rotation = Quaternion.identity;
              BezierPathDetailed.ArcData arcData = this.CurrentMotionSplineArc;
-            bool num5 = false;
-            // True from this call means the curve end has not been reached yet. num5 is its
+            bool reachedEnd = false;
+            // True from this call means the curve end has not been reached yet. reachedEnd is its
             // negation, meaning the end has been reached.
-            num5 = !this.MotionSpline.GetCurvePositionAndRotation(this.DistanceOnMotionSpline, out arcData, out position, out rotation);
+            reachedEnd = !this.MotionSpline.GetCurvePositionAndRotation(this.DistanceOnMotionSpline, out arcData, out position, out rotation);
             if (arcData != this.CurrentMotionSplineArc)
             {
                 float dir = 1f;
@@ -892,8 +892,8 @@ public class WorldPawn : AlterableBehavior
                 this.targetLean = dir * (arcData.RelativeAngle / 60f);
             }
 
-            float inclinationSpeed2 = 0.5f;
-            this.currentLean = Mathf.MoveTowards(currentLean, this.targetLean, inclinationSpeed2 * Time.deltaTime);
+            float inclinationSpeed = 0.5f;
+            this.currentLean = Mathf.MoveTowards(currentLean, this.targetLean, inclinationSpeed * Time.deltaTime);
             Animator.SetFloat("Lean", this.currentLean);
 
 
@@ -908,11 +908,11 @@ public class WorldPawn : AlterableBehavior
                 var yPosition = this.GlobalPositionningService.GetYPosition(this.myTransform.position);
                 this.myTransform.position = new Vector3(this.myTransform.position.x, yPosition, this.myTransform.position.z);
             }
-            if (!num5)
+            if (!reachedEnd)
             {
-                if (num4 > float.Epsilon)
+                if (speed > float.Epsilon)
                 {
-                    Animator.SetFloat("Speed", num4);
+                    Animator.SetFloat("Speed", speed);
                 }
                 else
                 {
@@ -947,16 +947,16 @@ public class WorldPawn : AlterableBehavior
     /// </summary>
     private void StartMove()
     {
-        double num = this.EstimatedTimeOfArrival - Game.Time;
-        float num2 = (float)num;
-        if (num2 <= 0f)
+        double remainingTime = this.EstimatedTimeOfArrival - Game.Time;
+        float duration = (float)remainingTime;
+        if (duration <= 0f)
         {
             this.SpeedMaxOnMotionSpline = float.PositiveInfinity;
             this.DistanceOnMotionSpline = this.MotionSpline.CurveLength;
         }
         else
         {
-            this.SpeedMaxOnMotionSpline = this.MotionSpline.CurveLength / num2 * this.MotionSpline.RequestedTimeCoef;
+            this.SpeedMaxOnMotionSpline = this.MotionSpline.CurveLength / duration * this.MotionSpline.RequestedTimeCoef;
             this.DistanceOnMotionSpline = 0f;
         }
         this.IsMoving = true;
