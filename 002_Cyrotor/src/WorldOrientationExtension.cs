@@ -10,16 +10,16 @@ public static class WorldOrientationExtension
     /// </summary>
     public static WorldOrientation Lerp(this WorldOrientation worldOrientation, WorldOrientation other)
     {
-        bool flag = worldOrientation == other;
+        bool same = worldOrientation == other;
         WorldOrientation result;
-        if (flag)
+        if (same)
         {
             result = worldOrientation;
         }
         else
         {
-            bool flag2 = worldOrientation == WorldOrientation.Undefined || other == WorldOrientation.Undefined;
-            if (flag2)
+            bool undefined = worldOrientation == WorldOrientation.Undefined || other == WorldOrientation.Undefined;
+            if (undefined)
             {
                 result = WorldOrientation.Undefined;
             }
@@ -28,23 +28,23 @@ public static class WorldOrientationExtension
                 // The difference lies in -5..5. A value above 3 means the shorter way is backward,
                 // for example 0→5 gives 5 and steps to 5. A value below -3 means forward, for
                 // example 5→0 gives -5 and steps to 0.
-                int num = other - worldOrientation;
-                bool flag3 = Math.Abs(num) == 3;
-                if (flag3)
+                int difference = other - worldOrientation;
+                bool opposite = Math.Abs(difference) == 3;
+                if (opposite)
                 {
                     result = (WorldOrientation)(((int)worldOrientation + 3) % 6);
                 }
                 else
                 {
-                    bool flag4 = num > 3;
-                    if (flag4)
+                    bool wrapsBackward = difference > 3;
+                    if (wrapsBackward)
                     {
                         result = (WorldOrientation)(((int)worldOrientation + 5) % 6);
                     }
                     else
                     {
-                        bool flag5 = num < -3 || num > 0;
-                        if (flag5)
+                        bool forward = difference < -3 || difference > 0;
+                        if (forward)
                         {
                             result = (WorldOrientation)(((int)worldOrientation + 1) % 6);
                         }
@@ -64,46 +64,46 @@ public static class WorldOrientationExtension
     /// </summary>
     public static int LerpDirection(this WorldOrientation worldOrientation, WorldOrientation other)
     {
-        bool flag = worldOrientation == other;
+        bool same = worldOrientation == other;
         int result;
-        if (flag)
+        if (same)
         {
             result = 0;
         }
         else
         {
-            bool flag2 = worldOrientation == WorldOrientation.Undefined || other == WorldOrientation.Undefined;
-            if (flag2)
+            bool undefined = worldOrientation == WorldOrientation.Undefined || other == WorldOrientation.Undefined;
+            if (undefined)
             {
                 result = 0;
             }
             else
             {
-                int num = other - worldOrientation;
-                bool flag3 = Math.Abs(num) == 3;
-                if (flag3)
+                int difference = other - worldOrientation;
+                bool opposite = Math.Abs(difference) == 3;
+                if (opposite)
                 {
                     result = 3;
                 }
                 else
                 {
-                    bool flag4 = num > 3;
-                    if (flag4)
+                    bool wrapsBackward = difference > 3;
+                    if (wrapsBackward)
                     {
-                        result = num - 6;
+                        result = difference - 6;
                     }
                     else
                     {
-                        bool flag5 = num < -3 || num > 0;
-                        if (flag5)
+                        bool forward = difference < -3 || difference > 0;
+                        if (forward)
                         {
-                            // For num in 1..3 this is num. For num in -5..-4 it is 2 and 1, for
+                            // For difference in 1..3 this is difference. For difference in -5..-4 it is 2 and 1, for
                             // example 5→0 gives 1.
-                            result = (6 + num) % 6;
+                            result = (6 + difference) % 6;
                         }
                         else
                         {
-                            result = num;
+                            result = difference;
                         }
                     }
                 }
@@ -125,9 +125,9 @@ public static class WorldOrientationExtension
 
     public static WorldOrientation Rotate(this WorldOrientation orientation, int angle)
     {
-        bool flag = orientation == WorldOrientation.Undefined;
+        bool undefined = orientation == WorldOrientation.Undefined;
         WorldOrientation result;
-        if (flag)
+        if (undefined)
         {
             result = WorldOrientation.Undefined;
         }
