@@ -129,54 +129,54 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 	/// </summary>
 	public static bool ValidateItemAtSlot(UnitDesign unitDesign, ItemDefinition item, StaticString mainSlotName, StaticString mainSlotType)
 	{
-		StaticString[] array = null;
+		StaticString[] slotTypes = null;
 		// The built name is never used, so the check does not depend on it.
-		string text = item.Name + DepartmentOfDefense.ItemSeparators[0];
+		string slotItemName = item.Name + DepartmentOfDefense.ItemSeparators[0];
 		for (int i = 0; i < item.Slots.Length; i++)
 		{
 			if (item.Slots[i].SlotType == mainSlotType)
 			{
-				array = item.Slots[i].SlotTypes;
-				text += i;
+				slotTypes = item.Slots[i].SlotTypes;
+				slotItemName += i;
 				break;
 			}
 		}
-		if (array == null)
+		if (slotTypes == null)
 		{
 			return false;
 		}
-		bool flag = false;
+		bool found = false;
 		for (int j = 0; j < unitDesign.UnitEquipmentSet.Slots.Length; j++)
 		{
 			if (unitDesign.UnitEquipmentSet.Slots[j].Name == mainSlotName)
 			{
 				if (unitDesign.UnitEquipmentSet.Slots[j].SlotType == mainSlotType)
 				{
-					flag = true;
+					found = true;
 				}
 				break;
 			}
 		}
-		if (!flag)
+		if (!found)
 		{
 			return false;
 		}
-		if (array.Length > 1)
+		if (slotTypes.Length > 1)
 		{
 			// Index 0 is the main slot type, already checked above; only the extra slot types are
 			// checked here.
-			for (int k = 1; k < array.Length; k++)
+			for (int k = 1; k < slotTypes.Length; k++)
 			{
-				flag = false;
+				found = false;
 				for (int l = 0; l < unitDesign.UnitEquipmentSet.Slots.Length; l++)
 				{
-					if (unitDesign.UnitEquipmentSet.Slots[l].SlotType == array[k])
+					if (unitDesign.UnitEquipmentSet.Slots[l].SlotType == slotTypes[k])
 					{
-						flag = true;
+						found = true;
 						break;
 					}
 				}
-				if (!flag)
+				if (!found)
 				{
 					return false;
 				}
@@ -241,11 +241,11 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 	protected override IEnumerator OnLoadGame()
 	{
 		yield return base.OnLoadGame();
-		IGameService service = Services.GetService<IGameService>();
-		IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
+		IGameService gameService = Services.GetService<IGameService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
 		// One GUID is generated per loaded game and reused for every temporary unit this panel
 		// creates.
-		this.temporaryGuid = service2.GenerateGUID();
+		this.temporaryGuid = gameEntityRepositoryService.GenerateGUID();
 		yield break;
 	}
 
@@ -268,8 +268,8 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 			this.readOnly = false;
 			if (parameters.Length > 1)
 			{
-				string text = parameters[1] as string;
-				if (text != null && text == "readonly")
+				string option = parameters[1] as string;
+				if (option != null && option == "readonly")
 				{
 					this.readOnly = true;
 				}
@@ -445,11 +445,11 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 	{
 		// The health ratio is kept so that a change in maximum health keeps the same percentage,
 		// e.g. 30/60 at new max 80 gives 40. It stays 0 when max health is 0.
-		float num = 0f;
-		float propertyValue = this.temporaryUnit.GetPropertyValue(SimulationProperties.MaximumHealth);
-		if (propertyValue > 0f)
+		float healthRatio = 0f;
+		float maximumHealth = this.temporaryUnit.GetPropertyValue(SimulationProperties.MaximumHealth);
+		if (maximumHealth > 0f)
 		{
-			num = this.temporaryUnit.GetPropertyValue(SimulationProperties.Health) / propertyValue;
+			healthRatio = this.temporaryUnit.GetPropertyValue(SimulationProperties.Health) / maximumHealth;
 		}
 		if (StaticString.IsNullOrEmpty(e.ItemName))
 		{
@@ -457,15 +457,15 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 			{
 				if (this.EditableUnitDesign.UnitEquipmentSet.Slots[i].Name == e.SlotName)
 				{
-					string text = this.EditableUnitDesign.UnitEquipmentSet.Slots[i].ItemName;
-					if (!string.IsNullOrEmpty(text))
+					string itemName = this.EditableUnitDesign.UnitEquipmentSet.Slots[i].ItemName;
+					if (!string.IsNullOrEmpty(itemName))
 					{
 						this.departmentOfDefense.RemoveEquipmentSet(this.temporaryUnit);
 						// A multi-slot item stores the same name in every slot it occupies, so
 						// clearing by name frees all of them.
 						for (int j = 0; j < this.EditableUnitDesign.UnitEquipmentSet.Slots.Length; j++)
 						{
-							if (this.EditableUnitDesign.UnitEquipmentSet.Slots[j].ItemName == text)
+							if (this.EditableUnitDesign.UnitEquipmentSet.Slots[j].ItemName == itemName)
 							{
 								this.EditableUnitDesign.UnitEquipmentSet.Slots[j].ItemName = StaticString.Empty;
 							}
@@ -481,50 +481,50 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 			{
 				return;
 			}
-			ItemDefinition value = this.itemDefinitionDatabase.GetValue(e.ItemName);
-			if (!UnitInspectionModalPanel.ValidateItemAtSlot(this.EditableUnitDesign, value, e.SlotName, e.SlotType))
+			ItemDefinition itemDefinition = this.itemDefinitionDatabase.GetValue(e.ItemName);
+			if (!UnitInspectionModalPanel.ValidateItemAtSlot(this.EditableUnitDesign, itemDefinition, e.SlotName, e.SlotType))
 			{
 				return;
 			}
-			StaticString[] array = this.GetItemSlots(value, e.SlotType);
+			StaticString[] slotTypes = this.GetItemSlots(itemDefinition, e.SlotType);
 			// The stored name is the item name, the first separator and the slot index, so the
 			// same item in a different slot counts as a different entry.
-			string text2 = value.Name + DepartmentOfDefense.ItemSeparators[0];
-			List<StaticString> list = new List<StaticString>();
-			bool flag = false;
+			string newItemName = itemDefinition.Name + DepartmentOfDefense.ItemSeparators[0];
+			List<StaticString> displacedItemNames = new List<StaticString>();
+			bool found = false;
 			for (int k = 0; k < this.EditableUnitDesign.UnitEquipmentSet.Slots.Length; k++)
 			{
 				if (this.EditableUnitDesign.UnitEquipmentSet.Slots[k].Name == e.SlotName)
 				{
-					text2 += k;
-					flag = true;
+					newItemName += k;
+					found = true;
 					if (!StaticString.IsNullOrEmpty(this.EditableUnitDesign.UnitEquipmentSet.Slots[k].ItemName))
 					{
-						if (text2 == this.EditableUnitDesign.UnitEquipmentSet.Slots[k].ItemName)
+						if (newItemName == this.EditableUnitDesign.UnitEquipmentSet.Slots[k].ItemName)
 						{
 							// The same item is already in this slot, so nothing changes and
 							// nothing is refreshed.
 							return;
 						}
-						list.Add(this.EditableUnitDesign.UnitEquipmentSet.Slots[k].ItemName);
+						displacedItemNames.Add(this.EditableUnitDesign.UnitEquipmentSet.Slots[k].ItemName);
 					}
 					this.departmentOfDefense.RemoveEquipmentSet(this.temporaryUnit);
-					this.EditableUnitDesign.UnitEquipmentSet.Slots[k].ItemName = text2;
+					this.EditableUnitDesign.UnitEquipmentSet.Slots[k].ItemName = newItemName;
 					break;
 				}
 			}
-			if (array.Length > 1)
+			if (slotTypes.Length > 1)
 			{
-				int num2 = -1;
-				for (int l = 1; l < array.Length; l++)
+				int slotIndex = -1;
+				for (int l = 1; l < slotTypes.Length; l++)
 				{
-					flag = false;
+					found = false;
 					for (int m = 0; m < this.EditableUnitDesign.UnitEquipmentSet.Slots.Length; m++)
 					{
-						if (this.EditableUnitDesign.UnitEquipmentSet.Slots[m].SlotType == array[l])
+						if (this.EditableUnitDesign.UnitEquipmentSet.Slots[m].SlotType == slotTypes[l])
 						{
-							flag = true;
-							num2 = m;
+							found = true;
+							slotIndex = m;
 							// The search prefers an empty slot of the extra type; otherwise it
 							// takes the last matching slot and displaces its item.
 							if (StaticString.IsNullOrEmpty(this.EditableUnitDesign.UnitEquipmentSet.Slots[m].ItemName))
@@ -533,13 +533,13 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 							}
 						}
 					}
-					if (flag)
+					if (found)
 					{
-						if (!StaticString.IsNullOrEmpty(this.EditableUnitDesign.UnitEquipmentSet.Slots[num2].ItemName))
+						if (!StaticString.IsNullOrEmpty(this.EditableUnitDesign.UnitEquipmentSet.Slots[slotIndex].ItemName))
 						{
-							list.Add(this.EditableUnitDesign.UnitEquipmentSet.Slots[num2].ItemName);
+							displacedItemNames.Add(this.EditableUnitDesign.UnitEquipmentSet.Slots[slotIndex].ItemName);
 						}
-						this.EditableUnitDesign.UnitEquipmentSet.Slots[num2].ItemName = text2;
+						this.EditableUnitDesign.UnitEquipmentSet.Slots[slotIndex].ItemName = newItemName;
 					}
 				}
 			}
@@ -547,7 +547,7 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 			// held as well.
 			for (int n = 0; n < this.EditableUnitDesign.UnitEquipmentSet.Slots.Length; n++)
 			{
-				if (list.Contains(this.EditableUnitDesign.UnitEquipmentSet.Slots[n].ItemName))
+				if (displacedItemNames.Contains(this.EditableUnitDesign.UnitEquipmentSet.Slots[n].ItemName))
 				{
 					this.EditableUnitDesign.UnitEquipmentSet.Slots[n].ItemName = StaticString.Empty;
 				}
@@ -558,7 +558,7 @@ public class UnitInspectionModalPanel : GuiPlayerControllerModalPanel
 		this.temporaryUnit.Refresh(true);
 		// Health is set after the refresh, so the new maximum health is already in effect when the
 		// ratio is applied.
-		this.temporaryUnit.SetPropertyBaseValue(SimulationProperties.Health, num * this.temporaryUnit.GetPropertyValue(SimulationProperties.MaximumHealth));
+		this.temporaryUnit.SetPropertyBaseValue(SimulationProperties.Health, healthRatio * this.temporaryUnit.GetPropertyValue(SimulationProperties.MaximumHealth));
 		this.temporaryUnit.UnitDesign.ResetCaches();
 		this.temporaryUnit.Refresh(false);
 		this.DesignAltered = true;
