@@ -165,17 +165,17 @@ public class WorldEncounter : WorldEntity
 		}
 		if (this.WorldContenders != null)
 		{
-			foreach (WorldContender current in this.WorldContenders)
+			foreach (WorldContender worldContender in this.WorldContenders)
 			{
-				if (current.WorldBattleUnits != null)
+				if (worldContender.WorldBattleUnits != null)
 				{
-					foreach (WorldBattleUnit current2 in current.WorldBattleUnits)
+					foreach (WorldBattleUnit worldBattleUnit in worldContender.WorldBattleUnits)
 					{
-						current2.WorldEncounter = null;
-						UnityEngine.Object.DestroyImmediate(current2.gameObject);
+						worldBattleUnit.WorldEncounter = null;
+						UnityEngine.Object.DestroyImmediate(worldBattleUnit.gameObject);
 					}
-					current.WorldBattleUnits.Clear();
-					current.WorldBattleUnits = null;
+					worldContender.WorldBattleUnits.Clear();
+					worldContender.WorldBattleUnits = null;
 				}
 			}
 			this.WorldContenders.Clear();
@@ -258,10 +258,10 @@ public class WorldEncounter : WorldEntity
 				{
 					(this.WorldContenders[i].Contender.Garrison as Army).LineOfSightActive = true;
 				}
-				GameObject gameObject = this.worldEntityFactoryService[this.WorldContenders[i].Contender.Garrison.GUID];
-				if (gameObject != null)
+				GameObject armyGameObject = this.worldEntityFactoryService[this.WorldContenders[i].Contender.Garrison.GUID];
+				if (armyGameObject != null)
 				{
-					gameObject.SetActive(true);
+					armyGameObject.SetActive(true);
 				}
 			}
 		}
@@ -293,12 +293,12 @@ public class WorldEncounter : WorldEntity
 						WorldPosition[] controlPoints = null;
 						// Passing the largest int value as the limit keeps every control point
 						// along the path.
-						result.ComputeControlPoints(2147483647f, out controlPoints);
+						result.ComputeControlPoints(int.MaxValue, out controlPoints);
 						WorldBattleEventMove worldBattleEventMove = new WorldBattleEventMove(worldBattleUnit, controlPoints);
 						worldBattleEventMove.FinalOrientation = contender.WorldOrientation;
 						worldBattleUnit.Enqueue(worldBattleEventMove);
-						WorldBattleEventActive event2 = new WorldBattleEventActive(worldBattleUnit, false);
-						worldBattleUnit.Enqueue(event2);
+						WorldBattleEventActive worldBattleEventActive = new WorldBattleEventActive(worldBattleUnit, false);
+						worldBattleUnit.Enqueue(worldBattleEventActive);
 					}
 					else
 					{
@@ -327,11 +327,11 @@ public class WorldEncounter : WorldEntity
 			// that the entity factory still tracks.
 			if (!allUnitsDead && this.WorldContenders[contenderIndex].Contender.Garrison is Army && this.WorldContenders[contenderIndex].Contender.Garrison.GUID.IsValid && this.worldEntityFactoryService.Contains(this.WorldContenders[contenderIndex].Contender.Garrison.GUID))
 			{
-				GameObject gameObject = this.worldEntityFactoryService[this.WorldContenders[contenderIndex].Contender.Garrison.GUID];
+				GameObject armyGameObject = this.worldEntityFactoryService[this.WorldContenders[contenderIndex].Contender.Garrison.GUID];
 				(this.WorldContenders[contenderIndex].Contender.Garrison as Army).LineOfSightActive = true;
-				if (gameObject != null)
+				if (armyGameObject != null)
 				{
-					gameObject.SetActive(true);
+					armyGameObject.SetActive(true);
 				}
 			}
 		}
@@ -446,16 +446,16 @@ public class WorldEncounter : WorldEntity
 						if (result != null)
 						{
 							WorldPosition[] controlPoints = null;
-							result.ComputeControlPoints(2147483647f, out controlPoints);
+							result.ComputeControlPoints(int.MaxValue, out controlPoints);
 							// Retreating units walk to their slot and are then deactivated by the
 							// queued event. Other units move through a state change instead.
 							if (contender.IsRetreating)
 							{
-								WorldBattleEventMove event2 = new WorldBattleEventMove(current, controlPoints);
-								event2.FinalOrientation = current.WorldOrientation;
-								current.Enqueue(event2);
-								WorldBattleEventActive event3 = new WorldBattleEventActive(current, false);
-								current.Enqueue(event3);
+								WorldBattleEventMove worldBattleEventMove = new WorldBattleEventMove(current, controlPoints);
+								worldBattleEventMove.FinalOrientation = current.WorldOrientation;
+								current.Enqueue(worldBattleEventMove);
+								WorldBattleEventActive worldBattleEventActive = new WorldBattleEventActive(current, false);
+								current.Enqueue(worldBattleEventActive);
 							}
 							else
 							{
@@ -484,10 +484,10 @@ public class WorldEncounter : WorldEntity
 			{
 				if (isLocalPlayer)
 				{
-					ICursorService service = Services.GetService<ICursorService>();
-					if (service != null)
+					ICursorService cursorService = Services.GetService<ICursorService>();
+					if (cursorService != null)
 					{
-						service.ChangeCursor(typeof(EncounterWorldCursor), new object[]
+						cursorService.ChangeCursor(typeof(EncounterWorldCursor), new object[]
 						{
 							null,
 							this
@@ -528,18 +528,18 @@ public class WorldEncounter : WorldEntity
 			Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.ContenderAdded(e.Encounter, e.Contender), null);
 			if (this.playerControllerRepositoryService != null && e.Contender.Empire == this.playerControllerRepositoryService.ActivePlayerController.Empire)
 			{
-				ICursorTargetService service = Services.GetService<ICursorTargetService>();
-				if (service != null)
+				ICursorTargetService cursorTargetService = Services.GetService<ICursorTargetService>();
+				if (cursorTargetService != null)
 				{
 					// The cursor switches to the encounter only when the local player has this
 					// contender's army selected.
-					CursorTarget cursorTarget = System.Linq.Enumerable.FirstOrDefault<CursorTarget>(service.SelectedCursorTargets.OfType<CursorTarget>(), (CursorTarget iterator) => iterator is ArmyWorldCursorTarget && (iterator as ArmyWorldCursorTarget).WorldArmy.Army.GUID == e.Contender.Garrison.GUID);
+					CursorTarget cursorTarget = System.Linq.Enumerable.FirstOrDefault<CursorTarget>(cursorTargetService.SelectedCursorTargets.OfType<CursorTarget>(), (CursorTarget iterator) => iterator is ArmyWorldCursorTarget && (iterator as ArmyWorldCursorTarget).WorldArmy.Army.GUID == e.Contender.Garrison.GUID);
 					if (cursorTarget != null)
 					{
-						ICursorService service2 = Services.GetService<ICursorService>();
-						if (service2 != null)
+						ICursorService cursorService = Services.GetService<ICursorService>();
+						if (cursorService != null)
 						{
-							service2.ChangeCursor(typeof(EncounterWorldCursor), new object[]
+							cursorService.ChangeCursor(typeof(EncounterWorldCursor), new object[]
 							{
 								null,
 								this
@@ -578,7 +578,7 @@ public class WorldEncounter : WorldEntity
 				if (result != null)
 				{
 					WorldPosition[] controlPoints = null;
-					result.ComputeControlPoints(2147483647f, out controlPoints);
+					result.ComputeControlPoints(int.MaxValue, out controlPoints);
 					// A unit already moving is redirected through a state change, so its current
 					// move is replaced. An idle unit gets a queued move event instead.
 					if (worldBattleUnit.IsMoving)
@@ -634,13 +634,13 @@ public class WorldEncounter : WorldEntity
 		// encounter and the target type differs, so another encounter's cursor is left alone.
 		if (this.playerControllerRepositoryService != null && e.Contender.Empire == this.playerControllerRepositoryService.ActivePlayerController.Empire)
 		{
-			ICursorService service = Services.GetService<ICursorService>();
-			if (service != null)
+			ICursorService cursorService = Services.GetService<ICursorService>();
+			if (cursorService != null)
 			{
-				EncounterWorldCursor encounterWorldCursor = service.CurrentCursor as EncounterWorldCursor;
-				if (encounterWorldCursor != null && encounterWorldCursor.WorldEncounter == this && type != null && type != service.CurrentCursor.GetType())
+				EncounterWorldCursor encounterWorldCursor = cursorService.CurrentCursor as EncounterWorldCursor;
+				if (encounterWorldCursor != null && encounterWorldCursor.WorldEncounter == this && type != null && type != cursorService.CurrentCursor.GetType())
 				{
-					service.ChangeCursor(type, new object[]
+					cursorService.ChangeCursor(type, new object[]
 					{
 						null,
 						this
@@ -784,13 +784,13 @@ public class WorldEncounter : WorldEntity
 		}
 		if (this.battleBoundaryGameObject != null)
 		{
-			MeshFilter component = this.battleBoundaryGameObject.GetComponent<MeshFilter>();
+			MeshFilter meshFilter = this.battleBoundaryGameObject.GetComponent<MeshFilter>();
 			float size = 0.3f;
 			Vector3 absoluteWorldPosition2D = worldPatch.AbsoluteWorldPosition2D;
 			int stopDepth = 11;
 			// The boundary mesh is built relative to the patch origin, hence the negated patch
 			// position.
-			HexagonGraphicsHelpers.FillMeshBoundary(component.mesh, this.worldPositionningService.World, worldPosition, this.Encounter.WorldArea.WorldPositions, size, 4, Color.white, -absoluteWorldPosition2D, this.globalPositionningService, stopDepth);
+			HexagonGraphicsHelpers.FillMeshBoundary(meshFilter.mesh, this.worldPositionningService.World, worldPosition, this.Encounter.WorldArea.WorldPositions, size, 4, Color.white, -absoluteWorldPosition2D, this.globalPositionningService, stopDepth);
 			this.battleBoundaryGameObject.transform.parent = worldPatch.RootedTransform;
 			this.battleBoundaryGameObject.transform.localPosition = new Vector3(0f, 0.03f, 0f);
 			this.boundaryIsVisible = true;
@@ -803,10 +803,10 @@ public class WorldEncounter : WorldEntity
 		}
 		for (int j = 0; j < this.Encounter.WorldArea.WorldPositions.Count; j++)
 		{
-			WorldPosition worldPosition2 = this.Encounter.WorldArea.WorldPositions[j];
+			WorldPosition areaPosition = this.Encounter.WorldArea.WorldPositions[j];
 			// Hexes are normalised against the world parameters. Invalid ones are neither added
 			// nor recorded, so the removal pass matches the additions exactly.
-			WorldPosition validPosition = global::WorldPosition.GetValidPosition(worldPosition2, this.worldPositionningService.World.WorldParameters);
+			WorldPosition validPosition = global::WorldPosition.GetValidPosition(areaPosition, this.worldPositionningService.World.WorldParameters);
 			if (validPosition.IsValid)
 			{
 				this.visibilityRendererService.AddBattleZoneHex(validPosition);
@@ -814,10 +814,10 @@ public class WorldEncounter : WorldEntity
 			}
 		}
 		IWorldEntityMappingService worldEntityMappingService = null;
-		IViewService service = Services.GetService<IViewService>();
-		if (service != null && service.CurrentView != null)
+		IViewService viewService = Services.GetService<IViewService>();
+		if (viewService != null && viewService.CurrentView != null)
 		{
-			WorldView worldView = service.CurrentView as WorldView;
+			WorldView worldView = viewService.CurrentView as WorldView;
 			if (worldView != null)
 			{
 				worldEntityMappingService = worldView.CurrentWorldViewTechnique.GetService<IWorldEntityMappingService>();
@@ -825,8 +825,8 @@ public class WorldEncounter : WorldEntity
 		}
 		// The prefab is only checked for existence; the banners themselves come from the entity
 		// mapping service.
-		GameObject gameObject = Resources.Load("Prefabs/Encounters/BattleReinforcementPoint") as GameObject;
-		if (gameObject != null)
+		GameObject reinforcementPointPrefab = Resources.Load("Prefabs/Encounters/BattleReinforcementPoint") as GameObject;
+		if (reinforcementPointPrefab != null)
 		{
 			for (int i = 0; i < this.WorldContenders.Count; i++)
 			{
@@ -838,14 +838,14 @@ public class WorldEncounter : WorldEntity
 				}
 				for (int j = 0; j < worldContender.Contender.Deployment.ReinforcementPoints.Length; j++)
 				{
-					WorldPosition worldPosition3 = worldContender.Contender.Deployment.ReinforcementPoints[j];
-					Vector3 worldPosition4 = this.globalPositionningService.Get3DPosition(worldPosition3);
-					GameObject gameObject2 = worldEntityMappingService.Instantiate(worldContender.Contender.Garrison, "Banner", interpreterContext);
-					gameObject2.transform.parent = this.battleZoneGameObject.transform;
-					gameObject2.transform.position = worldPosition4;
+					WorldPosition reinforcementPoint = worldContender.Contender.Deployment.ReinforcementPoints[j];
+					Vector3 bannerPosition = this.globalPositionningService.Get3DPosition(reinforcementPoint);
+					GameObject banner = worldEntityMappingService.Instantiate(worldContender.Contender.Garrison, "Banner", interpreterContext);
+					banner.transform.parent = this.battleZoneGameObject.transform;
+					banner.transform.position = bannerPosition;
 					// Banners are drawn at double scale to stand out on the battle area.
-					gameObject2.transform.localScale = new Vector3(2f, 2f, 2f);
-					this.RefreshBannerColor(gameObject2, worldContender.Contender.Empire.Color);
+					banner.transform.localScale = new Vector3(2f, 2f, 2f);
+					this.RefreshBannerColor(banner, worldContender.Contender.Empire.Color);
 				}
 			}
 		}
@@ -896,32 +896,32 @@ public class WorldEncounter : WorldEntity
 		for (int i = 0; i < this.WorldContenders.Count; i++)
 		{
 			WorldContender worldContender = this.WorldContenders[i];
-			GameObject gameObject = null;
+			GameObject deploymentAreaGameObject = null;
 			// One sub-object per contender index is created once and then reused; its mesh is
 			// refilled on every call.
 			if (i >= this.battleDeploymentSubGameObject.Count)
 			{
-				gameObject = this.InstantiateGameObjectFromPrefabNameAndInitMeshFilter("Prefabs/Encounters/WorldEncounterDeploymentArea", this.battleDeploymentGameObject.transform, false);
-				this.battleDeploymentSubGameObject.Add(gameObject);
-				gameObject.transform.parent = this.battleDeploymentGameObject.transform;
-				gameObject.transform.localPosition = new Vector3(0f, 0.005f, 0f);
+				deploymentAreaGameObject = this.InstantiateGameObjectFromPrefabNameAndInitMeshFilter("Prefabs/Encounters/WorldEncounterDeploymentArea", this.battleDeploymentGameObject.transform, false);
+				this.battleDeploymentSubGameObject.Add(deploymentAreaGameObject);
+				deploymentAreaGameObject.transform.parent = this.battleDeploymentGameObject.transform;
+				deploymentAreaGameObject.transform.localPosition = new Vector3(0f, 0.005f, 0f);
 			}
 			else
 			{
-				gameObject = this.battleDeploymentSubGameObject[i];
+				deploymentAreaGameObject = this.battleDeploymentSubGameObject[i];
 			}
-			MeshRenderer component = gameObject.GetComponent<MeshRenderer>();
-			MeshFilter component2 = gameObject.GetComponent<MeshFilter>();
+			MeshRenderer meshRenderer = deploymentAreaGameObject.GetComponent<MeshRenderer>();
+			MeshFilter meshFilter = deploymentAreaGameObject.GetComponent<MeshFilter>();
 			Color color = worldContender.Contender.Empire.Color;
 			// Uses the same value as ContenderDeploymentZoneColorAlpha.
 			color.a = 0.8f;
-			component.material.color = color;
+			meshRenderer.material.color = color;
 			// Hexes already drawn for earlier contenders are excluded, so overlapping deployment
 			// areas are painted once, in the colour of the first contender in list order.
 			WorldPosition[] worldPositions = System.Linq.Enumerable.ToArray<WorldPosition>(System.Linq.Enumerable.Where<WorldPosition>(worldContender.Contender.Deployment.DeploymentArea.GetWorldPositions(this.worldPositionningService.World.WorldParameters), (WorldPosition position) => !list.Contains(position)));
-			HexagonGraphicsHelpers.FillMesh(component2.mesh, this.worldPositionningService.World, worldPatch, worldPositions, worldPositions.Length, this.globalPositionningService);
+			HexagonGraphicsHelpers.FillMesh(meshFilter.mesh, this.worldPositionningService.World, worldPatch, worldPositions, worldPositions.Length, this.globalPositionningService);
 			list.AddRange(worldPositions);
-			this.SetMaterialSelectionStatus(gameObject, this.selected, true, true);
+			this.SetMaterialSelectionStatus(deploymentAreaGameObject, this.selected, true, true);
 		}
 	}
 
@@ -940,14 +940,14 @@ public class WorldEncounter : WorldEntity
 			}
 			return null;
 		}
-		GameObject gameObject = UnityEngine.Object.Instantiate(original) as GameObject;
-		MeshRenderer component = gameObject.GetComponent<MeshRenderer>();
-		MeshFilter component2 = gameObject.GetComponent<MeshFilter>();
+		GameObject instance = UnityEngine.Object.Instantiate(original) as GameObject;
+		MeshRenderer meshRenderer = instance.GetComponent<MeshRenderer>();
+		MeshFilter meshFilter = instance.GetComponent<MeshFilter>();
 		// A fresh Mesh per instance keeps the filled geometry from being shared through the
 		// prefab's mesh.
-		component2.mesh = new Mesh();
-		gameObject.transform.parent = parentTransform;
-		return gameObject;
+		meshFilter.mesh = new Mesh();
+		instance.transform.parent = parentTransform;
+		return instance;
 	}
 
 	/// <summary>
@@ -1011,26 +1011,26 @@ public class WorldEncounter : WorldEntity
 	{
 		if (gameObject != null)
 		{
-			MeshRenderer component = gameObject.GetComponent<MeshRenderer>();
-			if (component != null)
+			MeshRenderer meshRenderer = gameObject.GetComponent<MeshRenderer>();
+			if (meshRenderer != null)
 			{
 				// Set but never read; materials without the _Status property are skipped.
-				bool flag = false;
+				bool statusFound = false;
 				float time = Time.time;
 				// Transition length in seconds. It is written into z, so the shader and the fade
 				// maths above share the same duration.
-				float num = 1f;
-				for (int i = 0; i < component.materials.Length; i++)
+				float duration = 1f;
+				for (int i = 0; i < meshRenderer.materials.Length; i++)
 				{
-					Material material = component.materials[i];
+					Material material = meshRenderer.materials[i];
 					if (material.HasProperty(WorldEncounter.statusShaderParamId))
 					{
-						flag = true;
-						Vector4 vector = material.GetVector(WorldEncounter.statusShaderParamId);
+						statusFound = true;
+						Vector4 status = material.GetVector(WorldEncounter.statusShaderParamId);
 						// The w component holds the visibility timer start. It is reset to now
 						// only on request; otherwise the stored start is kept, so a selection
 						// change alone does not restart the appear animation.
-						float num2 = (!resetVisibilityTimer) ? vector.w : time;
+						float visibilityTimerStart = (!resetVisibilityTimer) ? status.w : time;
 						float selectedValue = 1f;
 						float unselectedValue = 0.5f;
 						float hiddenValue = 0f;
@@ -1043,8 +1043,8 @@ public class WorldEncounter : WorldEntity
 						// (1 - p). For example, with y = 10 and time = 10.4, p = 0.4 and the new y
 						// is 9.8, so the reverse fade begins 0.6 s in rather than restarting from
 						// zero.
-						float num3 = 1f - Math.Max(0f, Math.Min(1f, (time - vector.y) / num));
-						material.SetVector(WorldEncounter.statusShaderParamId, new Vector4(w, time - num3 * num, num, num2));
+						float remainingFade = 1f - Math.Max(0f, Math.Min(1f, (time - status.y) / duration));
+						material.SetVector(WorldEncounter.statusShaderParamId, new Vector4(w, time - remainingFade * duration, duration, visibilityTimerStart));
 					}
 				}
 			}
