@@ -86,8 +86,8 @@ public class WorldRect : IPathfindingArea, IWorldArea {
 		// The virtual corners rebuild the full, unclamped size from whichever real corner survived
 		// clamping. For example, minPoint (2,3) with 4 rows and 5 columns gives virtualMaxPoint
 		// (5,7).
-		this.virtualMaxPoint = new WorldPosition((int)this.minPoint.Row + (int)this.rows - 1, (int)this.minPoint.Column + (int)this.columns - 1);
-		this.virtualMinPoint = new WorldPosition((int)this.maxPoint.Row - ((int)this.rows - 1), (int)this.maxPoint.Column - ((int)this.columns - 1));
+		this.virtualMaxPoint = new WorldPosition(this.minPoint.Row + this.rows - 1, this.minPoint.Column + this.columns - 1);
+		this.virtualMinPoint = new WorldPosition(this.maxPoint.Row - (this.rows - 1), this.maxPoint.Column - (this.columns - 1));
 	}
 
 	public short Columns {
@@ -140,39 +140,39 @@ public class WorldRect : IPathfindingArea, IWorldArea {
 	/// the map after wrapping are skipped, so the ring can be shorter or broken at map edges.
 	/// </summary>
 	public WorldPosition[] GetBorderTiles(WorldParameters worldParameters) {
-		List<WorldPosition> list = new List<WorldPosition>();
-		for (short num = this.minPoint.Row; num <= this.virtualMaxPoint.Row; num += 1) {
-			WorldPosition validPosition = WorldPosition.GetValidPosition(this.transform.LocalToWorld(new WorldPosition(num, this.minPoint.Column)), worldParameters);
-			if (validPosition.IsValid && !list.Contains(validPosition)) {
-				list.Add(validPosition);
+		List<WorldPosition> borderTiles = new List<WorldPosition>();
+		for (short row = this.minPoint.Row; row <= this.virtualMaxPoint.Row; row += 1) {
+			WorldPosition validPosition = WorldPosition.GetValidPosition(this.transform.LocalToWorld(new WorldPosition(row, this.minPoint.Column)), worldParameters);
+			if (validPosition.IsValid && !borderTiles.Contains(validPosition)) {
+				borderTiles.Add(validPosition);
 			}
 		}
-		for (short num2 = this.minPoint.Column; num2 <= this.virtualMaxPoint.Column; num2 += 1) {
-			WorldPosition validPosition2 = WorldPosition.GetValidPosition(this.transform.LocalToWorld(new WorldPosition(this.virtualMaxPoint.Row, num2)), worldParameters);
-			if (validPosition2.IsValid && !list.Contains(validPosition2)) {
-				list.Add(validPosition2);
+		for (short column = this.minPoint.Column; column <= this.virtualMaxPoint.Column; column += 1) {
+			WorldPosition validPosition = WorldPosition.GetValidPosition(this.transform.LocalToWorld(new WorldPosition(this.virtualMaxPoint.Row, column)), worldParameters);
+			if (validPosition.IsValid && !borderTiles.Contains(validPosition)) {
+				borderTiles.Add(validPosition);
 			}
 		}
-		for (short num3 = this.virtualMaxPoint.Row; num3 >= this.minPoint.Row; num3 -= 1) {
-			WorldPosition validPosition3 = WorldPosition.GetValidPosition(this.transform.LocalToWorld(new WorldPosition(num3, this.virtualMaxPoint.Column)), worldParameters);
-			if (validPosition3.IsValid && !list.Contains(validPosition3)) {
-				list.Add(validPosition3);
+		for (short row = this.virtualMaxPoint.Row; row >= this.minPoint.Row; row -= 1) {
+			WorldPosition validPosition = WorldPosition.GetValidPosition(this.transform.LocalToWorld(new WorldPosition(row, this.virtualMaxPoint.Column)), worldParameters);
+			if (validPosition.IsValid && !borderTiles.Contains(validPosition)) {
+				borderTiles.Add(validPosition);
 			}
 		}
-		for (short num4 = this.virtualMaxPoint.Column; num4 >= this.minPoint.Column; num4 -= 1) {
-			WorldPosition validPosition4 = WorldPosition.GetValidPosition(this.transform.LocalToWorld(new WorldPosition(this.minPoint.Row, num4)), worldParameters);
-			if (validPosition4.IsValid && !list.Contains(validPosition4)) {
-				list.Add(validPosition4);
+		for (short column = this.virtualMaxPoint.Column; column >= this.minPoint.Column; column -= 1) {
+			WorldPosition validPosition = WorldPosition.GetValidPosition(this.transform.LocalToWorld(new WorldPosition(this.minPoint.Row, column)), worldParameters);
+			if (validPosition.IsValid && !borderTiles.Contains(validPosition)) {
+				borderTiles.Add(validPosition);
 			}
 		}
-		return list.ToArray();
+		return borderTiles.ToArray();
 	}
 
 	public WorldPosition[] GetNeighbourTiles(WorldParameters worldParameters) {
 		// A rectangle two larger in each dimension, extended by one tile on every side. Its border
 		// is the ring of tiles just outside this rectangle.
-		WorldRect worldRect = new WorldRect(this.transform.Origin, this.transform.Orientation, 1, this.rows, this.columns, 1, worldParameters);
-		return worldRect.GetBorderTiles(worldParameters);
+		WorldRect outerRect = new WorldRect(this.transform.Origin, this.transform.Orientation, 1, this.rows, this.columns, 1, worldParameters);
+		return outerRect.GetBorderTiles(worldParameters);
 	}
 
 	/// <summary>
@@ -181,39 +181,39 @@ public class WorldRect : IPathfindingArea, IWorldArea {
 	/// neighbour. The check is quadratic in border length.
 	/// </summary>
 	public List<WorldPosition[]> GetTransitions(WorldParameters worldParameters) {
-		List<WorldPosition[]> list = new List<WorldPosition[]>();
+		List<WorldPosition[]> transitions = new List<WorldPosition[]>();
 		WorldPosition[] borderTiles = this.GetBorderTiles(worldParameters);
-		WorldRect worldRect = new WorldRect(this.transform.Origin, this.transform.Orientation, 1, this.rows, this.columns, 1, worldParameters);
-		WorldPosition[] borderTiles2 = worldRect.GetBorderTiles(worldParameters);
+		WorldRect outerRect = new WorldRect(this.transform.Origin, this.transform.Orientation, 1, this.rows, this.columns, 1, worldParameters);
+		WorldPosition[] outerBorderTiles = outerRect.GetBorderTiles(worldParameters);
 		for (int i = 0; i < borderTiles.Length; i++) {
-			for (int j = 0; j < borderTiles2.Length; j++) {
-				if (WorldPosition.GetDistance(borderTiles[i], borderTiles2[j], worldParameters.IsCyclicWorld, worldParameters.Columns) == 1) {
-					WorldPosition[] newTransition = new WorldPosition[] { borderTiles[i], borderTiles2[j] };
+			for (int j = 0; j < outerBorderTiles.Length; j++) {
+				if (WorldPosition.GetDistance(borderTiles[i], outerBorderTiles[j], worldParameters.IsCyclicWorld, worldParameters.Columns) == 1) {
+					WorldPosition[] newTransition = new WorldPosition[] { borderTiles[i], outerBorderTiles[j] };
 					// Exact duplicate pairs are skipped. Reversed pairs cannot occur, because the
 					// first element always comes from the inner border.
-					if (!list.Any((WorldPosition[] transition) => transition[0] == newTransition[0] && transition[1] == newTransition[1])) {
-						list.Add(newTransition);
+					if (!transitions.Any((WorldPosition[] transition) => transition[0] == newTransition[0] && transition[1] == newTransition[1])) {
+						transitions.Add(newTransition);
 					}
 				}
 			}
 		}
-		return list;
+		return transitions;
 	}
 
 	/// <summary>
 	/// Unlike GetWorldPositions, positions are not made valid here, so entries may lie off the map.
 	/// </summary>
 	public WorldPosition[] GetVirtualWorldPositions() {
-		List<WorldPosition> list = new List<WorldPosition>();
-		for (short num = this.minPoint.Row; num <= this.virtualMaxPoint.Row; num += 1) {
-			for (short num2 = this.minPoint.Column; num2 <= this.virtualMaxPoint.Column; num2 += 1) {
-				WorldPosition worldPosition = this.transform.LocalToWorld(new WorldPosition(num, num2));
-				if (!list.Contains(worldPosition)) {
-					list.Add(worldPosition);
+		List<WorldPosition> worldPositions = new List<WorldPosition>();
+		for (short row = this.minPoint.Row; row <= this.virtualMaxPoint.Row; row += 1) {
+			for (short column = this.minPoint.Column; column <= this.virtualMaxPoint.Column; column += 1) {
+				WorldPosition worldPosition = this.transform.LocalToWorld(new WorldPosition(row, column));
+				if (!worldPositions.Contains(worldPosition)) {
+					worldPositions.Add(worldPosition);
 				}
 			}
 		}
-		return list.ToArray();
+		return worldPositions.ToArray();
 	}
 
 	/// <summary>
@@ -221,34 +221,34 @@ public class WorldRect : IPathfindingArea, IWorldArea {
 	/// crosses a cyclic seam or a map edge can return fewer than rows times columns tiles.
 	/// </summary>
 	public WorldPosition[] GetWorldPositions(WorldParameters worldParameters) {	
-		List<WorldPosition> list = new List<WorldPosition>();
+		List<WorldPosition> worldPositions = new List<WorldPosition>();
 		for (short row = this.minPoint.Row; row <= this.virtualMaxPoint.Row; row += 1) {
 			for (short column = this.minPoint.Column; column <= this.virtualMaxPoint.Column; column += 1) {
 				WorldPosition worldPosition = WorldPosition.GetValidPosition(this.transform.LocalToWorld(new WorldPosition(row, column)), worldParameters);
-				if (worldPosition.IsValid && !list.Contains(worldPosition)) {
-					list.Add(worldPosition);
+				if (worldPosition.IsValid && !worldPositions.Contains(worldPosition)) {
+					worldPositions.Add(worldPosition);
 				}
 			}
 		}
-		return list.ToArray();
+		return worldPositions.ToArray();
 	}
 
 	public bool Intersects(IWorldArea otherArea, WorldParameters worldParameters) {
 		if (otherArea is WorldRect) {
-			WorldRect worldRect = otherArea as WorldRect;
+			WorldRect otherRect = otherArea as WorldRect;
 			// The other rectangle's corners are mapped into this rectangle's local frame, so both
 			// can be compared on plain row and column ranges.
-			WorldPosition worldPosition = worldRect.transform.LocalToOtherTransform(worldRect.minPoint, this.transform);
-			WorldPosition worldPosition2 = worldRect.transform.LocalToOtherTransform(worldRect.maxPoint, this.transform);
-			int num  = Math.Max((int)worldPosition.Row, (int)worldPosition2.Row);
-			int num2 = Math.Min((int)worldPosition.Row, (int)worldPosition2.Row);
-			int num3 = Math.Max((int)worldPosition.Column, (int)worldPosition2.Column);
-			int num4 = Math.Min((int)worldPosition.Column, (int)worldPosition2.Column);
+			WorldPosition otherMinPoint = otherRect.transform.LocalToOtherTransform(otherRect.minPoint, this.transform);
+			WorldPosition otherMaxPoint = otherRect.transform.LocalToOtherTransform(otherRect.maxPoint, this.transform);
+			int maximumRow  = Math.Max((int)otherMinPoint.Row, (int)otherMaxPoint.Row);
+			int minimumRow = Math.Min((int)otherMinPoint.Row, (int)otherMaxPoint.Row);
+			int maximumColumn = Math.Max((int)otherMinPoint.Column, (int)otherMaxPoint.Column);
+			int minimumColumn = Math.Min((int)otherMinPoint.Column, (int)otherMaxPoint.Column);
 			// True when the other rectangle's row span overlaps this rectangle's row range, and the
 			// same holds for columns. Each range is checked against both the min-anchored and the
 			// max-anchored extent.
-			return ((num2 <= this.virtualMaxPoint.Row && num >= this.minPoint.Row) || (num2 <= this.maxPoint.Row && num >= this.virtualMinPoint.Row))
-			       && ((num4 <= this.virtualMaxPoint.Column && num3 >= this.minPoint.Column) || (num4 <= this.maxPoint.Column && num3 >= this.virtualMinPoint.Column));
+			return ((minimumRow <= this.virtualMaxPoint.Row && maximumRow >= this.minPoint.Row) || (minimumRow <= this.maxPoint.Row && maximumRow >= this.virtualMinPoint.Row))
+			       && ((minimumColumn <= this.virtualMaxPoint.Column && maximumColumn >= this.minPoint.Column) || (minimumColumn <= this.maxPoint.Column && maximumColumn >= this.virtualMinPoint.Column));
 		}
 		throw new NotSupportedException();
 	}
@@ -290,7 +290,7 @@ public class WorldRect : IPathfindingArea, IWorldArea {
 		WorldPosition worldPosition2 = this.transform.LocalToWorld(new WorldPosition(this.rows - 1, this.columns - 1));
 		this.minPoint = this.transform.WorldToLocal(WorldPosition.TryGetValidPosition(worldPosition, worldParameters));
 		this.maxPoint = this.transform.WorldToLocal(WorldPosition.TryGetValidPosition(worldPosition2, worldParameters));
-		this.virtualMaxPoint = new WorldPosition((int)this.minPoint.Row + (int)this.rows - 1, (int)this.minPoint.Column + (int)this.columns - 1);
-		this.virtualMinPoint = new WorldPosition((int)this.maxPoint.Row - ((int)this.rows - 1), (int)this.maxPoint.Column - ((int)this.columns - 1));
+		this.virtualMaxPoint = new WorldPosition(this.minPoint.Row + this.rows - 1, this.minPoint.Column + this.columns - 1);
+		this.virtualMinPoint = new WorldPosition(this.maxPoint.Row - (this.rows - 1), this.maxPoint.Column - (this.columns - 1));
 	}
 }
