@@ -35,14 +35,14 @@ public class Cluster {
         this.Level = level;
         // Clamping keeps edge clusters inside the map: with 20 rows, size 8 and row 2, rows run 16
         // to 19 rather than 16 to 23.
-        short num1 = (short)Math.Min((int)this.WorldPosition.Row, world.WorldParameters.Rows - 1);
-        short num2 = (short)Math.Min((int)this.WorldPosition.Row + (int)this.Size - 1, world.WorldParameters.Rows - 1);
-        short num3 = (short)Math.Min((int)this.WorldPosition.Column, world.WorldParameters.Columns - 1);
-        short num4 = (short)Math.Min((int)this.WorldPosition.Column + (int)this.Size - 1, world.WorldParameters.Columns - 1);
+        short firstRow = (short)Math.Min(this.WorldPosition.Row, world.WorldParameters.Rows - 1);
+        short lastRow = (short)Math.Min(this.WorldPosition.Row + this.Size - 1, world.WorldParameters.Rows - 1);
+        short firstColumn = (short)Math.Min(this.WorldPosition.Column, world.WorldParameters.Columns - 1);
+        short lastColumn = (short)Math.Min(this.WorldPosition.Column + this.Size - 1, world.WorldParameters.Columns - 1);
         // Max takes the lower row index with the higher column, and min the higher row with the
         // lower column.
-        WorldPosition max = new WorldPosition(num1, num4);
-        WorldPosition min = new WorldPosition(num2, num3);
+        WorldPosition max = new WorldPosition(firstRow, lastColumn);
+        WorldPosition min = new WorldPosition(lastRow, firstColumn);
         this.ClusterWorldRect = new WorldRect(min, max, world.WorldParameters);
     }
 
@@ -84,29 +84,29 @@ public class Cluster {
 
     public void ComputeClusterGates(PathfindingMovementCapacity[] movementCapacities) {
         WorldPosition[] borderTiles = this.ClusterWorldRect.GetBorderTiles(this.World.WorldParameters);
-        for (int index1 = 0; index1 < movementCapacities.Length; ++index1) {
-            ClusterGate clusterGate = new ClusterGate(this, movementCapacities[index1]);
-            for (int index2 = 0; index2 < borderTiles.Length; ++index2) {
+        for (int capacityIndex = 0; capacityIndex < movementCapacities.Length; ++capacityIndex) {
+            ClusterGate clusterGate = new ClusterGate(this, movementCapacities[capacityIndex]);
+            for (int tileIndex = 0; tileIndex < borderTiles.Length; ++tileIndex) {
                 // A gate may only begin on a passable tile; impassable tiles are skipped while the
                 // gate is empty.
                 if (clusterGate.Tiles.Count == 0) {
-                    if (this.pathfindingService.IsTilePassable(borderTiles[index2], movementCapacities[index1], PathfindingFlags.None))
-                        clusterGate.AddTile(borderTiles[index2]);
+                    if (this.pathfindingService.IsTilePassable(borderTiles[tileIndex], movementCapacities[capacityIndex], PathfindingFlags.None))
+                        clusterGate.AddTile(borderTiles[tileIndex]);
                 }
                 else {
-                    // Tiles is non-empty only after a tile was added, so index2 is at least 1 and
-                    // index2 - 1 is valid.
-                    float transitionCost = this.pathfindingService.GetTransitionCost(borderTiles[index2 - 1], borderTiles[index2], movementCapacities[index1], PathfindingFlags.None);
+                    // Tiles is non-empty only after a tile was added, so tileIndex is at least 1 and
+                    // tileIndex - 1 is valid.
+                    float transitionCost = this.pathfindingService.GetTransitionCost(borderTiles[tileIndex - 1], borderTiles[tileIndex], movementCapacities[capacityIndex], PathfindingFlags.None);
                     // An infinite step closes the current gate and the current tile, if passable, opens
                     // the next one: for border tiles A, B, C with B to C blocked, gates are {A, B} and {C}.
                     if (float.IsInfinity(transitionCost)) {
                         this.clusterGates.Add(clusterGate);
-                        clusterGate = new ClusterGate(this, movementCapacities[index1]);
-                        if (this.pathfindingService.IsTilePassable(borderTiles[index2], movementCapacities[index1], PathfindingFlags.None))
-                            clusterGate.AddTile(borderTiles[index2]);
+                        clusterGate = new ClusterGate(this, movementCapacities[capacityIndex]);
+                        if (this.pathfindingService.IsTilePassable(borderTiles[tileIndex], movementCapacities[capacityIndex], PathfindingFlags.None))
+                            clusterGate.AddTile(borderTiles[tileIndex]);
                     }
                     else
-                        clusterGate.AddTile(borderTiles[index2]);
+                        clusterGate.AddTile(borderTiles[tileIndex]);
                 }
             }
             // The last open gate is only saved here.
@@ -149,7 +149,7 @@ public class Cluster {
     public bool IsInCluster(Cluster cluster) {
         // Only clusters of a strictly lower level can be contained; equal or higher levels always
         // give false.
-        if ((int)cluster.Level < (int)this.Level)
+        if (cluster.Level < this.Level)
             return this.ClusterWorldRect.Contains(cluster.ClusterWorldRect, this.World.WorldParameters);
         return false;
     }
