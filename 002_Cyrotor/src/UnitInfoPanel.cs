@@ -177,22 +177,22 @@ public class UnitInfoPanel : GuiPanel
         {
             while (enumerator.MoveNext())
             {
-                UnitDesign current = enumerator.Current;
+                UnitDesign unitDesign = enumerator.Current;
                 // The design being edited is skipped so keeping its own name is not a clash.
-                if (current != this.UnitDesign)
+                if (unitDesign != this.UnitDesign)
                 {
                     // A clash is any match with another design's internal name, its localized name
                     // or its localized GUI title.
-                    if (current.Name.ToString().ToLower() == designName)
+                    if (unitDesign.Name.ToString().ToLower() == designName)
                     {
                         return true;
                     }
-                    if (current.LocalizedName.ToLower() == designName)
+                    if (unitDesign.LocalizedName.ToLower() == designName)
                     {
                         return true;
                     }
                     GuiElement guiElement;
-                    if (base.GuiService.GuiPanelHelper.TryGetGuiElement(current.Name, out guiElement))
+                    if (base.GuiService.GuiPanelHelper.TryGetGuiElement(unitDesign.Name, out guiElement))
                     {
                         string localizedTitle = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
                         if (localizedTitle.ToLower() == designName.ToLower())
@@ -237,12 +237,12 @@ public class UnitInfoPanel : GuiPanel
     private void ShowUnitDesignAffinity()
     {
         IEnumerable<SimulationDescriptor> descriptors = this.UnitDesign.UnitBodyDefinition.GetDescriptors();
-        foreach (SimulationDescriptor current in descriptors)
+        foreach (SimulationDescriptor descriptor in descriptors)
         {
             GuiElement guiElement;
             // Only the first descriptor of type "Affinity" that has a GUI element is shown; if
             // none matches, the previous text stays.
-            if (current.Type == "Affinity" && base.GuiService.GuiPanelHelper.TryGetGuiElement(current.Name, out guiElement))
+            if (descriptor.Type == "Affinity" && base.GuiService.GuiPanelHelper.TryGetGuiElement(descriptor.Name, out guiElement))
             {
                 this.UnitFaction.Text = guiElement.Title;
                 this.UnitFaction.AgeTransform.AgeTooltip.Content = guiElement.Description;
@@ -278,18 +278,18 @@ public class UnitInfoPanel : GuiPanel
             this.parent.SetNameValid(true);
             return true;
         }
-        bool flag = true;
+        bool nameValid = true;
         if (this.UnitName.Text.Trim().Length == 0)
         {
-            flag = false;
+            nameValid = false;
             this.UnitNameTooltip.Content = "%UnitDesignNameCannotBeEmptyDescription";
         }
         else if (this.IsDesignNameAlreadyUsed())
         {
-            flag = false;
+            nameValid = false;
             this.UnitNameTooltip.Content = "%UnitDesignNameAlreadyExistsDescription";
         }
-        if (flag)
+        if (nameValid)
         {
             this.UnitName.TintColor = Color.white;
             this.UnitNameSelectionFrame.TintColor = Color.white;
@@ -302,6 +302,6 @@ public class UnitInfoPanel : GuiPanel
             this.UnitNameSelectionFrame.TintColor = Color.red;
             this.parent.SetNameValid(false);
         }
-        return flag;
+        return nameValid;
     }
 }
