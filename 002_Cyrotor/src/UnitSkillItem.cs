@@ -61,11 +61,11 @@ public class UnitSkillItem : MonoBehaviour
 		this.hero = hero;
 		this.heroClone = heroClone;
 		this.Skill = skill;
-		AgeTooltip component = base.GetComponent<AgeTransform>().AgeTooltip;
-		if (component != null)
+		AgeTooltip tooltip = base.GetComponent<AgeTransform>().AgeTooltip;
+		if (tooltip != null)
 		{
-			component.Content = this.Skill.Name;
-			component.ClientData = new UnitSkillTooltipData(this.Skill, this.hero);
+			tooltip.Content = this.Skill.Name;
+			tooltip.ClientData = new UnitSkillTooltipData(this.Skill, this.hero);
 		}
 	}
 
@@ -75,25 +75,25 @@ public class UnitSkillItem : MonoBehaviour
 	/// </summary>
 	public void RefreshContent(bool heroHasPointsLeft)
 	{
-		IGuiService service = Services.GetService<IGuiService>();
-		IGuiPanelHelper guiPanelHelper = service.GuiPanelHelper;
-		GuiElement color;
-		if (service.GuiPanelHelper.TryGetGuiElement(this.Skill.Name, out color))
+		IGuiService guiService = Services.GetService<IGuiService>();
+		IGuiPanelHelper guiPanelHelper = guiService.GuiPanelHelper;
+		GuiElement guiElement;
+		if (guiService.GuiPanelHelper.TryGetGuiElement(this.Skill.Name, out guiElement))
 		{
-			Texture2D texture2D;
-			if (guiPanelHelper.TryGetTextureFromIcon(color, GuiPanel.IconSize.Small, out texture2D))
+			Texture2D texture;
+			if (guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out texture))
 			{
-				this.SkillImage.Image = texture2D;
+				this.SkillImage.Image = texture;
 			}
-			UnitSkillGuiElement unitSkillGuiElement = color as UnitSkillGuiElement;
+			UnitSkillGuiElement unitSkillGuiElement = guiElement as UnitSkillGuiElement;
 			if (unitSkillGuiElement != null)
 			{
 				this.SkillImage.TintColor = unitSkillGuiElement.Color;
 			}
 		}
 		// Unlockability is checked on the clone, so pending level-ups count toward prerequisites.
-		bool flag = DepartmentOfEducation.IsUnitSkillUnlockable(this.heroClone, this.Skill.Name);
-		this.UpdateClickableState(heroHasPointsLeft, flag);
+		bool unlockable = DepartmentOfEducation.IsUnitSkillUnlockable(this.heroClone, this.Skill.Name);
+		this.UpdateClickableState(heroHasPointsLeft, unlockable);
 		this.UpdateUnlockedState();
 	}
 
@@ -104,10 +104,10 @@ public class UnitSkillItem : MonoBehaviour
 		this.heroClone = null;
 		this.hero = null;
 		this.parent = null;
-		AgeTooltip component = base.GetComponent<AgeTransform>().AgeTooltip;
-		if (component != null)
+		AgeTooltip tooltip = base.GetComponent<AgeTransform>().AgeTooltip;
+		if (tooltip != null)
 		{
-			component.ClientData = null;
+			tooltip.ClientData = null;
 		}
 	}
 
@@ -202,11 +202,11 @@ public class UnitSkillItem : MonoBehaviour
 	/// </summary>
 	private void RefreshRank(AgeTransform tableitem, bool unlocked, int index)
 	{
-		AgePrimitiveArc component = tableitem.GetComponent<AgePrimitiveArc>();
+		AgePrimitiveArc arc = tableitem.GetComponent<AgePrimitiveArc>();
 		// RankJitter of 4 on each side leaves an 8 degree gap between arcs: -67.5 gives -63.5 to
 		// -26.5.
-		component.MinAngle = this.startAngle + 4f;
-		component.MaxAngle = this.startAngle + 45f - 4f;
+		arc.MinAngle = this.startAngle + 4f;
+		arc.MaxAngle = this.startAngle + 45f - 4f;
 		if (unlocked)
 		{
 			tableitem.AgePrimitive.TintColor = UnlockedRankColor;
