@@ -13,13 +13,13 @@ public class VictoryConditionRaisedEventArgs : EventArgs
 	/// </summary>
 	public VictoryConditionRaisedEventArgs(VictoryCondition victoryCondition, Empire empire)
 	{
-		bool flag = victoryCondition == null;
-		if (flag)
+		bool noVictoryCondition = victoryCondition == null;
+		if (noVictoryCondition)
 		{
 			throw new ArgumentNullException("victoryCondition");
 		}
-		bool flag2 = (object)empire == null;
-		if (flag2)
+		bool noEmpire = (object)empire == null;
+		if (noEmpire)
 		{
 			throw new ArgumentNullException("empire");
 		}
