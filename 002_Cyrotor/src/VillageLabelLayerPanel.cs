@@ -56,13 +56,13 @@ public class VillageLabelLayerPanel : GuiPlayerControllerPanel
 
 	protected override IEnumerator OnLoad()
 	{
-		yield return (object)base.OnLoad();
+		yield return base.OnLoad();
 		refreshWorldEntityBinding = new AgeTransform.RefreshTableItem<IWorldEntityWithCulling>(RefreshWorldEntityBinding);
 	}
 
 	protected override IEnumerator OnLoadGame()
 	{
-		yield return (object)base.OnLoadGame();
+		yield return base.OnLoadGame();
 		// Created here and set to null on unload, so the culling handler relies on a loaded game.
 		filteredList = new List<IWorldEntityWithCulling>();
 		WorldView worldView = (Services.GetService<IViewService>().FindByType(typeof(WorldView)) as WorldView);
@@ -82,7 +82,7 @@ public class VillageLabelLayerPanel : GuiPlayerControllerPanel
 
 	protected override IEnumerator OnShow(params object[] parameters)
 	{
-		yield return (object)base.OnShow(parameters);
+		yield return base.OnShow(parameters);
 		counter = 0;
 	}
 
@@ -163,21 +163,21 @@ public class VillageLabelLayerPanel : GuiPlayerControllerPanel
 	private void RefreshWorldEntityBinding(AgeTransform tableitem, IWorldEntityWithCulling worldEntity, int index)
 	{
 		WorldPointOfInterest worldPointOfInterest = worldEntity as WorldPointOfInterest;
-		VillageLabel component = tableitem.GetComponent<VillageLabel>();
-		IVisibilityService service = base.Game.Services.GetService<IVisibilityService>();
+		VillageLabel villageLabel = tableitem.GetComponent<VillageLabel>();
+		IVisibilityService visibilityService = base.Game.Services.GetService<IVisibilityService>();
 		// The empire's visibility check runs only once WorldPositionningService is set. Unbinding
 		// a hidden label makes the next visible pass rebind it and refresh its count at once.
-		if (WorldPositionningService != null && !service.IsWorldPositionVisibleFor(worldPointOfInterest.WorldPosition, base.Empire))
+		if (WorldPositionningService != null && !visibilityService.IsWorldPositionVisibleFor(worldPointOfInterest.WorldPosition, base.Empire))
 		{
-			if (component.Village != null)
+			if (villageLabel.Village != null)
 			{
-				component.Unbind();
+				villageLabel.Unbind();
 			}
 			tableitem.Visible = false;
 			return;
 		}
 		// With a counter of 30, 30 % 10 is 0 and the count refreshes; at 31 it does not.
-		bool flag = counter % 10 == 0;
+		bool refreshNeeded = counter % 10 == 0;
 		Region region = worldPointOfInterest.PointOfInterest.Region;
 		BarbarianCouncil agency = region.MinorEmpire.GetAgency<BarbarianCouncil>();
 		// Scans the region's barbarian council villages for this point of interest. Table items
@@ -187,31 +187,31 @@ public class VillageLabelLayerPanel : GuiPlayerControllerPanel
 		{
 			if (agency.Villages[i].PointOfInterest == worldPointOfInterest.PointOfInterest)
 			{
-				if (component.Village == null || (component.Village != null && component.Village.PointOfInterest != worldPointOfInterest.PointOfInterest))
+				if (villageLabel.Village == null || (villageLabel.Village != null && villageLabel.Village.PointOfInterest != worldPointOfInterest.PointOfInterest))
 				{
-					component.Bind(agency.Villages[i], base.GuiService.GuiPanelHelper);
+					villageLabel.Bind(agency.Villages[i], base.GuiService.GuiPanelHelper);
 					tableitem.Visible = true;
-					flag = true;
+					refreshNeeded = true;
 				}
 				break;
 			}
 		}
 		Vector3 anchorPosition = ((IWorldEntityWithInterfaceConstraintCulling)worldPointOfInterest).AnchorPosition;
-		Vector3 position = cameraController.Camera.WorldToScreenPoint(anchorPosition);
-		Vector3 position2 = cameraController.Camera.WorldToScreenPoint(worldPointOfInterest.Transform.position);
+		Vector3 anchorScreenPosition = cameraController.Camera.WorldToScreenPoint(anchorPosition);
+		Vector3 villageScreenPosition = cameraController.Camera.WorldToScreenPoint(worldPointOfInterest.Transform.position);
 		// Screen y runs up from the bottom, while the label's Y runs down from the top. With a
 		// screen height of 1080, an anchor at y 600 and a label height of 40, Y = 1080 - 600 - 40
 		// = 440, which puts the label's bottom edge on the anchor. Subtracting LeftOffset lines
 		// the pin line up with the anchor's x.
-		Vector2 wantedPosition = new Vector3(position.x - component.LeftOffset, (float)Screen.height - position.y - component.Height);
-		component.AgeTransform.X = wantedPosition.x;
-		component.AgeTransform.Y = wantedPosition.y;
+		Vector2 wantedPosition = new Vector3(anchorScreenPosition.x - villageLabel.LeftOffset, Screen.height - anchorScreenPosition.y - villageLabel.Height);
+		villageLabel.AgeTransform.X = wantedPosition.x;
+		villageLabel.AgeTransform.Y = wantedPosition.y;
 		// The pin line spans the screen gap between the anchor and the village itself; an anchor
 		// at y 600 over a village at y 520 gives a height of 80.
-		component.PinLine.AgeTransform.Height = position.y - position2.y;
-		if (flag)
+		villageLabel.PinLine.AgeTransform.Height = anchorScreenPosition.y - villageScreenPosition.y;
+		if (refreshNeeded)
 		{
-			component.RefreshContent();
+			villageLabel.RefreshContent();
 		}
 	}
 
@@ -227,17 +227,17 @@ public class VillageLabelLayerPanel : GuiPlayerControllerPanel
 		if (worldEntityCullingService != null)
 		{
 			filteredList.Clear();
-			List<IWorldEntityWithCulling> list;
-			if (worldEntityCullingService.TryGetVisibleEntities<WorldPointOfInterest>(out list))
+			List<IWorldEntityWithCulling> visibleEntities;
+			if (worldEntityCullingService.TryGetVisibleEntities<WorldPointOfInterest>(out visibleEntities))
 			{
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < visibleEntities.Count; i++)
 				{
-					WorldPointOfInterest worldPointOfInterest = list[i] as WorldPointOfInterest;
+					WorldPointOfInterest worldPointOfInterest = visibleEntities[i] as WorldPointOfInterest;
 					// Keeps only points of type "Village" that have an improvement and lack the
 					// "PacifiedVillage" tag.
 					if (worldPointOfInterest.PointOfInterest.Type == "Village" && worldPointOfInterest.PointOfInterest.PointOfInterestImprovement != null && !worldPointOfInterest.PointOfInterest.SimulationObject.Tags.Contains("PacifiedVillage"))
 					{
-						filteredList.Add(list[i]);
+						filteredList.Add(visibleEntities[i]);
 					}
 				}
 				LabelsTable.ReserveChildren(filteredList.Count, VillageLabelPrefab, "VillageLabel");
@@ -247,10 +247,10 @@ public class VillageLabelLayerPanel : GuiPlayerControllerPanel
 				// village.
 				for (int j = filteredList.Count; j < children.Count; j++)
 				{
-					VillageLabel component = children[j].GetComponent<VillageLabel>();
-					if (component.Village != null)
+					VillageLabel villageLabel = children[j].GetComponent<VillageLabel>();
+					if (villageLabel.Village != null)
 					{
-						component.Unbind();
+						villageLabel.Unbind();
 					}
 					children[j].Visible = false;
 				}
