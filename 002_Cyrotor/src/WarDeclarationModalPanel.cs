@@ -107,14 +107,14 @@ using UnityEngine;
         private void RefreshButtons()
         {
             this.DeclareButton.Enable = true;
-            float num = float.NaN;
-            if (float.IsNaN(num))
+            float declarationCost = float.NaN;
+            if (float.IsNaN(declarationCost))
             {
                 this.DeclarationCostLabel.Text = string.Empty;
             }
             else
             {
-                this.DeclarationCostLabel.Text = GuiFormater.FormatInstantCost(this.Empire, num, SimulationProperties.EmpirePoint, false, 1);
+                this.DeclarationCostLabel.Text = GuiFormater.FormatInstantCost(this.Empire, declarationCost, SimulationProperties.EmpirePoint, false, 1);
             }
         }
         #endregion
