@@ -34,14 +34,14 @@ public class WorkersGroup : MonoBehaviour
 		{
 			return;
 		}
-		bool flag = false;
+		bool reachedSymbol = false;
 		for (int i = 0; i < this.WorkersTable.GetChildren().Count; i++)
 		{
 			if (this.WorkersTable.GetChildren()[i] == symbol.AgeTransform)
 			{
-				flag = true;
+				reachedSymbol = true;
 			}
-			if (flag)
+			if (reachedSymbol)
 			{
 				this.WorkersTable.GetChildren()[i].GetComponent<WorkerSymbol>().Hovered = true;
 			}
@@ -53,14 +53,14 @@ public class WorkersGroup : MonoBehaviour
 	/// </summary>
 	public void OnLeaveSymbol(WorkerSymbol symbol)
 	{
-		bool flag = false;
+		bool reachedActiveControl = false;
 		for (int i = 0; i < this.WorkersTable.GetChildren().Count; i++)
 		{
 			if (AgeManager.Instance.ActiveControl == this.WorkersTable.GetChildren()[i])
 			{
-				flag = true;
+				reachedActiveControl = true;
 			}
-			if (!flag)
+			if (!reachedActiveControl)
 			{
 				this.WorkersTable.GetChildren()[i].GetComponent<WorkerSymbol>().Hovered = false;
 			}
@@ -70,7 +70,7 @@ public class WorkersGroup : MonoBehaviour
 	public void RefreshContent(City city, int numWorkers, StaticString workerType, WorkersDragPanel dragPanel)
 	{
 		// Workers at or past this index are drawn as inefficient.
-		int num = Mathf.RoundToInt(city.GetPropertyValue(SimulationProperties.PopulationEfficiencyLimit));
+		int efficiencyLimit = Mathf.RoundToInt(city.GetPropertyValue(SimulationProperties.PopulationEfficiencyLimit));
 		this.WorkerType = workerType;
 		this.workersDragPanel = dragPanel;
 		this.ActiveHighlight.Visible = dragPanel.DragMoved;
@@ -78,7 +78,7 @@ public class WorkersGroup : MonoBehaviour
 		// Spare children are hidden and disabled instead of destroyed, so they can be used again.
 		this.WorkersTable.ReserveChildren(numWorkers, this.WorkerSymbolPrefab, this.symbolName);
 		// Counts down, so the first symbol drags all workers and the last drags one.
-		int num2 = numWorkers;
+		int dragCount = numWorkers;
 		for (int i = 0; i < this.WorkersTable.GetChildren().Count; i++)
 		{
 			AgeTransform ageTransform = this.WorkersTable.GetChildren()[i];
@@ -86,9 +86,9 @@ public class WorkersGroup : MonoBehaviour
 			{
 				ageTransform.Alpha = 1f;
 				ageTransform.Enable = !this.workersDragPanel.DragInProgress;
-				bool isInefficient = i >= num;
-				ageTransform.GetComponent<WorkerSymbol>().RefreshContent(isInefficient, this.WorkerType, 0, num2, this);
-				num2--;
+				bool isInefficient = i >= efficiencyLimit;
+				ageTransform.GetComponent<WorkerSymbol>().RefreshContent(isInefficient, this.WorkerType, 0, dragCount, this);
+				dragCount--;
 			}
 			else
 			{
