@@ -795,12 +795,12 @@ public class BoosterEnumerator : GuiPlayerControllerPanel
 		{
 			return;
 		}
-		BoosterStock component = tableitem.GetComponent<BoosterStock>();
-		if (component != null)
+		BoosterStock boosterStock = tableitem.GetComponent<BoosterStock>();
+		if (boosterStock != null)
 		{
-			component.Bind(this.Empire);
-			component.SetContent(guiStackedBooster);
-			component.RefreshContent();
+			boosterStock.Bind(this.Empire);
+			boosterStock.SetContent(guiStackedBooster);
+			boosterStock.RefreshContent();
 		}
 	}
 }
