@@ -285,16 +285,16 @@ public class WorldBattlePawn : WorldPawn, IWorldBattleEventQueue<WorldBattlePawn
 
 	private void VanishingUpdate()
 	{
-		float num = WorldBattlePawn.vanishingDuration;
+		float duration = WorldBattlePawn.vanishingDuration;
 		float deltaTime = Time.deltaTime;
 		// Visibility drops linearly from 1 to 0 over vanishingDuration; at 60 fps each frame
 		// removes about 1/300, so a full fade takes 5 seconds.
-		float num2 = Math.Max(0f, this.visibilityStatus - deltaTime / num);
+		float newVisibilityStatus = Math.Max(0f, this.visibilityStatus - deltaTime / duration);
 		// Materials are rewritten only when the value changes, so a fully visible pawn costs
 		// nothing per frame.
-		if (num2 != this.visibilityStatus)
+		if (newVisibilityStatus != this.visibilityStatus)
 		{
-			this.visibilityStatus = num2;
+			this.visibilityStatus = newVisibilityStatus;
 			this.UpdateMaterialVisibilityStatus();
 		}
 		if (this.visibilityStatus == 0f)
@@ -307,10 +307,10 @@ public class WorldBattlePawn : WorldPawn, IWorldBattleEventQueue<WorldBattlePawn
 	{
 		float deltaTime = Time.deltaTime;
 		// Fades in from 0 to 1 over apparitionDuration, about 4 seconds from PerformSpawn.
-		float num = Math.Min(1f, this.visibilityStatus + deltaTime / WorldBattlePawn.apparitionDuration);
-		if (num != this.visibilityStatus)
+		float newVisibilityStatus = Math.Min(1f, this.visibilityStatus + deltaTime / WorldBattlePawn.apparitionDuration);
+		if (newVisibilityStatus != this.visibilityStatus)
 		{
-			this.visibilityStatus = num;
+			this.visibilityStatus = newVisibilityStatus;
 			this.UpdateMaterialVisibilityStatus();
 		}
 	}
@@ -325,14 +325,14 @@ public class WorldBattlePawn : WorldPawn, IWorldBattleEventQueue<WorldBattlePawn
 		}
 		if (this.Materials != null)
 		{
-			Vector4 vector = new Vector4(this.visibilityStatus, 0f, 0f, 0f);
+			Vector4 status = new Vector4(this.visibilityStatus, 0f, 0f, 0f);
 			for (int i = 0; i < this.Materials.Length; i++)
 			{
 				Material material = this.Materials[i];
 				// Materials whose shader lacks the property are skipped.
 				if (material.HasProperty(WorldBattlePawn.visibilityStatusShaderId))
 				{
-					material.SetVector(WorldBattlePawn.visibilityStatusShaderId, vector);
+					material.SetVector(WorldBattlePawn.visibilityStatusShaderId, status);
 				}
 			}
 		}
