@@ -76,36 +76,36 @@ public class WorldBattleProjectile : Behaviour
 			return;
 		}
 		// Runs at full SpeedMax when no current arc is known.
-		float num = 1f;
+		float speedCoefficient = 1f;
 		if (CurrentMotionSplineArc != null)
 		{
-			num = CurrentMotionSplineArc.SpeedCoef;
+			speedCoefficient = CurrentMotionSplineArc.SpeedCoef;
 		}
-		float d = SpeedMax * num;
-		DistanceOnMotionSpline += d * Time.deltaTime;
+		float speed = SpeedMax * speedCoefficient;
+		DistanceOnMotionSpline += speed * Time.deltaTime;
 		Vector3 position = Vector3.zero;
 		Quaternion rotation = Quaternion.identity;
 		BezierPathDetailed.ArcData arc = CurrentMotionSplineArc;
-		bool flag = false;
+		bool reachedEnd = false;
 		// A false return from GetCurvePositionAndRotation marks the end of the path; arc is passed
 		// by reference, so the current arc advances with the distance.
-		flag = !MotionSpline.GetCurvePositionAndRotation(DistanceOnMotionSpline, ref arc, ref position, ref rotation);
+		reachedEnd = !MotionSpline.GetCurvePositionAndRotation(DistanceOnMotionSpline, ref arc, ref position, ref rotation);
 		projectileTransform.position = position;
 		projectileTransform.rotation = rotation;
 		CurrentMotionSplineArc = arc;
 		// Skips fading on a zero-length path so the division never runs on zero.
 		if (MotionSpline.CurveLength > float.Epsilon)
 		{
-			float num2 = DistanceOnMotionSpline / MotionSpline.CurveLength;
-			if (num2 >= ProgressionRatioBeforeFadeOut)
+			float progressionRatio = DistanceOnMotionSpline / MotionSpline.CurveLength;
+			if (progressionRatio >= ProgressionRatioBeforeFadeOut)
 			{
 				// Alpha falls linearly from 1 to 0 over the rest of the path: with a ratio of 0.8,
 				// at 90% of the curve alpha is 1 - 0.1/0.2 = 0.5.
-				float fadingValue = 1f - (num2 - ProgressionRatioBeforeFadeOut) / (1f - ProgressionRatioBeforeFadeOut);
+				float fadingValue = 1f - (progressionRatio - ProgressionRatioBeforeFadeOut) / (1f - ProgressionRatioBeforeFadeOut);
 				SetFadingValue(fadingValue);
 			}
 		}
-		if (flag)
+		if (reachedEnd)
 		{
 			// Stopping first ensures the hit is raised only once.
 			isMoving = false;
