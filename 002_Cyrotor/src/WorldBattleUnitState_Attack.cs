@@ -188,16 +188,16 @@ public class WorldBattleUnitState_Attack : WorldBattleUnitState
         {
             if (this.AttackInstruction.UnitActionsInstructions != null && this.AttackInstruction.UnitActionsInstructions.Count > 0)
             {
-                System.Collections.Generic.List<BattleActionData_Projectile> list = new System.Collections.Generic.List<BattleActionData_Projectile>();
+                System.Collections.Generic.List<BattleActionData_Projectile> projectiles = new System.Collections.Generic.List<BattleActionData_Projectile>();
                 for (int i = 0; i < this.AttackInstruction.UnitActionsInstructions.Count; i++)
                 {
                     if (this.AttackInstruction.UnitActionsInstructions[i].BattleAction != null)
                     {
-                        list.AddRange(this.AttackInstruction.UnitActionsInstructions[i].BattleAction.GetData<BattleActionData_Projectile>());
+                        projectiles.AddRange(this.AttackInstruction.UnitActionsInstructions[i].BattleAction.GetData<BattleActionData_Projectile>());
                     }
                 }
 
-                if (list.Count > 0) 
+                if (projectiles.Count > 0) 
                 {
                     // The first projectile valid for the current range wins; if none fits, the
                     // first one listed is used, so any non-empty list yields a projectile.
@@ -206,17 +206,17 @@ public class WorldBattleUnitState_Attack : WorldBattleUnitState
                     {
                         restrictionType = BattleActionData_Projectile.RangeRestrictionType.CloseRange;
                     }
-                    for (int i = 0; i < list.Count; i++)
+                    for (int i = 0; i < projectiles.Count; i++)
                     {
-                        if (list[i].IsValidForRangeType(restrictionType))
+                        if (projectiles[i].IsValidForRangeType(restrictionType))
                         {
-                            projectileData = list[i];
+                            projectileData = projectiles[i];
                             break;
                         }
                     }
                     if(projectileData == null)
                     {
-                        projectileData = list[0];
+                        projectileData = projectiles[0];
                     }
                 }
             }
