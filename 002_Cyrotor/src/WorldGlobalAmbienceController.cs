@@ -593,14 +593,14 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
       bool bCanRemove = false;
       if (this.previousPrefabs[i].IsAlive)
       {
-        GameObject gameObject = this.previousPrefabs[i].Target as GameObject;
+        GameObject prefabInstance = this.previousPrefabs[i].Target as GameObject;
         // Inactive children are skipped here, unlike in the stop pass. An effect whose active
         // systems have no particles left is destroyed.
-        ParticleSystem[] components = gameObject.GetComponentsInChildren<ParticleSystem>();
+        ParticleSystem[] particleSystems = prefabInstance.GetComponentsInChildren<ParticleSystem>();
         bool bIsParticuleCountZero = true;
-        for (int particuleCountIndex = 0; particuleCountIndex < components.Length; particuleCountIndex++)
+        for (int particuleCountIndex = 0; particuleCountIndex < particleSystems.Length; particuleCountIndex++)
         {
-          if (components[particuleCountIndex].particleCount > 0)
+          if (particleSystems[particuleCountIndex].particleCount > 0)
           {
             bIsParticuleCountZero = false;
             break;
@@ -608,7 +608,7 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
         }
         if (bIsParticuleCountZero)
         {
-          UnityEngine.Object.Destroy(gameObject);
+          UnityEngine.Object.Destroy(prefabInstance);
           bCanRemove = true;
         }
       }
