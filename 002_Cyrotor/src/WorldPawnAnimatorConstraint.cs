@@ -234,9 +234,9 @@ public class WorldPawnAnimatorConstraint : MonoBehaviour
       // Every property carrying AnimatorStateName is registered; Update sets it each frame to
       // whether the current or next state on layer 0 matches one of its names.
       System.Reflection.PropertyInfo[] properties = this.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-      foreach (System.Reflection.PropertyInfo current in properties)
+      foreach (System.Reflection.PropertyInfo property in properties)
       {
-         WorldPawnAnimatorConstraint.AnimatorStateNameAttribute[] attributes = (current.GetCustomAttributes(typeof(WorldPawnAnimatorConstraint.AnimatorStateNameAttribute), false) as WorldPawnAnimatorConstraint.AnimatorStateNameAttribute[]);
+         WorldPawnAnimatorConstraint.AnimatorStateNameAttribute[] attributes = (property.GetCustomAttributes(typeof(WorldPawnAnimatorConstraint.AnimatorStateNameAttribute), false) as WorldPawnAnimatorConstraint.AnimatorStateNameAttribute[]);
          if (attributes != null && attributes.Length > 0)
          {
             List<StaticString> names = new List<StaticString>();
@@ -246,7 +246,7 @@ public class WorldPawnAnimatorConstraint : MonoBehaviour
                names.Add(attributes[i].Name);
             }
 
-            this.controls.Add(current, names);
+            this.controls.Add(property, names);
          }
       }
 
@@ -297,23 +297,23 @@ public class WorldPawnAnimatorConstraint : MonoBehaviour
 
       foreach (KeyValuePair<System.Reflection.PropertyInfo, List<StaticString>> pair in this.controls)
       {
-         bool flag = false;
+         bool matches = false;
 
          for (int i = 0; i < pair.Value.Count; i++)
          {
             if (currentInfo.IsName(pair.Value[i]))
             {
-               flag = true;
+               matches = true;
                break;
             }
             if (nextInfo.IsName(pair.Value[i]))
             {
-               flag = true;
+               matches = true;
                break;
             }
          }
 
-         pair.Key.SetValue(this, flag, null);
+         pair.Key.SetValue(this, matches, null);
       }
 
       // Animator bools are written only when Flags change; each change rewrites every flag and
@@ -401,11 +401,11 @@ public class WorldPawnAnimatorConstraint : MonoBehaviour
 
       // Each listed bone is put 0.1 above the ground height at its position, after animation has
       // moved it; this needs the positioning service found in Start.
-      float value = 0f;
+      float groundHeight = 0f;
       for (int i = 0; i < this.autoYPlacement.Length; i++)
       {
-         value = this.globalPositionningService.GetYPosition(this.autoYPlacement[i].position);
-         this.autoYPlacement[i].position = new Vector3(this.autoYPlacement[i].position.x, value + 0.1f, this.autoYPlacement[i].position.z);
+         groundHeight = this.globalPositionningService.GetYPosition(this.autoYPlacement[i].position);
+         this.autoYPlacement[i].position = new Vector3(this.autoYPlacement[i].position.x, groundHeight + 0.1f, this.autoYPlacement[i].position.z);
       }
    }
 }
