@@ -66,24 +66,24 @@ public class WorldUnitAnimatorConstraint : MonoBehaviour
 		}
 		if (this.canDeactivateAnimator)
 		{
-			ICameraService service = Services.GetService<ICameraService>();
-			if (service != null)
+			ICameraService cameraService = Services.GetService<ICameraService>();
+			if (cameraService != null)
 			{
 				Vector3 position = base.transform.position;
-				Vector3 vector = service.Camera.WorldToViewportPoint(position);
-				bool flag = true;
+				Vector3 viewportPosition = cameraService.Camera.WorldToViewportPoint(position);
+				bool onScreen = true;
 				// Outside the viewport or behind the camera (z below 0) the animators are disabled
 				// and the timer is left frozen.
-				if (vector.z < 0f || vector.x < 0f || vector.x > 1f || vector.y < 0f || vector.y > 1f)
+				if (viewportPosition.z < 0f || viewportPosition.x < 0f || viewportPosition.x > 1f || viewportPosition.y < 0f || viewportPosition.y > 1f)
 				{
-					flag = false;
+					onScreen = false;
 				}
 				for (int i = 0; i < this.PawnAnimators.Length; i++)
 				{
-					this.PawnAnimators[i].Animator.enabled = flag;
-					this.PawnAnimators[i].enabled = flag;
+					this.PawnAnimators[i].Animator.enabled = onScreen;
+					this.PawnAnimators[i].enabled = onScreen;
 				}
-				if (!flag)
+				if (!onScreen)
 				{
 					return;
 				}
@@ -93,20 +93,20 @@ public class WorldUnitAnimatorConstraint : MonoBehaviour
 		if (this.timer > this.IntervalInSecond)
 		{
 			this.timer = 0f;
-			int num = UnityEngine.Random.Range(0, this.PawnAnimators.Length);
-			int num2 = 0;
+			int pawnIndex = UnityEngine.Random.Range(0, this.PawnAnimators.Length);
+			int idleIndex = 0;
 			// Only index 0 of the weights is used; with weight 0.1 a pawn with no penalty plays
 			// with chance 0.1, and any penalty of 0.1 or more blocks it.
-			bool flag2 = UnityEngine.Random.Range(0f, 1f) + this.randomPenalty[num] < this.AlternativeIdleWeight[num2];
+			bool playIdle = UnityEngine.Random.Range(0f, 1f) + this.randomPenalty[pawnIndex] < this.AlternativeIdleWeight[idleIndex];
 			for (int j = 0; j < this.PawnAnimators.Length; j++)
 			{
 				if (this.PawnAnimators[j].enabled)
 				{
 					if (this.PawnAnimators[j].Animator.gameObject.activeSelf)
 					{
-						if (j == num && flag2)
+						if (j == pawnIndex && playIdle)
 						{
-							this.PawnAnimators[j].Animator.SetInteger("RandomIdle", num2);
+							this.PawnAnimators[j].Animator.SetInteger("RandomIdle", idleIndex);
 							// With the defaults the player gains 2 to 4 penalty and others 0.75 to
 							// 1.5; a quiet tick returns 0.05 each, floored at 0.
 							this.randomPenalty[j] += UnityEngine.Random.Range(this.RandomPenaltyWhenPlayed, this.RandomPenaltyWhenPlayed * this.MaxPenaltyModifier);
@@ -115,7 +115,7 @@ public class WorldUnitAnimatorConstraint : MonoBehaviour
 						{
 							// -1 puts the animator back on its usual idle.
 							this.PawnAnimators[j].Animator.SetInteger("RandomIdle", -1);
-							if (flag2)
+							if (playIdle)
 							{
 								this.randomPenalty[j] += UnityEngine.Random.Range(this.RandomPenaltyWhenAnotherPlayed, this.RandomPenaltyWhenAnotherPlayed * this.MaxPenaltyModifier);
 							}
