@@ -154,17 +154,17 @@ public class WorldVisibilityRefreshedListener : MonoBehaviour
 
     private void Update()
     {
-        bool flag = this.RefreshmentMethod == RefreshMethod.Pooling;
+        bool checkNeeded = this.RefreshmentMethod == RefreshMethod.Pooling;
         Empire empire = this.PlayerControllerRepositoryService.ActivePlayerController == null ? null : this.PlayerControllerRepositoryService.ActivePlayerController.Empire as Empire;
 
         // A change of active empire forces a check, even in Event mode.
         if (this.Empire != empire)
         {
             this.Empire = empire;
-            flag = true;
+            checkNeeded = true;
         }
 
-        if (flag)
+        if (checkNeeded)
         {
             this.CheckForExplorationChange();
         }
