@@ -53,7 +53,7 @@ public class VillageLabel : MonoBehaviour
 		{
 			// The label counts as on screen if any part of its box overlaps the screen; for
 			// example, a width of 100 at x -120 ends at -20, so it is off.
-			if (WantedPosition.x + Width < 0f || WantedPosition.x > (float)Screen.width || WantedPosition.y + AgeTransform.Height < 0f || WantedPosition.y > (float)Screen.height)
+			if (WantedPosition.x + Width < 0f || WantedPosition.x > Screen.width || WantedPosition.y + AgeTransform.Height < 0f || WantedPosition.y > Screen.height)
 			{
 				return false;
 			}
