@@ -65,7 +65,7 @@ public class WorkersDragPanel : GuiPanel
 		}
 		float propertyValue = this.City.GetPropertyValue(this.StartingWorkerType);
 		// Cancels when the city no longer has as many source workers as are dragged.
-		if (propertyValue < (float)this.NumberOfWorkers)
+		if (propertyValue < this.NumberOfWorkers)
 		{
 			this.CancelDrag();
 			return;
@@ -129,7 +129,7 @@ public class WorkersDragPanel : GuiPanel
 		{
 			this.cursor = Input.mousePosition;
 			// Screen input has Y going up; the gui has Y going down.
-			this.cursor.y = (float)Screen.height - this.cursor.y;
+			this.cursor.y = Screen.height - this.cursor.y;
 			base.AgeTransform.X = this.cursor.x + this.CursorOffset.x;
 			base.AgeTransform.Y = this.cursor.y + this.CursorOffset.y;
 			yield return null;
