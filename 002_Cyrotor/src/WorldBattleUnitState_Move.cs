@@ -57,7 +57,7 @@ public class WorldBattleUnitState_Move : WorldBattleUnitState
         // The Start notice here pairs with the Stop notice in End.
         if (this.BattleUnit.AlterationController != null)
         {
-            BattleUnit.AlterationController.NotifyEvent(Alteration.Events.AlterationUnitMove, (object)Alteration_UnitMove.Action.Start);
+            BattleUnit.AlterationController.NotifyEvent(Alteration.Events.AlterationUnitMove, Alteration_UnitMove.Action.Start);
         }
     }
 
@@ -67,7 +67,7 @@ public class WorldBattleUnitState_Move : WorldBattleUnitState
 
         if (this.BattleUnit.AlterationController != null)
         {
-            BattleUnit.AlterationController.NotifyEvent(Alteration.Events.AlterationUnitMove, (object)Alteration_UnitMove.Action.Stop);
+            BattleUnit.AlterationController.NotifyEvent(Alteration.Events.AlterationUnitMove, Alteration_UnitMove.Action.Stop);
         }
 
         this.BattleUnit.OnMoveEnd();
