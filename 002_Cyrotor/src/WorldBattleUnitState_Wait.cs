@@ -67,7 +67,7 @@ public class WorldBattleUnitState_Wait : WorldBattleUnitState
 
         if (this.BattleUnit.AlterationController != null)
         {
-            BattleUnit.AlterationController.NotifyEvent(Alteration.Events.AlterationUnitMove, (object)Alteration_UnitMove.Action.Stop);
+            BattleUnit.AlterationController.NotifyEvent(Alteration.Events.AlterationUnitMove, Alteration_UnitMove.Action.Stop);
         }
     }
 
