@@ -60,7 +60,7 @@ public class WorldCone : IPathfindingArea, IWorldArea
 			if(Mathf.Abs(this.center.Column - positionInWorldReference.Column) > this.radius)
 			{
 				int columnShift = this.center.Column > positionInWorldReference.Column ? -worldParameters.Columns : worldParameters.Columns;
-				WorldPosition newCenter = new WorldPosition ((int)this.center.Row, this.center.Column + columnShift);
+				WorldPosition newCenter = new WorldPosition (this.center.Row, this.center.Column + columnShift);
 				WorldTransform tempWorldTransformMinAngle = new WorldTransform (newCenter, orientation.Rotate (-1));
 				WorldTransform tempWorldTransformMaxAngle = new WorldTransform (newCenter, orientation.Rotate (1));
 				short tempMinX = tempWorldTransformMinAngle.WorldToLocal (positionInWorldReference).Row;
