@@ -45,8 +45,8 @@ public class WorldPatch2DViewIcon : WorldPatchDependantBehaviour
 		int[] indices = new int[6] { 0, 2, 1, 1, 2, 3 };
 		for (int i = 0; i < vertices.Length; i++)
 		{
-			float column = (float)(i % 2);
-			float row = (float)(i / 2);
+			float column = i % 2;
+			float row = i / 2;
 			vertices[i] = new Vector3(0f, 0f, 0f);
 			uvs[i] = new Vector2(column * tiling.x, row * tiling.y) + offset;
 			uvs2[i] = new Vector2((column - 0.5f) * scale, (row - 0.5f) * scale);
