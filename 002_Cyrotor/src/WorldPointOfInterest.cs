@@ -99,7 +99,7 @@ public class WorldPointOfInterest : WorldEntity, IWorldEntityWithCulling, IWorld
 		this.transform.parent = parent.RootedTransform;
 
 		// Compute position offset 2D.
-		Vector3 absoluteGlobalWorldPosition = DefaultGlobalPositionning.GetAbsoluteWorldPosition2D((int)this.PointOfInterest.WorldPosition.Row, (int)this.PointOfInterest.WorldPosition.Column);
+		Vector3 absoluteGlobalWorldPosition = DefaultGlobalPositionning.GetAbsoluteWorldPosition2D(this.PointOfInterest.WorldPosition.Row, this.PointOfInterest.WorldPosition.Column);
 		// Position is stored relative to the parent patch, so the patch origin is subtracted from
 		// the absolute cell position.
 		Vector3 offsetFromPatch2D = absoluteGlobalWorldPosition - parent.AbsoluteWorldPosition2D;
