@@ -79,15 +79,15 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IService, IWorldP
         }
         for (int positionIndex = 0; positionIndex < worldPositionCountAsked; ++positionIndex)
         {
-            simulationObject = (SimulationObject) null;
+            simulationObject = null;
             // Region lookups are cached by index: consecutive positions in the same region skip
             // the proxy re-parenting below, so callers get best speed by grouping positions by
             // region.
             regionIndex = WorldPositionExtension.GetValue<short>(this.regionIndexMap, worldPositions[positionIndex]);
-            if ((int) regionIndex != (int) lastRegionIndex)
+            if (regionIndex != lastRegionIndex)
             {
                 lastRegionIndex = regionIndex;
-                region = this.world.Regions[(int) regionIndex];
+                region = this.world.Regions[regionIndex];
                 isOwnedRegion = region != null && region.City != null && region.City.Empire == this.currentActiveEmpire;
                 isLandRegion = !region.IsOcean && !region.IsWasteland;
                 if (isOwnedRegion)
@@ -186,7 +186,7 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IService, IWorldP
     public void GetLastRegionUpdateTime(short[] regionIndexes, EvaluationTime[] lastUpdateTimes)
     {
         for (int index = 0; index < regionIndexes.Length; ++index)
-            lastUpdateTimes[index] = this.regionLastTimeUpdate[(int) regionIndexes[index]];
+            lastUpdateTimes[index] = this.regionLastTimeUpdate[regionIndexes[index]];
     }
     
     /// <summary>
@@ -197,7 +197,7 @@ public class WorldPositionSimulationEvaluator : GameAncillary, IService, IWorldP
     {
         for (int index = 0; index < regionIndexes.Length; ++index)
         {
-            if (!lastUpdateTimes[index].Equals(this.regionLastTimeUpdate[(int) regionIndexes[index]]))
+            if (!lastUpdateTimes[index].Equals(this.regionLastTimeUpdate[regionIndexes[index]]))
                 return true;
         }
         return false;
