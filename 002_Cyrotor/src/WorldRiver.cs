@@ -38,7 +38,7 @@ public class WorldRiver : IBinarySerializable
     public void Serialize(BinaryWriter writer)
     {
         writer.Write((int)Id);
-        writer.Write((int)RiverPositions.Length);
+        writer.Write(RiverPositions.Length);
         for (int i = 0; i < RiverPositions.Length; ++i)
         {
             int row = RiverPositions[i].Row;
