@@ -19,18 +19,18 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 	/// </summary>
 	void IViewService.SelectAndCenter(Encounter encounter)
 	{
-		Cyrotor.Unity.View.IViewService service = Services.GetService<Cyrotor.Unity.View.IViewService>();
-		if (service != null)
+		Cyrotor.Unity.View.IViewService viewService = Services.GetService<Cyrotor.Unity.View.IViewService>();
+		if (viewService != null)
 		{
 			WorldView worldView2;
-			WorldView worldView = (worldView2 = (service.FindByType(typeof(WorldView)) as WorldView));
+			WorldView worldView = (worldView2 = (viewService.FindByType(typeof(WorldView)) as WorldView));
 			if (worldView2 != null)
 			{
-				IWorldEntityFactoryService service2 = worldView.CurrentWorldViewTechnique.Services.GetService<IWorldEntityFactoryService>();
-				if (service2 != null)
+				IWorldEntityFactoryService worldEntityFactoryService = worldView.CurrentWorldViewTechnique.Services.GetService<IWorldEntityFactoryService>();
+				if (worldEntityFactoryService != null)
 				{
 					GameObject gameObject = null;
-					if (service2.TryGetValue(encounter.GUID, out gameObject))
+					if (worldEntityFactoryService.TryGetValue(encounter.GUID, out gameObject))
 					{
 						CursorTarget component = gameObject.GetComponentInChildren<CursorTarget>();
 						if (component != null)
