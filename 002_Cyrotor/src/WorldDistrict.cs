@@ -271,8 +271,8 @@ public class WorldDistrict : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
 	private void RegenerateCityBoundary()
 	{
 		MeshFilter component = this.cityBoundaryObject.GetComponent<MeshFilter>();
-		IGameService service = Services.GetService<IGameService>();
-		IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
+		IGameService gameService = Services.GetService<IGameService>();
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 		float outlineThickness = 0.3f;
 		City city = this.District.City;
 		Color borderColor = city.Empire.Color;
@@ -292,7 +292,7 @@ public class WorldDistrict : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
 			component.mesh = new Mesh();
 		}
 		int orderingPrimitive = 3;
-		HexagonGraphicsHelpers.FillMeshBoundary(component.mesh, service2.World, base.WorldPosition, list, outlineThickness, 3, borderColor, -absoluteWorldPosition2D, this.GlobalPositionningService, orderingPrimitive);
+		HexagonGraphicsHelpers.FillMeshBoundary(component.mesh, worldPositionningService.World, base.WorldPosition, list, outlineThickness, 3, borderColor, -absoluteWorldPosition2D, this.GlobalPositionningService, orderingPrimitive);
 	}
 
 	public static implicit operator District(WorldDistrict worldDistrict)
