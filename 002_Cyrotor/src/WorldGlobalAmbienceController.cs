@@ -344,7 +344,7 @@ public class WorldGlobalAmbienceController : WorldViewTechniqueAncillary
             {
               // The 0.01 second floor keeps the divisor in the lerp from being zero when
               // InterpolationTime is 0 or negative.
-              this.toTime = this.currentTime + Math.Max((double)this.InterpolationTime, 0.01);
+              this.toTime = this.currentTime + Math.Max(this.InterpolationTime, 0.01);
               this.fromTime = this.currentTime;
               this.fromAmbienceState = this.lastAmbienceState;
             }
