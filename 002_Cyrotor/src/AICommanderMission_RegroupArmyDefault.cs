@@ -85,37 +85,37 @@ public class AICommanderMission_RegroupArmyDefault : AICommanderMission
         IGameEntity gameEntity;
         // A missing target is written as GameEntityGUID.Zero, which fails IsValid and leaves
         // currentTarget null.
-        GameEntityGUID attribute = (GameEntityGUID)reader.GetAttribute<ulong>("CurrentTargetGUID");
-        if (attribute.IsValid && this.gameEntityRepositoryService.TryGetValue(attribute, out gameEntity) && gameEntity is IGarrison)
+        GameEntityGUID currentTargetGuid = (GameEntityGUID)reader.GetAttribute<ulong>("CurrentTargetGUID");
+        if (currentTargetGuid.IsValid && this.gameEntityRepositoryService.TryGetValue(currentTargetGuid, out gameEntity) && gameEntity is IGarrison)
         {
             this.currentTarget = (gameEntity as IGarrison);
         }
         base.ReadXml(reader);
         // After base.ReadXml the reader sits on the UnitsByGarrisons element, so this Count is
         // that element's entry count.
-        int attribute2 = reader.GetAttribute<int>("Count");
-        if (attribute2 > 0)
+        int garrisonCount = reader.GetAttribute<int>("Count");
+        if (garrisonCount > 0)
         {
             reader.ReadStartElement("UnitsByGarrisons");
-            for (int i = 0; i < attribute2; i++)
+            for (int i = 0; i < garrisonCount; i++)
             {
-                GameEntityGUID attribute3 = (GameEntityGUID)reader.GetAttribute<ulong>("GarrisonGuid");
-                int attribute4 = reader.GetAttribute<int>("Count");
+                GameEntityGUID garrisonGuid = (GameEntityGUID)reader.GetAttribute<ulong>("GarrisonGuid");
+                int unitCount = reader.GetAttribute<int>("Count");
                 // An entry is rebuilt only when its garrison still resolves to an IGarrison and it
                 // lists at least one unit; otherwise the entry is skipped as a whole.
-                if (attribute3.IsValid && attribute4 > 0 && this.gameEntityRepositoryService.TryGetValue(attribute3, out gameEntity) && gameEntity is IGarrison)
+                if (garrisonGuid.IsValid && unitCount > 0 && this.gameEntityRepositoryService.TryGetValue(garrisonGuid, out gameEntity) && gameEntity is IGarrison)
                 {
                     reader.ReadStartElement("Units");
-                    List<GameEntityGUID> list = new List<GameEntityGUID>();
-                    for (int j = 0; j < attribute4; j++)
+                    List<GameEntityGUID> unitGuids = new List<GameEntityGUID>();
+                    for (int j = 0; j < unitCount; j++)
                     {
-                        GameEntityGUID item = (GameEntityGUID)reader.ReadElementString<ulong>("UnitGuid");
-                        list.Add(item);
+                        GameEntityGUID unitGuid = (GameEntityGUID)reader.ReadElementString<ulong>("UnitGuid");
+                        unitGuids.Add(unitGuid);
                         // Puts tag 3 back on each restored unit, as SetParameters does, so Release
                         // later resets the same units to 0.
-                        base.aiDataRepository.GetAIData<AIData_Unit>(item).Tag = 3u;
+                        base.aiDataRepository.GetAIData<AIData_Unit>(unitGuid).Tag = 3u;
                     }
-                    this.unitsByGarrison.Add(gameEntity as IGarrison, list);
+                    this.unitsByGarrison.Add(gameEntity as IGarrison, unitGuids);
                     reader.ReadEndElement();
                 }
                 else
@@ -138,25 +138,25 @@ public class AICommanderMission_RegroupArmyDefault : AICommanderMission
     public override void WriteXml(XmlWriter writer)
     {
         // Zero stands for no target, matching the IsValid check in ReadXml.
-        GameEntityGUID zero = GameEntityGUID.Zero;
+        GameEntityGUID currentTargetGuid = GameEntityGUID.Zero;
         if (this.currentTarget != null)
         {
-            zero = this.currentTarget.GUID;
+            currentTargetGuid = this.currentTarget.GUID;
         }
-        writer.WriteAttributeString<ulong>("CurrentTargetGUID", (ulong)zero);
+        writer.WriteAttributeString<ulong>("CurrentTargetGUID", (ulong)currentTargetGuid);
         base.WriteXml(writer);
         // Count is written as an attribute on the wrapper so ReadXml can read it before stepping
         // into the entries.
         writer.WriteStartElement("UnitsByGarrisons");
         writer.WriteAttributeString<int>("Count", this.unitsByGarrison.Count);
-        foreach (KeyValuePair<IGarrison, List<GameEntityGUID>> current in this.unitsByGarrison)
+        foreach (KeyValuePair<IGarrison, List<GameEntityGUID>> garrisonUnits in this.unitsByGarrison)
         {
             writer.WriteStartElement("Units");
-            writer.WriteAttributeString<ulong>("GarrisonGuid", (ulong)current.Key.GUID);
-            writer.WriteAttributeString<int>("Count", current.Value.Count);
-            for (int i = 0; i < current.Value.Count; i++)
+            writer.WriteAttributeString<ulong>("GarrisonGuid", (ulong)garrisonUnits.Key.GUID);
+            writer.WriteAttributeString<int>("Count", garrisonUnits.Value.Count);
+            for (int i = 0; i < garrisonUnits.Value.Count; i++)
             {
-                writer.WriteElementString<ulong>("UnitGuid", (ulong)current.Value[i]);
+                writer.WriteElementString<ulong>("UnitGuid", (ulong)garrisonUnits.Value[i]);
             }
             writer.WriteEndElement();
         }
@@ -217,18 +217,18 @@ public class AICommanderMission_RegroupArmyDefault : AICommanderMission
     /// </summary>
     public override void Release()
     {
-        foreach (KeyValuePair<IGarrison, List<GameEntityGUID>> current in this.unitsByGarrison)
+        foreach (KeyValuePair<IGarrison, List<GameEntityGUID>> garrisonUnits in this.unitsByGarrison)
         {
-            for (int i = 0; i < current.Value.Count; i++)
+            for (int i = 0; i < garrisonUnits.Value.Count; i++)
             {
                 AIData_Unit aIData_Unit;
-                if (base.aiDataRepository.TryGetAIData<AIData_Unit>(current.Value[i], out aIData_Unit))
+                if (base.aiDataRepository.TryGetAIData<AIData_Unit>(garrisonUnits.Value[i], out aIData_Unit))
                 {
                     aIData_Unit.Tag = 0u;
                 }
             }
             AIData_Army aIData_Army;
-            if (base.aiDataRepository.TryGetAIData<AIData_Army>(current.Key.GUID, out aIData_Army))
+            if (base.aiDataRepository.TryGetAIData<AIData_Army>(garrisonUnits.Key.GUID, out aIData_Army))
             {
                 aIData_Army.Tag = 0u;
             }
@@ -277,24 +277,24 @@ public class AICommanderMission_RegroupArmyDefault : AICommanderMission
                 requestArmyMessage.ExecutionState = RequestUnitListMessage.RequestUnitListState.Regrouping;
             }
             IGarrison garrison = null;
-            int num = 0;
-            foreach (KeyValuePair<IGarrison, List<GameEntityGUID>> current in this.unitsByGarrison)
+            int largestUnitCount = 0;
+            foreach (KeyValuePair<IGarrison, List<GameEntityGUID>> garrisonUnits in this.unitsByGarrison)
             {
                 // Prunes each list of units that no longer exist or have left that garrison. The
                 // i-- keeps the index on the element that moved into the removed slot.
-                for (int i = 0; i < current.Value.Count; i++)
+                for (int i = 0; i < garrisonUnits.Value.Count; i++)
                 {
                     IGameEntity gameEntity;
                     Unit unit;
-                    if (this.gameEntityRepositoryService.TryGetValue(current.Value[i], out gameEntity) && gameEntity is Unit)
+                    if (this.gameEntityRepositoryService.TryGetValue(garrisonUnits.Value[i], out gameEntity) && gameEntity is Unit)
                     {
                         unit = (gameEntity as Unit);
-                        if (unit.Garrison == current.Key)
+                        if (unit.Garrison == garrisonUnits.Key)
                         {
                             continue;
                         }
                     }
-                    current.Value.RemoveAt(i);
+                    garrisonUnits.Value.RemoveAt(i);
                     i--;
                 }
                 // Picks the garrison with the most listed units, but a garrison that is not
@@ -302,10 +302,10 @@ public class AICommanderMission_RegroupArmyDefault : AICommanderMission
                 // C:3}, A is picked at 2, B replaces it at 5, and C stays out because 3 < 5. If
                 // every list was pruned to empty, 0 < 0 never holds, so the pick stays null and
                 // the mission fails.
-                if (num < current.Value.Count || !(current.Key is IWorldPositionable))
+                if (largestUnitCount < garrisonUnits.Value.Count || !(garrisonUnits.Key is IWorldPositionable))
                 {
-                    num = current.Value.Count;
-                    garrison = current.Key;
+                    largestUnitCount = garrisonUnits.Value.Count;
+                    garrison = garrisonUnits.Key;
                 }
             }
             if (garrison == null)
@@ -370,48 +370,48 @@ public class AICommanderMission_RegroupArmyDefault : AICommanderMission
             else if (garrison is City)
             {
                 // Searches the city's districts ring by ring by distance from the city centre (0,
-                // 1, 2, ...) and takes the first district tile that can hold a spawned army. flag2
+                // 1, 2, ...) and takes the first district tile that can hold a spawned army. ringIsEmpty
                 // stays true when a ring has no district at all, which ends the search. For
                 // example, with districts at distances 0, 2 and 3 and an unusable centre, ring 1
                 // is empty, so the search stops there with no tile.
                 City city = garrison as City;
-                bool flag = true;
-                bool flag2 = false;
-                int num2 = 0;
-                while (flag && !flag2)
+                bool searching = true;
+                bool ringIsEmpty = false;
+                int ringDistance = 0;
+                while (searching && !ringIsEmpty)
                 {
-                    flag2 = true;
+                    ringIsEmpty = true;
                     for (int l = 0; l < city.Districts.Count; l++)
                     {
-                        if (this.worldPositionningService.GetDistance(city.WorldPosition, city.Districts[l].WorldPosition) == num2)
+                        if (this.worldPositionningService.GetDistance(city.WorldPosition, city.Districts[l].WorldPosition) == ringDistance)
                         {
-                            flag2 = false;
+                            ringIsEmpty = false;
                             if (DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(city.Districts[l].WorldPosition, PathfindingMovementCapacity.Ground))
                             {
                                 tile = city.Districts[l].WorldPosition;
-                                flag = false;
-                                flag2 = false;
+                                searching = false;
+                                ringIsEmpty = false;
                                 break;
                             }
                         }
                     }
-                    num2++;
+                    ringDistance++;
                 }
             }
             else if (garrison is IWorldPositionable)
             {
                 // Any other positioned garrison is searched over its six neighbours from a random
                 // start orientation, as for minor empires.
-                WorldPosition worldPosition2 = (garrison as IWorldPositionable).WorldPosition;
-                WorldOrientation worldOrientation2 = (WorldOrientation)UnityEngine.Random.Range(0, 6);
+                WorldPosition garrisonPosition = (garrison as IWorldPositionable).WorldPosition;
+                WorldOrientation orientation = (WorldOrientation)UnityEngine.Random.Range(0, 6);
                 for (int m = 0; m < 6; m++)
                 {
-                    tile = this.worldPositionningService.GetNeighbourTile(worldPosition2, worldOrientation2, 1);
+                    tile = this.worldPositionningService.GetNeighbourTile(garrisonPosition, orientation, 1);
                     if (tile.IsValid && DepartmentOfDefense.CheckWhetherTargetPositionIsValidForUseAsArmySpawnLocation(tile, PathfindingMovementCapacity.Ground))
                     {
                         break;
                     }
-                    worldOrientation2 = worldOrientation2.Rotate(1);
+                    orientation = orientation.Rotate(1);
                 }
             }
             if (tile.IsValid)
@@ -442,9 +442,9 @@ public class AICommanderMission_RegroupArmyDefault : AICommanderMission
                 base.Completion = AICommanderMission.AICommanderMissionCompletion.Success;
                 return false;
             }
-            List<object> list = new List<object>();
-            list.Add((this.currentTarget as IWorldPositionable).WorldPosition);
-            if (base.TryCreateArmyMission(this.AIDataArmyGUID, "RegroupArmyAt", list))
+            List<object> missionParameters = new List<object>();
+            missionParameters.Add((this.currentTarget as IWorldPositionable).WorldPosition);
+            if (base.TryCreateArmyMission(this.AIDataArmyGUID, "RegroupArmyAt", missionParameters))
             {
                 return true;
             }
@@ -664,14 +664,14 @@ public class AICommanderMission_RegroupArmyDefault : AICommanderMission
     {
         AIData_Army aIData = base.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
         IGarrison result = null;
-        int num = 2147483647;
-        foreach (IGarrison current in this.unitsByGarrison.Keys)
+        int shortestDistance = int.MaxValue;
+        foreach (IGarrison garrison in this.unitsByGarrison.Keys)
         {
-            int distance = this.worldPositionningService.GetDistance(aIData.Army.WorldPosition, (current as IWorldPositionable).WorldPosition);
-            if (num > distance)
+            int distance = this.worldPositionningService.GetDistance(aIData.Army.WorldPosition, (garrison as IWorldPositionable).WorldPosition);
+            if (shortestDistance > distance)
             {
-                num = distance;
-                result = current;
+                shortestDistance = distance;
+                result = garrison;
             }
         }
         return result;
@@ -684,12 +684,12 @@ public class AICommanderMission_RegroupArmyDefault : AICommanderMission
     /// </summary>
     private void ClampUnitToGarrison(IGarrison currentTarget, List<GameEntityGUID> unitListCandidate, out GameEntityGUID[] unitsToGarrison)
     {
-        int num = Math.Max(0, currentTarget.MaximumUnitSlot - currentTarget.CurrentUnitSlot);
-        int num2 = Math.Min(unitListCandidate.Count, num);
-        unitsToGarrison = new GameEntityGUID[num2];
+        int freeSlotCount = Math.Max(0, currentTarget.MaximumUnitSlot - currentTarget.CurrentUnitSlot);
+        int transferCount = Math.Min(unitListCandidate.Count, freeSlotCount);
+        unitsToGarrison = new GameEntityGUID[transferCount];
         for (int i = 0; i < unitListCandidate.Count; i++)
         {
-            if (i == num2)
+            if (i == transferCount)
             {
                 break;
             }
@@ -705,11 +705,11 @@ public class AICommanderMission_RegroupArmyDefault : AICommanderMission
     private void TransferUnits()
     {
         AIData_Army aIData_Army = base.aiDataRepository.GetAIData<AIData_Army>(this.AIDataArmyGUID);
-        GameEntityGUID[] array;
-        this.ClampUnitToGarrison(aIData_Army.Army, this.unitsByGarrison[this.currentTarget], out array);
-        if (array.Length > 0)
+        GameEntityGUID[] unitsToTransfer;
+        this.ClampUnitToGarrison(aIData_Army.Army, this.unitsByGarrison[this.currentTarget], out unitsToTransfer);
+        if (unitsToTransfer.Length > 0)
         {
-            OrderTransferUnits order = new OrderTransferUnits(base.Commander.Empire.Index, this.currentTarget.GUID, this.AIDataArmyGUID, array);
+            OrderTransferUnits order = new OrderTransferUnits(base.Commander.Empire.Index, this.currentTarget.GUID, this.AIDataArmyGUID, unitsToTransfer);
             base.Commander.Empire.PlayerControllers.Server.PostOrder(order, out this.currentTicket, new EventHandler<TicketRaisedEventArgs>(this.OrderTransferUnitToArmyTicketRaised));
             base.Completion = AICommanderMission.AICommanderMissionCompletion.Pending;
             // While this mission commands the army, its finished army mission is unassigned and
