@@ -103,18 +103,18 @@ public class Alteration_UnitMove : Alteration
             }
             else if (parameters.Length == 2)
             {
-                Action action3 = (Action)(int)parameters[0];
-                if (particuleSystem != null && action3 == Action.Start)
+                Action action = (Action)(int)parameters[0];
+                if (particuleSystem != null && action == Action.Start)
                 {
-                    int prefabIndex2 = GetPrefabIndex();
-                    if (prefabIndex2 >= 0 && prefabIndex2 < particuleSystem.Length)
+                    int prefabIndex = GetPrefabIndex();
+                    if (prefabIndex >= 0 && prefabIndex < particuleSystem.Length)
                     {
                         // One extra second is added to the travel time, so the effect keeps
                         // playing slightly past the estimated arrival.
                         estimatedArrivalTime = Game.Time + ((TimeSpan)parameters[1]).TotalSeconds + 1.0;
                         UpdatePosition();
                         isUnitMoving = true;
-                        currentParticuleSystemIndex = prefabIndex2;
+                        currentParticuleSystemIndex = prefabIndex;
                     }
                 }
             }
@@ -131,11 +131,11 @@ public class Alteration_UnitMove : Alteration
         if (instantiatedFxPrefab != null && isUnitMoving)
         {
             UpdatePosition();
-            float num = Vector3.Distance(lastPosition, unitMoveFxPosition);
+            float movedDistance = Vector3.Distance(lastPosition, unitMoveFxPosition);
             // Plays only when the unit actually moved since the last frame (more than 0.001) and
             // the variant's PlayFrequence interval has passed. A stationary unit emits nothing
             // even while isUnitMoving is true.
-            if (num > 0.001f && Time.time - lastFxPlayTime > unitMoveFxSettings[currentParticuleSystemIndex].PlayFrequence)
+            if (movedDistance > 0.001f && Time.time - lastFxPlayTime > unitMoveFxSettings[currentParticuleSystemIndex].PlayFrequence)
             {
                 WorldPatch worldPatch = positionService.GetWorldPatch(positionService.GetWorldPosition(unitMoveFxPosition));
                 // Re-parenting to the world patch makes a played emitter stay where it was spawned
@@ -175,39 +175,39 @@ public class Alteration_UnitMove : Alteration
         if (WorldEntityMappingService != null)
         {
             instantiatedFxPrefab = null;
-            GameObject gameObject = null;
+            GameObject fxTemplate = null;
             if (WorldBattleUnit != null)
             {
-                gameObject = WorldEntityMappingService.Instantiate(WorldBattleUnit.Unit, "UnitMoveFx", null);
+                fxTemplate = WorldEntityMappingService.Instantiate(WorldBattleUnit.Unit, "UnitMoveFx", null);
             }
             else
             {
-                gameObject = WorldEntityMappingService.Instantiate(WorldUnit.Unit, "UnitMoveFx", null);
+                fxTemplate = WorldEntityMappingService.Instantiate(WorldUnit.Unit, "UnitMoveFx", null);
             }
-            if (gameObject != null)
+            if (fxTemplate != null)
             {
                 emiterCount = 0;
-                if (gameObject.transform.childCount > 0)
+                if (fxTemplate.transform.childCount > 0)
                 {
-                    List<Transform> list = new List<Transform>();
-                    for (int i = 0; i < gameObject.transform.childCount; i++)
+                    List<Transform> templateChildren = new List<Transform>();
+                    for (int i = 0; i < fxTemplate.transform.childCount; i++)
                     {
-                        list.Add(gameObject.transform.GetChild(i));
+                        templateChildren.Add(fxTemplate.transform.GetChild(i));
                     }
                     // Sorting by name fixes the variant order. Index 0 is the many-survivors
                     // variant and index 1 the few-survivors one, matching GetPrefabIndex.
-                    list.Sort((Transform e1, Transform e2) => e1.name.CompareTo(e2.name));
-                    unitMoveFxSettings = new FxSettings[list.Count];
-                    for (int j = 0; j < list.Count; j++)
+                    templateChildren.Sort((Transform e1, Transform e2) => e1.name.CompareTo(e2.name));
+                    unitMoveFxSettings = new FxSettings[templateChildren.Count];
+                    for (int j = 0; j < templateChildren.Count; j++)
                     {
-                        UnitMoveFxSettings component2 = list[j].GetComponent<UnitMoveFxSettings>();
-                        if (component2 != null)
+                        UnitMoveFxSettings settings = templateChildren[j].GetComponent<UnitMoveFxSettings>();
+                        if (settings != null)
                         {
-                            unitMoveFxSettings[j].EmiterCount = component2.EmiterCount;
-                            unitMoveFxSettings[j].PlayFrequence = component2.PlayFrequence;
+                            unitMoveFxSettings[j].EmiterCount = settings.EmiterCount;
+                            unitMoveFxSettings[j].PlayFrequence = settings.PlayFrequence;
                             // The pool size is the largest EmiterCount of any variant. For
                             // example, variants with 3 and 5 give a pool of 5.
-                            emiterCount = Math.Max(emiterCount, component2.EmiterCount);
+                            emiterCount = Math.Max(emiterCount, settings.EmiterCount);
                         }
                     }
                 }
@@ -225,18 +225,18 @@ public class Alteration_UnitMove : Alteration
                     }
                     instantiatedFxPrefab[k].transform.parent = base.gameObject.transform;
                     instantiatedFxPrefab[k].transform.localEulerAngles = Vector3.zero;
-                    List<Transform> list2 = new List<Transform>();
+                    List<Transform> fxChildren = new List<Transform>();
                     for (int l = 0; l < instantiatedFxPrefab[k].transform.childCount; l++)
                     {
-                        list2.Add(instantiatedFxPrefab[k].transform.GetChild(l));
+                        fxChildren.Add(instantiatedFxPrefab[k].transform.GetChild(l));
                     }
                     // Children of each copy are sorted the same way, so particuleSystem[k][v]
                     // lines up with unitMoveFxSettings[v].
-                    list2.Sort((Transform e1, Transform e2) => e1.name.CompareTo(e2.name));
-                    particuleSystem[k] = new ParticleSystem[list2.Count];
+                    fxChildren.Sort((Transform e1, Transform e2) => e1.name.CompareTo(e2.name));
+                    particuleSystem[k] = new ParticleSystem[fxChildren.Count];
                     for (int m = 0; m < instantiatedFxPrefab[k].transform.childCount; m++)
                     {
-                        particuleSystem[k][m] = list2[m].GetComponent<ParticleSystem>();
+                        particuleSystem[k][m] = fxChildren[m].GetComponent<ParticleSystem>();
                     }
                 }
                 isUnitMoving = false;
@@ -249,7 +249,7 @@ public class Alteration_UnitMove : Alteration
                 UpdatePosition();
                 lastPosition = unitMoveFxPosition;
             }
-            DestroyObject(gameObject);
+            DestroyObject(fxTemplate);
         }
     }
 
@@ -284,14 +284,14 @@ public class Alteration_UnitMove : Alteration
 
     protected int GetNbPawnAlive()
     {
-        int num = 0;
+        int aliveCount = 0;
         if (WorldBattleUnit != null)
         {
             for (int i = 0; i < WorldBattleUnit.WorldPawns.Length; i++)
             {
                 if (WorldBattleUnit.WorldPawns[i].IsAlive)
                 {
-                    num++;
+                    aliveCount++;
                 }
             }
         }
@@ -301,11 +301,11 @@ public class Alteration_UnitMove : Alteration
             {
                 if (WorldUnit.WorldPawns[j].IsAlive)
                 {
-                    num++;
+                    aliveCount++;
                 }
             }
         }
-        return num;
+        return aliveCount;
     }
 
     protected int GetNbPawns()
@@ -328,11 +328,11 @@ public class Alteration_UnitMove : Alteration
     /// </summary>
     protected int GetPrefabIndex()
     {
-        float num = GetNbPawnAlive();
-        if (num > 1f)
+        float aliveCount = GetNbPawnAlive();
+        if (aliveCount > 1f)
         {
-            bool flag = num > Math.Round(GetNbPawns() * 0.5f);
-            if (flag)
+            bool moreThanHalfAlive = aliveCount > Math.Round(GetNbPawns() * 0.5f);
+            if (moreThanHalfAlive)
             {
                 return 0;
             }
