@@ -175,28 +175,28 @@ public class ArmyActionColonizationWorldPlacementCursor : WorldCursor, IWorldPla
             {
                 InterpreterContext interpreterContext = new InterpreterContext(this.Army.Empire);
                 interpreterContext.Register("PlacementCursorClass", base.GetType().ToString());
-                string text = "AffinityMapping";
-                string text2 = (string)this.Army.Empire.Faction.AffinityMapping.Name;
+                string affinityMappingKey = "AffinityMapping";
+                string affinityMappingName = (string)this.Army.Empire.Faction.AffinityMapping.Name;
                 // The prefix is stripped so the value registered under "AffinityMapping" is the
                 // bare suffix, for example a name "AffinityMappingX" registers as "X".
-                if (text2.StartsWith(text))
+                if (affinityMappingName.StartsWith(affinityMappingKey))
                 {
-                    text2 = text2.Substring(text.Length);
+                    affinityMappingName = affinityMappingName.Substring(affinityMappingKey.Length);
                 }
-                interpreterContext.Register(text, text2);
+                interpreterContext.Register(affinityMappingKey, affinityMappingName);
                 if (this.DistrictTypeCityCenterCursor == null)
                 {
-                    GameObject gameObject = this.WorldEntityMappingService.Instantiate(null, "PlacementCursor", interpreterContext);
-                    if (gameObject != null)
+                    GameObject cityCenterTemplate = this.WorldEntityMappingService.Instantiate(null, "PlacementCursor", interpreterContext);
+                    if (cityCenterTemplate != null)
                     {
                         // The mapped object is used as a template: a copy is kept and the template
                         // destroyed, so only the hidden copy stays in the scene.
-                        this.DistrictTypeCityCenterCursor = (UnityEngine.Object.Instantiate(gameObject) as GameObject);
+                        this.DistrictTypeCityCenterCursor = (UnityEngine.Object.Instantiate(cityCenterTemplate) as GameObject);
                         if (this.DistrictTypeCityCenterCursor != null)
                         {
                             this.DistrictTypeCityCenterCursor.SetActive(false);
                         }
-                        UnityEngine.Object.Destroy(gameObject);
+                        UnityEngine.Object.Destroy(cityCenterTemplate);
                     }
                 }
 
@@ -277,8 +277,7 @@ public class ArmyActionColonizationWorldPlacementCursor : WorldCursor, IWorldPla
     protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         base.OnCursorClick(mouseButton, cursorTargets);
-        MouseButton mouseButton2 = mouseButton;
-        if (mouseButton2 == MouseButton.Left)
+        if (mouseButton == MouseButton.Left)
         {
             // A click only confirms when nothing is being previewed, when the army's own tile is
             // clicked, or when the preview path already ends at the clicked tile; otherwise a
@@ -337,15 +336,15 @@ public class ArmyActionColonizationWorldPlacementCursor : WorldCursor, IWorldPla
             this.InvalidPath(true);
             return;
         }
-        bool flag = false;
-        bool flag2 = false;
-        bool flag3 = false;
-        flag = this.AcceptDistrictTypeCenter(e.WorldPosition, out flag2, out flag3);
+        bool centerAccepted = false;
+        bool centerIsConstructible = false;
+        bool centerHasBeenExplored = false;
+        centerAccepted = this.AcceptDistrictTypeCenter(e.WorldPosition, out centerIsConstructible, out centerHasBeenExplored);
         // The centre is accepted only if it is valid and explored; the constructible flag does not
         // block it and only picks the tint.
-        flag &= flag3;
+        centerAccepted &= centerHasBeenExplored;
 
-        if (flag)
+        if (centerAccepted)
         {
             this.ResourceRendererService.Add(e.WorldPosition);
         }
@@ -369,24 +368,24 @@ public class ArmyActionColonizationWorldPlacementCursor : WorldCursor, IWorldPla
             this.DistrictTypeCityCenterCursor.transform.parent = worldPatch.RootedTransform;
             this.DistrictTypeCityCenterCursor.transform.position = base.GlobalPositionningService.Get3DPosition(WorldCursor.HighlightedWorldPosition);
 
-            Renderer[] componentsInChildren = this.DistrictTypeCityCenterCursor.GetComponentsInChildren<Renderer>();
-            for (int i = 0; i < componentsInChildren.Length; i++)
+            Renderer[] renderers = this.DistrictTypeCityCenterCursor.GetComponentsInChildren<Renderer>();
+            for (int i = 0; i < renderers.Length; i++)
             {
                 // Tint rule for every preview: the "_TintColor0" variant marks a usable tile,
                 // "_TintColor1" an unusable one, copied into "_TintColor" where the material has
                 // them.
-                if (flag2)
+                if (centerIsConstructible)
                 {
-                    if (componentsInChildren[i].material.HasProperty("_TintColor0"))
+                    if (renderers[i].material.HasProperty("_TintColor0"))
                     {
-                        Color color = componentsInChildren[i].material.GetColor("_TintColor0");
-                        componentsInChildren[i].material.SetColor("_TintColor", color);
+                        Color usableTint = renderers[i].material.GetColor("_TintColor0");
+                        renderers[i].material.SetColor("_TintColor", usableTint);
                     }
                 }
-                else if (componentsInChildren[i].material.HasProperty("_TintColor1"))
+                else if (renderers[i].material.HasProperty("_TintColor1"))
                 {
-                    Color color2 = componentsInChildren[i].material.GetColor("_TintColor1");
-                    componentsInChildren[i].material.SetColor("_TintColor", color2);
+                    Color unusableTint = renderers[i].material.GetColor("_TintColor1");
+                    renderers[i].material.SetColor("_TintColor", unusableTint);
                 }
             }
         }
@@ -396,43 +395,43 @@ public class ArmyActionColonizationWorldPlacementCursor : WorldCursor, IWorldPla
             {
                 if (!(this.DistrictTypeExploitationCursors[j] == null))
                 {
-                    bool flag4 = false;
-                    bool flag5 = false;
-                    bool flag6 = false;
-                    WorldPosition worldPosition = this.WorldPositionningService.GetNeighbourTile(e.WorldPosition, (WorldOrientation)j, 1);
-                    if (worldPosition.IsValid)
+                    bool exploitationAccepted = false;
+                    bool isExploitable = false;
+                    bool exploitationHasBeenExplored = false;
+                    WorldPosition neighbourPosition = this.WorldPositionningService.GetNeighbourTile(e.WorldPosition, (WorldOrientation)j, 1);
+                    if (neighbourPosition.IsValid)
                     {
                         // A neighbour preview is shown only if it is in the centre's region,
                         // explored, exploitable and the centre is constructible; an invalid
                         // neighbour stays hidden.
-                        flag4 = this.AcceptDistrictTypeExploitation(worldPosition, e.WorldPosition, out flag5, out flag6);
-                        flag4 &= flag6;
-                        flag4 &= flag5;
-                        flag4 &= flag2;
+                        exploitationAccepted = this.AcceptDistrictTypeExploitation(neighbourPosition, e.WorldPosition, out isExploitable, out exploitationHasBeenExplored);
+                        exploitationAccepted &= exploitationHasBeenExplored;
+                        exploitationAccepted &= isExploitable;
+                        exploitationAccepted &= centerIsConstructible;
                     }
                     // A neighbour without a world patch is skipped entirely, so its object keeps
                     // whatever state and position it had before.
-                    WorldPatch worldPatch2 = base.GlobalPositionningService.GetWorldPatch(worldPosition);
-                    if (worldPatch2 != null)
+                    WorldPatch neighbourPatch = base.GlobalPositionningService.GetWorldPatch(neighbourPosition);
+                    if (neighbourPatch != null)
                     {
-                        this.DistrictTypeExploitationCursors[j].SetActive(flag4);
-                        this.DistrictTypeExploitationCursors[j].transform.parent = worldPatch2.RootedTransform;
-                        this.DistrictTypeExploitationCursors[j].transform.position = base.GlobalPositionningService.Get3DPosition(worldPosition);
-                        Renderer[] componentsInChildren2 = this.DistrictTypeExploitationCursors[j].GetComponentsInChildren<Renderer>();
-                        for (int i = 0; i < componentsInChildren2.Length; i++)
+                        this.DistrictTypeExploitationCursors[j].SetActive(exploitationAccepted);
+                        this.DistrictTypeExploitationCursors[j].transform.parent = neighbourPatch.RootedTransform;
+                        this.DistrictTypeExploitationCursors[j].transform.position = base.GlobalPositionningService.Get3DPosition(neighbourPosition);
+                        Renderer[] renderers = this.DistrictTypeExploitationCursors[j].GetComponentsInChildren<Renderer>();
+                        for (int i = 0; i < renderers.Length; i++)
                         {
-                            if (flag5)
+                            if (isExploitable)
                             {
-                                if (componentsInChildren2[i].material.HasProperty("_TintColor0"))
+                                if (renderers[i].material.HasProperty("_TintColor0"))
                                 {
-                                    Color color3 = componentsInChildren2[i].material.GetColor("_TintColor0");
-                                    componentsInChildren2[i].material.SetColor("_TintColor", color3);
+                                    Color usableTint = renderers[i].material.GetColor("_TintColor0");
+                                    renderers[i].material.SetColor("_TintColor", usableTint);
                                 }
                             }
-                            else if (componentsInChildren2[i].material.HasProperty("_TintColor1"))
+                            else if (renderers[i].material.HasProperty("_TintColor1"))
                             {
-                                Color color4 = componentsInChildren2[i].material.GetColor("_TintColor1");
-                                componentsInChildren2[i].material.SetColor("_TintColor", color4);
+                                Color unusableTint = renderers[i].material.GetColor("_TintColor1");
+                                renderers[i].material.SetColor("_TintColor", unusableTint);
                             }
                         }
                     }
@@ -462,8 +461,8 @@ public class ArmyActionColonizationWorldPlacementCursor : WorldCursor, IWorldPla
         {
             int regionIndex = this.WorldPositionningService.GetRegionIndex(worldPosition);
             // Only tiles in the same region as the highlighted centre count as workable.
-            int regionIndex2 = this.WorldPositionningService.GetRegionIndex(WorldCursor.HighlightedWorldPosition);
-            if (regionIndex != regionIndex2)
+            int centerRegionIndex = this.WorldPositionningService.GetRegionIndex(WorldCursor.HighlightedWorldPosition);
+            if (regionIndex != centerRegionIndex)
             {
                 return false;
             }
@@ -539,8 +538,8 @@ public class ArmyActionColonizationWorldPlacementCursor : WorldCursor, IWorldPla
         if (this.WorldPositionningService != null)
         {
             int regionIndex = this.WorldPositionningService.GetRegionIndex(districtTypeExploitationPosition);
-            int regionIndex2 = this.WorldPositionningService.GetRegionIndex(districtTypeCenterPosition);
-            if (regionIndex != regionIndex2)
+            int centerRegionIndex = this.WorldPositionningService.GetRegionIndex(districtTypeCenterPosition);
+            if (regionIndex != centerRegionIndex)
             {
                 return false;
             }
@@ -605,9 +604,9 @@ public class ArmyActionColonizationWorldPlacementCursor : WorldCursor, IWorldPla
         }
         // This loop stops at the first foreign army on the target tile but does not change the
         // path built afterwards.
-        foreach (IGameEntityWithWorldPosition current in this.GameEntityRepositoryService.GetEntitiesAtWorldPositionAsEnumerable(LastHighlightedWorldPosition))
+        foreach (IGameEntityWithWorldPosition entity in this.GameEntityRepositoryService.GetEntitiesAtWorldPositionAsEnumerable(LastHighlightedWorldPosition))
         {
-            Army army = current as Army;
+            Army army = entity as Army;
             if (army != null && army.Empire != this.Army.Empire)
             {
                 break;
@@ -644,37 +643,37 @@ public class ArmyActionColonizationWorldPlacementCursor : WorldCursor, IWorldPla
 
     private void ValidatePath()
     {
-        bool flag = false;
-        bool flag2 = false;
-        bool flag3 = false;
+        bool isValid = false;
+        bool isConstructible = false;
+        bool hasBeenExplored = false;
         // The same centre, exploration and region checks as the preview are repeated at click
         // time, because the highlight may have moved since the last preview.
-        flag = this.AcceptDistrictTypeCenter(WorldCursor.HighlightedWorldPosition, out flag2, out flag3);
-        flag &= flag3;
-        flag &= (this.departmentOfTheInterior.CanColonizeRegion(WorldCursor.HighlightedWorldPosition, this.ArmyAction, true));
+        isValid = this.AcceptDistrictTypeCenter(WorldCursor.HighlightedWorldPosition, out isConstructible, out hasBeenExplored);
+        isValid &= hasBeenExplored;
+        isValid &= (this.departmentOfTheInterior.CanColonizeRegion(WorldCursor.HighlightedWorldPosition, this.ArmyAction, true));
         if (this.TemporaryWorldPath != null)
         {
-            // A path longer than one step means the army must travel first, so the order carries
+            // A path longer than one step means the army must travel first, so the goToAndColonizeOrder carries
             // the path; otherwise it settles where it stands.
-            if (this.TemporaryWorldPath.Length > 1 && flag)
+            if (this.TemporaryWorldPath.Length > 1 && isValid)
             {
-                OrderGoToAndColonize order = new OrderGoToAndColonize(this.Army.Empire.Index, this.Army.GUID, ArmyAction.Name, TemporaryWorldPath);
-                this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order);
+                OrderGoToAndColonize goToAndColonizeOrder = new OrderGoToAndColonize(this.Army.Empire.Index, this.Army.GUID, ArmyAction.Name, TemporaryWorldPath);
+                this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(goToAndColonizeOrder);
             }
-            else if (flag)
+            else if (isValid)
             {
-                OrderColonize order2 = new OrderColonize(this.Army.Empire.Index, this.Army.GUID, ArmyAction.Name);
-                this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order2);
+                OrderColonize colonizeOrder = new OrderColonize(this.Army.Empire.Index, this.Army.GUID, ArmyAction.Name);
+                this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(colonizeOrder);
             }
             this.PathRendererService.RemovePath(this.TemporaryWorldPath);
             // Resetting the stored target ensures the next activation does not treat the old tile
             // as already previewed.
             this.LastHighlightedWorldPosition = WorldPosition.Invalid;
         }
-        else if (flag)
+        else if (isValid)
         {
-            OrderColonize order3 = new OrderColonize(this.Army.Empire.Index, this.Army.GUID, ArmyAction.Name);
-            this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(order3);
+            OrderColonize colonizeOrder = new OrderColonize(this.Army.Empire.Index, this.Army.GUID, ArmyAction.Name);
+            this.PlayerControllerRepositoryService.ActivePlayerController.PostOrder(colonizeOrder);
         }
     }
 }
