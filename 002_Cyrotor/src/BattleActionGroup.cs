@@ -50,22 +50,22 @@ public class BattleActionGroup : MonoBehaviour
     #region "Methods"
     public void SetupAction(AgeTransform tableitem, IEnumerable<Contender> contenders, UnitBodyDefinition unitBodyDefinition, BattleActionUser battleAction, GameObject actionClient, BattleAction.State forcedState = BattleAction.State.None)
     {
-        IGuiPanelHelper guiPanelHelper = ((IGuiService)Services.GetService<IGuiService>()).GuiPanelHelper;
+        IGuiPanelHelper guiPanelHelper = Services.GetService<IGuiService>().GuiPanelHelper;
         this.Contenders = contenders;
         this.BattleActionUser = battleAction;
         this.UnitBodyDefinition = unitBodyDefinition;
         Cyrotor.Unity.Gui.GuiElement guiElement;
-        Texture2D texture;
+        Texture2D unitTexture;
         // Both icons are optional; if a gui element or texture is missing, the existing image is
         // kept.
-        if (guiPanelHelper.TryGetGuiElement(this.UnitBodyDefinition.Name, out guiElement) && guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out texture))
+        if (guiPanelHelper.TryGetGuiElement(this.UnitBodyDefinition.Name, out guiElement) && guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out unitTexture))
         {
-            this.UnitIcon.Image = texture;
+            this.UnitIcon.Image = unitTexture;
         }
-        Texture2D texture2D;
-        if (guiPanelHelper.TryGetGuiElement(this.BattleActionUser.Name, out guiElement) && guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Large, out texture2D))
+        Texture2D actionTexture;
+        if (guiPanelHelper.TryGetGuiElement(this.BattleActionUser.Name, out guiElement) && guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Large, out actionTexture))
         {
-            this.ActionImage.Image = texture2D;
+            this.ActionImage.Image = actionTexture;
         }
         // The unit frame stays hidden until OnActionHoverCB reports a hover.
         this.UnitFrame.Alpha = 0f;
@@ -75,59 +75,59 @@ public class BattleActionGroup : MonoBehaviour
             ageTooltip.Content = (string)this.BattleActionUser.Name;
             ageTooltip.ClientData = this.BattleActionUser;
         }
-        int num = 0;
-        foreach (Contender current in this.Contenders)
+        int unitCount = 0;
+        foreach (Contender contender in this.Contenders)
         {
             // A unit counts only if it has a valid world position, is alive or the action can be
             // applied by dead units, and has the same body definition name as this group.
-            num += current.EncounterUnits.Count((EncounterUnit unit) => unit.WorldPosition.IsValid && (unit.Unit.GetPropertyValue(SimulationProperties.Health) > 0f || battleAction.CanBeAppliedByDeadUnit) && unit.Unit.UnitDesign.UnitBodyDefinition.Name == this.UnitBodyDefinition.Name);
+            unitCount += contender.EncounterUnits.Count((EncounterUnit unit) => unit.WorldPosition.IsValid && (unit.Unit.GetPropertyValue(SimulationProperties.Health) > 0f || battleAction.CanBeAppliedByDeadUnit) && unit.Unit.UnitDesign.UnitBodyDefinition.Name == this.UnitBodyDefinition.Name);
         }
-        bool flag = num > 0;
+        bool hasEligibleUnits = unitCount > 0;
         // Only transitions are handled: an enabled button with no eligible unit is deactivated,
         // and a disabled button with some gets a full state update. Otherwise the button is left
         // as it is.
-        if (this.ActionButton.AgeTransform.Enable && !flag)
+        if (this.ActionButton.AgeTransform.Enable && !hasEligibleUnits)
         {
             this.DeactivateAction();
         }
         else
         {
-            if (!this.ActionButton.AgeTransform.Enable && flag)
+            if (!this.ActionButton.AgeTransform.Enable && hasEligibleUnits)
             {
                 this.UpdateActionState(tableitem, forcedState);
             }
         }
-        bool flag2 = false;
-        foreach (Contender current2 in this.Contenders)
+        bool found = false;
+        foreach (Contender contender in this.Contenders)
         {
-            for (int i = 0; i < current2.EncounterUnits.Count; i++)
+            for (int i = 0; i < contender.EncounterUnits.Count; i++)
             {
                 // The flag checks end all three loops at the first live unit whose active action
                 // has this action's name.
-                if (flag2)
+                if (found)
                 {
                     break;
                 }
-                for (int j = 0; j < current2.EncounterUnits[i].ActiveBattleActions.Count; j++)
+                for (int j = 0; j < contender.EncounterUnits[i].ActiveBattleActions.Count; j++)
                 {
-                    if (flag2)
+                    if (found)
                     {
                         break;
                     }
-                    EncounterUnit encounterUnit = current2.EncounterUnits[i];
+                    EncounterUnit encounterUnit = contender.EncounterUnits[i];
                     ActiveBattleAction activeBattleAction = encounterUnit.ActiveBattleActions[j];
                     if (encounterUnit.Unit.GetPropertyValue(SimulationProperties.Health) > 0f && activeBattleAction.BattleActionName == this.BattleActionUser.Name)
                     {
                         this.activeAction = activeBattleAction;
-                        flag2 = true;
+                        found = true;
                     }
                 }
-                if (flag2)
+                if (found)
                 {
                     break;
                 }
             }
-            if (flag2)
+            if (found)
             {
                 break;
             }
@@ -147,15 +147,15 @@ public class BattleActionGroup : MonoBehaviour
         // comes from that definition; with no match, the count label is not touched.
         if (database.TryGetValue(this.BattleActionUser.Name, out battleAction))
         {
-            int num = 0;
-            foreach (Contender current in this.Contenders)
+            int unitCount = 0;
+            foreach (Contender contender in this.Contenders)
             {
-                num += current.EncounterUnits.Count((EncounterUnit unit) => unit.WorldPosition.IsValid && (unit.Unit.GetPropertyValue(SimulationProperties.Health) > 0f || battleAction.CanBeAppliedByDeadUnit) && unit.Unit.UnitDesign.UnitBodyDefinition.Name == this.UnitBodyDefinition.Name);
+                unitCount += contender.EncounterUnits.Count((EncounterUnit unit) => unit.WorldPosition.IsValid && (unit.Unit.GetPropertyValue(SimulationProperties.Health) > 0f || battleAction.CanBeAppliedByDeadUnit) && unit.Unit.UnitDesign.UnitBodyDefinition.Name == this.UnitBodyDefinition.Name);
             }
             // For example, three eligible units show "x 3"; zero deactivates the button and skips
             // all the state visuals.
-            this.UnitNumber.Text = "x " + num.ToString();
-            if (num == 0)
+            this.UnitNumber.Text = "x " + unitCount.ToString();
+            if (unitCount == 0)
             {
                 this.DeactivateAction();
                 return;
@@ -163,38 +163,38 @@ public class BattleActionGroup : MonoBehaviour
         }
         tableitem.Visible = true;
         // Animation time given to each remaining cooldown round.
-        float num2 = 3f;
-        bool flag = false;
+        float roundAnimationDuration = 3f;
+        bool found = false;
         // Available is the default when no live unit carries the action.
         BattleAction.State state = BattleAction.State.Available;
-        foreach (Contender current2 in this.Contenders)
+        foreach (Contender contender in this.Contenders)
         {
-            for (int i = 0; i < current2.EncounterUnits.Count; i++)
+            for (int i = 0; i < contender.EncounterUnits.Count; i++)
             {
-                for (int j = 0; j < current2.EncounterUnits[i].ActiveBattleActions.Count; j++)
+                for (int j = 0; j < contender.EncounterUnits[i].ActiveBattleActions.Count; j++)
                 {
-                    EncounterUnit encounterUnit = current2.EncounterUnits[i];
+                    EncounterUnit encounterUnit = contender.EncounterUnits[i];
                     ActiveBattleAction activeBattleAction = encounterUnit.ActiveBattleActions[j];
                     if (encounterUnit.Unit.GetPropertyValue(SimulationProperties.Health) > 0f && activeBattleAction.BattleActionName == this.BattleActionUser.Name)
                     {
                         // The state comes from the contender, not the unit. The search stops at
                         // the first match whose state is neither None nor Finished; otherwise
                         // later matches overwrite the state.
-                        current2.TryGetBattleActionUserState(this.BattleActionUser.Name, out state);
+                        contender.TryGetBattleActionUserState(this.BattleActionUser.Name, out state);
                         this.activeAction = activeBattleAction;
-                        flag = true;
-                        if (flag && state != BattleAction.State.None && state != BattleAction.State.Finished)
+                        found = true;
+                        if (found && state != BattleAction.State.None && state != BattleAction.State.Finished)
                         {
                             break;
                         }
                     }
                 }
-                if (flag && state != BattleAction.State.None && state != BattleAction.State.Finished)
+                if (found && state != BattleAction.State.None && state != BattleAction.State.Finished)
                 {
                     break;
                 }
             }
-            if (flag && state != BattleAction.State.None && state != BattleAction.State.Finished)
+            if (found && state != BattleAction.State.None && state != BattleAction.State.Finished)
             {
                 break;
             }
@@ -251,9 +251,9 @@ public class BattleActionGroup : MonoBehaviour
                 // but does not animate.
                 if (this.activeAction.StateRemainingRound != 0)
                 {
-                    this.CooldownModifier.Duration = (float)this.activeAction.StateRemainingRound * num2;
-                    float num3 = (float)(this.activeAction.StateRoundDuration - this.activeAction.StateRemainingRound) / (float)this.activeAction.StateRoundDuration;
-                    this.CooldownModifier.StartMinAngle = 360f * num3;
+                    this.CooldownModifier.Duration = (float)this.activeAction.StateRemainingRound * roundAnimationDuration;
+                    float elapsedFraction = (float)(this.activeAction.StateRoundDuration - this.activeAction.StateRemainingRound) / (float)this.activeAction.StateRoundDuration;
+                    this.CooldownModifier.StartMinAngle = 360f * elapsedFraction;
                     this.CooldownModifier.StartAnimation();
                 }
                 break;
