@@ -52,14 +52,14 @@ public class BattleGroundCursor : WorldCursor
 		// World and positioning service are looked up lazily on first use and then cached.
 		if (this.world == null)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			Game game = service.Game as Game;
+			IGameService gameService = Services.GetService<IGameService>();
+			Game game = gameService.Game as Game;
 			this.world = game.World;
 		}
 		if (this.positionningService == null)
 		{
-			IViewService service2 = Services.GetService<IViewService>();
-			WorldView worldView = service2.CurrentView as WorldView;
+			IViewService viewService = Services.GetService<IViewService>();
+			WorldView worldView = viewService.CurrentView as WorldView;
 			if (worldView != null && worldView.CurrentWorldViewTechnique != null)
 			{
 				this.positionningService = worldView.CurrentWorldViewTechnique.Services.GetService<IGlobalPositionningService>();
@@ -151,16 +151,16 @@ public class BattleGroundCursor : WorldCursor
 			return null;
 		}
 		WorldPosition[] worldPositions = worldArea.GetWorldPositions(this.world.WorldParameters);
-		UnityEngine.Vector2[] array = new UnityEngine.Vector2[6];
+		UnityEngine.Vector2[] corners = new UnityEngine.Vector2[6];
 		for (int i = 0; i < 6; i++)
 		{
 			// Corners start at 30 degrees (0.5236 rad) and step 60 degrees, giving pointy-topped
 			// hexagons.
-			array[i].x = Cyrotor.Unity.Math.Hexagon.One.Radius * Mathf.Cos(0.523598766f + (float)i * 3.14159274f / 3f);
-			array[i].y = Cyrotor.Unity.Math.Hexagon.One.Radius * Mathf.Sin(0.523598766f + (float)i * 3.14159274f / 3f);
+			corners[i].x = Cyrotor.Unity.Math.Hexagon.One.Radius * Mathf.Cos(0.523598766f + (float)i * Mathf.PI / 3f);
+			corners[i].y = Cyrotor.Unity.Math.Hexagon.One.Radius * Mathf.Sin(0.523598766f + (float)i * Mathf.PI / 3f);
 		}
 		// Faces de l'hexagone
-		int[] array2 = new int[]
+		int[] triangleIndices = new int[]
 		{
 			0,
 			2,
@@ -176,17 +176,17 @@ public class BattleGroundCursor : WorldCursor
 			4
 		};
 		// Half the hexagon width: radius times cos 30, about 0.866 times the radius.
-		float num = Cyrotor.Unity.Math.Hexagon.One.Radius * Mathf.Cos(0.523598766f);
-		int num2 = 0;
-		Collections.List<Vector3> list = new Collections.List<Vector3>(6 * worldPositions.Length);
-		Collections.List<int> list2 = new Collections.List<int>(array2.Length * worldPositions.Length);
-		Collections.List<Vector2> list3 = new Collections.List<Vector2>(6 * worldPositions.Length);
-		Collections.List<Color> list4 = new Collections.List<Color>(6 * worldPositions.Length);
-		// num3 and num4 are the full map width and height, used to scale each vertex into 0..1 UVs
+		float halfWidth = Cyrotor.Unity.Math.Hexagon.One.Radius * Mathf.Cos(0.523598766f);
+		int vertexOffset = 0;
+		Collections.List<Vector3> vertices = new Collections.List<Vector3>(6 * worldPositions.Length);
+		Collections.List<int> triangles = new Collections.List<int>(triangleIndices.Length * worldPositions.Length);
+		Collections.List<Vector2> uvs = new Collections.List<Vector2>(6 * worldPositions.Length);
+		Collections.List<Color> colors = new Collections.List<Color>(6 * worldPositions.Length);
+		// mapWidth and mapHeight are the full map width and height, used to scale each vertex into 0..1 UVs
 		// across the map.
-		float num3 = Cyrotor.Unity.Math.Hexagon.One.Width * (float)this.world.WorldParameters.Columns + Cyrotor.Unity.Math.Hexagon.One.Width / 2f;
-		float num4 = Cyrotor.Unity.Math.Hexagon.One.Side * (float)this.world.WorldParameters.Rows + Cyrotor.Unity.Math.Hexagon.One.Radius / 2f;
-		Vector2 one = Vector2.zero;
+		float mapWidth = Cyrotor.Unity.Math.Hexagon.One.Width * (float)this.world.WorldParameters.Columns + Cyrotor.Unity.Math.Hexagon.One.Width / 2f;
+		float mapHeight = Cyrotor.Unity.Math.Hexagon.One.Side * (float)this.world.WorldParameters.Rows + Cyrotor.Unity.Math.Hexagon.One.Radius / 2f;
+		Vector2 uv = Vector2.zero;
 		Cyrotor.Utilities.Maps.GridMap<sbyte> gridMap = this.world.Atlas.GetMap(WorldAtlas.Maps.Height) as Cyrotor.Utilities.Maps.GridMap<sbyte>;
 		for (int i = 0; i < worldPositions.Length; i++)
 		{
@@ -194,51 +194,51 @@ public class BattleGroundCursor : WorldCursor
 			// Positions outside the area are skipped without using up any vertex slots.
 			if (worldArea.Contains(worldPosition, this.world.WorldParameters))
 			{
-				float[] array4 = new float[]
+				float[] planarPosition = new float[]
 				{
-					(float)(worldPosition.Column - patchParent.ColumnIndex * WorldView.NumberOfHexagonsPerPatchAlongX) * num * 2f + num,
+					(float)(worldPosition.Column - patchParent.ColumnIndex * WorldView.NumberOfHexagonsPerPatchAlongX) * halfWidth * 2f + halfWidth,
 					(float)(worldPosition.Row - patchParent.RowIndex * WorldView.NumberOfHexagonsPerPatchAlongY) * 1.5f * Cyrotor.Unity.Math.Hexagon.One.Radius + Cyrotor.Unity.Math.Hexagon.One.Radius
 				};
 				// Odd rows are shifted half a hexagon along X, following the offset layout of the
 				// grid.
 				if (worldPosition.Row % 2 != 0)
 				{
-					array4[0] += num;
+					planarPosition[0] += halfWidth;
 				}
 				Vector3 elevatedPosition;
-				elevatedPosition.x = array4[0];
+				elevatedPosition.x = planarPosition[0];
 				// Height is the tile's elevation map value scaled by the view's elevation step, so
 				// the overlay follows the terrain.
 				elevatedPosition.y = (float)gridMap.GetValue((int)worldPosition.Row,(int)worldPosition.Column) * WorldView.ElevationHeight;
-				elevatedPosition.z = array4[1];
+				elevatedPosition.z = planarPosition[1];
 				Color color = Color.white;
 				for (int j = 0; j < 6; j++)
 				{
-					Vector3  v;
-					v.x = elevatedPosition.x + array[j].x;
-					v.y = elevatedPosition.y;
-					v.z = elevatedPosition.z + array[j].y;
-					list.Add(v);
-					one.x = v.x / num3;
-					one.y = v.z / num4;
-					list3.Add(one);
-					list4.Add(color);
+					Vector3  vertex;
+					vertex.x = elevatedPosition.x + corners[j].x;
+					vertex.y = elevatedPosition.y;
+					vertex.z = elevatedPosition.z + corners[j].y;
+					vertices.Add(vertex);
+					uv.x = vertex.x / mapWidth;
+					uv.y = vertex.z / mapHeight;
+					uvs.Add(uv);
+					colors.Add(color);
 				}
-				for (int k = 0; k < array2.Length; k++)
+				for (int k = 0; k < triangleIndices.Length; k++)
 				{
 					// Indices are offset by the six vertices already added for each earlier
 					// hexagon.
-					list2.Add(num2 + array2[k]);
+					triangles.Add(vertexOffset + triangleIndices[k]);
 				}
-				num2 += 6;
+				vertexOffset += 6;
 			}
 		}
 		Mesh mesh = new Mesh();
 		mesh.Clear();
-		mesh.vertices = list.ToArray();
-		mesh.triangles = list2.ToArray();
-		mesh.uv = list3.ToArray();
-		mesh.colors = list4.ToArray();
+		mesh.vertices = vertices.ToArray();
+		mesh.triangles = triangles.ToArray();
+		mesh.uv = uvs.ToArray();
+		mesh.colors = colors.ToArray();
 		mesh.RecalculateNormals();
 		return mesh;
 	}
