@@ -79,90 +79,90 @@ public class BattleResolutionPanel : GuiPanel
         {
             return;
         }
-        Empire empire = this.Encounter.Contenders[0].Empire;
-        Empire empire2 = this.Encounter.Contenders[1].Empire;
-        this.ContenderIcons[0].Image = this.GetEmpireIcon(empire);
-        this.ContenderIcons[0].TintColor = empire.Color;
-        this.ContenderIcons[1].Image = this.GetEmpireIcon(empire2);
-        this.ContenderIcons[1].TintColor = empire2.Color;
-        this.ContenderTitle[0].Text = this.FormatContenderName(this.ContenderTitle[0], empire);
-        this.ContenderTitle[0].TintColor = empire.Color;
-        this.ContenderTitle[1].Text = this.FormatContenderName(this.ContenderTitle[1], empire2);
-        this.ContenderTitle[1].TintColor = empire2.Color;
-        this.ContenderHealthIcon[0].TintColor = empire.Color;
-        this.ContenderHealthIcon[1].TintColor = empire2.Color;
-        int num = 0;
-        int num2 = 0;
-        int num3 = 0;
-        int num4 = 0;
-        float num5 = 0f;
+        Empire firstEmpire = this.Encounter.Contenders[0].Empire;
+        Empire secondEmpire = this.Encounter.Contenders[1].Empire;
+        this.ContenderIcons[0].Image = this.GetEmpireIcon(firstEmpire);
+        this.ContenderIcons[0].TintColor = firstEmpire.Color;
+        this.ContenderIcons[1].Image = this.GetEmpireIcon(secondEmpire);
+        this.ContenderIcons[1].TintColor = secondEmpire.Color;
+        this.ContenderTitle[0].Text = this.FormatContenderName(this.ContenderTitle[0], firstEmpire);
+        this.ContenderTitle[0].TintColor = firstEmpire.Color;
+        this.ContenderTitle[1].Text = this.FormatContenderName(this.ContenderTitle[1], secondEmpire);
+        this.ContenderTitle[1].TintColor = secondEmpire.Color;
+        this.ContenderHealthIcon[0].TintColor = firstEmpire.Color;
+        this.ContenderHealthIcon[1].TintColor = secondEmpire.Color;
+        int firstAliveCount = 0;
+        int firstUnitCount = 0;
+        int secondAliveCount = 0;
+        int secondUnitCount = 0;
+        float firstHealth = 0f;
         // Maximum-health sums start at 0.1 so the ratios below never divide by zero when a side
         // has no units.
-        float num6 = 0.1f;
-        float num7 = 0f;
-        float num8 = 0.1f;
+        float firstMaximumHealth = 0.1f;
+        float secondHealth = 0f;
+        float secondMaximumHealth = 0.1f;
         for (int i = 0; i < this.Encounter.Contenders.Count; i++)
         {
             ReadOnlyCollection<Unit> standardUnits = this.Encounter.Contenders[i].Garrison.StandardUnits;
             if (this.Encounter.Contenders[i].Group == 0)
             {
-                num2 += standardUnits.Count;
+                firstUnitCount += standardUnits.Count;
                 for (int j = 0; j < standardUnits.Count; j++)
                 {
-                    float propertyValue = standardUnits[j].GetPropertyValue(SimulationProperties.Health);
-                    if (propertyValue > 0f)
+                    float health = standardUnits[j].GetPropertyValue(SimulationProperties.Health);
+                    if (health > 0f)
                     {
-                        num++;
-                        num5 += propertyValue;
+                        firstAliveCount++;
+                        firstHealth += health;
                     }
-                    num6 += standardUnits[j].GetPropertyValue(SimulationProperties.MaximumHealth);
+                    firstMaximumHealth += standardUnits[j].GetPropertyValue(SimulationProperties.MaximumHealth);
                 }
             }
             else
             {
-                num4 += standardUnits.Count;
+                secondUnitCount += standardUnits.Count;
                 for (int k = 0; k < standardUnits.Count; k++)
                 {
-                    float propertyValue2 = standardUnits[k].GetPropertyValue(SimulationProperties.Health);
-                    if (propertyValue2 > 0f)
+                    float health = standardUnits[k].GetPropertyValue(SimulationProperties.Health);
+                    if (health > 0f)
                     {
-                        num3++;
-                        num7 += propertyValue2;
+                        secondAliveCount++;
+                        secondHealth += health;
                     }
-                    num8 += standardUnits[k].GetPropertyValue(SimulationProperties.MaximumHealth);
+                    secondMaximumHealth += standardUnits[k].GetPropertyValue(SimulationProperties.MaximumHealth);
                 }
             }
         }
         // The localized format is fetched again for each side because the previous Replace
         // overwrote this.format.
         AgeLocalizer.Instance.LocalizeString("%BattleUnitNumberFormat", ref this.format);
-        this.format = this.format.Replace("$Current", num.ToString());
-        this.ContenderUnitsNumber[0].Text = this.format.Replace("$Max", num2.ToString());
-        this.ContenderUnitsNumber[0].TintColor = empire.Color;
+        this.format = this.format.Replace("$Current", firstAliveCount.ToString());
+        this.ContenderUnitsNumber[0].Text = this.format.Replace("$Max", firstUnitCount.ToString());
+        this.ContenderUnitsNumber[0].TintColor = firstEmpire.Color;
         AgeLocalizer.Instance.LocalizeString("%BattleUnitNumberFormat", ref this.format);
-        this.format = this.format.Replace("$Current", num3.ToString());
-        this.ContenderUnitsNumber[1].Text = this.format.Replace("$Max", num4.ToString());
-        this.ContenderUnitsNumber[1].TintColor = empire2.Color;
-        this.Gauge[0].TintColor = empire.Color;
-        this.Gauge[1].TintColor = empire2.Color;
+        this.format = this.format.Replace("$Current", secondAliveCount.ToString());
+        this.ContenderUnitsNumber[1].Text = this.format.Replace("$Max", secondUnitCount.ToString());
+        this.ContenderUnitsNumber[1].TintColor = secondEmpire.Color;
+        this.Gauge[0].TintColor = firstEmpire.Color;
+        this.Gauge[1].TintColor = secondEmpire.Color;
         // The side with the larger maximum health gets the full 80 span and the other is scaled
         // down. Example: max 200 against 100 gives 80 and 40.
-        if (num6 >= num8)
+        if (firstMaximumHealth >= secondMaximumHealth)
         {
-            this.GaugeBack[0].MaxAngle = this.GaugeBack[0].MinAngle + 80f;
-            this.GaugeBack[1].MinAngle = this.GaugeBack[1].MaxAngle - 80f * (num8 / num6);
+            this.GaugeBack[0].MaxAngle = this.GaugeBack[0].MinAngle + Spread;
+            this.GaugeBack[1].MinAngle = this.GaugeBack[1].MaxAngle - Spread * (secondMaximumHealth / firstMaximumHealth);
         }
         else
         {
-            this.GaugeBack[0].MaxAngle = this.GaugeBack[0].MinAngle + 80f * (num6 / num8);
-            this.GaugeBack[1].MinAngle = this.GaugeBack[1].MaxAngle - 80f;
+            this.GaugeBack[0].MaxAngle = this.GaugeBack[0].MinAngle + Spread * (firstMaximumHealth / secondMaximumHealth);
+            this.GaugeBack[1].MinAngle = this.GaugeBack[1].MaxAngle - Spread;
         }
         // The health bar fills its back gauge by current over maximum. Side 0 grows from MinAngle
         // and side 1 from MaxAngle. Example: 50/100 on a 40 span gives 20.
         this.Gauge[0].MinAngle = this.GaugeBack[0].MinAngle;
-        this.Gauge[0].MaxAngle = this.Gauge[0].MinAngle + (this.GaugeBack[0].MaxAngle - this.GaugeBack[0].MinAngle) * (num5 / num6);
+        this.Gauge[0].MaxAngle = this.Gauge[0].MinAngle + (this.GaugeBack[0].MaxAngle - this.GaugeBack[0].MinAngle) * (firstHealth / firstMaximumHealth);
         this.Gauge[1].MaxAngle = this.GaugeBack[1].MaxAngle;
-        this.Gauge[1].MinAngle = this.Gauge[1].MaxAngle - (this.GaugeBack[1].MaxAngle - this.GaugeBack[1].MinAngle) * (num7 / num8);
+        this.Gauge[1].MinAngle = this.Gauge[1].MaxAngle - (this.GaugeBack[1].MaxAngle - this.GaugeBack[1].MinAngle) * (secondHealth / secondMaximumHealth);
         if (this.Synchronized)
         {
             // A negative round index shows the bar full. Otherwise progress is the round index
@@ -193,9 +193,9 @@ public class BattleResolutionPanel : GuiPanel
 
     private string FormatContenderName(AgePrimitiveLabel label, Empire empire)
     {
-        string text = string.Empty;
-        AgeUtils.TruncateString(empire.LocalizedName, label, out text, '.');
-        return text;
+        string truncatedName = string.Empty;
+        AgeUtils.TruncateString(empire.LocalizedName, label, out truncatedName, '.');
+        return truncatedName;
     }
 
     /// <summary>
