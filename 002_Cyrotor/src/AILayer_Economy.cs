@@ -104,24 +104,24 @@ public class AILayer_Economy : AILayer, IXmlSerializable
 	/// <summary>
 	/// The loop covers only Growth (0) and UnitProduction (1), looking each up by its enum name.
 	/// Ties keep the lower value because the comparison is strict: scores 0.4 and 0.4 pick Growth,
-	/// and 0.3 and 0.6 pick UnitProduction. If no score exceeds float.MinValue, num stays -1, which
+	/// and 0.3 and 0.6 pick UnitProduction. If no score exceeds float.MinValue, bestPolicy stays -1, which
 	/// is Undefined.
 	/// </summary>
 	public AILayer_Economy.EconomicPolicy GetBestEconomyPolicyScore()
 	{
 		AILayer_Strategy layer = base.AIEntity.GetLayer<AILayer_Strategy>();
-		int num = -1;
-		float num2 = float.MinValue;
+		int bestPolicy = -1;
+		float bestScore = float.MinValue;
 		for(int i = 0; i < 2; i++)
 		{
 			float score = layer.GetScore(AILayer_Strategy.EconomyScoring, ((AILayer_Economy.EconomicPolicy)i).ToString());
-			if(score > num2)
+			if(score > bestScore)
 			{
-				num2 = score;
-				num = i;
+				bestScore = score;
+				bestPolicy = i;
 			}
 		}
-		return (AILayer_Economy.EconomicPolicy)num;
+		return (AILayer_Economy.EconomicPolicy)bestPolicy;
 	}
 	
 	protected override void CreateLocalNeeds(StaticString context, StaticString pass)
@@ -138,13 +138,13 @@ public class AILayer_Economy : AILayer, IXmlSerializable
 		}
 		// Only cities the helper reports as mature are changed; other cities keep their
 		// speciality.
-		List<City> list = new List<City>();
+		List<City> matureCities = new List<City>();
 		for(int i = 0; i < this.departmentOfTheInterior.Cities.Count; i++)
 		{
 			City city = this.departmentOfTheInterior.Cities[i];
 			if(this.entityInfoAIHelper.IsCityMature(city))
 			{
-				list.Add(city);
+				matureCities.Add(city);
 			}
 		}
 		// Undefined changes nothing. A speciality is only changed when it differs from the target,
@@ -152,20 +152,20 @@ public class AILayer_Economy : AILayer, IXmlSerializable
 		switch(this.currentEconomicPolicy)
 		{
 		case AILayer_Economy.EconomicPolicy.Growth:
-			for(int j = 0; j < list.Count; j++)
+			for(int j = 0; j < matureCities.Count; j++)
 			{
-				if(list[j].AdministrationSpeciality != "Enhance")
+				if(matureCities[j].AdministrationSpeciality != "Enhance")
 				{
-					list[j].ChangeAdministrationSpeciality("Enhance");
+					matureCities[j].ChangeAdministrationSpeciality("Enhance");
 				}
 			}
 			break;
 		case AILayer_Economy.EconomicPolicy.UnitProduction:
-			for(int k = 0; k < list.Count; k++)
+			for(int k = 0; k < matureCities.Count; k++)
 			{
-				if(list[k].AdministrationSpeciality != "Increase_UnitProduction")
+				if(matureCities[k].AdministrationSpeciality != "Increase_UnitProduction")
 				{
-					list[k].ChangeAdministrationSpeciality("Increase_UnitProduction");
+					matureCities[k].ChangeAdministrationSpeciality("Increase_UnitProduction");
 				}
 			}
 			break;
@@ -174,17 +174,17 @@ public class AILayer_Economy : AILayer, IXmlSerializable
 	
 	private void CreateLocalNeeds_ParseEvaluableMessage(StaticString context, StaticString pass)
 	{
-		List<EvaluableMessage> list = new List<EvaluableMessage>();
-		list.AddRange(base.AIEntity.AIPlayer.Blackboard.GetMessages<EvaluableMessage>(BlackboardLayerID.City));
-		for(int i = 0; i < list.Count; i++)
+		List<EvaluableMessage> messages = new List<EvaluableMessage>();
+		messages.AddRange(base.AIEntity.AIPlayer.Blackboard.GetMessages<EvaluableMessage>(BlackboardLayerID.City));
+		for(int i = 0; i < messages.Count; i++)
 		{
 			// A Producing message whose element is found and is not a Construction is closed as
 			// produced and successful with zero time-out. If the element is missing or is a
 			// Construction, the message stays Producing.
-			if(list[i].EvaluationState == EvaluableMessage.EvaluableMessageState.Producing)
+			if(messages[i].EvaluationState == EvaluableMessage.EvaluableMessageState.Producing)
 			{
                 IGameEntity gameEntity;
-                if(!this.gameEntityRepositoryService.TryGetValue(list[i].ElementGuid, out gameEntity))
+                if(!this.gameEntityRepositoryService.TryGetValue(messages[i].ElementGuid, out gameEntity))
                 {
                     continue;
                 }
@@ -192,93 +192,93 @@ public class AILayer_Economy : AILayer, IXmlSerializable
 				{
 					continue;
 				}
-                list[i].EvaluationState = EvaluableMessage.EvaluableMessageState.Produced;
-                list[i].State = BlackboardMessage.StateValue.Message_Success;
-				list[i].TimeOut = 0;
+                messages[i].EvaluationState = EvaluableMessage.EvaluableMessageState.Produced;
+                messages[i].State = BlackboardMessage.StateValue.Message_Success;
+				messages[i].TimeOut = 0;
 			}
 			else
 			{
 				// A message that was already Reset when this pass began is cancelled with zero
 				// time-out. Every other non-producing message loses its evaluations, so
 				// evaluation starts afresh.
-				if(list[i].EvaluationState == EvaluableMessage.EvaluableMessageState.Reset)
+				if(messages[i].EvaluationState == EvaluableMessage.EvaluableMessageState.Reset)
 				{
-					list[i].EvaluationState = EvaluableMessage.EvaluableMessageState.Cancel;
-					list[i].State = BlackboardMessage.StateValue.Message_Canceled;
-					list[i].TimeOut = 0;
+					messages[i].EvaluationState = EvaluableMessage.EvaluableMessageState.Cancel;
+					messages[i].State = BlackboardMessage.StateValue.Message_Canceled;
+					messages[i].TimeOut = 0;
 					continue;
 				}
-				list[i].EvaluationState = EvaluableMessage.EvaluableMessageState.Reset;
-				list[i].ProductionEvaluations.Clear();
+				messages[i].EvaluationState = EvaluableMessage.EvaluableMessageState.Reset;
+				messages[i].ProductionEvaluations.Clear();
 			}
 		}
 	}
 	
 	private void ExecuteNeeds_ParseEvaluableMessage(StaticString context, StaticString pass)
 	{
-		List<EvaluableMessage_UnitRequest> list = new List<EvaluableMessage_UnitRequest>();
-		list.AddRange(base.AIEntity.AIPlayer.Blackboard.GetMessages<EvaluableMessage_UnitRequest>(BlackboardLayerID.City));
+		List<EvaluableMessage_UnitRequest> unitRequests = new List<EvaluableMessage_UnitRequest>();
+		unitRequests.AddRange(base.AIEntity.AIPlayer.Blackboard.GetMessages<EvaluableMessage_UnitRequest>(BlackboardLayerID.City));
 		// Descending MessageScore, so higher-scoring requests claim city production first.
-		list.Sort((EvaluableMessage_UnitRequest left, EvaluableMessage_UnitRequest right) => -1*left.MessageScore.CompareTo(right.MessageScore));
+		unitRequests.Sort((EvaluableMessage_UnitRequest left, EvaluableMessage_UnitRequest right) => -1*left.MessageScore.CompareTo(right.MessageScore));
 		this.usedCities.Clear();
-        for(int i = 0; i < list.Count; i++)
+        for(int i = 0; i < unitRequests.Count; i++)
 		{
-			if(list[i].EvaluationState == EvaluableMessage.EvaluableMessageState.Pending)
+			if(unitRequests[i].EvaluationState == EvaluableMessage.EvaluableMessageState.Pending)
 			{
 				// Shortest ProductionDurationInTurn first, ties broken by higher Availability. The
 				// cast treats every evaluation in a unit request as a ProductionEvaluation_Unit.
-				list[i].ProductionEvaluations.Sort(delegate(ProductionEvaluation left, ProductionEvaluation right)
+				unitRequests[i].ProductionEvaluations.Sort(delegate(ProductionEvaluation left, ProductionEvaluation right)
 				{
-					int num11 = left.ProductionDurationInTurn.CompareTo(right.ProductionDurationInTurn);
-					if(num11 == 0)
+					int comparison = left.ProductionDurationInTurn.CompareTo(right.ProductionDurationInTurn);
+					if(comparison == 0)
 					{
-                        num11 = -1 * ((ProductionEvaluation_Unit)left).Availability.CompareTo(((ProductionEvaluation_Unit)right).Availability);
+                        comparison = -1 * ((ProductionEvaluation_Unit)left).Availability.CompareTo(((ProductionEvaluation_Unit)right).Availability);
 					}
-					return num11;
+					return comparison;
 				});
-                for(int j = 0; j < list[i].ProductionEvaluations.Count; j++)
+                for(int j = 0; j < unitRequests[i].ProductionEvaluations.Count; j++)
                 {
-                    ProductionEvaluation_Unit productionEvaluationAssignArmy = list[i].ProductionEvaluations[j] as ProductionEvaluation_Unit;
+                    ProductionEvaluation_Unit productionEvaluationAssignArmy = unitRequests[i].ProductionEvaluations[j] as ProductionEvaluation_Unit;
                     // Only unit evaluations tagged Production with a non-negative layer score are
                     // considered.
                     if(productionEvaluationAssignArmy != null && productionEvaluationAssignArmy.LayerTag == "Production")
                     {
                         if(productionEvaluationAssignArmy.LayerScore >= 0f)
                         {
-                            float num8 = 0f;
-                            City city2 = this.gameEntityRepositoryService[list[i].ProductionEvaluations[j].CityGuid] as City;
-                            if(city2 != null)
+                            float availableProduction = 0f;
+                            City city = this.gameEntityRepositoryService[unitRequests[i].ProductionEvaluations[j].CityGuid] as City;
+                            if(city != null)
                             {
-                                if(this.usedCities.ContainsKey(city2.GUID))
+                                if(this.usedCities.ContainsKey(city.GUID))
                                 {
-                                    num8 = this.usedCities[city2.GUID];
+                                    availableProduction = this.usedCities[city.GUID];
                                 }
                                 else
                                 {
                                     // On a city's first use in this pass, its budget is its
                                     // Production stock (0 if it cannot be read) plus
                                     // NetCityProduction. For example, stock 20 and net 15 give 35.
-                                    if(!this.departmentOfTheTreasury.TryGetResourceStockValue(city2, DepartmentOfTheTreasury.Resources.Production, out num8, false))
+                                    if(!this.departmentOfTheTreasury.TryGetResourceStockValue(city, DepartmentOfTheTreasury.Resources.Production, out availableProduction, false))
                                     {
-                                        num8 = 0f;
+                                        availableProduction = 0f;
                                     }
-                                    num8 += city2.GetPropertyValue(SimulationProperties.NetCityProduction);
-                                    this.usedCities.Add(city2.GUID, num8);
+                                    availableProduction += city.GetPropertyValue(SimulationProperties.NetCityProduction);
+                                    this.usedCities.Add(city.GUID, availableProduction);
                                 }
                                 // The first evaluation, in sorted order, whose city has a positive
                                 // budget and whose Availability is at least 1 wins. The message is
                                 // validated, its index recorded and the cost subtracted. A budget
                                 // of 35 with cost 50 leaves -15, so later requests skip that city
                                 // this pass.
-                                if(num8 > 0f)
+                                if(availableProduction > 0f)
                                 {
                                     if(productionEvaluationAssignArmy.Availability >= 1f)
                                     {
-                                        list[i].ProductionEvaluations[j].State = ProductionEvaluation.EvaluationState.Validated;
-                                        list[i].EvaluationState = EvaluableMessage.EvaluableMessageState.Validate;
-                                        list[i].ChosenEvaluation = j;
-                                        num8 -= list[i].ProductionEvaluations[j].ProductionCost;
-                                        this.usedCities[city2.GUID] = num8;
+                                        unitRequests[i].ProductionEvaluations[j].State = ProductionEvaluation.EvaluationState.Validated;
+                                        unitRequests[i].EvaluationState = EvaluableMessage.EvaluableMessageState.Validate;
+                                        unitRequests[i].ChosenEvaluation = j;
+                                        availableProduction -= unitRequests[i].ProductionEvaluations[j].ProductionCost;
+                                        this.usedCities[city.GUID] = availableProduction;
                                         break;
                                     }
                                 }
