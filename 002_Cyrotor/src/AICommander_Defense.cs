@@ -188,39 +188,38 @@ public class AICommander_Defense : AICommander, IXmlSerializable
 			});
 			tags.RemoveTag("Garrison");
 		}
-		bool flag = false;
-		bool flag2 = false;
+		bool enemiesPresent = false;
+		bool isBesieged = false;
 		// UnderSiege is recomputed on every call, before the three-refresh check, so
 		// GetRecruiterLevel sees the current siege state even on turns when missions are not
 		// changed.
 		this.UnderSiege = false;
 		if (this.RegionTarget.City != null && this.RegionTarget.City.BesiegingEmpire != null)
 		{
-			flag2 = true;
+			isBesieged = true;
 			this.UnderSiege = true;
 		}
-		float num = this.GetEstimatedEnemyPowerInRegion();
-		if (num > 0f)
+		if (this.GetEstimatedEnemyPowerInRegion() > 0f)
 		{
-			flag = true;
+			enemiesPresent = true;
 		}
 		if (this.turnCountSinceLastChange < 3)
 		{
 			return;
 		}
-		bool flag3 = false;
+		bool needsNewMission = false;
 		// A siege takes precedence over enemy presence. A replacement is needed when the active
 		// mission is missing or of the wrong kind: a Roaming mission that is running when the city
 		// becomes besieged is replaced by a SiegeBreaker. With neither a siege nor enemies, the
 		// active mission is cancelled and currentMission is cleared, but the counter is
 		// not reset.
-		if (flag2)
+		if (isBesieged)
 		{
-			flag3 = (this.currentMission == null || !this.currentMission.MissionDefinition.Category.Contains("SiegeBreaker"));
+			needsNewMission = (this.currentMission == null || !this.currentMission.MissionDefinition.Category.Contains("SiegeBreaker"));
 		}
-		else if (flag)
+		else if (enemiesPresent)
 		{
-			flag3 = (this.currentMission == null || !this.currentMission.MissionDefinition.Category.Contains("Roaming"));
+			needsNewMission = (this.currentMission == null || !this.currentMission.MissionDefinition.Category.Contains("Roaming"));
 		}
 		else if (this.currentMission != null)
 		{
@@ -228,7 +227,7 @@ public class AICommander_Defense : AICommander, IXmlSerializable
 			this.currentMission = null;
 			return;
 		}
-		if (!flag3)
+		if (!needsNewMission)
 		{
 			return;
 		}
@@ -237,11 +236,11 @@ public class AICommander_Defense : AICommander, IXmlSerializable
 			this.CancelMission(this.currentMission);
 			this.currentMission = null;
 		}
-		if (flag2)
+		if (isBesieged)
 		{
 			tags.AddTag("SiegeBreaker");
 		}
-		else if (flag)
+		else if (enemiesPresent)
 		{
 			tags.AddTag("Roaming");
 		}
@@ -264,38 +263,38 @@ public class AICommander_Defense : AICommander, IXmlSerializable
 
 	private float GetEstimatedEnemyPowerInRegion()
 	{
-		float num = this.intelligenceAiHelper.EvaluateMaxMilitaryPowerOfRegion(this.Empire, this.RegionTarget.Index);
+		float estimatedPower = this.intelligenceAiHelper.EvaluateMaxMilitaryPowerOfRegion(this.Empire, this.RegionTarget.Index);
 		// Estimates below 10 count as no enemy presence, so a reading of 8 does not trigger a
 		// Roaming mission.
-		if (num < 10f)
+		if (estimatedPower < 10f)
 		{
 			return 0f;
 		}
-		return num;
+		return estimatedPower;
 	}
 
 	private float GetDefensivePowerInRegion()
 	{
-		float num = 0f;
+		float defensivePower = 0f;
 		// Only armies standing on one of the region's positions are counted.
-		List<WorldPosition> list = new List<WorldPosition> (this.RegionTarget.WorldPositions);
-		DepartmentOfDefense agency = this.Empire.GetAgency<DepartmentOfDefense>();
-		if (agency != null)
+		List<WorldPosition> regionPositions = new List<WorldPosition> (this.RegionTarget.WorldPositions);
+		DepartmentOfDefense departmentOfDefense = this.Empire.GetAgency<DepartmentOfDefense>();
+		if (departmentOfDefense != null)
 		{
-			foreach (Army current in agency.Armies)
+			foreach (Army army in departmentOfDefense.Armies)
 			{
-				if (list.Contains(current.WorldPosition))
+				if (regionPositions.Contains(army.WorldPosition))
 				{
-					num += current.GetPropertyValue(SimulationProperties.MilitaryPower);
+					defensivePower += army.GetPropertyValue(SimulationProperties.MilitaryPower);
 				}
 			}
 		}
 		if (this.RegionTarget.City != null)
 		{
 			// The city's military power is added even when no army is in the region.
-			num += this.RegionTarget.City.GetPropertyValue(SimulationProperties.MilitaryPower);
+			defensivePower += this.RegionTarget.City.GetPropertyValue(SimulationProperties.MilitaryPower);
 		}
-		return num;
+		return defensivePower;
 	}
 
 	private void PopulationMissionWithoutSiege()
