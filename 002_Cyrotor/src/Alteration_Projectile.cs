@@ -130,60 +130,60 @@ public class Alteration_Projectile : Alteration
 
 	private void LaunchProjectile()
 	{
-		WorldBattleUnit worldBattleUnit = sourceBattleUnit;
-		WorldBattleUnit worldBattleUnit2 = targetBattleUnit;
-		WorldBattlePawn worldBattlePawn = sourceBattlePawn;
-		WorldBattlePawn worldBattlePawn2 = targetBattlePawn;
+		WorldBattleUnit sourceUnit = sourceBattleUnit;
+		WorldBattleUnit targetUnit = targetBattleUnit;
+		WorldBattlePawn sourcePawn = sourceBattlePawn;
+		WorldBattlePawn targetPawn = targetBattlePawn;
 		BattleActionData_Projectile battleActionData_Projectile = projectileData;
 		// Without projectile data or a target unit, no projectile is launched.
-		if (battleActionData_Projectile == null || worldBattleUnit2 == null)
+		if (battleActionData_Projectile == null || targetUnit == null)
 		{
 			return;
 		}
-		Transform transform = WorldBattleUnit.PawnBarycenterDummy.transform;
+		Transform originTransform = WorldBattleUnit.PawnBarycenterDummy.transform;
 		// Pawn launches start at the named origin bone, or at the pawn's root when that bone is
 		// not found; unit launches start at the source unit's barycenter dummy.
-		if (!bindedOnUnits && worldBattlePawn != null)
+		if (!bindedOnUnits && sourcePawn != null)
 		{
-			transform = worldBattlePawn.transform.Search(battleActionData_Projectile.OriginBoneName);
-			if (transform == null)
+			originTransform = sourcePawn.transform.Search(battleActionData_Projectile.OriginBoneName);
+			if (originTransform == null)
 			{
-				transform = worldBattlePawn.transform;
+				originTransform = sourcePawn.transform;
 			}
 		}
 		else
 		{
-			transform = worldBattleUnit.PawnBarycenterDummy.transform;
+			originTransform = sourceUnit.PawnBarycenterDummy.transform;
 		}
 		// The offset is local to the origin, so it is rotated by the origin's rotation before
 		// being added.
-		Vector3 startingPosition = transform.position + transform.rotation * projectileData.LocalOriginOffset;
-		Transform transform2 = worldBattleUnit2.PawnBarycenterDummy.transform;
+		Vector3 startingPosition = originTransform.position + originTransform.rotation * projectileData.LocalOriginOffset;
+		Transform targetTransform = targetUnit.PawnBarycenterDummy.transform;
 		// Unit launches, and pawn launches with no living target pawn, aim at the target unit's
 		// barycenter dummy.
-		if (!bindedOnUnits && worldBattlePawn2 != null)
+		if (!bindedOnUnits && targetPawn != null)
 		{
-			transform2 = worldBattlePawn2.transform.Search(battleActionData_Projectile.TargetBoneName);
-			if (transform2 == null)
+			targetTransform = targetPawn.transform.Search(battleActionData_Projectile.TargetBoneName);
+			if (targetTransform == null)
 			{
-				transform2 = worldBattlePawn2.transform;
+				targetTransform = targetPawn.transform;
 			}
 		}
-		Vector3 targetPosition = transform2.position + transform2.rotation * projectileData.LocalTargetOffset;
+		Vector3 targetPosition = targetTransform.position + targetTransform.rotation * projectileData.LocalTargetOffset;
 		// Moves the aim point by up to 0.2 units in a random direction, so repeated shots do not
 		// land on exactly the same spot.
 		targetPosition += UnityEngine.Random.insideUnitSphere * 0.2f;
 		BezierPathDetailed bezierPathDetailed = BuildProjectileMotionSpline(startingPosition, targetPosition, battleActionData_Projectile);
-		UnityEngine.Object @object = Resources.Load(battleActionData_Projectile.AssetPath);
-		if (@object != null)
+		UnityEngine.Object asset = Resources.Load(battleActionData_Projectile.AssetPath);
+		if (asset != null)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(@object) as GameObject;
-			if (gameObject != null)
+			GameObject projectileObject = UnityEngine.Object.Instantiate(asset) as GameObject;
+			if (projectileObject != null)
 			{
-				gameObject.transform.position = startingPosition;
+				projectileObject.transform.position = startingPosition;
 				// Faces along the first arc of the path when one exists, otherwise keeps the
 				// origin's rotation.
-				Quaternion rotation = transform.rotation;
+				Quaternion rotation = originTransform.rotation;
 				if (bezierPathDetailed != null)
 				{
 					BezierPathDetailed.ArcData arcByIndex = bezierPathDetailed.GetArcByIndex(0);
@@ -192,12 +192,12 @@ public class Alteration_Projectile : Alteration
 						rotation = arcByIndex.Rotation;
 					}
 				}
-				gameObject.transform.rotation = rotation;
-				WorldBattleProjectile worldBattleProjectile = gameObject.GetComponent<WorldBattleProjectile>();
+				projectileObject.transform.rotation = rotation;
+				WorldBattleProjectile worldBattleProjectile = projectileObject.GetComponent<WorldBattleProjectile>();
 				// Adds the mover component when the loaded asset has none.
 				if (worldBattleProjectile == null)
 				{
-					worldBattleProjectile = gameObject.AddComponent<WorldBattleProjectile>();
+					worldBattleProjectile = projectileObject.AddComponent<WorldBattleProjectile>();
 				}
 				if (worldBattleProjectile != null)
 				{
@@ -222,61 +222,61 @@ public class Alteration_Projectile : Alteration
 		// uniformly among its living pawns.
 		if (sourceBattlePawn == null && sourceBattleUnit != null)
 		{
-			List<WorldBattlePawn> list = new List<WorldBattlePawn>(sourceBattleUnit.WorldPawns.Length);
+			List<WorldBattlePawn> livingSourcePawns = new List<WorldBattlePawn>(sourceBattleUnit.WorldPawns.Length);
 			for (int i = 0; i < sourceBattleUnit.WorldPawns.Length; i++)
 			{
 				if (sourceBattleUnit.WorldPawns[i].IsAlive)
 				{
-					list.Add(sourceBattleUnit.WorldPawns[i]);
+					livingSourcePawns.Add(sourceBattleUnit.WorldPawns[i]);
 				}
 			}
-			if (list.Count > 0)
+			if (livingSourcePawns.Count > 0)
 			{
-				int index = UnityEngine.Random.Range(0, list.Count);
-				sourceBattlePawn = list[index];
+				int index = UnityEngine.Random.Range(0, livingSourcePawns.Count);
+				sourceBattlePawn = livingSourcePawns[index];
 			}
 		}
-		List<WorldBattlePawn> list2 = new List<WorldBattlePawn>(targetBattleUnit.WorldPawns.Length);
+		List<WorldBattlePawn> livingTargetPawns = new List<WorldBattlePawn>(targetBattleUnit.WorldPawns.Length);
 		for (int j = 0; j < targetBattleUnit.WorldPawns.Length; j++)
 		{
 			if (targetBattleUnit.WorldPawns[j].IsAlive)
 			{
-				list2.Add(targetBattleUnit.WorldPawns[j]);
+				livingTargetPawns.Add(targetBattleUnit.WorldPawns[j]);
 			}
 		}
 		// With no living target pawn, targetBattlePawn stays null and the launch falls back to the
 		// unit barycenter.
-		if (list2.Count > 0)
+		if (livingTargetPawns.Count > 0)
 		{
-			int index2 = UnityEngine.Random.Range(0, list2.Count);
-			targetBattlePawn = list2[index2];
+			int index = UnityEngine.Random.Range(0, livingTargetPawns.Count);
+			targetBattlePawn = livingTargetPawns[index];
 		}
 	}
 
 	private BezierPathDetailed BuildProjectileMotionSpline(Vector3 startingPosition, Vector3 targetPosition, BattleActionData_Projectile projectileData)
 	{
-		Vector3[] array = null;
+		Vector3[] controlPoints = null;
 		// Linear trajectories use only the two endpoints; any other trajectory adds one control
 		// point between them.
 		if (projectileData.Trajectory == BattleActionData_Projectile.TrajectoryType.linear)
 		{
-			array = new Vector3[2] { startingPosition, targetPosition };
+			controlPoints = new Vector3[2] { startingPosition, targetPosition };
 		}
 		else
 		{
-			array = new Vector3[3];
-			Vector3 vector = targetPosition - startingPosition;
-			float magnitude = vector.magnitude;
+			controlPoints = new Vector3[3];
+			Vector3 toTarget = targetPosition - startingPosition;
+			float magnitude = toTarget.magnitude;
 			// For an arc, the control point sits above the midpoint at tan(Angle) times half the
 			// distance: an Angle of 45 over a 10-unit shot puts it 5 units above the midpoint.
-			float num = projectileData.Angle * ((float)Math.PI / 180f);
-			float num2 = Mathf.Tan(num) * magnitude / 2f;
-			Vector3 vector2 = startingPosition + Vector3.up * num2 + vector / 2f;
-			array[0] = startingPosition;
-			array[1] = vector2;
-			array[2] = targetPosition;
+			float angleInRadians = projectileData.Angle * Mathf.Deg2Rad;
+			float arcHeight = Mathf.Tan(angleInRadians) * magnitude / 2f;
+			Vector3 controlPoint = startingPosition + Vector3.up * arcHeight + toTarget / 2f;
+			controlPoints[0] = startingPosition;
+			controlPoints[1] = controlPoint;
+			controlPoints[2] = targetPosition;
 		}
-		BezierPathDetailed bezierPathDetailed = new BezierPathDetailed(array, 0.05f, 0f, projectileData.SpeedReductionFactorMax, projectileData.AccelerationDistance, projectileData.BrakingDistance);
+		BezierPathDetailed bezierPathDetailed = new BezierPathDetailed(controlPoints, 0.05f, 0f, projectileData.SpeedReductionFactorMax, projectileData.AccelerationDistance, projectileData.BrakingDistance);
 		// The curve must be built here, before the projectile reads arcs and length from it.
 		bezierPathDetailed.BuildCurve();
 		return bezierPathDetailed;
