@@ -108,8 +108,8 @@ public class Alteration_UnitStatusFx : Alteration
                     layer2DEmpire = layerService.GetLayer<Layer>("View2DEmpire");
                 }
                 visibilityMap = (worldView.WorldController.World.Atlas.GetMap(WorldAtlas.Maps.Visibility) as GridMap<short>);
-                IGameService service2 = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
-                playerControllerRepositoryService = service2.Game.Services.GetService<IPlayerControllerRepositoryService>();
+                IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
+                playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
             }
         }
         UnityEngine.Object original = Resources.Load(statusFxPrefabName);
@@ -239,17 +239,17 @@ public class Alteration_UnitStatusFx : Alteration
         // The result multiplies the 2D layer's transparency by 1 when the active empire sees the
         // unit's tile and by 0 when it does not. For example, a layer opacity of 0.25 on a visible
         // tile leaves 0.75 of the light.
-        float num = 1f;
+        float lightFactor = 1f;
         if (layer2DEmpire != null && layer2DEmpire.Opacity > 0f)
         {
-            num *= 1f - layer2DEmpire.Opacity;
+            lightFactor *= 1f - layer2DEmpire.Opacity;
         }
         if (visibilityMap != null)
         {
             Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
             int bits = empire.Bits;
-            bool b = (visibilityMap.GetValue(WorldBattleUnit.WorldPosition) & bits) != 0;
-            num *= (b ? 1 : 0);
+            bool isVisible = (visibilityMap.GetValue(WorldBattleUnit.WorldPosition) & bits) != 0;
+            lightFactor *= (isVisible ? 1 : 0);
         }
         if (statusFxLights != null)
         {
@@ -257,7 +257,7 @@ public class Alteration_UnitStatusFx : Alteration
             {
                 // The intensity is rebuilt each frame from the stored default, the current fade
                 // value and this factor, so it recovers once the unit is visible again.
-                statusFxLights[i].intensity = statusFxLightsDefaultIntensity[statusFxLights[i]] * fadeValueCurrent * num;
+                statusFxLights[i].intensity = statusFxLightsDefaultIntensity[statusFxLights[i]] * fadeValueCurrent * lightFactor;
             }
         }
     }
@@ -283,16 +283,16 @@ public class Alteration_UnitStatusFx : Alteration
             // A reversed fade starts from the current value and runs for the matching share of the
             // full duration. For example, fading out from 0.4 with FadeOutDuration 0.5 takes 0.4 ×
             // 0.5 = 0.2 seconds.
-            float num;
+            float remainingFraction;
             if (fadeValueCurrent < fadeStartValue)
             {
-                num = Mathf.Abs((fadeEndValue - fadeValueCurrent) / (fadeEndValue - fadeStartValue));
+                remainingFraction = Mathf.Abs((fadeEndValue - fadeValueCurrent) / (fadeEndValue - fadeStartValue));
             }
             else
             {
-                num = Mathf.Abs((fadeEndValue - fadeValueCurrent) / (fadeEndValue - fadeStartValue));
+                remainingFraction = Mathf.Abs((fadeEndValue - fadeValueCurrent) / (fadeEndValue - fadeStartValue));
             }
-            fadeDurationCurrent = num * duration;
+            fadeDurationCurrent = remainingFraction * duration;
             fadeStartValue = fadeValueCurrent;
         }
         else
@@ -306,20 +306,20 @@ public class Alteration_UnitStatusFx : Alteration
 
     private bool UpdateFading()
     {
-        bool flag = false;
-        double num = Game.Time;
-        double num2 = num - fadeStartingTime;
+        bool isComplete = false;
+        double now = Game.Time;
+        double elapsed = now - fadeStartingTime;
         // The progress is clamped to 1. Returning false marks the fade as complete on the frame it
         // reaches its end value.
-        float num3 = (float)num2 / fadeDurationCurrent;
-        if (num3 > 1f)
+        float progress = (float)elapsed / fadeDurationCurrent;
+        if (progress > 1f)
         {
-            num3 = 1f;
-            flag = true;
+            progress = 1f;
+            isComplete = true;
         }
-        fadeValueCurrent = num3 * (fadeEndValue - fadeStartValue) + fadeStartValue;
+        fadeValueCurrent = progress * (fadeEndValue - fadeStartValue) + fadeStartValue;
         SetFadingValue(fadeValueCurrent);
-        return !flag;
+        return !isComplete;
     }
 
     private void SetFadingValue(float fadingValue)
