@@ -25,14 +25,14 @@ public class AICommander_PacifyRegion : AICommander, IXmlSerializable
         }
         // -1 means no target, which is what WriteXml writes when RegionTarget is null. Any other
         // value indexes the current game's world regions, so the game must already be loaded.
-        int num = reader.GetAttribute<int>("RegionTargetIndex");
+        int regionIndex = reader.GetAttribute<int>("RegionTargetIndex");
         this.RegionTarget = null;
-        if (num != -1)
+        if (regionIndex != -1)
         {
-            IGameService service = Services.GetService<IGameService>();
-            Game game = service.Game as Game;
+            IGameService gameService = Services.GetService<IGameService>();
+            Game game = gameService.Game as Game;
             World world = game.World;
-            this.RegionTarget = world.Regions[num];
+            this.RegionTarget = world.Regions[regionIndex];
         }
         // The commander's own attributes are read before the base call, just as WriteXml writes
         // them before calling base.WriteXml.
@@ -69,20 +69,20 @@ public class AICommander_PacifyRegion : AICommander, IXmlSerializable
         // Expects RegionTarget to be set; a region with no minor empire gets no mission.
         if (this.RegionTarget.MinorEmpire != null)
         {
-            BarbarianCouncil agency = this.RegionTarget.MinorEmpire.GetAgency<BarbarianCouncil>();
-            if (!agency.HasAllVillagesBeenPacified)
+            BarbarianCouncil barbarianCouncil = this.RegionTarget.MinorEmpire.GetAgency<BarbarianCouncil>();
+            if (!barbarianCouncil.HasAllVillagesBeenPacified)
             {
                 base.PopulationFirstMissionFromCategory(this.Category.ToString(), new object[] { this.RegionTarget });
             }
             else
             {
-                DepartmentOfDefense agency2 = this.RegionTarget.MinorEmpire.GetAgency<DepartmentOfDefense>();
-                if (agency2 != null && agency2.Armies.Count > 0)
+                DepartmentOfDefense departmentOfDefense = this.RegionTarget.MinorEmpire.GetAgency<DepartmentOfDefense>();
+                if (departmentOfDefense != null && departmentOfDefense.Armies.Count > 0)
                 {
                     Tags tags = new Tags();
                     tags.AddTag("Offense");
                     tags.AddTag("Army");
-                    base.PopulationFirstMissionFromCategory(tags, new object[] { agency2.Armies[0] });
+                    base.PopulationFirstMissionFromCategory(tags, new object[] { departmentOfDefense.Armies[0] });
                 }
             }
         }
@@ -97,8 +97,8 @@ public class AICommander_PacifyRegion : AICommander, IXmlSerializable
         }
         if (this.RegionTarget.MinorEmpire != null)
         {
-            BarbarianCouncil agency = this.RegionTarget.MinorEmpire.GetAgency<BarbarianCouncil>();
-            if (agency.HasAllVillagesBeenPacified)
+            BarbarianCouncil barbarianCouncil = this.RegionTarget.MinorEmpire.GetAgency<BarbarianCouncil>();
+            if (barbarianCouncil.HasAllVillagesBeenPacified)
             {
                 // Walks backwards so that the indices of entries not yet visited stay valid if
                 // cancelling removes an entry from Missions.
@@ -110,8 +110,8 @@ public class AICommander_PacifyRegion : AICommander, IXmlSerializable
                     }
                 }
             }
-            DepartmentOfDefense agency2 = this.RegionTarget.MinorEmpire.GetAgency<DepartmentOfDefense>();
-            if (agency2 != null && agency2.Armies.Count == 0)
+            DepartmentOfDefense departmentOfDefense = this.RegionTarget.MinorEmpire.GetAgency<DepartmentOfDefense>();
+            if (departmentOfDefense != null && departmentOfDefense.Armies.Count == 0)
             {
                 for (int j = this.Missions.Count - 1; j >= 0; j--)
                 {
@@ -126,10 +126,10 @@ public class AICommander_PacifyRegion : AICommander, IXmlSerializable
 
     public override int GetRecruiterLevel(AICommanderMission mission)
     {
-        int num = base.GetRecruiterLevel(mission);
+        int recruiterLevel = base.GetRecruiterLevel(mission);
         // Uses integer division: a base level of 6 with priority 2 gives 3, and with priority 4
         // gives 1.
-        return num / this.PacificationPriority;
+        return recruiterLevel / this.PacificationPriority;
     }
 
     public override void PostMessage()
