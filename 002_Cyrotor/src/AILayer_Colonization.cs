@@ -86,22 +86,22 @@ public class AILayer_Colonization : AILayerCommanderController
 		// after it even when no position was found, so lower-ranked regions wait for a later pass.
 		if (this.TrySelectRegionToColonize(this.AIEntity.Empire, out regions))
 		{
-			IGameService service1 = Services.GetService<IGameService>();
-			IWorldPositionningService service2 = service1.Game.Services.GetService<IWorldPositionningService>();
+			IGameService gameService = Services.GetService<IGameService>();
+			IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 			for (int i = 0; i < regions.Count; i++)
 			{
 				if (!this.IsCommanderAssociatedToRegion(regions[i]))
 				{
-					WorldPosition[] worldPositionArray = null;
-					this.SelectPositionToColonize(regions[i], out worldPositionArray, false);
-					if (worldPositionArray != null)
+					WorldPosition[] positions = null;
+					this.SelectPositionToColonize(regions[i], out positions, false);
+					if (positions != null)
 					{
 						AICommander_Colonization aICommanderColonization = new AICommander_Colonization()
 						{
 							AIPlayer = this.AIEntity.AIPlayer,
 							Empire = this.AIEntity.Empire,
                             RegionTarget = regions[i],
-							ListOfPosition = worldPositionArray,
+							ListOfPosition = positions,
 							Escort = true,
 							Immediate = false
 						};
@@ -121,20 +121,20 @@ public class AILayer_Colonization : AILayerCommanderController
 				Region region = worldPositionningService.GetRegion(departmentOfDefense.Armies[0].WorldPosition);
 				if (!this.IsCommanderAssociatedToRegion(region))
 				{
-					WorldPosition[] worldPositionArray1 = null;
-					this.SelectPositionToColonize(region, out worldPositionArray1, true);
-					if (worldPositionArray1 != null)
+					WorldPosition[] positions = null;
+					this.SelectPositionToColonize(region, out positions, true);
+					if (positions != null)
 					{
-						AICommander_Colonization aICommanderColonization1 = new AICommander_Colonization()
+						AICommander_Colonization aICommanderColonization = new AICommander_Colonization()
 						{
 							AIPlayer = this.AIEntity.AIPlayer,
 							Empire = this.AIEntity.Empire,
                             RegionTarget = region,
-							ListOfPosition = worldPositionArray1,
+							ListOfPosition = positions,
 							Escort = false,
 							Immediate = true
 						};
-						base.AddCommander(aICommanderColonization1, false);
+						base.AddCommander(aICommanderColonization, false);
 					}
 				}
 			}
@@ -167,8 +167,8 @@ public class AILayer_Colonization : AILayerCommanderController
 		{
 			return true;
 		}
-		WorldPosition item = worldPath.WorldPositions[(int)worldPath.ControlPoints[numberOfTurn - 1]];
-		return item == destination && item == worldPath.WorldPositions[worldPath.Length - 1];
+		WorldPosition turnEndPosition = worldPath.WorldPositions[(int)worldPath.ControlPoints[numberOfTurn - 1]];
+		return turnEndPosition == destination && turnEndPosition == worldPath.WorldPositions[worldPath.Length - 1];
 	}
 
 	/// <summary>
@@ -265,13 +265,13 @@ public class AILayer_Colonization : AILayerCommanderController
 		AIParameter.AIModifier[] parameterModiferByName = layer.GetParameterModiferByName(AILayer_Strategy.ColonizationParameterModifier);
 		if (parameterModiferByName != null)
 		{
-			for (int i = 0; i < (int)parameterModiferByName.Length; i++)
+			for (int i = 0; i < parameterModiferByName.Length; i++)
 			{
 				this.decisionMakerPosition.RegisterOutput(parameterModiferByName[i].Name);
 			}
 		}
 		Cyrotor.Unity.AI.Decision[] decisionArray = this.decisionMakerPosition.EvaluateDecisions(worldPositionColonizationScore);
-		if (decisionArray == null || (int)decisionArray.Length == 0)
+		if (decisionArray == null || decisionArray.Length == 0)
 		{
 			sortedPosition = null;
 			return false;
@@ -279,16 +279,16 @@ public class AILayer_Colonization : AILayerCommanderController
 		// This always works out to the full decision count. For example, 8 decisions give max(8,
 		// min(8, 5)) = 8, so every ranked position is kept and the 5-candidate constant does not
 		// cap it.
-		int num1 = Math.Max((int)decisionArray.Length, Math.Min((int)decisionArray.Length, 5));
-		IGameService service1 = Services.GetService<IGameService>();
-		IPathfindingService pathfindingService = service1.Game.Services.GetService<IPathfindingService>();
-		WorldPosition[] worldPositionArray = new WorldPosition[num1];
-		for (int j = 0; j < num1; j++)
+		int positionCount = Math.Max(decisionArray.Length, Math.Min(decisionArray.Length, 5));
+		IGameService gameService = Services.GetService<IGameService>();
+		IPathfindingService pathfindingService = gameService.Game.Services.GetService<IPathfindingService>();
+		WorldPosition[] positions = new WorldPosition[positionCount];
+		for (int j = 0; j < positionCount; j++)
 		{
 			WorldPositionScore element = (WorldPositionScore)decisionArray[j].Element;
-			worldPositionArray[j] = element.WorldPosition;
+			positions[j] = element.WorldPosition;
 		}
-		sortedPosition = worldPositionArray;
+		sortedPosition = positions;
 		return true;
 	}
 
