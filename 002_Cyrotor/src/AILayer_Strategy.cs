@@ -64,15 +64,15 @@ public class AILayer_Strategy : AILayer, IXmlSerializable                       
 				// Type.GetType returns null if the string is not a name it can resolve.
 				// Activator.CreateInstance then throws, and the catch below handles it.
 				Type type = Type.GetType(attribute);                                                           // Line: 73
-				AIStrategicPlan obj = (AIStrategicPlan)Activator.CreateInstance(type);                          // Line: 74
+				AIStrategicPlan plan = (AIStrategicPlan)Activator.CreateInstance(type);                         // Line: 74
 				// The plan must be initialized with its database definition before ReadXml, so the
 				// read state sits on a fully set-up plan.
-				obj.Initialize(this, this.AIEntity as AIEntity_Empire, this.aiStrategicPlanDatabase.GetValue(obj.Name)); // Line: 75
-				obj.ReadXml(reader);                                                                            // Line: 76
+				plan.Initialize(this, this.AIEntity as AIEntity_Empire, this.aiStrategicPlanDatabase.GetValue(plan.Name)); // Line: 75
+				plan.ReadXml(reader);                                                                           // Line: 76
 				// The type is registered with a null state first; RegisterInitialState then
 				// attaches the restored instance to it.
 				this.finiteStateMachine.RegisterState(type, null);                                              // Line: 77
-				this.finiteStateMachine.RegisterInitialState(type, obj);                                        // Line: 78
+				this.finiteStateMachine.RegisterInitialState(type, plan);                                       // Line: 78
 				// Closes the element the plan was read from, so the reader is left where the
 				// caller expects it.
 				reader.ReadEndElement();                                                                        // Line: 79
@@ -128,17 +128,17 @@ public class AILayer_Strategy : AILayer, IXmlSerializable                       
 		if (scoringByName != null)                                                                                      // Line: 116
 		{                                                                                                               // Line: 117
 			StaticString staticString = (StaticString)commanderCategory.ToString();                                 // Line: 118
-			int num = 0;                                                                                            // Line: 119
+			int missionCount = 0;                                                                                   // Line: 119
 			// Returns 0 when the category has no key, which is the case before Load has seeded the
 			// dictionary.
-			if (this.currentCommanderMissionCountByCategory.TryGetValue(staticString, out num))                     // Line: 120
+			if (this.currentCommanderMissionCountByCategory.TryGetValue(staticString, out missionCount))            // Line: 120
 			{                                                                                                       // Line: 121
-				float a = 0f;                                                                                   // Line: 122
+				float currentShare = 0f;                                                                        // Line: 122
 				// A total of zero or less is treated as 1, so there is no division by zero; the
 				// share is then just this category's count.
-				float b = (float)((this.currentSumOfCommanderMissionCount <= 0) ? 1 : this.currentSumOfCommanderMissionCount); // Line: 123
-				a = (float)num / b;                                                                             // Line: 124
-				int num2 = 9;                                                                                   // Line: 125
+				float totalCount = (float)((this.currentSumOfCommanderMissionCount <= 0) ? 1 : this.currentSumOfCommanderMissionCount); // Line: 123
+				currentShare = (float)missionCount / totalCount;                                                // Line: 124
+				int scale = 9;                                                                                  // Line: 125
 				for (int i = 0; i < scoringByName.Length; i++)                                                  // Line: 126
 				{                                                                                               // Line: 127
 					if ((StaticString)scoringByName[i].Name == staticString)                                // Line: 128
@@ -151,9 +151,9 @@ public class AILayer_Strategy : AILayer, IXmlSerializable                       
 						}                                                                               // Line: 134
 						// When the category is already at or above its target, the clamp keeps the
 						// result at 0 instead of going negative.
-						float b2 = Math.Max(0f, value - a);                                             // Line: 136
-						int b3 = Math.Min(1, (int)(b2 * (float)num2));                                  // Line: 137
-						return b3;                                                                      // Line: 138
+						float shortfall = Math.Max(0f, value - currentShare);                           // Line: 136
+						int balance = Math.Min(1, (int)(shortfall * (float)scale));                     // Line: 137
+						return balance;                                                                 // Line: 138
 					}                                                                                       // Line: 139
 				}                                                                                               // Line: 140
 			}                                                                                                       // Line: 141
