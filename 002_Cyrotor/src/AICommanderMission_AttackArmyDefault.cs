@@ -23,12 +23,12 @@ public class AICommanderMission_AttackArmyDefault : AICommanderMission, IXmlSeri
 	{
 		// A zero GUID is saved when there is no target; only a valid GUID is looked up, and an
 		// entity that is not an Army leaves the target null.
-		GameEntityGUID attribute = (GameEntityGUID)reader.GetAttribute<ulong>("TargetGUID");
-		if (attribute.IsValid)
+		GameEntityGUID targetGuid = (GameEntityGUID)reader.GetAttribute<ulong>("TargetGUID");
+		if (targetGuid.IsValid)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-			service2.TryGetValue(attribute, out var value);
+			IGameService gameService = Services.GetService<IGameService>();
+			IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+			gameEntityRepositoryService.TryGetValue(targetGuid, out var value);
 			TargetArmy = (value as Army);
 		}
 		base.ReadXml(reader);
@@ -140,18 +140,18 @@ public class AICommanderMission_AttackArmyDefault : AICommanderMission, IXmlSeri
 			// commander mission keeps running.
 			if (errorCode == AIArmyMission.AIArmyMissionErrorCode.TargetLocked)
 			{
-				IGameService service = Services.GetService<IGameService>();
-				IEncounterRepositoryService service2 = service.Game.Services.GetService<IEncounterRepositoryService>();
-				bool flag = false;
-				foreach (Encounter item in service2)
+				IGameService gameService = Services.GetService<IGameService>();
+				IEncounterRepositoryService encounterRepositoryService = gameService.Game.Services.GetService<IEncounterRepositoryService>();
+				bool attackHappened = false;
+				foreach (Encounter encounter in encounterRepositoryService)
 				{
-					if (item.Contenders.Find((Contender match) => match.Garrison.GUID == AIDataArmyGUID) != null && item.Contenders.Find((Contender match) => match.Garrison.GUID == TargetArmy.GUID) != null)
+					if (encounter.Contenders.Find((Contender match) => match.Garrison.GUID == AIDataArmyGUID) != null && encounter.Contenders.Find((Contender match) => match.Garrison.GUID == TargetArmy.GUID) != null)
 					{
-						flag = true;
+						attackHappened = true;
 						break;
 					}
 				}
-				if (flag)
+				if (attackHappened)
 				{
 					Completion = AICommanderMissionCompletion.Success;
 					break;
