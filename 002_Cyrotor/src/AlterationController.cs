@@ -50,9 +50,9 @@ public class AlterationController : Cyrotor.Unity.Framework.Behaviour
 	public void AddAlteration(StaticString className)
 	{
 		IDatabase<AlterationData> database = Databases.GetDatabase<AlterationData>(false);
-		foreach (Alteration current in this.alterations)
+		foreach (Alteration existing in this.alterations)
 		{
-			if (current.Name == className)
+			if (existing.Name == className)
 			{
 				return;
 			}
@@ -62,7 +62,7 @@ public class AlterationController : Cyrotor.Unity.Framework.Behaviour
 		// component is still added, with no priority or prefab values copied.
 		if (database.TryGetValue(className, out alterationData) && this.alterations != null)
 		{
-			foreach (Alteration current2 in this.alterations)
+			foreach (Alteration existing in this.alterations)
 			{
 				if (alterationData.IncompatibleAlterations != null)
 				{
@@ -70,7 +70,7 @@ public class AlterationController : Cyrotor.Unity.Framework.Behaviour
 					for (int i = 0; i < incompatibleAlterations.Length; i++)
 					{
 						AlterationData.IncompatibleAlteration incompatibleAlteration = incompatibleAlterations[i];
-						if (current2.Name == incompatibleAlteration.Name)
+						if (existing.Name == incompatibleAlteration.Name)
 						{
 							return;
 						}
@@ -93,23 +93,23 @@ public class AlterationController : Cyrotor.Unity.Framework.Behaviour
 				alteration.Priority = alteration.AlterationData.Priority;
 				if (!string.IsNullOrEmpty(alterationData.PrefabPath))
 				{
-					GameObject gameObject = Resources.Load(alterationData.PrefabPath) as GameObject;
-					if (gameObject != null)
+					GameObject prefab = Resources.Load(alterationData.PrefabPath) as GameObject;
+					if (prefab != null)
 					{
-						Alteration alteration2 = gameObject.GetComponent(typeof(Alteration)) as Alteration;
-						if (alteration2 != null)
+						Alteration prefabAlteration = prefab.GetComponent(typeof(Alteration)) as Alteration;
+						if (prefabAlteration != null)
 						{
 							// Copies every public instance field from the prefab's alteration onto
 							// this instance. A field of the prefab's type that this instance's type
 							// lacks is skipped.
-							FieldInfo[] fields = alteration2.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy);
+							FieldInfo[] fields = prefabAlteration.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy);
 							for (int i = 0; i < fields.Length; i++)
 							{
 								FieldInfo fieldInfo = fields[i];
 								FieldInfo field = alteration.GetType().GetField(fieldInfo.Name, BindingFlags.Instance | BindingFlags.Public);
 								if (field != null)
 								{
-									field.SetValue(alteration, fieldInfo.GetValue(alteration2));
+									field.SetValue(alteration, fieldInfo.GetValue(prefabAlteration));
 								}
 							}
 						}
