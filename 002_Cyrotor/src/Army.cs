@@ -101,17 +101,17 @@ public class Army : Garrison, Cyrotor.Xml.Serialization.IXmlSerializable, IPathf
 	/// </summary>
 	private void Army_Refreshed(object sender)
 	{
-		int num = LineOfSightVisionRange;
-		if (num != lastLineOfSightRange)
+		int visionRange = LineOfSightVisionRange;
+		if (visionRange != lastLineOfSightRange)
 		{
 			LineOfSightDirty = true;
-			lastLineOfSightRange = num;
+			lastLineOfSightRange = visionRange;
 		}
-		int num2 = LineOfSightVisionHeight;
-		if (num2 != lastLineOfSightHeight)
+		int visionHeight = LineOfSightVisionHeight;
+		if (visionHeight != lastLineOfSightHeight)
 		{
 			LineOfSightDirty = true;
-			lastLineOfSightHeight = num2;
+			lastLineOfSightHeight = visionHeight;
 		}
 	}
 	private void OnWorldPositionChange(WorldPosition lastPosition, WorldPosition newPosition)
@@ -291,13 +291,13 @@ public class Army : Garrison, Cyrotor.Xml.Serialization.IXmlSerializable, IPathf
 			{
 				return this.userDefinedName;
 			}
-			ILocalizationService service = Services.GetService<ILocalizationService>();
-			if (service != null)
+			ILocalizationService localizationService = Services.GetService<ILocalizationService>();
+			if (localizationService != null)
 			{
 				// The localization key is "%" plus the name, and the plain name is the fallback
 				// when no translation exists.
 				string value = "%" + base.Name;
-				return service.Localize(value, base.Name);
+				return localizationService.Localize(value, base.Name);
 			}
 			return base.Name;
 		}
