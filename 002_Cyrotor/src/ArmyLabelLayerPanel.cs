@@ -125,8 +125,8 @@ public class ArmyLabelLayerPanel : GuiPlayerControllerPanel
 			return;
 		}
 		this.cameraController = this.WorldViewTechnique.WorldView.CameraController;
-		ILayerService service = this.WorldViewTechnique.GetService<ILayerService>();
-		this.armyLabelLayer = service.GetLayer<ArmyLabelLayer>();
+		ILayerService layerService = this.WorldViewTechnique.GetService<ILayerService>();
+		this.armyLabelLayer = layerService.GetLayer<ArmyLabelLayer>();
 		if (this.armyLabelLayer != null)
 		{
 			this.armyLabelLayer.FadeInBegin += this.ArmyLabelLayer_FadeInBegin;
@@ -158,35 +158,35 @@ public class ArmyLabelLayerPanel : GuiPlayerControllerPanel
 	private void RefreshWorldEntityBinding(AgeTransform tableitem, IWorldEntityWithCulling worldEntity, int index)
 	{
 		WorldArmy worldArmy = worldEntity as WorldArmy;
-		ArmyLabel component = tableitem.GetComponent<ArmyLabel>();
+		ArmyLabel armyLabel = tableitem.GetComponent<ArmyLabel>();
 		IVisibilityService visibilityService = base.Game.Services.GetService<IVisibilityService>();
 		// Armies at positions the bound empire cannot see get their label unbound and hidden.
 		// Without the positioning service this check is skipped.
 		if (this.WorldPositionningService != null && !visibilityService.IsWorldPositionVisibleFor(worldArmy.WorldPosition, this.Empire))
 		{
-			if (component.Army != null)
+			if (armyLabel.Army != null)
 			{
-				component.Unbind();
+				armyLabel.Unbind();
 			}
 			tableitem.Visible = false;
 			return;
 		}
 		// Content is refreshed every tenth fixed tick, but position is updated on every call. A
 		// label that gets a new army is refreshed at once.
-		bool flag = this.counter % 10 == 0;
-		if (component.Army != worldArmy.Army)
+		bool needsRefresh = this.counter % 10 == 0;
+		if (armyLabel.Army != worldArmy.Army)
 		{
-			component.Bind(worldArmy.Army, base.GuiService.GuiPanelHelper, base.GuiService);
+			armyLabel.Bind(worldArmy.Army, base.GuiService.GuiPanelHelper, base.GuiService);
 			tableitem.Visible = true;
-			flag = true;
+			needsRefresh = true;
 		}
 		Vector3 anchorPosition = ((IWorldEntityWithInterfaceConstraintCulling)worldArmy).AnchorPosition;
-		Vector3 vector = this.cameraController.Camera.WorldToScreenPoint(anchorPosition);
+		Vector3 screenPosition = this.cameraController.Camera.WorldToScreenPoint(anchorPosition);
 		// Screen y grows upward while GUI y grows downward, hence the Screen.height flip.
 		// Subtracting half the width centres the label, and subtracting the full height puts it
 		// above the anchor. For example, the point (500, 300) with an 80 by 40 label on a 1080
 		// pixel high screen gives (460, 740).
-		Vector2 vector2 = new Vector3(vector.x - component.Width * 0.5f, (float)Screen.height - vector.y - component.Height);
+		Vector2 labelPosition = new Vector3(screenPosition.x - armyLabel.Width * 0.5f, (float)Screen.height - screenPosition.y - armyLabel.Height);
 		if (this.WorldPositionningService != null)
 		{
 			Region region = this.WorldPositionningService.GetRegion(worldArmy.WorldPosition);
@@ -194,14 +194,14 @@ public class ArmyLabelLayerPanel : GuiPlayerControllerPanel
 			// label width.
 			if (region != null && region.City != null && region.City.WorldPosition == worldArmy.WorldPosition)
 			{
-				vector2.x -= component.AgeTransform.Width;
+				labelPosition.x -= armyLabel.AgeTransform.Width;
 			}
 		}
-		component.AgeTransform.X = vector2.x;
-		component.AgeTransform.Y = vector2.y;
-		if (flag)
+		armyLabel.AgeTransform.X = labelPosition.x;
+		armyLabel.AgeTransform.Y = labelPosition.y;
+		if (needsRefresh)
 		{
-			component.RefreshContent();
+			armyLabel.RefreshContent();
 		}
 	}
 
@@ -225,10 +225,10 @@ public class ArmyLabelLayerPanel : GuiPlayerControllerPanel
 				IList<AgeTransform> children = this.LabelsTable.GetChildren();
 				for (int i = definedEntities.Count; i < children.Count; i++)
 				{
-					ArmyLabel component = children[i].GetComponent<ArmyLabel>();
-					if (component.Army != null)
+					ArmyLabel armyLabel = children[i].GetComponent<ArmyLabel>();
+					if (armyLabel.Army != null)
 					{
-						component.Unbind();
+						armyLabel.Unbind();
 					}
 					children[i].Visible = false;
 				}
