@@ -156,23 +156,23 @@ public class BattleActionsPanel : GuiPanel
 
         // Width is padding on both sides plus visible items and the gaps between them; for example
         // X=10, item width 80, 3 items, spacing 5 gives 20+240+10=270.
-        int count1 = this.BattleActionsTable.ComputeVisibleChildren();
-        float num = 2f * this.BattleActionsTable.X;
-        if (count1 > 0)
+        int visibleCount = this.BattleActionsTable.ComputeVisibleChildren();
+        float width = 2f * this.BattleActionsTable.X;
+        if (visibleCount > 0)
         {
-            num += this.BattleActionsTable.GetChildren()[0].Width * (float)count1;
-            num += (float)(count1 - 1) * this.BattleActionsTable.HorizontalSpacing;
+            width += this.BattleActionsTable.GetChildren()[0].Width * (float)visibleCount;
+            width += (float)(visibleCount - 1) * this.BattleActionsTable.HorizontalSpacing;
         }
         // Children reserved beyond the visible count are hidden so stale buttons from an earlier
         // refresh do not show.
         for (int index = 0; index < this.BattleActionsTable.GetChildren().Count; ++index)
         {
-            this.BattleActionsTable.GetChildren()[index].Visible = index < count1;
+            this.BattleActionsTable.GetChildren()[index].Visible = index < visibleCount;
         }
         // Never narrower than the width captured at load.
-        base.AgeTransform.Width = (double)num <= (double)this.minWidth ? this.minWidth : num;
+        base.AgeTransform.Width = (double)width <= (double)this.minWidth ? this.minWidth : width;
 
-        AgeTransform ageTransform = ((Component)this.BattleStrategyPanel).GetComponent<AgeTransform>();
+        AgeTransform ageTransform = this.BattleStrategyPanel.GetComponent<AgeTransform>();
         // Placed to the right of the strategy panel, so that panel's width must be current before
         // this runs.
         base.AgeTransform.PixelOffsetLeft = ageTransform.PixelOffsetLeft + ageTransform.Width + base.AgeTransform.PixelMarginBottom;
