@@ -100,21 +100,21 @@ public class BattleEffect_ChangeBattlePeriodDurationValue : BattleEffect
 				interpreterContext.Register("InitiatorTarget", unitTarget.Unit.SimulationObject);
 			}
 		}
-		object obj = Interpreter.Execute(this.interpreterTokens, interpreterContext);
+		object result = Interpreter.Execute(this.interpreterTokens, interpreterContext);
 
-		float num;
+		float parsedValue;
 		// A string result is parsed with invariant culture so "1.5" works on any locale; anything
 		// still not a float aborts the effect.
-		if (obj is string && float.TryParse((string)obj, NumberStyles.Any, CultureInfo.InvariantCulture, out num))
+		if (result is string && float.TryParse((string)result, NumberStyles.Any, CultureInfo.InvariantCulture, out parsedValue))
 		{
-			obj = num;
+			result = parsedValue;
 		}
-		if (obj == null || !(obj is float))
+		if (result == null || !(result is float))
 		{
 			return;
 		}
 		// Flooring means 2.9 becomes 2 and -0.5 becomes -1.
-		int num2 = UnityEngine.Mathf.FloorToInt((float)obj);
+		int roundDelta = UnityEngine.Mathf.FloorToInt((float)result);
 		foreach (ActivePeriod activePeriode in battleEffectContext.Simulation.GetTargetActivePeriods(battleEffectContext.Target))
 		{
 			if (activePeriode.Period.Type != PeriodType)
@@ -124,13 +124,13 @@ public class BattleEffect_ChangeBattlePeriodDurationValue : BattleEffect
 			switch(Operation)
 			{
 			case OperationType.Addition:
-				activePeriode.RemainingRound += num2;
+				activePeriode.RemainingRound += roundDelta;
 				break;
 			case OperationType.Affectation:
-				activePeriode.RemainingRound = num2;
+				activePeriode.RemainingRound = roundDelta;
 				break;
 			case OperationType.Subtraction:
-				activePeriode.RemainingRound -= num2;
+				activePeriode.RemainingRound -= roundDelta;
 				break;
 			}
 		}
