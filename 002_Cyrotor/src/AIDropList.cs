@@ -45,15 +45,15 @@ public class AIDropList : MonoBehaviour
 		AICityState[] values = database.GetValues();
 		IGuiPanelHelper guiPanelHelper = Services.GetService<IGuiService>().GuiPanelHelper;
 		GuiElement guiElement;
-		Texture2D item;
+		Texture2D icon;
 		// The None entry is added first so that, when its icon loads, it sits at index 0 with
 		// StaticString.Empty as its value.
 		if (guiPanelHelper.TryGetGuiElement("AdministrationSpecialization_None", out guiElement))
 		{
 			this.administrationSpecializationTooltips.Add(guiElement.Description);
-			if (guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out item))
+			if (guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out icon))
 			{
-				this.administrationSpecializationImages.Add(item);
+				this.administrationSpecializationImages.Add(icon);
 				this.administrationSpecialization.Add(StaticString.Empty);
 			}
 		}
@@ -62,9 +62,9 @@ public class AIDropList : MonoBehaviour
 			if (values[i].IsGuiCompliant && guiPanelHelper.TryGetGuiElement(values[i].Name, out guiElement))
 			{
 				this.administrationSpecializationTooltips.Add(guiElement.Description);
-				if (guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out item))
+				if (guiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out icon))
 				{
-					this.administrationSpecializationImages.Add(item);
+					this.administrationSpecializationImages.Add(icon);
 					this.administrationSpecialization.Add(values[i].Name);
 				}
 			}
@@ -82,10 +82,10 @@ public class AIDropList : MonoBehaviour
 			this.AItype.SelectedItem = 0;
 			if (!StaticString.IsNullOrEmpty(this.City.AdministrationSpeciality))
 			{
-				int num = this.administrationSpecialization.FindIndex((StaticString match) => match == this.City.AdministrationSpeciality);
-				if (num >= 0)
+				int selectedIndex = this.administrationSpecialization.FindIndex((StaticString match) => match == this.City.AdministrationSpeciality);
+				if (selectedIndex >= 0)
 				{
-					this.AItype.SelectedItem = num;
+					this.AItype.SelectedItem = selectedIndex;
 					// The tooltip is pushed only when the table has an entry at the selected
 					// index.
 					if (this.AItype.TooltipTable != null && this.AItype.TooltipTable.Length > this.AItype.SelectedItem)
@@ -118,12 +118,12 @@ public class AIDropList : MonoBehaviour
 		if (selectedItem >= 0 && selectedItem < this.administrationSpecialization.Count)
 		{
 			OrderChangeAdministrationSpeciality order = new OrderChangeAdministrationSpeciality(this.City.GUID, this.administrationSpecialization[selectedItem]);
-			IGameService service = Services.GetService<IGameService>();
-			IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-			if (service2 != null)
+			IGameService gameService = Services.GetService<IGameService>();
+			IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+			if (playerControllerRepositoryService != null)
 			{
 				Ticket ticket;
-				service2.ActivePlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnOrderResponse));
+				playerControllerRepositoryService.ActivePlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnOrderResponse));
 			}
 		}
 	}
