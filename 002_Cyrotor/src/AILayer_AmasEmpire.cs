@@ -116,8 +116,8 @@ public class AILayer_AmasEmpire : AILayer
         if(amas != null)
         {
             DepartmentOfTheInterior doi = Empire.GetAgency<DepartmentOfTheInterior>();
-            float num = 0f;
-            float num2 = 0f;
+            float firstAgentIntensity = 0f;
+            float secondAgentIntensity = 0f;
             // A city lacking an agent adds 0 but still counts in the divisor. For example,
             // intensities 0.8 and missing across two cities give a weight of 0.4.
             for(int i = 0; i < doi.Cities.Count; i++)
@@ -127,17 +127,17 @@ public class AILayer_AmasEmpire : AILayer
                 Agent agent = group.GetAgent(key);
                 if(agent != null)
                 {
-                    num += agent.CriticityMax.Intensity;
+                    firstAgentIntensity += agent.CriticityMax.Intensity;
                 }
                 key = AILayer_AmasEmpire.ResearchAgentNames[1];
                 agent = group.GetAgent(key);
                 if(agent != null)
                 {
-                    num2 += agent.CriticityMax.Intensity;
+                    secondAgentIntensity += agent.CriticityMax.Intensity;
                 }
             }
-            this.researchWeight[0] = num / (float)Math.Max(1, doi.Cities.Count);
-            this.researchWeight[1] = num2 / (float)Math.Max(1, doi.Cities.Count);
+            this.researchWeight[0] = firstAgentIntensity / (float)Math.Max(1, doi.Cities.Count);
+            this.researchWeight[1] = secondAgentIntensity / (float)Math.Max(1, doi.Cities.Count);
             // A missing empire-level agent sets its weight to 0 rather than keeping last pass's
             // value.
             for(int j = 2; j < AILayer_AmasEmpire.ResearchAgentNames.Length; j++)
