@@ -65,9 +65,9 @@ public class AmasCityDataMessage : BlackboardMessage
 		// PopulationRepartitions
 		writer.WriteStartElement("PopulationRepartitions");
 		// A null array is written as Count 0 and reads back as an empty array, not as null.
-		int num = this.PopulationRepartitions != null ? this.PopulationRepartitions.Length : 0;
-		writer.WriteAttributeString<int>("Count", num);
-		for (int i = 0; i < num; i++)
+		int count = this.PopulationRepartitions != null ? this.PopulationRepartitions.Length : 0;
+		writer.WriteAttributeString<int>("Count", count);
+		for (int i = 0; i < count; i++)
 		{
 			writer.WriteElementString<float>("Value", this.PopulationRepartitions[i]);
 		}
@@ -75,9 +75,9 @@ public class AmasCityDataMessage : BlackboardMessage
 
 		// ProductionWeights
 		writer.WriteStartElement("ProductionWeights");
-		num = this.ProductionWeights != null ? this.ProductionWeights.Length : 0;
-		writer.WriteAttributeString<int>("Count", num);
-		for (int i = 0; i < num; i++)
+		count = this.ProductionWeights != null ? this.ProductionWeights.Length : 0;
+		writer.WriteAttributeString<int>("Count", count);
+		for (int i = 0; i < count; i++)
 		{
 			writer.WriteElementString<float>("Value", this.ProductionWeights[i]);
 		}
