@@ -152,17 +152,17 @@ public class AICommander_RegroupArmies : AICommander, IXmlSerializable
         base.RefreshMission();
         if (this.MasterMission != null)
         {
-            bool flag = false;
+            bool masterMissionFound = false;
             // If the first mission is somehow not found in the list, every mission is cancelled.
             for (int i = 0; i < this.Missions.Count; i++)
             {
                 if (this.Missions[i] == this.MasterMission)
                 {
-                    flag = true;
+                    masterMissionFound = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!masterMissionFound)
             {
                 for (int i = this.Missions.Count - 1; i >= 0; i--)
                 {
@@ -256,16 +256,16 @@ public class AICommander_RegroupArmies : AICommander, IXmlSerializable
         {
             return false;
         }
-        int num = 0;
+        int unfinishedCount = 0;
         for (int i = 0; i < this.Missions.Count; i++)
         {
             if (this.Missions[i] != this.MasterMission && this.Missions[i].Completion != AICommanderMission.AICommanderMissionCompletion.Success)
             {
-                num++;
+                unfinishedCount++;
                 break;
             }
         }
-        return num == 0;
+        return unfinishedCount == 0;
     }
 
     /// <summary>
