@@ -85,10 +85,10 @@ public class AIBehaviorTreeNode_Action_ToggleSiege : AIBehaviorTreeNode_Action
 			return BehaviourTreeState.Failure;
 		}
 		City city = gameEntity as City;
-		IGameEntityRepositoryService service = ((Cyrotor.Unity.Framework.IServiceProvider)Cyrotor.Unity.Framework.Services.GetService<IGameService>().Game.Services).GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameService>().Game.Services.GetService<IGameEntityRepositoryService>();
 		// A target that is no longer in the entity repository ends the step as Success, and no
 		// order is sent.
-		if (!service.Contains(gameEntity.GUID))
+		if (!gameEntityRepositoryService.Contains(gameEntity.GUID))
 		{
 			return BehaviourTreeState.Success;
 		}
