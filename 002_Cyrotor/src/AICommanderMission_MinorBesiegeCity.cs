@@ -72,31 +72,31 @@ public class AICommanderMission_MinorBesiegeCity : AICommanderMission, IXmlSeria
 			return true;
 		}
 		IGameService gameService  =  Cyrotor.Unity.Framework.Services.GetService<IGameService>();
-		IWorldPositionningService service  =  gameService.Game.Services.GetService<IWorldPositionningService>();
+		IWorldPositionningService worldPositionningService  =  gameService.Game.Services.GetService<IWorldPositionningService>();
 		DepartmentOfDefense agency  =  this.Commander.Empire.GetAgency<DepartmentOfDefense>();
 		// Starts at float.MaxValue so the first free army always becomes the current best.
-		float num  =  3.40282347E+38F;
-		GameEntityGUID zero  =  GameEntityGUID.Zero;
+		float shortestDistance  =  float.MaxValue;
+		GameEntityGUID nearestArmyGuid  =  GameEntityGUID.Zero;
 		AIData_Army nearestArmy = null;
 		for (int i  =  0; i < agency.Armies.Count; i++)
 		{
 			AIData_Army army;
 			if (this.aiDataRepository.TryGetAIData<AIData_Army>(agency.Armies[i].GUID, out army) && army.CommanderMission == null)
 			{
-				float distance  =  service.GetDistance(agency.Armies[i].WorldPosition, this.TargetCity.WorldPosition);
-				if (distance < num)
+				float distance  =  worldPositionningService.GetDistance(agency.Armies[i].WorldPosition, this.TargetCity.WorldPosition);
+				if (distance < shortestDistance)
 				{
-					zero  =  agency.Armies[i].GUID;
+					nearestArmyGuid  =  agency.Armies[i].GUID;
 					nearestArmy = army;
-					num  =  distance;
+					shortestDistance  =  distance;
 				}
 			}
 		}
 		// Zero means no free army was found; the mission then waits without failing.
-		if (zero != GameEntityGUID.Zero)
+		if (nearestArmyGuid != GameEntityGUID.Zero)
 		{
 			nearestArmy.AssignCommanderMission(this);
-			this.AIDataArmyGUID  =  zero;
+			this.AIDataArmyGUID  =  nearestArmyGuid;
 			return true;
 		}
 		return false;
