@@ -40,8 +40,8 @@ public class AICommanderMission_Pacification : AICommanderMissionWithRequestArmy
         // Any negative index means there is no target, and Load then fails the mission.
         if (attribute > -1)
         {
-            IGameService service = Services.GetService<IGameService>();
-            Game game = service.Game as Game;
+            IGameService gameService = Services.GetService<IGameService>();
+            Game game = gameService.Game as Game;
             World world = game.World;
             this.RegionTarget = world.Regions[attribute];
         }
@@ -257,20 +257,20 @@ public class AICommanderMission_Pacification : AICommanderMissionWithRequestArmy
 
     private bool TrySelectVillageToAttack(AIData_Army aiArmyData, out Village target)
     {
-        IGameService service = Services.GetService<IGameService>();
-        IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
+        IGameService gameService = Services.GetService<IGameService>();
+        IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
         // The scan keeps the smallest distance seen, starting from int.MaxValue. A tie keeps the
         // earlier village, so distances 4, 2 and 2 select the second village.
-        int num = 2147483647;
+        int shortestDistance = int.MaxValue;
         Village village = null;
         for (int i = 0; i < this.barbarianCouncil.Villages.Count; i++)
         {
             if (!this.barbarianCouncil.Villages[i].HasBeenPacified)
             {
-                int distance = service2.GetDistance(aiArmyData.Army.WorldPosition, this.barbarianCouncil.Villages[i].WorldPosition);
-                if (distance < num)
+                int distance = worldPositionningService.GetDistance(aiArmyData.Army.WorldPosition, this.barbarianCouncil.Villages[i].WorldPosition);
+                if (distance < shortestDistance)
                 {
-                    num = distance;
+                    shortestDistance = distance;
                     village = this.barbarianCouncil.Villages[i];
                 }
             }
