@@ -106,22 +106,22 @@ public class AICommanderMission_RoamingDefault : AICommanderMission, IXmlSeriali
 		}
 		WorldPosition worldPosition  =  aIData.Army.WorldPosition;
 		int lineOfSightVisionRange  =  aIData.Army.LineOfSightVisionRange;
-		WorldPosition worldPosition2;
-		bool flag;
+		WorldPosition nextPosition;
+		bool hasNextPosition;
 		// StayInRegion chooses between the farthest tile of the region and a random tile within
 		// the army's sight range.
 		if (this.StayInRegion)
 		{
-			flag = this.TryGetNextPatrolingPositionInRegion(worldPosition, out worldPosition2);
+			hasNextPosition = this.TryGetNextPatrolingPositionInRegion(worldPosition, out nextPosition);
 		}
 		else
 		{
-			flag = this.TryGetNextPatrolingInRange(worldPosition, lineOfSightVisionRange, out worldPosition2);
+			hasNextPosition = this.TryGetNextPatrolingInRange(worldPosition, lineOfSightVisionRange, out nextPosition);
 		}
-		if (flag)
+		if (hasNextPosition)
 		{
 			List<object> parameters = new List<object>();
-			parameters.Add(worldPosition2);
+			parameters.Add(nextPosition);
 			if (this.TryCreateArmyMission(this.AIDataArmyGUID, "MinorFactionRoaming", parameters))
 			{
 				return true;
@@ -215,24 +215,24 @@ public class AICommanderMission_RoamingDefault : AICommanderMission, IXmlSeriali
 		IGameService gameService  =  Services.GetService<IGameService>();
 		WorldCircle worldCircle  =  new WorldCircle(initialPosition, range);
 		Game game  =  gameService.Game as Game;
-		List<WorldPosition> list  =  new List<WorldPosition>(worldCircle.GetWorldPositions(game.World.WorldParameters));
+		List<WorldPosition> candidates  =  new List<WorldPosition>(worldCircle.GetWorldPositions(game.World.WorldParameters));
 		IPathfindingService service  =  gameService.Game.Services.GetService<IPathfindingService>();
 		
-		list.RemoveAll(delegate(WorldPosition match) {
+		candidates.RemoveAll(delegate(WorldPosition match) {
 			return !service.IsTileStopable(match, PathfindingMovementCapacity.Ground, default(PathfindingFlags));
 		});
 		
-		list.RemoveAll(delegate(WorldPosition match) {
+		candidates.RemoveAll(delegate(WorldPosition match) {
 			return !service.IsTilePassable(match, PathfindingMovementCapacity.Ground, default(PathfindingFlags));
 		});
 		
-		if (list.Count == 0)
+		if (candidates.Count == 0)
 		{
 			toReach  =  WorldPosition.Invalid;
 			return false;
 		}
 		System.Random random  =  new System.Random();
-		WorldPosition worldPosition  =  list[random.Next(list.Count)];
+		WorldPosition worldPosition  =  candidates[random.Next(candidates.Count)];
 		toReach  =  worldPosition;
 		// A pick equal to the starting tile counts as no move.
 		if (toReach != WorldPosition.Invalid && toReach != initialPosition)
@@ -250,25 +250,25 @@ public class AICommanderMission_RoamingDefault : AICommanderMission, IXmlSeriali
 	{
 		IGameService gameService  =  Services.GetService<IGameService>();
 		IWorldPositionningService service  =  gameService.Game.Services.GetService<IWorldPositionningService>();
-		List<IWorldPositionable> list  =  new List<IWorldPositionable>();
-		if (service.TryGetListOfTargetInRange(army, -1, true, out list))
+		List<IWorldPositionable> targets  =  new List<IWorldPositionable>();
+		if (service.TryGetListOfTargetInRange(army, -1, true, out targets))
 		{
-			list.Sort(new Comparison<IWorldPositionable>(delegate(IWorldPositionable left, IWorldPositionable right) {
+			targets.Sort(new Comparison<IWorldPositionable>(delegate(IWorldPositionable left, IWorldPositionable right) {
 				return service.GetDistance(left.WorldPosition, army.WorldPosition) - service.GetDistance(right.WorldPosition, army.WorldPosition);
 			}));
 			// Filtering happens after sorting, so list[0] is the nearest remaining entry.
-			list.RemoveAll(delegate(IWorldPositionable match) {
+			targets.RemoveAll(delegate(IWorldPositionable match) {
 				return !(match is Army) && !(match is City);
 			});
-			list.RemoveAll(delegate(IWorldPositionable match) {
+			targets.RemoveAll(delegate(IWorldPositionable match) {
 				// A city besieged by this army's own empire, or not besieged at all (-1), stays a
 				// valid target.
 				return match is City && (match as City).BesiegingEmpireIndex != -1 && (match as City).BesiegingEmpireIndex != army.Empire.Index;
 			});
 			
-			if (list.Count != 0)
+			if (targets.Count != 0)
 			{
-				return list[0];
+				return targets[0];
 			}
 		}
 		return null;
