@@ -33,8 +33,8 @@ public class AIMinorEmpireDeploymentStep : Cyrotor.Xml.Serialization.IXmlSeriali
         // truncates the result. For example, with RandomRange 0.5, NextDouble 0.75 and
         // BaseDuration 10, the factor is 0.5 + 0.5 * 1.5 = 1.25, giving 12.5, which truncates to
         // 12.
-        float num = 1f - definition.RandomRange + definition.RandomRange * (2f * (float)random.NextDouble());
-        this.Duration = (int)((float)definition.BaseDuration * num);
+        float randomFactor = 1f - definition.RandomRange + definition.RandomRange * (2f * (float)random.NextDouble());
+        this.Duration = (int)((float)definition.BaseDuration * randomFactor);
     }
 
     public Cyrotor.StaticString Name { get; private set; }
@@ -56,14 +56,14 @@ public class AIMinorEmpireDeploymentStep : Cyrotor.Xml.Serialization.IXmlSeriali
     {
         // ArmyStayInRegion is read only from version 3 and ArmyAttackAllowed only from version 2.
         // With older data those two properties keep whatever values they already held.
-        int num = reader.ReadVersionAttribute();
+        int version = reader.ReadVersionAttribute();
         this.Name = reader.GetAttribute<string>("Name");
-        if (num >= 3)
+        if (version >= 3)
         {
             this.ArmyStayInRegion = reader.GetAttribute<bool>("ArmyStayInRegion");
         }
         this.ArmySpawnAllowed = reader.GetAttribute<bool>("ArmySpawnAllowed");
-        if (num >= 2)
+        if (version >= 2)
         {
             this.ArmyAttackAllowed = reader.GetAttribute<bool>("ArmyAttackAllowed");
         }
