@@ -50,22 +50,22 @@ public class AIParameter                                                        
 			throw new ArgumentNullException("contextSimulationObject");                                             // Line: 34
 		}                                                                                                               // Line: 35
 		InterpreterContext context = new InterpreterContext(contextSimulationObject);                                   // Line: 36
-		object obj = Interpreter.Execute(this.interpreterTokens, context);                                              // Line: 37
-		if (obj is string)                                                                                              // Line: 38
+		object result = Interpreter.Execute(this.interpreterTokens, context);                                           // Line: 37
+		if (result is string)                                                                                           // Line: 38
 		{                                                                                                               // Line: 39
-			float num;                                                                                              // Line: 41
+			float parsedValue;                                                                                      // Line: 41
 			// float.TryParse uses the current culture, so the decimal separator that is accepted
 			// depends on the machine's settings.
-			if (float.TryParse((string)obj, out num))                                                               // Line: 40
+			if (float.TryParse((string)result, out parsedValue))                                                    // Line: 40
 			{                                                                                                       // Line: 42
-				obj = num;                                                                                      // Line: 43
+				result = parsedValue;                                                                           // Line: 43
 			}                                                                                                       // Line: 44
 		}                                                                                                               // Line: 45
-		if (obj == null || !(obj is float))                                                                             // Line: 46
+		if (result == null || !(result is float))                                                                       // Line: 46
 		{                                                                                                               // Line: 47
 			return 0f;                                                                                              // Line: 48
 		}                                                                                                               // Line: 49
-		return (float)obj;                                                                                              // Line: 50
+		return (float)result;                                                                                           // Line: 50
 	}                                                                                                                       // Line: 51
 
 	/// <summary>
