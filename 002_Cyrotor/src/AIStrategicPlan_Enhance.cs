@@ -34,14 +34,14 @@ public class AIStrategicPlan_Enhance : AIStrategicPlan
         DepartmentOfTheInterior agency = this.aiEmpire.Empire.GetAgency<DepartmentOfTheInterior>();
         if (agency != null)
         {
-            float num = 0f;
+            float totalPopulation = 0f;
             for (int i = 0; i < agency.Cities.Count; i++)
             {
-                num += agency.Cities[i].GetPropertyValue(SimulationProperties.Population);
+                totalPopulation += agency.Cities[i].GetPropertyValue(SimulationProperties.Population);
             }
             // Three cities at 4, 5 and 4 give 13 / 3 ≈ 4.33, which triggers the switch. With no
             // cities, 0 / 0 is NaN and the comparison is false.
-            return num / (float)agency.Cities.Count > 4f;
+            return totalPopulation / (float)agency.Cities.Count > 4f;
         }
         return false;
     }
