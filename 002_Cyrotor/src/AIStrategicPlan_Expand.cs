@@ -56,18 +56,18 @@ public class AIStrategicPlan_Expand : AIStrategicPlan
 
     private bool IsNewColonization()
     {
-        int num = this.lastNumberOfCity;
+        int cityCount = this.lastNumberOfCity;
         DepartmentOfTheInterior agency = this.aiEmpire.Empire.GetAgency<DepartmentOfTheInterior>();
         if (agency != null)
         {
-            num = agency.Cities.Count;
+            cityCount = agency.Cities.Count;
         }
         // Only a rise counts, and the stored count never goes down. With 3 stored and 2 cities
         // now, it returns false and keeps 3, so regaining a third city later is not treated as
         // new.
-        if (this.lastNumberOfCity < num)
+        if (this.lastNumberOfCity < cityCount)
         {
-            this.lastNumberOfCity = num;
+            this.lastNumberOfCity = cityCount;
             return true;
         }
         return false;
