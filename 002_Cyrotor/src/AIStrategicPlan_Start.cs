@@ -34,13 +34,13 @@ public class AIStrategicPlan_Start : AIStrategicPlan
 	/// </summary>
 	private bool IsSecondColonization()
 	{
-		int num = 0;
+		int cityCount = 0;
 		DepartmentOfTheInterior agency = this.aiEmpire.Empire.GetAgency<DepartmentOfTheInterior>();
 		if (agency != null)
 		{
-			num = agency.Cities.Count;
+			cityCount = agency.Cities.Count;
 		}
-		if (!this.firstColonization && num > 1)
+		if (!this.firstColonization && cityCount > 1)
 		{
 			this.firstColonization = true;
 			return true;
