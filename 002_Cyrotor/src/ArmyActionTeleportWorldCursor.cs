@@ -78,18 +78,18 @@ public class ArmyActionTeleportWorldCursor : WorldCursor, IWorldPlacementCursorW
 			}
 			// A destination marker that fails to instantiate is skipped, so gameObjects may hold
 			// fewer entries than targets.
-			GameObject gameObject = WorldEntityMappingService.Instantiate(null, TeleportCursorDestinationMapping);
-			if (!(gameObject != null))
+			GameObject destinationMarker = WorldEntityMappingService.Instantiate(null, TeleportCursorDestinationMapping);
+			if (!(destinationMarker != null))
 			{
 				continue;
 			}
 			WorldPatch worldPatch = GlobalPositionningService.GetWorldPatch(worldPosition);
-			gameObject.transform.parent = worldPatch.RootedTransform;
-			gameObject.transform.localPosition = Vector3.zero;
-			gameObject.transform.localRotation = Quaternion.identity;
+			destinationMarker.transform.parent = worldPatch.RootedTransform;
+			destinationMarker.transform.localPosition = Vector3.zero;
+			destinationMarker.transform.localRotation = Quaternion.identity;
 			Vector3 position = GlobalPositionningService.Get3DPosition(worldPosition);
-			gameObject.transform.position = position;
-			gameObjects.Add(gameObject);
+			destinationMarker.transform.position = position;
+			gameObjects.Add(destinationMarker);
 		}
 	}
 
@@ -167,10 +167,10 @@ public class ArmyActionTeleportWorldCursor : WorldCursor, IWorldPlacementCursorW
 		CreateHighlights();
 		if (Cursor == null)
 		{
-			GameObject gameObject = WorldEntityMappingService.Instantiate(null, TeleportCursorOriginMapping);
-			if (gameObject != null)
+			GameObject originMarker = WorldEntityMappingService.Instantiate(null, TeleportCursorOriginMapping);
+			if (originMarker != null)
 			{
-				Cursor = gameObject;
+				Cursor = originMarker;
 			}
 		}
 		if (Cursor != null)
@@ -211,8 +211,8 @@ public class ArmyActionTeleportWorldCursor : WorldCursor, IWorldPlacementCursorW
 			// nothing hovered just cancels.
 			if (HighlightedCursorTarget != null)
 			{
-				IPlayerControllerRepositoryService service = GameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
-				if (service != null)
+				IPlayerControllerRepositoryService playerControllerRepositoryService = GameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+				if (playerControllerRepositoryService != null)
 				{
 					WorldPosition highlightedPosition = GlobalPositionningService.GetWorldPosition(HighlightedCursorTarget.transform.position);
 					if (highlightedPosition.IsValid)
@@ -223,7 +223,7 @@ public class ArmyActionTeleportWorldCursor : WorldCursor, IWorldPlacementCursorW
 							((IGameEntityWithWorldPosition)iterator).WorldPosition == highlightedPosition);
 						if (target != null)
 						{
-							((ArmyAction)ArmyAction).Execute(Army, service.ActivePlayerController, out var _, null, target);
+							((ArmyAction)ArmyAction).Execute(Army, playerControllerRepositoryService.ActivePlayerController, out var _, null, target);
 						}
 					}
 				}
@@ -258,26 +258,26 @@ public class ArmyActionTeleportWorldCursor : WorldCursor, IWorldPlacementCursorW
 	{
 		base.OnHighlightChanged(cursorTargets, highlightedCursorTarget);
 		HighlightedCursorTarget = null;
-		bool flag = false;
+		bool anyHighlighted = false;
 		for (int i = 0; i < cursorTargets.Length; i++)
 		{
 			if (cursorTargets[i].Highlighted)
 			{
-				flag = true;
+				anyHighlighted = true;
 				if (Cursor != null)
 				{
 					// The start point is recomputed from SourcePosition every time the hover
 					// changes, and the object is moved back there before it is turned toward the
 					// target.
-					Vector3 vector = GlobalPositionningService.Get3DPosition(SourcePosition);
+					Vector3 startPosition = GlobalPositionningService.Get3DPosition(SourcePosition);
 					BattleArrowRenderer battleArrowRenderer = Cursor.GetComponent<BattleArrowRenderer>();
 					if (battleArrowRenderer != null)
 					{
-						battleArrowRenderer.StartPos = vector;
+						battleArrowRenderer.StartPos = startPosition;
 						battleArrowRenderer.EndPos = cursorTargets[i].transform.position;
 						battleArrowRenderer.Hide = false;
 					}
-					Cursor.transform.position = vector;
+					Cursor.transform.position = startPosition;
 					Cursor.SetActive(true);
 					Vector3 normalized = (cursorTargets[i].transform.position - Cursor.transform.position).normalized;
 					Cursor.transform.forward = normalized;
@@ -288,12 +288,12 @@ public class ArmyActionTeleportWorldCursor : WorldCursor, IWorldPlacementCursorW
 			}
 		}
 		// When nothing is hovered, the arc is hidden but the object is not deactivated here.
-		if (!flag && Cursor != null)
+		if (!anyHighlighted && Cursor != null)
 		{
-			BattleArrowRenderer battleArrowRenderer2 = Cursor.GetComponent<BattleArrowRenderer>();
-			if (battleArrowRenderer2 != null)
+			BattleArrowRenderer battleArrowRenderer = Cursor.GetComponent<BattleArrowRenderer>();
+			if (battleArrowRenderer != null)
 			{
-				battleArrowRenderer2.Hide = true;
+				battleArrowRenderer.Hide = true;
 			}
 		}
 	}
