@@ -68,8 +68,8 @@ using UnityGameEvent = Cyrotor.Unity.Event.Event;
                 failureFlags.Add(ArmyAction.SystemError);
                 return false;
             }
-            IWorldPositionningService service = gameService.Game.Services.GetService<IWorldPositionningService>();
-            if (service == null)
+            IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+            if (worldPositionningService == null)
             {
                 failureFlags.Add(ArmyAction.SystemError);
                 return false;
@@ -124,7 +124,7 @@ using UnityGameEvent = Cyrotor.Unity.Event.Event;
                         }
                         else if (entities[j] is PointOfInterest)
                         {
-                            if (this.CanBribe(army, entities[j] as PointOfInterest, service, ref shouldDisplayAction, failureFlags))
+                            if (this.CanBribe(army, entities[j] as PointOfInterest, worldPositionningService, ref shouldDisplayAction, failureFlags))
                             {
                                 return true;
                             }
@@ -177,7 +177,7 @@ using UnityGameEvent = Cyrotor.Unity.Event.Event;
             {
                 return;
             }
-            IWorldPositionningService service = gameService.Game.Services.GetService<IWorldPositionningService>();
+            IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 
             // Collects adjacent villages into the inherited list, then runs each one through the
             // point-of-interest CanBribe.
@@ -185,7 +185,7 @@ using UnityGameEvent = Cyrotor.Unity.Event.Event;
             bool shouldDisplayAction = false;
             for (int i = 0; i < this.PointsOfInterest.Count; i++)
             {
-                bool valid = this.CanBribe(army, this.PointsOfInterest[i], service, ref shouldDisplayAction, failureFlags);
+                bool valid = this.CanBribe(army, this.PointsOfInterest[i], worldPositionningService, ref shouldDisplayAction, failureFlags);
                 // Villages that cannot be bribed are still offered once shouldDisplayAction is
                 // set, so the cursor can show them with their failure reasons.
                 if (valid || shouldDisplayAction)
