@@ -169,20 +169,20 @@ public class ArmyAction_Parley : ArmyAction_BaseVillage, IArmyActionWithTargetSe
 
 	private void FilterPointOfInterest(Army army, ref List<StaticString> failureFlags)
 	{
-		IGameService service = Services.GetService<IGameService>();
+		IGameService gameService = Services.GetService<IGameService>();
 		// Without the game service or game, the list is left unfiltered.
-		if (service == null)
+		if (gameService == null)
 		{
 			return;
 		}
-		Game game = service.Game as Game;
+		Game game = gameService.Game as Game;
 		if (game == null)
 		{
 			return;
 		}
-		IQuestManagementService service2 = service.Game.Services.GetService<IQuestManagementService>();
-		IWorldPositionningService service3 = service.Game.Services.GetService<IWorldPositionningService>();
-		IQuestRepositoryService service4 = service.Game.Services.GetService<IQuestRepositoryService>();
+		IQuestManagementService questManagementService = gameService.Game.Services.GetService<IQuestManagementService>();
+		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+		IQuestRepositoryService questRepositoryService = gameService.Game.Services.GetService<IQuestRepositoryService>();
 		Region region = null;
 		Village village = null;
 		BarbarianCouncil barbarianCouncil = null;
@@ -231,7 +231,7 @@ public class ArmyAction_Parley : ArmyAction_BaseVillage, IArmyActionWithTargetSe
 						Quest quest;
 						// A village whose quest marker leads to a quest with exactly this empire's
 						// bits also stays.
-						if (service2.TryGetMarkerByBoundTargetGUID(PointsOfInterest[i].GUID, out questMarker) && service4.TryGetValue(questMarker.QuestGUID, out quest) && quest.EmpireBits == army.Empire.Bits)
+						if (questManagementService.TryGetMarkerByBoundTargetGUID(PointsOfInterest[i].GUID, out questMarker) && questRepositoryService.TryGetValue(questMarker.QuestGUID, out quest) && quest.EmpireBits == army.Empire.Bits)
 						{
 							continue;
 						}
