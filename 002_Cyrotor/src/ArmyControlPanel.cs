@@ -44,7 +44,7 @@ public class ArmyControlPanel : GuiPanel
         // ArmyAction.Hidden among its failures; only Hidden removes it from the table.
         for (int i = 0; i < this.allArmyActions.Count; i++)
         {
-            bool flag = false;
+            bool canExecute = false;
             // The failures list is shared across iterations, so it must be cleared before each
             // check or one action's reasons would leak into the next.
             this.failures.Clear();
@@ -54,20 +54,20 @@ public class ArmyControlPanel : GuiPanel
                 // receives that list as its only parameter.
                 this.armyActionTargets.Clear();
                 (this.allArmyActions[i] as IArmyActionWithTargetSelection).FillTargets(this.Army, this.armyActionTargets, ref this.failures);
-                flag = this.allArmyActions[i].CanExecute(this.Army, ref this.failures, new object[] { this.armyActionTargets });
+                canExecute = this.allArmyActions[i].CanExecute(this.Army, ref this.failures, new object[] { this.armyActionTargets });
             }
             else if (this.allArmyActions[i] is IArmyActionWithUnitSelection)
             {
                 // Unit-selection actions are judged against the units currently picked in
                 // UnitListPanel, so UnitListPanel must be set before a refresh reaches this
                 // branch.
-                flag = this.allArmyActions[i].CanExecute(this.Army, ref this.failures, new object[] { this.UnitListPanel.SelectUnits });
+                canExecute = this.allArmyActions[i].CanExecute(this.Army, ref this.failures, new object[] { this.UnitListPanel.SelectUnits });
             }
             else
             {
-                flag = this.allArmyActions[i].CanExecute(this.Army, ref this.failures, new object[0]);
+                canExecute = this.allArmyActions[i].CanExecute(this.Army, ref this.failures, new object[0]);
             }
-            if (!flag)
+            if (!canExecute)
             {
                 if (this.failures.Contains(ArmyAction.Hidden))
                 {
@@ -95,12 +95,12 @@ public class ArmyControlPanel : GuiPanel
         // Setting these properties moves the army and treasury event subscriptions onto the new
         // objects, unsubscribing from the old ones.
         this.DepartmentOfTheTreasury = this.Army.Empire.GetAgency<DepartmentOfTheTreasury>();
-        IEventService service = Services.GetService<IEventService>();
-        if (service != null)
+        IEventService eventService = Services.GetService<IEventService>();
+        if (eventService != null)
         {
             // Subscribed on every Bind and removed only in Unbind, so calling Bind twice without
             // Unbind adds the handler twice.
-            service.EventRaise += new EventHandler<EventRaiseEventArgs>(this.EventService_EventRaise);
+            eventService.EventRaise += new EventHandler<EventRaiseEventArgs>(this.EventService_EventRaise);
         }
         this.RefreshActions();
     }
@@ -114,10 +114,10 @@ public class ArmyControlPanel : GuiPanel
         {
             this.ActionsTable.GetChildren()[i].GetComponent<ArmyActionButton>().Unbind();
         }
-        IEventService service = Services.GetService<IEventService>();
-        if (service != null)
+        IEventService eventService = Services.GetService<IEventService>();
+        if (eventService != null)
         {
-            service.EventRaise -= new EventHandler<EventRaiseEventArgs>(this.EventService_EventRaise);
+            eventService.EventRaise -= new EventHandler<EventRaiseEventArgs>(this.EventService_EventRaise);
         }
         // Clearing through the properties detaches the treasury and army event handlers; assigning
         // the fields directly would leave them attached.
