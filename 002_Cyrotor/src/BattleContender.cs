@@ -24,11 +24,11 @@ public class BattleContender : IDisposable
         Group = group;
         
         IGameService gameService = Services.GetService<IGameService>();
-        IGameEntityRepositoryService service = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+        IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
         IGameEntity gameEntity = null;
         // An unknown GUID aborts construction, but an entity implementing neither interface is
         // accepted and leaves both references null.
-        if (!service.TryGetValue(guid, out gameEntity))
+        if (!gameEntityRepositoryService.TryGetValue(guid, out gameEntity))
         {
             throw new InvalidOperationException("Invalid game guid.");
         }
