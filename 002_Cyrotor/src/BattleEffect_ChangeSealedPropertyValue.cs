@@ -98,14 +98,14 @@ public class BattleEffect_ChangeSealedPropertyValue : BattleEffect
 				interpreterContext.Register("InitiatorTarget", unitTarget.Unit.SimulationObject);
 			}
 		}
-		object obj = Interpreter.Execute(this.interpreterTokens, interpreterContext);
+		object result = Interpreter.Execute(this.interpreterTokens, interpreterContext);
 
-		float num;
-		if (obj is string && float.TryParse((string)obj, NumberStyles.Any, CultureInfo.InvariantCulture, out num))
+		float parsedValue;
+		if (result is string && float.TryParse((string)result, NumberStyles.Any, CultureInfo.InvariantCulture, out parsedValue))
 		{
-			obj = num;
+			result = parsedValue;
 		}
-		if (obj == null || !(obj is float))
+		if (result == null || !(result is float))
 		{
 			return;
 		}
@@ -131,18 +131,18 @@ public class BattleEffect_ChangeSealedPropertyValue : BattleEffect
 		case OperationType.Addition:
 			// For addition and subtraction the context keeps the delta; for affectation it keeps
 			// the previous value. RemoveEffect relies on this split.
-			battleEffectContext.BattleEffectContextData = obj;
-			battleEffectContext.Target.Unit.SetPropertyBaseValue(this.PropertyName, (float)(currentValue + (float)obj), true);
+			battleEffectContext.BattleEffectContextData = result;
+			battleEffectContext.Target.Unit.SetPropertyBaseValue(this.PropertyName, (float)(currentValue + (float)result), true);
 			break;
 		case OperationType.Affectation:
 			// Example: current 10, formula 4 gives base 4 and stores 10, so removal sets base back
 			// to 10.
 			battleEffectContext.BattleEffectContextData = currentValue;
-			battleEffectContext.Target.Unit.SetPropertyBaseValue(this.PropertyName, (float)obj, true);
+			battleEffectContext.Target.Unit.SetPropertyBaseValue(this.PropertyName, (float)result, true);
 			break;
 		case OperationType.Subtraction:
-			battleEffectContext.BattleEffectContextData = obj;
-			battleEffectContext.Target.Unit.SetPropertyBaseValue(this.PropertyName, (float)(currentValue - (float)obj), true);
+			battleEffectContext.BattleEffectContextData = result;
+			battleEffectContext.Target.Unit.SetPropertyBaseValue(this.PropertyName, (float)(currentValue - (float)result), true);
 			break;
 		}
 	}
