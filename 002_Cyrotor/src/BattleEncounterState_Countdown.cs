@@ -34,12 +34,12 @@ public class BattleEncounterState_Countdown : BattleEncounterState
     {
         base.Begin(parameters);
         this.EndTime = Game.Time;
-        double num = 5.0;
+        double delay = 5.0;
         if (this.BattleEncounter.OrderCreateEncounter.Simulated)
         {
-            num = 0.0;
+            delay = 0.0;
         }
-        this.EndTime += num;
+        this.EndTime += delay;
         PlayerController playerController = this.BattleEncounter.PlayerController;
         if (playerController != null)
         {
