@@ -15,12 +15,12 @@ public class BattleEncounterState_Report : BattleEncounterState
     {
         base.Begin(parameters);
         this.reportEndTime = Game.Time;
-        double num = 5.0;
+        double delay = 5.0;
         if (this.BattleEncounter.OrderCreateEncounter.Simulated)
         {
-            num = 0.0;
+            delay = 0.0;
         }
-        this.reportEndTime += num;
+        this.reportEndTime += delay;
         PlayerController playerController = this.BattleEncounter.PlayerController;
         // Without a player controller no report order is sent, but the timer still runs and the
         // state still ends.
@@ -35,10 +35,10 @@ public class BattleEncounterState_Report : BattleEncounterState
     {
         base.Run();
 
-        double num = this.reportEndTime - Game.Time;
+        double remainingTime = this.reportEndTime - Game.Time;
         // For simulated encounters the end time equals the start time, so the first Run already
         // moves on.
-        if (num <= 0.0)
+        if (remainingTime <= 0.0)
         {
             this.BattleEncounter.PostStateChange(typeof(BattleEncounterState_Terminate));
         }
