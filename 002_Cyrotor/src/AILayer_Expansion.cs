@@ -206,7 +206,7 @@ public class AILayer_Expansion : AILayer
 	/// </summary>
 	private float DecisionScoreTransferFunction(WorldPositionScore aiEvaluableElement, float score)
 	{
-		if (Math.Abs(score) < 1.401298E-45f)
+		if (Math.Abs(score) < float.Epsilon)
 		{
 			return -1f;
 		}
