@@ -84,24 +84,24 @@ public class BattleStrategyPanel : GuiPanel
     protected override IEnumerator OnHide(bool instant)
     {
         this.Unbind();
-        yield return (object)base.OnHide(instant);
+        yield return base.OnHide(instant);
     }
 
     protected override IEnumerator OnLoad()
     {
-        yield return (object)base.OnLoad();
+        yield return base.OnLoad();
         this.minWidth = base.AgeTransform.Width;
     }
 
     protected override IEnumerator OnLoadGame()
     {
-        yield return (object)base.OnLoadGame();
+        yield return base.OnLoadGame();
         this.setupStrategyGroupDelegate = new AgeTransform.RefreshTableItem<StaticString>(this.SetupStrategyGroup);
     }
 
     protected override IEnumerator OnShow(params object[] parameters)
     {
-        yield return (object)base.OnShow(parameters);
+        yield return base.OnShow(parameters);
         if (!this.Synchronized)
         {
             this.StrategiesTable.Alpha = 0.2f;
