@@ -37,19 +37,19 @@ public class AIBehaviorTree : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 			// extraTypes stays null, so GenerateExtraTypes ignores it and GenerateOverrides adds
 			// no extra-type entries from it.
 			XmlExtraType[] extraTypes = null;
-			XmlAttributeOverride[] overrides2 = database.Overrides;
+			XmlAttributeOverride[] attributeOverrides = database.Overrides;
 			Type[] types = new Type[0];
 			if (!string.IsNullOrEmpty(rootMemberName))
 			{
 				types = AIBehaviorTree.GenerateExtraTypes<T>(rootMemberName, extraTypes);
 			}
-			XmlAttributeOverrides overrides3 = AIBehaviorTree.GenerateOverrides<AIBehaviorTree>(overrides2, extraTypes);
+			XmlAttributeOverrides xmlOverrides = AIBehaviorTree.GenerateOverrides<AIBehaviorTree>(attributeOverrides, extraTypes);
 			XmlRootAttribute root = new XmlRootAttribute
 			{
 				ElementName = "Root",
 				Namespace = string.Empty
 			};
-			XmlSerializer result = new XmlSerializer(typeof(BehaviourTreeNode), overrides3, types, root, string.Empty);
+			XmlSerializer result = new XmlSerializer(typeof(BehaviourTreeNode), xmlOverrides, types, root, string.Empty);
 			return result;
 		}
 		return null;
