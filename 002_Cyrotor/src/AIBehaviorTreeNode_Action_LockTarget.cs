@@ -74,8 +74,8 @@ public class AIBehaviorTreeNode_Action_LockTarget : AIBehaviorTreeNode_Action
 				return State.Failure;
 			}
 			IGameService service = Services.GetService<IGameService>();
-			IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-			if (!service2.Contains(gameEntity.GUID))
+			IGameEntityRepositoryService gameEntityRepositoryService = service.Game.Services.GetService<IGameEntityRepositoryService>();
+			if (!gameEntityRepositoryService.Contains(gameEntity.GUID))
 			{
 				aiBehaviorTree.ErrorCode = 10;
 				aiBehaviorTree.LogError("Target {0} not found", new object[]
