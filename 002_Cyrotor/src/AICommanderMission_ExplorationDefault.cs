@@ -211,12 +211,12 @@ public class AICommanderMission_ExplorationDefault : AICommanderMissionWithReque
 
 	private bool TryGetNextUnknowPositioninRegion(WorldPosition initialPosition, out WorldPosition toReach)
 	{
-		IWorldPositionEvaluationAIHelper service3 = AIScheduler.Services.GetService<IWorldPositionEvaluationAIHelper>();
+		IWorldPositionEvaluationAIHelper evaluationHelper = AIScheduler.Services.GetService<IWorldPositionEvaluationAIHelper>();
 		Region regionTarget = RegionTarget;
-		WorldPosition toReach2 = WorldPosition.Invalid;
+		WorldPosition farthestPosition = WorldPosition.Invalid;
 		// Leaves toReach invalid when no position is found; the method then returns false.
-		service3.ComputeFarestPositionInList(regionTarget.WorldPositions, initialPosition, out toReach2);
-		toReach = toReach2;
+		evaluationHelper.ComputeFarestPositionInList(regionTarget.WorldPositions, initialPosition, out farthestPosition);
+		toReach = farthestPosition;
 		if (toReach != WorldPosition.Invalid)
 		{
 			return true;
