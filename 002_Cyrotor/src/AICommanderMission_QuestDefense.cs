@@ -61,8 +61,8 @@ public class AICommanderMission_QuestDefense : AICommanderMissionQuest, IXmlSeri
 		base.SetParameters(missionDefinition, parameters);     // Line: 49
 		this.objective = (parameters[0] as QuestArmyObjective);// Line: 50
 		IGameService service = Services.GetService<IGameService>();// Line: 52
-		IWorldPositionningService service2 = (service.Game.Services as IServiceProvider).GetService<IWorldPositionningService>();// Line: 53
-		this.RegionTarget = service2.GetRegion(this.objective.TargetPosition);// Line: 54
+		IWorldPositionningService worldPositionningService = (service.Game.Services as IServiceProvider).GetService<IWorldPositionningService>();// Line: 53
+		this.RegionTarget = worldPositionningService.GetRegion(this.objective.TargetPosition);// Line: 54
 		base.SetArmy(parameters[1] as Army);                   // Line: 55
 	}                                                              // Line: 56
 
@@ -181,10 +181,10 @@ public class AICommanderMission_QuestDefense : AICommanderMissionQuest, IXmlSeri
 	/// </summary>
 	private bool TryGetNextPatrolingPositionInRegion(WorldPosition initialPosition, out WorldPosition toReach)// Line: 172
 	{                                                              // Line: 173
-		IWorldPositionEvaluationAIHelper service3 = AIScheduler.Services.GetService<IWorldPositionEvaluationAIHelper>();// Line: 177
+		IWorldPositionEvaluationAIHelper evaluationHelper = AIScheduler.Services.GetService<IWorldPositionEvaluationAIHelper>();// Line: 177
 		Region regionTarget = this.RegionTarget;       // Line: 180
 		WorldPosition worldPosition = WorldPosition.Invalid;// Line: 181
-		service3.ComputeFarestPositionInList(regionTarget.WorldPositions, initialPosition, out worldPosition);// Line: 182
+		evaluationHelper.ComputeFarestPositionInList(regionTarget.WorldPositions, initialPosition, out worldPosition);// Line: 182
 		toReach = worldPosition;                               // Line: 183
 		return toReach != WorldPosition.Invalid;               // Line: 184
 	}                                                              // Line: 185
