@@ -220,16 +220,16 @@ public class AILayer_Diplomacy : AILayer
 
             // The empire index checked here is fixed at 0. The block is skipped when the AI itself
             // is empire 0.
-            var adv1 = 0;
-            if (this.AIEntity.Empire.Index != adv1 && this.departmentOfForeignAffairs.DiplomaticRelations[adv1].State.Name == DiplomaticRelationState.Names.War)
+            var adversaryIndex = 0;
+            if (this.AIEntity.Empire.Index != adversaryIndex && this.departmentOfForeignAffairs.DiplomaticRelations[adversaryIndex].State.Name == DiplomaticRelationState.Names.War)
             {
                 var empire = this.AIEntity as AIEntity_Empire;
                 var warLayer = empire.GetLayer<AILayer_War>();
                 // At war with empire 0 but not yet engaged: engagement is started and the pass
                 // ends.
-                if (!warLayer.GetWarStatusWithEmpire(adv1, AILayer_War.WarStatusType.Engaged)/*Not engaged*/)
+                if (!warLayer.GetWarStatusWithEmpire(adversaryIndex, AILayer_War.WarStatusType.Engaged)/*Not engaged*/)
                 {
-                    warLayer.EngageWarWithEmpire(adv1);
+                    warLayer.EngageWarWithEmpire(adversaryIndex);
                     return;
                 }
             }
