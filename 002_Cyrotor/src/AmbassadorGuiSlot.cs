@@ -122,9 +122,9 @@ public class AmbassadorGuiSlot : MonoBehaviour
 				}
 			}
 		}
-		IEventService service2 = Services.GetService<IEventService>();
+		IEventService eventService = Services.GetService<IEventService>();
 		// Otherwise raises a state-change event for the contract in its Proposed state.
-		service2.Notify(new EventDiplomaticContractStateChange(this.existingContract, DiplomaticContractState.Proposed));
+		eventService.Notify(new EventDiplomaticContractStateChange(this.existingContract, DiplomaticContractState.Proposed));
 	}
 	private void RefreshDiplomaticAbility(AgeTransform tableItem, DiplomaticAbility diplomaticAbility, int index)
 	{
