@@ -60,7 +60,7 @@ public class AIBehaviorTreeNode_Decorator_MoveEnded : AIBehaviorTreeNode_Decorat
 				return Cyrotor.Unity.AI.BehaviourTree.State.Failure;
 			}
 			IGameService service = Services.GetService<IGameService>();
-			IGameEntityRepositoryService service2 = ((Cyrotor.Unity.Framework.IServiceProvider)service.Game.Services).GetService<IGameEntityRepositoryService>();
+			IGameEntityRepositoryService gameEntityRepositoryService = service.Game.Services.GetService<IGameEntityRepositoryService>();
 			IGameEntity gameEntity = aiBehaviorTree.Variables[this.TargetVarName] as IGameEntity;
 			if (gameEntity == null)
 			{
@@ -68,7 +68,7 @@ public class AIBehaviorTreeNode_Decorator_MoveEnded : AIBehaviorTreeNode_Decorat
 				return Cyrotor.Unity.AI.BehaviourTree.State.Failure;
 			}
 			// A target that is absent from the entity repository yields Running, not Failure.
-			if (!service2.Contains(gameEntity.GUID))
+			if (!gameEntityRepositoryService.Contains(gameEntity.GUID))
 			{
 				return Cyrotor.Unity.AI.BehaviourTree.State.Running;
 			}
@@ -78,10 +78,10 @@ public class AIBehaviorTreeNode_Decorator_MoveEnded : AIBehaviorTreeNode_Decorat
 				aiBehaviorTree.LogError("Target is not positonable.", new object[0]);
 				return Cyrotor.Unity.AI.BehaviourTree.State.Failure;
 			}
-			IWorldPositionningService service3 = ((Cyrotor.Unity.Framework.IServiceProvider)service.Game.Services).GetService<IWorldPositionningService>();
+			IWorldPositionningService worldPositionningService = service.Game.Services.GetService<IWorldPositionningService>();
 			// A target two tiles away sets ErrorCode 12 and fails. A distance of 0 or 1 passes on
 			// to the movement checks.
-			if (service3.GetDistance(army.WorldPosition, worldPositionable.WorldPosition) > 1)
+			if (worldPositionningService.GetDistance(army.WorldPosition, worldPositionable.WorldPosition) > 1)
 			{
 				aiBehaviorTree.ErrorCode = 12;
 				return Cyrotor.Unity.AI.BehaviourTree.State.Failure;
