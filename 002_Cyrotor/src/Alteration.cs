@@ -161,12 +161,12 @@ public class Alteration : Cyrotor.Unity.Framework.Behaviour
 		IGameService service = Services.GetService<IGameService>();
 		if (service != null && service.Game != null && service.Game.Services != null)
 		{
-			this.worldPositionningService = ((Cyrotor.Unity.Framework.IServiceProvider)service.Game.Services).GetService<IWorldPositionningService>();
+			this.worldPositionningService = service.Game.Services.GetService<IWorldPositionningService>();
 		}
-		IViewService service2 = Services.GetService<IViewService>();
-		if (service2 != null && service2.CurrentView != null)
+		IViewService viewService = Services.GetService<IViewService>();
+		if (viewService != null && viewService.CurrentView != null)
 		{
-			WorldView worldView = service2.CurrentView as WorldView;
+			WorldView worldView = viewService.CurrentView as WorldView;
 			if (worldView != null)
 			{
 				this.positionService = worldView.CurrentWorldViewTechnique.Services.GetService<IGlobalPositionningService>();
