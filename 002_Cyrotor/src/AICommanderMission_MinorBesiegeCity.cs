@@ -22,14 +22,14 @@ public class AICommanderMission_MinorBesiegeCity : AICommanderMission, IXmlSeria
 	{
 		// A zero GUID is written when there is no target, so an invalid GUID leaves TargetCity
 		// null after loading.
-		GameEntityGUID attribute  = (GameEntityGUID)reader.GetAttribute<ulong>("TargetGUID");
-		if (attribute.IsValid)
+		GameEntityGUID targetGuid  = (GameEntityGUID)reader.GetAttribute<ulong>("TargetGUID");
+		if (targetGuid.IsValid)
 		{
 			IGameService gameService  =  Services.GetService<IGameService>();
 			IGameEntity gameEntity;
 			// If the entity no longer exists or is not a City, TargetCity stays null and
 			// TryGetArmyData fails the mission.
-			gameService.Game.Services.GetService<IGameEntityRepositoryService>().TryGetValue(attribute, out gameEntity);
+			gameService.Game.Services.GetService<IGameEntityRepositoryService>().TryGetValue(targetGuid, out gameEntity);
 			this.TargetCity = gameEntity as City;
 		}
 		base.ReadXml(reader);
