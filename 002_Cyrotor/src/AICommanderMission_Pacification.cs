@@ -35,15 +35,15 @@ public class AICommanderMission_Pacification : AICommanderMissionWithRequestArmy
 
     public override void ReadXml(XmlReader reader)
     {
-        int attribute = reader.GetAttribute<int>("RegionTargetIndex");
+        int regionIndex = reader.GetAttribute<int>("RegionTargetIndex");
         this.RegionTarget = null;
         // Any negative index means there is no target, and Load then fails the mission.
-        if (attribute > -1)
+        if (regionIndex > -1)
         {
             IGameService gameService = Services.GetService<IGameService>();
             Game game = gameService.Game as Game;
             World world = game.World;
-            this.RegionTarget = world.Regions[attribute];
+            this.RegionTarget = world.Regions[regionIndex];
         }
         base.ReadXml(reader);
     }
