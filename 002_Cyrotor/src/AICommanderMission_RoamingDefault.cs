@@ -28,16 +28,16 @@ public class AICommanderMission_RoamingDefault : AICommanderMission, IXmlSeriali
 	public override void ReadXml(XmlReader reader)
 	{
 		// -1 is written when there is no region and means no RegionTarget.
-		int attribute  =  reader.GetAttribute<int>("RegionTargetIndex");
+		int regionIndex  =  reader.GetAttribute<int>("RegionTargetIndex");
 		this.RegionTarget = null;
-		if (attribute > -1)
+		if (regionIndex > -1)
 		{
 			IGameService gameService  =  Services.GetService<IGameService>();
 			Game game  =  gameService.Game as Game;
 			World world  =  game.World;
 			// The saved value is used as an index into world.Regions, so it must match the region
 			// order of the loaded world.
-			this.RegionTarget = world.Regions[attribute];
+			this.RegionTarget = world.Regions[regionIndex];
 		}
 		base.ReadXml(reader);
 	}
