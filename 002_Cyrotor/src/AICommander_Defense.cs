@@ -69,16 +69,16 @@ public class AICommander_Defense : AICommander, IXmlSerializable
 
 	public override void ReadXml(XmlReader reader)
 	{
-		int attribute = reader.GetAttribute<int>("RegionTargetIndex");
+		int regionIndex = reader.GetAttribute<int>("RegionTargetIndex");
 		this.RegionTarget = null;
 		// WriteXml writes -1 when there is no target. Any other value is used directly as an index
 		// into the world's region list.
-		if (attribute != -1)
+		if (regionIndex != -1)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			Game game = service.Game as Game;
+			IGameService gameService = Services.GetService<IGameService>();
+			Game game = gameService.Game as Game;
 			World world = game.World;
-			this.RegionTarget = world.Regions[attribute];
+			this.RegionTarget = world.Regions[regionIndex];
 		}
 		base.ReadXml(reader);
 	}
