@@ -124,9 +124,9 @@ public class AICommander_RegroupArmies : AICommander, IXmlSerializable
         this.RequestArmyMessageID = reader.GetAttribute<ulong>("RequestArmyMessageID");
         base.ReadXml(reader);
         // Count is read while the reader is still on the Units element, before it is entered.
-        int attribute = reader.GetAttribute<int>("Count");
-        this.Units = new GameEntityGUID[attribute];
-        if (attribute > 0)
+        int unitCount = reader.GetAttribute<int>("Count");
+        this.Units = new GameEntityGUID[unitCount];
+        if (unitCount > 0)
         {
             reader.ReadStartElement("Units");
             for (int i = 0; i < this.Units.Length; i++)
