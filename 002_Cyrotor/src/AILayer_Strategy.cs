@@ -53,9 +53,9 @@ public class AILayer_Strategy : AILayer, IXmlSerializable                       
 	/// </summary>
 	public override void ReadXml(XmlReader reader)                                                                          // Line: 65
 	{                                                                                                                       // Line: 66
-		string attribute = reader.GetAttribute("AssemblyQualifiedName");                                                // Line: 67
+		string typeName = reader.GetAttribute("AssemblyQualifiedName");                                                 // Line: 67
 		base.ReadXml(reader);                                                                                           // Line: 68
-		if (!string.IsNullOrEmpty(attribute))                                                                           // Line: 69
+		if (!string.IsNullOrEmpty(typeName))                                                                            // Line: 69
 		{                                                                                                               // Line: 70
 			// Any failure while resolving, creating or reading the plan skips the whole element.
 			// Loading then goes on without a restored plan.
@@ -63,7 +63,7 @@ public class AILayer_Strategy : AILayer, IXmlSerializable                       
 			{                                                                                                       // Line: 72
 				// Type.GetType returns null if the string is not a name it can resolve.
 				// Activator.CreateInstance then throws, and the catch below handles it.
-				Type type = Type.GetType(attribute);                                                           // Line: 73
+				Type type = Type.GetType(typeName);                                                            // Line: 73
 				AIStrategicPlan plan = (AIStrategicPlan)Activator.CreateInstance(type);                         // Line: 74
 				// The plan must be initialized with its database definition before ReadXml, so the
 				// read state sits on a fully set-up plan.
