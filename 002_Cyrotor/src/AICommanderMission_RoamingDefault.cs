@@ -256,7 +256,7 @@ public class AICommanderMission_RoamingDefault : AICommanderMission, IXmlSeriali
 			targets.Sort(new Comparison<IWorldPositionable>(delegate(IWorldPositionable left, IWorldPositionable right) {
 				return service.GetDistance(left.WorldPosition, army.WorldPosition) - service.GetDistance(right.WorldPosition, army.WorldPosition);
 			}));
-			// Filtering happens after sorting, so list[0] is the nearest remaining entry.
+			// Filtering happens after sorting, so targets[0] is the nearest remaining entry.
 			targets.RemoveAll(delegate(IWorldPositionable match) {
 				return !(match is Army) && !(match is City);
 			});
