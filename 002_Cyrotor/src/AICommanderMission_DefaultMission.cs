@@ -31,8 +31,8 @@ public class AICommanderMission_DefaultMission :
         // The cast names the framework's provider in full because `using System` also brings
         // System.IServiceProvider into scope, and the generic GetService comes from the framework
         // interface.
-        this.worldPositionningService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IWorldPositionningService>();
-        this.pathfindingService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IPathfindingService>();
+        this.worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+        this.pathfindingService = gameService.Game.Services.GetService<IPathfindingService>();
     }
 
     public override void SetParameters(AICommanderMissionDefinition missionDefinition, params object[] parameters)
@@ -290,7 +290,7 @@ public class AICommanderMission_DefaultMission :
         Game game = gameService.Game as Game;
         List<WorldPosition> positions = new List<WorldPosition>(worldCircle.GetWorldPositions(game.World.WorldParameters));
         var random = new Random();
-        IPathfindingService pathfindingService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IPathfindingService>();
+        IPathfindingService pathfindingService = gameService.Game.Services.GetService<IPathfindingService>();
         // A tile survives only if it passes both filters.
         positions.RemoveAll((WorldPosition match) => !pathfindingService.IsTileStopable(match, PathfindingMovementCapacity.Ground, 0));
         positions.RemoveAll((WorldPosition match) => !pathfindingService.IsTilePassable(match, PathfindingMovementCapacity.Ground, 0));
