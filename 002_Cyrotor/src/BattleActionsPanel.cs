@@ -333,7 +333,7 @@ public class BattleActionsPanel : GuiPanel
         // Post OrderPlayBattleAction.
         IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
         IPlayerControllerRepositoryService playerControllerRepository;
-        playerControllerRepository = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IPlayerControllerRepositoryService>();
+        playerControllerRepository = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
         foreach (Contender contender in contenders)
         {
             OrderPlayBattleAction order = new OrderPlayBattleAction(this.Encounter.GUID, contender.GUID, actionGroup.BattleActionUser, actionGroup.UnitBodyDefinition);
