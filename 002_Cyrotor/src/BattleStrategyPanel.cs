@@ -152,7 +152,7 @@ public class BattleStrategyPanel : GuiPanel
             // Post OrderChangeStrategy.
             IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
             IPlayerControllerRepositoryService playerControllerRepository;
-            playerControllerRepository = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IPlayerControllerRepositoryService>();
+            playerControllerRepository = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
             OrderChangeStrategy order = new OrderChangeStrategy(this.Encounter.GUID, contender.GUID, (StaticString)group.Toggle.OnSwitchData);
             playerControllerRepository.ActivePlayerController.PostOrder(order);
             // Disabled until the server applies the change, preventing repeated orders.
