@@ -107,7 +107,7 @@ public class AILayer_Economy : AILayer, IXmlSerializable
 	/// and 0.3 and 0.6 pick UnitProduction. If no score exceeds float.MinValue, bestPolicy stays -1, which
 	/// is Undefined.
 	/// </summary>
-	public AILayer_Economy.EconomicPolicy GetBestEconomyPolicyScore()
+	public AILayer_Economy.EconomicPolicy GetBestEconomyPolicy()
 	{
 		AILayer_Strategy layer = base.AIEntity.GetLayer<AILayer_Strategy>();
 		int bestPolicy = -1;
@@ -127,8 +127,8 @@ public class AILayer_Economy : AILayer, IXmlSerializable
 	protected override void CreateLocalNeeds(StaticString context, StaticString pass)
 	{
 		base.CreateLocalNeeds(context, pass);
-		AILayer_Economy.EconomicPolicy bestEconomyPolicyScore = this.GetBestEconomyPolicyScore();
-		this.currentEconomicPolicy = bestEconomyPolicyScore;
+		AILayer_Economy.EconomicPolicy bestEconomyPolicy = this.GetBestEconomyPolicy();
+		this.currentEconomicPolicy = bestEconomyPolicy;
 		// After a load the saved BeginTurn is kept; otherwise it follows the current turn.
 		if(!this.loadedFromSerialization)
 		{
