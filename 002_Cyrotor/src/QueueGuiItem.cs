@@ -78,7 +78,7 @@ public class QueueGuiItem : MonoBehaviour
 			checkPrerequisistes = DepartmentOfTheTreasury.CheckConstructiblePrerequisites(city, construction.ConstructibleElement, new string[0]);
 			if (!checkPrerequisistes)
 			{
-				worstNumberOfTurn = 2147483647;
+				worstNumberOfTurn = int.MaxValue;
 			}
 			else if (construction.ConstructibleElement.Costs != null)
 			{
@@ -95,28 +95,28 @@ public class QueueGuiItem : MonoBehaviour
 					// 0 and 2 are handled once, at index 0.
 					if (i > 0)
 					{
-						bool flag = false;
-						for (int num = i - 1; num >= 0; num--)
+						bool isDuplicate = false;
+						for (int previousIndex = i - 1; previousIndex >= 0; previousIndex--)
 						{
-							if (!construction.ConstructibleElement.Costs[num].Instant && !construction.ConstructibleElement.Costs[num].InstantOnCompletion && construction.ConstructibleElement.Costs[num].ResourceName == constructionCost.ResourceName)
+							if (!construction.ConstructibleElement.Costs[previousIndex].Instant && !construction.ConstructibleElement.Costs[previousIndex].InstantOnCompletion && construction.ConstructibleElement.Costs[previousIndex].ResourceName == constructionCost.ResourceName)
 							{
-								flag = true;
+								isDuplicate = true;
 								break;
 							}
 						}
-						if (flag)
+						if (isDuplicate)
 						{
 							continue;
 						}
 					}
-					float num2 = DepartmentOfTheTreasury.GetProductionCostWithBonus(city.SimulationObject, construction.ConstructibleElement, constructionCost);
-					float num3 = construction.CurrentConstructionStock[i].Stock;
+					float totalCost = DepartmentOfTheTreasury.GetProductionCostWithBonus(city.SimulationObject, construction.ConstructibleElement, constructionCost);
+					float totalStock = construction.CurrentConstructionStock[i].Stock;
 					for (int j = i + 1; j < construction.ConstructibleElement.Costs.Length; j++)
 					{
 						if (!construction.ConstructibleElement.Costs[j].Instant && !construction.ConstructibleElement.Costs[j].InstantOnCompletion && construction.ConstructibleElement.Costs[j].ResourceName == constructionCost.ResourceName)
 						{
-							num2 += DepartmentOfTheTreasury.GetProductionCostWithBonus(city.SimulationObject, construction.ConstructibleElement, construction.ConstructibleElement.Costs[j]);
-							num3 += construction.CurrentConstructionStock[j].Stock;
+							totalCost += DepartmentOfTheTreasury.GetProductionCostWithBonus(city.SimulationObject, construction.ConstructibleElement, construction.ConstructibleElement.Costs[j]);
+							totalStock += construction.CurrentConstructionStock[j].Stock;
 						}
 					}
 					float resourceValue = 0f;
@@ -138,29 +138,29 @@ public class QueueGuiItem : MonoBehaviour
 							previousConstructionSurplus.Add(constructionResourceStock);
 						}
 					}
-					int num4 = 0;
+					int turnCount = 0;
 					// Amount still missing after the construction's own stock and the available
 					// stock; zero or less means the cost is already covered.
-					float num5 = num2 - num3 - resourceValue;
-					if (num5 <= 0f)
+					float missingAmount = totalCost - totalStock - resourceValue;
+					if (missingAmount <= 0f)
 					{
-						num4 = 0;
+						turnCount = 0;
 						if (constructionResourceStock != null)
 						{
-							// num5 is zero or negative here, so its negation is the excess left
+							// missingAmount is zero or negative here, so its negation is the excess left
 							// after this cost, which becomes the surplus entry's stock.
-							constructionResourceStock.Stock = -num5;
+							constructionResourceStock.Stock = -missingAmount;
 						}
 					}
 					else
 					{
-						float num6;
-						agency.TryGetNetResourceValue(city.SimulationObject, construction.ConstructibleElement.Costs[i].ResourceName, out num6, false);
+						float netIncome;
+						agency.TryGetNetResourceValue(city.SimulationObject, construction.ConstructibleElement.Costs[i].ResourceName, out netIncome, false);
 						// With no positive net income the missing amount is never gathered, so the
 						// turn count becomes int.MaxValue and nothing is left over.
-						if (num6 <= 0f)
+						if (netIncome <= 0f)
 						{
-							num4 = 2147483647;
+							turnCount = int.MaxValue;
 							if (constructionResourceStock != null)
 							{
 								constructionResourceStock.Stock = 0f;
@@ -171,22 +171,22 @@ public class QueueGuiItem : MonoBehaviour
 							// Example: a missing amount of 25 with a net income of 10 per turn
 							// gives CeilToInt(2.5) = 3 turns, and 3 × 10 − 25 = 5 is left over for
 							// the next entry.
-							num4 = Mathf.CeilToInt(num5 / num6);
+							turnCount = Mathf.CeilToInt(missingAmount / netIncome);
 							if (constructionResourceStock != null)
 							{
-								float num7 = (float)num4 * num6;
-								int num8 = (int)Math.Floor(num7 - num5);
-								constructionResourceStock.Stock = Mathf.Max(0, num8);
+								float gatheredAmount = turnCount * netIncome;
+								int leftover = (int)Math.Floor(gatheredAmount - missingAmount);
+								constructionResourceStock.Stock = Mathf.Max(0, leftover);
 							}
 						}
 					}
 					// The strict comparison keeps the first resource on a tie; that resource's
 					// stock and cost feed the progress gauge.
-					if (worstNumberOfTurn < num4)
+					if (worstNumberOfTurn < turnCount)
 					{
-						worstNumberOfTurn = num4;
-						worstStock = num3;
-						worstCost = num2;
+						worstNumberOfTurn = turnCount;
+						worstStock = totalStock;
+						worstCost = totalCost;
 					}
 				}
 				// This check runs only when every gathered cost is already covered. Each
@@ -199,10 +199,10 @@ public class QueueGuiItem : MonoBehaviour
 						IConstructionCost cost = construction.ConstructibleElement.Costs[k];
 						if (cost.InstantOnCompletion)
 						{
-							float num9 = -DepartmentOfTheTreasury.GetProductionCostWithBonus(city.SimulationObject, construction.ConstructibleElement, cost);
-							if (!agency.IsTransferOfResourcePossible(city, cost.ResourceName, ref num9))
+							float transferAmount = -DepartmentOfTheTreasury.GetProductionCostWithBonus(city.SimulationObject, construction.ConstructibleElement, cost);
+							if (!agency.IsTransferOfResourcePossible(city, cost.ResourceName, ref transferAmount))
 							{
-								worstNumberOfTurn = 2147483647;
+								worstNumberOfTurn = int.MaxValue;
 								break;
 							}
 						}
@@ -254,15 +254,15 @@ public class QueueGuiItem : MonoBehaviour
 		{
 			this.ItemName.Text = string.Empty;
 			this.ItemImage.Image = null;
-			GuiElement guiElement2;
-			if (guiService.GuiPanelHelper.TryGetGuiElement(construction.ConstructibleElement.Name, out guiElement2))
+			GuiElement guiElement;
+			if (guiService.GuiPanelHelper.TryGetGuiElement(construction.ConstructibleElement.Name, out guiElement))
 			{
-				AgeUtils.TruncateString(AgeLocalizer.Instance.LocalizeString(guiElement2.Title), this.ItemName, out this.temp, '.');
+				AgeUtils.TruncateString(AgeLocalizer.Instance.LocalizeString(guiElement.Title), this.ItemName, out this.temp, '.');
 				this.ItemName.Text = this.temp;
-				Texture2D image2;
-				if (guiService.GuiPanelHelper.TryGetTextureFromIcon(guiElement2, GuiPanel.IconSize.Small, out image2))
+				Texture2D image;
+				if (guiService.GuiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out image))
 				{
-					this.ItemImage.Image = image2;
+					this.ItemImage.Image = image;
 				}
 			}
 		}
@@ -309,16 +309,16 @@ public class QueueGuiItem : MonoBehaviour
 	{
 		worstNumberOfTurn = -1;
 		checkPrerequisites = false;
-		float num = -1f;
-		float num2 = -1f;
-		QueueGuiItem.GetConstructionTurnInfos(city, construction, previousConstructionSurplus, out worstNumberOfTurn, out num, out num2, out checkPrerequisites);
+		float worstStock = -1f;
+		float worstCost = -1f;
+		QueueGuiItem.GetConstructionTurnInfos(city, construction, previousConstructionSurplus, out worstNumberOfTurn, out worstStock, out worstCost, out checkPrerequisites);
 		// Blocked (int.MaxValue) and unknown (-1) counts are not added, so they do not push back
 		// the entries after them.
-		if (worstNumberOfTurn >= 0 && worstNumberOfTurn != 2147483647)
+		if (worstNumberOfTurn >= 0 && worstNumberOfTurn != int.MaxValue)
 		{
 			alreadyPassedTurns += worstNumberOfTurn;
 		}
-		if (worstNumberOfTurn == 2147483647)
+		if (worstNumberOfTurn == int.MaxValue)
 		{
 			this.TurnValue.Text = QueueGuiItem.FormatNumberOfTurns(worstNumberOfTurn);
 		}
@@ -333,21 +333,21 @@ public class QueueGuiItem : MonoBehaviour
 		this.AgeTransform.Alpha = ((!checkPrerequisites) ? 0.666f : 1f);
 		// A zero cost is replaced by 1 to avoid dividing by zero; when no cost was evaluated, both
 		// values stay -1 and the ratio is 1.
-		if (num2 == 0f)
+		if (worstCost == 0f)
 		{
-			num2 = 1f;
+			worstCost = 1f;
 		}
-		float num3 = num / num2;
+		float progressRatio = worstStock / worstCost;
 		// A ratio of zero hides the gauge; otherwise the gauge fills to the stock-to-cost
 		// percentage, so a stock of 30 against a cost of 120 gives 25.
-		if (num3 == 0f)
+		if (progressRatio == 0f)
 		{
 			this.ConstructionGauge.Alpha = 0f;
 		}
 		else
 		{
 			this.ConstructionGauge.Alpha = 1f;
-			this.ConstructionGauge.PercentRight = 100f * num3;
+			this.ConstructionGauge.PercentRight = 100f * progressRatio;
 		}
 	}
 
@@ -368,7 +368,7 @@ public class QueueGuiItem : MonoBehaviour
 		{
 			// Starts from the prerequisite result; the branches below can override it.
 			this.BuyoutButton.AgeTransform.Enable = checkPrerequisites;
-			if (worstNumberOfTurn == 2147483647)
+			if (worstNumberOfTurn == int.MaxValue)
 			{
 				this.BuyoutButton.AgeTransform.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString("%CityQueueBuyoutPrerequisistes");
 			}
@@ -377,19 +377,19 @@ public class QueueGuiItem : MonoBehaviour
 				DepartmentOfTheTreasury agency = city.Empire.GetAgency<DepartmentOfTheTreasury>();
 				// The cost is negated for the transfer check, which treats it as money leaving the
 				// empire, and negated back for display.
-				float num = -DepartmentOfTheTreasury.GetBuyoutCostWithBonus(city, construction);
-				string text = GuiFormater.FormatInstantCost(city.Empire, -num, SimulationProperties.EmpireMoney, true, 0);
-				if (!agency.IsTransferOfResourcePossible(city.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref num))
+				float transferAmount = -DepartmentOfTheTreasury.GetBuyoutCostWithBonus(city, construction);
+				string costText = GuiFormater.FormatInstantCost(city.Empire, -transferAmount, SimulationProperties.EmpireMoney, true, 0);
+				if (!agency.IsTransferOfResourcePossible(city.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref transferAmount))
 				{
 					this.BuyoutButton.AgeTransform.Enable = false;
 					this.BuyoutIcon.Alpha = 0.5f;
-					this.BuyoutButton.AgeTransform.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString("%CityQueueBuyoutUnavailableFormat").Replace("$Cost", text);
+					this.BuyoutButton.AgeTransform.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString("%CityQueueBuyoutUnavailableFormat").Replace("$Cost", costText);
 				}
 				else
 				{
 					this.BuyoutButton.AgeTransform.Enable = true;
 					this.BuyoutIcon.Alpha = 1f;
-					this.BuyoutButton.AgeTransform.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString("%CityQueueBuyoutAvailableFormat").Replace("$Cost", text);
+					this.BuyoutButton.AgeTransform.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString("%CityQueueBuyoutAvailableFormat").Replace("$Cost", costText);
 				}
 			}
 			else
