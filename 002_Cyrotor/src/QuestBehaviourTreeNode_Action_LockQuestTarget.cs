@@ -63,23 +63,23 @@ public class QuestBehaviourTreeNode_Action_LockQuestTarget : QuestBehaviourTreeN
 
 	protected override Cyrotor.Unity.AI.BehaviourTree.State Execute(QuestBehaviour questBehaviour, params object[] parameters)
 	{
-		List<QuestTarget> list = this.RetrieveQuestTargets(questBehaviour);
+		List<QuestTarget> questTargets = this.RetrieveQuestTargets(questBehaviour);
 		// A null list means a service or the game was missing or no array was filled; the node
 		// then succeeds without locking anything.
-		if (list != null)
+		if (questTargets != null)
 		{
 			if (this.Option == QuestBehaviourTreeNode_Action_LockQuestTarget.QuestTargetLockOption.Lock)
 			{
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < questTargets.Count; i++)
 				{
-					this.questManagementService.LockQuestTarget(list[i], questBehaviour.Initiator);
+					this.questManagementService.LockQuestTarget(questTargets[i], questBehaviour.Initiator);
 				}
 			}
 			else
 			{
-				for (int j = 0; j < list.Count; j++)
+				for (int j = 0; j < questTargets.Count; j++)
 				{
-					this.questManagementService.UnlockQuestTarget(list[j], questBehaviour.Initiator);
+					this.questManagementService.UnlockQuestTarget(questTargets[j], questBehaviour.Initiator);
 				}
 			}
 		}
@@ -88,39 +88,39 @@ public class QuestBehaviourTreeNode_Action_LockQuestTarget : QuestBehaviourTreeN
 
 	protected List<QuestTarget> RetrieveQuestTargets(QuestBehaviour questBehaviour)
 	{
-		IGameService service = Services.GetService<IGameService>();
-		if (service == null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService == null)
 		{
 			return null;
 		}
-		Game game = service.Game as Game;
+		Game game = gameService.Game as Game;
 		if (game == null)
 		{
 			return null;
 		}
-		IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-		if (service2 == null)
+		IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService == null)
 		{
 			return null;
 		}
-		List<QuestTarget> list = new List<QuestTarget>();
-		this.questManagementService = service.Game.Services.GetService<IQuestManagementService>();
-		IEnumerable<IGameEntity> variableValue;
+		List<QuestTarget> questTargets = new List<QuestTarget>();
+		this.questManagementService = gameService.Game.Services.GetService<IQuestManagementService>();
+		IEnumerable<IGameEntity> entities;
 		// The same TargetVarName is queried as entities, empires, regions and positions in turn;
 		// each array is filled only when it is still null and its query succeeds.
-		if (this.TargetsGUID == null && questBehaviour.TryGetQuestVariableValueByName<IGameEntity>(new StaticString(this.TargetVarName), out variableValue))
+		if (this.TargetsGUID == null && questBehaviour.TryGetQuestVariableValueByName<IGameEntity>(new StaticString(this.TargetVarName), out entities))
 		{
-			int num = variableValue.Count<IGameEntity>();
-			this.TargetsGUID = new ulong[num];
-			int num2 = 0;
-			foreach (IGameEntity gameEntity in variableValue)
+			int entityCount = entities.Count<IGameEntity>();
+			this.TargetsGUID = new ulong[entityCount];
+			int targetIndex = 0;
+			foreach (IGameEntity gameEntity in entities)
 			{
 				// Entities with an invalid GUID are skipped rather than failing retrieval, and the
 				// slots after them keep their default of zero.
 				if (gameEntity.GUID.IsValid)
 				{
-					this.TargetsGUID[num2] = (ulong)gameEntity.GUID;
-					num2++;
+					this.TargetsGUID[targetIndex] = (ulong)gameEntity.GUID;
+					targetIndex++;
 				}
 			}
 		}
@@ -130,56 +130,56 @@ public class QuestBehaviourTreeNode_Action_LockQuestTarget : QuestBehaviourTreeN
 		// indices 1 and 3 give TargetsEmpireIndex {1, 3}.
 		if (this.TargetsEmpireIndex == null)
 		{
-			List<Empire> list2 = new List<Empire>();
-			IEnumerable<Empire> variableValue2;
-			if (questBehaviour.TryGetQuestVariableValueByName<Empire>(new StaticString(this.TargetVarName), out variableValue2))
+			List<Empire> targetEmpires = new List<Empire>();
+			IEnumerable<Empire> empires;
+			if (questBehaviour.TryGetQuestVariableValueByName<Empire>(new StaticString(this.TargetVarName), out empires))
 			{
-				list2.AddRange(variableValue2);
+				targetEmpires.AddRange(empires);
 			}
-			IEnumerable<MajorEmpire> variableValue3;
-			if (questBehaviour.TryGetQuestVariableValueByName<MajorEmpire>(new StaticString(this.TargetVarName), out variableValue3))
+			IEnumerable<MajorEmpire> majorEmpires;
+			if (questBehaviour.TryGetQuestVariableValueByName<MajorEmpire>(new StaticString(this.TargetVarName), out majorEmpires))
 			{
-				list2.AddRange(from match in variableValue3
+				targetEmpires.AddRange(from match in majorEmpires
 				select match);
 			}
-			IEnumerable<MinorEmpire> variableValue4;
-			if (questBehaviour.TryGetQuestVariableValueByName<MinorEmpire>(new StaticString(this.TargetVarName), out variableValue4))
+			IEnumerable<MinorEmpire> minorEmpires;
+			if (questBehaviour.TryGetQuestVariableValueByName<MinorEmpire>(new StaticString(this.TargetVarName), out minorEmpires))
 			{
-				list2.AddRange(from match in variableValue4
+				targetEmpires.AddRange(from match in minorEmpires
 				select match);
 			}
-			int count = list2.Count;
+			int count = targetEmpires.Count;
 			if (count > 0)
 			{
 				this.TargetsEmpireIndex = new int[count];
 				for (int i = 0; i < count; i++)
 				{
-					this.TargetsEmpireIndex[i] = list2[i].Index;
+					this.TargetsEmpireIndex[i] = targetEmpires[i].Index;
 				}
 			}
 		}
-		IEnumerable<Region> variableValue5;
-		if (this.TargetsRegionIndex == null && questBehaviour.TryGetQuestVariableValueByName<Region>(new StaticString(this.TargetVarName), out variableValue5))
+		IEnumerable<Region> regions;
+		if (this.TargetsRegionIndex == null && questBehaviour.TryGetQuestVariableValueByName<Region>(new StaticString(this.TargetVarName), out regions))
 		{
-			int num3 = variableValue5.Count<Region>();
-			this.TargetsRegionIndex = new int[num3];
-			int num4 = 0;
-			foreach (Region region in variableValue5)
+			int regionCount = regions.Count<Region>();
+			this.TargetsRegionIndex = new int[regionCount];
+			int targetIndex = 0;
+			foreach (Region region in regions)
 			{
-				this.TargetsRegionIndex[num4] = region.Index;
-				num4++;
+				this.TargetsRegionIndex[targetIndex] = region.Index;
+				targetIndex++;
 			}
 		}
-		IEnumerable<WorldPosition> variableValue6;
-		if (this.TargetsWorldPosition == null && questBehaviour.TryGetQuestVariableValueByName<WorldPosition>(new StaticString(this.TargetVarName), out variableValue6))
+		IEnumerable<WorldPosition> worldPositions;
+		if (this.TargetsWorldPosition == null && questBehaviour.TryGetQuestVariableValueByName<WorldPosition>(new StaticString(this.TargetVarName), out worldPositions))
 		{
-			int num5 = variableValue6.Count<WorldPosition>();
-			this.TargetsWorldPosition = new WorldPosition[num5];
-			int num6 = 0;
-			foreach (WorldPosition worldPosition in variableValue6)
+			int positionCount = worldPositions.Count<WorldPosition>();
+			this.TargetsWorldPosition = new WorldPosition[positionCount];
+			int targetIndex = 0;
+			foreach (WorldPosition worldPosition in worldPositions)
 			{
-				this.TargetsWorldPosition[num6] = worldPosition;
-				num6++;
+				this.TargetsWorldPosition[targetIndex] = worldPosition;
+				targetIndex++;
 			}
 		}
 		// Only the first non-null array is used; with both GUIDs and regions stored, only entity
@@ -190,12 +190,12 @@ public class QuestBehaviourTreeNode_Action_LockQuestTarget : QuestBehaviourTreeN
 			for (int j = 0; j < this.TargetsGUID.Length; j++)
 			{
 				IGameEntity gameEntityToLock = null;
-				if (service2.TryGetValue((GameEntityGUID)this.TargetsGUID[j], out gameEntityToLock))
+				if (gameEntityRepositoryService.TryGetValue((GameEntityGUID)this.TargetsGUID[j], out gameEntityToLock))
 				{
-					list.Add(new QuestTargetGameEntity(gameEntityToLock));
+					questTargets.Add(new QuestTargetGameEntity(gameEntityToLock));
 				}
 			}
-			return list;
+			return questTargets;
 		}
 		if (this.TargetsEmpireIndex != null)
 		{
@@ -204,26 +204,26 @@ public class QuestBehaviourTreeNode_Action_LockQuestTarget : QuestBehaviourTreeN
 				int index = this.TargetsEmpireIndex[k];
 				// Empire and region indices are used directly as positions in game.Empires and
 				// game.World.Regions, so they must still be in range for the current game.
-				list.Add(new QuestTargetEmpire(game.Empires[index]));
+				questTargets.Add(new QuestTargetEmpire(game.Empires[index]));
 			}
-			return list;
+			return questTargets;
 		}
 		if (this.TargetsRegionIndex != null)
 		{
 			for (int l = 0; l < this.TargetsRegionIndex.Length; l++)
 			{
-				int index2 = this.TargetsRegionIndex[l];
-				list.Add(new QuestTargetRegion(game.World.Regions[index2]));
+				int regionIndex = this.TargetsRegionIndex[l];
+				questTargets.Add(new QuestTargetRegion(game.World.Regions[regionIndex]));
 			}
-			return list;
+			return questTargets;
 		}
 		if (this.TargetsWorldPosition != null)
 		{
 			for (int m = 0; m < this.TargetsWorldPosition.Length; m++)
 			{
-				list.Add(new QuestTargetWorldPosition(this.TargetsWorldPosition[m]));
+				questTargets.Add(new QuestTargetWorldPosition(this.TargetsWorldPosition[m]));
 			}
-			return list;
+			return questTargets;
 		}
 		return null;
 	}
