@@ -225,22 +225,22 @@ public class PlanAreaPanel : GuiPanel
 		this.maxRadius = 1f;
 		// With FirstRadius 0.3 and 4 levels the increment is 0.7 / 3, giving rings at 0.3, 0.533,
 		// 0.767 and 1.0; a single level divides by zero.
-		this.radiusIncrement = (this.maxRadius - this.minRadius) / (float)(this.planDepth - 1);
+		this.radiusIncrement = (this.maxRadius - this.minRadius) / (this.planDepth - 1);
 		// Four classes give spokes 90 degrees apart; zero classes give an infinite increment.
-		this.angleIncrement = 360f / (float)this.numberOfEmpirePlanClasses;
+		this.angleIncrement = 360f / this.numberOfEmpirePlanClasses;
 		this.PlanHistogram.StartAngle = this.startAngle;
 		this.EmpirePointsSymbol.Text = base.GuiService.FormatSymbol(SimulationProperties.EmpirePoint);
 		this.radiusList.Clear();
 		for (int i = 0; i < this.planDepth; i++)
 		{
-			this.radiusList.Add(this.minRadius + this.radiusIncrement * (float)i);
+			this.radiusList.Add(this.minRadius + this.radiusIncrement * i);
 		}
 		this.CirclesContainer.ReserveChildren(this.planDepth, this.PlanCirclePrefab, "Item");
 		this.CirclesContainer.RefreshChildrenIList(this.radiusList, new AgeTransform.RefreshTableItem<float>(this.SetupPlanCircle), true, false);
 		this.angleList.Clear();
 		for (int j = 0; j < this.numberOfEmpirePlanClasses; j++)
 		{
-			this.angleList.Add(this.startAngle + this.angleIncrement * (float)j);
+			this.angleList.Add(this.startAngle + this.angleIncrement * j);
 		}
 		this.LinesContainer.ReserveChildren(this.numberOfEmpirePlanClasses, this.PlanLinePrefab, "Item");
 		this.LinesContainer.RefreshChildrenIList(this.angleList, new AgeTransform.RefreshTableItem<float>(this.SetupPlanLine), true, false);
@@ -296,16 +296,16 @@ public class PlanAreaPanel : GuiPanel
 				// rankCosts shorter than planDepth.
 				if (empirePlanDefinition != null)
 				{
-					float num = 0f;
+					float empirePointCost = 0f;
 					if (empirePlanDefinition.Costs != null)
 					{
 						IConstructionCost constructionCost = Array.Find<IConstructionCost>(empirePlanDefinition.Costs, (IConstructionCost cost) => cost.ResourceName == DepartmentOfTheTreasury.Resources.EmpirePoint);
 						if (constructionCost != null)
 						{
-							num = DepartmentOfTheTreasury.GetProductionCostWithBonus(((SimulationObjectWrapper)this.Empire).SimulationObject, empirePlanDefinition, constructionCost);
+							empirePointCost = DepartmentOfTheTreasury.GetProductionCostWithBonus(this.Empire.SimulationObject, empirePlanDefinition, constructionCost);
 						}
 					}
-					this.rankCosts.Add(num);
+					this.rankCosts.Add(empirePointCost);
 				}
 			}
 		}
@@ -432,65 +432,65 @@ public class PlanAreaPanel : GuiPanel
 	/// </summary>
 	private void ComputePlanCost()
 	{
-		float num = 0f;
+		float totalCost = 0f;
 		for (int i = 0; i < this.numberOfEmpirePlanClasses; i++)
 		{
 			// Slider children are assumed to be in class order, matching rankCosts indices.
 			int index = Mathf.RoundToInt(this.SlidersContainer.GetChildren()[i].GetComponent<AgeControlSliderRadial>().CurrentValue);
-			num += this.rankCosts[index];
+			totalCost += this.rankCosts[index];
 		}
-		this.EmpirePointsValue.Text = num.ToString();
+		this.EmpirePointsValue.Text = totalCost.ToString();
 		float currentValue;
-		this.departmentOfTheTreasury.TryGetResourceStockValue(((SimulationObjectWrapper)this.Empire).SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out currentValue, false);
-		float num2 = currentValue;
-		((AgePrimitive)this.EmpirePointsValue).TintColor = ((num > num2) ? this.planCostToExpensiveColor : this.planCostColor);
-		this.EmpirePlanCost = num;
+		this.departmentOfTheTreasury.TryGetResourceStockValue(this.Empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpirePoint, out currentValue, false);
+		float empirePointStock = currentValue;
+		this.EmpirePointsValue.TintColor = ((totalCost > empirePointStock) ? this.planCostToExpensiveColor : this.planCostColor);
+		this.EmpirePlanCost = totalCost;
 	}
 
 	private void OnClickSliderLineCB(GameObject obj)
 	{
-		AgeControlSliderLineRadial component = obj.GetComponent<AgeControlSliderLineRadial>();
-		int index = int.Parse(component.OnLineClickData);
+		AgeControlSliderLineRadial sliderLine = obj.GetComponent<AgeControlSliderLineRadial>();
+		int index = int.Parse(sliderLine.OnLineClickData);
 		StaticString planClass = this.empirePlanClasses[index];
 		int empirePlanAvailableLevel = this.departmentOfPlanificationAndDevelopment.GetEmpirePlanAvailableLevel(planClass);
 		AgeControlSliderRadial sl = this.sliders[index];
 		// Maps the clicked radius linearly onto the slider range: on a 0..3 slider spanning radii
 		// 0.3..1.0, a click at 0.65 gives 1.5.
-		sl.CurrentValue = sl.MinValue + (component.ClickedRadius - component.MinRadius) / (component.MaxRadius - component.MinRadius) * (sl.MaxValue - sl.MinValue);
+		sl.CurrentValue = sl.MinValue + (sliderLine.ClickedRadius - sliderLine.MinRadius) / (sliderLine.MaxRadius - sliderLine.MinRadius) * (sl.MaxValue - sl.MinValue);
 		// Reuses the drag path so clamping, histogram and cost updates apply to clicks too.
 		this.OnDragSliderCB(sl.gameObject);
 	}
 
 	private void OnDragSliderCB(GameObject obj)
 	{
-		AgeControlSliderRadial component = obj.GetComponent<AgeControlSliderRadial>();
-		int index = int.Parse(component.OnDragData);
+		AgeControlSliderRadial slider = obj.GetComponent<AgeControlSliderRadial>();
+		int index = int.Parse(slider.OnDragData);
 		StaticString planClass = this.empirePlanClasses[index];
 		int empirePlanAvailableLevel = this.departmentOfPlanificationAndDevelopment.GetEmpirePlanAvailableLevel(planClass);
 		// Levels above what the class has unlocked are clamped back to the available level.
-		if (component.CurrentValue > (float)empirePlanAvailableLevel)
+		if (slider.CurrentValue > empirePlanAvailableLevel)
 		{
-			component.CurrentValue = (float)empirePlanAvailableLevel;
+			slider.CurrentValue = empirePlanAvailableLevel;
 		}
 		// Converts the level back to a radius for the histogram: level 2 of 0..3 between 0.3 and
 		// 1.0 gives about 0.767.
-		this.histogramValues[index] = component.MinRadius + (component.MaxRadius - component.MinRadius) * ((component.CurrentValue - component.MinValue) / (component.MaxValue - component.MinValue));
+		this.histogramValues[index] = slider.MinRadius + (slider.MaxRadius - slider.MinRadius) * ((slider.CurrentValue - slider.MinValue) / (slider.MaxValue - slider.MinValue));
 		this.PlanHistogram.Values = this.histogramValues.ToArray();
-		for (int i = 0; i < component.AgeTransform.GetChildren().Count; i++)
+		for (int i = 0; i < slider.AgeTransform.GetChildren().Count; i++)
 		{
-			component.AgeTransform.GetChildren()[i].SendMessage("OnApplyText", this.rankCosts[Mathf.RoundToInt(component.CurrentValue)].ToString(), SendMessageOptions.DontRequireReceiver);
+			slider.AgeTransform.GetChildren()[i].SendMessage("OnApplyText", this.rankCosts[Mathf.RoundToInt(slider.CurrentValue)].ToString(), SendMessageOptions.DontRequireReceiver);
 		}
 		this.ComputePlanCost();
-		int num = Mathf.RoundToInt(component.CurrentValue);
+		int level = Mathf.RoundToInt(slider.CurrentValue);
 		// Breakdown previews are updated only when the class or rounded level changes, not on
 		// every drag frame.
-		if (this.lastEmpirePlanClassDrag != planClass || this.lastEmpirePlanLevelDrag != num)
+		if (this.lastEmpirePlanClassDrag != planClass || this.lastEmpirePlanLevelDrag != level)
 		{
 			this.lastEmpirePlanClassDrag = planClass;
-			this.lastEmpirePlanLevelDrag = num;
+			this.lastEmpirePlanLevelDrag = level;
 			if (this.planEffectMappers != null && index < this.planEffectMappers.Count)
 			{
-				this.planEffectMappers[index].ForceCurrentLevel(num);
+				this.planEffectMappers[index].ForceCurrentLevel(level);
 			}
 		}
 	}
@@ -505,20 +505,20 @@ public class PlanAreaPanel : GuiPanel
 	/// </summary>
 	private void OnReleaseSliderCB(GameObject obj)
 	{
-		AgeControlSliderRadial component = obj.GetComponent<AgeControlSliderRadial>();
-		int index = int.Parse(component.OnDragData);
+		AgeControlSliderRadial slider = obj.GetComponent<AgeControlSliderRadial>();
+		int index = int.Parse(slider.OnDragData);
 		StaticString empirePlanClass = this.empirePlanClasses[index];
 		int empirePlanAvailableLevel = this.departmentOfPlanificationAndDevelopment.GetEmpirePlanAvailableLevel(empirePlanClass);
-		if (component.CurrentValue > (float)empirePlanAvailableLevel)
+		if (slider.CurrentValue > empirePlanAvailableLevel)
 		{
-			component.CurrentValue = (float)empirePlanAvailableLevel;
+			slider.CurrentValue = empirePlanAvailableLevel;
 		}
-		int num = Mathf.RoundToInt(component.CurrentValue);
-		for (int i = 0; i < component.AgeTransform.GetChildren().Count; i++)
+		int level = Mathf.RoundToInt(slider.CurrentValue);
+		for (int i = 0; i < slider.AgeTransform.GetChildren().Count; i++)
 		{
-			component.AgeTransform.GetChildren()[i].SendMessage("OnApplyText", this.rankCosts[Mathf.RoundToInt(component.CurrentValue)].ToString(), SendMessageOptions.DontRequireReceiver);
+			slider.AgeTransform.GetChildren()[i].SendMessage("OnApplyText", this.rankCosts[Mathf.RoundToInt(slider.CurrentValue)].ToString(), SendMessageOptions.DontRequireReceiver);
 		}
-		EmpirePlanDefinition empirePlanDefinition = this.departmentOfPlanificationAndDevelopment.GetEmpirePlanDefinition(empirePlanClass, num);
+		EmpirePlanDefinition empirePlanDefinition = this.departmentOfPlanificationAndDevelopment.GetEmpirePlanDefinition(empirePlanClass, level);
 		this.empirePlanProvider.SubmitPlan(empirePlanDefinition);
 	}
 
@@ -559,7 +559,7 @@ public class PlanAreaPanel : GuiPanel
 		int index = int.Parse(ageControlSliderRadial.OnDragData);
 		// The plan level is stored as the slider value; forceToZero puts it at the lowest level
 		// instead.
-		ageControlSliderRadial.CurrentValue = (float)((!forceToZero) ? currentEmpirePlanDefinition.EmpirePlanLevel : 0);
+		ageControlSliderRadial.CurrentValue = (!forceToZero) ? currentEmpirePlanDefinition.EmpirePlanLevel : 0;
 		this.histogramValues[index] = ageControlSliderRadial.MinRadius + (ageControlSliderRadial.MaxRadius - ageControlSliderRadial.MinRadius) * ((ageControlSliderRadial.CurrentValue - ageControlSliderRadial.MinValue) / (ageControlSliderRadial.MaxValue - ageControlSliderRadial.MinValue));
 		this.PlanHistogram.Values = this.histogramValues.ToArray();
 		for (int j = 0; j < ageControlSliderRadial.AgeTransform.GetChildren().Count; j++)
@@ -581,88 +581,88 @@ public class PlanAreaPanel : GuiPanel
 				tableitem.GetChildren()[0].GetComponent<AgePrimitiveImage>().Image = image;
 			}
 		}
-		float num = this.startAngle + this.angleIncrement * (float)index;
-		float num2 = 0.5f * base.AgeTransform.Width;
-		float num3 = tableitem.Width * 0.5f + 2f * AgeUtils.HighDefinitionFactor;
+		float angle = this.startAngle + this.angleIncrement * index;
+		float halfWidth = 0.5f * base.AgeTransform.Width;
+		float iconOffset = tableitem.Width * 0.5f + 2f * AgeUtils.HighDefinitionFactor;
 		// Places the icon just outside the rim; angles run clockwise from the top, so 90 minus the
 		// angle turns them into standard trig angles with Y growing downward.
-		tableitem.X = num2 + (num2 + num3) * Mathf.Cos(0.0174532924f * (90f - num)) - tableitem.Width * 0.5f;
-		tableitem.Y = num2 - (num2 + num3) * Mathf.Sin(0.0174532924f * (90f - num)) - tableitem.Height * 0.5f;
+		tableitem.X = halfWidth + (halfWidth + iconOffset) * Mathf.Cos(0.0174532924f * (90f - angle)) - tableitem.Width * 0.5f;
+		tableitem.Y = halfWidth - (halfWidth + iconOffset) * Mathf.Sin(0.0174532924f * (90f - angle)) - tableitem.Height * 0.5f;
 	}
 
 	private void SetupPlanCircle(AgeTransform tableitem, float radius, int index)
 	{
-		AgePrimitiveArc component = tableitem.GetComponent<AgePrimitiveArc>();
-		component.Radius = radius;
+		AgePrimitiveArc arc = tableitem.GetComponent<AgePrimitiveArc>();
+		arc.Radius = radius;
 	}
 
 	private void SetupPlanEffectBreakdown(AgeTransform tableitem, float angle, int index)
 	{
-		float num = 0.5f * this.PlanEffectBreakdownContainer.Width;
+		float halfWidth = 0.5f * this.PlanEffectBreakdownContainer.Width;
 		// Pushes horizontally placed breakdowns farther out, since the cosine term is largest at
 		// the sides and zero at top and bottom.
-		float num2 = tableitem.Height * 0.7f + Mathf.Abs(tableitem.Height * 0.7f * Mathf.Cos(0.0174532924f * (90f - angle)));
-		float num3 = tableitem.Height * 0.6f + Mathf.Abs(tableitem.Height * 0.6f * Mathf.Cos(0.0174532924f * (90f - angle)));
-		tableitem.X = num + (num + num2) * Mathf.Cos(0.0174532924f * (90f - angle)) - tableitem.Width * 0.5f;
-		tableitem.Y = num - (num + num3) * Mathf.Sin(0.0174532924f * (90f - angle)) - tableitem.Height * 0.5f;
-		PlanEffectBreakdownMapper component = tableitem.GetComponent<PlanEffectBreakdownMapper>();
-		component.Initialize(base.GuiService, this.Empire, this.empirePlanClasses[index]);
-		this.planEffectMappers.Add(component);
+		float horizontalOffset = tableitem.Height * 0.7f + Mathf.Abs(tableitem.Height * 0.7f * Mathf.Cos(0.0174532924f * (90f - angle)));
+		float verticalOffset = tableitem.Height * 0.6f + Mathf.Abs(tableitem.Height * 0.6f * Mathf.Cos(0.0174532924f * (90f - angle)));
+		tableitem.X = halfWidth + (halfWidth + horizontalOffset) * Mathf.Cos(0.0174532924f * (90f - angle)) - tableitem.Width * 0.5f;
+		tableitem.Y = halfWidth - (halfWidth + verticalOffset) * Mathf.Sin(0.0174532924f * (90f - angle)) - tableitem.Height * 0.5f;
+		PlanEffectBreakdownMapper breakdownMapper = tableitem.GetComponent<PlanEffectBreakdownMapper>();
+		breakdownMapper.Initialize(base.GuiService, this.Empire, this.empirePlanClasses[index]);
+		this.planEffectMappers.Add(breakdownMapper);
 	}
 
 	private void SetupPlanLine(AgeTransform tableitem, float angle, int index)
 	{
-		AgePrimitiveLineRadial component = tableitem.GetComponent<AgePrimitiveLineRadial>();
-		component.Angle = angle;
-		component.MinRadius = this.CenterDiskRadius;
+		AgePrimitiveLineRadial line = tableitem.GetComponent<AgePrimitiveLineRadial>();
+		line.Angle = angle;
+		line.MinRadius = this.CenterDiskRadius;
 	}
 
 	private void SetupPlanSlider(AgeTransform tableitem, float angle, int index)
 	{
 		tableitem.Enable = this.Interactive;
-		AgeControlSliderRadial component = tableitem.GetComponent<AgeControlSliderRadial>();
-		component.Angle = angle;
-		component.MinRadius = this.minRadius;
-		component.MaxRadius = this.maxRadius;
-		component.MinValue = 0f;
+		AgeControlSliderRadial slider = tableitem.GetComponent<AgeControlSliderRadial>();
+		slider.Angle = angle;
+		slider.MinRadius = this.minRadius;
+		slider.MaxRadius = this.maxRadius;
+		slider.MinValue = 0f;
 		// One step per level, so slider values 0..planDepth-1 index rankCosts directly.
-		component.MaxValue = (float)(this.planDepth - 1);
-		component.CurrentValue = component.MinValue;
-		component.Increment = 1f;
-		for (int i = 0; i < component.AgeTransform.GetChildren().Count; i++)
+		slider.MaxValue = this.planDepth - 1;
+		slider.CurrentValue = slider.MinValue;
+		slider.Increment = 1f;
+		for (int i = 0; i < slider.AgeTransform.GetChildren().Count; i++)
 		{
-			AgePrimitiveImage componentInChildren = component.AgeTransform.GetChildren()[i].GetComponentInChildren<AgePrimitiveImage>();
+			AgePrimitiveImage componentInChildren = slider.AgeTransform.GetChildren()[i].GetComponentInChildren<AgePrimitiveImage>();
 			if (componentInChildren != null)
 			{
 				componentInChildren.AgeTransform.LocalMatrix = true;
 				componentInChildren.AgeTransform.TiltAngle = angle;
 			}
 		}
-		component.OnDragObject = base.gameObject;
-		component.OnDragMethod = "OnDragSliderCB";
+		slider.OnDragObject = base.gameObject;
+		slider.OnDragMethod = "OnDragSliderCB";
 		// The index travels as text and is parsed back in the callbacks to find the class, cost
 		// and histogram entry.
-		component.OnDragData = index.ToString();
-		component.OnReleaseObject = base.gameObject;
-		component.OnReleaseMethod = "OnReleaseSliderCB";
-		component.OnReleaseData = index.ToString();
-		this.sliders.Add(component);
+		slider.OnDragData = index.ToString();
+		slider.OnReleaseObject = base.gameObject;
+		slider.OnReleaseMethod = "OnReleaseSliderCB";
+		slider.OnReleaseData = index.ToString();
+		this.sliders.Add(slider);
 	}
 
 	private void SetupPlanSliderLine(AgeTransform tableitem, float angle, int index)
 	{
 		tableitem.Enable = this.Interactive;
-		AgeControlSliderLineRadial component = tableitem.GetComponent<AgeControlSliderLineRadial>();
+		AgeControlSliderLineRadial sliderLine = tableitem.GetComponent<AgeControlSliderLineRadial>();
 		// The click zone covers 5 degrees on either side of the spoke and slightly past both ends
 		// of the slider.
-		component.MinAngle = angle - 5f;
-		component.MaxAngle = angle + 5f;
-		component.MinRadius = this.minRadius - 0.05f;
-		component.MaxRadius = this.maxRadius + 0.05f;
-		component.OnLineClickObject = base.gameObject;
-		component.OnLineClickMethod = "OnClickSliderLineCB";
-		component.OnLineClickData = index.ToString();
-		this.sliderLines.Add(component);
+		sliderLine.MinAngle = angle - 5f;
+		sliderLine.MaxAngle = angle + 5f;
+		sliderLine.MinRadius = this.minRadius - 0.05f;
+		sliderLine.MaxRadius = this.maxRadius + 0.05f;
+		sliderLine.OnLineClickObject = base.gameObject;
+		sliderLine.OnLineClickMethod = "OnClickSliderLineCB";
+		sliderLine.OnLineClickData = index.ToString();
+		this.sliderLines.Add(sliderLine);
 	}
 
 	private void EmpirePlanProvider_EmpirePlanQueueChanged(object sender, ConstructionChangeEventArgs e)
