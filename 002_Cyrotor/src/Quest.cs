@@ -141,64 +141,64 @@ public class Quest : IXmlSerializable, IGameEntity
 		this.QuestState = (QuestState)reader.GetAttribute<int>("QuestState");
 		this.TurnWhenStarted = reader.GetAttribute<int>("TurnWhenStarted");
 		this.TurnWhenCompleted = reader.GetAttribute<int>("TurnWhenCompleted");
-		string attribute = reader.GetAttribute("QuestDefinitionName");
+		string questDefinitionName = reader.GetAttribute("QuestDefinitionName");
 		// If the database is missing, QuestDefinition keeps its previous value.
 		IDatabase<QuestDefinition> database = Databases.GetDatabase<QuestDefinition>(false);
 		if (database != null)
 		{
-			this.QuestDefinition = database.GetValue(attribute);
+			this.QuestDefinition = database.GetValue(questDefinitionName);
 		}
         reader.ReadStartElement();
         // Each Count is read from the collection element before entering it, so the arrays can be
         // sized first.
-        int attribute2 = reader.GetAttribute<int>("Count");
+        int stepStateCount = reader.GetAttribute<int>("Count");
         reader.ReadStartElement("StepStates");
-        this.StepStates = new QuestState[attribute2];
-        for (int i = 0; i < attribute2; i++)
+        this.StepStates = new QuestState[stepStateCount];
+        for (int i = 0; i < stepStateCount; i++)
         {
             this.StepStates[i] = (QuestState)reader.ReadElementString<int>("StepState");
         }
         reader.ReadEndElement("StepStates");
-        int attribute3 = reader.GetAttribute<int>("Count");
+        int questVariableCount = reader.GetAttribute<int>("Count");
         reader.ReadStartElement("QuestVariables");
         // Cleared first so that loading into a reused quest does not throw on duplicate keys.
         this.QuestVariables.Clear();
-        for (int j = 0; j < attribute3; j++)
+        for (int j = 0; j < questVariableCount; j++)
         {
-            string attribute4 = reader.GetAttribute("Name");
+            string variableName = reader.GetAttribute("Name");
             int value = reader.ReadElementString<int>("QuestVariable");
-            this.QuestVariables.Add(attribute4, new QuestRegisterVariable(value));
+            this.QuestVariables.Add(variableName, new QuestRegisterVariable(value));
         }
         reader.ReadEndElement("QuestVariables");
-        int attribute5 = reader.GetAttribute<int>("Count");
+        int localizationVariableCount = reader.GetAttribute<int>("Count");
         reader.ReadStartElement("QuestLocalizationVariables");
         this.LocalizationVariables.Clear();
-        for (int k = 0; k < attribute5; k++)
+        for (int k = 0; k < localizationVariableCount; k++)
         {
-            string attribute6 = reader.GetAttribute("Name");
-            string value2 = reader.ReadElementString("QuestLocalizationVariable");
-            this.LocalizationVariables.Add(attribute6, value2);
+            string variableName = reader.GetAttribute("Name");
+            string localizationValue = reader.ReadElementString("QuestLocalizationVariable");
+            this.LocalizationVariables.Add(variableName, localizationValue);
         }
         reader.ReadEndElement("QuestLocalizationVariables");
-        int attribute7 = reader.GetAttribute<int>("Count");
+        int rewardCount = reader.GetAttribute<int>("Count");
         reader.ReadStartElement("QuestRewards");
-        this.QuestRewards = new QuestReward[attribute7];
-        for (int l = 0; l < attribute7; l++)
+        this.QuestRewards = new QuestReward[rewardCount];
+        for (int l = 0; l < rewardCount; l++)
         {
             QuestReward questReward = null;
-            int attribute8 = reader.GetAttribute<int>("StepNumber");
-            int attribute9 = reader.GetAttribute<int>("Count");
-            bool attribute10 = reader.GetAttribute<bool>("Hidden");
+            int stepNumber = reader.GetAttribute<int>("StepNumber");
+            int droppableCount = reader.GetAttribute<int>("Count");
+            bool hidden = reader.GetAttribute<bool>("Hidden");
             reader.ReadStartElement("QuestReward");
             questReward = new QuestReward();
             // With a Count of zero, the reward keeps its default fields and no child elements are
             // read.
-            if (attribute9 > 0)
+            if (droppableCount > 0)
             {
-                questReward.StepNumber = attribute8;
-                questReward.Droppables = new IDroppable[attribute9];
-                questReward.Hidden = attribute10;
-                for (int m = 0; m < attribute9; m++)
+                questReward.StepNumber = stepNumber;
+                questReward.Droppables = new IDroppable[droppableCount];
+                questReward.Hidden = hidden;
+                for (int m = 0; m < droppableCount; m++)
                 {
                     // Remembers the child element name so it can be closed or skipped whatever the
                     // resolved type is.
@@ -208,8 +208,8 @@ public class Quest : IXmlSerializable, IGameEntity
                     {
                         // An unresolvable type name leaves type null and the element is skipped,
                         // so the entry stays null.
-                        string attribute11 = reader.GetAttribute("AssemblyQualifiedName");
-                        type = Type.GetType(attribute11);
+                        string assemblyQualifiedName = reader.GetAttribute("AssemblyQualifiedName");
+                        type = Type.GetType(assemblyQualifiedName);
                     }
                     catch
                     {
