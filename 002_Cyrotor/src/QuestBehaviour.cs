@@ -124,9 +124,9 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 				return true;
 			}
 			if (questVariableByName.Object is IEnumerable<T>) {
-				IEnumerable<T> enumerable = questVariableByName.Object as IEnumerable<T>;
-				if (enumerable != null) {
-					IEnumerator<T> enumerator = enumerable.GetEnumerator();
+				IEnumerable<T> sequence = questVariableByName.Object as IEnumerable<T>;
+				if (sequence != null) {
+					IEnumerator<T> enumerator = sequence.GetEnumerator();
 					if (enumerator.MoveNext()) {
 						varValue = enumerator.Current;
 						return true;
@@ -134,14 +134,14 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 				}
 			}
 			if (questVariableByName.Object is IEnumerable<object>) {
-				IEnumerable<object> enumerable2 = questVariableByName.Object as IEnumerable<object>;
+				IEnumerable<object> objectSequence = questVariableByName.Object as IEnumerable<object>;
 				try {
 					// Cast is lazy, so a bad element only throws on MoveNext, inside the try.
-					IEnumerable<T> enumerable3 = enumerable2.Cast<T>();
-					if (enumerable3 != null) {
-						IEnumerator<T> enumerator2 = enumerable3.GetEnumerator();
-						if (enumerator2.MoveNext()) {
-							varValue = enumerator2.Current;
+					IEnumerable<T> castSequence = objectSequence.Cast<T>();
+					if (castSequence != null) {
+						IEnumerator<T> castEnumerator = castSequence.GetEnumerator();
+						if (castEnumerator.MoveNext()) {
+							varValue = castEnumerator.Current;
 							return true;
 						}
 					}
@@ -175,20 +175,20 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 			return false;
 		}
 		if (questVariableByName.Object is IEnumerable<T>) {
-			IEnumerable<T> enumerable = questVariableByName.Object as IEnumerable<T>;
-			if (enumerable != null) {
-				varValue = enumerable;
+			IEnumerable<T> sequence = questVariableByName.Object as IEnumerable<T>;
+			if (sequence != null) {
+				varValue = sequence;
 				return true;
 			}
 		}
 		if (questVariableByName.Object is IEnumerable<object>) {
-			IEnumerable<object> enumerable2 = questVariableByName.Object as IEnumerable<object>;
+			IEnumerable<object> objectSequence = questVariableByName.Object as IEnumerable<object>;
 			try {
-				IEnumerable<T> enumerable3 = enumerable2.Cast<T>();
+				IEnumerable<T> castSequence = objectSequence.Cast<T>();
 				// Count forces the lazy cast to run over every element so that a bad element
 				// throws here and not in the caller.
-				if (enumerable3 != null && enumerable3.Count<T>() > 0) {
-					varValue = enumerable3;
+				if (castSequence != null && castSequence.Count<T>() > 0) {
+					varValue = castSequence;
 					return true;
 				}
 			}
@@ -231,14 +231,14 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 	/// integer registers only, so step counters survive a save and other variable kinds do not.
 	/// </summary>
 	public virtual void ReadXml(XmlReader reader) {
-		IGameService service = Services.GetService<IGameService>();
-		string attribute = reader.GetAttribute("State");
+		IGameService gameService = Services.GetService<IGameService>();
+		string stateName = reader.GetAttribute("State");
 		// Parses the name that WriteXml writes for the State enum.
-		this.State = (State)((int)Enum.Parse(typeof(State), attribute));
-		int attribute2 = reader.GetAttribute<int>("InitiatorIndex");
+		this.State = (State)((int)Enum.Parse(typeof(State), stateName));
+		int initiatorIndex = reader.GetAttribute<int>("InitiatorIndex");
 		// The initiator is looked up by its empire index, so the saved game needs the same empire
 		// ordering.
-		this.Initiator = (service.Game as Game).Empires[attribute2];
+		this.Initiator = (gameService.Game as Game).Empires[initiatorIndex];
 		reader.ReadStartElement();
 		// Root is only restored when a serializer is set; otherwise the empty Root element is
 		// skipped, which keeps the tree built by the constructor.
@@ -249,23 +249,23 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 			reader.Skip("Root");
 		}
 		// Count is read from QuestVariables before its start element is consumed.
-		int attribute3 = reader.GetAttribute<int>("Count");
+		int variableCount = reader.GetAttribute<int>("Count");
 		reader.ReadStartElement("QuestVariables");
 		this.QuestVariables.Clear();
-		for (int i = 0; i < attribute3; i++) {
-			string attribute4 = reader.GetAttribute("Name");
-			int element_ = reader.ReadElementString<int>("QuestVariable");
-			this.QuestVariables.Add(new QuestVariable(attribute4, new QuestRegisterVariable(element_)));
+		for (int i = 0; i < variableCount; i++) {
+			string variableName = reader.GetAttribute("Name");
+			int value = reader.ReadElementString<int>("QuestVariable");
+			this.QuestVariables.Add(new QuestVariable(variableName, new QuestRegisterVariable(value)));
 		}
 		reader.ReadEndElement("QuestVariables");
 	}
 
 	public string ToStringVariables() {
-		string text = string.Empty;
+		string variablesText = string.Empty;
 		for (int i = 0; i < this.QuestVariables.Count; i++) {
-			text = text + this.QuestVariables[i].Name + " = " + this.QuestVariables[i].Object + "\n";
+			variablesText = variablesText + this.QuestVariables[i].Name + " = " + this.QuestVariables[i].Object + "\n";
 		}
-		return text;
+		return variablesText;
 	}
 
 	/// <summary>
@@ -285,14 +285,14 @@ public class QuestBehaviour : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 		}
 		writer.WriteStartElement("QuestVariables");
 		if (this.QuestVariables != null) {
-			QuestVariable[] array = (from iterator in this.QuestVariables
+			QuestVariable[] registerVariables = (from iterator in this.QuestVariables
 									 where iterator.Object != null && iterator.Object is QuestRegisterVariable
 									 select iterator).ToArray<QuestVariable>();
-			writer.WriteAttributeString<int>("Count", array.Length);
-			for (int i = 0; i < array.Length; i++) {
+			writer.WriteAttributeString<int>("Count", registerVariables.Length);
+			for (int i = 0; i < registerVariables.Length; i++) {
 				writer.WriteStartElement("QuestVariable");
-				QuestRegisterVariable questRegisterVariable = array[i].Object as QuestRegisterVariable;
-				writer.WriteAttributeString("Name", array[i].Name);
+				QuestRegisterVariable questRegisterVariable = registerVariables[i].Object as QuestRegisterVariable;
+				writer.WriteAttributeString("Name", registerVariables[i].Name);
 				writer.WriteString<int>(questRegisterVariable.Value);
 				writer.WriteEndElement();
 			}
