@@ -69,8 +69,7 @@ public class SkillTreePanel : GuiPlayerControllerPanel
 	{
 		get
 		{
-			AgeTransform component = base.GetComponent<AgeTransform>();
-			return component;
+			return base.GetComponent<AgeTransform>();
 		}
 	}
 
@@ -217,19 +216,19 @@ public class SkillTreePanel : GuiPlayerControllerPanel
 
 	private void DrawDependency(UnitSkillItem prerequisiteSkillItem, UnitSkillItem dependentSkillItem)
 	{
-		AgeTransform component = prerequisiteSkillItem.GetComponent<AgeTransform>();
-		AgeTransform component2 = dependentSkillItem.GetComponent<AgeTransform>();
+		AgeTransform prerequisiteTransform = prerequisiteSkillItem.GetComponent<AgeTransform>();
+		AgeTransform dependentTransform = dependentSkillItem.GetComponent<AgeTransform>();
 		// The line starts at the prerequisite's centre; width and height hold the signed offset to
 		// the dependent's centre.
-		float num = component.X + component.Width / 2f;
-		float num2 = component.Y + component.Height / 2f;
-		float num3 = component2.X + component2.Width / 2f - num;
-		float num4 = component2.Y + component2.Height / 2f - num2;
+		float startX = prerequisiteTransform.X + prerequisiteTransform.Width / 2f;
+		float startY = prerequisiteTransform.Y + prerequisiteTransform.Height / 2f;
+		float offsetX = dependentTransform.X + dependentTransform.Width / 2f - startX;
+		float offsetY = dependentTransform.Y + dependentTransform.Height / 2f - startY;
 		AgeTransform ageTransform = this.PrerequisitesContainer.InstanciateChild(this.UnitSkillPrerequisitePrefab, "PrerequisiteLine");
-		ageTransform.X = num;
-		ageTransform.Y = num2;
-		ageTransform.Width = num3;
-		ageTransform.Height = num4;
+		ageTransform.X = startX;
+		ageTransform.Y = startY;
+		ageTransform.Width = offsetX;
+		ageTransform.Height = offsetY;
 	}
 
 	private void PlaceSkillItem(AgeTransform skillItem, UnitSkill skill)
@@ -239,12 +238,12 @@ public class SkillTreePanel : GuiPlayerControllerPanel
 		UnitSkillGuiElement unitSkillGuiElement = guiElement as UnitSkillGuiElement;
 		// The arc is cut into three sectors; Sector plus a fraction Angle maps to radians from
 		// -hemicycle/2. For a 120 degree arc, sector 1 with angle 0.5 gives 0.
-		float num = ((float)unitSkillGuiElement.Sector + unitSkillGuiElement.Angle) * (this.hemicycleAngle / 3f) - this.hemicycleAngle / 2f;
+		float angle = ((float)unitSkillGuiElement.Sector + unitSkillGuiElement.Angle) * (this.hemicycleAngle / 3f) - this.hemicycleAngle / 2f;
 		// Radius counts in units of half the container height.
-		float num2 = (float)unitSkillGuiElement.Radius * this.unitRadius;
-		skillItem.X = Mathf.Sin(num) * num2;
+		float radius = (float)unitSkillGuiElement.Radius * this.unitRadius;
+		skillItem.X = Mathf.Sin(angle) * radius;
 		// The Y axis points down, so a negative cosine puts angle zero above the origin.
-		skillItem.Y = -(Mathf.Cos(num) * num2);
+		skillItem.Y = -(Mathf.Cos(angle) * radius);
 		// Each sector has its own origin; only sectors 0 to 2 exist in polarOrigins.
 		skillItem.X += this.polarOrigins[(float)unitSkillGuiElement.Sector][0];
 		skillItem.Y += this.polarOrigins[(float)unitSkillGuiElement.Sector][1];
@@ -258,16 +257,16 @@ public class SkillTreePanel : GuiPlayerControllerPanel
 		this.hemicycleAngle = (this.RightMostLine.Angle - this.LeftMostLine.Angle) * 0.017453292f;
 		this.unitRadius = this.SkillsContainer.Height / 2f;
 		this.polarOrigins = new Dictionary<float, float[]>();
-		float num = (float)(this.SkillsContainer.Width * 0.5f);
-		float num2 = (float)(this.SkillsContainer.Height * 0.5f);
+		float centerX = (float)(this.SkillsContainer.Width * 0.5f);
+		float centerY = (float)(this.SkillsContainer.Height * 0.5f);
 		for (int i = 0; i <= 2; i++)
 		{
 			// The sector centre angle sits 1.5 unit radii from the container centre.
-			float num3 = ((float)i + 0.5f) * (this.hemicycleAngle / 3f) - this.hemicycleAngle / 2f;
-			float num4 = (float)1.5 * this.unitRadius;
+			float sectorAngle = (i + 0.5f) * (this.hemicycleAngle / 3f) - this.hemicycleAngle / 2f;
+			float originRadius = (float)1.5 * this.unitRadius;
 			this.polarOrigins[(float)i] = new float[2];
-			this.polarOrigins[(float)i][0] = Mathf.Sin(num3) * num4 + num;
-			this.polarOrigins[(float)i][1] = -(Mathf.Cos(num3) * num4) + num2;
+			this.polarOrigins[(float)i][0] = Mathf.Sin(sectorAngle) * originRadius + centerX;
+			this.polarOrigins[(float)i][1] = -(Mathf.Cos(sectorAngle) * originRadius) + centerY;
 		}
 	}
 
