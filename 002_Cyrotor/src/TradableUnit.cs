@@ -80,12 +80,12 @@ public class TradableUnit : Tradable, IXmlSerializable, ITradableWithOrigin
     public static float GetValue(Unit unit)
     {
         float unitPrice = 0f;
-        float num2 = 0f;
-        if (UnitDesign.TryGetUnitPrice(unit.UnitDesign, out num2))
+        float designPrice = 0f;
+        if (UnitDesign.TryGetUnitPrice(unit.UnitDesign, out designPrice))
         {
-            unitPrice += num2;
+            unitPrice += designPrice;
         }
-        unitPrice *= 1f + (((float)unit.Level) * Tradable.UnitLevelMultiplier);
+        unitPrice *= 1f + (unit.Level * Tradable.UnitLevelMultiplier);
         return unitPrice;
     }
 
@@ -109,44 +109,44 @@ public class TradableUnit : Tradable, IXmlSerializable, ITradableWithOrigin
             throw new NullReferenceException("empire");
         }
         // The interior department supplies the default destination, the main city.
-        DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-        if (agency != null)
+        DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+        if (departmentOfTheInterior != null)
         {
-            IGameService service = Services.GetService<IGameService>();
-            if ((service != null) && (service.Game != null))
+            IGameService gameService = Services.GetService<IGameService>();
+            if ((gameService != null) && (gameService.Game != null))
             {
-                ITradeManagementService service2 = ((Cyrotor.Unity.Framework.IServiceProvider)service.Game.Services).GetService<ITradeManagementService>();
-                if (service2 == null)
+                ITradeManagementService tradeManagementService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<ITradeManagementService>();
+                if (tradeManagementService == null)
                 {
                     return false;
                 }
 
                 UnitDesign design = null;
-                DepartmentOfDefense agency2 = empire.GetAgency<DepartmentOfDefense>();
-                if (agency2 != null)
+                DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+                if (departmentOfDefense != null)
                 {
                     // First looks for a design this empire already holds with the same barcode and
                     // the Mercenary tag, so later purchases reuse one design.
-                    design = agency2.UnitDesignDatabase.GetAvailableUnitDesignsAsEnumerable().FirstOrDefault(iterator => (iterator.Barcode == this.Barcode) && iterator.Tags.Contains(TradableUnit.ReadOnlyMercenary));
+                    design = departmentOfDefense.UnitDesignDatabase.GetAvailableUnitDesignsAsEnumerable().FirstOrDefault(iterator => (iterator.Barcode == this.Barcode) && iterator.Tags.Contains(TradableUnit.ReadOnlyMercenary));
                 }
                 if (design == null)
                 {
                     // Otherwise the trade service supplies the design, which is registered hidden
                     // and stamped with the barcode and tag so the lookup above finds it next time.
-                    service2.TryRetrieveUnitDesign(this.Barcode, out design);
+                    tradeManagementService.TryRetrieveUnitDesign(this.Barcode, out design);
                     if (design != null)
                     {
-                        design = agency2.RegisterUnitDesign(design, DepartmentOfDefense.UnitDesignState.Hidden);
+                        design = departmentOfDefense.RegisterUnitDesign(design, DepartmentOfDefense.UnitDesignState.Hidden);
                         design.Barcode = this.Barcode;
                         design.Tags.AddTag(TradableUnit.ReadOnlyMercenary);
                     }
                 }
                 Unit unit;
-                if ((design != null) && service2.TryRetrieveUnit(this.GameEntityGUID, out unit))
+                if ((design != null) && tradeManagementService.TryRetrieveUnit(this.GameEntityGUID, out unit))
                 {
                     // The unit takes the buyer's copy of its design before it is placed.
                     unit.UnitDesign = design;
-                    IGarrison destination = agency.MainCity;
+                    IGarrison destination = departmentOfTheInterior.MainCity;
                     // An optional first parameter chooses the destination city in place of the
                     // main city.
                     if ((parameters != null) && (parameters.Length > 0))
@@ -156,10 +156,10 @@ public class TradableUnit : Tradable, IXmlSerializable, ITradableWithOrigin
                     destination.AddUnit(unit);
                     // The unit is placed in the garrison first and registered as a game entity
                     // second.
-                    IGameEntityRepositoryService service4 = ((Cyrotor.Unity.Framework.IServiceProvider)service.Game.Services).GetService<IGameEntityRepositoryService>();
-                    if (service4 != null)
+                    IGameEntityRepositoryService gameEntityRepositoryService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<IGameEntityRepositoryService>();
+                    if (gameEntityRepositoryService != null)
                     {
-                        ((IRepositoryService<IGameEntity>)service4).Register(unit);
+                        ((IRepositoryService<IGameEntity>)gameEntityRepositoryService).Register(unit);
                         return true;
                     }
                     // Without the repository service the unit is taken back out of the garrison
@@ -178,12 +178,12 @@ public class TradableUnit : Tradable, IXmlSerializable, ITradableWithOrigin
     /// </summary>
     public override bool TryGuiElementName(Empire empire, out string guiElementName)
     {
-        IGameService service = Services.GetService<IGameService>();
-        if ((service != null) && (service.Game != null))
+        IGameService gameService = Services.GetService<IGameService>();
+        if ((gameService != null) && (gameService.Game != null))
         {
-            ITradeManagementService service2 = ((Cyrotor.Unity.Framework.IServiceProvider)service.Game.Services).GetService<ITradeManagementService>();
+            ITradeManagementService tradeManagementService = ((Cyrotor.Unity.Framework.IServiceProvider)gameService.Game.Services).GetService<ITradeManagementService>();
             UnitDesign unitDesign;
-            if ((service2 != null) && service2.TryRetrieveUnitDesign(this.Barcode, out unitDesign))
+            if ((tradeManagementService != null) && tradeManagementService.TryRetrieveUnitDesign(this.Barcode, out unitDesign))
             {
                 guiElementName = (string)unitDesign.Name;
                 UnitProfile profile = unitDesign as UnitProfile;
@@ -196,10 +196,10 @@ public class TradableUnit : Tradable, IXmlSerializable, ITradableWithOrigin
             DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
             if (agency != null)
             {
-                UnitDesign design2 = agency.UnitDesignDatabase.GetRegisteredUnitDesignsAsEnumerable().FirstOrDefault(iterator => iterator.Barcode == this.Barcode);
-                if (design2 != null)
+                UnitDesign design = agency.UnitDesignDatabase.GetRegisteredUnitDesignsAsEnumerable().FirstOrDefault(iterator => iterator.Barcode == this.Barcode);
+                if (design != null)
                 {
-                    guiElementName = (string)design2.Name;
+                    guiElementName = (string)design.Name;
                     return true;
                 }
             }
