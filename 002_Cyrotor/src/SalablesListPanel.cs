@@ -159,22 +159,22 @@ public class SalablesListPanel : CategorySubPanel
 			List<AgeTransform> children = this.SalableStocksTable.GetChildren();
 			for (int i = 0; i < children.Count; i++)
 			{
-				SalableBoosterStock component = children[i].GetComponent<SalableBoosterStock>();
-				if (component != null)
+				SalableBoosterStock boosterStock = children[i].GetComponent<SalableBoosterStock>();
+				if (boosterStock != null)
 				{
-					component.Unbind();
+					boosterStock.Unbind();
 				}
 			}
 		}
 		else
 		{
-			List<AgeTransform> children2 = this.SalableStocksTable.GetChildren();
-			for (int j = 0; j < children2.Count; j++)
+			List<AgeTransform> children = this.SalableStocksTable.GetChildren();
+			for (int j = 0; j < children.Count; j++)
 			{
-				SalableResourceStock component2 = children2[j].GetComponent<SalableResourceStock>();
-				if (component2 != null)
+				SalableResourceStock resourceStock = children[j].GetComponent<SalableResourceStock>();
+				if (resourceStock != null)
 				{
-					component2.Unbind();
+					resourceStock.Unbind();
 				}
 			}
 		}
@@ -230,8 +230,8 @@ public class SalablesListPanel : CategorySubPanel
 		}
 		else
 		{
-			IDatabase<ResourceDefinition> database2 = Databases.GetDatabase<ResourceDefinition>(false);
-			ResourceDefinition[] values = database2.GetValues();
+			IDatabase<ResourceDefinition> database = Databases.GetDatabase<ResourceDefinition>(false);
+			ResourceDefinition[] values = database.GetValues();
 			this.filteredResources.Clear();
 			// With no resource definitions the table is not rebuilt at all, and rows from the
 			// previous refresh stay in place.
@@ -370,24 +370,24 @@ public class SalablesListPanel : CategorySubPanel
 		{
 			// The component type is picked by category. Each child must carry it, or the loop
 			// fails on a null entry.
-			List<SalableBoosterStock> list = this.SalableStocksTable.GetChildren().ConvertAll<SalableBoosterStock>((AgeTransform transform) => transform.GetComponent<SalableBoosterStock>());
-			for (int i = 0; i < list.Count; i++)
+			List<SalableBoosterStock> boosterStocks = this.SalableStocksTable.GetChildren().ConvertAll<SalableBoosterStock>((AgeTransform transform) => transform.GetComponent<SalableBoosterStock>());
+			for (int i = 0; i < boosterStocks.Count; i++)
 			{
 				// Definitions are compared by reference, so the selected one must be the same
 				// instance the rows hold.
-				if (list[i].BoosterDefinition != this.SelectedBoosterDefinition)
+				if (boosterStocks[i].BoosterDefinition != this.SelectedBoosterDefinition)
 				{
-					list[i].SelectionToggle.State = false;
+					boosterStocks[i].SelectionToggle.State = false;
 				}
 			}
 			return;
 		}
-		List<SalableResourceStock> list2 = this.SalableStocksTable.GetChildren().ConvertAll<SalableResourceStock>((AgeTransform transform) => transform.GetComponent<SalableResourceStock>());
-		for (int j = 0; j < list2.Count; j++)
+		List<SalableResourceStock> resourceStocks = this.SalableStocksTable.GetChildren().ConvertAll<SalableResourceStock>((AgeTransform transform) => transform.GetComponent<SalableResourceStock>());
+		for (int j = 0; j < resourceStocks.Count; j++)
 		{
-			if (list2[j].ResourceDefinition != this.SelectedResourceDefinition)
+			if (resourceStocks[j].ResourceDefinition != this.SelectedResourceDefinition)
 			{
-				list2[j].SelectionToggle.State = false;
+				resourceStocks[j].SelectionToggle.State = false;
 			}
 		}
 	}
@@ -420,14 +420,14 @@ public class SalablesListPanel : CategorySubPanel
 		{
 			return;
 		}
-		float num = 0f;
-		// If the lookup fails, num stays 0 and the row is shown as empty and disabled.
-		if (!this.DepartmentOfTheTreasury.TryGetResourceStockValue(this.Empire.SimulationObject, definition.Name, out num, false))
+		float stockValue = 0f;
+		// If the lookup fails, stockValue stays 0 and the row is shown as empty and disabled.
+		if (!this.DepartmentOfTheTreasury.TryGetResourceStockValue(this.Empire.SimulationObject, definition.Name, out stockValue, false))
 		{
 		}
-		SalableResourceStock component = tableitem.GetComponent<SalableResourceStock>();
-		component.Bind(this);
-		component.RefreshContent(definition, num, this.Empire.SimulationObject);
+		SalableResourceStock resourceStock = tableitem.GetComponent<SalableResourceStock>();
+		resourceStock.Bind(this);
+		resourceStock.RefreshContent(definition, stockValue, this.Empire.SimulationObject);
 	}
 
 	private void RefreshSalableBoosterStock(AgeTransform tableitem, GuiStackedBooster guiStackedBooster, int index)
@@ -436,11 +436,11 @@ public class SalablesListPanel : CategorySubPanel
 		{
 			return;
 		}
-		SalableBoosterStock component = tableitem.GetComponent<SalableBoosterStock>();
-		if (component != null)
+		SalableBoosterStock boosterStock = tableitem.GetComponent<SalableBoosterStock>();
+		if (boosterStock != null)
 		{
-			component.Bind(guiStackedBooster, this);
-			component.RefreshContent();
+			boosterStock.Bind(guiStackedBooster, this);
+			boosterStock.RefreshContent();
 		}
 	}
 
@@ -453,13 +453,13 @@ public class SalablesListPanel : CategorySubPanel
 			// alpha 0.005, and the Quantity check below excludes them.
 			if (children[i].Alpha > 0f)
 			{
-				SalableResourceStock component = children[i].GetComponent<SalableResourceStock>();
+				SalableResourceStock resourceStock = children[i].GetComponent<SalableResourceStock>();
 				// The old selection is restored only if that stock still holds something, so an
 				// item sold down to zero loses its selection.
-				if (component.ResourceDefinition == this.SelectedResourceDefinition && component.Quantity > 0)
+				if (resourceStock.ResourceDefinition == this.SelectedResourceDefinition && resourceStock.Quantity > 0)
 				{
-					component.SelectionToggle.State = true;
-					this.OnToggleSalableResourceStock(component);
+					resourceStock.SelectionToggle.State = true;
+					this.OnToggleSalableResourceStock(resourceStock);
 					return;
 				}
 			}
@@ -474,11 +474,11 @@ public class SalablesListPanel : CategorySubPanel
 		{
 			if (children[i].Alpha > 0f)
 			{
-				SalableBoosterStock component = children[i].GetComponent<SalableBoosterStock>();
-				if (component.BoosterDefinition == this.SelectedBoosterDefinition && component.Quantity > 0)
+				SalableBoosterStock boosterStock = children[i].GetComponent<SalableBoosterStock>();
+				if (boosterStock.BoosterDefinition == this.SelectedBoosterDefinition && boosterStock.Quantity > 0)
 				{
-					component.SelectionToggle.State = true;
-					this.OnToggleSalableBoosterStock(component);
+					boosterStock.SelectionToggle.State = true;
+					this.OnToggleSalableBoosterStock(boosterStock);
 					return;
 				}
 			}
