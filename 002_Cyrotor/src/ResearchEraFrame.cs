@@ -57,36 +57,36 @@ public class ResearchEraFrame : MonoBehaviour
 		{
 			this.EraDisk.TintColor = this.DisabledEraColor;
 			this.EraNumber.TintColor = this.DisabledTextColor;
-			// num is the number of technologies required; num2 is how many are unlocked in the
+			// requiredCount is the number of technologies required; unlockedCount is how many are unlocked in the
 			// previous era.
-			int num = (int)this.Empire.GetAgency<DepartmentOfScience>().GetResearchPropertyValue(SimulationProperties.EraTechnologyCountPrerequisite);
-			int num2 = (int)this.Empire.GetAgency<DepartmentOfScience>().GetResearchPropertyValue("Era" + (this.Era.EraNumber - 1) + "UnlockedTechnologyCount");
-			if (num2 == 0)
+			int requiredCount = (int)this.Empire.GetAgency<DepartmentOfScience>().GetResearchPropertyValue(SimulationProperties.EraTechnologyCountPrerequisite);
+			int unlockedCount = (int)this.Empire.GetAgency<DepartmentOfScience>().GetResearchPropertyValue("Era" + (this.Era.EraNumber - 1) + "UnlockedTechnologyCount");
+			if (unlockedCount == 0)
 			{
 				this.EraDisk.AgeTransform.AgeTooltip.Content = "%ResearchEraLockedDescription";
 			}
 			else
 			{
 				this.EraDisk.AgeTransform.AgeTooltip.Content = AgeLocalizer.Instance.LocalizeString("%ResearchEraPartiallyUnlockedFormat");
-				this.EraDisk.AgeTransform.AgeTooltip.Content = this.EraDisk.AgeTransform.AgeTooltip.Content.Replace("$Num", num2.ToString());
-				this.EraDisk.AgeTransform.AgeTooltip.Content = this.EraDisk.AgeTransform.AgeTooltip.Content.Replace("$Total", num.ToString());
+				this.EraDisk.AgeTransform.AgeTooltip.Content = this.EraDisk.AgeTransform.AgeTooltip.Content.Replace("$Num", unlockedCount.ToString());
+				this.EraDisk.AgeTransform.AgeTooltip.Content = this.EraDisk.AgeTransform.AgeTooltip.Content.Replace("$Total", requiredCount.ToString());
 			}
-			if (num > 0)
+			if (requiredCount > 0)
 			{
-				this.EraUnlockContainer.ReserveChildren(num2, this.EraUnlockPrefab, "Item");
+				this.EraUnlockContainer.ReserveChildren(unlockedCount, this.EraUnlockPrefab, "Item");
 				// Splits the full circle evenly among the required technologies and trims d
-				// degrees from each end of every sector. For example, with num = 8 and num2 = 3,
-				// each slot is 45 degrees and the sectors span 3–42, 48–87 and 93–132. When num is
+				// degrees from each end of every sector. For example, with requiredCount = 8 and unlockedCount = 3,
+				// each slot is 45 degrees and the sectors span 3–42, 48–87 and 93–132. When requiredCount is
 				// zero this block is skipped, so no division by zero happens.
-				float num3 = 360f / (float)num;
+				float slotAngle = 360f / requiredCount;
 				float d = 3f;
 				for (int j = 0; j < this.EraUnlockContainer.GetChildren().Count; j++)
 				{
-					if (j < num2)
+					if (j < unlockedCount)
 					{
-						AgePrimitiveSector component = this.EraUnlockContainer.GetChildren()[j].GetComponent<AgePrimitiveSector>();
-						component.MinAngle = num3 * (float)j + d;
-						component.MaxAngle = num3 * (float)(j + 1) - d;
+						AgePrimitiveSector sector = this.EraUnlockContainer.GetChildren()[j].GetComponent<AgePrimitiveSector>();
+						sector.MinAngle = slotAngle * j + d;
+						sector.MaxAngle = slotAngle * (j + 1) - d;
 						this.EraUnlockContainer.GetChildren()[j].Visible = true;
 						this.EraUnlockContainer.StartAllModifiers(true, true);
 					}
@@ -162,11 +162,11 @@ public class ResearchEraFrame : MonoBehaviour
 			// with 8 per layer give 2π/8.
 			if (this.Technologies.Count < this.TechnologiesPerLayer)
 			{
-				this.spreadAngle = 6.28318548f / (float)this.Technologies.Count;
+				this.spreadAngle = 6.28318548f / this.Technologies.Count;
 			}
 			else
 			{
-				this.spreadAngle = 6.28318548f / (float)this.TechnologiesPerLayer;
+				this.spreadAngle = 6.28318548f / this.TechnologiesPerLayer;
 			}
 		}
 		// Creates one child per technology before SetupTechnology fills them in list order.
@@ -183,34 +183,34 @@ public class ResearchEraFrame : MonoBehaviour
 	/// </summary>
 	private void SetupTechnology(AgeTransform tableitem, TechnologyDefinition technologyDefinition, int index)
 	{
-		TechnologyFrame component = tableitem.GetComponent<TechnologyFrame>();
+		TechnologyFrame technologyFrame = tableitem.GetComponent<TechnologyFrame>();
 		// Throws if the same definition appears twice in Technologies.
-		this.technologiesDictionnary.Add(technologyDefinition, component);
-		component.SetupTechnology(this.Empire, technologyDefinition, this.selectionClient);
-		component.name = technologyDefinition.Name;
-		if (component.TechnologyGuiElement != null)
+		this.technologiesDictionnary.Add(technologyDefinition, technologyFrame);
+		technologyFrame.SetupTechnology(this.Empire, technologyDefinition, this.selectionClient);
+		technologyFrame.name = technologyDefinition.Name;
+		if (technologyFrame.TechnologyGuiElement != null)
 		{
-			component.AgeTransform.X = this.diskCenter.x + (AgeUtils.HighDefinition ? ((float)component.TechnologyGuiElement.X * AgeUtils.HighDefinitionFactor) : ((float)component.TechnologyGuiElement.X));
-			component.AgeTransform.Y = this.diskCenter.y + (AgeUtils.HighDefinition ? ((float)component.TechnologyGuiElement.Y * AgeUtils.HighDefinitionFactor) : ((float)component.TechnologyGuiElement.Y));
-			component.AgeTransform.X -= 0.5f * component.AgeTransform.Width;
-			component.AgeTransform.Y -= 0.5f * component.AgeTransform.Height;
+			technologyFrame.AgeTransform.X = this.diskCenter.x + (AgeUtils.HighDefinition ? ((float)technologyFrame.TechnologyGuiElement.X * AgeUtils.HighDefinitionFactor) : ((float)technologyFrame.TechnologyGuiElement.X));
+			technologyFrame.AgeTransform.Y = this.diskCenter.y + (AgeUtils.HighDefinition ? ((float)technologyFrame.TechnologyGuiElement.Y * AgeUtils.HighDefinitionFactor) : ((float)technologyFrame.TechnologyGuiElement.Y));
+			technologyFrame.AgeTransform.X -= 0.5f * technologyFrame.AgeTransform.Width;
+			technologyFrame.AgeTransform.Y -= 0.5f * technologyFrame.AgeTransform.Height;
 		}
 		else
 		{
-			component.AgeTransform.X = this.diskCenter.x;
-			component.AgeTransform.Y = this.diskCenter.y;
-			component.AgeTransform.X -= 0.5f * component.AgeTransform.Width;
-			component.AgeTransform.Y -= 0.5f * component.AgeTransform.Height;
+			technologyFrame.AgeTransform.X = this.diskCenter.x;
+			technologyFrame.AgeTransform.Y = this.diskCenter.y;
+			technologyFrame.AgeTransform.X -= 0.5f * technologyFrame.AgeTransform.Width;
+			technologyFrame.AgeTransform.Y -= 0.5f * technologyFrame.AgeTransform.Height;
 		}
 	}
 
 	private void RefreshTechnology(AgeTransform tableitem, TechnologyDefinition technologyDefinition, int index)
 	{
-		TechnologyFrame component = tableitem.GetComponent<TechnologyFrame>();
+		TechnologyFrame technologyFrame = tableitem.GetComponent<TechnologyFrame>();
 		DepartmentOfScience agency = this.Empire.GetAgency<DepartmentOfScience>();
 		// The state is read from DepartmentOfScience on every refresh, so frames always show the
 		// current research state.
-		component.Refresh(this.Empire, agency.GetTechnologyState(technologyDefinition));
+		technologyFrame.Refresh(this.Empire, agency.GetTechnologyState(technologyDefinition));
 	}
 
 	public int TechnologiesPerLayer = 8;
