@@ -166,10 +166,10 @@ public class Snapshot : IXmlSerializable
                 case WriteMode.Overwrite:
                     break;
                 case WriteMode.Accumulate:
-                    float num;
-                    if (this.TryRead(localName, out num))
+                    float storedValue;
+                    if (this.TryRead(localName, out storedValue))
                     {
-                        value += num;
+                        value += storedValue;
                     }
                     break;
                 default:
@@ -189,38 +189,38 @@ public class Snapshot : IXmlSerializable
         // element.
         this.Name = reader.GetAttribute("Name");
         this.Tags = new Tags();
-        string attribute = reader.GetAttribute("Tags");
-        if (!string.IsNullOrEmpty(attribute))
+        string tagsText = reader.GetAttribute("Tags");
+        if (!string.IsNullOrEmpty(tagsText))
         {
-            this.Tags.ParseTags(attribute);
+            this.Tags.ParseTags(tagsText);
         }
         reader.ReadStartElement();
         // Count sits on the Properties element, so it is read before entering it. Zero leaves
         // properties null, the same state as a snapshot never written to.
-        int attribute2 = reader.GetAttribute<int>("Count");
+        int propertyCount = reader.GetAttribute<int>("Count");
         reader.ReadStartElement("Properties");
         this.properties = null;
-        if (attribute2 > 0)
+        if (propertyCount > 0)
         {
             this.properties = new Dictionary<string, float>();
-            for (int i = 0; i < attribute2; i++)
+            for (int i = 0; i < propertyCount; i++)
             {
                 // Key and Value come from the current Property element, and ReadStartElement then
                 // steps past it to the next one. A repeated key makes Add throw.
-                string attribute3 = reader.GetAttribute("Key");
-                float attribute4 = reader.GetAttribute<float>("Value");
-                this.properties.Add(attribute3, attribute4);
+                string key = reader.GetAttribute("Key");
+                float propertyValue = reader.GetAttribute<float>("Value");
+                this.properties.Add(key, propertyValue);
                 reader.ReadStartElement("Property");
             }
         }
         reader.ReadEndElement("Properties");
-        int attribute5 = reader.GetAttribute<int>("Count");
+        int snapshotCount = reader.GetAttribute<int>("Count");
         reader.ReadStartElement("Snapshots");
         this.snapshots = null;
-        if (attribute5 > 0)
+        if (snapshotCount > 0)
         {
             this.snapshots = new Dictionary<string, Snapshot>();
-            for (int j = 0; j < attribute5; j++)
+            for (int j = 0; j < snapshotCount; j++)
             {
                 // Each child is read by this same method recursively; null results are skipped,
                 // and a repeated child name makes Add throw.
@@ -239,10 +239,10 @@ public class Snapshot : IXmlSerializable
         writer.WriteAttributeString("Name", this.Name);
         if (this.Tags != null)
         {
-            string text = this.Tags.ToString();
-            if (!string.IsNullOrEmpty(text))
+            string tagsText = this.Tags.ToString();
+            if (!string.IsNullOrEmpty(tagsText))
             {
-                writer.WriteAttributeString("Tags", text);
+                writer.WriteAttributeString("Tags", tagsText);
             }
         }
         // Count is written even when it is zero, because ReadXml always reads it before the
