@@ -46,8 +46,8 @@ public class PathfindingRule : IDatatableElement
 		{
 			return !this.IsTileUnstopable;
 		}
-		bool flag = true;
-		bool flag2 = false;
+		bool isStopable = true;
+		bool anyOverrideMatched = false;
 		for (int i = 0; i < this.RuleOverrides.Length; i++)
 		{
 			PathfindingRuleOverride pathfindingRuleOverride = this.RuleOverrides[i];
@@ -57,15 +57,15 @@ public class PathfindingRule : IDatatableElement
 			{
 				// A single matching unstoppable override makes the tile unstoppable, whatever the
 				// other overrides say.
-				flag &= !pathfindingRuleOverride.IsTileUnstopable;
-				flag2 = true;
+				isStopable &= !pathfindingRuleOverride.IsTileUnstopable;
+				anyOverrideMatched = true;
 			}
 		}
-		if (!flag2)
+		if (!anyOverrideMatched)
 		{
 			return !this.IsTileUnstopable;
 		}
-		return flag;
+		return isStopable;
 	}
 
 	public float GetCost(PathfindingMovementCapacity movementCapacity)
@@ -74,8 +74,8 @@ public class PathfindingRule : IDatatableElement
 		{
 			return this.DefaultCost;
 		}
-		float num = float.PositiveInfinity;
-		bool flag = false;
+		float cheapestCost = float.PositiveInfinity;
+		bool anyOverrideMatched = false;
 		for (int i = 0; i < this.RuleOverrides.Length; i++)
 		{
 			PathfindingRuleOverride pathfindingRuleOverride = this.RuleOverrides[i];
@@ -83,14 +83,14 @@ public class PathfindingRule : IDatatableElement
 			{
 				// Matching overrides yield the cheapest cost: if costs 3 and 1 both match, the
 				// result is 1.
-				num = Math.Min(num, pathfindingRuleOverride.Cost);
-				flag = true;
+				cheapestCost = Math.Min(cheapestCost, pathfindingRuleOverride.Cost);
+				anyOverrideMatched = true;
 			}
 		}
-		if (!flag)
+		if (!anyOverrideMatched)
 		{
 			return this.DefaultCost;
 		}
-		return num;
+		return cheapestCost;
 	}
 }
