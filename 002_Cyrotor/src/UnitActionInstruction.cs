@@ -54,8 +54,8 @@ public abstract class UnitActionInstruction : IReportInstruction, IUnitReportIns
 
         public void Unpack(BinaryReader reader)
         {
-            bool flag = reader.ReadBoolean();
-            if (flag)
+            bool hasBattleAction = reader.ReadBoolean();
+            if (hasBattleAction)
             {
                 StaticString name = new StaticString(reader.ReadString());
                 IDatabase<BattleAction> database = Databases.GetDatabase<BattleAction>(false);
@@ -73,27 +73,27 @@ public abstract class UnitActionInstruction : IReportInstruction, IUnitReportIns
             }
             this.Critical = reader.ReadBoolean();
 
-            int num = reader.ReadInt32();
-            if (num < 0)
+            int reportInstructionCount = reader.ReadInt32();
+            if (reportInstructionCount < 0)
             {
-                throw new Exception("Invalid report instruction count " + num);
+                throw new Exception("Invalid report instruction count " + reportInstructionCount);
             }
             List<IUnitReportInstruction> reportInstructions = new List<IUnitReportInstruction>();
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < reportInstructionCount; i++)
             {
-                string text = reader.ReadString();
+                string typeName = reader.ReadString();
                 IUnitReportInstruction unitReportInstruction = null;
                 try
                 {
-                    System.Type type = System.Type.GetType(text);
+                    System.Type type = System.Type.GetType(typeName);
                     if (type == null)
                     {
-                        throw new Exception("Can't get instruction type " + text);
+                        throw new Exception("Can't get instruction type " + typeName);
                     }
                     unitReportInstruction = (FormatterServices.GetUninitializedObject(type) as IUnitReportInstruction);
                     if (unitReportInstruction == null)
                     {
-                        throw new Exception("Can't create instance of type " + text);
+                        throw new Exception("Can't create instance of type " + typeName);
                     }
                     unitReportInstruction.Unpack(reader);
                     reportInstructions.Add(unitReportInstruction);
@@ -153,18 +153,18 @@ public abstract class UnitActionInstruction : IReportInstruction, IUnitReportIns
 
     public override string ToString()
     {
-        string text = string.Empty;
+        string description = string.Empty;
         if (this.UnitActionsInstructions.Count > 0)
         {
-            text += "\n                    Instructions:\n";
+            description += "\n                    Instructions:\n";
         }
-        text += this.InstructionsListToString(this.UnitActionsInstructions);
+        description += this.InstructionsListToString(this.UnitActionsInstructions);
         if (this.PostUnitActionsInstructions.Count > 0)
         {
-            text += "\n                    Post Instructions:\n";
+            description += "\n                    Post Instructions:\n";
         }
-        text += this.InstructionsListToString(this.PostUnitActionsInstructions);
-        return text;
+        description += this.InstructionsListToString(this.PostUnitActionsInstructions);
+        return description;
     }
 
     public virtual void Unpack(BinaryReader reader)
@@ -175,25 +175,25 @@ public abstract class UnitActionInstruction : IReportInstruction, IUnitReportIns
         }
         UnitGUID = (GameEntityGUID)reader.ReadUInt64();
         Type = (UnitActionInstruction.UnitActionType)reader.ReadByte();
-        int num = reader.ReadInt32();
-        if (num < 0)
+        int instructionCount = reader.ReadInt32();
+        if (instructionCount < 0)
         {
-            throw new Exception("Invalid unit action instruction count " + num);
+            throw new Exception("Invalid unit action instruction count " + instructionCount);
         }
         this.UnitActionsInstructions = new List<UnitActionInstruction.UnitActionInstructions>();
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < instructionCount; i++)
         {
             UnitActionInstruction.UnitActionInstructions unitActionInstruction = new UnitActionInstruction.UnitActionInstructions(null, false);
             unitActionInstruction.Unpack(reader);
             this.UnitActionsInstructions.Add(unitActionInstruction);
         }
-        num = reader.ReadInt32();
-        if (num < 0)
+        instructionCount = reader.ReadInt32();
+        if (instructionCount < 0)
         {
-            throw new Exception("Invalid post unit action instruction count " + num);
+            throw new Exception("Invalid post unit action instruction count " + instructionCount);
         }
         this.PostUnitActionsInstructions = new List<UnitActionInstruction.UnitActionInstructions>();
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < instructionCount; i++)
         {
             UnitActionInstruction.UnitActionInstructions unitActionInstruction = new UnitActionInstruction.UnitActionInstructions(null, false);
             unitActionInstruction.Unpack(reader);
@@ -203,7 +203,7 @@ public abstract class UnitActionInstruction : IReportInstruction, IUnitReportIns
 
     protected string InstructionsListToString(List<UnitActionInstruction.UnitActionInstructions> instructionList)
     {
-        string text = string.Empty;
+        string description = string.Empty;
         for (int i = 0; i < instructionList.Count; i++)
         {
             for (int j = 0; j < instructionList[i].ReportInstructions.Length; j++)
@@ -211,18 +211,18 @@ public abstract class UnitActionInstruction : IReportInstruction, IUnitReportIns
                 IUnitReportInstruction unitReportInstruction = instructionList[i].ReportInstructions[j];
                 if (j < instructionList[i].ReportInstructions.Length - 1)
                 {
-                    text += string.Format("                        {0}\n", unitReportInstruction);
+                    description += string.Format("                        {0}\n", unitReportInstruction);
                 }
                 else
                 {
-                    text += string.Format("                        {0}", unitReportInstruction);
+                    description += string.Format("                        {0}", unitReportInstruction);
                 }
             }
             if (i < instructionList.Count - 1)
             {
-                text += "\n";
+                description += "\n";
             }
         }
-        return text;
+        return description;
     }
 }
