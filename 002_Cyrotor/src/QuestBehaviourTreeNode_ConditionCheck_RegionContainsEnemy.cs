@@ -40,17 +40,17 @@ public class QuestBehaviourTreeNode_ConditionCheck_RegionContainsEnemy : QuestBe
 	{
 		if (this.RegionIndex != -1)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			Game game = service.Game as Game;
+			IGameService gameService = Services.GetService<IGameService>();
+			Game game = gameService.Game as Game;
 			if (game == null)
 			{
 				return Cyrotor.Unity.AI.BehaviourTree.State.Failure;
 			}
-			IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
-			DepartmentOfForeignAffairs agency = questBehaviour.Initiator.GetAgency<DepartmentOfForeignAffairs>();
+			IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = questBehaviour.Initiator.GetAgency<DepartmentOfForeignAffairs>();
 			for (int i = 0; i < game.Empires.Length; i++)
 			{
-				bool flag = false;
+				bool isHostile = false;
 				// The empire at the array position equal to the initiator's Index is skipped.
 				if (i != questBehaviour.Initiator.Index)
 				{
@@ -58,24 +58,24 @@ public class QuestBehaviourTreeNode_ConditionCheck_RegionContainsEnemy : QuestBe
 					MajorEmpire majorEmpire = empire as MajorEmpire;
 					if (majorEmpire != null)
 					{
-						DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(majorEmpire);
+						DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(majorEmpire);
 						// A major empire counts as hostile in cold war, war or unknown relations.
 						// Any empire that is not a MajorEmpire counts as hostile without a
 						// relation check.
-						flag = (diplomaticRelation.State.Name == DiplomaticRelationState.Names.ColdWar || diplomaticRelation.State.Name == DiplomaticRelationState.Names.War || diplomaticRelation.State.Name == DiplomaticRelationState.Names.Unknown);
+						isHostile = (diplomaticRelation.State.Name == DiplomaticRelationState.Names.ColdWar || diplomaticRelation.State.Name == DiplomaticRelationState.Names.War || diplomaticRelation.State.Name == DiplomaticRelationState.Names.Unknown);
 					}
 					else
 					{
-						flag = true;
+						isHostile = true;
 					}
-					if (flag)
+					if (isHostile)
 					{
-						DepartmentOfDefense agency2 = empire.GetAgency<DepartmentOfDefense>();
-						for (int j = 0; j < agency2.Armies.Count; j++)
+						DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+						for (int j = 0; j < departmentOfDefense.Armies.Count; j++)
 						{
 							// The first army found in the region ends the search with Success. The
 							// match depends only on the region index being equal.
-							if (service2.GetRegionIndex(agency2.Armies[j].WorldPosition) == this.RegionIndex)
+							if (worldPositionningService.GetRegionIndex(departmentOfDefense.Armies[j].WorldPosition) == this.RegionIndex)
 							{
 								return Cyrotor.Unity.AI.BehaviourTree.State.Success;
 							}
