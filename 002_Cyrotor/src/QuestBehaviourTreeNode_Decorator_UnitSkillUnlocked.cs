@@ -106,10 +106,10 @@ public class QuestBehaviourTreeNode_Decorator_UnitSkillUnlocked : QuestBehaviour
 		}
 		if (SkillLevel == -1)
 		{
-			IDroppable value2;
-			if (questBehaviour.TryGetQuestVariableValueByName(SkillLevelVarName, out value2))
+			IDroppable levelValue;
+			if (questBehaviour.TryGetQuestVariableValueByName(SkillLevelVarName, out levelValue))
 			{
-				DroppableInteger droppableInteger = value2 as DroppableInteger;
+				DroppableInteger droppableInteger = levelValue as DroppableInteger;
 				if (droppableInteger == null)
 				{
 					return false;
@@ -125,18 +125,18 @@ public class QuestBehaviourTreeNode_Decorator_UnitSkillUnlocked : QuestBehaviour
 		}
 		if ((GameEntityGUID)TargetUnitGUID == GameEntityGUID.Zero)
 		{
-			Unit value3;
-			if (questBehaviour.TryGetQuestVariableValueByName(TargetUnitVarName, out value3))
+			Unit targetUnit;
+			if (questBehaviour.TryGetQuestVariableValueByName(TargetUnitVarName, out targetUnit))
 			{
-				if (value3 == null)
+				if (targetUnit == null)
 				{
 					return false;
 				}
-				if (!value3.GUID.IsValid)
+				if (!targetUnit.GUID.IsValid)
 				{
 					return false;
 				}
-				TargetUnitGUID = (ulong)value3.GUID;
+				TargetUnitGUID = (ulong)targetUnit.GUID;
 			}
 			else
 			{
