@@ -108,17 +108,17 @@ public class QuestBehaviourTreeNode_Decorator_VillagesPacified : QuestBehaviourT
 		{
 			return;
 		}
-		IGameService service = Services.GetService<IGameService>();
-		IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
+		IGameService gameService = Services.GetService<IGameService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = gameService.Game.Services.GetService<IGameEntityRepositoryService>();
 		if (VillagesGUIDs == null && questBehaviour.TryGetQuestVariableValueByName(VillagesVarName, out IEnumerable<Village> value))
 		{
-			int num = value.Count();
-			VillagesGUIDs = new ulong[num];
-			int num2 = 0;
-			foreach (Village item in value)
+			int villageCount = value.Count();
+			VillagesGUIDs = new ulong[villageCount];
+			int villageIndex = 0;
+			foreach (Village village in value)
 			{
-				VillagesGUIDs[num2] = (ulong)item.GUID;
-				num2++;
+				VillagesGUIDs[villageIndex] = (ulong)village.GUID;
+				villageIndex++;
 			}
 		}
 		if (VillagesGUIDs != null)
@@ -128,9 +128,9 @@ public class QuestBehaviourTreeNode_Decorator_VillagesPacified : QuestBehaviourT
 			{
 				// GUIDs the repository cannot resolve to a Village are dropped, so the cache may
 				// be shorter than VillagesGUIDs.
-				if (service2.TryGetValue((GameEntityGUID)VillagesGUIDs[i], out IGameEntity entity) && entity is Village item2)
+				if (gameEntityRepositoryService.TryGetValue((GameEntityGUID)VillagesGUIDs[i], out IGameEntity entity) && entity is Village village)
 				{
-					villages.Add(item2);
+					villages.Add(village);
 				}
 			}
 		}
