@@ -33,9 +33,9 @@ public class QuestReward : IBinarySerializable
         this.StepNumber = reader.ReadInt32();
         // The count is followed by one type-name string and one data block per droppable, matching
         // the loop in Serialize.
-        int num = reader.ReadInt32();
-        this.Droppables = new IDroppable[num];
-        for (int i = 0; i < num; i++)
+        int droppableCount = reader.ReadInt32();
+        this.Droppables = new IDroppable[droppableCount];
+        for (int i = 0; i < droppableCount; i++)
         {
             string typeName = reader.ReadString();
             try
@@ -111,23 +111,23 @@ public class QuestReward : IBinarySerializable
         {
             return string.Empty;
         }
-        string text = string.Empty;
-        int num = 0;
-        while (num < this.Droppables.Length)
+        string guiString = string.Empty;
+        int index = 0;
+        while (index < this.Droppables.Length)
         {
-            IDroppable droppable = this.Droppables[num];
+            IDroppable droppable = this.Droppables[index];
             if (droppable != null)
             {
                 // The separator goes only between non-null entries: droppables that render as A,
                 // null, B give "A\nB".
-                if (!string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(separator))
+                if (!string.IsNullOrEmpty(guiString) && !string.IsNullOrEmpty(separator))
                 {
-                    text += separator;
+                    guiString += separator;
                 }
-                text += droppable.ToGuiString();
+                guiString += droppable.ToGuiString();
             }
-            num += 1;
+            index += 1;
         }
-        return text;
+        return guiString;
     }
 }
