@@ -129,20 +129,20 @@ public class RoundContenderReport
 
 	public override string ToString()
 	{
-		string text = string.Format("    ContenderReport {0}\n", this.ContenderGUID);
-		foreach (IContenderReportInstruction current in this.instructions)
+		string description = string.Format("    ContenderReport {0}\n", this.ContenderGUID);
+		foreach (IContenderReportInstruction instruction in this.instructions)
 		{
-			text += string.Format("        {0}\n", current);
+			description += string.Format("        {0}\n", instruction);
 		}
-		using (List<RoundUnitReport>.Enumerator enumerator2 = this.roundUnitReports.GetEnumerator())
+		using (List<RoundUnitReport>.Enumerator enumerator = this.roundUnitReports.GetEnumerator())
 		{
-			while (enumerator2.MoveNext())
+			while (enumerator.MoveNext())
 			{
-				RoundUnitReport current2 = enumerator2.Current;
-				text += current2;
+				RoundUnitReport unitReport = enumerator.Current;
+				description += unitReport;
 			}
 		}
-		return text;
+		return description;
 	}
 
 	/// <summary>
@@ -155,34 +155,34 @@ public class RoundContenderReport
 			throw new ArgumentNullException("reader");
 		}
 		this.ContenderGUID = (GameEntityGUID)reader.ReadUInt64();
-		int num = reader.ReadInt32();
-		for (int i = 0; i < num; i++)
+		int unitReportCount = reader.ReadInt32();
+		for (int i = 0; i < unitReportCount; i++)
 		{
 			// Placeholder GUID and rank of -1; Unpack overwrites them from the stream.
 			RoundUnitReport roundUnitReport = new RoundUnitReport(GameEntityGUID.Zero, -1);
 			roundUnitReport.Unpack(reader);
 			this.roundUnitReports.Add(roundUnitReport);
 		}
-		int num2 = reader.ReadInt32();
-		for (int j = 0; j < num2; j++)
+		int instructionCount = reader.ReadInt32();
+		for (int j = 0; j < instructionCount; j++)
 		{
-			string text = reader.ReadString();
+			string typeName = reader.ReadString();
 			IContenderReportInstruction contenderReportInstruction = null;
 			try
 			{
 				// Type.GetType with a full name and no assembly only resolves types in the calling
 				// assembly or mscorlib.
-				Type type = Type.GetType(text);
+				Type type = Type.GetType(typeName);
 				if (type == null)
 				{
-					throw new Exception("Can't get instruction type " + text);
+					throw new Exception("Can't get instruction type " + typeName);
 				}
 				// No constructor runs here, so the instruction's Unpack must set every field it
 				// needs.
 				contenderReportInstruction = (FormatterServices.GetUninitializedObject(type) as IContenderReportInstruction);
 				if (contenderReportInstruction == null)
 				{
-					throw new Exception("Can't create instance of type " + text);
+					throw new Exception("Can't create instance of type " + typeName);
 				}
 				contenderReportInstruction.Unpack(reader);
 				this.instructions.Add(contenderReportInstruction);
