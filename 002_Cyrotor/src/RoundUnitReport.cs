@@ -84,24 +84,24 @@ public class RoundUnitReport
 
     public override string ToString()
     {
-        string text = string.Format("        RoundUnitReport {0} > {1}\n", this.UnitGUID, this.UnitRoundRank);
-        foreach (IUnitReportInstruction current in this.instructions)
+        string description = string.Format("        RoundUnitReport {0} > {1}\n", this.UnitGUID, this.UnitRoundRank);
+        foreach (IUnitReportInstruction instruction in this.instructions)
         {
-            text += string.Format("            {0}\n", current);
+            description += string.Format("            {0}\n", instruction);
         }
-        foreach (RoundUnitStateReport current2 in this.roundUnitStateReports)
+        foreach (RoundUnitStateReport stateReport in this.roundUnitStateReports)
         {
-            text += current2;
+            description += stateReport;
         }
         if (this.postRoundInstructions.Count > 0)
         {
-            text += "            Post round instructions:\n";
-            foreach (IUnitReportInstruction current3 in this.postRoundInstructions)
+            description += "            Post round instructions:\n";
+            foreach (IUnitReportInstruction postRoundInstruction in this.postRoundInstructions)
             {
-                text += string.Format("                {0}\n", current3);
+                description += string.Format("                {0}\n", postRoundInstruction);
             }
         }
-        return text;
+        return description;
     }
 
     public void Pack(BinaryWriter writer)
@@ -139,22 +139,22 @@ public class RoundUnitReport
         }
         UnitGUID = (GameEntityGUID)reader.ReadUInt64();
         UnitRoundRank = reader.ReadInt32();
-        int num = reader.ReadInt32();
-        for (int i = 0; i < num; i++)
+        int count = reader.ReadInt32();
+        for (int i = 0; i < count; i++)
         {
-            string text = reader.ReadString();
+            string typeName = reader.ReadString();
             IUnitReportInstruction unitReportInstruction = null;
             try
             {
-                Type type = Type.GetType(text);
+                Type type = Type.GetType(typeName);
                 if (type == null)
                 {
-                    throw new Exception("Can't get instruction type " + text);
+                    throw new Exception("Can't get instruction type " + typeName);
                 }
                 unitReportInstruction = (FormatterServices.GetUninitializedObject(type) as IUnitReportInstruction);
                 if (unitReportInstruction == null)
                 {
-                    throw new Exception("Can't create instance of type " + text);
+                    throw new Exception("Can't create instance of type " + typeName);
                 }
                 unitReportInstruction.Unpack(reader);
                 this.instructions.Add(unitReportInstruction);
@@ -164,29 +164,29 @@ public class RoundUnitReport
                 throw;
             }
         }
-        num = reader.ReadInt32();
-        for (int i = 0; i < num; i++)
+        count = reader.ReadInt32();
+        for (int i = 0; i < count; i++)
         {
-            RoundUnitStateReport item = new RoundUnitStateReport(-1, -1, false);
-            item.Unpack(reader);
-            this.roundUnitStateReports.Add(item);
+            RoundUnitStateReport stateReport = new RoundUnitStateReport(-1, -1, false);
+            stateReport.Unpack(reader);
+            this.roundUnitStateReports.Add(stateReport);
         }
-        num = reader.ReadInt32();
-        for (int i = 0; i < num; i++)
+        count = reader.ReadInt32();
+        for (int i = 0; i < count; i++)
         {
-            string text = reader.ReadString();
+            string typeName = reader.ReadString();
             IUnitReportInstruction unitReportInstruction = null;
             try
             {
-                Type type = Type.GetType(text);
+                Type type = Type.GetType(typeName);
                 if (type == null)
                 {
-                    throw new Exception("Can't get instruction type " + text);
+                    throw new Exception("Can't get instruction type " + typeName);
                 }
                 unitReportInstruction = (FormatterServices.GetUninitializedObject(type) as IUnitReportInstruction);
                 if (unitReportInstruction == null)
                 {
-                    throw new Exception("Can't create instance of type " + text);
+                    throw new Exception("Can't create instance of type " + typeName);
                 }
                 unitReportInstruction.Unpack(reader);
                 this.postRoundInstructions.Add(unitReportInstruction);
