@@ -50,8 +50,8 @@ public class PointOfInterestDefinition : IBinarySerializable
 		int y = reader.ReadInt32();
 		this.WorldPosition = new WorldPosition(x, y);
 		this.overrides.Clear();
-		int num = reader.ReadInt32();
-		for (int i = 0; i < num; i++)
+		int overrideCount = reader.ReadInt32();
+		for (int i = 0; i < overrideCount; i++)
 		{
 			string key = reader.ReadString();
 			string value = reader.ReadString();
