@@ -38,7 +38,7 @@ public class PointOfInterestImprovementWorldPlacementCursor : WorldPlacementCurs
 		base.CreateHighlights();
 		PointOfInterest[] pointOfInterests = this.City.Region.PointOfInterests;
 		Game game = GameService.Game as Game;
-		IVisibilityService service = game.GetService<IVisibilityService>();
+		IVisibilityService visibilityService = game.GetService<IVisibilityService>();
 		for (int i = 0; i < pointOfInterests.Length; i++)
 		{
 			PointOfInterest pointOfInterest = pointOfInterests[i];
@@ -50,7 +50,7 @@ public class PointOfInterestImprovementWorldPlacementCursor : WorldPlacementCurs
 				{
 					// Sites with an invalid position are shown anyway; valid ones only when
 					// explored by the city's empire.
-					if (!pointOfInterest.WorldPosition.IsValid || service.IsWorldPositionExploredFor(pointOfInterest.WorldPosition, this.City.Empire))
+					if (!pointOfInterest.WorldPosition.IsValid || visibilityService.IsWorldPositionExploredFor(pointOfInterest.WorldPosition, this.City.Empire))
 					{
 						if (this.ConstructionQueue != null)
 						{
@@ -61,18 +61,18 @@ public class PointOfInterestImprovementWorldPlacementCursor : WorldPlacementCurs
 						}
 						if (this.ConstructionQueue == null || !flag)
 						{
-							GameObject gameObject = WorldEntityMappingService.Instantiate(pointOfInterest, "PlacementCursor.Ghost", base.InterpreterContext);
-							if (gameObject != null)
+							GameObject ghost = WorldEntityMappingService.Instantiate(pointOfInterest, "PlacementCursor.Ghost", base.InterpreterContext);
+							if (ghost != null)
 							{
 								// Parented to the patch first, then the world position is set so
 								// the ghost sits on the site regardless of the patch's offset.
 								WorldPatch worldPatch = this.GlobalPositionningService.GetWorldPatch(pointOfInterest.WorldPosition);
-								gameObject.transform.parent = worldPatch.RootedTransform;
-								gameObject.transform.localPosition = Vector3.zero;
-								gameObject.transform.localRotation = Quaternion.identity;
+								ghost.transform.parent = worldPatch.RootedTransform;
+								ghost.transform.localPosition = Vector3.zero;
+								ghost.transform.localRotation = Quaternion.identity;
 								Vector3 position = this.GlobalPositionningService.Get3DPosition(pointOfInterest.WorldPosition);
-								gameObject.transform.position = position;
-								this.gameObjects.Add(gameObject);
+								ghost.transform.position = position;
+								this.gameObjects.Add(ghost);
 							}
 						}
 					}
@@ -93,9 +93,9 @@ public class PointOfInterestImprovementWorldPlacementCursor : WorldPlacementCurs
 		// per template.
 		if (this.pointOfInterestTemplateDatabase.TryGetValue((base.ConstructibleElement as PointOfInterestImprovementDefinition).PointOfInterestTemplateName, out pointOfInterestTemplate))
 		{
-			foreach (KeyValuePair<StaticString, string> current in pointOfInterestTemplate.Properties)
+			foreach (KeyValuePair<StaticString, string> property in pointOfInterestTemplate.Properties)
 			{
-				base.InterpreterContext.Register(current.Key, current.Value);
+				base.InterpreterContext.Register(property.Key, property.Value);
 			}
 		}
 	}
@@ -113,10 +113,10 @@ public class PointOfInterestImprovementWorldPlacementCursor : WorldPlacementCurs
 		{
 			UnityEngine.Object.Destroy(this.Cursor);
 		}
-		GameObject gameObject = WorldEntityMappingService.Instantiate(null, "PlacementCursor", base.InterpreterContext);
-		if (gameObject != null)
+		GameObject cursorObject = WorldEntityMappingService.Instantiate(null, "PlacementCursor", base.InterpreterContext);
+		if (cursorObject != null)
 		{
-			this.Cursor = gameObject;
+			this.Cursor = cursorObject;
 			if (this.Cursor != null)
 			{
 				this.Cursor.SetActive(false);
@@ -132,19 +132,19 @@ public class PointOfInterestImprovementWorldPlacementCursor : WorldPlacementCurs
 		case MouseButton.Left:
 			if (this.HighlightedCursorTarget != null)
 			{
-				IPlayerControllerRepositoryService service = GameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
-				if (service != null)
+				IPlayerControllerRepositoryService playerControllerRepositoryService = GameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+				if (playerControllerRepositoryService != null)
 				{
 					WorldPosition worldPosition = this.GlobalPositionningService.GetWorldPosition(this.HighlightedCursorTarget.transform.position);
 					Game game = GameService.Game as Game;
-					IVisibilityService service2 = game.GetService<IVisibilityService>();
+					IVisibilityService visibilityService = game.GetService<IVisibilityService>();
 					// Clicking an unexplored valid position aborts without posting or going back.
-					if (worldPosition.IsValid && !service2.IsWorldPositionExploredFor(worldPosition, this.City.Empire))
+					if (worldPosition.IsValid && !visibilityService.IsWorldPositionExploredFor(worldPosition, this.City.Empire))
 					{
 						break;
 					}
 					OrderQueueConstruction order = new OrderQueueConstruction(this.City.Empire.Index, this.City.GUID, (DepartmentOfIndustry.ConstructibleElement)base.ConstructibleElement, worldPosition, string.Empty);
-					service.ActivePlayerController.PostOrder(order);
+					playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
 				}
 				// Going back happens whether or not the order could be posted.
 				base.Back();
