@@ -97,15 +97,15 @@ public class ResourceEnumerator : GuiPlayerControllerPanel
         // With no definitions, the table and the no-resource label are left as they were.
         if (this.resourceDefinitions != null && this.resourceDefinitions.Length > 0)
         {
-            int num = 0;
-            while (num < this.resourceDefinitions.Length)
+            int index = 0;
+            while (index < this.resourceDefinitions.Length)
             {
-                ResourceDefinition resourceDefinition = this.resourceDefinitions[num];
+                ResourceDefinition resourceDefinition = this.resourceDefinitions[index];
 
                 // Only definitions of the panel's ResourceType pass; all others are skipped.
                 if (resourceDefinition.ResourceType != this.ResourceType)
                 {
-                    num++;
+                    index++;
                     continue;
                 }
 
@@ -115,7 +115,7 @@ public class ResourceEnumerator : GuiPlayerControllerPanel
                 {
                     this.filteredResources.Add(resourceDefinition);
                 }
-                num++;
+                index++;
             }
 
             // The table is sized to the filtered count from ResourceStockPrefab, then each child
@@ -198,15 +198,15 @@ public class ResourceEnumerator : GuiPlayerControllerPanel
             return;
         }
 
-        ResourceGuiStock component = tableitem.GetComponent<ResourceGuiStock>();
-        if (component != null)
+        ResourceGuiStock resourceGuiStock = tableitem.GetComponent<ResourceGuiStock>();
+        if (resourceGuiStock != null)
         {
-            component.Bind(this.Empire);
-            component.SetContent(definition);
-            component.RefreshContent();
-            component.AgeTransform.AgeTooltip.Anchor = this.ResourcesTable;
+            resourceGuiStock.Bind(this.Empire);
+            resourceGuiStock.SetContent(definition);
+            resourceGuiStock.RefreshContent();
+            resourceGuiStock.AgeTransform.AgeTooltip.Anchor = this.ResourcesTable;
             // The width is floored, so the 91.67 example becomes 91.
-            component.AgeTransform.Width = Mathf.Floor(this.resourceGuiStockWidth);
+            resourceGuiStock.AgeTransform.Width = Mathf.Floor(this.resourceGuiStockWidth);
         }
     }
 
