@@ -43,11 +43,11 @@ public class ResourceGuiStock : MonoBehaviour
 		{
 			// If the treasury lookup fails, the value stays 0, so an unknown resource reads as
 			// empty and hidden.
-			float num = 0f;
-			if (!this.departmentOfTheTreasury.TryGetResourceStockValue(this.empire.SimulationObject, this.resourceName, out num, false))
+			float quantity = 0f;
+			if (!this.departmentOfTheTreasury.TryGetResourceStockValue(this.empire.SimulationObject, this.resourceName, out quantity, false))
 			{
 			}
-			return num;
+			return quantity;
 		}
 	}
 
@@ -199,16 +199,16 @@ public class ResourceGuiStock : MonoBehaviour
 	{
 		if (e.Result == MessagePanelResult.Yes)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			if (service != null && service.Game != null)
+			IGameService gameService = Services.GetService<IGameService>();
+			if (gameService != null && gameService.Game != null)
 			{
-				IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-				if (service2 != null && service2.ActivePlayerController != null)
+				IPlayerControllerRepositoryService playerControllerRepositoryService = gameService.Game.Services.GetService<IPlayerControllerRepositoryService>();
+				if (playerControllerRepositoryService != null && playerControllerRepositoryService.ActivePlayerController != null)
 				{
 					// The order goes out under the active player's empire index, which need not be
 					// the empire this stock is bound to.
-					OrderBuyoutAndActivateBooster order = new OrderBuyoutAndActivateBooster(service2.ActivePlayerController.Empire.Index, this.constructibleElement.Name, 0uL);
-					service2.ActivePlayerController.PostOrder(order);
+					OrderBuyoutAndActivateBooster order = new OrderBuyoutAndActivateBooster(playerControllerRepositoryService.ActivePlayerController.Empire.Index, this.constructibleElement.Name, 0uL);
+					playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
 				}
 			}
 		}
