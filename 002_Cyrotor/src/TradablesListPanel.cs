@@ -122,8 +122,8 @@ public class TradablesListPanel : CategorySubPanel
         // UpdateTradablesList, which reads empire.Index.
         this.empire = empire;
         this.DepartmentOfTheTreasury = this.empire.GetAgency<DepartmentOfTheTreasury>();
-        IGameService service = Services.GetService<IGameService>();
-        IGame game = service.Game;
+        IGameService gameService = Services.GetService<IGameService>();
+        IGame game = gameService.Game;
         this.Marketplace = game.Services.GetService<ITradeManagementService>();
         if (base.IsVisible)
         {
@@ -154,10 +154,10 @@ public class TradablesListPanel : CategorySubPanel
         this.TradablesTable.RefreshChildrenIList<ITradable>(this.tradables, this.refreshTradableLineDelegate, true, false);
         // Sorting comes after the lines are filled, because the comparer reads the property values
         // each line sets in its RefreshContent.
-        SortedLinesTable component = this.TradablesTable.GetComponent<SortedLinesTable>();
-        if (component != null)
+        SortedLinesTable sortedLinesTable = this.TradablesTable.GetComponent<SortedLinesTable>();
+        if (sortedLinesTable != null)
         {
-            component.SortLines();
+            sortedLinesTable.SortLines();
         }
         this.TradablesTable.Height = 0f;
         if (this.TradablesTable.GetChildren().Count > 0)
@@ -165,8 +165,8 @@ public class TradablesListPanel : CategorySubPanel
             // Height is one row (the first child's height plus margin and spacing) multiplied by
             // the offer count. Rows of 40 with margin 4, spacing 2 and 10 offers give (40 + 4 + 2)
             // * 10 = 460.
-            float num = this.TradablesTable.GetChildren()[0].Height + this.TradablesTable.VerticalMargin + this.TradablesTable.VerticalSpacing;
-            this.TradablesTable.Height = num * (float)this.tradables.Count;
+            float rowHeight = this.TradablesTable.GetChildren()[0].Height + this.TradablesTable.VerticalMargin + this.TradablesTable.VerticalSpacing;
+            this.TradablesTable.Height = rowHeight * this.tradables.Count;
         }
         this.TradablesTable.ArrangeChildren();
         this.TradablesTableScrollView.OnPositionRecomputed();
@@ -242,14 +242,14 @@ public class TradablesListPanel : CategorySubPanel
 
     private void EnforceRadio()
     {
-        List<TradableLine> list = this.TradablesTable.GetChildren().ConvertAll<TradableLine>((AgeTransform transform) => transform.GetComponent<TradableLine>());
-        for (int i = 0; i < list.Count; i++)
+        List<TradableLine> tradableLines = this.TradablesTable.GetChildren().ConvertAll<TradableLine>((AgeTransform transform) => transform.GetComponent<TradableLine>());
+        for (int i = 0; i < tradableLines.Count; i++)
         {
             // The comparison is by reference to the selected offer. With nothing selected, every
             // toggle is turned off.
-            if (list[i].Tradable != this.SelectedTradable)
+            if (tradableLines[i].Tradable != this.SelectedTradable)
             {
-                list[i].SelectionToggle.State = false;
+                tradableLines[i].SelectionToggle.State = false;
             }
         }
     }
@@ -297,13 +297,13 @@ public class TradablesListPanel : CategorySubPanel
     {
         // Per-child delegate: it binds the line to its offer and the empire, with this panel as
         // parent, then fills it. Children without a TradableLine are skipped.
-        TradableLine component = tableitem.GetComponent<TradableLine>();
-        if (component == null)
+        TradableLine tradableLine = tableitem.GetComponent<TradableLine>();
+        if (tradableLine == null)
         {
             return;
         }
-        component.Bind(tradable, this.empire, this);
-        component.RefreshContent();
+        tradableLine.Bind(tradable, this.empire, this);
+        tradableLine.RefreshContent();
     }
 
     private void TryReselectTradableLine()
@@ -316,11 +316,11 @@ public class TradablesListPanel : CategorySubPanel
             // again. If no line matches, the selection is cleared.
             if (children[i].Alpha > 0f)
             {
-                TradableLine component = children[i].GetComponent<TradableLine>();
-                if (component.Tradable == this.SelectedTradable && component.Tradable.Quantity > 0)
+                TradableLine tradableLine = children[i].GetComponent<TradableLine>();
+                if (tradableLine.Tradable == this.SelectedTradable && tradableLine.Tradable.Quantity > 0)
                 {
-                    component.SelectionToggle.State = true;
-                    this.OnToggleLine(component);
+                    tradableLine.SelectionToggle.State = true;
+                    this.OnToggleLine(tradableLine);
                     return;
                 }
             }
@@ -342,15 +342,15 @@ public class TradablesListPanel : CategorySubPanel
         // Rebuilt from scratch: each category whose SubCategory matches this panel adds its
         // offers. The filter label then shows the count remaining after empire exclusions.
         this.tradables = new List<ITradable>();
-        List<TradableCategoryDefinition> list = new List<TradableCategoryDefinition>();
-        this.Marketplace.TryGetTradableCategories(out list);
-        for (int i = 0; i < list.Count; i++)
+        List<TradableCategoryDefinition> categories = new List<TradableCategoryDefinition>();
+        this.Marketplace.TryGetTradableCategories(out categories);
+        for (int i = 0; i < categories.Count; i++)
         {
-            if (list[i].SubCategory == this.Category)
+            if (categories[i].SubCategory == this.Category)
             {
-                List<ITradable> list2;
-                this.Marketplace.TryGetTradables(list[i].Name, out list2);
-                this.tradables.AddRange(list2);
+                List<ITradable> categoryTradables;
+                this.Marketplace.TryGetTradables(categories[i].Name, out categoryTradables);
+                this.tradables.AddRange(categoryTradables);
             }
         }
         this.RemoveOtherEmpiresExclusiveLines();
@@ -363,10 +363,10 @@ public class TradablesListPanel : CategorySubPanel
         // EmpireExclusionBits is removed. Empire index 2 gives mask 4: bits 5 (binary 101) contain
         // it, so that offer is removed, while bits 3 (binary 011) do not. Iterating backwards
         // keeps the remaining indices valid during removal.
-        int num = 1 << this.empire.Index;
+        int empireBit = 1 << this.empire.Index;
         for (int i = this.tradables.Count - 1; i >= 0; i--)
         {
-            if ((this.tradables[i].EmpireExclusionBits & num) != 0)
+            if ((this.tradables[i].EmpireExclusionBits & empireBit) != 0)
             {
                 this.tradables.RemoveAt(i);
             }
