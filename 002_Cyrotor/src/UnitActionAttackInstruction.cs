@@ -12,7 +12,7 @@ public class UnitActionAttackInstruction : UnitActionInstruction
     {
         get
         {
-            float num = 0f;
+            float damage = 0f;
             if (this.UnitActionsInstructions != null)
             {
                 for (int i = 0; i < this.UnitActionsInstructions.Count; i++)
@@ -26,13 +26,13 @@ public class UnitActionAttackInstruction : UnitActionInstruction
                             BattleEffectUpdateInstruction battleEffectUpdateInstruction = unitReportInstruction as BattleEffectUpdateInstruction;
                             if (battleEffectUpdateInstruction != null)
                             {
-                                num += battleEffectUpdateInstruction.Damage;
+                                damage += battleEffectUpdateInstruction.Damage;
                             }
                         }
                     }
                 }
             }
-            return num;
+            return damage;
         }
     }
 
@@ -40,7 +40,7 @@ public class UnitActionAttackInstruction : UnitActionInstruction
     {
         get
         {
-            float num = 0f;
+            float defenseReduction = 0f;
             if (this.UnitActionsInstructions != null)
             {
                 for (int i = 0; i < this.UnitActionsInstructions.Count; i++)
@@ -54,13 +54,13 @@ public class UnitActionAttackInstruction : UnitActionInstruction
                             BattleEffectUpdateInstruction battleEffectUpdateInstruction = unitReportInstruction as BattleEffectUpdateInstruction;
                             if (battleEffectUpdateInstruction != null)
                             {
-                                num += battleEffectUpdateInstruction.DefenseReduction;
+                                defenseReduction += battleEffectUpdateInstruction.DefenseReduction;
                             }
                         }
                     }
                 }
             }
-            return num;
+            return defenseReduction;
         }
     }
 
@@ -111,9 +111,9 @@ public class UnitActionAttackInstruction : UnitActionInstruction
 
     public override string ToString()
     {
-        string text = string.Format("                {0}: Target {1:X8} Damage={2}", this.Type, TargetUnitGUID, this.Damage);
-        text += base.ToString();
-        return text;
+        string description = string.Format("                {0}: Target {1:X8} Damage={2}", this.Type, TargetUnitGUID, this.Damage);
+        description += base.ToString();
+        return description;
     }
 
     public override void Unpack(BinaryReader reader)
