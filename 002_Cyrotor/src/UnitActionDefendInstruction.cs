@@ -27,32 +27,32 @@ public class UnitActionDefendInstruction : UnitActionInstruction
 
     public override string ToString()
     {
-        string text = string.Format("                {0}", this.Type);
-        text += base.ToString();
+        string description = string.Format("                {0}", this.Type);
+        description += base.ToString();
         if (this.StrikeBacks != null && this.StrikeBacks.Length > 0)
         {
-            string text2 = string.Empty;
+            string strikeBacksText = string.Empty;
             for (int i = 0; i < this.StrikeBacks.Length; i++)
             {
                 UnitActionAttackInstruction unitActionAttackInstruction = this.StrikeBacks[i];
-                text2 += string.Format("\n                  ## Strikeback:\n  {0}\n                  ## End Strikeback", unitActionAttackInstruction);
+                strikeBacksText += string.Format("\n                  ## Strikeback:\n  {0}\n                  ## End Strikeback", unitActionAttackInstruction);
             }
-            text += text2;
+            description += strikeBacksText;
         }
-        return text;
+        return description;
     }
 
     public override void Unpack(BinaryReader reader)
     {
         base.Unpack(reader);
         AttackerGUID = (GameEntityGUID)reader.ReadUInt64();
-        int num = reader.ReadInt32();
-        if (num < 0)
+        int strikeBackCount = reader.ReadInt32();
+        if (strikeBackCount < 0)
         {
-            throw new Exception("Invalid strike back count " + num);
+            throw new Exception("Invalid strike back count " + strikeBackCount);
         }
         List<UnitActionAttackInstruction> strikeBacks = new List<UnitActionAttackInstruction>();
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < strikeBackCount; i++)
         {
             UnitActionAttackInstruction unitActionAttackInstruction = new UnitActionAttackInstruction(GameEntityGUID.Zero);
             unitActionAttackInstruction.Unpack(reader);
