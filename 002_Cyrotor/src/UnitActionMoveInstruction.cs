@@ -41,29 +41,29 @@ public class UnitActionMoveInstruction : UnitActionInstruction
 
     public override string ToString()
     {
-        string text = string.Empty;
+        string pathText = string.Empty;
         for (int i = 0; i < this.Path.Length; i++)
         {
             WorldPosition worldPosition = this.Path[i];
-            text += worldPosition.ToString();
-            text += ((i < this.Path.Length - 1) ? "->" : string.Empty);
+            pathText += worldPosition.ToString();
+            pathText += ((i < this.Path.Length - 1) ? "->" : string.Empty);
         }
-        string text2 = string.Format("                {0}: {1}: {2}", this.Type, text, FinalOrientation);
-        text2 += base.ToString();
-        return text2;
+        string description = string.Format("                {0}: {1}: {2}", this.Type, pathText, FinalOrientation);
+        description += base.ToString();
+        return description;
     }
 
     public override void Unpack(BinaryReader reader)
     {
         base.Unpack(reader);
         FinalOrientation = (WorldOrientation)reader.ReadSByte();
-        int num = reader.ReadInt32();
-        if (num < 0)
+        int pathLength = reader.ReadInt32();
+        if (pathLength < 0)
         {
-            throw new Exception("Invalid path length " + num);
+            throw new Exception("Invalid path length " + pathLength);
         }
         List<WorldPosition> path = new List<WorldPosition>();
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < pathLength; i++)
         {
             short row = reader.ReadInt16();
             short column = reader.ReadInt16();
