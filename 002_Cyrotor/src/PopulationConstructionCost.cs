@@ -63,20 +63,20 @@ public class PopulationConstructionCost : IBinarySerializable, IConstructionCost
 
 	public float GetValue(SimulationObject simulationObject)
 	{
-		float propertyValue = simulationObject.GetPropertyValue(SimulationProperties.Population);
-		float propertyValue2 = simulationObject.GetPropertyValue(SimulationProperties.CityGrowthStock);
+		float population = simulationObject.GetPropertyValue(SimulationProperties.Population);
+		float growthStock = simulationObject.GetPropertyValue(SimulationProperties.CityGrowthStock);
 		// The population left after paying. If nothing would remain, MaxValue makes the cost
 		// unaffordable. For example, population 3 with a cost of 3 gives 0, which returns
 		// MaxValue.
-		float num = propertyValue - PopulationValue;
-		if (num <= 0f)
+		float remainingPopulation = population - PopulationValue;
+		if (remainingPopulation <= 0f)
 		{
 			return float.MaxValue;
 		}
-		float num2 = DepartmentOfTheInterior.ComputeGrowthLimit(num);
+		float growthLimit = DepartmentOfTheInterior.ComputeGrowthLimit(remainingPopulation);
 		// The growth stock above the limit of the reduced population. A negative result means the
 		// current stock falls short of that limit.
-		return propertyValue2 - num2;
+		return growthStock - growthLimit;
 	}
 
 	public void Deserialize(BinaryReader reader)
