@@ -68,23 +68,23 @@ public class QuestBehaviourTreeNode_Action_LockInteraction : QuestBehaviourTreeN
 		// so the stored targets are reused.
 		if (this.TargetsGUID == null)
 		{
-			IEnumerable<PointOfInterest> variableValue;
-			if (!questBehaviour.TryGetQuestVariableValueByName<PointOfInterest>(new StaticString(this.TargetVarName), out variableValue))
+			IEnumerable<PointOfInterest> pointsOfInterest;
+			if (!questBehaviour.TryGetQuestVariableValueByName<PointOfInterest>(new StaticString(this.TargetVarName), out pointsOfInterest))
 			{
 				return false;
 			}
-			int num = variableValue.Count<PointOfInterest>();
-			this.TargetsGUID = new ulong[num];
-			int num2 = 0;
-			foreach (PointOfInterest pointOfInterest in variableValue)
+			int targetCount = pointsOfInterest.Count<PointOfInterest>();
+			this.TargetsGUID = new ulong[targetCount];
+			int targetIndex = 0;
+			foreach (PointOfInterest pointOfInterest in pointsOfInterest)
 			{
 				// A single invalid GUID fails the whole initialization.
 				if (!pointOfInterest.GUID.IsValid)
 				{
 					return false;
 				}
-				this.TargetsGUID[num2] = (ulong)pointOfInterest.GUID;
-				num2++;
+				this.TargetsGUID[targetIndex] = (ulong)pointOfInterest.GUID;
+				targetIndex++;
 			}
 		}
 		return base.Initialize(questBehaviour);
