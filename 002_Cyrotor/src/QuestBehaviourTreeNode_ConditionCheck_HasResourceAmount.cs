@@ -53,11 +53,11 @@ public class QuestBehaviourTreeNode_ConditionCheck_HasResourceAmount : QuestBeha
 	{
 		if (!string.IsNullOrEmpty(this.ResourceName))
 		{
-			DepartmentOfTheTreasury agency = questBehaviour.Initiator.GetAgency<DepartmentOfTheTreasury>();
-			float num;
+			DepartmentOfTheTreasury departmentOfTheTreasury = questBehaviour.Initiator.GetAgency<DepartmentOfTheTreasury>();
+			float stockValue;
 			// Example: a stock of 12.5 with WantedAmount 12 succeeds, while a stock of 11.9 fails.
 			// A missing treasury or a failed stock lookup counts as failure.
-			if (agency != null && agency.TryGetResourceStockValue(questBehaviour.Initiator.SimulationObject, this.ResourceName, out num, false) && num >= (float)this.WantedAmount)
+			if (departmentOfTheTreasury != null && departmentOfTheTreasury.TryGetResourceStockValue(questBehaviour.Initiator.SimulationObject, this.ResourceName, out stockValue, false) && stockValue >= this.WantedAmount)
 			{
 				return Cyrotor.Unity.AI.BehaviourTree.State.Success;
 			}
