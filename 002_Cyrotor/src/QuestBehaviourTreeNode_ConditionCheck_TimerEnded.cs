@@ -38,19 +38,19 @@ public class QuestBehaviourTreeNode_ConditionCheck_TimerEnded : QuestBehaviourTr
 			// When there is no timer variable, the condition counts as ended.
 			return Cyrotor.Unity.AI.BehaviourTree.State.Success;
 		}
-		int num = (int)questVariableByName.Object;
+		int startTurn = (int)questVariableByName.Object;
 		int turn = questBehaviour.Initiator.PlayerControllers.Client.GameInterface.Game.Turn;
 		// Example: stored turn 10, current turn 13 and TurnCountBeforeTimeOut 5 give 3 turns
 		// elapsed and 2 remaining, so the check fails. At turn 15, elapsed reaches 5 and the check
 		// succeeds with 0 shown. After that, the remaining value goes negative.
-		int num2 = turn - num;
-		int value = this.TurnCountBeforeTimeOut - num2;
+		int elapsedTurns = turn - startTurn;
+		int remainingTurns = this.TurnCountBeforeTimeOut - elapsedTurns;
 		if (!string.IsNullOrEmpty(this.TimerLocalizationKey))
 		{
-			QuestInstruction_UpdateLocalizationVariable instruction = new QuestInstruction_UpdateLocalizationVariable(this.TimerLocalizationKey, value.ToString());
+			QuestInstruction_UpdateLocalizationVariable instruction = new QuestInstruction_UpdateLocalizationVariable(this.TimerLocalizationKey, remainingTurns.ToString());
 			questBehaviour.Push(instruction);
 		}
-		if (num2 >= this.TurnCountBeforeTimeOut)
+		if (elapsedTurns >= this.TurnCountBeforeTimeOut)
 		{
 			return Cyrotor.Unity.AI.BehaviourTree.State.Success;
 		}
