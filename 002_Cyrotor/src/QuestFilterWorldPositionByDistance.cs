@@ -42,16 +42,16 @@ public class QuestFilterWorldPositionByDistance
 		{
 			return false;
 		}
-		bool flag = true;
+		bool isInRange = true;
 		// Example: min 2 and max 5 accept distances 2 through 5 inclusive.
 		if (this.DistanceMin >= 0)
 		{
-			flag &= (worldPositionningService.GetDistance(worldPosition, referencePosition) >= this.DistanceMin);
+			isInRange &= (worldPositionningService.GetDistance(worldPosition, referencePosition) >= this.DistanceMin);
 		}
 		if (this.DistanceMax >= 0)
 		{
-			flag &= (worldPositionningService.GetDistance(worldPosition, referencePosition) <= this.DistanceMax);
+			isInRange &= (worldPositionningService.GetDistance(worldPosition, referencePosition) <= this.DistanceMax);
 		}
-		return flag;
+		return isInRange;
 	}
 }
