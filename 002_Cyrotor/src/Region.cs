@@ -201,12 +201,12 @@ public partial class Region : IXmlSerializable, IBinarySerializable
             {
                 return this.userDefinedName;
             }
-            ILocalizationService service = Services.GetService<ILocalizationService>();
-            if (service != null)
+            ILocalizationService localizationService = Services.GetService<ILocalizationService>();
+            if (localizationService != null)
             {
                 // Name serves as both key and fallback, so a missing translation shows the raw
                 // key.
-                return (string)service.Localize(this.Name, this.Name);
+                return (string)localizationService.Localize(this.Name, this.Name);
             }
             return this.Name;
         }
@@ -282,8 +282,8 @@ public partial class Region : IXmlSerializable, IBinarySerializable
         {
             // Neighbour index is widened from Int16; -1 from the constructor means no neighbour.
             this.NeighbourRegionIndex = (int)reader.ReadInt16();
-            int num = reader.ReadInt32();
-            this.WorldPositions = new WorldPosition[num];
+            int positionCount = reader.ReadInt32();
+            this.WorldPositions = new WorldPosition[positionCount];
             for (int i = 0; i < this.WorldPositions.Length; i++)
             {
                 // Border positions use two Int32 values each, while the region centres use Int16.
@@ -314,8 +314,8 @@ public partial class Region : IXmlSerializable, IBinarySerializable
         void IBinarySerializable.Deserialize(BinaryReader reader)
         {
             this.NeighbourRegionIndex = (int)reader.ReadInt16();
-            int num = reader.ReadInt32();
-            this.Vertices = new Vector3[num];
+            int vertexCount = reader.ReadInt32();
+            this.Vertices = new Vector3[vertexCount];
             for (int i = 0; i < this.Vertices.Length; i++)
             {
                 // Each vertex is three floats in x, y, z order, 12 bytes.
