@@ -48,12 +48,12 @@ public class RoundUnitStateReport
 
 	public override string ToString()
 	{
-		string text = string.Format("            RoundUnitStateReport: ID #{0} synchronized with ID #{1} Main={2}\n", this.StateID, this.StateIDToSyncWith, this.IsMainState);
-		foreach (IUnitReportInstruction current in this.instructions)
+		string description = string.Format("            RoundUnitStateReport: ID #{0} synchronized with ID #{1} Main={2}\n", this.StateID, this.StateIDToSyncWith, this.IsMainState);
+		foreach (IUnitReportInstruction instruction in this.instructions)
 		{
-			text += string.Format("{0}\n", current);
+			description += string.Format("{0}\n", instruction);
 		}
-		return text;
+		return description;
 	}
 
 	/// <summary>
@@ -92,24 +92,24 @@ public class RoundUnitStateReport
 		this.StateIDToSyncWith = reader.ReadInt32();
 		this.WaitingForDeath = reader.ReadBoolean();
 		this.IsMainState = reader.ReadBoolean();
-		int num = reader.ReadInt32();
-		for (int i = 0; i < num; i++)
+		int instructionCount = reader.ReadInt32();
+		for (int i = 0; i < instructionCount; i++)
 		{
-			string text = reader.ReadString();
+			string typeName = reader.ReadString();
 			IUnitReportInstruction unitReportInstruction = null;
 			try
 			{
-				Type type = Type.GetType(text);
+				Type type = Type.GetType(typeName);
 				if (type == null)
 				{
-					throw new Exception("Can't get instruction type " + text);
+					throw new Exception("Can't get instruction type " + typeName);
 				}
 				// Built without running a constructor; the instruction's Unpack must set all of
 				// its state.
 				unitReportInstruction = (FormatterServices.GetUninitializedObject(type) as IUnitReportInstruction);
 				if (unitReportInstruction == null)
 				{
-					throw new Exception("Can't create instance of type " + text);
+					throw new Exception("Can't create instance of type " + typeName);
 				}
 				unitReportInstruction.Unpack(reader);
 				this.instructions.Add(unitReportInstruction);
