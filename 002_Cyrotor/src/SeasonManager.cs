@@ -602,20 +602,20 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
 			((SimulationObjectWrapper)empire).Refresh(false);
 			// Units and armies are refreshed after the empire so they pick up the empire's new
 			// values. Line of sight is flagged for recomputation because seasons may change it.
-			DepartmentOfEducation agency = empire.GetAgency<global::DepartmentOfEducation>();
-			if (agency != null)
+			DepartmentOfEducation departmentOfEducation = empire.GetAgency<global::DepartmentOfEducation>();
+			if (departmentOfEducation != null)
 			{
-				IEnumerable<IGarrison> enumerable = agency.GetGarrisons();
-				foreach (IGarrison current in enumerable)
+				IEnumerable<IGarrison> garrisons = departmentOfEducation.GetGarrisons();
+				foreach (IGarrison garrison in garrisons)
 				{
-					Army army = current as Army;
+					Army army = garrison as Army;
 					if (army != null)
 					{
 						army.LineOfSightDirty = true;
 					}
-					foreach (Unit current2 in current.Units)
+					foreach (Unit unit in garrison.Units)
 					{
-						current2.Refresh(false);
+						unit.Refresh(false);
 					}
 					if (army != null)
 					{
