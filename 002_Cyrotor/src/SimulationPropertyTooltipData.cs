@@ -18,23 +18,23 @@ public class SimulationPropertyTooltipData
     {
         this.Title = title;
         this.Context = context;
-        string[] array = properties.Split(new char[]
+        string[] propertyNames = properties.Split(new char[]
         {
             ','
         });
-        this.Properties = new StaticString[array.Length];
-        for (int i = 0; i < array.Length; i++)
+        this.Properties = new StaticString[propertyNames.Length];
+        for (int i = 0; i < propertyNames.Length; i++)
         {
             // An empty entry (for example from ",,") throws here because index 0 does not exist.
-            if (array[i][0] == '!')
+            if (propertyNames[i][0] == '!')
             {
                 // Only 32 flag bits exist; indices 32 and above wrap onto lower bits.
                 this.inverted |= 1 << (i & 31);
-                this.Properties[i] = (StaticString)array[i].Substring(1);
+                this.Properties[i] = (StaticString)propertyNames[i].Substring(1);
             }
             else
             {
-                this.Properties[i] = (StaticString)array[i];
+                this.Properties[i] = (StaticString)propertyNames[i];
             }
         }
     }
