@@ -28,12 +28,12 @@ public abstract class SortedLine : MonoBehaviour
         {
             Type type = base.GetType();
             PropertyInfo property = type.GetProperty(fields[i]);
-            IComparable comparable = (IComparable)property.GetValue(this, null);
-            IComparable comparable2 = (IComparable)property.GetValue(other, null);
-            int num = comparable.CompareTo(comparable2);
-            if (num != 0)
+            IComparable ownValue = (IComparable)property.GetValue(this, null);
+            IComparable otherValue = (IComparable)property.GetValue(other, null);
+            int comparison = ownValue.CompareTo(otherValue);
+            if (comparison != 0)
             {
-                return num * orders[i];
+                return comparison * orders[i];
             }
         }
         return 0;
