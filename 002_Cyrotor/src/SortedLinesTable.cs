@@ -64,9 +64,9 @@ public class SortedLinesTable : MonoBehaviour
 
         public int Compare(AgeTransform left, AgeTransform right)
         {
-            SortedLine component = left.GetComponent<SortedLine>();
-            SortedLine component2 = right.GetComponent<SortedLine>();
-            return component.CompareTo(component2, this.fields, this.orders);
+            SortedLine leftLine = left.GetComponent<SortedLine>();
+            SortedLine rightLine = right.GetComponent<SortedLine>();
+            return leftLine.CompareTo(rightLine, this.fields, this.orders);
         }
 
         public void SetSort(string field)
@@ -81,19 +81,19 @@ public class SortedLinesTable : MonoBehaviour
             // behind it as tie-breakers in their previous order. Example: fields [Price, Name]
             // with orders [-1, 1]; SetSort("Name") gives [Name, Price] with [1, -1]; calling
             // SetSort("Name") again gives orders [-1, -1].
-            List<string> list = this.fields;
-            List<int> list2 = this.orders;
-            if (list.Contains(field))
+            List<string> previousFields = this.fields;
+            List<int> previousOrders = this.orders;
+            if (previousFields.Contains(field))
             {
-                this.orders.RemoveAt(list.IndexOf(field));
-                list.Remove(field);
+                this.orders.RemoveAt(previousFields.IndexOf(field));
+                previousFields.Remove(field);
             }
             this.fields = new List<string>();
             this.orders = new List<int>();
             this.fields.Add(field);
-            this.fields.AddRange(list);
+            this.fields.AddRange(previousFields);
             this.orders.Add(1);
-            this.orders.AddRange(list2);
+            this.orders.AddRange(previousOrders);
         }
     }
 }
