@@ -47,12 +47,12 @@ public class TechnologyPrerequisite : Prerequisite
 		{
 			return true;
 		}
-		bool flag = this.simulationPath.IsSimulationObjectValid(simulationObject, 0);
+		bool isValid = this.simulationPath.IsSimulationObjectValid(simulationObject, 0);
 		if (this.Inverted)
 		{
-			return !flag;
+			return !isValid;
 		}
-		return flag;
+		return isValid;
 	}
 
 	/// <summary>
