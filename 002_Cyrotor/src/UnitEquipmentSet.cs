@@ -137,11 +137,11 @@ public class UnitEquipmentSet : IBinarySerializable, ICloneable
 		{
 			throw new ArgumentNullException("reader");
 		}
-		int num = reader.ReadInt32();
+		int slotCount = reader.ReadInt32();
 		// A saved count of zero, including the one written for a null Slots, restores an empty
 		// array, not null.
-		this.Slots = new Slot[num];
-		for (int i = 0; i < num; i++)
+		this.Slots = new Slot[slotCount];
+		for (int i = 0; i < slotCount; i++)
 		{
 			this.Slots[i].Name = reader.ReadString();
 			this.Slots[i].ItemName = reader.ReadString();
