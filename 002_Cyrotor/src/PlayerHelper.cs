@@ -18,9 +18,9 @@ public abstract class PlayerHelper
     public static void ComputePlayerState(ref Player player)
     {
         IGameService service = Services.GetService<IGameService>();
-        IEncounterRepositoryService service2 = service.Game.Services.GetService<IEncounterRepositoryService>();
+        IEncounterRepositoryService encounterRepositoryService = service.Game.Services.GetService<IEncounterRepositoryService>();
         player.State = global::PlayerState.Playing;
-        if (service2.EmpireIsInvolvedInEncounter(player.Empire.Index))
+        if (encounterRepositoryService.EmpireIsInvolvedInEncounter(player.Empire.Index))
         {
             player.State = global::PlayerState.InEncounter;
             return;
@@ -47,8 +47,8 @@ public abstract class PlayerHelper
         }
         if (player.Type == global::PlayerType.AI)
         {
-            ISessionService service3 = Services.GetService<ISessionService>();
-            Session session = service3.Session as Session;
+            ISessionService sessionService = Services.GetService<ISessionService>();
+            Session session = sessionService.Session as Session;
             // Only the host has a game server. On a client, AI players are Unset; on the host, an
             // AI that is not ready stays Playing.
             if (session.GameServer != null)
