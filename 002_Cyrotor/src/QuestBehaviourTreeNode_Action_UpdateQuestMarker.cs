@@ -84,18 +84,18 @@ public class QuestBehaviourTreeNode_Action_UpdateQuestMarker : QuestBehaviourTre
 		{
 			return Cyrotor.Unity.AI.BehaviourTree.State.Failure;
 		}
-		IGameEntityRepositoryService service2 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-		if (service2 == null)
+		IGameEntityRepositoryService gameEntityRepositoryService = service.Game.Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService == null)
 		{
 			return Cyrotor.Unity.AI.BehaviourTree.State.Failure;
 		}
-		IQuestManagementService service3 = service.Game.Services.GetService<IQuestManagementService>();
-		if (service3 == null)
+		IQuestManagementService questManagementService = service.Game.Services.GetService<IQuestManagementService>();
+		if (questManagementService == null)
 		{
 			return Cyrotor.Unity.AI.BehaviourTree.State.Failure;
 		}
 		QuestMarker questMarker;
-		if (service3.TryGetMarkerByBoundTargetGUID((GameEntityGUID)this.TargetEntityGUID, out questMarker))
+		if (questManagementService.TryGetMarkerByBoundTargetGUID((GameEntityGUID)this.TargetEntityGUID, out questMarker))
 		{
 			QuestInstruction_UpdateQuestMarker instruction = new QuestInstruction_UpdateQuestMarker
 			{
@@ -114,16 +114,16 @@ public class QuestBehaviourTreeNode_Action_UpdateQuestMarker : QuestBehaviourTre
 			{
 				return Cyrotor.Unity.AI.BehaviourTree.State.Success;
 			}
-			QuestInstruction_UpdateQuestMarker instruction2 = new QuestInstruction_UpdateQuestMarker
+			QuestInstruction_UpdateQuestMarker instruction = new QuestInstruction_UpdateQuestMarker
 			{
 				BoundTargetGUID = (GameEntityGUID)this.TargetEntityGUID,
-				MarkerGUID = service2.GenerateGUID(),
+				MarkerGUID = gameEntityRepositoryService.GenerateGUID(),
 				Tags = this.Tags,
 				Empire = questBehaviour.Initiator,
 				RevealUnexploredLand = this.RevealUnexploredLand,
 				MarkerVisibleInFogOfWar = this.MarkerVisibleInFogOfWar
 			};
-			questBehaviour.Push(instruction2);
+			questBehaviour.Push(instruction);
 		}
 		return Cyrotor.Unity.AI.BehaviourTree.State.Success;
 	}
