@@ -86,13 +86,13 @@ public class QuestBehaviourTreeNode_ConditionCheck_HasEmpirePlan : QuestBehaviou
 		}
 		if (this.EmpirePlanLevel == -1)
 		{
-			IDroppable droppable2;
-			if (!questBehaviour.TryGetQuestVariableValueByName<IDroppable>(this.EmpirePlanLevelVarName, out droppable2))
+			IDroppable levelDroppable;
+			if (!questBehaviour.TryGetQuestVariableValueByName<IDroppable>(this.EmpirePlanLevelVarName, out levelDroppable))
 			{
 				return false;
 			}
 			// The level must be a DroppableInteger; any other droppable type fails Initialize.
-			DroppableInteger droppableInteger = droppable2 as DroppableInteger;
+			DroppableInteger droppableInteger = levelDroppable as DroppableInteger;
 			if (droppableInteger == null)
 			{
 				return false;
