@@ -33,11 +33,11 @@ public class QuestInstruction_Alert : QuestInstruction
 			IPlayerControllerRepositoryService playerControllerRepositoryService = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
 			if (playerControllerRepositoryService != null && playerControllerRepositoryService.ActivePlayerController != null && playerControllerRepositoryService.ActivePlayerController.Empire != null && (quest.EmpireBits & playerControllerRepositoryService.ActivePlayerController.Empire.Bits) != 0u)
 			{
-				IEventService service2 = Services.GetService<IEventService>();
-				if (service2 != null)
+				IEventService eventService = Services.GetService<IEventService>();
+				if (eventService != null)
 				{
 					EventAlert e = new EventAlert((Empire)playerControllerRepositoryService.ActivePlayerController.Empire, Message);
-					service2.Notify(e);
+					eventService.Notify(e);
 				}
 			}
 		}
