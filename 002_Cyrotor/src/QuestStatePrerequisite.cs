@@ -47,10 +47,10 @@ public class QuestStatePrerequisite : Prerequisite
 							// state is read from the empire's quest journal by definition name.
 							if (QuestState == QuestState.InProgress)
 							{
-								IQuestManagementService service2 = game.Services.GetService<IQuestManagementService>();
-								if (service2 != null)
+								IQuestManagementService questManagementService = game.Services.GetService<IQuestManagementService>();
+								if (questManagementService != null)
 								{
-									result = service2.IsQuestRunningForEmpire(QuestDefinitionName, game.Empires[i]);
+									result = questManagementService.IsQuestRunningForEmpire(QuestDefinitionName, game.Empires[i]);
 								}
 								else
 								{
