@@ -123,12 +123,12 @@ public class QueueDragPanel : GuiPanel
 			// Disables the locked table when a move order is about to be posted.
 			lockedTable.Enable = false;
 			IGameService service = Services.GetService<IGameService>();
-			IPlayerControllerRepositoryService service2 = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
-			if (service2 != null)
+			IPlayerControllerRepositoryService playerControllerRepositoryService = service.Game.Services.GetService<IPlayerControllerRepositoryService>();
+			if (playerControllerRepositoryService != null)
 			{
 				OrderMoveConstruction order = new OrderMoveConstruction(this.City.Empire.Index, this.City.GUID, this.referenceQueueItem.ConstructionGUID, newRank);
 				Ticket ticket;
-				service2.ActivePlayerController.PostOrder(order, out ticket, orderResponse);
+				playerControllerRepositoryService.ActivePlayerController.PostOrder(order, out ticket, orderResponse);
 			}
 		}
 		this.CancelDrag();
