@@ -89,7 +89,7 @@ public class Season : IDescriptorEffectProvider
 		// rand.Next(2R) - R lies in [-R, R-1] before scaling, so Randomness 10 gives a factor
 		// offset from -0.10 to 0.09.
 		float rnd = (float)(rand.Next(this.SeasonDefinition.Randomness * 2) - this.SeasonDefinition.Randomness) / 100f;
-		float duration = this.DurationCurve.Curve.Evaluate((float)startingTurn);
+		float duration = this.DurationCurve.Curve.Evaluate(startingTurn);
 		// The cast truncates, so a curve value of 20 with rnd 0.09 gives 21.8, stored as 21.
 		int result = (int)((float)duration * (1f + rnd));
 		return Math.Max(result, 1);
