@@ -25,51 +25,51 @@ public class TradableHero : TradableUnit
             IGameService service = Services.GetService<IGameService>();
             if (service != null && service.Game != null)
             {
-                ITradeManagementService service2 = service.Game.Services.GetService<ITradeManagementService>();
-                if (service2 == null)
+                ITradeManagementService tradeManagementService = service.Game.Services.GetService<ITradeManagementService>();
+                if (tradeManagementService == null)
                 {
                     return false;
                 }
                 UnitDesign unitDesign = null;
-                DepartmentOfDefense agency2 = empire.GetAgency<DepartmentOfDefense>();
-                if (agency2 != null)
+                DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+                if (departmentOfDefense != null)
                 {
                     // Looks for a design already in the empire that carries the same barcode, so a
                     // repeat trade reuses it rather than registering a second copy.
-                    unitDesign = (from iterator in agency2.UnitDesignDatabase.GetAvailableUnitDesignsAsEnumerable()
+                    unitDesign = (from iterator in departmentOfDefense.UnitDesignDatabase.GetAvailableUnitDesignsAsEnumerable()
                                   where iterator.Barcode == this.Barcode
                                   select iterator).FirstOrDefault<UnitDesign>();
                 }
                 if (unitDesign == null)
                 {
-                    service2.TryRetrieveUnitDesign(this.Barcode, out unitDesign);
+                    tradeManagementService.TryRetrieveUnitDesign(this.Barcode, out unitDesign);
                     if (unitDesign != null)
                     {
                         // The registered design keeps the traded barcode, so the barcode lookup
                         // above finds it on a later trade.
-                        unitDesign = agency2.RegisterHeroUnitDesign(unitDesign);
+                        unitDesign = departmentOfDefense.RegisterHeroUnitDesign(unitDesign);
                         unitDesign.Barcode = this.Barcode;
                     }
                 }
                 // Without a design the unit is never retrieved and nothing is created, so the
                 // empire's state stays as it was.
                 Unit unit;
-                if (unitDesign != null && service2.TryRetrieveUnit(this.GameEntityGUID, out unit))
+                if (unitDesign != null && tradeManagementService.TryRetrieveUnit(this.GameEntityGUID, out unit))
                 {
                     unit.UnitDesign = unitDesign;
                     // The hero is created before registration, so when no repository service
                     // exists the hero is taken out again below and the call reports failure.
                     agency.CreateHero(unit);
-                    IGameEntityRepositoryService service3 = service.Game.Services.GetService<IGameEntityRepositoryService>();
-                    if (service3 != null)
+                    IGameEntityRepositoryService gameEntityRepositoryService = service.Game.Services.GetService<IGameEntityRepositoryService>();
+                    if (gameEntityRepositoryService != null)
                     {
-                        service3.Register(unit);
-                        IEventService service4 = Services.GetService<IEventService>();
-                        if (service4 != null)
+                        gameEntityRepositoryService.Register(unit);
+                        IEventService eventService = Services.GetService<IEventService>();
+                        if (eventService != null)
                         {
                             // Only announced once the unit is registered, so listeners can look up
                             // the unit.
-                            service4.Notify(new EventHeroAvailable(empire, unit));
+                            eventService.Notify(new EventHeroAvailable(empire, unit));
                         }
                         return true;
                     }
