@@ -90,12 +90,12 @@ public class UnitBodyDefinition : ConstructibleElement, IUnitAbilityController, 
             }
             // Bodies have no level, so only bonuses with Level at or below 0 count; a bonus at
             // level 1 is never searched here.
-            int level2 = 0;
+            int bodyLevel = 0;
             if (unitRank.UnitLevelBonuses != null)
             {
                 for (int i = 0; i < unitRank.UnitLevelBonuses.Length; i++)
                 {
-                    if (unitRank.UnitLevelBonuses[i].Level <= level2)
+                    if (unitRank.UnitLevelBonuses[i].Level <= bodyLevel)
                     {
                         for (int j = 0; j < unitRank.UnitLevelBonuses[i].UnitAbilityReferences.Length; j++)
                         {
