@@ -163,7 +163,7 @@ public class UnitEquipmentPanel : GuiPanel
                     if (xge != null)
                     {
                         // Level is the first letter.
-                        level = (int)xge.SymbolString[0] - 48;
+                        level = xge.SymbolString[0] - 48;
                     }
                 }
 
