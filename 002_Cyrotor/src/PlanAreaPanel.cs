@@ -413,8 +413,8 @@ public class PlanAreaPanel : GuiPanel
 		{
 			throw new ArgumentNullException("empirePlanDefinition");
 		}
-		IGuiService service = Services.GetService<IGuiService>();
-		service.GuiSimulationParser.ParseSimulationDescriptor(empirePlanDefinition, effectDescriptions, null);
+		IGuiService guiService = Services.GetService<IGuiService>();
+		guiService.GuiSimulationParser.ParseSimulationDescriptor(empirePlanDefinition, effectDescriptions, null);
 		EmpirePlanDefinition[] empirePlanDefinitionUnlocks = empirePlanDefinition.EmpirePlanDefinitionUnlocks;
 		if (empirePlanDefinitionUnlocks == null)
 		{
