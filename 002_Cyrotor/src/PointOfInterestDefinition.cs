@@ -85,14 +85,14 @@ public class PointOfInterestDefinition : IBinarySerializable
 		}
 		if (this.PointOfInterestTemplate != null)
 		{
-			using (Dictionary<StaticString, string>.Enumerator enumerator2 = this.PointOfInterestTemplate.Properties.GetEnumerator())
+			using (Dictionary<StaticString, string>.Enumerator templateEnumerator = this.PointOfInterestTemplate.Properties.GetEnumerator())
 			{
-				while (enumerator2.MoveNext())
+				while (templateEnumerator.MoveNext())
 				{
-					KeyValuePair<StaticString, string> kvp2 = enumerator2.Current;
-					if (!this.overrides.ContainsKey(kvp2.Key))
+					KeyValuePair<StaticString, string> templateProperty = templateEnumerator.Current;
+					if (!this.overrides.ContainsKey(templateProperty.Key))
 					{
-						yield return kvp2;
+						yield return templateProperty;
 					}
 				}
 			}
