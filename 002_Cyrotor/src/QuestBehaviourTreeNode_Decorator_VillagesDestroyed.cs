@@ -73,8 +73,8 @@ public class QuestBehaviourTreeNode_Decorator_VillagesDestroyed : QuestBehaviour
 		// All result.
 		foreach (Village village in villages)
 		{
-			BarbarianCouncil agency = village.Empire.GetAgency<BarbarianCouncil>();
-			if (agency != null && !agency.IsVillageDestroyed(village))
+			BarbarianCouncil barbarianCouncil = village.Empire.GetAgency<BarbarianCouncil>();
+			if (barbarianCouncil != null && !barbarianCouncil.IsVillageDestroyed(village))
 			{
 				return false;
 			}
@@ -86,8 +86,8 @@ public class QuestBehaviourTreeNode_Decorator_VillagesDestroyed : QuestBehaviour
 	{
 		foreach (Village village in villages)
 		{
-			BarbarianCouncil agency = village.Empire.GetAgency<BarbarianCouncil>();
-			if (agency != null && agency.IsVillageDestroyed(village))
+			BarbarianCouncil barbarianCouncil = village.Empire.GetAgency<BarbarianCouncil>();
+			if (barbarianCouncil != null && barbarianCouncil.IsVillageDestroyed(village))
 			{
 				return true;
 			}
