@@ -580,7 +580,7 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
 						SimulationDescriptor oldSimulationDescriptor;
 						if (this.simulationDescriptorDatabase.TryGetValue(oldSimulationDescriptors[j], out oldSimulationDescriptor))
 						{
-							((SimulationObjectWrapper)empire).RemoveDescriptor(oldSimulationDescriptor);
+							empire.RemoveDescriptor(oldSimulationDescriptor);
 						}
 					}
 				}
@@ -595,11 +595,11 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
 					// seasons share it.
 					if (this.simulationDescriptorDatabase.TryGetValue(newSimulationDescriptors[j], out descriptor) && !empire.GetDescriptors().Any((SimulationDescriptor match) => match.Name == descriptor.Name))
 					{
-						((SimulationObjectWrapper)empire).AddDescriptor(descriptor, false);
+						empire.AddDescriptor(descriptor, false);
 					}
 				}
 			}
-			((SimulationObjectWrapper)empire).Refresh(false);
+			empire.Refresh(false);
 			// Units and armies are refreshed after the empire so they pick up the empire's new
 			// values. Line of sight is flagged for recomputation because seasons may change it.
 			DepartmentOfEducation departmentOfEducation = empire.GetAgency<global::DepartmentOfEducation>();
