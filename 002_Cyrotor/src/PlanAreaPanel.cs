@@ -420,9 +420,9 @@ public class PlanAreaPanel : GuiPanel
 		{
 			return;
 		}
-		foreach (EmpirePlanDefinition empirePlanDefinition2 in empirePlanDefinitionUnlocks)
+		foreach (EmpirePlanDefinition unlockedDefinition in empirePlanDefinitionUnlocks)
 		{
-			PlanAreaPanel.AddEmpirePlanDescriptor(empirePlanDefinition2, ref effectDescriptions);
+			PlanAreaPanel.AddEmpirePlanDescriptor(unlockedDefinition, ref effectDescriptions);
 		}
 	}
 
