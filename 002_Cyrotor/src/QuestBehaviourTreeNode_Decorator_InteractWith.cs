@@ -162,14 +162,14 @@ public class QuestBehaviourTreeNode_Decorator_InteractWith : QuestBehaviourTreeN
 		// are recreated from it only when the GUID variable is absent from the quest.
 		if ((GameEntityGUID)InstigatorGUID != GameEntityGUID.Zero)
 		{
-			QuestVariable questVariable2 = questBehaviour.QuestVariables.FirstOrDefault((QuestVariable match) => match.Name == Output_InstigatorGUIDVarName);
-			if (questVariable2 == null)
+			QuestVariable instigatorGUIDVariable = questBehaviour.QuestVariables.FirstOrDefault((QuestVariable match) => match.Name == Output_InstigatorGUIDVarName);
+			if (instigatorGUIDVariable == null)
 			{
-				questVariable2 = new QuestVariable(Output_InstigatorGUIDVarName);
-				questBehaviour.QuestVariables.Add(questVariable2);
-				questVariable2.Object = InstigatorGUID;
-				QuestVariable questVariable3 = questBehaviour.QuestVariables.FirstOrDefault((QuestVariable match) => match.Name == Output_InstigatorSimObjectVarName);
-				if (questVariable3 == null)
+				instigatorGUIDVariable = new QuestVariable(Output_InstigatorGUIDVarName);
+				questBehaviour.QuestVariables.Add(instigatorGUIDVariable);
+				instigatorGUIDVariable.Object = InstigatorGUID;
+				QuestVariable instigatorVariable = questBehaviour.QuestVariables.FirstOrDefault((QuestVariable match) => match.Name == Output_InstigatorSimObjectVarName);
+				if (instigatorVariable == null)
 				{
 					// The army is searched only among the quest initiator's armies, so an
 					// instigator from another empire leaves the sim-object variable unset.
@@ -177,9 +177,9 @@ public class QuestBehaviourTreeNode_Decorator_InteractWith : QuestBehaviourTreeN
 					Army army = agency.Armies.FirstOrDefault((Army match) => match.GUID == (GameEntityGUID)InstigatorGUID);
 					if (army != null)
 					{
-						questVariable3 = new QuestVariable(Output_InstigatorSimObjectVarName);
-						questBehaviour.QuestVariables.Add(questVariable3);
-						questVariable3.Object = army;
+						instigatorVariable = new QuestVariable(Output_InstigatorSimObjectVarName);
+						questBehaviour.QuestVariables.Add(instigatorVariable);
+						instigatorVariable.Object = army;
 					}
 				}
 			}
