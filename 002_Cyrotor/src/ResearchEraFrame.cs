@@ -142,10 +142,10 @@ public class ResearchEraFrame : MonoBehaviour
 				"Discard"
 			}))
 			{
-				GuiElement guiElement2;
-				if (guiPanelHelper.TryGetGuiElement(technologyDefinition.Name, out guiElement2))
+				GuiElement technologyElement;
+				if (guiPanelHelper.TryGetGuiElement(technologyDefinition.Name, out technologyElement))
 				{
-					TechnologyGuiElement technologyGuiElement = guiElement2 as TechnologyGuiElement;
+					TechnologyGuiElement technologyGuiElement = technologyElement as TechnologyGuiElement;
 					// Keeps a technology only if its GUI element is a TechnologyGuiElement whose
 					// era reference equals this era's definition name.
 					if (!(technologyGuiElement == null) && !(technologyGuiElement.TechnologyEraReference != era.Definition.Name))
