@@ -65,10 +65,10 @@ public class RoundUnitReport
             {
                 if (this.instructions[i] is SimulationPropertyChangeInstruction)
                 {
-                    SimulationPropertyChangeInstruction simulationPropertyChangeInstruction2 = this.instructions[i] as SimulationPropertyChangeInstruction;
-                    if (simulationPropertyChangeInstruction.PropertyName == simulationPropertyChangeInstruction2.PropertyName)
+                    SimulationPropertyChangeInstruction existingInstruction = this.instructions[i] as SimulationPropertyChangeInstruction;
+                    if (simulationPropertyChangeInstruction.PropertyName == existingInstruction.PropertyName)
                     {
-                        simulationPropertyChangeInstruction2.Value = simulationPropertyChangeInstruction.Value;
+                        existingInstruction.Value = simulationPropertyChangeInstruction.Value;
                         return;
                     }
                 }
