@@ -51,7 +51,7 @@ public class TradableUnit : Tradable, IXmlSerializable, ITradableWithOrigin
     {
         TradableCategoryDefinition tradableCategoryDefinition;
         IDatabase<TradableCategoryDefinition> database = Databases.GetDatabase<TradableCategoryDefinition>(false);
-        StaticString staticString = TradableUnit.ReadOnlyCategory;
+        StaticString categoryName = TradableUnit.ReadOnlyCategory;
         // Only a UnitProfile flagged as a hero switches to the hero category; every other design
         // keeps the unit category.
         UnitProfile unitProfile = unit.UnitDesign as UnitProfile;
@@ -59,10 +59,10 @@ public class TradableUnit : Tradable, IXmlSerializable, ITradableWithOrigin
         {
             if (unitProfile.IsHero)
             {
-                staticString = TradableHero.ReadOnlyCategory;
+                categoryName = TradableHero.ReadOnlyCategory;
             }
         }
-        if (database.TryGetValue(staticString, out tradableCategoryDefinition))
+        if (database.TryGetValue(categoryName, out tradableCategoryDefinition))
         {
             float value = TradableUnit.GetValue(unit);
             float unitPrice = Tradable.GetUnitPrice(tradableCategoryDefinition, value);
