@@ -407,22 +407,22 @@ public class TransferUnitWorldPlacementCursor : WorldCursor, IWorldPlacementCurs
         // The six orientations 0 to 5 cover every neighbour of the source tile.
         for (int i = 0; i < 6; i++)
         {
-            WorldPosition worldPosition2 = this.WorldPositionningService.GetNeighbourTile(this.SourcePosition, (WorldOrientation)i, 1);
-            Army army = this.WorldPositionningService.GetArmyAtPosition(worldPosition2);
+            WorldPosition neighbourPosition = this.WorldPositionningService.GetNeighbourTile(this.SourcePosition, (WorldOrientation)i, 1);
+            Army army = this.WorldPositionningService.GetArmyAtPosition(neighbourPosition);
             if (army != null && army.Empire == this.Source.Empire)
             {
                 // When a friendly army shares a tile with a recorded city, the army takes the
                 // entry only when cities are not allowed as targets.
-                if (garrisonByWorldPosition.ContainsKey(worldPosition2))
+                if (garrisonByWorldPosition.ContainsKey(neighbourPosition))
                 {
                     if (!this.allowCity)
                     {
-                        garrisonByWorldPosition[worldPosition2] = army;
+                        garrisonByWorldPosition[neighbourPosition] = army;
                     }
                 }
                 else
                 {
-                    garrisonByWorldPosition.Add(worldPosition2, army);
+                    garrisonByWorldPosition.Add(neighbourPosition, army);
                 }
             }
         }
