@@ -54,7 +54,7 @@ public class QueueGuiItem : MonoBehaviour
 	/// <summary>
 	/// Receives the truncated name from AgeUtils.TruncateString before it is copied into ItemName.
 	/// </summary>
-	private string temp = string.Empty;
+	private string truncatedText = string.Empty;
 
 	/// <summary>
 	/// Finds the cost resource that takes longest to gather and returns its turn count, together
@@ -257,8 +257,8 @@ public class QueueGuiItem : MonoBehaviour
 			GuiElement guiElement;
 			if (guiService.GuiPanelHelper.TryGetGuiElement(construction.ConstructibleElement.Name, out guiElement))
 			{
-				AgeUtils.TruncateString(AgeLocalizer.Instance.LocalizeString(guiElement.Title), this.ItemName, out this.temp, '.');
-				this.ItemName.Text = this.temp;
+				AgeUtils.TruncateString(AgeLocalizer.Instance.LocalizeString(guiElement.Title), this.ItemName, out this.truncatedText, '.');
+				this.ItemName.Text = this.truncatedText;
 				Texture2D image;
 				if (guiService.GuiPanelHelper.TryGetTextureFromIcon(guiElement, GuiPanel.IconSize.Small, out image))
 				{

@@ -38,7 +38,7 @@ public class UnitInfoPanel : GuiPanel
 
     public AgePrimitiveLabel UnitDescriptionLabel;
 
-    private string temp = string.Empty;
+    private string truncatedText = string.Empty;
 
     public UnitDesign UnitDesign
     {
@@ -258,8 +258,8 @@ public class UnitInfoPanel : GuiPanel
         {
             string inputString = AgeLocalizer.Instance.LocalizeString(guiElement.Title);
             // The class title is truncated to fit using the UnitName label as the width reference.
-            AgeUtils.TruncateString(inputString, this.UnitName, out this.temp, '.');
-            this.UnitClass.Text = this.temp;
+            AgeUtils.TruncateString(inputString, this.UnitName, out this.truncatedText, '.');
+            this.UnitClass.Text = this.truncatedText;
             this.UnitClass.AgeTransform.AgeTooltip.Content = guiElement.Description;
             return;
         }
