@@ -1,5 +1,5 @@
 // Stand-in world generator (see Program.cs): the world's geometry, written with the game's own Mivetro.Geometry
-// classes (linked from 002_Cyrotor/src/Mivetro/Geometry) in the formats of WorldMeshes.SaveToFile and
+// classes (linked from Assembly-CSharp/src/Mivetro/Geometry) in the formats of WorldMeshes.SaveToFile and
 // WorldData.SaveToFile. Each tile is a flat hexagon (radius 1, pointy top, the game's layout: centre x = 2a column + a,
 // plus a on odd rows, z = 1.5 row + 1) at the height of its relief times 0.3; one terrain mesh a patch of 10x10 tiles,
 // land and sea in two submeshes (ground and water picks), the vertex colour's X the tile's terrain index; the terrain
