@@ -84,7 +84,7 @@ public class AIBehaviorTree : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 	}
 	private static Type[] GenerateExtraTypes<T>(string rootMemberName, XmlExtraType[] extraTypes)
 	{
-		List<Type> list = new List<Type>();
+		List<Type> elementTypes = new List<Type>();
 		MemberInfo[] member = typeof(T).GetMember(rootMemberName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public);
 		if (member != null && member.Length > 0)
 		{
@@ -94,11 +94,11 @@ public class AIBehaviorTree : BehaviourTree, Cyrotor.Xml.Serialization.IXmlSeria
 				for (int i = 0; i < customAttributes.Length; i++)
 				{
 					Type type = ((XmlElementAttribute)customAttributes[i]).Type;
-					list.Add(type);
+					elementTypes.Add(type);
 				}
 			}
 		}
-		return list.ToArray();
+		return elementTypes.ToArray();
 	}
 	/// <summary>
 	/// For each database override naming a member and carrying extra types, maps that member and
