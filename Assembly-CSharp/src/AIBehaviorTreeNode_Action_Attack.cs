@@ -97,17 +97,17 @@ public class AIBehaviorTreeNode_Action_Attack : AIBehaviorTreeNode_Action {
 			if (gameEntity is City) {
 				IEntityInfoAIHelper entityInfoAIHelper = AIScheduler.Services.GetService<IEntityInfoAIHelper>();
 				City city = gameEntity as City;
-				List<GameEntityGUID> list = null;
+				List<GameEntityGUID> districtGUIDs = null;
 				// A city besieged by another empire is not attacked.
 				if (city.BesiegingEmpire != null && city.BesiegingEmpire != aiBehaviorTree.AICommander.Empire) {
 					return State.Failure;
 				}
-				if (!entityInfoAIHelper.GetListOfDistrictToInteractWith(army.WorldPosition, city, out list)) {
+				if (!entityInfoAIHelper.GetListOfDistrictToInteractWith(army.WorldPosition, city, out districtGUIDs)) {
 					aiBehaviorTree.ErrorCode = 12;
 					return State.Failure;
 				}
 				// Attacks the first district the helper lists, not the city entity.
-				targetGUID = list[0];
+				targetGUID = districtGUIDs[0];
 			}
 			else {
 				IWorldPositionningService worldPositionningService = service.Game.Services.GetService<IWorldPositionningService>();
