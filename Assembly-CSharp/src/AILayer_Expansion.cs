@@ -143,15 +143,15 @@ public class AILayer_Expansion : AILayer
                 i++;
             }
             // A null or empty result posts nothing, and the check runs again on a later pass.
-            Decision[] array = this.decisionMaker.EvaluateDecisions(worldPositionExpansionScore);
-            if (array == null || array.Length == 0)
+            Decision[] decisions = this.decisionMaker.EvaluateDecisions(worldPositionExpansionScore);
+            if (decisions == null || decisions.Length == 0)
             {
                 return;
             }
             // Only the first decision is used, and an Invalid position posts nothing.
-            if (array[0].Element is WorldPositionScore)
+            if (decisions[0].Element is WorldPositionScore)
             {
-                WorldPositionScore worldPositionScore = (WorldPositionScore)array[0].Element;
+                WorldPositionScore worldPositionScore = (WorldPositionScore)decisions[0].Element;
                 if (worldPositionScore.WorldPosition != WorldPosition.Invalid)
                 {
                     evaluableMessage_BuildingProduction = new EvaluableMessage_BuildingProduction();
