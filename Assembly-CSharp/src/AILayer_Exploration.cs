@@ -42,15 +42,15 @@ public class AILayer_Exploration : AILayerCommanderController
 		{
 			return;
 		}
-		List<int> list = null;
-		if(IIntelligenceAIHelper.TryGetListOfRegionToExplore(base.AIEntity.Empire, this.explorationRatioToReach, out list))
+		List<int> regionIndices = null;
+		if(IIntelligenceAIHelper.TryGetListOfRegionToExplore(base.AIEntity.Empire, this.explorationRatioToReach, out regionIndices))
 		{
             IGameService gameService = Services.GetService<IGameService>();
             IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
-			for(int i = 0; i < list.Count; i++)
+			for(int i = 0; i < regionIndices.Count; i++)
 			{
 				// The list holds indices into World.Regions, not region objects.
-				Region region = worldPositionningService.World.Regions[list[i]];
+				Region region = worldPositionningService.World.Regions[regionIndices[i]];
 				if(!this.IsCommanderAssociatedToRegion(region))
 				{
 					AddCommander(new AICommander_Exploration
