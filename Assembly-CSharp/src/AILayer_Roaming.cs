@@ -194,8 +194,8 @@ public class AILayer_Roaming : AILayerCommanderController, IXmlSerializable
 
 	private void InitializeDeploymentSteps()
 	{
-		List<DeploymentStepDefinition> list = new List<DeploymentStepDefinition>(Databases.GetDatabase<DeploymentStepDefinition>(false));
-		this.deploymentSteps = list.ConvertAll<AIMinorEmpireDeploymentStep>((DeploymentStepDefinition input) => new AIMinorEmpireDeploymentStep(input));
+		List<DeploymentStepDefinition> deploymentStepDefinitions = new List<DeploymentStepDefinition>(Databases.GetDatabase<DeploymentStepDefinition>(false));
+		this.deploymentSteps = deploymentStepDefinitions.ConvertAll<AIMinorEmpireDeploymentStep>((DeploymentStepDefinition input) => new AIMinorEmpireDeploymentStep(input));
 		this.currentDeploymentStepOrder = 0;
 		// Start turns are chained, so each step starts at the previous step's start plus its
 		// duration.
