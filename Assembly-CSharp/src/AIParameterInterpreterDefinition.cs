@@ -23,13 +23,13 @@ public class AIParameterInterpreterDefinition : Cyrotor.Unity.AI.IAIParameter
 
 	public float GetValue(Cyrotor.Unity.Simulation.Advanced.InterpreterContext interpreterContext)
 	{
-		object obj = Cyrotor.Unity.Simulation.Advanced.Interpreter.Execute(this.interpreterTokens, interpreterContext);
+		object result = Cyrotor.Unity.Simulation.Advanced.Interpreter.Execute(this.interpreterTokens, interpreterContext);
 		// Any result that is not a float, null included, yields 0.
-		if (!(obj is float))
+		if (!(result is float))
 		{
 			return 0f;
 		}
-		return (float)obj;
+		return (float)result;
 	}
 
 	private object[] interpreterTokens;
