@@ -81,10 +81,10 @@ public class Alteration_DefenseReduction : Alteration
 
 	protected List<WorldBattlePawn> GetPawnsToPlayFxOn(WorldBattleUnit unit)
 	{
-		List<WorldBattlePawn> list = new List<WorldBattlePawn>(unit.WorldPawns);
+		List<WorldBattlePawn> frontPawns = new List<WorldBattlePawn>(unit.WorldPawns);
 		// Keeps only living pawns whose formation slot is in front; FormationIndex must be a valid
 		// index into the formation's positions.
-		list.RemoveAll((WorldBattlePawn match) => !match.IsAlive || !unit.WorldFormation.WorldFormationPositions[match.FormationIndex].IsFront);
-		return list;
+		frontPawns.RemoveAll((WorldBattlePawn match) => !match.IsAlive || !unit.WorldFormation.WorldFormationPositions[match.FormationIndex].IsFront);
+		return frontPawns;
 	}
 }
