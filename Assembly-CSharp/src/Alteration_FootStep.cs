@@ -66,8 +66,8 @@ public class Alteration_FootStep : Alteration
 					}
 					else
 					{
-						WorldPawn component = GetComponent<WorldPawn>();
-						if (component != null)
+						WorldPawn worldPawn = GetComponent<WorldPawn>();
+						if (worldPawn != null)
 						{
 							// Without bone binding, the effect stays where it was emitted by being
 							// parented to the world patch found at the bone's position.
