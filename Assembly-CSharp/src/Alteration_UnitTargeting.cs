@@ -221,13 +221,13 @@ public class Alteration_UnitTargeting : Alteration
             forceChange = true;
 
             // load the arrow object.
-            UnityEngine.Object obj = Resources.Load(Alteration_UnitTargeting.ArrowPrefabName);
+            UnityEngine.Object arrowPrefab = Resources.Load(Alteration_UnitTargeting.ArrowPrefabName);
 
             // check out if the object was loaded correctly.
-            if (obj != null)
+            if (arrowPrefab != null)
             {
                 // instantiate the arrow object.
-                this.TargetingGameObject = UnityEngine.Object.Instantiate(obj) as GameObject;
+                this.TargetingGameObject = UnityEngine.Object.Instantiate(arrowPrefab) as GameObject;
 
                 // get the instanciated gameobject's transform.
                 Transform gameObjectTransform = this.TargetingGameObject.transform;
