@@ -129,7 +129,7 @@ public class AmbassadorGuiSlot : MonoBehaviour
 	private void RefreshDiplomaticAbility(AgeTransform tableItem, DiplomaticAbility diplomaticAbility, int index)
 	{
 		// Each ability row shows only the ability's name on its label.
-		AgePrimitiveLabel component = tableItem.GetComponent<AgePrimitiveLabel>();
-		component.Text = diplomaticAbility.Name;
+		AgePrimitiveLabel abilityLabel = tableItem.GetComponent<AgePrimitiveLabel>();
+		abilityLabel.Text = diplomaticAbility.Name;
 	}
 }
