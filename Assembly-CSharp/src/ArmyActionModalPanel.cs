@@ -153,8 +153,8 @@ public class ArmyActionModalPanel : GuiModalPanel
 		// the loop stops.
 		for (int i = 0; i < ArmyActionsTable.GetChildren().Count; i++)
 		{
-			ArmyActionSelector component = ArmyActionsTable.GetChildren()[i].GetComponent<ArmyActionSelector>();
-			if (component.ActionButton == obj.GetComponent<AgeControlButton>())
+			ArmyActionSelector armyActionSelector = ArmyActionsTable.GetChildren()[i].GetComponent<ArmyActionSelector>();
+			if (armyActionSelector.ActionButton == obj.GetComponent<AgeControlButton>())
 			{
 				if (destination.IsValid)
 				{
@@ -164,12 +164,12 @@ public class ArmyActionModalPanel : GuiModalPanel
 					{
 						targetGUID = rightClickTarget.GUID;
 					}
-					OrderGoToAndExecute order = new OrderGoToAndExecute(Army.Empire.Index, Army.GUID, component.ArmyAction.Name, destination, targetGUID);
+					OrderGoToAndExecute order = new OrderGoToAndExecute(Army.Empire.Index, Army.GUID, armyActionSelector.ArmyAction.Name, destination, targetGUID);
 					Army.Empire.PlayerControllers.Client.PostOrder(order);
 				}
 				else
 				{
-					component.ArmyAction.Execute(Army, Army.Empire.PlayerControllers.Client, rightClickTarget);
+					armyActionSelector.ArmyAction.Execute(Army, Army.Empire.PlayerControllers.Client, rightClickTarget);
 				}
 				break;
 			}
@@ -185,7 +185,7 @@ public class ArmyActionModalPanel : GuiModalPanel
 
 	private void ArmyActionRefresh(AgeTransform tableitem, ArmyAction armyAction, int index)
 	{
-		ArmyActionSelector component = tableitem.GetComponent<ArmyActionSelector>();
-		component.Bind(Army, armyAction, base.gameObject, index, rightClickTarget);
+		ArmyActionSelector armyActionSelector = tableitem.GetComponent<ArmyActionSelector>();
+		armyActionSelector.Bind(Army, armyAction, base.gameObject, index, rightClickTarget);
 	}
 }
