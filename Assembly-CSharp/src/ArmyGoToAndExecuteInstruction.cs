@@ -76,12 +76,12 @@ public class ArmyGoToAndExecuteInstruction : ArmyGoToInstruction, IXmlSerializab
             // If the database has no action with this name, nothing runs.
             if (armyAction != null)
             {
-                List<StaticString> list = new List<StaticString>();
+                List<StaticString> failureFlags = new List<StaticString>();
                 if (this.ActionTargetGUID.IsValid)
                 {
                     // Evaluating ActionTarget here fills the actionTarget field, which the Execute
                     // call below then passes.
-                    if (armyAction.CanExecute(this.Army, ref list, new object[] { this.ActionTarget }))
+                    if (armyAction.CanExecute(this.Army, ref failureFlags, new object[] { this.ActionTarget }))
                     {
                         armyAction.Execute(this.Army, this.Empire.PlayerControllers.Server, new object[]
                         {
@@ -89,7 +89,7 @@ public class ArmyGoToAndExecuteInstruction : ArmyGoToInstruction, IXmlSerializab
                         });
                     }
                 }
-                else if (armyAction.CanExecute(this.Army, ref list, new object[0]))
+                else if (armyAction.CanExecute(this.Army, ref failureFlags, new object[0]))
                 {
                     // Without a valid target GUID, the action is checked and run with an empty
                     // argument list.
