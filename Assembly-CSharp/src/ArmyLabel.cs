@@ -127,17 +127,17 @@ public class ArmyLabel : MonoBehaviour
 
 	private void Army_StandardUnitCollectionChange(object sender, CollectionChangeEventArgs e)
 	{
-		AgeModifierScale component = this.AgeTransform.GetComponent<AgeModifierScale>();
+		AgeModifierScale modifierScale = this.AgeTransform.GetComponent<AgeModifierScale>();
 		// Adding units animates the label to 1.4 times its size. Any other change animates it to
 		// 0.7 times. Both go through the label's AgeModifierScale component, which must be
 		// present.
 		if (e.Action == CollectionChangeAction.Add)
 		{
-			component.EndScale = 1.4f;
+			modifierScale.EndScale = 1.4f;
 		}
 		else
 		{
-			component.EndScale = 0.7f;
+			modifierScale.EndScale = 0.7f;
 		}
 		this.AgeTransform.StartAllModifiers(true, false);
 	}
