@@ -372,9 +372,9 @@ public class BattleHealthStatus : Cyrotor.Unity.Framework.Behaviour
             // Ceiling rounds toward +inf, so -2.5 is shown as "-2" and +2.5 as "+3".
             int iValue = ((int)Math.Ceiling(value));
 
-            string text = string.Format( value>0 ? "+{0}" : "{0}", iValue);
+            string valueText = string.Format( value>0 ? "+{0}" : "{0}", iValue);
             // One padding space is added on each side of the text.
-            int charCount = text.Length+2;
+            int charCount = valueText.Length+2;
 
             // Each character uses 3 quads: the glyph, a background strip below it and a background
             // strip above it.
@@ -409,7 +409,7 @@ public class BattleHealthStatus : Cyrotor.Unity.Framework.Behaviour
 				}
 				else
                 {
-                    char current_value = text[i-1];
+                    char current_value = valueText[i-1];
                     ageFont.GetCharInfo(current_value, out glyphSize, out offset, out uv, out advance);
                 }
 
