@@ -174,12 +174,12 @@ public class BattleStrategyPanel : GuiPanel
                 this.CurrentStrategyTitle.Text = AgeLocalizer.Instance.LocalizeString(guiControl.Title);
                 for (int index = 0; index < this.StrategiesTable.GetChildren().Count; ++index)
                 {
-                    BattleStrategyGroup component = this.StrategiesTable.GetChildren()[index].GetComponent<BattleStrategyGroup>();
+                    BattleStrategyGroup strategyGroup = this.StrategiesTable.GetChildren()[index].GetComponent<BattleStrategyGroup>();
                     // Only the active strategy is toggled on, and its button is disabled so it
                     // cannot be ordered again.
-                    component.Toggle.State = ((StaticString)component.Toggle.OnSwitchData == strategyMode);
-                    component.AgeTransform.Enable = !component.Toggle.State;
-                    component.Reset();
+                    strategyGroup.Toggle.State = ((StaticString)strategyGroup.Toggle.OnSwitchData == strategyMode);
+                    strategyGroup.AgeTransform.Enable = !strategyGroup.Toggle.State;
+                    strategyGroup.Reset();
                 }
             }
         }
@@ -188,9 +188,9 @@ public class BattleStrategyPanel : GuiPanel
             // With no strategy every toggle is cleared but enabled state is left unchanged.
             for (int index = 0; index < this.StrategiesTable.GetChildren().Count; ++index)
             {
-                BattleStrategyGroup component = this.StrategiesTable.GetChildren()[index].GetComponent<BattleStrategyGroup>();
-                component.Toggle.State = false;
-                component.Reset();
+                BattleStrategyGroup strategyGroup = this.StrategiesTable.GetChildren()[index].GetComponent<BattleStrategyGroup>();
+                strategyGroup.Toggle.State = false;
+                strategyGroup.Reset();
             }
         }
     }
