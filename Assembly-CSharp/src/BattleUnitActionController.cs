@@ -181,7 +181,7 @@ public class BattleUnitActionController : IDisposable
 		{
 			throw new ArgumentNullException("unit");
 		}
-		List<BattleUnitActionController.UnitAction> list = new List<BattleUnitActionController.UnitAction>();
+		List<BattleUnitActionController.UnitAction> unitActions = new List<BattleUnitActionController.UnitAction>();
 		// A non-empty override list replaces the regular actions entirely; the two lists are never
 		// merged.
 		if (unit.BattleActionsOverride.Count != 0)
@@ -195,7 +195,7 @@ public class BattleUnitActionController : IDisposable
 				{
 					if (this.IsAvailable(battleActionUnit, unit))
 					{
-						list.Add(new BattleUnitActionController.UnitAction(battleActionUnit, unit));
+						unitActions.Add(new BattleUnitActionController.UnitAction(battleActionUnit, unit));
 					}
 				}
 			}
@@ -209,18 +209,18 @@ public class BattleUnitActionController : IDisposable
 				{
 					if (this.IsAvailable(battleActionUnit2, unit))
 					{
-						list.Add(new BattleUnitActionController.UnitAction(battleActionUnit2, unit));
+						unitActions.Add(new BattleUnitActionController.UnitAction(battleActionUnit2, unit));
 					}
 				}
 			}
 		}
-		if (list.Count > 1)
+		if (unitActions.Count > 1)
 		{
 			// Lower Priority values come first. List.Sort is not stable, so actions with equal
 			// priority may end up in any order.
-			list.Sort((BattleUnitActionController.UnitAction left, BattleUnitActionController.UnitAction right) => left.BattleAction.Priority.CompareTo(right.BattleAction.Priority));
+			unitActions.Sort((BattleUnitActionController.UnitAction left, BattleUnitActionController.UnitAction right) => left.BattleAction.Priority.CompareTo(right.BattleAction.Priority));
 		}
-		return list;
+		return unitActions;
 	}
 
 	protected virtual void Dispose(bool disposing)
