@@ -216,13 +216,13 @@ public class BattleUnitsQueuePanel : GuiPanel
     /// </summary>
     private void RefreshBattleUnit(AgeTransform tableitem, WorldBattleUnit battleUnit, int index)
     {
-        BattleUnitItem component = tableitem.GetComponent<BattleUnitItem>();
-        if (component == null)
+        BattleUnitItem battleUnitItem = tableitem.GetComponent<BattleUnitItem>();
+        if (battleUnitItem == null)
         {
             return;
         }
-        component.Bind(battleUnit, this.parent.gameObject);
-        component.RefreshContent();
+        battleUnitItem.Bind(battleUnit, this.parent.gameObject);
+        battleUnitItem.RefreshContent();
     }
 
     private void RefreshSelections()
