@@ -156,16 +156,16 @@ public class CityLabelLayerPanel : GuiPlayerControllerPanel
     private void RefreshWorldEntityBinding(AgeTransform tableitem, IWorldEntityWithCulling worldEntity, int index)
     {
         WorldDistrict worldDistrict = worldEntity as WorldDistrict;
-        CityLabel component = tableitem.GetComponent<CityLabel>();
+        CityLabel cityLabel = tableitem.GetComponent<CityLabel>();
         IVisibilityService service = base.Game.Services.GetService<IVisibilityService>();
         // Runs only while WorldPositionningService is set, which is from the end of OnLoadGame
         // until OnUnloadGame. A city the player's empire cannot see has its label unbound and
         // hidden.
         if (WorldPositionningService != null && !service.IsWorldPositionVisibleFor(worldDistrict.WorldPosition, this.Empire))
         {
-            if (component.City != null)
+            if (cityLabel.City != null)
             {
-                component.Unbind();
+                cityLabel.Unbind();
             }
             tableitem.Visible = false;
             return;
@@ -175,9 +175,9 @@ public class CityLabelLayerPanel : GuiPlayerControllerPanel
         bool needsRefresh = this.counter % 10 == 0;
         // Labels are reused in list order, so a label can hold another city from an earlier
         // update. In that case it is rebound, shown and refreshed at once.
-        if (component.City != worldDistrict.District.City)
+        if (cityLabel.City != worldDistrict.District.City)
         {
-            component.Bind(worldDistrict.District.City, base.GuiService.GuiPanelHelper);
+            cityLabel.Bind(worldDistrict.District.City, base.GuiService.GuiPanelHelper);
             tableitem.Visible = true;
             needsRefresh = true;
         }
@@ -188,15 +188,15 @@ public class CityLabelLayerPanel : GuiPlayerControllerPanel
         // from the top. With a screen height of 1080, an anchor at y 700 and a label height of 40,
         // Y becomes 340, which puts the label's bottom edge on the anchor. X is moved left by
         // LeftOffset.
-        Vector2 labelPosition = new Vector3(anchorScreenPosition.x - component.LeftOffset, Screen.height - anchorScreenPosition.y - component.Height);
-        component.AgeTransform.X = labelPosition.x;
-        component.AgeTransform.Y = labelPosition.y;
+        Vector2 labelPosition = new Vector3(anchorScreenPosition.x - cityLabel.LeftOffset, Screen.height - anchorScreenPosition.y - cityLabel.Height);
+        cityLabel.AgeTransform.X = labelPosition.x;
+        cityLabel.AgeTransform.Y = labelPosition.y;
         // The pin line spans the screen distance from the anchor down to the district itself. An
         // anchor at y 700 and a base at y 640 give a height of 60.
-        component.PinLine.AgeTransform.Height = anchorScreenPosition.y - districtScreenPosition.y;
+        cityLabel.PinLine.AgeTransform.Height = anchorScreenPosition.y - districtScreenPosition.y;
         if (needsRefresh)
         {
-            component.RefreshContent();
+            cityLabel.RefreshContent();
         }
     }
 
@@ -221,10 +221,10 @@ public class CityLabelLayerPanel : GuiPlayerControllerPanel
                 // are unbound and hidden so that stale cities are not shown.
                 for (int i = tableitems.Count; i < children.Count; i++)
                 {
-                    CityLabel component = children[i].GetComponent<CityLabel>();
-                    if (component.City != null)
+                    CityLabel cityLabel = children[i].GetComponent<CityLabel>();
+                    if (cityLabel.City != null)
                     {
-                        component.Unbind();
+                        cityLabel.Unbind();
                     }
                     children[i].Visible = false;
                 }
