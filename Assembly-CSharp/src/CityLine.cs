@@ -537,7 +537,7 @@ public class CityLine : MonoBehaviour
     /// </summary>
     private List<PointOfInterest> GetVisibleResources()
     {
-        List<PointOfInterest> list = new List<PointOfInterest>();
+        List<PointOfInterest> visibleResources = new List<PointOfInterest>();
         DepartmentOfScience agency = this.City.Empire.GetAgency<DepartmentOfScience>();
         ReadOnlyCollection<PointOfInterest> readOnlyCollection = GuiSimulation.Instance.FilterRegionResources(this.City.Region);
         for (int i = 0; i < readOnlyCollection.Count; i++)
@@ -545,10 +545,10 @@ public class CityLine : MonoBehaviour
             string key = string.Empty;
             if (readOnlyCollection[i].PointOfInterestDefinition.TryGetValue((StaticString)"VisibilityTechnology", out key) && agency.GetTechnologyState(key) == DepartmentOfScience.ConstructibleElement.State.Researched)
             {
-                list.Add(readOnlyCollection[i]);
+                visibleResources.Add(readOnlyCollection[i]);
             }
         }
-        return list;
+        return visibleResources;
     }
     private void ConstructionQueue_CollectionChanged(object sender, System.ComponentModel.CollectionChangeEventArgs e)
     {
@@ -692,11 +692,11 @@ public class CityLine : MonoBehaviour
     }
     private void UpdateResource(AgeTransform tableitem, PointOfInterest resourcePoint, int index)
     {
-        ResourceOccurence component = tableitem.GetComponent<ResourceOccurence>();
-        if (component != null)
+        ResourceOccurence resourceOccurence = tableitem.GetComponent<ResourceOccurence>();
+        if (resourceOccurence != null)
         {
-            component.RefreshContent(resourcePoint, !(resourcePoint.PointOfInterestImprovement == null), this.City.Empire);
-            component.AgeTransform.AgeTooltip.Anchor = this.ResourcesGroup;
+            resourceOccurence.RefreshContent(resourcePoint, !(resourcePoint.PointOfInterestImprovement == null), this.City.Empire);
+            resourceOccurence.AgeTransform.AgeTooltip.Anchor = this.ResourcesGroup;
         }
     }
     private void ValidateHeroChoice(Unit hero)
