@@ -222,17 +222,17 @@ public class CityQueuePanel : GuiCollapsingPanel
 
     private void QueueItemRefresh(AgeTransform tableItem, Construction construction, int index)
     {
-        QueueGuiItem component = tableItem.GetComponent<QueueGuiItem>();
-        if (component != null)
+        QueueGuiItem queueGuiItem = tableItem.GetComponent<QueueGuiItem>();
+        if (queueGuiItem != null)
         {
-            component.RefreshContent(this.City, construction, this.previousConstructionSurplus, ref this.alreadyPassedTurns, index, base.GuiService, base.gameObject);
+            queueGuiItem.RefreshContent(this.City, construction, this.previousConstructionSurplus, ref this.alreadyPassedTurns, index, base.GuiService, base.gameObject);
         }
     }
 
     private void OnCancelQueueItem(GameObject obj)
     {
-        AgeControlButton component = obj.GetComponent<AgeControlButton>();
-        Construction construction = component.OnActivateDataObject as Construction;
+        AgeControlButton button = obj.GetComponent<AgeControlButton>();
+        Construction construction = button.OnActivateDataObject as Construction;
         IGameService gameService = Services.GetService<IGameService>();
         Cyrotor.Unity.Game.IGame game = gameService.Game;
         IPlayerControllerRepositoryService playerControllerRepositoryService = game.Services.GetService<IPlayerControllerRepositoryService>();
@@ -247,8 +247,8 @@ public class CityQueuePanel : GuiCollapsingPanel
 
     private void OnBuyoutQueueItem(GameObject obj)
     {
-        AgeControlButton component = obj.GetComponent<AgeControlButton>();
-        Construction construction = component.OnActivateDataObject as Construction;
+        AgeControlButton button = obj.GetComponent<AgeControlButton>();
+        Construction construction = button.OnActivateDataObject as Construction;
         DepartmentOfTheTreasury agency = this.City.Empire.GetAgency<DepartmentOfTheTreasury>();
         // The cost is negated because the transfer check takes the amount to add; a check that
         // fails stops before any order is posted.
@@ -290,10 +290,10 @@ public class CityQueuePanel : GuiCollapsingPanel
                     // until a QueueGuiItem is found.
                     while (ageTransform != null)
                     {
-                        QueueGuiItem component = ageTransform.GetComponent<QueueGuiItem>();
-                        if (component != null)
+                        QueueGuiItem queueGuiItem = ageTransform.GetComponent<QueueGuiItem>();
+                        if (queueGuiItem != null)
                         {
-                            base.GuiService.GetGuiPanel<QueueDragPanel>().Arm(component);
+                            base.GuiService.GetGuiPanel<QueueDragPanel>().Arm(queueGuiItem);
                             break;
                         }
 
@@ -325,10 +325,10 @@ public class CityQueuePanel : GuiCollapsingPanel
                         ageTransform.ComputeGlobalPosition(ref rect);
                         while (ageTransform != null)
                         {
-                            QueueGuiItem component = ageTransform.GetComponent<QueueGuiItem>();
-                            if (component != null)
+                            QueueGuiItem queueGuiItem = ageTransform.GetComponent<QueueGuiItem>();
+                            if (queueGuiItem != null)
                             {
-                                rank = component.Rank;
+                                rank = queueGuiItem.Rank;
                                 break;
                             }
 
