@@ -126,9 +126,9 @@ public class ContractTermLine : MonoBehaviour
 		IconImage.TintColor = guiDiplomaticTerm.IconColor;
 		if (this.ContractTerm is DiplomaticTermResourceExchange)
 		{
-			DiplomaticTermResourceExchange obj = this.ContractTerm as DiplomaticTermResourceExchange;
+			DiplomaticTermResourceExchange diplomaticTermResourceExchange = this.ContractTerm as DiplomaticTermResourceExchange;
 			// Resource amounts are floored, so 7.6 becomes 7 before it is clamped to the stock.
-			CurrentQuantity = Mathf.Floor(obj.Amount);
+			CurrentQuantity = Mathf.Floor(diplomaticTermResourceExchange.Amount);
 		}
 		else if (this.ContractTerm is DiplomaticTermBoosterExchange)
 		{
