@@ -333,9 +333,9 @@ using Cyrotor.Unity.Framework;
 			{ 
 				foreach (KeyValuePair<Material, List<CombineInstance>> kvp in this.listOfCombineInstancesPerMaterial)
 				{				
-					List<CombineInstance> list = kvp.Value;
-					for (int i = 0; i < list.Count; i++) {
-						CombineInstance ci = list [i];
+					List<CombineInstance> combineInstances = kvp.Value;
+					for (int i = 0; i < combineInstances.Count; i++) {
+						CombineInstance ci = combineInstances [i];
 						Vector4 positionInMeshFilterLocalToWorldTransform = ci.transform.GetColumn (3);
 						positionInMeshFilterLocalToWorldTransform.y = GlobalPositionningService.GetAltitudeFromAbsoluteWorldPosition (new Vector3 (positionInMeshFilterLocalToWorldTransform.x, 0f, positionInMeshFilterLocalToWorldTransform.z) + basePosition);
 
@@ -344,7 +344,7 @@ using Cyrotor.Unity.Framework;
 						ci.transform = meshFilterLocalToWorldTransform;
 						// CombineInstance is a struct, so the changed copy must be written back
 						// into the list.
-						list [i] = ci;
+						combineInstances [i] = ci;
 					}
 				}
 			}
