@@ -31,13 +31,13 @@ public class DefaultWorldEntityCulling : WorldViewTechniqueAncillary, Cyrotor.Un
         }
         WorldPatch worldPatch = GlobalPositionningService.GetWorldPatch(worldEntity.WorldPosition);
         if ((UnityEngine.Object)worldPatch != (UnityEngine.Object)null) {
-            System.Collections.Generic.List<IWorldEntityWithCulling> list;
-            if (!@set.TryGetValue(worldPatch, out list)) {
-                list = new System.Collections.Generic.List<IWorldEntityWithCulling>();
-                @set.Add(worldPatch, list);
+            System.Collections.Generic.List<IWorldEntityWithCulling> patchEntities;
+            if (!@set.TryGetValue(worldPatch, out patchEntities)) {
+                patchEntities = new System.Collections.Generic.List<IWorldEntityWithCulling>();
+                @set.Add(worldPatch, patchEntities);
             }
-            if (!list.Contains(worldEntity)) {
-                list.Add(worldEntity);
+            if (!patchEntities.Contains(worldEntity)) {
+                patchEntities.Add(worldEntity);
             }
         }
     }
@@ -51,16 +51,16 @@ public class DefaultWorldEntityCulling : WorldViewTechniqueAncillary, Cyrotor.Un
         }
         WorldPatch worldPatch = GlobalPositionningService.GetWorldPatch(worldEntity.WorldPosition);
         if ((UnityEngine.Object)worldPatch != (UnityEngine.Object)null) {
-            System.Collections.Generic.List<IWorldEntityWithCulling> list;
-            if (@set.TryGetValue(worldPatch, out list)) {
+            System.Collections.Generic.List<IWorldEntityWithCulling> patchEntities;
+            if (@set.TryGetValue(worldPatch, out patchEntities)) {
                 // Already on the correct patch, so nothing changes.
-                if (list.Contains(worldEntity)) {
+                if (patchEntities.Contains(worldEntity)) {
                     return;
                 }
             }
             else {
-                list = new System.Collections.Generic.List<IWorldEntityWithCulling>();
-                @set.Add(worldPatch, list);
+                patchEntities = new System.Collections.Generic.List<IWorldEntityWithCulling>();
+                @set.Add(worldPatch, patchEntities);
             }
             foreach (System.Collections.Generic.KeyValuePair<WorldPatch, System.Collections.Generic.List<IWorldEntityWithCulling>> pair in @set) {
                 int index = pair.Value.IndexOf(worldEntity);
@@ -69,7 +69,7 @@ public class DefaultWorldEntityCulling : WorldViewTechniqueAncillary, Cyrotor.Un
                     break;
                 }
             }
-            list.Add(worldEntity);
+            patchEntities.Add(worldEntity);
         }
     }
     /// <summary>
