@@ -70,22 +70,22 @@ public class DiplomaticTermChange
 		this.Action = (CollectionChangeAction)reader.ReadByte();
 		this.Index = IPAddress.NetworkToHostOrder(reader.ReadInt32());
 		this.Term = null;
-		string text = reader.ReadString();
-		if (!string.IsNullOrEmpty(text))
+		string termTypeName = reader.ReadString();
+		if (!string.IsNullOrEmpty(termTypeName))
 		{
-			Type type = Type.GetType(text);
+			Type type = Type.GetType(termTypeName);
 			if (type == null)
 			{
-				throw new Exception("Can't get diplomatic term type " + text);
+				throw new Exception("Can't get diplomatic term type " + termTypeName);
 			}
 			if (!typeof(DiplomaticTerm).IsAssignableFrom(type) || type.IsAbstract)
 			{
-				throw new Exception("Can't create instance of type " + text);
+				throw new Exception("Can't create instance of type " + termTypeName);
 			}
 			this.Term = (FormatterServices.GetUninitializedObject(type) as DiplomaticTerm);
 			if (this.Term == null)
 			{
-				throw new Exception("Can't create instance of type " + text);
+				throw new Exception("Can't create instance of type " + termTypeName);
 			}
 			this.Term.Unpack(reader);
 		}
