@@ -26,15 +26,15 @@ public class DroppableArmyDefinition : Droppable
 
 	public override void ReadXml(XmlReader reader)
 	{
-		List<string> list = new List<string>();
+		List<string> unitDesignNames = new List<string>();
 		// Expects a UnitDesigns wrapper that holds only UnitDesign children.
 		reader.ReadStartElement("UnitDesigns");
 		while (reader.IsStartElement())
 		{
-			list.Add(reader.ReadElementString("UnitDesign"));
+			unitDesignNames.Add(reader.ReadElementString("UnitDesign"));
 		}
 		reader.ReadEndElement("UnitDesigns");
-		this.UnitDesigns = list.ToArray();
+		this.UnitDesigns = unitDesignNames.ToArray();
 	}
 
 	public override void WriteXml(XmlWriter writer)
@@ -51,12 +51,12 @@ public class DroppableArmyDefinition : Droppable
 
 	public override string ToString()
 	{
-		string text = string.Format("Droppable Army definition (UnitTypes.Length: {0})", this.UnitDesigns.Length);
+		string description = string.Format("Droppable Army definition (UnitTypes.Length: {0})", this.UnitDesigns.Length);
 		for (int i = 0; i < this.UnitDesigns.Length; i++)
 		{
-			text += " " + this.UnitDesigns[i];
+			description += " " + this.UnitDesigns[i];
 		}
-		return text;
+		return description;
 	}
 
 	public override void Deserialize(System.IO.BinaryReader reader)
