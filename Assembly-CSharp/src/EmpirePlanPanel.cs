@@ -92,9 +92,9 @@ public class EmpirePlanPanel : GuiPanel
 	{
 		yield return base.OnLoad();
 		this.planAreaPanel = GuiPanel.Instanciate<PlanAreaPanel>(this.PlanAreaContainer, this.PlanAreaPanelPrefab, null);
-		AgeTransform component = this.planAreaPanel.GetComponent<AgeTransform>();
-		component.Width = this.PlanAreaContainer.Width;
-		component.Height = this.PlanAreaContainer.Height;
+		AgeTransform planAreaTransform = this.planAreaPanel.GetComponent<AgeTransform>();
+		planAreaTransform.Width = this.PlanAreaContainer.Width;
+		planAreaTransform.Height = this.PlanAreaContainer.Height;
 		// The child gets no interaction and no effect breakdown, so it only displays the plan.
 		this.planAreaPanel.Interactive = false;
 		this.planAreaPanel.PlanEffectBreakdownContainer = null;
