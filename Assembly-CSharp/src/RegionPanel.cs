@@ -409,17 +409,17 @@ public class RegionPanel : GuiPanel
 	/// </summary>
 	private List<PointOfInterest> GetVisibleResources()
 	{
-		List<PointOfInterest> list = new List<PointOfInterest>();
+		List<PointOfInterest> visibleResources = new List<PointOfInterest>();
 		ReadOnlyCollection<PointOfInterest> regionResources = GuiSimulation.Instance.FilterRegionResources(this.Region);
 		for (int i = 0; i < regionResources.Count; i++)
 		{
 			string visibilityTechnology = string.Empty;
 			if (regionResources[i].PointOfInterestDefinition.TryGetValue("VisibilityTechnology", out visibilityTechnology) && this.DepartmentOfScience.GetTechnologyState(visibilityTechnology) == DepartmentOfScience.ConstructibleElement.State.Researched && (this.WorldPositionningService.GetExplorationBits(regionResources[i].WorldPosition) & this.Empire.Bits) > 0)
 			{
-				list.Add(regionResources[i]);
+				visibleResources.Add(regionResources[i]);
 			}
 		}
-		return list;
+		return visibleResources;
 	}
 
 	private void OnRenameCityCB(GameObject obj)
