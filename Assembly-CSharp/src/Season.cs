@@ -41,21 +41,21 @@ public class Season : IDescriptorEffectProvider
 
 	IEnumerable<SimulationDescriptor> IDescriptorEffectProvider.GetDescriptors()
 	{
-		List<SimulationDescriptor> list = new List<SimulationDescriptor>();
+		List<SimulationDescriptor> descriptors = new List<SimulationDescriptor>();
 		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
 		// A missing descriptor database gives an empty list, and references that do not resolve
 		// are skipped below.
-		if (database == null) return list;
+		if (database == null) return descriptors;
 		List<SimulationDescriptorReference> descriptorReferences = this.SeasonDefinition.GetSimulationDescriptorReferences(null);
 		if (descriptorReferences != null)
 		{
 			for (int i = 0; i < descriptorReferences.Count; i++)
 			{
 				SimulationDescriptor sd;
-				if (database.TryGetValue(descriptorReferences[i], out sd)) list.Add(sd);
+				if (database.TryGetValue(descriptorReferences[i], out sd)) descriptors.Add(sd);
 			}
 		}
-		return list;
+		return descriptors;
 	}
 
 	~Season()
