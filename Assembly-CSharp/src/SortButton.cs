@@ -42,10 +42,10 @@ public class SortButton : MonoBehaviour
             return;
         }
         this.SortLabel.Text = this.sortGuiElement.Title;
-        AgeTooltip component = base.GetComponent<AgeTransform>().AgeTooltip;
-        if (component != null)
+        AgeTooltip tooltip = base.GetComponent<AgeTransform>().AgeTooltip;
+        if (tooltip != null)
         {
-            component.Content = AgeLocalizer.Instance.LocalizeString(this.sortGuiElement.Description);
+            tooltip.Content = AgeLocalizer.Instance.LocalizeString(this.sortGuiElement.Description);
         }
     }
 
