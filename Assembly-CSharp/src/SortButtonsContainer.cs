@@ -51,11 +51,11 @@ public class SortButtonsContainer : MonoBehaviour
         // OnSortCB. Children without a SortButton are skipped.
         for (int i = 0; i < this.AgeTransform.GetChildren().Count; i++)
         {
-            SortButton component = this.AgeTransform.GetChildren()[i].GetComponent<SortButton>();
-            if (component != null && component != sortButton)
+            SortButton childButton = this.AgeTransform.GetChildren()[i].GetComponent<SortButton>();
+            if (childButton != null && childButton != sortButton)
             {
-                component.CornerAscendingImage.AgeTransform.Visible = false;
-                component.CornerDescendingImage.AgeTransform.Visible = false;
+                childButton.CornerAscendingImage.AgeTransform.Visible = false;
+                childButton.CornerDescendingImage.AgeTransform.Visible = false;
             }
         }
         this.SortedLinesTable.SetSort(sortButton.Field);
@@ -82,16 +82,16 @@ public class SortButtonsContainer : MonoBehaviour
             // distinct even when two columns share a property.
             string name = (i + 1).ToString() + "Sort" + componentsInChildren[i].SortProperty + "Button";
             AgeTransform ageTransform = this.AgeTransform.InstanciateChild(this.SortButtonPrefab, name);
-            SortButton component = ageTransform.GetComponent<SortButton>();
-            component.SetContent(componentsInChildren[i].SortProperty, guiElementPrefix, this);
+            SortButton sortButton = ageTransform.GetComponent<SortButton>();
+            sortButton.SetContent(componentsInChildren[i].SortProperty, guiElementPrefix, this);
             // Only left-to-right or right-to-left tables copy column position and width from the
             // sample line. For other orders, the buttons keep the prefab geometry.
             if (this.SortedLinesTable.AgeTransform.FirstOrder == AgeTableSortOrder.LeftToRight || this.SortedLinesTable.AgeTransform.FirstOrder == AgeTableSortOrder.RightToLeft)
             {
-                component.AgeTransform.X = componentsInChildren[i].AgeTransform.X;
-                component.AgeTransform.Width = componentsInChildren[i].AgeTransform.Width;
+                sortButton.AgeTransform.X = componentsInChildren[i].AgeTransform.X;
+                sortButton.AgeTransform.Width = componentsInChildren[i].AgeTransform.Width;
             }
-            this.SortButtons.Add(component);
+            this.SortButtons.Add(sortButton);
         }
         // Sorting by X makes index 0 the leftmost header. That header receives a simulated click,
         // which starts the table in ascending order on its field.
@@ -110,10 +110,10 @@ public class SortButtonsContainer : MonoBehaviour
         List<AgeTransform> children = this.AgeTransform.GetChildren();
         for (int i = 0; i < children.Count; i++)
         {
-            SortButton component = children[i].GetComponent<SortButton>();
-            if (component != null)
+            SortButton sortButton = children[i].GetComponent<SortButton>();
+            if (sortButton != null)
             {
-                component.UnsetContent();
+                sortButton.UnsetContent();
             }
         }
         this.AgeTransform.DestroyAllChildren();
