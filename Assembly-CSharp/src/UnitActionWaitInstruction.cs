@@ -20,8 +20,8 @@ public class UnitActionWaitInstruction : UnitActionInstruction
 
     public override string ToString()
     {
-        string text = string.Format("                {0}", this.Type);
-        text += base.ToString();
-        return text;
+        string description = string.Format("                {0}", this.Type);
+        description += base.ToString();
+        return description;
     }
 }
