@@ -56,17 +56,17 @@ public class UnitBodySelectionModalPanel : GuiModalPanel
         // Bodies tagged "Hidden" are left out of the table, so they can only be picked through the
         // preselection parameter if they also appear as a row.
         ReadOnlyCollection<UnitBodyDefinition> availableUnitBodyDefinitions = this.departmentOfDefense.AvailableUnitBodyDefinitions;
-        List<UnitBodyDefinition> list = new List<UnitBodyDefinition>();
+        List<UnitBodyDefinition> shownUnitBodies = new List<UnitBodyDefinition>();
         for (int i = 0; i < availableUnitBodyDefinitions.Count; i++)
         {
             if (!availableUnitBodyDefinitions[i].Tags.Contains("Hidden"))
             {
-                list.Add(availableUnitBodyDefinitions[i]);
+                shownUnitBodies.Add(availableUnitBodyDefinitions[i]);
             }
         }
         // Rows are reserved before the refresh so the table has exactly one item per listed body.
-        this.UnitBodiesTable.ReserveChildren(list.Count, this.UnitBodyItemPrefab, "Item");
-        this.UnitBodiesTable.RefreshChildrenIList<UnitBodyDefinition>(list, this.unitBodyItemRefreshDelegate, true, false);
+        this.UnitBodiesTable.ReserveChildren(shownUnitBodies.Count, this.UnitBodyItemPrefab, "Item");
+        this.UnitBodiesTable.RefreshChildrenIList<UnitBodyDefinition>(shownUnitBodies, this.unitBodyItemRefreshDelegate, true, false);
     }
 
     public void Unbind()
@@ -158,15 +158,15 @@ public class UnitBodySelectionModalPanel : GuiModalPanel
         this.SelectButton.Enable = true;
         for (int i = 0; i < this.UnitBodiesTable.GetChildren().Count; i++)
         {
-            UnitGuiItem component = this.UnitBodiesTable.GetChildren()[i].GetComponent<UnitGuiItem>();
-            if (component.UnitToggle == obj.GetComponent<AgeControlToggle>())
+            UnitGuiItem unitGuiItem = this.UnitBodiesTable.GetChildren()[i].GetComponent<UnitGuiItem>();
+            if (unitGuiItem.UnitToggle == obj.GetComponent<AgeControlToggle>())
             {
-                component.UnitToggle.State = true;
-                this.CurrentUnitBody = component.UnitBody;
+                unitGuiItem.UnitToggle.State = true;
+                this.CurrentUnitBody = unitGuiItem.UnitBody;
             }
             else
             {
-                component.UnitToggle.State = false;
+                unitGuiItem.UnitToggle.State = false;
             }
         }
     }
@@ -184,17 +184,17 @@ public class UnitBodySelectionModalPanel : GuiModalPanel
     {
         for (int i = 0; i < this.UnitBodiesTable.GetChildren().Count; i++)
         {
-            UnitGuiItem component = this.UnitBodiesTable.GetChildren()[i].GetComponent<UnitGuiItem>();
-            if (!(component == null) && component.UnitBody == unitBody)
+            UnitGuiItem unitGuiItem = this.UnitBodiesTable.GetChildren()[i].GetComponent<UnitGuiItem>();
+            if (!(unitGuiItem == null) && unitGuiItem.UnitBody == unitBody)
             {
-                this.OnUnitBodyToggle(component.UnitToggle.gameObject);
+                this.OnUnitBodyToggle(unitGuiItem.UnitToggle.gameObject);
             }
         }
     }
 
     private void UnitBodyItemRefresh(AgeTransform tableitem, UnitBodyDefinition design, int index)
     {
-        UnitGuiItem component = tableitem.GetComponent<UnitGuiItem>();
-        component.RefreshContent(this.Empire, design, base.gameObject, null);
+        UnitGuiItem unitGuiItem = tableitem.GetComponent<UnitGuiItem>();
+        unitGuiItem.RefreshContent(this.Empire, design, base.gameObject, null);
     }
 }
