@@ -323,7 +323,7 @@ public class UnitDesign : DepartmentOfIndustry.ConstructibleElement, IUnitAbilit
                     if (this.UnitEquipmentSet != null && this.UnitEquipmentSet.Slots != null)
                     {
                         // count equipement only once
-                        List<StaticString> list = new List<StaticString>(this.UnitEquipmentSet.Slots.Length);
+                        List<StaticString> countedItemNames = new List<StaticString>(this.UnitEquipmentSet.Slots.Length);
                         IDatabase<ItemDefinition> database = Databases.GetDatabase<ItemDefinition>();
                         for (int index = 0; index < this.UnitEquipmentSet.Slots.Length; index++)
                         {
@@ -331,7 +331,7 @@ public class UnitDesign : DepartmentOfIndustry.ConstructibleElement, IUnitAbilit
                             // The duplicate check uses the full slot item name, but the database
                             // lookup uses only the text before the first separator. Two slots with
                             // the same full name add the cost once.
-                            if (!list.Contains(slot.ItemName))
+                            if (!countedItemNames.Contains(slot.ItemName))
                             {
                                 ItemDefinition itemDefinition;
                                 StaticString s = slot.ItemName.ToString().Split(DepartmentOfDefense.ItemSeparators)[0];
@@ -348,7 +348,7 @@ public class UnitDesign : DepartmentOfIndustry.ConstructibleElement, IUnitAbilit
                                     continue;
                                 }
 
-                                list.Add(slot.ItemName);
+                                countedItemNames.Add(slot.ItemName);
                                 AddCosts(itemDefinition.Costs, ref tempConstructionCosts);
                             }
                         }
