@@ -38,7 +38,7 @@ public class UnitSkill : ConstructibleElement, ILevelDescriptorEffectProvider
 				return null;
 			}
 			StringBuilder stringBuilder = new StringBuilder();
-			string[] array = new string[this.UnitSkillPrerequisites.Count];
+			string[] prerequisiteGroups = new string[this.UnitSkillPrerequisites.Count];
 			// Turns each group back into one string: an empty group becomes an empty string, a
 			// single name stands alone, and several names are joined with '|', so {A, B} gives
 			// "A|B".
@@ -46,11 +46,11 @@ public class UnitSkill : ConstructibleElement, ILevelDescriptorEffectProvider
 			{
 				if (this.UnitSkillPrerequisites[i].Length == 0)
 				{
-					array[i] = string.Empty;
+					prerequisiteGroups[i] = string.Empty;
 				}
 				else if (this.UnitSkillPrerequisites[i].Length == 1)
 				{
-					array[i] = this.UnitSkillPrerequisites[i][0];
+					prerequisiteGroups[i] = this.UnitSkillPrerequisites[i][0];
 				}
 				else
 				{
@@ -64,10 +64,10 @@ public class UnitSkill : ConstructibleElement, ILevelDescriptorEffectProvider
 						}
 						stringBuilder.Append(this.UnitSkillPrerequisites[i][j]);
 					}
-					array[i] = stringBuilder.ToString();
+					prerequisiteGroups[i] = stringBuilder.ToString();
 				}
 			}
-			return array;
+			return prerequisiteGroups;
 		}
 		set
 		{
@@ -78,11 +78,11 @@ public class UnitSkill : ConstructibleElement, ILevelDescriptorEffectProvider
 				{
 					// Splits each entry on '|' and trims each part, so "A | B" becomes {A, B}; an
 					// empty entry becomes a group holding one empty name.
-					string[] array = value[i].Split(new char[]
+					string[] names = value[i].Split(new char[]
 					{
 						'|'
 					});
-					this.UnitSkillPrerequisites.Add(Array.ConvertAll<string, StaticString>(array, (string match) => match.Trim()));
+					this.UnitSkillPrerequisites.Add(Array.ConvertAll<string, StaticString>(names, (string match) => match.Trim()));
 				}
 			}
 		}
