@@ -36,16 +36,16 @@ public class UnitTargetChangeInstruction : IReportInstruction, IUnitReportInstru
 
     public override string ToString()
     {
-        string text = base.ToString();
+        string description = base.ToString();
         if (this.TargetUnitGUID.IsValid)
         {
-            text = text + " " + this.TargetUnitGUID;
+            description = description + " " + this.TargetUnitGUID;
         }
         else
         {
-            text = text + " " + this.TargetPosition;
+            description = description + " " + this.TargetPosition;
         }
-        return text;
+        return description;
     }
 
     public void Unpack(BinaryReader reader)
