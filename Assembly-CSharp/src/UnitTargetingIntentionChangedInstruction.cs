@@ -32,12 +32,12 @@ public class UnitTargetingIntentionChangedInstruction : IReportInstruction, IUni
 
     public override string ToString()
     {
-        string text = base.ToString();
+        string description = base.ToString();
         if (this.targetingIntentionEnabled)
         {
-            text += string.Format(" {0}", this.TargetingIntention.ToString());
+            description += string.Format(" {0}", this.TargetingIntention.ToString());
         }
-        return text;
+        return description;
     }
 
     public void Unpack(BinaryReader reader)
