@@ -32,18 +32,18 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 					GameObject gameObject = null;
 					if (worldEntityFactoryService.TryGetValue(encounter.GUID, out gameObject))
 					{
-						CursorTarget component = gameObject.GetComponentInChildren<CursorTarget>();
-						if (component != null)
+						CursorTarget cursorTarget = gameObject.GetComponentInChildren<CursorTarget>();
+						if (cursorTarget != null)
 						{
 							// Assumes the first contender's garrison is an army; otherwise army is
 							// null when its position is read.
 							Army army = (encounter.Contenders[0].Garrison as Army);
 							IWorldViewCameraController worldViewCameraController = (this.CurrentView.CameraController as IWorldViewCameraController);
 							worldViewCameraController.FocusCameraAt(army.WorldPosition, true, false);
-							this.CursorTargetService.Select(component);
+							this.CursorTargetService.Select(cursorTarget);
 							this.CursorService.ChangeCursor(typeof(EncounterWorldCursor), new object[]
 							{
-								component,
+								cursorTarget,
 								encounter
 							});
 						}
@@ -127,12 +127,12 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, Cyrotor.Unity.View.IV
 					GameObject gameObject = null;
 					if (service.TryGetValue(army.GUID, out gameObject))
 					{
-						CursorTarget component = gameObject.GetComponent<CursorTarget>();
-						if (component != null)
+						CursorTarget cursorTarget = gameObject.GetComponent<CursorTarget>();
+						if (cursorTarget != null)
 						{
 							// The camera is focused even if the army's object has no cursor
 							// target.
-							this.CursorTargetService.Select(component);
+							this.CursorTargetService.Select(cursorTarget);
 						}
 						IWorldViewCameraController worldViewCameraController = this.CurrentView.CameraController as IWorldViewCameraController;
 						worldViewCameraController.FocusCameraAt(army.WorldPosition, true, !preserveZoom);
