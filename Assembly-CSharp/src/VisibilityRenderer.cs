@@ -550,8 +550,8 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 	public override void Unload()
 	{
 		base.Unload();
-		WorldRenderer component = worldController.GetComponent<WorldRenderer>();
-		component.PostDraw -= PostDraw;
+		WorldRenderer worldRenderer = worldController.GetComponent<WorldRenderer>();
+		worldRenderer.PostDraw -= PostDraw;
 		UnbindTexturesAndKeyWords();
 		firstLookupTextureHandler.Unload();
 		secondLookupTextureHandler.Unload();
