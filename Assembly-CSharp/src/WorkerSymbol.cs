@@ -54,17 +54,17 @@ public class WorkerSymbol : AgeControl
 	/// </summary>
 	public void RefreshContent(bool isInefficient, StaticString workerType, int workersNumber, int dragQuantity, WorkersGroup myParent)
 	{
-		AgeTooltip component = base.GetComponent<AgeTooltip>();
-		if (component != null)
+		AgeTooltip tooltip = base.GetComponent<AgeTooltip>();
+		if (tooltip != null)
 		{
-			component.Class = "Simple";
+			tooltip.Class = "Simple";
 			if (isInefficient)
 			{
-				component.Content = "%InefficientWorkerDescription";
+				tooltip.Content = "%InefficientWorkerDescription";
 			}
 			else
 			{
-				component.Content = "%ProductiveWorkerDescription";
+				tooltip.Content = "%ProductiveWorkerDescription";
 			}
 		}
 		// Both icons stay in place and only alpha switches, so the layout never changes.
