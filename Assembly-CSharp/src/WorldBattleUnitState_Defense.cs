@@ -134,30 +134,30 @@ public class WorldBattleUnitState_Defense : WorldBattleUnitState
         // isRanged can only be true when StrikeBacks has an entry, so index 0 is valid here.
         if(isRanged && this.DefenseInstruction.StrikeBacks[0].UnitActionsInstructions != null && this.DefenseInstruction.StrikeBacks[0].UnitActionsInstructions.Count > 0)
         {
-            System.Collections.Generic.List<BattleActionData_Projectile> list = new System.Collections.Generic.List<BattleActionData_Projectile>();
+            System.Collections.Generic.List<BattleActionData_Projectile> strikeBackProjectiles = new System.Collections.Generic.List<BattleActionData_Projectile>();
             for (int i = 0; i < this.DefenseInstruction.StrikeBacks[0].UnitActionsInstructions.Count; i++)
             {
                 if (this.DefenseInstruction.StrikeBacks[0].UnitActionsInstructions[i].BattleAction != null)
                 {
-                    list.AddRange(this.DefenseInstruction.StrikeBacks[0].UnitActionsInstructions[i].BattleAction.GetData<BattleActionData_Projectile>());
+                    strikeBackProjectiles.AddRange(this.DefenseInstruction.StrikeBacks[0].UnitActionsInstructions[i].BattleAction.GetData<BattleActionData_Projectile>());
                 }
             }
 
-            if (list.Count > 0) // Shouldn't be 0, but let's protect out of security.
+            if (strikeBackProjectiles.Count > 0) // Shouldn't be 0, but let's protect out of security.
             {
                 // Counter attacks are always close range.
                 BattleActionData_Projectile.RangeRestrictionType restrictionType = BattleActionData_Projectile.RangeRestrictionType.CloseRange;
-                for (int i = 0; i < list.Count; i++)
+                for (int i = 0; i < strikeBackProjectiles.Count; i++)
                 {
-                    if (list[i].IsValidForRangeType(restrictionType))
+                    if (strikeBackProjectiles[i].IsValidForRangeType(restrictionType))
                     {
-                        projectileData = list[i];
+                        projectileData = strikeBackProjectiles[i];
                         break;
                     }
                 }
                 if(projectileData == null)
                 {
-                    projectileData = list[0];
+                    projectileData = strikeBackProjectiles[0];
                 }
             }
         }
