@@ -47,7 +47,7 @@ public class WorldCircle : IPathfindingArea, IWorldArea
 
     public WorldPosition[] GetWorldPositions(WorldParameters worldParameters)
     {
-        List<WorldPosition> list = new List<WorldPosition>();
+        List<WorldPosition> circlePositions = new List<WorldPosition>();
        
         short value = (short)this.radius;
 
@@ -64,12 +64,12 @@ public class WorldCircle : IPathfindingArea, IWorldArea
                 WorldPosition validPosition = WorldPosition.GetValidPosition(positions[position], worldParameters);
                 if (validPosition.IsValid)
                 {
-                    list.Add(validPosition);
+                    circlePositions.Add(validPosition);
                 }
             }
         }
 
-        return list.ToArray();
+        return circlePositions.ToArray();
     }
 
     public WorldPosition[] GetVirtualWorldPositions()
