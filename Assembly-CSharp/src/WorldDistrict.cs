@@ -139,9 +139,9 @@ public class WorldDistrict : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
 		// created.
 		if (this.cityBoundaryObject)
 		{
-			MeshFilter component = this.cityBoundaryObject.GetComponent<MeshFilter>();
-			Mesh mesh = component.mesh;
-			component.mesh = null;
+			MeshFilter meshFilter = this.cityBoundaryObject.GetComponent<MeshFilter>();
+			Mesh mesh = meshFilter.mesh;
+			meshFilter.mesh = null;
 			UnityEngine.Object.DestroyImmediate(mesh, true);
 			this.cityBoundaryObject = null;
 			this.District.City.CityDistrictCollectionChange -= this.City_CityDistrictCollectionChange;
@@ -270,29 +270,29 @@ public class WorldDistrict : WorldEntity, IWorldEntityWithCulling, IWorldEntityW
 
 	private void RegenerateCityBoundary()
 	{
-		MeshFilter component = this.cityBoundaryObject.GetComponent<MeshFilter>();
+		MeshFilter meshFilter = this.cityBoundaryObject.GetComponent<MeshFilter>();
 		IGameService gameService = Services.GetService<IGameService>();
 		IWorldPositionningService worldPositionningService = gameService.Game.Services.GetService<IWorldPositionningService>();
 		float outlineThickness = 0.3f;
 		City city = this.District.City;
 		Color borderColor = city.Empire.Color;
-		List<WorldPosition> list = new List<WorldPosition>();
+		List<WorldPosition> districtPositions = new List<WorldPosition>();
 		// The border outlines the tiles of every district in the city.
 		foreach (District district in city.Districts)
 		{
-			list.Add(district.WorldPosition);
+			districtPositions.Add(district.WorldPosition);
 		}
 		// The district's 2D world position, at this transform's height, is passed negated as the
 		// offset. The border mesh is therefore built relative to this district.
 		Vector3 absoluteWorldPosition2D = this.GlobalPositionningService.GetAbsoluteWorldPosition2D(base.WorldPosition);
 		absoluteWorldPosition2D.y = base.transform.position.y;
 		// The mesh is created once and refilled on later regenerations.
-		if (component.mesh == null)
+		if (meshFilter.mesh == null)
 		{
-			component.mesh = new Mesh();
+			meshFilter.mesh = new Mesh();
 		}
 		int orderingPrimitive = 3;
-		HexagonGraphicsHelpers.FillMeshBoundary(component.mesh, worldPositionningService.World, base.WorldPosition, list, outlineThickness, 3, borderColor, -absoluteWorldPosition2D, this.GlobalPositionningService, orderingPrimitive);
+		HexagonGraphicsHelpers.FillMeshBoundary(meshFilter.mesh, worldPositionningService.World, base.WorldPosition, districtPositions, outlineThickness, 3, borderColor, -absoluteWorldPosition2D, this.GlobalPositionningService, orderingPrimitive);
 	}
 
 	public static implicit operator District(WorldDistrict worldDistrict)
