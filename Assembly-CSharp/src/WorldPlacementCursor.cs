@@ -68,14 +68,14 @@ public abstract class WorldPlacementCursor : WorldCursor
         
 		// A leading "AffinityMapping" prefix is stripped from the faction's mapping name before it
 		// is registered under that key.
-		string text = "AffinityMapping";
+		string affinityMappingKey = "AffinityMapping";
 		string simulationString = (string)this.City.Empire.Faction.AffinityMapping.Name;
-		if (simulationString.StartsWith(text))
+		if (simulationString.StartsWith(affinityMappingKey))
 		{
-			simulationString = simulationString.Substring(text.Length);
+			simulationString = simulationString.Substring(affinityMappingKey.Length);
 		}
         //按照亲和统治 解释器就注册亲和程度
-		this.InterpreterContext.Register(text, simulationString);
+		this.InterpreterContext.Register(affinityMappingKey, simulationString);
         //按照建造元素的名称，建造元素的种类进行指定
 		this.InterpreterContext.Register("ConstructibleElementName", this.ConstructibleElement.Name);
 		this.InterpreterContext.Register("ConstructibleElementCategory", this.ConstructibleElement.Category);
