@@ -49,16 +49,16 @@ public class AgeControlTextField : AgeControl
             return;
         }
 
-        string text = label.Text;
+        string labelText = label.Text;
         foreach (char character in characters)
         {
-            if (text.Length < this.TextMaxLength && (string.IsNullOrEmpty(this.ValidChars) || this.ValidChars.IndexOf(character) >= 0))
+            if (labelText.Length < this.TextMaxLength && (string.IsNullOrEmpty(this.ValidChars) || this.ValidChars.IndexOf(character) >= 0))
             {
-                text += character;
+                labelText += character;
             }
         }
 
-        label.Text = text;
+        label.Text = labelText;
     }
 
     public void Validate()
