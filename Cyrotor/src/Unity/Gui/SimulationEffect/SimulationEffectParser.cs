@@ -135,8 +135,8 @@ namespace Cyrotor.Unity.Gui.SimulationEffect
                 value *= factor;
             }
 
-            string text = value.ToString(formatProvider, CultureInfo.InvariantCulture);
-            return text.Trim('-', '0', '.', '%', ' ').Length == 0 ? string.Empty : text;
+            string formatted = value.ToString(formatProvider, CultureInfo.InvariantCulture);
+            return formatted.Trim('-', '0', '.', '%', ' ').Length == 0 ? string.Empty : formatted;
         }
 
         /// <summary>
@@ -150,15 +150,15 @@ namespace Cyrotor.Unity.Gui.SimulationEffect
             }
 
             string key = "%" + name + "Title";
-            string text = AgeLocalizer.Instance.LocalizeString(key);
-            return text == key ? name : text;
+            string title = AgeLocalizer.Instance.LocalizeString(key);
+            return title == key ? name : title;
         }
 
         protected string ComputePropertySymbol(StaticString propertyName)
         {
             string key = "%" + propertyName + "Symbol";
-            string text = AgeLocalizer.Instance.LocalizeString(key);
-            return text == key ? this.ComputeReadableString(propertyName, true) : text;
+            string symbol = AgeLocalizer.Instance.LocalizeString(key);
+            return symbol == key ? this.ComputeReadableString(propertyName, true) : symbol;
         }
 
         private bool IsConstant(SimulationModifierDescriptor modifierDescriptor)
