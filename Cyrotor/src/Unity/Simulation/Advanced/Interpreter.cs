@@ -41,17 +41,17 @@ namespace Cyrotor.Unity.Simulation.Advanced
         {
             List<object> output = new List<object>();
             Stack<object> stack = new Stack<object>();
-            string text = expression ?? string.Empty;
+            string expressionText = expression ?? string.Empty;
             bool expectOperand = true;
             int index = 0;
-            while (index < text.Length)
+            while (index < expressionText.Length)
             {
-                char character = text[index];
+                char character = expressionText[index];
                 int start = index;
                 bool isOperand = char.IsLetterOrDigit(character) || character == '.' || character == '\'' || character == '$';
                 if (isOperand && !expectOperand)
                 {
-                    throw new FormatException(string.Format("'{0}': an operator is missing at {1}.", text, index));
+                    throw new FormatException(string.Format("'{0}': an operator is missing at {1}.", expressionText, index));
                 }
 
                 if (char.IsWhiteSpace(character))
@@ -60,24 +60,24 @@ namespace Cyrotor.Unity.Simulation.Advanced
                 }
                 else if (char.IsDigit(character) || character == '.')
                 {
-                    while (index < text.Length && (char.IsDigit(text[index]) || text[index] == '.'))
+                    while (index < expressionText.Length && (char.IsDigit(expressionText[index]) || expressionText[index] == '.'))
                     {
                         index++;
                     }
 
-                    output.Add(float.Parse(text.Substring(start, index - start), CultureInfo.InvariantCulture));
+                    output.Add(float.Parse(expressionText.Substring(start, index - start), CultureInfo.InvariantCulture));
                     expectOperand = false;
                 }
-                else if (character == '\'' || (character == '$' && index + 1 < text.Length && text[index + 1] == '('))
+                else if (character == '\'' || (character == '$' && index + 1 < expressionText.Length && expressionText[index + 1] == '('))
                 {
                     char end = character == '\'' ? '\'' : ')';
-                    index = text.IndexOf(end, index + (character == '\'' ? 1 : 2));
+                    index = expressionText.IndexOf(end, index + (character == '\'' ? 1 : 2));
                     if (index < 0)
                     {
-                        throw new FormatException(string.Format("'{0}': '{1}' is not closed.", text, character));
+                        throw new FormatException(string.Format("'{0}': '{1}' is not closed.", expressionText, character));
                     }
 
-                    string name = text.Substring(start + (character == '\'' ? 1 : 2), index - start - (character == '\'' ? 1 : 2));
+                    string name = expressionText.Substring(start + (character == '\'' ? 1 : 2), index - start - (character == '\'' ? 1 : 2));
                     int dot = name.IndexOf('.');
                     output.Add(character == '\'' ? (object)name : new Reference(dot < 0 ? name : name.Substring(0, dot), dot < 0 ? null : name.Substring(dot + 1)));
                     index++;
@@ -85,15 +85,15 @@ namespace Cyrotor.Unity.Simulation.Advanced
                 }
                 else if (char.IsLetter(character))
                 {
-                    while (index < text.Length && char.IsLetter(text[index]))
+                    while (index < expressionText.Length && char.IsLetter(expressionText[index]))
                     {
                         index++;
                     }
 
-                    string word = text.Substring(start, index - start);
+                    string word = expressionText.Substring(start, index - start);
                     if (word != "true" && word != "false")
                     {
-                        throw new FormatException(string.Format("'{0}': '{1}' is not known.", text, word));
+                        throw new FormatException(string.Format("'{0}': '{1}' is not known.", expressionText, word));
                     }
 
                     output.Add(word == "true");
@@ -113,7 +113,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
 
                     if (stack.Count == 0)
                     {
-                        throw new FormatException(string.Format("'{0}': a parenthesis is not opened.", text));
+                        throw new FormatException(string.Format("'{0}': a parenthesis is not opened.", expressionText));
                     }
 
                     stack.Pop();
@@ -122,7 +122,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
                 }
                 else
                 {
-                    string symbol = index + 1 < text.Length && Interpreter.BinaryOperators.ContainsKey(text.Substring(index, 2)) ? text.Substring(index, 2) : character.ToString();
+                    string symbol = index + 1 < expressionText.Length && Interpreter.BinaryOperators.ContainsKey(expressionText.Substring(index, 2)) ? expressionText.Substring(index, 2) : character.ToString();
                     Operator current;
                     if (expectOperand && symbol == "-")
                     {
@@ -139,7 +139,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
                     }
                     else
                     {
-                        throw new FormatException(string.Format("'{0}': '{1}' is not expected at {2}.", text, symbol, index));
+                        throw new FormatException(string.Format("'{0}': '{1}' is not expected at {2}.", expressionText, symbol, index));
                     }
 
                     index += symbol.Length;
@@ -149,14 +149,14 @@ namespace Cyrotor.Unity.Simulation.Advanced
 
             if (expectOperand && output.Count + stack.Count > 0)
             {
-                throw new FormatException(string.Format("'{0}': an operand is missing at the end.", text));
+                throw new FormatException(string.Format("'{0}': an operand is missing at the end.", expressionText));
             }
 
             while (stack.Count > 0)
             {
                 if (!(stack.Peek() is Operator))
                 {
-                    throw new FormatException(string.Format("'{0}': a parenthesis is not closed.", text));
+                    throw new FormatException(string.Format("'{0}': a parenthesis is not closed.", expressionText));
                 }
 
                 output.Add(stack.Pop());
