@@ -81,8 +81,8 @@ namespace Cyrotor.Xml
         /// </summary>
         public T GetAttribute<T>(string name)
         {
-            string text = this.GetAttribute(name);
-            return text == null ? default(T) : XmlReader.Convert<T>(text);
+            string attributeValue = this.GetAttribute(name);
+            return attributeValue == null ? default(T) : XmlReader.Convert<T>(attributeValue);
         }
 
         public int ReadVersionAttribute()
