@@ -79,11 +79,11 @@ public class Faction : IDisposable, IDatatableElement, ICloneable, IDescriptorEf
 		protected set {
 			bool hasRandomFaction = this.TraitReferences.Any((XmlNamedReference iterator) => iterator.Name == Faction.RandomFaction);
 			if (!hasRandomFaction) {
-				List<XmlNamedReference> list = new List<XmlNamedReference>();
-				list.AddRange(this.TraitReferences);
+				List<XmlNamedReference> references = new List<XmlNamedReference>();
+				references.AddRange(this.TraitReferences);
 				XmlNamedReference item = new XmlNamedReference(Faction.RandomFaction.ToString());
-				list.Add(item);
-				this.TraitReferences = list.ToArray();
+				references.Add(item);
+				this.TraitReferences = references.ToArray();
 			}
 		}
 	}
@@ -196,17 +196,17 @@ public class Faction : IDisposable, IDatatableElement, ICloneable, IDescriptorEf
 			// choice.
 			faction.IsHidden = true;
 			faction.IsStandard = false;
-			string[] array = value.Split(Cyrotor.StringHelper.Separators, StringSplitOptions.None);
-			faction.Name = array[0];
-			faction.LocalizedName = array[1];
-			faction.Affinity = new XmlNamedReference(array[2]);
-			faction.AffinityMapping = new XmlNamedReference(array[3]);
-			List<XmlNamedReference> list = new List<XmlNamedReference>();
-			for (int i = 4; i < array.Length; i++)
+			string[] fields = value.Split(Cyrotor.StringHelper.Separators, StringSplitOptions.None);
+			faction.Name = fields[0];
+			faction.LocalizedName = fields[1];
+			faction.Affinity = new XmlNamedReference(fields[2]);
+			faction.AffinityMapping = new XmlNamedReference(fields[3]);
+			List<XmlNamedReference> references = new List<XmlNamedReference>();
+			for (int i = 4; i < fields.Length; i++)
 			{
-				list.Add(new XmlNamedReference(array[i]));
+				references.Add(new XmlNamedReference(fields[i]));
 			}
-			faction.TraitReferences = list.ToArray();
+			faction.TraitReferences = references.ToArray();
 			result = faction;
 		}
 		catch
@@ -221,17 +221,17 @@ public class Faction : IDisposable, IDatatableElement, ICloneable, IDescriptorEf
 	/// </summary>
 	public static string Encode(Faction faction)
 	{
-		List<string> list = new List<string>();
-		list.Add(faction.Name);
-		list.Add(faction.LocalizedName);
-		list.Add(faction.Affinity.Name);
-		list.Add(faction.AffinityMapping.Name);
+		List<string> fields = new List<string>();
+		fields.Add(faction.Name);
+		fields.Add(faction.LocalizedName);
+		fields.Add(faction.Affinity.Name);
+		fields.Add(faction.AffinityMapping.Name);
 		if (faction.TraitReferences != null)
 		{
-			list.AddRange((from iterator in faction.TraitReferences
+			fields.AddRange((from iterator in faction.TraitReferences
 			select (string)iterator.Name).ToArray<string>());
 		}
-		return string.Join(",", list.ToArray());
+		return string.Join(",", fields.ToArray());
 	}
 	/// <summary>
 	/// Collects the affinity, the affinity mapping and direct traits, then expands sub-traits
@@ -311,18 +311,18 @@ public class Faction : IDisposable, IDatatableElement, ICloneable, IDescriptorEf
 			IDatabase<Faction> database = Databases.GetDatabase<Faction>(false);
 			if (database != null)
 			{
-				List<Faction> list = new List<Faction>();
+				List<Faction> candidates = new List<Faction>();
 				foreach (Faction current in database.GetValues())
 				{
 					if (current.IsStandard && !current.IsHidden && !current.HasToBeRandomized)
 					{
-						list.Add(current);
+						candidates.Add(current);
 					}
 				}
 				
 				// Random.Range with int bounds excludes the upper bound, so every index is valid
 				// when the list is not empty.
-				Faction result = list[UnityEngine.Random.Range(0, list.Count)].Clone() as Faction;
+				Faction result = candidates[UnityEngine.Random.Range(0, candidates.Count)].Clone() as Faction;
 				result.IsRandom = true;
 				return result;
 			}
