@@ -183,7 +183,7 @@ public class FactionTrait : IDatatableElement, ICategoryProvider, IDescriptorEff
         {
             throw new global::System.ArgumentNullException("factionTraits");
         }
-        List<FactionTrait> list = new List<FactionTrait>(factionTraits);
+        List<FactionTrait> traits = new List<FactionTrait>(factionTraits);
         // The index is never reset, so each pass expands only the traits appended by the previous
         // pass.
         int nextIndex = 0;
@@ -191,9 +191,9 @@ public class FactionTrait : IDatatableElement, ICategoryProvider, IDescriptorEff
         do
         {
             subTraits.Clear();
-            while (nextIndex < list.Count)
+            while (nextIndex < traits.Count)
             {
-                FactionTrait factionTrait = list[nextIndex];
+                FactionTrait factionTrait = traits[nextIndex];
                 if (factionTrait != null)
                 {
                     if (factionTrait.SubTraitReferences != null && factionTrait.SubTraitReferences.Length > 0)
@@ -206,10 +206,10 @@ public class FactionTrait : IDatatableElement, ICategoryProvider, IDescriptorEff
             // Duplicates within a pass, and traits already in the list, are dropped. Cycles
             // between sub-traits therefore end once no new trait turns up.
             subTraits = subTraits.Distinct<FactionTrait>().ToList<FactionTrait>();
-            list.AddRange(subTraits.Except<FactionTrait>(list));
+            traits.AddRange(subTraits.Except<FactionTrait>(traits));
         }
         while (subTraits.Count != 0);
-        return list;
+        return traits;
     }
 
     public IEnumerable<SimulationDescriptor> GetDescriptors()
