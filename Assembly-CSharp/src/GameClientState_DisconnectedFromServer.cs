@@ -23,7 +23,7 @@ public class GameClientState_DisconnectedFromServer : GameClientState
 		// trigger the redirection.
 		this.acknowledged = false;
 		
-		string text = String.Empty;
+		string disconnectionInfo = String.Empty;
 		int errorCode = 0;
 		GameDisconnectionReason gameDisconnectionReason = GameDisconnectionReason.Default;
 		
@@ -32,22 +32,22 @@ public class GameClientState_DisconnectedFromServer : GameClientState
 		if (parameters.Length == 3)
 		{
 			GameClientConnectionState gameClientConnectionState = (GameClientConnectionState)(int)parameters[0];
-			text = string.Concat(new object[]
+			disconnectionInfo = string.Concat(new object[]
 			{
 				"state=",
 				gameClientConnectionState.ToString()
 			});
 			gameDisconnectionReason = (GameDisconnectionReason)(int)parameters[1];
-			text = string.Concat(new object[]
+			disconnectionInfo = string.Concat(new object[]
 			{
-				text,
+				disconnectionInfo,
 				",reason=",
 				gameDisconnectionReason
 			});
 			errorCode = (int)parameters[2];
-			text = string.Concat(new object[]
+			disconnectionInfo = string.Concat(new object[]
 			{
-				text,
+				disconnectionInfo,
 				",errcode=",
 				errorCode
 			});
