@@ -425,9 +425,9 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
     // the modal.
     if (index < this.MinorFactionsTable.GetChildren().Count)
     {
-      MinorFactionSlot component = this.MinorFactionsTable.GetChildren()[index].GetComponent<MinorFactionSlot>();
-      if (component.AssimilatedFaction != null)
-        choiceModalPanel.CurrentlyAssimilatedInSlot = component.AssimilatedFaction as MinorFaction;
+      MinorFactionSlot minorFactionSlot = this.MinorFactionsTable.GetChildren()[index].GetComponent<MinorFactionSlot>();
+      if (minorFactionSlot.AssimilatedFaction != null)
+        choiceModalPanel.CurrentlyAssimilatedInSlot = minorFactionSlot.AssimilatedFaction as MinorFaction;
     }
     choiceModalPanel.Show(new object[0]);
   }
@@ -487,11 +487,11 @@ public class GameEmpireScreen : GuiPlayerControllerScreen
 
   private void SetupFactionSlot(AgeTransform tableitem, Faction faction, int index)
   {
-    MinorFactionSlot component = tableitem.GetComponent<MinorFactionSlot>();
+    MinorFactionSlot minorFactionSlot = tableitem.GetComponent<MinorFactionSlot>();
     if (faction != null)
-      component.SetupFactionSlot(faction, index, this.gameObject, this.Empire);
+      minorFactionSlot.SetupFactionSlot(faction, index, this.gameObject, this.Empire);
     else
-      component.SetupEmptySlot(index, this.gameObject);
+      minorFactionSlot.SetupEmptySlot(index, this.gameObject);
   }
 
   private void FillAffinityStrategicResourceChoiceDropList()
