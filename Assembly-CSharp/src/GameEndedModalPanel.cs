@@ -42,12 +42,12 @@ public class GameEndedModalPanel : NotificationPanelBase
 	private void RefreshEmpireLine(AgeTransform tableItem, EmpireInfo empireInfo, int index)
 	{
 		global::Game game = Services.GetService<IGameService>().Game as global::Game;
-		string text = (game != null && index < game.Empires.Length) ? game.Empires[index].LocalizedName : index.ToString();
+		string lineText = (game != null && index < game.Empires.Length) ? game.Empires[index].LocalizedName : index.ToString();
 		for (int i = 0; i < empireInfo.VictoryConditions.Length; i++)
 		{
-			text += ((i == 0) ? ": " : ", ") + AgeLocalizer.Instance.LocalizeString("%" + empireInfo.VictoryConditions[i].Name + "Title");
+			lineText += ((i == 0) ? ": " : ", ") + AgeLocalizer.Instance.LocalizeString("%" + empireInfo.VictoryConditions[i].Name + "Title");
 		}
-		tableItem.GetComponent<AgePrimitiveLabel>().Text = text;
+		tableItem.GetComponent<AgePrimitiveLabel>().Text = lineText;
 	}
 
 	private void OnContinueCB(GameObject obj)
