@@ -239,13 +239,13 @@ public abstract class GameInterface : IDisposable, IPlayerControllerRepositoryCo
 			throw new ArgumentNullException("order");
 		}
 		ticket = new Ticket(order, eventHandler);
-		List<Ticket> list = null;
-		if (!this.ticketsByOrderID.TryGetValue(order.TicketNumber, out list))
+		List<Ticket> tickets = null;
+		if (!this.ticketsByOrderID.TryGetValue(order.TicketNumber, out tickets))
 		{
-			list = new List<Ticket>();
-			this.ticketsByOrderID.Add(order.TicketNumber, list);
+			tickets = new List<Ticket>();
+			this.ticketsByOrderID.Add(order.TicketNumber, tickets);
 		}
-		list.Add(ticket);
+		tickets.Add(ticket);
 	}
 
 	public virtual void Update()
@@ -355,13 +355,13 @@ public abstract class GameInterface : IDisposable, IPlayerControllerRepositoryCo
 
 	protected void OnTicketRaised(ulong ticketNumber, PostOrderResponse action, Order order)
 	{
-		List<Ticket> list = null;
-		if (this.ticketsByOrderID.TryGetValue(ticketNumber, out list))
+		List<Ticket> tickets = null;
+		if (this.ticketsByOrderID.TryGetValue(ticketNumber, out tickets))
 		{
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < tickets.Count; i++)
 			{
-				list[i].Order = order;
-				list[i].Raise(action);
+				tickets[i].Order = order;
+				tickets[i].Raise(action);
 			}
 			this.ticketsByOrderID.Remove(ticketNumber);
 		}
