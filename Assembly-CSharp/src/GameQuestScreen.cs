@@ -367,10 +367,10 @@ public class GameQuestScreen : GuiPlayerControllerScreen
 			return;
 		}
 
-		AgeControlToggle component = obj.GetComponent<AgeControlToggle>();
-		if (component.State)
+		AgeControlToggle pinToggle = obj.GetComponent<AgeControlToggle>();
+		if (pinToggle.State)
 		{
-			this.QuestJournal.ActiveQuest = (component.OnSwitchDataObject as Quest);
+			this.QuestJournal.ActiveQuest = (pinToggle.OnSwitchDataObject as Quest);
 		}
 		else
 		{
@@ -392,13 +392,13 @@ public class GameQuestScreen : GuiPlayerControllerScreen
 			if (guiPanelHelper.TryGetGuiElement(this.CurrentQuest.QuestDefinition.Name, out guiElement))
 			{
 				this.CurrentQuestTitle.Text = guiElement.Title;
-				string text = QuestStepItem.ComputeLocalizedQuestText(guiElement.Description, this.CurrentQuest.LocalizationVariables);
+				string description = QuestStepItem.ComputeLocalizedQuestText(guiElement.Description, this.CurrentQuest.LocalizationVariables);
 				// The label height is zeroed only when the text changes, so redrawing the same
 				// quest leaves the layout alone.
-				if (this.CurrentQuestDescription.Text != text)
+				if (this.CurrentQuestDescription.Text != description)
 				{
 					this.CurrentQuestDescription.AgeTransform.Height = 0f;
-					this.CurrentQuestDescription.Text = text;
+					this.CurrentQuestDescription.Text = description;
 				}
 
 				this.CurrentQuestImage.Image = AgeManager.Instance.FindDynamicTexture(guiElement.Icons.Default, false);
@@ -520,9 +520,9 @@ public class GameQuestScreen : GuiPlayerControllerScreen
 	/// </summary>
 	private void OnSelectQuest(GameObject obj)
 	{
-		AgeControlToggle component = obj.GetComponent<AgeControlToggle>();
-		this.CurrentQuest = (component.OnSwitchDataObject as Quest);
-		component.State = true;
+		AgeControlToggle questToggle = obj.GetComponent<AgeControlToggle>();
+		this.CurrentQuest = (questToggle.OnSwitchDataObject as Quest);
+		questToggle.State = true;
 		for (int i = 0; i < this.QuestTable.GetChildren().Count; i++)
 		{
 			QuestItem questItem = this.QuestTable.GetChildren()[i].GetComponent<QuestItem>();
@@ -559,9 +559,9 @@ public class GameQuestScreen : GuiPlayerControllerScreen
 
 	private void QuestStepItemRefresh(AgeTransform tableitem, QuestStep step, int index)
 	{
-		QuestStepItem component = tableitem.GetComponent<QuestStepItem>();
-		component.Bind(this.CurrentQuest, step, index, this.Empire, base.gameObject);
-		component.RefreshContent();
+		QuestStepItem questStepItem = tableitem.GetComponent<QuestStepItem>();
+		questStepItem.Bind(this.CurrentQuest, step, index, this.Empire, base.gameObject);
+		questStepItem.RefreshContent();
 	}
 
 	/// <summary>
@@ -570,9 +570,9 @@ public class GameQuestScreen : GuiPlayerControllerScreen
 	/// </summary>
 	private void QuestItemRefresh(AgeTransform tableitem, Quest quest, int index)
 	{
-		QuestItem component = tableitem.GetComponent<QuestItem>();
+		QuestItem questItem = tableitem.GetComponent<QuestItem>();
 		bool isPinned = this.QuestJournal != null && quest == this.QuestJournal.ActiveQuest;
-		component.RefreshContent(quest, base.gameObject, this.Empire, quest == this.CurrentQuest, isPinned);
+		questItem.RefreshContent(quest, base.gameObject, this.Empire, quest == this.CurrentQuest, isPinned);
 	}
 
 	private void UnbindStepItems()
