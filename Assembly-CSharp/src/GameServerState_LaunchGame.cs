@@ -50,12 +50,12 @@ public class GameServerState_LaunchGame : GameServerState
 		{
 			if (MessagePanel.Instance != null)
 			{
-				string text = "%GameCreationException";
+				string message = "%GameCreationException";
 				if (e.Exception.InnerException is WorldGeneratorException)
 				{
-					text = "%WorldGeneratorException";
+					message = "%WorldGeneratorException";
 				}
-				MessagePanel.Instance.Show(text, string.Empty, MessagePanelButtons.Ok, null, MessagePanelType.IMPORTANT, new MessagePanelButton[0]);
+				MessagePanel.Instance.Show(message, string.Empty, MessagePanelButtons.Ok, null, MessagePanelType.IMPORTANT, new MessagePanelButton[0]);
 			}
 			IRuntimeService service2 = Cyrotor.Unity.Framework.Services.GetService<IRuntimeService>();
 			if (service2 != null && service2.Runtime != null)
