@@ -291,8 +291,8 @@ public abstract class GarrisonWorldCursor : WorldCursor
 					Army army = garrison as Army;
 					if (army != null)
 					{
-						string text = string.Format(AgeLocalizer.Instance.LocalizeString("%UnitsTransferNotEnoughSlotsInTargetArmy"), freeSlotCount);
-						QuickWarningPanel.Show(text);
+						string warning = string.Format(AgeLocalizer.Instance.LocalizeString("%UnitsTransferNotEnoughSlotsInTargetArmy"), freeSlotCount);
+						QuickWarningPanel.Show(warning);
 					}
 				}
 			}
