@@ -71,17 +71,17 @@ public class GuiEffectMapper : MonoBehaviour
 	{
 		tableitem.Width = EffectsList.Width;
 		tableitem.Y = height;
-		GuiEffectItem component = tableitem.GetComponent<GuiEffectItem>();
-		component.Value.AgeTransform.X = HorizontalMargin;
-		component.Value.AgeTransform.Width = EffectsList.Width - 2 * HorizontalMargin;
-		component.Value.AgeTransform.Y = 0f;
-		component.SetContent(elementDescription, allowLineFeed);
-		tableitem.Height = component.Value.AgeTransform.Height;
-		height += component.Value.AgeTransform.Height;
+		GuiEffectItem effectItem = tableitem.GetComponent<GuiEffectItem>();
+		effectItem.Value.AgeTransform.X = HorizontalMargin;
+		effectItem.Value.AgeTransform.Width = EffectsList.Width - 2 * HorizontalMargin;
+		effectItem.Value.AgeTransform.Y = 0f;
+		effectItem.SetContent(elementDescription, allowLineFeed);
+		tableitem.Height = effectItem.Value.AgeTransform.Height;
+		height += effectItem.Value.AgeTransform.Height;
 		// Rows whose height is not an even whole number add one extra unit. A row 17 high advances
 		// the offset by 18, while a row 16 high advances it by 16.
-		float testValue = UnityEngine.Mathf.Floor(component.Value.AgeTransform.Height * 0.5f);
-		if ((testValue * 2) != component.Value.AgeTransform.Height)
+		float testValue = UnityEngine.Mathf.Floor(effectItem.Value.AgeTransform.Height * 0.5f);
+		if ((testValue * 2) != effectItem.Value.AgeTransform.Height)
 		{
 			height++;
 		}
