@@ -34,12 +34,12 @@ public static class GuiFormater
 		{
 			value *= 100f;
 		}
-		string text = round ? System.Math.Round(value).ToString(CultureInfo.InvariantCulture) : System.Math.Round(value, decimals).ToString("0." + new string('#', System.Math.Max(decimals, 0)), CultureInfo.InvariantCulture);
-		if (sign && value > 0f && text != "0")
+		string formatted = round ? System.Math.Round(value).ToString(CultureInfo.InvariantCulture) : System.Math.Round(value, decimals).ToString("0." + new string('#', System.Math.Max(decimals, 0)), CultureInfo.InvariantCulture);
+		if (sign && value > 0f && formatted != "0")
 		{
-			text = "+" + text;
+			formatted = "+" + formatted;
 		}
-		return percent ? text + "%" : text;
+		return percent ? formatted + "%" : formatted;
 	}
 
 	/// <summary>
