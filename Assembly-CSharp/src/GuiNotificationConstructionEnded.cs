@@ -46,9 +46,9 @@ public class GuiNotificationConstructionEnded : GuiStackableNotification
 			}
 			else
 			{
-				List<ConstructibleElement> list = new List<ConstructibleElement>();
-				list.Add(eventConstructionEnded.ConstructibleElement);
-				this.constructibleByContext.Add(eventConstructionEnded.Context, list);
+				List<ConstructibleElement> constructibles = new List<ConstructibleElement>();
+				constructibles.Add(eventConstructionEnded.ConstructibleElement);
+				this.constructibleByContext.Add(eventConstructionEnded.Context, constructibles);
 			}
 			return base.AddEvent(notification);
 		}
