@@ -95,13 +95,13 @@ public class GuiNotificationGameEnded : GuiNotification
 						for (int k = 0; k < this.EmpireInfo[j].VictoryConditions.Length; k++)
 						{
 							VictoryCondition key = this.EmpireInfo[j].VictoryConditions[k];
-							List<int> list;
-							if (!this.victoryConditions.TryGetValue(key, out list))
+							List<int> empireIndices;
+							if (!this.victoryConditions.TryGetValue(key, out empireIndices))
 							{
-								list = new List<int>();
-								this.victoryConditions.Add(key, list);
+								empireIndices = new List<int>();
+								this.victoryConditions.Add(key, empireIndices);
 							}
-							list.Add(j);
+							empireIndices.Add(j);
 						}
 					}
 					return base.LoadEvent(notification);
