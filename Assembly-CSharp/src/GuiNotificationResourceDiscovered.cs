@@ -41,7 +41,7 @@ public class GuiNotificationResourceDiscovered : GuiStackableNotification
 		IGameService service = Services.GetService<IGameService>();
 		IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
 		string key;
-		string text;
+		string resourceName;
 		for (int i = 0; i < cities.Count; i++)
 		{
 			for (int j = 0; j < cities[i].Region.PointOfInterests.Length; j++)
@@ -50,7 +50,7 @@ public class GuiNotificationResourceDiscovered : GuiStackableNotification
 				// A non-zero AND of the tile's exploration bits with the empire's bits means this
 				// empire has explored the deposit. The type and name keys must both be present and
 				// match.
-				if ((service2.GetExplorationBits(pointOfInterest.WorldPosition) & eventResourceDiscovered.Empire.Bits) > 0 && pointOfInterest.PointOfInterestDefinition.TryGetValue((StaticString)"Type", out key) && key == "ResourceDeposit" && pointOfInterest.PointOfInterestDefinition.TryGetValue((StaticString)"ResourceName", out text) && (StaticString)text == eventResourceDiscovered.ResourceDefinition.Name)
+				if ((service2.GetExplorationBits(pointOfInterest.WorldPosition) & eventResourceDiscovered.Empire.Bits) > 0 && pointOfInterest.PointOfInterestDefinition.TryGetValue((StaticString)"Type", out key) && key == "ResourceDeposit" && pointOfInterest.PointOfInterestDefinition.TryGetValue((StaticString)"ResourceName", out resourceName) && (StaticString)resourceName == eventResourceDiscovered.ResourceDefinition.Name)
 				{
 					// Each matching deposit adds one entry, so two matching deposits in one region
 					// put the same definition twice in that city's list.
@@ -60,9 +60,9 @@ public class GuiNotificationResourceDiscovered : GuiStackableNotification
 					}
 					else
 					{
-						List<ResourceDefinition> list = new List<ResourceDefinition>();
-						list.Add(eventResourceDiscovered.ResourceDefinition);
-						this.resourcesByContext.Add(cities[i].GUID, list);
+						List<ResourceDefinition> resources = new List<ResourceDefinition>();
+						resources.Add(eventResourceDiscovered.ResourceDefinition);
+						this.resourcesByContext.Add(cities[i].GUID, resources);
 					}
 				}
 			}
