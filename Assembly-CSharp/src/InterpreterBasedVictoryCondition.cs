@@ -49,12 +49,12 @@ public class InterpreterBasedVictoryCondition : VictoryCondition
 		{
 			return false;
 		}
-		object obj = Interpreter.Execute(this.compiledExpression, context);
+		object result = Interpreter.Execute(this.compiledExpression, context);
 		// A result that cannot convert to bool, including null, counts as not met rather than
 		// throwing.
 		try
 		{
-			return (bool)Convert.ChangeType(obj, typeof(bool));
+			return (bool)Convert.ChangeType(result, typeof(bool));
 		}
 		catch
 		{
