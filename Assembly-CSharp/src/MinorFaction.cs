@@ -38,18 +38,18 @@ public class MinorFaction : Faction
       IDatabase<Faction> database = Databases.GetDatabase<Faction>(false);
       if (database != null)
       {
-        List<Faction> list = new List<Faction>();
+        List<Faction> candidates = new List<Faction>();
         foreach (Faction faction in database.GetValues())
         {
           // Hidden and random factions are excluded, so the Clone call below always reaches the
           // plain copy path instead of recursing.
           if (faction is MinorFaction && !faction.IsHidden && !faction.HasToBeRandomized)
           {
-            list.Add(faction);
+            candidates.Add(faction);
           }
         }
         // The integer Range excludes its upper bound, so the index runs from 0 to Count minus 1.
-        MinorFaction minorFaction = list[UnityEngine.Random.Range(0, list.Count)].Clone() as MinorFaction;
+        MinorFaction minorFaction = candidates[UnityEngine.Random.Range(0, candidates.Count)].Clone() as MinorFaction;
         minorFaction.IsRandom = true;
         return minorFaction;
       }
