@@ -197,10 +197,10 @@ public class NotificationItem : MonoBehaviour
 			// here.
 			for (int i = 0; i < parent.GetChildren().Count; i++)
 			{
-				NotificationItem component = parent.GetChildren()[i].GetComponent<NotificationItem>();
-				if (component.AgeTransform.Alpha > 0f && component != this && component.GuiNotification != null && component.GuiNotification.Open)
+				NotificationItem notificationItem = parent.GetChildren()[i].GetComponent<NotificationItem>();
+				if (notificationItem.AgeTransform.Alpha > 0f && notificationItem != this && notificationItem.GuiNotification != null && notificationItem.GuiNotification.Open)
 				{
-					component.GuiNotification.Open = false;
+					notificationItem.GuiNotification.Open = false;
 				}
 			}
 		}
