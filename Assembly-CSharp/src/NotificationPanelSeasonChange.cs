@@ -79,10 +79,10 @@ public class NotificationPanelSeasonChange : NotificationPanelBase
 					this.EffectsGroup.Visible = true;
 					this.EffectsSW.ResetUp();
 					this.SeasonEffectsMapper.LoadEffects(this.effectDescriptions);
-					AgeTransform component = this.SeasonEffectsMapper.GetComponent<AgeTransform>();
+					AgeTransform mapperTransform = this.SeasonEffectsMapper.GetComponent<AgeTransform>();
 					// The mapper's transform height is set to the height of the loaded effects
 					// list, so the scroll view sees the real content size.
-					component.Height = this.SeasonEffectsMapper.EffectsList.Height;
+					mapperTransform.Height = this.SeasonEffectsMapper.EffectsList.Height;
 					// The margin is the effects group height plus 2 pixels, scaled in high
 					// definition. A 120-pixel group gives 122, or 123 with a factor of 1.5.
 					this.DescriptionGroup.PixelMarginBottom = this.EffectsGroup.Height + 2f * ((!AgeUtils.HighDefinition) ? 1f : AgeUtils.HighDefinitionFactor);
