@@ -174,8 +174,8 @@ public class NotificationPanelUnitLevelUp : NotificationPanelBase
 
 	private void RefreshUnitLevelUp(AgeTransform tableitem, Unit unit, int index)
 	{
-		UnitLevelUpLine component = tableitem.GetComponent<UnitLevelUpLine>();
+		UnitLevelUpLine levelUpLine = tableitem.GetComponent<UnitLevelUpLine>();
 		// Passes this panel's game object to the row along with the unit.
-		component.RefreshContent(unit, base.gameObject);
+		levelUpLine.RefreshContent(unit, base.gameObject);
 	}
 }
