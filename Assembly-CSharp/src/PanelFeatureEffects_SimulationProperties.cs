@@ -73,12 +73,12 @@ public class PanelFeatureEffects_SimulationProperties : PanelFeatureEffects
 				}
 				// Modifiers from every listed property are collected into one list so the mapper
 				// loads them in a single pass.
-				List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription> list = new List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription>();
+				List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription> effectDescriptions = new List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription>();
 				for (int i = 0; i < simulationPropertyTooltipData.Properties.Length; i++)
 				{
-					this.simulationEffectParser.ParseSimulationPropertyModifiers(simulationObject, simulationPropertyTooltipData.Properties[i], list, simulationPropertyTooltipData.IsPropertyInverted(i));
+					this.simulationEffectParser.ParseSimulationPropertyModifiers(simulationObject, simulationPropertyTooltipData.Properties[i], effectDescriptions, simulationPropertyTooltipData.IsPropertyInverted(i));
 				}
-				this.EffectMapper.LoadEffects(list);
+				this.EffectMapper.LoadEffects(effectDescriptions);
 			}
 		}
 		yield return base.OnShow(parameters);
