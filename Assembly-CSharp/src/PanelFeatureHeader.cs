@@ -126,8 +126,8 @@ public class PanelFeatureHeader : GuiPanelFeature
 		// A resolved subcategory is appended in parentheses, e.g. "Unit (Ranged)".
 		if (this.context is ICategoryProvider)
 		{
-			string text = (this.context as ICategoryProvider).SubCategory;
-			base.GuiService.GuiPanelHelper.TryGetGuiElement(text, out guiElement);
+			string subCategory = (this.context as ICategoryProvider).SubCategory;
+			base.GuiService.GuiPanelHelper.TryGetGuiElement(subCategory, out guiElement);
 		}
 		if (guiElement != null)
 		{
