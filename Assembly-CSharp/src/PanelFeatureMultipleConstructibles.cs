@@ -73,16 +73,16 @@ public class PanelFeatureMultipleConstructibles : GuiPanelFeature
 
 	protected virtual void RefreshConstructibleElement(AgeTransform tableItem, ConstructibleTooltipData tooltipData, int index)
 	{
-		MultipleConstructibleItem component = tableItem.GetComponent<MultipleConstructibleItem>();
-		if (component == null)
+		MultipleConstructibleItem constructibleItem = tableItem.GetComponent<MultipleConstructibleItem>();
+		if (constructibleItem == null)
 		{
 			return;
 		}
-		component.Initialize(base.GuiService, this.simulationEffectParser);
+		constructibleItem.Initialize(base.GuiService, this.simulationEffectParser);
 		// Each item is placed at the running height, so items must be refreshed in order.
-		component.AgeTransform.Y = this.ConstructiblesTable.Height;
-		component.Show(tooltipData);
+		constructibleItem.AgeTransform.Y = this.ConstructiblesTable.Height;
+		constructibleItem.Show(tooltipData);
 		// The running height grows by item height, spacing and both vertical margins.
-		this.ConstructiblesTable.Height += component.AgeTransform.Height + this.ConstructiblesTable.VerticalSpacing + this.ConstructiblesTable.VerticalMargin * 2f;
+		this.ConstructiblesTable.Height += constructibleItem.AgeTransform.Height + this.ConstructiblesTable.VerticalSpacing + this.ConstructiblesTable.VerticalMargin * 2f;
 	}
 }
