@@ -102,7 +102,7 @@ public class PanelFeaturePlayersStatus : GuiPanelFeature
 	{
 		// The prefab must carry a FeaturePlayerStatusItem, since the component is used without a
 		// null check.
-		FeaturePlayerStatusItem component = tableItem.GetComponent<FeaturePlayerStatusItem>();
-		component.RefreshContent(empire, this.PlayerController.Empire as Empire, base.GuiService.GuiPanelHelper);
+		FeaturePlayerStatusItem playerStatusItem = tableItem.GetComponent<FeaturePlayerStatusItem>();
+		playerStatusItem.RefreshContent(empire, this.PlayerController.Empire as Empire, base.GuiService.GuiPanelHelper);
 	}
 }
