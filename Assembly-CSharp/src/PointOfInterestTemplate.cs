@@ -43,20 +43,20 @@ public class PointOfInterestTemplate : IDatatableElement
 	{
 		get
 		{
-			StringObjectPair[] array = new StringObjectPair[this.properties.Count];
+			StringObjectPair[] pairs = new StringObjectPair[this.properties.Count];
 			int j = 0;
 			using (var enumerator = this.properties.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					KeyValuePair<StaticString, string> kvp = enumerator.Current;
-					array[j] = new StringObjectPair();
-					array[j].Key = (string)kvp.Key;
-					array[j].Value = kvp.Value;
+					pairs[j] = new StringObjectPair();
+					pairs[j].Key = (string)kvp.Key;
+					pairs[j].Value = kvp.Value;
 					j++;
 				}
 			}
-			return array;
+			return pairs;
 		}
 		// Adds to the existing entries without clearing them, so a property name repeated in the
 		// XML, or already present, throws from Add.
