@@ -33,16 +33,16 @@ public class QuestInstruction_UpdateLocalizationVariable : QuestInstruction
 
 	public override bool Execute(Quest quest)
 	{
-		string text = AgeLocalizer.Instance.LocalizeString(this.Value);
+		string localizedValue = AgeLocalizer.Instance.LocalizeString(this.Value);
 		// When localizing gives nothing, the raw value is stored, so a value with no translation
 		// still shows as written.
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(localizedValue))
 		{
 			quest.LocalizationVariables[this.LocalizationKey] = this.Value;
 		}
 		else
 		{
-			quest.LocalizationVariables[this.LocalizationKey] = text;
+			quest.LocalizationVariables[this.LocalizationKey] = localizedValue;
 		}
 		return true;
 	}
