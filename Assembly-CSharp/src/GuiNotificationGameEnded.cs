@@ -80,9 +80,9 @@ public class GuiNotificationGameEnded : GuiNotification
 				string lobbyData = service.Session.GetLobbyData<string>(VictoryCondition.ReadOnlyVictory, null);
 				if (!string.IsNullOrEmpty(lobbyData))
 				{
-					int lobbyData2 = service.Session.GetLobbyData<int>("NumberOfMajorFactions", 0);
-					this.EmpireInfo = new global::EmpireInfo[lobbyData2];
-					for (int i = 0; i < lobbyData2; i++)
+					int majorFactionCount = service.Session.GetLobbyData<int>("NumberOfMajorFactions", 0);
+					this.EmpireInfo = new global::EmpireInfo[majorFactionCount];
+					for (int i = 0; i < majorFactionCount; i++)
 					{
 						this.EmpireInfo[i] = global::EmpireInfo.Read(service.Session, i);
 					}
