@@ -39,7 +39,7 @@ public class GuiNotificationResourceDiscovered : GuiStackableNotification
 		EventResourceDiscovered eventResourceDiscovered = notification as EventResourceDiscovered;
 		ReadOnlyCollection<City> cities = eventResourceDiscovered.Empire.GetAgency<DepartmentOfTheInterior>().Cities;
 		IGameService service = Services.GetService<IGameService>();
-		IWorldPositionningService service2 = service.Game.Services.GetService<IWorldPositionningService>();
+		IWorldPositionningService worldPositionningService = service.Game.Services.GetService<IWorldPositionningService>();
 		string key;
 		string resourceName;
 		for (int i = 0; i < cities.Count; i++)
@@ -50,7 +50,7 @@ public class GuiNotificationResourceDiscovered : GuiStackableNotification
 				// A non-zero AND of the tile's exploration bits with the empire's bits means this
 				// empire has explored the deposit. The type and name keys must both be present and
 				// match.
-				if ((service2.GetExplorationBits(pointOfInterest.WorldPosition) & eventResourceDiscovered.Empire.Bits) > 0 && pointOfInterest.PointOfInterestDefinition.TryGetValue((StaticString)"Type", out key) && key == "ResourceDeposit" && pointOfInterest.PointOfInterestDefinition.TryGetValue((StaticString)"ResourceName", out resourceName) && (StaticString)resourceName == eventResourceDiscovered.ResourceDefinition.Name)
+				if ((worldPositionningService.GetExplorationBits(pointOfInterest.WorldPosition) & eventResourceDiscovered.Empire.Bits) > 0 && pointOfInterest.PointOfInterestDefinition.TryGetValue((StaticString)"Type", out key) && key == "ResourceDeposit" && pointOfInterest.PointOfInterestDefinition.TryGetValue((StaticString)"ResourceName", out resourceName) && (StaticString)resourceName == eventResourceDiscovered.ResourceDefinition.Name)
 				{
 					// Each matching deposit adds one entry, so two matching deposits in one region
 					// put the same definition twice in that city's list.
