@@ -39,9 +39,9 @@ public class OrderDisbandUnits : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = IPAddress.NetworkToHostOrder(reader.ReadInt32());
-		OrderDisbandUnits.CheckCount(reader, num, sizeof(ulong));
-		this.DisbandedUnitGuids = new GameEntityGUID[num];
+		int count = IPAddress.NetworkToHostOrder(reader.ReadInt32());
+		OrderDisbandUnits.CheckCount(reader, count, sizeof(ulong));
+		this.DisbandedUnitGuids = new GameEntityGUID[count];
 		for (int i = 0; i < this.DisbandedUnitGuids.Length; i++)
 		{
 			this.DisbandedUnitGuids[i] = reader.ReadUInt64();
