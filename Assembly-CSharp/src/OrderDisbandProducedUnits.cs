@@ -47,9 +47,9 @@ public class OrderDisbandProducedUnits : Order
 		base.Unpack(reader);
 		this.ContextGUID = reader.ReadUInt64();
 		// The count is converted back to host order before it is checked.
-		int num = IPAddress.NetworkToHostOrder(reader.ReadInt32());
-		OrderDisbandProducedUnits.CheckCount(reader, num, sizeof(ulong));
-		this.ProducedUnitGuids = new GameEntityGUID[num];
+		int count = IPAddress.NetworkToHostOrder(reader.ReadInt32());
+		OrderDisbandProducedUnits.CheckCount(reader, count, sizeof(ulong));
+		this.ProducedUnitGuids = new GameEntityGUID[count];
 		for (int i = 0; i < this.ProducedUnitGuids.Length; i++)
 		{
 			this.ProducedUnitGuids[i] = reader.ReadUInt64();
