@@ -1,6 +1,6 @@
 /*
- * A buy order for a unit that also names a destination entity. Pack and Unpack simply defer to the
- * base buy order, and the order reports the base class's authentication path.
+ * A buy order for a unit that also names a destination entity. Pack and Unpack add the destination
+ * after the base buy order's fields, and the order reports the base class's authentication path.
  */
 using Cyrotor.Unity.Game.Orders;
 using System.IO;
@@ -18,6 +18,7 @@ public class OrderBuyoutTradableUnit : OrderBuyoutTradable
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write((ulong)this.Destination);
 	}
 
 	public override string ToString()
@@ -28,5 +29,6 @@ public class OrderBuyoutTradableUnit : OrderBuyoutTradable
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.Destination = (GameEntityGUID)reader.ReadUInt64();
 	}
 }
