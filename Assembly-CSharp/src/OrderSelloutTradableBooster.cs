@@ -1,7 +1,8 @@
 /*
  * An order to sell boosters of one definition, given as the booster entities to sell. The
  * constructor rejects an empty name or a null array, keeps its own copy of the GUIDs, and sets the
- * quantity to their count. On top of the sellout base fields, it packs only the definition name.
+ * quantity to their count. On top of the sellout base fields, it packs the definition name, then a
+ * count followed by each GUID as a 64-bit value.
  */
 using Cyrotor;
 using Cyrotor.Unity.Game.Orders;
@@ -49,11 +50,21 @@ public class OrderSelloutTradableBooster : OrderSelloutTradable
 	{
 		base.Pack(writer);
 		writer.Write(this.BoosterDefinitionName.ToString());
+		writer.Write(this.GameEntityGUIDs.Length);
+		for (int index = 0; index < this.GameEntityGUIDs.Length; index++)
+		{
+			writer.Write((ulong)this.GameEntityGUIDs[index]);
+		}
 	}
 
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
 		this.BoosterDefinitionName = reader.ReadString();
+		this.GameEntityGUIDs = new GameEntityGUID[reader.ReadInt32()];
+		for (int index = 0; index < this.GameEntityGUIDs.Length; index++)
+		{
+			this.GameEntityGUIDs[index] = (GameEntityGUID)reader.ReadUInt64();
+		}
 	}
 }

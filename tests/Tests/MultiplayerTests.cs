@@ -111,6 +111,25 @@ namespace Tests
         }
 
         /// <summary>
+        /// Market orders cross the wire whole, as a client posts them to the server: a unit buyout keeps the city it
+        /// names, a booster sellout the vault boosters it names.
+        /// </summary>
+        [Fact]
+        public void MarketOrdersCrossTheWireWithTheirDestinationAndBoosters()
+        {
+            byte[] bytes = new GameClientPostOrderMessage(new OrderBuyoutTradableUnit(1, 7ul, 1f, new GameEntityGUID(21ul))).ToBytes();
+            OrderBuyoutTradableUnit buyout = (OrderBuyoutTradableUnit)((GameClientPostOrderMessage)Cyrotor.Unity.Messaging.Message.FromBytes(bytes)).Order;
+            Assert.Equal(7ul, buyout.TradableUID);
+            Assert.Equal(new GameEntityGUID(21ul), buyout.Destination);
+
+            GameEntityGUID[] boosters = new[] { new GameEntityGUID(22ul), new GameEntityGUID(23ul) };
+            bytes = new GameClientPostOrderMessage(new OrderSelloutTradableBooster(1, "BoosterSacrificePopulation", boosters)).ToBytes();
+            OrderSelloutTradableBooster sellout = (OrderSelloutTradableBooster)((GameClientPostOrderMessage)Cyrotor.Unity.Messaging.Message.FromBytes(bytes)).Order;
+            Assert.Equal("BoosterSacrificePopulation", sellout.BoosterDefinitionName);
+            Assert.Equal(boosters, sellout.GameEntityGUIDs);
+        }
+
+        /// <summary>
         /// Joins the host's lobby on the port from this process, as a --join Player does, once the host has opened it.
         /// </summary>
         private static global::Session Join(int port, List<string> hostLog, Process host)
