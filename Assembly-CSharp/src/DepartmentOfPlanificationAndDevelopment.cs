@@ -850,8 +850,8 @@ public class DepartmentOfPlanificationAndDevelopment : Agency, IXmlSerializable,
 	}
 
 	/// <summary>
-	/// The first vault boosters of the order's definition, as many as its quantity: the order carries only these two
-	/// across the wire, and the sale panel names the first ones of the vault.
+	/// The first vault boosters of the order's definition, as many as its quantity: the sale panel names the first ones
+	/// of the vault.
 	/// </summary>
 	private VaultItem[] FindBoostersOnSale(OrderSelloutTradableBooster order)
 	{
