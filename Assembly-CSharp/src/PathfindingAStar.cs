@@ -69,7 +69,7 @@ public class PathfindingAStar
 	/// Starts at 255 so the first search wraps to 0 and clears every node once before use.
 	/// </summary>
 	private byte pathfindingRequestId = 255;
-	private byte[,] groundCapacityConnectivityGraph;
+	private ushort[,] groundCapacityConnectivityGraph;
 	public PathfindingAStar(World world)
 	{
 		if (world == null)
@@ -408,10 +408,10 @@ public class PathfindingAStar
 		return result;
 	}
 	/// <summary>
-	/// Returns 0 for impassable ground tiles, 1 upward for each connected ground region, and 255
+	/// Returns 0 for impassable ground tiles, 1 upward for each connected ground region, and 65535
 	/// for tiles not yet labelled. Throws on an invalid position.
 	/// </summary>
-	public byte GetGroundCapacityConnectivityGraphIndex(WorldPosition position)
+	public ushort GetGroundCapacityConnectivityGraphIndex(WorldPosition position)
 	{
 		if (!position.IsValid)
 		{
@@ -465,24 +465,23 @@ public class PathfindingAStar
 		return WorldPosition.GetDistance(startNode, goalNode, this.world.WorldParameters.IsCyclicWorld, this.world.WorldParameters.Columns) * 1.3f;
 	}
 	/// <summary>
-	/// Flood fill that labels each connected region of passable ground tiles with its own byte,
-	/// starting at 1. Labels are bytes, so more than 254 regions would wrap into the 0 and 255
-	/// markers.
+	/// Flood fill that labels each connected region of passable ground tiles with its own number,
+	/// starting at 1.
 	/// </summary>
 	private void UpdateGraphConnectivity()
 	{
-		byte regionLabel = 1;
+		ushort regionLabel = 1;
 		short rows = this.world.WorldParameters.Rows;
 		short columns = this.world.WorldParameters.Columns;
 		int tileCount = rows * columns;
 		bool[] visited = new bool[tileCount];
 		Queue<WorldPosition> queue = new Queue<WorldPosition>(tileCount);
-		this.groundCapacityConnectivityGraph = new byte[(int)rows, (int)columns];
+		this.groundCapacityConnectivityGraph = new ushort[(int)rows, (int)columns];
 		for (short rowIndex = 0; rowIndex < rows; rowIndex += 1)
 		{
 			for (short columnIndex = 0; columnIndex < columns; columnIndex += 1)
 			{
-				this.groundCapacityConnectivityGraph[(int)rowIndex, (int)columnIndex] = byte.MaxValue;
+				this.groundCapacityConnectivityGraph[(int)rowIndex, (int)columnIndex] = ushort.MaxValue;
 				visited[rowIndex * columns + columnIndex] = false;
 			}
 		}
@@ -520,7 +519,7 @@ public class PathfindingAStar
 						{
 							// Only unlabelled tiles are enqueued, and the linear queue scan
 							// prevents the same tile being queued twice.
-							if (this.groundCapacityConnectivityGraph[(int)validPosition.Row, (int)validPosition.Column] == 255)
+							if (this.groundCapacityConnectivityGraph[(int)validPosition.Row, (int)validPosition.Column] == ushort.MaxValue)
 							{
 								bool alreadyQueued = false;
 								foreach (WorldPosition current in queue)

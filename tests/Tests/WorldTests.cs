@@ -15,7 +15,7 @@ namespace Tests
     public class WorldTests
     {
         private const string Configuration = "<WorldGeneratorConfiguration><OutputDirectory>{0}</OutputDirectory><OutputPath>{1}</OutputPath>"
-            + "<SettingsPath>./WorldGeneratorSettings.xml</SettingsPath><Properties><Width>20</Width><Height>16</Height><Seed>7</Seed></Properties>"
+            + "<SettingsPath>./WorldGeneratorSettings.xml</SettingsPath><Properties><Width>{2}</Width><Height>{3}</Height><Seed>7</Seed></Properties>"
             + "<Empires><Empire Name=\"FactionA\" /><Empire Name=\"FactionB\" /></Empires><PointOfInterestTemplates /></WorldGeneratorConfiguration>";
 
         [Fact]
@@ -55,6 +55,32 @@ namespace Tests
             Assert.Equal(goal, path.Goal);
             WorldPosition sea = world.Regions[0].WorldPositions[0];
             Assert.Null(pathfinding.FindPath(walker, start, sea));
+            EngineLoop.Reset();
+        }
+
+        /// <summary>
+        /// The pathfinding labels each separate piece of land: a sea with more than 254 two-tile islands (two tiles in
+        /// three of every other row) loads.
+        /// </summary>
+        [Fact]
+        public void PathfindingLoadsASeaOfMoreThan254Islands()
+        {
+            EngineLoop.Reset();
+            Databases.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "Data"));
+            global::World world = WorldTests.GenerateWorld(48, 34);
+            GridMap<byte> terrain = world.GetMap<GridMap<byte>>(WorldAtlas.Maps.Terrain);
+            byte land = terrain.GetValue(world.SpawnLocations[0].Row, world.SpawnLocations[0].Column);
+            byte sea = terrain.GetValue(world.Regions[0].WorldPositions[0].Row, world.Regions[0].WorldPositions[0].Column);
+            for (int index = 0; index < terrain.Data.Length; index++)
+            {
+                terrain.Data[index] = (index / 48 % 2 == 0 && index % 3 != 2) ? land : sea;
+            }
+            global::Game game = new global::Game();
+            Services.AddService<IGameService>(new TestGameService(game));
+            PathfindingManager pathfinding = new GameObject("Pathfinding").AddComponent<PathfindingManager>();
+            game.AddService<IPathfindingService>(pathfinding);
+
+            Assert.True(System.Threading.Tasks.Task.Run(() => pathfinding.Load(world)).Wait(TimeSpan.FromSeconds(60)));
             EngineLoop.Reset();
         }
 
@@ -103,12 +129,12 @@ namespace Tests
             EngineLoop.Reset();
         }
 
-        private static global::World GenerateWorld()
+        private static global::World GenerateWorld(int width = 20, int height = 16)
         {
             string directory = Directory.CreateTempSubdirectory().FullName;
             string outputPath = System.IO.Path.Combine(directory, "WorldGeneratorOutput.zip");
             string configurationPath = System.IO.Path.Combine(directory, "WorldGeneratorConfiguration.xml");
-            File.WriteAllText(configurationPath, string.Format(WorldTests.Configuration, directory, outputPath));
+            File.WriteAllText(configurationPath, string.Format(WorldTests.Configuration, directory, outputPath, width, height));
             global::World.RunGenerator(configurationPath);
             global::World world = new global::World();
             world.Load(outputPath);
