@@ -8,19 +8,34 @@ namespace Cyrotor.IO
 {
     #region Enumeration
 
+    /// <summary>
+    /// This enumeration specifies the mode for an archive.
+    /// </summary>
     public enum ArchiveMode
     {
         Read,
         Write,
         Create,
+
+        /// <summary>
+        /// Opens a resource.
+        /// </summary>
         Open,
+
+        /// <summary>
+        /// Opens a resource if it exists, or creates a new resource if not.
+        /// </summary>
         OpenOrCreate,
     }
 
+    /// <summary>
+    /// This enumeration specifies the compression method of an
+    /// archived resource.
+    /// </summary>
     public enum CompressionMethod
     {
         /// <summary>
-        /// Uncompressed
+        /// Uncompressed: resource is not compressed.
         /// </summary>
         Uncompressed = 0,
 
@@ -31,7 +46,7 @@ namespace Cyrotor.IO
         // Methods 2 to 7 are reserved and unused.
 
         /// <summary>
-        /// Deflated
+        /// Deflated: resource is compressed.
         /// </summary>
         Compressed = 8,
 
