@@ -254,7 +254,7 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 							if (departmentOfScience.GetTechnologyState(technologyName) != DepartmentOfScience.ConstructibleElement.State.Researched)
 							{
 								string descriptorName;
-								if (pointOfInterest.PointOfInterestDefinition.TryGetValue("DistrictDescriptor", out descriptorName))
+								if (pointOfInterest.PointOfInterestDefinition.TryGetValue("DistrictBonus", out descriptorName))
 								{
 									district.RemoveDescriptorByName(descriptorName);
 								}
@@ -695,7 +695,7 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 				float maxGrowth = DepartmentOfTheInterior.ComputeGrowthLimit(previousPopulation + 1f);
 				float percentActualGrowth = (actualGrowth - minGrowth) / (maxGrowth - minGrowth);
 
-				expectedGrowth = percentActualGrowth * DepartmentOfTheInterior.ComputeGrowthLimit(population + 1f);
+				expectedGrowth = percentActualGrowth * (DepartmentOfTheInterior.ComputeGrowthLimit(population + 1f) - DepartmentOfTheInterior.ComputeGrowthLimit(population));
 				growthLimit += expectedGrowth;
 			}
 
@@ -872,7 +872,7 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 
 			if (!factionTraitReferenceCount.ContainsKey(trait))
 			{
-				factionTraitReferenceCount.Add(trait, 0);
+				factionTraitReferenceCount.Add(trait, 1);
 				if (applyFactionTraitsDescriptors && trait.SimulationDescriptorReferences != null)
 				{
 					for (int referenceIndex = 0; referenceIndex < trait.SimulationDescriptorReferences.Length; referenceIndex++)
@@ -2559,7 +2559,7 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 
 			if (!IsPointOfInterestVisible(this.Empire, pointOfInterest))
 			{
-				return;
+				continue;
 			}
 
 			if (pointOfInterest.PointOfInterestImprovement != null)
@@ -3429,6 +3429,15 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 		}
 
 		City city = gameEntity as City;
+		if (city.Empire != base.Empire || !DepartmentOfTheInterior.CanBuyoutPopulation(city))
+		{
+			return false;
+		}
+
+		if (base.Empire.GetPropertyValue(SimulationProperties.PopulationBuyoutCooldown) > 0f)
+		{
+			return false;
+		}
 
 		float constructionCostForBuyout = -DepartmentOfTheTreasury.GetPopulationBuyOutCost(city);
 		if (!this.departmentOfTheTreasury.IsTransferOfResourcePossible(city.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref constructionCostForBuyout))
@@ -4032,6 +4041,11 @@ public class DepartmentOfTheInterior : Agency, IXmlSerializable
 		}
 
 		City city = gameEntity as City;
+		if (city.Empire != base.Empire)
+		{
+			return false;
+		}
+
 		float population = city.GetPropertyValue(SimulationProperties.Population);
 		if (population < 2f)
 		{

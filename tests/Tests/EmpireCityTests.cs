@@ -126,6 +126,26 @@ namespace Tests
             Assert.Equal(100f - cost, EmpireCityTests.Money(treasury, empire));
             Assert.Equal(2f, city.GetPropertyValue(SimulationProperties.Population));
             Assert.Equal(3f, empire.GetPropertyBaseValue(SimulationProperties.PopulationBuyoutCooldown));
+
+            // During the cooldown, or sent by another empire, a buy-out of the city is refused and spends nothing; so is
+            // another empire's sacrifice of its population.
+            treasury.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, 1000f);
+            int other = game.Empires.OfType<MajorEmpire>().First(major => major != empire).Index;
+            foreach (Cyrotor.Unity.Game.Orders.Order order in new Cyrotor.Unity.Game.Orders.Order[] { new OrderBuyOutPopulation(empire.Index, city.GUID), new OrderBuyOutPopulation(other, city.GUID), new OrderSacrificePopulation(other, city.GUID) })
+            {
+                playerController.PostOrder(order, out ticket);
+                EmpireCityTests.WaitFor(ticket);
+                Assert.Equal(PostOrderResponse.PreprocessHasFailed, ticket.PostOrderResponse);
+            }
+
+            Assert.Equal(1100f - cost, EmpireCityTests.Money(treasury, empire));
+            Assert.Equal(2f, city.GetPropertyValue(SimulationProperties.Population));
+
+            // A population gained with the growth stock half way to the next worker keeps it half way (60 to 120, plus 1).
+            treasury.TryTransferResources(city, DepartmentOfTheTreasury.Resources.CityGrowth, 40f - city.GetPropertyValue(SimulationProperties.CityGrowthStock));
+            city.SetPropertyBaseValue(SimulationProperties.Population, 3f);
+            empire.GetAgency<DepartmentOfTheInterior>().ForceGrowthToCurrentPopulation(city, 2f);
+            Assert.Equal(91f, city.GetPropertyValue(SimulationProperties.CityGrowthStock));
             EngineLoop.Reset();
         }
 
