@@ -118,11 +118,15 @@ public class AILayer_AmasEmpire : AILayer
             DepartmentOfTheInterior doi = Empire.GetAgency<DepartmentOfTheInterior>();
             float firstAgentIntensity = 0f;
             float secondAgentIntensity = 0f;
-            // A city lacking an agent adds 0 but still counts in the divisor. For example,
-            // intensities 0.8 and missing across two cities give a weight of 0.4.
+            // A city lacking an agent or an agent group adds 0 but still counts in the divisor. For
+            // example, intensities 0.8 and missing across two cities give a weight of 0.4.
             for(int i = 0; i < doi.Cities.Count; i++)
             {
                 AgentGroup group = this.aiLayerResourceAmas.GetCityAgentGroup(doi.Cities[i]);
+                if(group == null)
+                {
+                    continue;
+                }
                 StaticString key = AILayer_AmasEmpire.ResearchAgentNames[0];
                 Agent agent = group.GetAgent(key);
                 if(agent != null)

@@ -184,6 +184,11 @@ namespace Tests
             Assert.Equal(city.GetPropertyValue(SimulationProperties.NetEmpireMoney), ai.GetPropertyValue(SimulationProperties.NetEmpireMoney));
             Cyrotor.Unity.AI.Amas.Agent score = aiPlayer.GetEntity<global::AIEntity_Amas>().GetLayer<global::AILayer_DiplomacyAmas>().GetAgentGroupForEmpire(human).GetAgent("DiplomaticRelationScore");
             Assert.Equal(ai.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(human).Score, score.Value);
+
+            // A city with no agent group (as the city layer allows) adds 0 to the city-read research weights.
+            aiPlayer.GetEntity<global::AIEntity_Amas>().GetLayer<global::AILayer_ResourceAmas>().Amas.RemoveChild(city);
+            ArmyUnitTests.EndTurn(game);
+            Assert.Equal(new float[] { 0f, 0f }, aiPlayer.Blackboard.GetMessages<global::AmasEmpireDataMessage>(global::BlackboardLayerID.Empire).Single().ResearchWeights.Take(2));
             EngineLoop.Reset();
         }
 
