@@ -332,13 +332,22 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 		UpdateVisibilityRenderer();
 		WorldRenderer worldRenderer = worldController.GetComponent<WorldRenderer>();
 		worldRenderer.PostDraw += PostDraw;
-		// Only pending winter protections are replayed here; pending battle-zone and FIDS
-		// positions stay in their queues.
+		// Positions queued before the arrays existed are replayed now.
 		for (int m = 0; m < pendingWinterProtection.Count; m++)
 		{
 			AddWinterProtection(pendingWinterProtection[m]);
 		}
 		pendingWinterProtection.Clear();
+		for (int n = 0; n < pendingBattleZoneHex.Count; n++)
+		{
+			AddBattleZoneHex(pendingBattleZoneHex[n]);
+		}
+		pendingBattleZoneHex.Clear();
+		for (int o = 0; o < pendingFidsEnhanceVisibilityHex.Count; o++)
+		{
+			AddFidsEnhanceVisibilityHex(pendingFidsEnhanceVisibilityHex[o]);
+		}
+		pendingFidsEnhanceVisibilityHex.Clear();
 	}
 
 	protected Int2 FilteredFirstLookupTextureSize(int worldWidth, int worldHeight)
@@ -671,7 +680,7 @@ public class VisibilityRenderer : WorldViewTechniqueAncillary, IService, IVisibi
 
 	private void GenerateTextureFromMap()
 	{
-		if (worldController == null || worldController.World == null)
+		if (worldController == null || worldController.World == null || empireToDisplay == null)
 		{
 			return;
 		}

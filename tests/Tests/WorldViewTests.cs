@@ -127,6 +127,45 @@ namespace Tests
         }
 
         /// <summary>
+        /// The visibility renderer of a reloaded technique: a battle zone and a FIDS hex added after it is ignited but
+        /// before it loads are shown once it has loaded: the patch's visibility handlers run and the FIDS layer fades in.
+        /// </summary>
+        [Fact]
+        public void AReloadedTechniquesVisibilityRendererShowsTheBattleZoneAndFidsHexesAddedBeforeItLoaded()
+        {
+            UnityEngine.EngineLoop.Reset();
+            global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
+            WorldView worldView = Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView as WorldView;
+            WorldPosition position = new WorldPosition(1, 1);
+            int notified = 0;
+            List<WorldViewTechniqueChangeAction> actions = new List<WorldViewTechniqueChangeAction>();
+            worldView.WorldViewTechniqueChange += (sender, e) =>
+            {
+                actions.Add(e.Action);
+                if (e.Action == WorldViewTechniqueChangeAction.Loaded)
+                {
+                    e.WorldViewTechnique.GetService<IVisibilityRendererService>().RegisterPatchVisibilityChangedEventHandler(position, () => notified++);
+                }
+            };
+            Cyrotor.Diagnostics.MessageLoggedEventHandler add = (message) =>
+            {
+                if (message.Message.Contains("Loading the render view technique..."))
+                {
+                    worldView.CurrentWorldViewTechnique.GetService<IVisibilityRendererService>().AddBattleZoneHex(position);
+                    worldView.CurrentWorldViewTechnique.GetService<IVisibilityRendererService>().AddFidsEnhanceVisibilityHex(position);
+                }
+            };
+            Cyrotor.Diagnostics.Diagnostics.MessageLogged += add;
+            worldView.ReloadWorldViewTechnique("Default");
+            UnityEngine.EngineLoop.Run(30);
+            Cyrotor.Diagnostics.Diagnostics.MessageLogged -= add;
+            Assert.Contains(WorldViewTechniqueChangeAction.Ready, actions);
+            Assert.True(notified > 0);
+            Assert.NotEqual(0u, worldView.CurrentWorldViewTechnique.GetService<IVisibilityRendererService>().GetLayerMaskWithCurrentPlayerView() & 0x04000000u);
+            UnityEngine.EngineLoop.Reset();
+        }
+
+        /// <summary>
         /// Fog of war: an empire sees the tiles within the vision range of its armies and of its city's districts; when
         /// its army moves (OrderGoTo) its view follows it, and the tiles left behind stay explored but are no longer seen.
         /// </summary>
