@@ -55,4 +55,11 @@ public class GuiNotificationTechnologyEnded : GuiStackableNotification
 	{
 		return AddEvent(notification);
 	}
+
+	public override void ReleaseEvent()
+	{
+		base.ReleaseEvent();
+		// Cleared so the same instance can be reused for a new stack.
+		constructibles.Clear();
+	}
 }
