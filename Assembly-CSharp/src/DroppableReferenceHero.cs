@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
@@ -17,6 +18,12 @@ public class DroppableReferenceHero : DroppableReference<UnitProfile>, IDroppabl
 	private UnitProfile unitDesign;
 
 	private Unit temporaryUnit;
+
+	/// <summary>
+	/// Preview units of instances collected without DestroyTemporaryHero, with their empires. The
+	/// finalizer only queues them; DestroyTemporaryHero releases them on the game thread.
+	/// </summary>
+	private static readonly List<KeyValuePair<Empire, Unit>> abandonedTemporaryUnits = new List<KeyValuePair<Empire, Unit>>();
 
 	public DroppableReferenceHero()
 	{
@@ -40,14 +47,16 @@ public class DroppableReferenceHero : DroppableReference<UnitProfile>, IDroppabl
 
 	/// <summary>
 	/// Finalizer backstop for a preview unit that DestroyTemporaryHero never released; it runs on
-	/// the finalizer thread.
+	/// the finalizer thread, so it leaves the unit to the next DestroyTemporaryHero on the game thread.
 	/// </summary>
 	~DroppableReferenceHero()
 	{
 		if (temporaryUnit != null)
 		{
-			Empire.RemoveChild(temporaryUnit);
-			temporaryUnit.Dispose();
+			lock (abandonedTemporaryUnits)
+			{
+				abandonedTemporaryUnits.Add(new KeyValuePair<Empire, Unit>(Empire, temporaryUnit));
+			}
 			temporaryUnit = null;
 		}
 	}
@@ -97,6 +106,15 @@ public class DroppableReferenceHero : DroppableReference<UnitProfile>, IDroppabl
 	/// </summary>
 	public void DestroyTemporaryHero()
 	{
+		lock (abandonedTemporaryUnits)
+		{
+			foreach (KeyValuePair<Empire, Unit> abandoned in abandonedTemporaryUnits)
+			{
+				abandoned.Key.RemoveChild(abandoned.Value);
+				abandoned.Value.Dispose();
+			}
+			abandonedTemporaryUnits.Clear();
+		}
 		if (temporaryUnit != null)
 		{
 			Empire.RemoveChild(temporaryUnit);
