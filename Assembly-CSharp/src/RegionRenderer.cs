@@ -20,6 +20,8 @@ public class RegionRenderer : WorldViewTechniqueAncillary, Cyrotor.Unity.Framewo
 	private Texture2D regionHighLightLookupTexture;
 	private RenderTexture regionColorAndNeutralTexture;
 	private RenderTexture regionHighLightTexture;
+	private RenderTexture previousRegionColorAndNeutralTexture;
+	private RenderTexture previousRegionHighLightTexture;
 	private WorldController worldController;
 	private bool globalShaderTextureBound = false;
 
@@ -71,6 +73,8 @@ public class RegionRenderer : WorldViewTechniqueAncillary, Cyrotor.Unity.Framewo
 		this.regionHighLightLookupTexture = this.CreateRegionTexture(regionsWidth, regionsHeight);
 		this.regionColorAndNeutralTexture = this.CreateRegionRenderTexture(regionsWidth, regionsHeight);
 		this.regionHighLightTexture = this.CreateRegionRenderTexture(regionsWidth, regionsHeight);
+		this.previousRegionColorAndNeutralTexture = this.CreateRegionRenderTexture(regionsWidth, regionsHeight);
+		this.previousRegionHighLightTexture = this.CreateRegionRenderTexture(regionsWidth, regionsHeight);
 
 		this.regionColorAndNeutralUpdateMaterial = Resources.Load(RegionColorAndNeutralUpdateMaterialName, typeof(Material)) as Material;
 		this.regionHighLightUpdateMaterial = Resources.Load(RegionHighLightUpdateMaterialName, typeof(Material)) as Material;
@@ -84,10 +88,10 @@ public class RegionRenderer : WorldViewTechniqueAncillary, Cyrotor.Unity.Framewo
 			this.updateMaterialsCopied = true;
 		}
 		
-		// _PreviousTex is the render texture that the material's blit itself writes to. This lets
-		// the update shader read the last output.
-		this.regionColorAndNeutralUpdateMaterial.SetTexture(PreviousTextureName, this.regionColorAndNeutralTexture);
-		this.regionHighLightUpdateMaterial.SetTexture(PreviousTextureName, this.regionHighLightTexture);
+		// _PreviousTex is the twin of the render texture that the material's blit writes to, holding
+		// the last output, so the update shader reads the last output and never its own target.
+		this.regionColorAndNeutralUpdateMaterial.SetTexture(PreviousTextureName, this.previousRegionColorAndNeutralTexture);
+		this.regionHighLightUpdateMaterial.SetTexture(PreviousTextureName, this.previousRegionHighLightTexture);
 		this.regionColorAndNeutralUpdateMaterial.SetTexture("_MainTex", this.regionColorAndNeutralLookupTexture);
 		this.regionHighLightUpdateMaterial.SetTexture("_MainTex", this.regionHighLightLookupTexture);
 
@@ -128,6 +132,18 @@ public class RegionRenderer : WorldViewTechniqueAncillary, Cyrotor.Unity.Framewo
 		{
 			UnityEngine.Object.DestroyImmediate(this.regionHighLightTexture, true);
 			this.regionHighLightTexture = null;
+		}
+
+		if (this.previousRegionColorAndNeutralTexture != null)
+		{
+			UnityEngine.Object.DestroyImmediate(this.previousRegionColorAndNeutralTexture, true);
+			this.previousRegionColorAndNeutralTexture = null;
+		}
+
+		if (this.previousRegionHighLightTexture != null)
+		{
+			UnityEngine.Object.DestroyImmediate(this.previousRegionHighLightTexture, true);
+			this.previousRegionHighLightTexture = null;
 		}
 
 		if (this.updateMaterialsCopied)
@@ -212,6 +228,17 @@ public class RegionRenderer : WorldViewTechniqueAncillary, Cyrotor.Unity.Framewo
 
 	private void UpdateRegionRenderer()
 	{
+		// The twins swap every update: the last output becomes _PreviousTex and the older texture
+		// is written, so the globals are bound again to the new output.
+		RenderTexture previousTexture = this.regionColorAndNeutralTexture;
+		this.regionColorAndNeutralTexture = this.previousRegionColorAndNeutralTexture;
+		this.previousRegionColorAndNeutralTexture = previousTexture;
+		previousTexture = this.regionHighLightTexture;
+		this.regionHighLightTexture = this.previousRegionHighLightTexture;
+		this.previousRegionHighLightTexture = previousTexture;
+		this.regionColorAndNeutralUpdateMaterial.SetTexture(PreviousTextureName, this.previousRegionColorAndNeutralTexture);
+		this.regionHighLightUpdateMaterial.SetTexture(PreviousTextureName, this.previousRegionHighLightTexture);
+		this.globalShaderTextureBound = false;
 		this.BindTexturesAndKeyWords();
 		this.UpdateRegionTexture();
 		Graphics.Blit(this.regionColorAndNeutralLookupTexture, this.regionColorAndNeutralTexture, this.regionColorAndNeutralUpdateMaterial);
