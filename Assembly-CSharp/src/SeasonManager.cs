@@ -559,8 +559,8 @@ public class SeasonManager : GameAncillary, IXmlSerializable, IService, ISeasonS
 			if (playerControllerRepositoryService != null && playerControllerRepositoryService.ActivePlayerController != null && playerControllerRepositoryService.ActivePlayerController.Empire != null)
 			{
 				// A null old season marks the initial broadcast rather than a transition.
-				bool isNewSeason = oldSeason == null;
-				eventService.Notify(new EventSeasonChange(newSeason, isNewSeason, playerControllerRepositoryService.ActivePlayerController.Empire as global::Empire));
+				bool isSeasonInitialization = oldSeason == null;
+				eventService.Notify(new EventSeasonChange(newSeason, isSeasonInitialization, playerControllerRepositoryService.ActivePlayerController.Empire as global::Empire));
 			}
 		}
 	}
