@@ -63,7 +63,7 @@ namespace Tests
         /// three of every other row) loads.
         /// </summary>
         [Fact]
-        public void PathfindingLoadsASeaOfMoreThan254Islands()
+        public async System.Threading.Tasks.Task PathfindingLoadsASeaOfMoreThan254Islands()
         {
             EngineLoop.Reset();
             Databases.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "Data"));
@@ -80,7 +80,7 @@ namespace Tests
             PathfindingManager pathfinding = new GameObject("Pathfinding").AddComponent<PathfindingManager>();
             game.AddService<IPathfindingService>(pathfinding);
 
-            Assert.True(System.Threading.Tasks.Task.Run(() => pathfinding.Load(world)).Wait(TimeSpan.FromSeconds(60)));
+            await System.Threading.Tasks.Task.Run(() => pathfinding.Load(world)).WaitAsync(TimeSpan.FromSeconds(60));
             EngineLoop.Reset();
         }
 
