@@ -277,13 +277,13 @@ public class SalablePanel : GuiPlayerControllerPanel
 		{
 			string confirmationText = AgeLocalizer.Instance.LocalizeString("%ConfirmSell");
 			confirmationText += this.CurrentQuantity + " " + this.SelectedResourceStock.LocalizedResourceName;
-			MessagePanel.Instance.Show(confirmationText, "%Confirmation", MessagePanelButtons.YesNo, OnSellTradableConfirmation); 
+			MessagePanel.Instance.Show(confirmationText, "%Confirmation", MessagePanelButtons.YesNo, OnSellTradableConfirmation, MessagePanelType.INFORMATIVE); 
         }
         else if (this.CurrentQuantity > 0 && this.SelectedBoosterStock != null)
         {
             string confirmationText = AgeLocalizer.Instance.LocalizeString("%ConfirmSell");
             confirmationText += this.CurrentQuantity + " " + this.SelectedBoosterStock.LocalizedName;
-            MessagePanel.Instance.Show(confirmationText, "%Confirmation", MessagePanelButtons.YesNo, OnSellTradableConfirmation);
+            MessagePanel.Instance.Show(confirmationText, "%Confirmation", MessagePanelButtons.YesNo, OnSellTradableConfirmation, MessagePanelType.INFORMATIVE);
         }
 		else
 		{

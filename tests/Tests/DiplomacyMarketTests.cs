@@ -250,10 +250,11 @@ namespace Tests
         /// <summary>
         /// Silk and a unit put on sale after the game began show their filters on the marketplace screen, with
         /// their counts, while an empty category's filter stays hidden; the Luxury filter lists the Silk offer, which the
-        /// screen's Buy button buys. Silk is sold as the screen's SalablePanel posts it (the order asks for no technology).
+        /// screen's Buy button buys. Silk is sold as the screen's SalablePanel posts it (the order asks for no technology), and
+        /// the SalablePanel's confirmed Sell button sells it.
         /// </summary>
         [Fact]
-        public void TheMarketplaceScreenShowsTheFiltersOfOffersPutOnSaleAfterTheStart_ItsBuyButtonBuys()
+        public void TheMarketplaceScreenShowsTheFiltersOfOffersPutOnSaleAfterTheStart_ItsBuyButtonBuysAndItsSellButtonSells()
         {
             EngineLoop.Reset();
             global::Game game = TurnLoopTests.StartNewGame(-1, new List<string>(), 20000, "GameClientState_Turn_Main");
@@ -292,6 +293,24 @@ namespace Tests
             EngineLoop.Run(10);
             Assert.Equal(5f, empire.GetPropertyValue("SilkStock"));
             Assert.Empty(shown.GetComponentsInChildren<TradableLine>(false).Where(bound => bound.Tradable != null));
+
+            // The SalablePanel's Sell button, confirmed, sells the selected Silk stock.
+            marketplace.SalablePanel.FiltersContainer.GetFilter("Luxury").Toggle.Click();
+            EngineLoop.Run(2);
+            SalableResourceStock silk = marketplace.SalablePanel.GetComponentsInChildren<SalableResourceStock>(false).Single(stock => stock.ResourceDefinition.Name == "Silk");
+            silk.SelectionToggle.OnSwitchMethod = "OnToggleCB";
+            silk.SelectionToggle.OnSwitchObject = silk.gameObject;
+            silk.SelectionToggle.Click();
+            AgeControlButton sell = marketplace.SalablePanel.SellButton;
+            sell.OnActivateMethod = "OnSellCB";
+            sell.OnActivateObject = marketplace.SalablePanel.gameObject;
+            sell.Click();
+            AgeControlButton yes = MessagePanel.Instance.ButtonsProperties.ButtonProperties[0].Button;
+            yes.OnActivateMethod = "OnButton1CB";
+            yes.OnActivateObject = MessagePanel.Instance.gameObject;
+            yes.Click();
+            EngineLoop.Run(10);
+            Assert.Equal(4f, empire.GetPropertyValue("SilkStock"));
             EngineLoop.Reset();
         }
 
